@@ -1,0 +1,379 @@
+using System;
+
+namespace GalvaRix.HashExport
+{
+    /// <summary>
+    /// One journal line for the Hash layout, written either as a fixed-width record (ToString) or
+    /// as a CSV row. Field widths depend on the DOS flag, so the two layouts must not be mixed in
+    /// one file.
+    /// </summary>
+    public class CHash_MoveInLine : BCBookKeepingExport_MoveInLine
+    {
+        public bool bStorno;
+        public string sMoveType;
+        public int iInvoiceType = -1;
+        public string sRef1;
+        public string sRef2;
+        public DateTime dtRef1;
+        public DateTime dtValue;
+        public string sDetails = "";
+        public string sAccDebit1 = "";
+        public string sAccDebit2 = "";
+        public string sAccCredit1 = "";
+        public string sAccCredit2 = "";
+        public short iCurrency;
+        public decimal cAccDebit1;
+        public decimal cAccDebit2;
+        public decimal cAccCredit1;
+        public decimal cAccCredit2;
+
+        public decimal cAccDebit1_Forign;
+        public decimal cAccDebit2_Forign;
+        public decimal cAccCredit1_Forign;
+        public decimal cAccCredit2_Forign;
+
+        public string sRef3 = "";
+        public decimal dQty = 1;
+        public DateTime dtValue3;
+
+        public int iSalesSegment;
+        public int iEventSegment;
+        public string sAccSalesSegment = "";
+        public string sAccEventSegment = "";
+        public string sProfitCenter = "";
+
+        //CONSTRUSCTOR
+        public CHash_MoveInLine(CBookKeepingExportParams a_Params) { _Params = a_Params; }
+
+        public override string ToString()
+        {
+            int iLen = 0;
+            string sRet = "";
+         
+            //Threee Letters Move Type * 3
+            sRet += EldeTro.CStr.Format(_Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb(sMoveType) : sMoveType,3, " ");
+            //Ref.1 - Invoice number * 5/9 (Right to left)
+            iLen = _Params.bHashDos == true ? 5 : 9;
+            // Throws on a non-numeric or empty invoice number, since the fixed-width record needs
+            // the reference as a zero-padded integer.
+            sRet += EldeTro.CStr.Format(System.Convert.ToInt32(sRef1), iLen, "0");
+           
+            //Ref.2 * 5 (Left to Right)
+            bool bLeft = true;
+            // Only this field passes the left flag, so the second reference is the one field
+            // aligned from the left.
+            sRet += EldeTro.CStr.Format(sRef2, 5, " ", bLeft);
+            //Document creation date * 8
+            sRet += EldeTro.CStr.FormatDate_DDMMYY(dtRef1);
+            //Move value date * 8
+            sRet += EldeTro.CStr.FormatDate_DDMMYY(dtValue);
+            //Forign Currency kind * 2/4
+            iLen =  _Params.bHashDos == true ? 2 : 4;
+            // Codes 0 and 1 both print as dollars; only codes above 3 are looked up in the
+            // currency list.
+            switch (iCurrency)
+            {
+                case 0: sRet += EldeTro.CStr.Format("$", iLen, " "); break;
+                case 1: sRet += EldeTro.CStr.Format("$", iLen, " "); break;
+                // The short Latin code is used for the DOS layout and for Ardani, and the local
+                // word otherwise.
+                case 2: sRet += EldeTro.CStr.Format(_Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb(_Params.bHashDos == true || _Params.bArdani == true ? "EUR" : "אירו") : (_Params.bHashDos == true || _Params.bArdani == true ? "EUR" : "אירו"), iLen, " "); break;
+                case 3: sRet += EldeTro.CStr.Format(_Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb("לש") : "לש", iLen, " "); break;
+                default:
+                    {
+                    // foreign currency
+                    string sShHekDesc = "";
+                    // A code not in the currency list leaves an empty description, which is padded
+                    // to blank spaces and does not fail the line.
+                    try { sShHekDesc = _Params.CurrencyList[iCurrency].sShortDesc; } catch { }
+                    sRet += EldeTro.CStr.Format(_Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb(sShHekDesc) : sShHekDesc, iLen, " ");
+                    break;
+                    }
+            }
+            //Details * 22/50
+            iLen = _Params.bHashDos == true ? 22 : 50;
+            sRet += EldeTro.CStr.Format(sDetails, iLen, " ");
+
+            //Primary debit account number * 8
+            sRet += EldeTro.CStr.Format(sAccDebit1, 8, " ");
+
+            //Secondary debit account number * 8
+            sRet += EldeTro.CStr.Format(sAccDebit2, 8, " ");
+
+            //Primary credit account number * 8
+            sRet += EldeTro.CStr.Format(sAccCredit1, 8, " ");
+
+            //Secondary credit account number * 8
+            sRet += EldeTro.CStr.Format(sAccCredit2, 8, " ");
+
+            //First debit amount * 9
+            sRet += EldeTro.CStr.Format(cAccDebit1, 9, 2);
+
+            //Second debit amount * 9
+            sRet += EldeTro.CStr.Format(cAccDebit2, 9, 2);
+
+            //First credit amount * 9
+            sRet += EldeTro.CStr.Format(cAccCredit1, 9, 2);
+
+            //Second credit amount * 9
+            sRet += EldeTro.CStr.Format(cAccCredit2, 9, 2);
+
+            // A local-currency line always writes zeros in the foreign columns, whatever the
+            // foreign fields hold.
+            if (iCurrency != 0)
+            {
+                //First debit amount in foreign currency * 9
+                sRet += EldeTro.CStr.Format(cAccDebit1_Forign,9,2);
+
+                //Second debit amount in foreign currency * 9
+                sRet += EldeTro.CStr.Format(cAccDebit2_Forign,9,2);
+
+                //First credit amount in foreign currency * 9
+                sRet += EldeTro.CStr.Format(cAccCredit1_Forign,9,2);
+
+                //Second credit amount in foreign currency * 9
+                sRet += EldeTro.CStr.Format(cAccCredit2_Forign,9,2);
+            }
+            else
+            {
+                //First debit amount in foreign currency * 9
+                sRet += EldeTro.CStr.Format(0,9,2);
+
+                //Second debit amount in foreign currency * 9
+                sRet += EldeTro.CStr.Format(0, 9, 2);
+
+                //First credit amount in foreign currency * 9
+                sRet += EldeTro.CStr.Format(0, 9, 2);
+
+                //Second credit amount in foreign currency * 9
+                sRet += EldeTro.CStr.Format(0, 9, 2);
+            }
+
+
+            // HASH DOS doesn't have extra columns
+            if (_Params.bHashDos == false)
+            {
+                //Movement-line value date *8
+                if (dtValue3 < Convert.ToDateTime("2001-01-01"))
+                    dtValue3 = Convert.ToDateTime("2001-01-01");
+
+                // Dates before the start of 2001 are raised to 2001-01-01 before writing, so this
+                // method changes the field on the object itself.
+                sRet += EldeTro.CStr.FormatDate_DDMMYY(dtValue3);
+
+                // another reference number *8
+                int ires3 = 0;
+                // A third reference that is empty or not numeric is written as 0 rather than
+                // failing the line.
+                try { ires3 = Convert.ToInt32(sRef3); } catch { }
+
+                sRet += EldeTro.CStr.Format(ires3, 8, "0");
+
+                //Quantity * 9/3
+                sRet += EldeTro.CStr.Format(Convert.ToDecimal(dQty), 9, 3);
+            }
+
+
+            return sRet;
+        }
+
+
+
+        public string To_CSV_String()
+        {
+            bool bReduceToAccToOne = false;
+            return To_CSV_String(bReduceToAccToOne);
+        }
+        /// <summary>
+        /// When the reduce flag is set, the two debit and two credit columns are merged into one
+        /// pair by adding the amounts, and only the primary accounts are kept.
+        /// </summary>
+        public string To_CSV_String(bool bReduceToAccToOne)
+        {
+            string sRet = "";
+
+            sRet += _Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb(sMoveType) : sMoveType;
+            sRet += ",";
+
+            sRet += sRef1;
+            sRet += ",";
+            sRet += sRef2;
+            sRet += ",";
+
+            sRet += dtRef1.ToShortDateString();
+            sRet += ",";
+            sRet += dtValue.ToShortDateString();
+            sRet += ",";
+
+            switch (iCurrency)
+            {
+                case 0: sRet += "$"; break;
+                case 1: sRet += "$"; break;
+                case 2: sRet += _Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb(_Params.bHashDos == true || _Params.bArdani==true ?"EUR": "אירו") : (_Params.bHashDos == true || _Params.bArdani == true ? "EUR" : "אירו"); break;
+                case 3:  sRet += _Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb("לש") : "לש"; break;
+                default:
+                    {
+                    // foreign currency
+                    string sShHekDesc = "";
+                    try { sShHekDesc = _Params.CurrencyList[iCurrency].sShortDesc; } catch { }
+                    sRet +=  _Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb(sShHekDesc) :sShHekDesc;
+                    break;
+                    }
+
+            }
+            sRet += ",";
+
+            // Commas inside the details text are turned into dots so they do not split the CSV
+            // field.
+            sRet += EldeTro.CStr.ReverseHeb(sDetails).Replace(",", ".");
+            sRet += ",";
+
+            if (!bReduceToAccToOne)
+            {
+
+                sRet += sAccDebit1;
+                sRet += ",";
+                sRet += sAccDebit2;
+                sRet += ",";
+                sRet += sAccCredit1;
+                sRet += ",";
+                sRet += sAccCredit2;
+                sRet += ",";
+
+                // Removes the thousands separator so that a culture which writes "1,234.5" cannot
+                // add an extra column.
+                sRet += cAccDebit1.ToString().Replace(",", "");
+                sRet += ",";
+                sRet += cAccDebit2.ToString().Replace(",", "");
+                sRet += ",";
+                sRet += cAccCredit1.ToString().Replace(",", "");
+                sRet += ",";
+                sRet += cAccCredit2.ToString().Replace(",", "");
+                sRet += ",";
+
+                if (iCurrency != 0)
+                {
+                    sRet += cAccDebit1_Forign.ToString().Replace(",", "");
+                    sRet += ",";
+                    sRet += cAccDebit2_Forign.ToString().Replace(",", "");
+                    sRet += ",";
+                    sRet += cAccCredit1_Forign.ToString().Replace(",", "");
+                    sRet += ",";
+                    sRet += cAccCredit2_Forign.ToString().Replace(",", "");
+                    sRet += ",";
+                }
+                else
+                {
+                    sRet += (0).ToString();
+                    sRet += ",";
+                    sRet += (0).ToString();
+                    sRet += ",";
+                    sRet += (0).ToString();
+                    sRet += ",";
+                    sRet += (0).ToString();
+                    sRet += ",";
+                }
+            }
+            else
+            {
+                sRet += sAccDebit1;
+                sRet += ",";
+                sRet += sAccCredit1;
+                sRet += ",";
+                sRet += (cAccDebit1 + cAccDebit2).ToString().Replace(",", "");
+                sRet += ",";
+                sRet += (cAccCredit1 + cAccCredit2).ToString().Replace(",", "");
+                sRet += ",";
+
+                if (iCurrency != 0)
+                {
+                    // In the reduced form the foreign debit takes only the first amount, while the
+                    // foreign credit adds both credit amounts.
+                    sRet += cAccDebit1_Forign.ToString().Replace(",", "");
+                    sRet += ",";
+                    sRet += (cAccCredit1_Forign + cAccCredit2_Forign).ToString().Replace(",", "");
+                    sRet += ",";
+                }
+                else
+                {
+                    sRet += (0).ToString();
+                    sRet += ",";
+                    sRet += (0).ToString();
+                    sRet += ",";
+                }
+
+            }
+
+
+            // HASH DOS doesn't have extra columns
+            if (_Params.bHashDos == false)
+            {
+                if (dtValue3 < Convert.ToDateTime("2001-01-01"))
+                    dtValue3 = Convert.ToDateTime("2001-01-01");
+
+                sRet += dtValue3.ToShortDateString();
+                sRet += ",";
+                int ires3 = 0;
+                try { ires3 = Convert.ToInt32(sRef3); } catch { }
+                sRet += ires3.ToString();
+                sRet += ",";
+                sRet += Convert.ToDecimal(dQty).ToString().Replace(",", "");
+                sRet += ",";
+            }
+
+
+            return sRet;
+        }
+
+    /// <summary>
+    /// Writes a row only for item ids 1002 and 6969 and returns an empty string for any other id.
+    /// The run of empty fields keeps the profit centre in its fixed column.
+    /// </summary>
+    public string To_MoveInX_CSV_String(Int16 iItemId)
+            {
+                string sRet = "";
+
+                if (iItemId == 1002 || iItemId == 6969)
+                {
+                    sRet += Convert.ToDecimal(dQty).ToString().Replace(",", "");
+                    sRet += ",";
+                    sRet += sRef1;
+                    sRet += ",";
+
+
+                    sRet += dtValue.ToShortDateString();
+                    sRet += ",";
+
+                    sRet += dtRef1.ToShortDateString();
+                    sRet += ",";
+
+                    sRet += sAccDebit1;
+                    sRet += ",";
+
+                    sRet += cAccDebit1.ToString().Replace(",", "");
+                    sRet += ",";
+
+                    sRet += sAccCredit1;
+                    sRet += ",";
+
+                    sRet += cAccCredit1.ToString().Replace(",", "");
+                    sRet += ",";
+
+                    sRet += ",";
+                    sRet += ",";
+                    sRet += ",";
+                    sRet += ",";
+                    sRet += ",";
+                    sRet += ",";
+                    sRet += ",";
+                    sRet += sProfitCenter;
+                    sRet += ",";
+                    int ires3 = 0;
+                    try { ires3 = Convert.ToInt32(sRef3); } catch { }
+                    sRet += ires3.ToString(); 
+                }
+                return sRet;
+            }
+
+        }
+    }

@@ -1,0 +1,12 @@
+using GalvaRix.Reports;
+
+namespace GalvaRix.Model
+    {
+    /// <summary>
+    /// This class declares no members.
+    /// </summary>
+    public class Activity
+        {
+
+        }
+    }

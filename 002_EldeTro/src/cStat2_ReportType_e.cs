@@ -1,0 +1,12 @@
+namespace EldeTro
+{
+    /// <summary>
+    /// Zero, the default, selects reporting by a date range.
+    /// </summary>
+    public enum cStat2_ReportType_e
+    {
+        ByDatesRange = 0,
+        ByDtCreated = 1,
+        ByDtStart = 2
+    }
+}

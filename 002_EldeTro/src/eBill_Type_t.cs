@@ -1,0 +1,12 @@
+namespace EldeTro
+{
+    /// <summary>
+    /// Implicit values start at zero with Regular.
+    /// </summary>
+    public enum eBill_Type_t
+    {
+        Regular,
+        AgentBill,
+        ExtraBill
+    }
+}

@@ -1,0 +1,16 @@
+namespace EldeTro
+{
+    /// <summary>
+    /// Values are not sequential, so store the number itself rather than an index.
+    /// </summary>
+    public enum eBoardBase_t : int
+    {
+        NotSet_ByPriceLevel = 0,
+        RoomOnly = 1,
+        b_and_b = 3,
+        lina_Breakfast_lunch = 7,
+        HalfBoard = 11,
+        FullBoard = 15,
+        SpecialBoard = 20
+    }
+}

@@ -1,0 +1,15 @@
+namespace EldeTro
+{
+    /// <summary>
+    /// Stored as the number, so reordering members changes their meaning.
+    /// </summary>
+    public enum eCC_ActionType_t
+    {
+        Regular = 0,
+        Athorized = 1,
+        AthorizationOnly = 2,
+        CardCheck = 3,
+        CardCheck2_Auth = 4,
+        CardFill = 5
+    }
+}

@@ -1,0 +1,12 @@
+namespace EldeTro
+{
+    /// <summary>
+    /// Values start at 10; lower numbers have no name.
+    /// </summary>
+    public enum eExternalCouponCompanies
+    {
+        DTS = 10,
+        ICMEGA = 11,
+        MULTIPASS = 12
+    }
+}

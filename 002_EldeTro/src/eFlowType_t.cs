@@ -1,0 +1,11 @@
+namespace EldeTro
+{
+    /// <summary>
+    /// Synchronous is zero and is the default.
+    /// </summary>
+    public enum eFlowType_t
+    {
+        Synchronous = 0,
+        NotSynchronous = 1
+    }
+}

@@ -1,0 +1,22 @@
+namespace EldeTro
+{
+    /// <summary>
+    /// Values are explicit, so reordering or inserting members never renumbers existing levels.
+    /// </summary>
+    public enum eUserPermission_t
+    {
+        ReadOnly = 2,
+        Waiter = 3,	
+        Clerk=5,
+        SeniorClerk = 10,
+        RestaurantMgr = 15,
+        Manager = 20,
+        SeniorManager = 30,
+        Admin = 99,
+        /// <summary>
+        /// Restricted roles have values above Admin, so numeric comparisons rank them highest.
+        /// </summary>
+        RealizeOnly = 150,
+        CleaningOnly = 151
+    }
+}

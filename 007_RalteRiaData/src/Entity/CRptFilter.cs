@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace RalteRia.Data.Entity
+{
+    /// <summary>
+    /// Filter values for a single field.
+    /// </summary>
+    public class CRptFilter
+    {
+        public string sFieldName;
+        public List<MyKeyValue> KeyValues;
+    }
+}

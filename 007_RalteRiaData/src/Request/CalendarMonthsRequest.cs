@@ -1,0 +1,7 @@
+namespace RalteRia.Data.Request
+{
+    public class CalendarMonthsRequest : BaseRequest
+    {
+    }
+
+}

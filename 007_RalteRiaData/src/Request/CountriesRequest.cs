@@ -1,0 +1,9 @@
+namespace RalteRia.Data.Request
+{
+    /// <summary>
+    /// Carries only the base request fields.
+    /// </summary>
+    public class CountriesRequest : BaseRequest
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace RalteRia.Data.Response
+{
+    public class UpsertActivityTreatTypeResponse: BaseResponse
+    {
+        public int TreatId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RalteRia.Data.Response
+{
+    public class UpsertAdvertiserResponse: BaseResponse
+    {
+        public short AdvertiserId { get; set; }
+    }
+}

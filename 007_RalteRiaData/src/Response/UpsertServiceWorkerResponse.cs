@@ -1,0 +1,7 @@
+namespace RalteRia.Data.Response
+{
+    public class UpsertServiceWorkerResponse : BaseResponse
+    {
+        public short WorkerId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RalteRia.Data.Response
+{
+    public class UpsertSubItemResponse: BaseResponse
+    {
+        public int SubItem { get; set; }
+    }
+}

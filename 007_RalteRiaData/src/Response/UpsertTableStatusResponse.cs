@@ -1,0 +1,7 @@
+namespace RalteRia.Data.Response
+{
+    public class UpsertTableStatusResponse: BaseResponse
+    {
+        public byte StatusId { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace RalteRia.Data.Response
+{
+    public class WorkerAutoScheduleResponse: BaseResponse
+   {
+    }
+}

@@ -1,0 +1,11 @@
+namespace RalteRia.Data.Types
+{
+    /// <summary>
+    /// Currency code; ILS is 0, the default.
+    /// </summary>
+    public enum eCurrency_t
+    {
+        ILS = 0,
+        USD = 1,
+    }
+}

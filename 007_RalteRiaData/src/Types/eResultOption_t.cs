@@ -1,0 +1,10 @@
+namespace RalteRia.Data.Types
+{
+    /// <summary>
+    /// Which results a search returns.
+    /// </summary>
+    public enum eResultOption_t
+    {
+        Specific, CheapestResult, AllCombination
+    }
+}

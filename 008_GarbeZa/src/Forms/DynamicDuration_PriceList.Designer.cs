@@ -1,0 +1,52 @@
+namespace GarbeZa.Forms
+{
+    partial class DynamicDuration_PriceList
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(DynamicDuration_PriceList));
+            this.webBrowser1 = new System.Windows.Forms.WebBrowser();
+            this.SuspendLayout();
+            // 
+            // webBrowser1
+            // 
+            this.webBrowser1.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.webBrowser1.Location = new System.Drawing.Point(0, 0);
+            this.webBrowser1.MinimumSize = new System.Drawing.Size(20, 20);
+            this.webBrowser1.Name = "webBrowser1";
+            this.webBrowser1.Size = new System.Drawing.Size(737, 748);
+            this.webBrowser1.TabIndex = 0;
+            // 
+            // DynamicDuration_PriceList
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(737, 748);
+            this.Controls.Add(this.webBrowser1);
+            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.Name = "DynamicDuration_PriceList";
+            this.RightToLeft = System.Windows.Forms.RightToLeft.Yes;
+            this.Text = "DynamicDuration_PriceList";
+            this.Load += new System.EventHandler(this.DynamicDuration_PriceList_Load);
+            this.Shown += new System.EventHandler(this.DynamicDuration_PriceList_Shown);
+            this.ResizeEnd += new System.EventHandler(this.DynamicDuration_PriceList_ResizeEnd);
+            this.ResumeLayout(false);
+
+        }
+
+        private System.Windows.Forms.WebBrowser webBrowser1;
+    }
+}

@@ -1,0 +1,31 @@
+namespace GarbeZa.MyClasses
+{
+    public class CRoomsBoardFilter
+    {
+        public int iSubItemId;
+        public int iRoomsGroup;
+        public short iItemBranchId;
+
+        #region Methods
+        public override bool Equals(object Obj)
+        {
+            // Throws for an argument that is not a CRoomsBoardFilter; filters count as equal when
+            // all three fields match.
+            CRoomsBoardFilter cP = (CRoomsBoardFilter)Obj;
+            if (this.iSubItemId != cP.iSubItemId)
+            {
+                return false;
+            }
+            if (this.iRoomsGroup != cP.iRoomsGroup)
+            {
+                return false;
+            }
+            if (this.iItemBranchId != cP.iItemBranchId)
+            {
+                return false;
+            }
+            return true;
+        }
+        #endregion //Methods
+    }
+}

@@ -262,7 +262,7 @@ namespace GalvaRix {
                         try {
                             rn.eBoardBase = (eBoardBase_t)Convert.ToInt32(dvNP[j]["iBoardBase"]);
                         }
-                        catch { rn.eBoardBase = eBoardBase_t.Unknown; }
+                        catch { rn.eBoardBase = eBoardBase_t.NotSet_ByPriceLevel; }
                         rn.cPrice = Convert.ToDecimal(dvNP[j]["cPrice"]);
                         try {
                             rn.sSeats = dvNP[j]["sSeats"].ToString();

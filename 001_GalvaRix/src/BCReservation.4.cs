@@ -111,10 +111,10 @@ namespace GalvaRix
 
                 #region Header Info
 
-                if (Res.iStatus == (int)FormResStatus_t.Canceled)
+                if (Res.iStatus == (int)eDbRowStatus_t.Deleted)
                 {
                     string sCancelReason = "";
-                    DataSet dsRemarks = _DBInterface.dstblRemarks(Res.iItemId, blRemark_t.Orders, Res.iOrderId);
+                    DataSet dsRemarks = _DBInterface.dstblRemarks(Res.iItemId, etblTextRefType_t.Orders, Res.iOrderId);
                     try
                     {
                         sCancelReason = System.Convert.ToString(dsRemarks.Tables[0].Rows[0]["sRemark"]);
@@ -475,7 +475,7 @@ namespace GalvaRix
                 #endregion
 
                 #region Canceled Information
-                if (Res.iStatus == (int)FormResStatus_t.Canceled)
+                if (Res.iStatus == (int)eDbRowStatus_t.Deleted)
                 {
                     if (Res.iCancelClerkId > 0)
                     {
@@ -1238,7 +1238,7 @@ namespace GalvaRix
                     if (strReservationsExtraInformationFields == true.ToString())
                     {
                         CtblTextLine TextLine = new CtblTextLine(_DBInterface);
-                        TextLine.etblTextRefType = blText_t.ResInitQutationPrice;
+                        TextLine.etblTextRefType = etblTextRefType_t.ResInitQutationPrice;
                         TextLine.iItemId = Res.iItemId;
                         TextLine.iRefId = Res.iOrderId;
                         TextLine.LoadFromDB();
@@ -1509,7 +1509,7 @@ namespace GalvaRix
                 #endregion
 
                 bResAgent = Res.iAgentId > 0;
-                bResBEAgent = (Res.iAgentId == (Int32)PublicConstants.PublicConstants.eFixedClients_t.BEAgents);
+                bResBEAgent = (Res.iAgentId == (Int32)eFixedClients_t.BEAgents);
                 #endregion
 
                 #region Add Res Terms
@@ -1537,8 +1537,8 @@ namespace GalvaRix
                     List<BCResTermsSetting> lst_eResTermsSettings_LineType_Text = resTerms.GetValues(Item.iItemId,
                                                                                                     iItemBranchId,
                                                                                                     Item.iClientsItemId,
-                                                                                                    (int)iLang,
-                                                                                                    eResTermsSettings_LineType_t.Text,
+                                                                                                    iLang,
+                                                                                                    eResTermsSettings_LineType_t.TermText,
                                                                                                     iBranchFlag,
                                                                                                     Res.eLineType,
                                                                                                     bCallCenter,
@@ -1662,11 +1662,11 @@ namespace GalvaRix
                     string sData_Body = "";
                     CtblRemarkLine RemarkLine = new CtblRemarkLine(_DBInterface);
                     if (Res.eLineType == eOrderLineType_t.Reservation)
-                        RemarkLine.etblTextRefType = blText_t.ResAdditional_RTermsHdr;
+                        RemarkLine.etblTextRefType = etblTextRefType_t.ResAdditional_RTermsHdr;
                     else if (Res.eLineType == eOrderLineType_t.OnRequest)
-                        RemarkLine.etblTextRefType = blText_t.ResAdditional_OReqTermsHdr;
+                        RemarkLine.etblTextRefType = etblTextRefType_t.ResAdditional_OReqTermsHdr;
                     else
-                        RemarkLine.etblTextRefType = blText_t.ResAdditional_QTermsHdr;
+                        RemarkLine.etblTextRefType = etblTextRefType_t.ResAdditional_QTermsHdr;
 
 
                     RemarkLine.iItemId = Res.iItemId;
@@ -1678,11 +1678,11 @@ namespace GalvaRix
                     }
                     CtblTextLine TextLine = new CtblTextLine(_DBInterface);
                     if (Res.eLineType == eOrderLineType_t.Reservation)
-                        TextLine.etblTextRefType = blText_t.ResAdditional_RTermsBody;
+                        TextLine.etblTextRefType = etblTextRefType_t.ResAdditional_RTermsBody;
                     else if (Res.eLineType == eOrderLineType_t.OnRequest)
-                        TextLine.etblTextRefType = blText_t.ResAdditional_OReqTermsBody;
+                        TextLine.etblTextRefType = etblTextRefType_t.ResAdditional_OReqTermsBody;
                     else
-                        TextLine.etblTextRefType = blText_t.ResAdditional_QTermsBody;
+                        TextLine.etblTextRefType = etblTextRefType_t.ResAdditional_QTermsBody;
 
                     TextLine.iItemId = Res.iItemId;
                     TextLine.iRefId = Res.iOrderId;
@@ -1741,7 +1741,7 @@ namespace GalvaRix
                         oIdsToAdd.Add(Res.lstSubItems_GroupBy[i].iSubItemId);
                     }
 
-                    List<BCResTermsSetting> lst_eResTermsSettings_LineType_BottomText = resTerms.GetValues(Item.iItemId, iItemBranchId, Item.iClientsItemId, (int)iLang, eResTermsSettings_LineType_t.BottomText, iBranchFlag, Res.eLineType, bCallCenter, bCoupon, bResAgent, bResBEAgent, Res.iSalesSegment, Res.iSelfCustFld_0, oIdsToAdd, Res.lstDistinctExtras);
+                    List<BCResTermsSetting> lst_eResTermsSettings_LineType_BottomText = resTerms.GetValues(Item.iItemId, iItemBranchId, Item.iClientsItemId, iLang, eResTermsSettings_LineType_t.BottomText, iBranchFlag, Res.eLineType, bCallCenter, bCoupon, bResAgent, bResBEAgent, Res.iSalesSegment, Res.iSelfCustFld_0, oIdsToAdd, Res.lstDistinctExtras);
 
                     for (int i = 0; i < lst_eResTermsSettings_LineType_BottomText.Count; i++)
                     {
@@ -1765,9 +1765,9 @@ namespace GalvaRix
                 #endregion
 
                 #region Surveys
-                if ((_DBInterface.Item(Item.iItemId).iLicenseType & (int)PublicConstants.PublicConstants.ModuleType_t.eMod_ResSurvey) > 0)
+                if ((_DBInterface.Item(Item.iItemId).iLicenseType & (int)eLicenseType_t.ResSurvey) > 0)
                 {
-                    List<BCResTermsSetting> lst_eResTermsSettings_LineType_Survey = resTerms.GetValues(Item.iItemId, iItemBranchId, Item.iClientsItemId, (int)iLang, eResTermsSettings_LineType_t.Surveys, iBranchFlag, Res.eLineType, bCallCenter, bCoupon, bResAgent, bResBEAgent, Res.iSalesSegment, Res.iSelfCustFld_0, null, Res.lstDistinctExtras);
+                    List<BCResTermsSetting> lst_eResTermsSettings_LineType_Survey = resTerms.GetValues(Item.iItemId, iItemBranchId, Item.iClientsItemId, iLang, eResTermsSettings_LineType_t.Survey, iBranchFlag, Res.eLineType, bCallCenter, bCoupon, bResAgent, bResBEAgent, Res.iSalesSegment, Res.iSelfCustFld_0, null, Res.lstDistinctExtras);
 
                     foreach (CResTermsSetting_Survey item in lst_eResTermsSettings_LineType_Survey)
                     {
@@ -1811,7 +1811,7 @@ namespace GalvaRix
                     oIdsToAdd2.Add(Res.lstSubItems_GroupBy[i].iSubItemId);
                 }
 
-                List<BCResTermsSetting> lst_eResTermsSettings_LineType_LinkedImages = resTerms.GetValues(Item.iItemId, iItemBranchId, Item.iClientsItemId, (int)iLang, eResTermsSettings_LineType_t.LinkedImages, iBranchFlag, Res.eLineType, bCallCenter, bCoupon, bResAgent, bResBEAgent, Res.iSalesSegment, Res.iSelfCustFld_0, oIdsToAdd2, Res.lstDistinctExtras);
+                List<BCResTermsSetting> lst_eResTermsSettings_LineType_LinkedImages = resTerms.GetValues(Item.iItemId, iItemBranchId, Item.iClientsItemId, iLang, eResTermsSettings_LineType_t.ImgLink, iBranchFlag, Res.eLineType, bCallCenter, bCoupon, bResAgent, bResBEAgent, Res.iSalesSegment, Res.iSelfCustFld_0, oIdsToAdd2, Res.lstDistinctExtras);
 
                 if (lst_eResTermsSettings_LineType_LinkedImages.Count > 0)
                 {
@@ -1850,7 +1850,7 @@ namespace GalvaRix
                 String sFile = "";
                 Int32 iValue = 0;
 
-                List<BCResTermsSetting> lst_eResTermsSettings_LineType_Attachments = resTerms.GetValues(Item.iItemId, iItemBranchId, Item.iClientsItemId, (int)iLang, eResTermsSettings_LineType_t.Attachments, iBranchFlag, Res.eLineType, bCallCenter, bCoupon, bResAgent, bResBEAgent, Res.iSalesSegment, Res.iSelfCustFld_0, oIdsToAdd2, Res.lstDistinctExtras);
+                List<BCResTermsSetting> lst_eResTermsSettings_LineType_Attachments = resTerms.GetValues(Item.iItemId, iItemBranchId, Item.iClientsItemId, iLang, eResTermsSettings_LineType_t.AttachFiles, iBranchFlag, Res.eLineType, bCallCenter, bCoupon, bResAgent, bResBEAgent, Res.iSalesSegment, Res.iSelfCustFld_0, oIdsToAdd2, Res.lstDistinctExtras);
 
                 for (int i = 0; i < lst_eResTermsSettings_LineType_Attachments.Count; i++)
                 {
@@ -1907,7 +1907,7 @@ namespace GalvaRix
                 {
                     try
                     {
-                        dsResTerms = _DBInterface.dsResLinesLines(Res.iItemId, Res.iOrderId, Res.eLineType, (short)eOrderLineState_t.Open);
+                        dsResTerms = _DBInterface.dsResLinesLines(Res.iItemId, Res.iOrderId, Res.eLineType, (short)eResLinesLines_LineType_t.Open);
                         if (dsResTerms.Tables[0].Rows.Count == 0)
                         {
                             dsResTerms = _DBInterface.dsResHeader(Res.iItemId, Res.iOrderId, (short)Res.eLineType);
@@ -2202,7 +2202,7 @@ namespace GalvaRix
 
                 if (!string.IsNullOrEmpty(Res.sAgentOrderId) && Res.sAgentOrderId.Length > 4 && Res.iAgentId == (Int32)eFixedClients_t.OsBooking)
                 {
-                    string sPolicy = _DBInterface.dstblTexts(Res.iItemId, blText_t.LoadFromOsBooking, 0).Tables[0].Rows[0]["sText"].ToString();
+                    string sPolicy = _DBInterface.dstblTexts(Res.iItemId, etblTextRefType_t.LoadFromOsBooking, 0).Tables[0].Rows[0]["sText"].ToString();
                     if (!string.IsNullOrEmpty(sPolicy))
                     {
                         string[] sPoliciesArr = sPolicy.Split('|');

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using EzModel;
 using RalteRia.Data;
 using System.Data.SqlClient;
 using System.Data.OleDb;
@@ -60,9 +59,9 @@ namespace GalvaRix
                         switch (iAdd.eExtraType)
                         {
                             // extra meal
-                            case Types.eExtraType_t.Extra_Meal:
-                            case Types.eExtraType_t.Extra_Lunch:
-                            case Types.eExtraType_t.Extra_Dinner:
+                            case RalteRia.Data.Types.eExtraType_t.Breakfast:
+                            case RalteRia.Data.Types.eExtraType_t.Lunch:
+                            case RalteRia.Data.Types.eExtraType_t.Dinner:
                                 foreach (CMealTimingLine MealLine in iAdd.lstMealsTiming)
                                 {
                                     // Only the first timing line matching this night is used for

@@ -5,9 +5,10 @@ using System.Linq;
 using System.Data;
 using System.Xml;
 using EldeTro;
-using TorteLin.Data.Services;
 using RalteRia.Data;
 using RalteRia.Data.Types;
+using eBoardBase_t = EldeTro.eBoardBase_t;
+using CCouponType = EldeTro.CCouponType;
 
 namespace GalvaRix
 {
@@ -194,7 +195,7 @@ namespace GalvaRix
                         // the outer handler and the method returns false.
                         dw = _DBInterface.dsSubItems(iItemId, SI.iSubItemId).Tables[0].Rows[0];
 
-                        if (eLang == EldeTro.eLang_t.Alternate)
+                        if (eLang == EldeTro.eLang_t.Esh)
                         {
                             try
                             {
@@ -305,7 +306,7 @@ namespace GalvaRix
 
                         try
                         {
-                            dvDetailLines = _DBInterface.dsOrder_InvoiceLines(Item.iInvoiceItemId, Res.iItemId, Res.iOrderId, 3, (Int16)eDescSort.GroupCoupons, iReservationsLineId).Tables[0].DefaultView;
+                            dvDetailLines = _DBInterface.dsOrder_InvoiceLines(Item.iInvoiceItemId, Res.iItemId, Res.iOrderId, 3, (Int16)eRefType_t.Coupon, iReservationsLineId).Tables[0].DefaultView;
                         }
                         catch { }
 
@@ -339,7 +340,7 @@ namespace GalvaRix
 
                         try
                         {
-                            dvDetailLines = _DBInterface.dsOrder_InvoiceLines(Item.iInvoiceItemId, Res.iItemId, Res.iOrderId, 0, (Int16)eDescSort.GroupAdds, iReservationsLineId).Tables[0].DefaultView;
+                            dvDetailLines = _DBInterface.dsOrder_InvoiceLines(Item.iInvoiceItemId, Res.iItemId, Res.iOrderId, 0, (Int16)eRefType_t.AddsLine, iReservationsLineId).Tables[0].DefaultView;
                         }
                         catch { }
 
@@ -360,7 +361,7 @@ namespace GalvaRix
 
                 // The coupon type is declared outside the room loop. It is set only when a line
                 // has a coupon and is read again after each line's output.
-                eCouponType_t ResCouponsType = eCouponType_t.NONE;
+                eCouponType_t ResCouponsType = eCouponType_t.None;
                 bNoVat = bClientNoVat;
 
                 for (Int32 i = 0; lstSubItems != null && i < lstSubItems.Count; i++)
@@ -457,7 +458,7 @@ namespace GalvaRix
                     // Room-only lines list their breakfast, lunch and dinner extras joined with "
                     // + ". Other known board bases get a fixed text, and any other board base
                     // leaves sMeals null.
-                    if (SI.eBoardBase == eBoardBase_t.RO)
+                    if (SI.eBoardBase == eBoardBase_t.RoomOnly)
                     {
                         foreach (CAdd MealsAdd in SI.lstAdds)
                         {
@@ -486,15 +487,15 @@ namespace GalvaRix
                             sMeals = "No meals";
                         }
                     }
-                    else if (SI.eBoardBase == eBoardBase_t.BB)
+                    else if (SI.eBoardBase == eBoardBase_t.b_and_b)
                     {
                         sMeals = "Breakfast (included in rate)";
                     }
-                    else if (SI.eBoardBase == eBoardBase_t.HB)
+                    else if (SI.eBoardBase == eBoardBase_t.HalfBoard)
                     {
                         sMeals = "Breakfast + dinner (included in rate)";
                     }
-                    else if (SI.eBoardBase == eBoardBase_t.FB)
+                    else if (SI.eBoardBase == eBoardBase_t.FullBoard)
                     {
                         sMeals = "Breakfast, lunch and dinner (included in rate)";
                     }
@@ -628,7 +629,7 @@ namespace GalvaRix
 
                         if (sSIName == null) sSIName = "";
                     }
-                    else if (SI.sAltName.Length == 0 || eLang != EldeTro.eLang_t.Regular)
+                    else if (SI.sAltName.Length == 0 || eLang != EldeTro.eLang_t.Heb)
                     {
                         // A name is looked up again when the line has no alternate name or the
                         // language is not Regular. The Alternate language falls back to sName when
@@ -636,7 +637,7 @@ namespace GalvaRix
                         DataSet ds_1 = _DBInterface.dsSubItems(iItemId, SI.iSubItemId);
                         try
                         {
-                            if (eLang == EldeTro.eLang_t.Regular)
+                            if (eLang == EldeTro.eLang_t.Heb)
                             {
                                 sSIName = ds_1.Tables[0].Rows[0]["sName"].ToString();
                             }
@@ -683,7 +684,7 @@ namespace GalvaRix
                         // night. For example, nights on the 1st to the 3rd show the 4th.
                         String sDtEnd = SI.dtEnd.AddDays(1).ToString("dd/MM/yyyy");
 
-                        if (eLang == eLang_t.Alternate)
+                        if (eLang == eLang_t.Esh)
                         {                   // Anglo 
                             // The thread culture is switched only to format the dates, and is
                             // restored in finally so other work on this thread keeps its culture.
@@ -700,7 +701,7 @@ namespace GalvaRix
                             catch { }
                             finally { System.Threading.Thread.CurrentThread.CurrentCulture = ci; }
                         }
-                        else if (eLang == eLang_t.Regular)
+                        else if (eLang == eLang_t.Heb)
                         {              // Hebrew
                             CultureInfo ci = System.Threading.Thread.CurrentThread.CurrentCulture;
                             sDtStart = SI.dtStart.ToString("dd/MM/yyyy");
@@ -744,10 +745,10 @@ namespace GalvaRix
                         // the line price. Any discount makes it flat, and each coupon is then
                         // listed under the line.
                         if (SI.cDiscount == 0)
-                            ResCouponsType = eCouponType_t.TRIFF;
-                        else ResCouponsType = eCouponType_t.FLAT;
+                            ResCouponsType = eCouponType_t.Paying;
+                        else ResCouponsType = eCouponType_t.Offsetting;
                     }
-                    if (SI.bCoupon && ResCouponsType == eCouponType_t.TRIFF)
+                    if (SI.bCoupon && ResCouponsType == eCouponType_t.Paying)
                     {
                         sDescCoupon = "";
                         try
@@ -909,7 +910,7 @@ namespace GalvaRix
 
                     // For flat coupons, each coupon gets its own priceless line under the room,
                     // showing description, number and value.
-                    if (ResCouponsType == eCouponType_t.FLAT)
+                    if (ResCouponsType == eCouponType_t.Offsetting)
                     {
                         for (Int32 j = 0; j < SI.lstCoupons.Count; j++)
                         {
@@ -944,7 +945,7 @@ namespace GalvaRix
 
                             // A percent coupon shows "%". Any other type, or an unknown type,
                             // shows the reservation currency symbol.
-                            sCoupon += _DBInterface.Translate("Value", eLang) + ": " + ((CCoupon)SI.lstCoupons[j]).cValue.ToString("N2") + ((CT2 != null && CT2.eCouponType == eCouponType_t.PERCENT) ? "%" : _DBInterface.GetCurrencySymbol(Res.iCurrency));
+                            sCoupon += _DBInterface.Translate("Value", eLang) + ": " + ((CCoupon)SI.lstCoupons[j]).cValue.ToString("N2") + ((CT2 != null && CT2.eCouponType == eCouponType_t.OffsettingPercentage) ? "%" : _DBInterface.GetCurrencySymbol(Res.iCurrency));
 
                             BRL.sDesc = "+ " + sCoupon;
                             BRL.cPrice = -888;
@@ -1019,13 +1020,13 @@ namespace GalvaRix
                             eBoardBase_t eBB = SI.eBoardBase;
                             // A line without its own board base takes the reservation's board
                             // base.
-                            if (eBB == eBoardBase_t.Regular)
+                            if (eBB == eBoardBase_t.NotSet_ByPriceLevel)
                                 eBB = (eBoardBase_t)Res.iBoardBase;
 
                             // Board bases below Misc have translated names. Higher values are
                             // special boards looked up by their number, and a failed lookup adds
                             // an empty name.
-                            if (Convert.ToInt32(eBB) < Convert.ToInt32(eBoardBase_t.Misc))
+                            if (Convert.ToInt32(eBB) < Convert.ToInt32(eBoardBase_t.SpecialBoard))
                             {
                                 if (!String.IsNullOrEmpty(BRL.sDesc)) BRL.sDesc += ", ";
                                 BRL.sDesc += _DBInterface.Translate(eBB.ToString(), eLang);
@@ -1406,7 +1407,7 @@ namespace GalvaRix
                     for (Int32 i = 0; i < Res.lstAdds.Count; i++)
                     {
                         sDescCoupon = "";
-                        ResCouponsType = eCouponType_t.NONE;
+                        ResCouponsType = eCouponType_t.None;
 
                         // The header line is written once, before the first extra, except in
                         // UpdatedAdds mode.

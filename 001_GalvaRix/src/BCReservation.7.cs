@@ -4,6 +4,8 @@ using System.Linq;
 using EldeTro;
 using RalteRia.Data.Types;
 using RalteRia.Data.Entity;
+using eBoardBase_t = EldeTro.eBoardBase_t;
+using CCouponType = EldeTro.CCouponType;
 
 namespace GalvaRix
 {
@@ -83,9 +85,9 @@ namespace GalvaRix
 
             switch (eBoardBase)
             {
-                case eBoardBase_t.BB:
-                case eBoardBase_t.FH:
-                case eBoardBase_t.HB:
+                case eBoardBase_t.b_and_b:
+                case eBoardBase_t.HalfBoard:
+                case eBoardBase_t.FullBoard:
                     // A time is added only for a positive seat number in a section that has more
                     // than one seat, because a single seat has no choice to show.
                     if (iSeat_Br > 0 && _Seat_Settings[eExtraType_t.OrderSect_Meals].iSeats > 1)
@@ -93,11 +95,11 @@ namespace GalvaRix
                     break;
             }
 
-            if (eBoardBase == eBoardBase_t.HB)
+            if (eBoardBase == eBoardBase_t.FullBoard)
                 if (iSeat_Ln > 0 && _Seat_Settings[eExtraType_t.OrderSect_Breakfast].iSeats > 1)
                     sSeat_Ln = _Seat_Settings[eExtraType_t.OrderSect_Breakfast].GetSeatStartTime(iSeat_Ln);
 
-            if (eBoardBase == eBoardBase_t.FH || eBoardBase == eBoardBase_t.HB)
+            if (eBoardBase == eBoardBase_t.HalfBoard || eBoardBase == eBoardBase_t.FullBoard)
             {
                 if (iSeat_Di > 0 && _Seat_Settings[eExtraType_t.OrderSect_Table].iSeats > 1)
                     sSeat_Di += _Seat_Settings[eExtraType_t.OrderSect_Table].GetSeatStartTime(iSeat_Di);
@@ -213,7 +215,7 @@ namespace GalvaRix
             }
             ByRoomLine Line = new ByRoomLine();
             Line.bLineDevider = !A.bIsPackageLine && !IsAdult_Child_Diff;
-            Line.eFontSize = A.bIsPackageLine ? eFontSize_t._14px : eFontSize_t._17px;
+            Line.eFontSize = A.bIsPackageLine ? eFontSize_t.Small : eFontSize_t.Large;
             Line.sDesc = (IsAdult_Child_Diff ? "" : A.sDesc);
 
             if (A.iPriceCategory > 0)
@@ -292,7 +294,7 @@ namespace GalvaRix
                         }
                     }
                 }
-                else if (eExtrasSection == eExtrasSection_t.Adds && eResFormType == eResFormType_t.Only_Names_Hide_Prices)
+                else if (eExtrasSection == eExtrasSection_t.ResExtras && eResFormType == eResFormType_t.Only_Names_Hide_Prices)
                 {
                     Line.cPrice = -777;
                 }
@@ -337,9 +339,9 @@ namespace GalvaRix
                 }
             }
 
-            if (!A.bIsActivity && !A.bIsMeal && A.eDebitType != eDebitType_t.Deb_PerPerson_Each_Night && A.eDebitType != eDebitType_t.Deb_PerRoom_Each_Night)
+            if (!A.bIsActivity && !A.bIsMeal && A.eDebitType != eDebitType_t.PerPersonEachNight && A.eDebitType != eDebitType_t.PerRoomEachNight)
             {
-                if (eExtrasSection == eExtrasSection_t.Adds)
+                if (eExtrasSection == eExtrasSection_t.ResExtras)
                 {
                     // An add-alone order whose add date equals the order date shows no date. sDate
                     // is compared in MM/dd/yyyy, which is the format used for Res.sDate.
@@ -391,16 +393,16 @@ namespace GalvaRix
 
             switch (A.eAddsDebitType)
             {
-                case eDebitType_t.Deb_PerPerson_Each_Night:
+                case eDebitType_t.PerPersonEachNight:
                     Line.sDescDate = "per person each night";
                     break;
-                case eDebitType_t.Deb_PerPerson_OneTime:
+                case eDebitType_t.PerPerson:
                     Line.sDescDate = "per person";
                     break;
-                case eDebitType_t.Deb_PerRoom_Each_Night:
+                case eDebitType_t.PerRoomEachNight:
                     Line.sDescDate = "per night";
                     break;
-                case eDebitType_t.Deb_PerRoom_OneTime:
+                case eDebitType_t.PerRoom:
                     Line.sDescDate = "per stay";
                     break;
             }
@@ -423,7 +425,7 @@ namespace GalvaRix
                     string sCouponNo = _DBInterface.dsCouponLines_By_AddsLineId(A.iItemId, A.iLineId).Tables[0].Rows[0]["sCouponNo"].ToString();
                     Line.sDesc += sCouponNo;
                     Line.cPrice = -999;
-                    Line.eFontSize = eFontSize_t._14px;
+                    Line.eFontSize = eFontSize_t.Small;
                     lstRet.Add(Line);
                 }
                 catch
@@ -462,7 +464,7 @@ namespace GalvaRix
                     }
 
                     Line.cPrice = -888;
-                    Line.eFontSize = eFontSize_t._14px;
+                    Line.eFontSize = eFontSize_t.Small;
                     lstRet.Add(Line);
                 }
             }
@@ -486,7 +488,7 @@ namespace GalvaRix
                         CLine.FromString(oClientChildLine.sText);
                         Line.sDesc = CLine.sFullName;
                         Line.cPrice = -999;
-                        Line.eFontSize = eFontSize_t._14px;
+                        Line.eFontSize = eFontSize_t.Small;
                         lstRet.Add(Line);
                     }
                     else if (A.iClientId != Res.iClientId)
@@ -495,7 +497,7 @@ namespace GalvaRix
                         EldeTro.Cache.bxClientLight oClientLine = _DBInterface.ClientLight(_DBInterface.Item(A.iItemId).iParentItemId, A.iClientId);
                         Line.sDesc = oClientLine.sFullName;
                         Line.cPrice = -999;
-                        Line.eFontSize = eFontSize_t._14px;
+                        Line.eFontSize = eFontSize_t.Small;
                         lstRet.Add(Line);
                     }
                 }
@@ -520,7 +522,7 @@ namespace GalvaRix
                     // other, so the loop below can merge them.
                     dtblVw.Sort = "dtStart, iTreatId";
                     Line = new ByRoomLine();
-                    Line.eFontSize = eFontSize_t._14px;
+                    Line.eFontSize = eFontSize_t.Small;
 
                     // The 2001-01-01 value fills in any unreadable start or end, so parsing
                     // failures do not stop the listing.
@@ -679,20 +681,20 @@ namespace GalvaRix
                             if ((oExtraPrice.iFlag & Convert.ToInt32(Math.Pow(2, 13))) > 0)
                             {
                                 if (dtPrevDate.Date == dtLineEnd.Date)
-                                    Line.sDate = "  " + (eLang != eLang_t.Hebrew ? dtPrevDate.ToString("dd/MM/yyyy") + " " + dtPrevDate.ToShortTimeString() + "-" + dtLineEnd.ToShortTimeString() : dtPrevDate.ToString("HH:mm") + "-" + dtLineEnd.ToShortTimeString() + " " + dtPrevDate.ToString("dd/MM/yyyy"));
+                                    Line.sDate = "  " + (eLang != eLang_t.Heb ? dtPrevDate.ToString("dd/MM/yyyy") + " " + dtPrevDate.ToShortTimeString() + "-" + dtLineEnd.ToShortTimeString() : dtPrevDate.ToString("HH:mm") + "-" + dtLineEnd.ToShortTimeString() + " " + dtPrevDate.ToString("dd/MM/yyyy"));
                                 else
                                     Line.sDate = " " + dtPrevDate.ToString("dd/MM/yyyy HH:mm") + " - " + dtLineEnd.ToString("dd/MM/yyyy HH:mm");
                             }
                             else
                             {
                                 Line.sDesc += " - " + _DBInterface.Translate("dtAndTime", eLang);
-                                Line.sDate = "  " + (eLang != eLang_t.Hebrew ? dtPrevDate.ToString("dd/MM/yyyy") + " " + dtPrevDate.ToShortTimeString() : dtPrevDate.ToString("HH:mm") + " " + dtPrevDate.ToString("dd/MM/yyyy"));
+                                Line.sDate = "  " + (eLang != eLang_t.Heb ? dtPrevDate.ToString("dd/MM/yyyy") + " " + dtPrevDate.ToShortTimeString() : dtPrevDate.ToString("HH:mm") + " " + dtPrevDate.ToString("dd/MM/yyyy"));
                             }
 
                             lstRet.Add(Line);
 
                             Line = new ByRoomLine();
-                            Line.eFontSize = eFontSize_t._14px;
+                            Line.eFontSize = eFontSize_t.Small;
                             Line.iQty = (Int16)iQty;
                             Line.sDate = dtStartX.ToString();
                             dtLineEnd = dtLineEndX;
@@ -734,14 +736,14 @@ namespace GalvaRix
                     if ((oExtraPrice.iFlag & Convert.ToInt32(Math.Pow(2, 13))) > 0)
                     {
                         if (dtStart.Date == dtLineEnd.Date)
-                            Line.sDate = "  " + (eLang != eLang_t.Hebrew ? dtStart.ToString("dd/MM/yyyy") + " " + dtStart.ToShortTimeString() + "-" + dtLineEnd.ToShortTimeString() : dtStart.ToString("HH:mm") + "-" + dtLineEnd.ToShortTimeString() + " " + dtStart.ToString("dd/MM/yyyy"));
+                            Line.sDate = "  " + (eLang != eLang_t.Heb ? dtStart.ToString("dd/MM/yyyy") + " " + dtStart.ToShortTimeString() + "-" + dtLineEnd.ToShortTimeString() : dtStart.ToString("HH:mm") + "-" + dtLineEnd.ToShortTimeString() + " " + dtStart.ToString("dd/MM/yyyy"));
                         else
                             Line.sDate = " " + dtStart.ToString("dd/MM/yyyy HH:mm") + " - " + dtLineEnd.ToString("dd/MM/yyyy HH:mm");
                     }
                     else
                     {
                         Line.sDesc += " - " + _DBInterface.Translate("dtAndTime", eLang);
-                        Line.sDate = "  " + (eLang != eLang_t.Hebrew ? dtStart.ToString("dd/MM/yyyy") + " " + dtStart.ToShortTimeString() : dtStart.ToString("HH:mm") + " " + dtStart.ToString("dd/MM/yyyy"));
+                        Line.sDate = "  " + (eLang != eLang_t.Heb ? dtStart.ToString("dd/MM/yyyy") + " " + dtStart.ToShortTimeString() : dtStart.ToString("HH:mm") + " " + dtStart.ToString("dd/MM/yyyy"));
                     }
 
 
@@ -773,7 +775,7 @@ namespace GalvaRix
             if (!string.IsNullOrEmpty(A.sRealizeCode) && !A.bIsPackageHeader)
             {
                 Line = new ByRoomLine();
-                if (eLang == eLang_t.Hebrew) // hebrew
+                if (eLang == eLang_t.Heb) // hebrew
                 {
                     Line.sDesc = A.sRealizeCode;
                 }

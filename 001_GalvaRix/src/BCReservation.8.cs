@@ -271,7 +271,7 @@ namespace GalvaRix
             switch (eLineType)
             {
                 case eOrderLineType_t.Reservation:
-                    return eJoinType_t.ReservationCCard;
+                    return eJoinType_t.ResCreditCardNo;
                 case eOrderLineType_t.CoupnOrder:
                     return eJoinType_t.CouponCCard;
                 case eOrderLineType_t.CoupnOrderForGiveaway:

@@ -147,8 +147,8 @@ namespace GalvaRix
         public eOrderLineType_t eLineType = eOrderLineType_t.BGW;
         public Int16 iAdvertiserId = 0;
         public Int32 iAgentContact = 0;
-        public eOthHu_t eOTH_HU = eOthHu_t.NA;
-        public eTariffType_t eTariffType = eTariffType_t.NA;
+        public eOthHu_t eOTH_HU = eOthHu_t.None;
+        public eTariffType_t eTariffType = eTariffType_t.Reg;
         public int iActiveDays = 0;
         public String sAgentOrderId = "";
         public short iMarketingLineId = 0;
@@ -195,7 +195,7 @@ namespace GalvaRix
             // Add calls still work.
             iUserId = iAgentContact = iActiveDays = 0;
             iRooms = iNights = 0; cVat = cPrice = cCommission = 0;
-            iChangeLevel = 0; eTariffType = eTariffType_t.NA; eOTH_HU = eOthHu_t.NA;
+            iChangeLevel = 0; eTariffType = eTariffType_t.Reg; eOTH_HU = eOthHu_t.None;
             if (lstSubItems != null) lstSubItems.Clear();
             if (lstAdds != null) lstAdds.Clear();
             if (lstSubItems_GroupBy != null) lstSubItems_GroupBy.Clear();
@@ -223,7 +223,7 @@ namespace GalvaRix
         {
             // These overloads fill without paid amounts or rooming-list details, using the Regular
             // invoice type. A line id of 0 means all lines.
-            return Fill(iParentItemId, iItemId, eLineType, iOrderId, iLang, ref dsReservationFormLines, false, eInvoiceType_t.Regular, false, bMnthlyPay_CoordinatePayments, 0,eResFillType);
+            return Fill(iParentItemId, iItemId, eLineType, iOrderId, iLang, ref dsReservationFormLines, false, eInvoiceType_t.Invoice, false, bMnthlyPay_CoordinatePayments, 0,eResFillType);
         }
         public bool Fill(
             Int16 iParentItemId,
@@ -237,7 +237,7 @@ namespace GalvaRix
                 eResFill_t eResFillType
             )
         {
-            return Fill(iParentItemId, iItemId, eLineType, iOrderId, iLang, ref dsReservationFormLines, false, eInvoiceType_t.Regular, false, bMnthlyPay_CoordinatePayments, iReservationsLineId,eResFillType);
+            return Fill(iParentItemId, iItemId, eLineType, iOrderId, iLang, ref dsReservationFormLines, false, eInvoiceType_t.Invoice, false, bMnthlyPay_CoordinatePayments, iReservationsLineId,eResFillType);
         }
 
         public bool Fill(
@@ -388,7 +388,7 @@ namespace GalvaRix
                         oSubItem.iRooms = Convert.ToInt16(dRow["iRooms"]);
                         // For a cycled booking filled in Regular mode, the grouped lines keep
                         // their default dates instead of the row dates.
-                        if ((!bCycled) || (eResFillType != eResFill_t.Regular))
+                        if ((!bCycled) || (eResFillType != eResFill_t.ResForm))
                         {
                             oSubItem.dtStart = Convert.ToDateTime(dRow["dtStart"]);
                             oSubItem.dtEnd = Convert.ToDateTime(dRow["dtEnd"]);
@@ -573,7 +573,7 @@ namespace GalvaRix
 
                         if ((oCAdd.eDebitType == eDebitType_t.InvLMeal) || (oCAdd.eDebitType == eDebitType_t.SpaCenter))
                         {
-                            if (eResFillType == eResFill_t.Regular)
+                            if (eResFillType == eResFill_t.ResForm)
                             {
                                 oCAdd.sDesc = Convert.ToString(dRow["sAdds"]);
                             }
@@ -607,7 +607,7 @@ namespace GalvaRix
                         }
                         else if ((oCAdd.eDebitType == eDebitType_t.SpaCenter_Noc) || (oCAdd.eDebitType == eDebitType_t.RestaurantMealingAdds))
                         {
-                            if (eResFillType == eResFill_t.Regular)
+                            if (eResFillType == eResFill_t.ResForm)
                             {
 
                                 oCAdd.sDesc = Convert.ToString(dRow["sAdds"]);

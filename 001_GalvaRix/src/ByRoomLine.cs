@@ -25,7 +25,7 @@ namespace GalvaRix
         public bool bTotal;
         public bool bGrandTotal;
         public bool bBold;
-        public eFontSize_t eFontSize = eFontSize_t.Normal;
+        public eFontSize_t eFontSize = eFontSize_t.Medium;
         public bool bUpperDevideLine;
         public bool bLineDevider;
         public bool bPic;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using EldeTro;
 using RalteRia.Data;
-using EzModel.SharedResources;
 
 namespace GalvaRix
 {

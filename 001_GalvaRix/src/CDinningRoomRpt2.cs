@@ -8,6 +8,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Xml;
+using eBoardBase_t = EldeTro.eBoardBase_t;
 
 namespace GalvaRix
 {
@@ -81,7 +82,7 @@ namespace GalvaRix
                 _MealsTyps = new CMealsTypes();
                 // The ByRoom grouping loads the DinningRoom report's meal set; every other
                 // grouping loads the forecast set.
-                _MealsTyps.Fill(iItemId, _DBInterface, eLang, EldeTro.dt.Now(), _eGroupBy == eDinningRoomGroupBy_t.ByRoom ? eRpt_t.DinningRoom : eRpt_t.DinningForcast);
+                _MealsTyps.Fill(iItemId, _DBInterface, eLang, EldeTro.dt.Now(), _eGroupBy == eDinningRoomGroupBy_t.ByRoom ? eRpt_t.DininigRoom : eRpt_t.Kitchen);
 
                 if (_eGroupBy == eDinningRoomGroupBy_t.ByRoomSingleMeal)
                 {
@@ -394,16 +395,16 @@ namespace GalvaRix
                                                 // Board bases at or above Stam are special boards.
                                                 // Values between RO and Stam are read as bit flags
                                                 // for BB, HB and BD.
-                                                if (iBoardBase < (int)eBoardBase_t.Stam)
+                                                if (iBoardBase < (int)eBoardBase_t.SpecialBoard)
                                                 {
-                                                    if (iBoardBase > (int)eBoardBase_t.RO)
+                                                    if (iBoardBase > (int)eBoardBase_t.RoomOnly)
                                                     {
                                                         // BB adds breakfast to the next day's line, because
                                                         // the breakfast follows the night that was stayed.
                                                         // For CheckOutYesturday the next day is already
                                                         // dtDate, since dtDate is the day before the range
                                                         // starts.
-                                                        if ((iBoardBase & (int)eBoardBase_t.BB) > 0)
+                                                        if ((iBoardBase & (int)eBoardBase_t.b_and_b) > 0)
                                                         {
 
                                                             if (iAdults > 0 || iChilds > 0)
@@ -451,7 +452,7 @@ namespace GalvaRix
                                                         // HB adds lunch (type 2) to the next day, the same
                                                         // way as breakfast. This check uses the line's own
                                                         // guest counts, not the night-price counts.
-                                                        if ((iBoardBase & (int)eBoardBase_t.HB) > 0)
+                                                        if ((iBoardBase & (int)eBoardBase_t.lina_Breakfast_lunch) > 0)
                                                         {
 
                                                             if (iRes.iAdults > 0 || iRes.iChilds > 0)
@@ -493,7 +494,7 @@ namespace GalvaRix
 
                                                         // Dinner (type 3) is counted on the night's own day,
                                                         // so the day before the range never adds one.
-                                                        if ((iBoardBase & (int)eBoardBase_t.BD) > 0)
+                                                        if ((iBoardBase & (int)eBoardBase_t.HalfBoard) > 0)
                                                         {
                                                             if (iRes.iAdults > 0 || iRes.iChilds > 0)
                                                             {
@@ -636,7 +637,7 @@ namespace GalvaRix
                                                                     iExtraId = 0;
                                                                     break;
                                                                 default:
-                                                                    iExtraType = (int)eExtraType_t.Other;
+                                                                    iExtraType = (int)eExtraType_t.OtherMeal;
 
                                                                     int iMealOff = 1;
                                                                     // Finds the bit's exponent: 16 gives 4 and 32 gives
@@ -711,7 +712,7 @@ namespace GalvaRix
                                                                         iExtraId = 0;
                                                                         break;
                                                                     default:
-                                                                        iExtraType = (int)eExtraType_t.Other;
+                                                                        iExtraType = (int)eExtraType_t.OtherMeal;
 
                                                                         int iMealOff = 1;
                                                                         for (; Math.Pow(2, iMealOff) < iSubMealOff1; iMealOff++)
@@ -816,7 +817,7 @@ namespace GalvaRix
                                             // For any order that is not a walk-in, an added
                                             // breakfast is counted on the following day. A
                                             // walk-in's breakfast stays on its own date.
-                                            if (order.iResMode != (int)eReserveStatus_t.Walkin && t.eExtraType == eExtraType_t.Breakfast)
+                                            if (order.iResMode != (int)FormResMode_t.Walkin && t.eExtraType == eExtraType_t.Breakfast)
                                             {
                                                 dtTmpDate = tBase.dtDate.AddDays(1);
                                             }
@@ -1396,7 +1397,7 @@ namespace GalvaRix
                                     M.sRemark = _m.sRemark;
 
 
-                                    M.iMealId = (int)_MealsTyps.lstMealsHeader[_m1].iExtraType;
+                                    M.iMealId = (short)_MealsTyps.lstMealsHeader[_m1].iExtraType;
                                     M.sMealDesc = _MealsTyps.lstMealsHeader[_m1].sDesc;
 
                                     // Rooms are merged by key, and a room is added only when it

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using EldeTro;
-using EzModel;
 
 namespace GalvaRix
 {

@@ -43,7 +43,7 @@ namespace GalvaRix
         /// still point to an extra that is no longer in dicExtras.
         /// </summary>
         Dictionary<string, CExtra> dictBarCode = new Dictionary<string, CExtra>();
-        private eLang_t _eLang = eLang_t.HEB;
+        private eLang_t _eLang = eLang_t.Heb;
         private string _sSQL_Select;
         /// <summary>
         /// Any date older than ten days makes the next LoadFromDB do a full load instead of a quick

@@ -31,7 +31,7 @@ namespace GalvaRix
                 {
                     if (_BarcodesRepo == null)
                     {
-                        _BarcodesRepo = new CBarcodesRepo(_DBInterface, _Items, eLang_t.heb, _iInvoiceItemId);
+                        _BarcodesRepo = new CBarcodesRepo(_DBInterface, _Items, eLang_t.Heb, _iInvoiceItemId);
                     }
                     if (_AccKupa == null)
                     {
@@ -527,7 +527,7 @@ namespace GalvaRix
                     DataView dvLines = _dvLines;
                     if (_BarcodesRepo == null)
                     {
-                        _BarcodesRepo = new CBarcodesRepo(_DBInterface, _Items, eLang_t.heb, _iInvoiceItemId);
+                        _BarcodesRepo = new CBarcodesRepo(_DBInterface, _Items, eLang_t.Heb, _iInvoiceItemId);
                     }
                     if (_AccKupa == null)
                     {
@@ -657,7 +657,7 @@ namespace GalvaRix
                         // Only card tenders with more than one payment are split, and only when
                         // bSapareateValueDate_OnCCPayments is set. Everything else becomes a
                         // single receipt line.
-                        if (eTenderType != eTenderType_t.crCard || sPaymentCount <= 1 || !_Params.bSapareateValueDate_OnCCPayments)
+                        if (eTenderType != eTenderType_t.CreditCard || sPaymentCount <= 1 || !_Params.bSapareateValueDate_OnCCPayments)
                         {
                             if (_Params.bdtValueByCreditCompany)
                             {
@@ -780,7 +780,7 @@ namespace GalvaRix
                 eClientAcc_Mode_t eClientAccMode = vParams.eClientAcc_Mode;
 
                 int iInvoiceId = 0;
-                bool bDorvabex = vParams.bDorvabex;
+                bool bDorvabex = vParams.bArdani;
                 bool bHashOneInvLine = vParams.bHashOneInvLine;
                 short iSalesSegment = 0;
                 short iResItemId = 0;
@@ -838,7 +838,7 @@ namespace GalvaRix
                                         eInvoiceType = eInvoiceType_t.Invoice;
                                         break;
                                     case 2: /* CreditInvoice */
-                                        eInvoiceType = eInvoiceType_t.CreditInvoice;
+                                        eInvoiceType = eInvoiceType_t.InvoiceCredit;
                                         break;
                                     case 3: //cred inv
                                         eInvoiceType = eInvoiceType_t.StornoInvoice;
@@ -863,7 +863,7 @@ namespace GalvaRix
                         switch (eInvoiceType)
                         {
                             case eInvoiceType_t.Invoice:
-                            case eInvoiceType_t.CreditInvoice:
+                            case eInvoiceType_t.InvoiceCredit:
                             case eInvoiceType_t.StornoInvoice:
                                 bClientNoVat = (eMoveIn_LineType == eMoveIn_LineType_t.BantDeposit || Convert.ToDecimal(dr["cVat"]) == 0);
                                 break;
@@ -878,7 +878,7 @@ namespace GalvaRix
                                 switch (eInvoiceType)
                                 {
                                     case eInvoiceType_t.Invoice:
-                                    case eInvoiceType_t.CreditInvoice:
+                                    case eInvoiceType_t.InvoiceCredit:
                                         hashmoveInLine.iInvoiceType = 0;
                                         break;
                                     case eInvoiceType_t.StornoInvoice:
@@ -1047,7 +1047,7 @@ namespace GalvaRix
                         catch { }
 
                         iTenderId_ = Convert.ToInt16(dr["iTenderId"]);
-                        if (iTenderId_ == (short)eTenderType_t.check)
+                        if (iTenderId_ == (short)eTenderType_t.Check)
                         {
                             try
                             {
@@ -1061,7 +1061,7 @@ namespace GalvaRix
                             }
                             catch { }
                         }
-                        else if (iTenderId_ == (short)eTenderType_t.crCard)
+                        else if (iTenderId_ == (short)eTenderType_t.CreditCard)
                         {
                             try
                             {
@@ -1346,7 +1346,7 @@ namespace GalvaRix
                         case eMoveIn_LineType_t.Reciept:
                             {
                                 iTenderId = Convert.ToInt16(dr["iTenderId"]);
-                                if (iTenderId == (short)eTenderType_t.crCard)
+                                if (iTenderId == (short)eTenderType_t.CreditCard)
                                 {
                                     sCCNo = dr["sDetails"].ToString();
                                     try
@@ -1429,7 +1429,7 @@ namespace GalvaRix
                         switch (eInvoiceType)
                         {
                             case eInvoiceType_t.Invoice:
-                            case eInvoiceType_t.CreditInvoice:
+                            case eInvoiceType_t.InvoiceCredit:
                                 if (!bClientNoVat)
                                 {
                                     sIncomeAcc = _BarcodesRepo.GetIncomeAcc(iInvoiceItemId, iBranchId, iSalesSegment, iRoomId, iRefType, iParentBarcodeId, bClientNoVat);
@@ -1756,7 +1756,7 @@ namespace GalvaRix
                         switch (eInvoiceType)
                         {
                             case eInvoiceType_t.StornoInvoice:
-                            case eInvoiceType_t.StornoReciept:
+                            case eInvoiceType_t.RecieptCredit:
                                 // Reversed deposits swap sides so the amount stays positive: the
                                 // bank is credited and the cash desk debited.
                                 cLineAmount *= decimal.MinusOne;
@@ -1925,10 +1925,10 @@ namespace GalvaRix
                         // together.
                         hashmoveInLine.dQty = eMoveIn_LineType == eMoveIn_LineType_t.Invoice ? Convert.ToDecimal(dr["iQty"]) : decimal.Zero;
                     }
-                    // With bLordenix_MoveType_ForeachLine, reversed lines get their own move type:
+                    // With bEshkol_MoveType_ForeachLine, reversed lines get their own move type:
                     // types 2 and 3 for reversed invoice lines, and types 0 and 1 for reversed
                     // storno lines. Which one is used depends on the client's VAT status.
-                    if (vParams.bLordenix_MoveType_ForeachLine && eMoveIn_LineType == eMoveIn_LineType_t.Invoice)
+                    if (vParams.bEshkol_MoveType_ForeachLine && eMoveIn_LineType == eMoveIn_LineType_t.Invoice)
                     {
                         if (hashmoveInLine.iInvoiceType == 0 && hashmoveInLine.bStorno)
                         {
@@ -2141,7 +2141,7 @@ namespace GalvaRix
                                     break;
                                 case 2:
                                     {
-                                        string sEuro = _Params.bHashDos || _Params.bDorvabex ? "EUR" : "אירו";
+                                        string sEuro = _Params.bHashDos || _Params.bArdani ? "EUR" : "אירו";
                                         oline.Currency = _Params.bReverseHeb ? CStr.ReverseHeb(sEuro) : sEuro;
                                         break;
                                     }

@@ -364,7 +364,7 @@ namespace GalvaRix
                             //no action here
                         }
 
-                        if ((iItemBranchFlag & (int)EldeTro.eItemBranchFlag_t._BranchName_IsNotKey) == 0)
+                        if ((iItemBranchFlag & (int)EldeTro.eItemBranches_Flag_t._BranchName_IsNotKey) == 0)
                         {
                             sRateIndex = "BR." + iItemBranchId.ToString() + "_";
                         }

@@ -64,29 +64,29 @@ namespace GalvaRix
                         }
                         // When all seven days are set no day list is written.
                         if (iCheckInDaysCount < 7)
-                            sDesc += _eLang == EldeTro.eLang_t.hebrew ? string.Format("{0} {1} ", "בימים", sCheckInDays) : string.Format("on {0} {1} ", (iCheckInDaysCount > 1 ? "the" : ""), sCheckInDays);
+                            sDesc += _eLang == EldeTro.eLang_t.Heb ? string.Format("{0} {1} ", "בימים", sCheckInDays) : string.Format("on {0} {1} ", (iCheckInDaysCount > 1 ? "the" : ""), sCheckInDays);
                         break;
                     case EldeTro.eSaleType_t.ReservationSale:
-                        sDesc += (_eLang == EldeTro.eLang_t.hebrew ? "*מבצע להזמנה" : "*Reservation Sale") + ", ";
-                        sDesc += _eLang == EldeTro.eLang_t.hebrew ? string.Format("{0} {1} {2} ", "מ", this.iX, "לילות") : string.Format("{0} {1} {2} ", "from", this.iX, "night");
+                        sDesc += (_eLang == EldeTro.eLang_t.Heb ? "*מבצע להזמנה" : "*Reservation Sale") + ", ";
+                        sDesc += _eLang == EldeTro.eLang_t.Heb ? string.Format("{0} {1} {2} ", "מ", this.iX, "לילות") : string.Format("{0} {1} {2} ", "from", this.iX, "night");
                         break;
                     case EldeTro.eSaleType_t.NWNightOffSale:
-                        sDesc += _eLang == EldeTro.eLang_t.hebrew ? string.Format("{0} {1} ", "ללילה", " השבוע השני") : string.Format("{0} {1} ", "for two weeks", " or more");
+                        sDesc += _eLang == EldeTro.eLang_t.Heb ? string.Format("{0} {1} ", "ללילה", " השבוע השני") : string.Format("{0} {1} ", "for two weeks", " or more");
                         break;
                     case EldeTro.eSaleType_t.DiscountSale:
                         string _sTheWeek = this.iX.ToString();
                         switch (this.iX)
                         {
-                            case 1: _sTheWeek = _eLang == EldeTro.eLang_t.hebrew ? "ראשון" : "first"; break;
-                            case 2: _sTheWeek = _eLang == EldeTro.eLang_t.hebrew ? "שני" : "second"; break;
-                            case 3: _sTheWeek = _eLang == EldeTro.eLang_t.hebrew ? "שלישי" : "third"; break;
-                            case 4: _sTheWeek = _eLang == EldeTro.eLang_t.hebrew ? "רביעי" : "torth"; break;
-                            case 5: _sTheWeek = _eLang == EldeTro.eLang_t.hebrew ? "חמישי" : "fifth"; break;
+                            case 1: _sTheWeek = _eLang == EldeTro.eLang_t.Heb ? "ראשון" : "first"; break;
+                            case 2: _sTheWeek = _eLang == EldeTro.eLang_t.Heb ? "שני" : "second"; break;
+                            case 3: _sTheWeek = _eLang == EldeTro.eLang_t.Heb ? "שלישי" : "third"; break;
+                            case 4: _sTheWeek = _eLang == EldeTro.eLang_t.Heb ? "רביעי" : "torth"; break;
+                            case 5: _sTheWeek = _eLang == EldeTro.eLang_t.Heb ? "חמישי" : "fifth"; break;
                             default: _sTheWeek = this.iX.ToString(); break;
                         }
                         // The English format has two placeholders, so "night" is never printed;
                         // the Hebrew one uses all three.
-                        sDesc += _eLang == EldeTro.eLang_t.hebrew ? string.Format("{0} {1} {2} ", "לילה", _sTheWeek, "ב") : string.Format("{0} {1} in ", "the", _sTheWeek, "night");
+                        sDesc += _eLang == EldeTro.eLang_t.Heb ? string.Format("{0} {1} {2} ", "לילה", _sTheWeek, "ב") : string.Format("{0} {1} in ", "the", _sTheWeek, "night");
                         break;
                 }
 
@@ -99,7 +99,7 @@ namespace GalvaRix
                     case 2:
                         break;
                     case 0:
-                        sDesc += _eLang == EldeTro.eLang_t.hebrew ? "הנחה של" : "discount of";
+                        sDesc += _eLang == EldeTro.eLang_t.Heb ? "הנחה של" : "discount of";
                         // Whole values print without decimals; e.g. 15.00 shows "15" and 12.5
                         // shows "12.50".
                         if (Convert.ToDecimal(cY.ToString("N0")) == Convert.ToDecimal(cY.ToString("N2")))
@@ -108,7 +108,7 @@ namespace GalvaRix
                             sDesc += string.Format(" {0} %", cY.ToString("N2"));
                         break;
                     default:
-                        sDesc += _eLang == EldeTro.eLang_t.hebrew ? "במחיר של" : "in price of";
+                        sDesc += _eLang == EldeTro.eLang_t.Heb ? "במחיר של" : "in price of";
                         if (Convert.ToDecimal(cY.ToString("N0")) == Convert.ToDecimal(cY.ToString("N2")))
                             sDesc += string.Format(" {0} ", cY.ToString("N0"));
                         else
@@ -132,11 +132,11 @@ namespace GalvaRix
 
                 if (dtStart < System.DateTime.Today)
                 {
-                    sDesc += (_eLang == EldeTro.eLang_t.hebrew ? "תקף עד" : "Valid up to") + " " + dtEnd.ToString("dd/MM/yyyy");
+                    sDesc += (_eLang == EldeTro.eLang_t.Heb ? "תקף עד" : "Valid up to") + " " + dtEnd.ToString("dd/MM/yyyy");
                 }
                 else
                 {
-                    sDesc += _eLang == EldeTro.eLang_t.hebrew ? "תקף בתאריכים" : "Valid on";
+                    sDesc += _eLang == EldeTro.eLang_t.Heb ? "תקף בתאריכים" : "Valid on";
                     sDesc += ": ";
                     if (dtStart.Month == dtEnd.Month && dtStart.Year == dtEnd.Year)
                     {
@@ -210,19 +210,19 @@ namespace GalvaRix
             switch (Day)
             {
                 case DayOfWeek.Sunday:
-                    return _eLang == EldeTro.eLang_t.hebrew ? "א" : "su";
+                    return _eLang == EldeTro.eLang_t.Heb ? "א" : "su";
                 case DayOfWeek.Monday:
-                    return _eLang == EldeTro.eLang_t.hebrew ? "ב" : "mo";
+                    return _eLang == EldeTro.eLang_t.Heb ? "ב" : "mo";
                 case DayOfWeek.Tuesday:
-                    return _eLang == EldeTro.eLang_t.hebrew ? "ג" : "tu";
+                    return _eLang == EldeTro.eLang_t.Heb ? "ג" : "tu";
                 case DayOfWeek.Wednesday:
-                    return _eLang == EldeTro.eLang_t.hebrew ? "ד" : "we";
+                    return _eLang == EldeTro.eLang_t.Heb ? "ד" : "we";
                 case DayOfWeek.Thursday:
-                    return _eLang == EldeTro.eLang_t.hebrew ? "ה" : "th";
+                    return _eLang == EldeTro.eLang_t.Heb ? "ה" : "th";
                 case DayOfWeek.Friday:
-                    return _eLang == EldeTro.eLang_t.hebrew ? "ו" : "fr";
+                    return _eLang == EldeTro.eLang_t.Heb ? "ו" : "fr";
                 case DayOfWeek.Saturday:
-                    return _eLang == EldeTro.eLang_t.hebrew ? "ש" : "sa";
+                    return _eLang == EldeTro.eLang_t.Heb ? "ש" : "sa";
             }
             return string.Empty;
         }

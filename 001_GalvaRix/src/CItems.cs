@@ -2,7 +2,6 @@ using EldeTro;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using EldeTro.Reservations;
 using System;
 
 

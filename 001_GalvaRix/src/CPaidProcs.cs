@@ -48,7 +48,7 @@ namespace GalvaRix
                     for (int i = 0; i < Invoice.lstInvoiceLines.Count; i++)
                     {                        
                         GalvaRix.Invoice.CInvoiceLine objLine = Invoice.lstInvoiceLines[i];
-                        if (objLine.eTaxBaseDocType == eTaxBaseDocType_t.Res &&
+                        if (objLine.eTaxBaseDocType == eTaxBaseDocType_t.Reservation &&
                             !dicResDocIds.ContainsKey(objLine.iResItemId.ToString() + "~" + objLine.iBaseDocId.ToString()))
                         {
                             dicResDocIds.Add(objLine.iResItemId.ToString() + "~" + objLine.iBaseDocId.ToString(),

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using EldeTro;
 using EldeTro.Cache;
-using EzModel.Exceptions;
 
 namespace GalvaRix
 {
@@ -108,7 +107,8 @@ namespace GalvaRix
     public enum eRpt_t
     {
         Kitchen = 0,
-        DininigRoom = 1
+        DininigRoom = 1,
+        TodayTommorow = 2
     }
 
 

@@ -27,7 +27,7 @@ namespace GalvaRix
         /// </summary>
         public void Fill(short iItemId)
         {
-            Fill(iItemId, false, EldeTro.eResTermsSettings_LineType_t.LocalText);
+            Fill(iItemId, false, EldeTro.eResTermsSettings_LineType_t.TermText);
         }
         public void Fill(short iItemId, EldeTro.eResTermsSettings_LineType_t eLineType)
         {
@@ -50,10 +50,10 @@ namespace GalvaRix
                 // header-and-body text.
                 switch ((EldeTro.eResTermsSettings_LineType_t)Convert.ToInt32(dr["ieLineType"]))
                 {
-                    case eResTermsSettings_LineType_t.BottomFile:
+                    case eResTermsSettings_LineType_t.AttachFiles:
                         Item = new CResTermsSetting_AttachFile();
                         break;
-                    case eResTermsSettings_LineType_t.BottomImageLink:
+                    case eResTermsSettings_LineType_t.ImgLink:
                         Item = new CResTermsSetting_ImgLink();
                         break;
                     case eResTermsSettings_LineType_t.BottomPicture:
@@ -65,19 +65,19 @@ namespace GalvaRix
                     case eResTermsSettings_LineType_t.DisplayCityName:
                         Item = new CResTermsSetting_DisplayCityName();
                         break;
-                    case eResTermsSettings_LineType_t.DisplayLocationName: //CResTermsSetting_DisplayName
+                    case eResTermsSettings_LineType_t.DisplayName: //CResTermsSetting_DisplayName
                         Item = new CResTermsSetting_DisplayName();
                         break;
                     case eResTermsSettings_LineType_t.HeaderPicture:
                         Item = new CResTermsSetting_HeaderPicture();
                         break;
-                    case eResTermsSettings_LineType_t.Link:
+                    case eResTermsSettings_LineType_t.WebSiteAddress:
                         Item = new CResTermsSetting_WebSiteAddress();
                         break;
                     case eResTermsSettings_LineType_t.SMS:
                         Item = new CResTermsSetting_SMS();
                         break;
-                    case eResTermsSettings_LineType_t.LOGO:
+                    case eResTermsSettings_LineType_t.Logo:
                         Item = new CResTermsSetting_Logo();
                         break;
                     case eResTermsSettings_LineType_t.Survey:
@@ -111,7 +111,7 @@ namespace GalvaRix
                 string sRes = "";
                 switch ((EldeTro.eResTermsSettings_LineType_t)Convert.ToInt32(dr["ieLineType"]))
                 {
-                    case eResTermsSettings_LineType_t.BottomFile:
+                    case eResTermsSettings_LineType_t.AttachFiles:
                         ((CResTermsSetting_AttachFile)Item).sPath = dr["sValue_0"].ToString();
                         // A local per-line parameter, when it is non-empty, overrides the stored
                         // path for file and picture lines.
@@ -135,7 +135,7 @@ namespace GalvaRix
                     case eResTermsSettings_LineType_t.DisplayCityName:
                         ((CResTermsSetting_DisplayCityName)Item).sValue = dr["sValue_0"].ToString();
                         break;
-                    case eResTermsSettings_LineType_t.DisplayLocationName:   //CResTermsSetting_DisplayName
+                    case eResTermsSettings_LineType_t.DisplayName:   //CResTermsSetting_DisplayName
                         ((CResTermsSetting_DisplayName)Item).sValue = dr["sValue_0"].ToString();
                         break;
                     case eResTermsSettings_LineType_t.HeaderPicture:
@@ -146,13 +146,13 @@ namespace GalvaRix
                             ((CResTermsSetting_HeaderPicture)Item).sPath = sRes;
                         }
                         break;
-                    case eResTermsSettings_LineType_t.Link:
+                    case eResTermsSettings_LineType_t.WebSiteAddress:
                         ((CResTermsSetting_WebSiteAddress)Item).sValue = dr["sValue_0"].ToString();
                         break;
                     case eResTermsSettings_LineType_t.SMS:
                         ((CResTermsSetting_SMS)Item).sValue = dr["sValue_1"].ToString();
                         break;
-                    case eResTermsSettings_LineType_t.LOGO://CResTermsSetting_Logo
+                    case eResTermsSettings_LineType_t.Logo://CResTermsSetting_Logo
                         ((CResTermsSetting_Logo)Item).Fill(dr["sValue_0"].ToString(), dr["sValue_1"].ToString());
                         sRes = _DBInterface.GetParam(Item.iItemId, "ResTerm_LocalValue_" + Item.iLineId.ToString());
                         if (sRes != null && sRes.Length > 0)
@@ -160,7 +160,7 @@ namespace GalvaRix
                             ((CResTermsSetting_IMG)(CResTermsSetting_Logo)Item).LocalPath = sRes;
                         }
                         break;
-                    case eResTermsSettings_LineType_t.BottomImageLink://CResTermsSetting_ImgLink
+                    case eResTermsSettings_LineType_t.ImgLink://CResTermsSetting_ImgLink
                         ((CResTermsSetting_ImgLink)Item).LnkUrl = dr["sValue_0"].ToString();
                         ((CResTermsSetting_ImgLink)Item).ImageUrl = dr["sValue_1"].ToString();
                         break;
@@ -243,22 +243,22 @@ namespace GalvaRix
             short LookForiItemBranchId = iItemBranchId;
             switch (eLineType)
             {
-                case eResTermsSettings_LineType_t.LocalText:
+                case eResTermsSettings_LineType_t.TermText:
                 case eResTermsSettings_LineType_t.BottomText:
                 case eResTermsSettings_LineType_t.Survey:
                     if ((iItemBranch_Flag & 2) > 0)
                         LookForiItemBranchId = 0;
                     break;
-                case eResTermsSettings_LineType_t.LOGO:
+                case eResTermsSettings_LineType_t.Logo:
                     if ((iItemBranch_Flag & 4) > 0)
                         LookForiItemBranchId = 0;
                     break;
-                case eResTermsSettings_LineType_t.BottomFile:
-                case eResTermsSettings_LineType_t.BottomImageLink:
+                case eResTermsSettings_LineType_t.AttachFiles:
+                case eResTermsSettings_LineType_t.ImgLink:
                     if ((iItemBranch_Flag & 8) > 0)
                         LookForiItemBranchId = 0;
                     break;
-                case eResTermsSettings_LineType_t.Link:
+                case eResTermsSettings_LineType_t.WebSiteAddress:
                     if ((iItemBranch_Flag & 16) > 0)
                         LookForiItemBranchId = 0;
                     break;

@@ -607,14 +607,14 @@ namespace GalvaRix
 
           //Read Price_List
           if (!(eTariffType == EldeTro.eTariffType_t.Compliment ||
-                eOTH_HU != EldeTro.eOthHu_t.NA))
+                eOTH_HU != EldeTro.eOthHu_t.None))
           {
             l_SI.LoadFromDB(_DBInterface, a_ResItem.bForeignItem ? a_ResItem.iCallCntrItemId : a_ResItem.iItemId, l_iSubItemId_4_Price, iPriceLevel, iCurrency, eBoardBase, dtStart, true);
           }
 
           // Complimentary stays, and any eOTH_HU other than NA, always cost 0 and skip the
           // discount.
-          if ((eTariffType == EldeTro.eTariffType_t.Compliment || eOTH_HU != EldeTro.eOthHu_t.NA))
+          if ((eTariffType == EldeTro.eTariffType_t.Compliment || eOTH_HU != EldeTro.eOthHu_t.None))
           {
             l_SI.Clear();
             return 0;
@@ -1079,7 +1079,7 @@ namespace GalvaRix
       }
 
       if ((eTariffType == EldeTro.eTariffType_t.Compliment ||
-            eOTH_HU != EldeTro.eOthHu_t.NA))
+            eOTH_HU != EldeTro.eOthHu_t.None))
       {
         l_SI.Clear();
         return 0;

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
+using eOrderLineType_t = EldeTro.eOrderLineType_t;
 
 namespace GalvaRix
 {
@@ -144,7 +145,7 @@ namespace GalvaRix
                     // by room id descending places lines with a fixed room before lines with no
                     // room. This way, automatic placement never takes a room that is booked
                     // explicitly.
-                    List<bxResHeaderLines> lstResLines = _DBInterface.ResHeaderLines(iItemId, _dtStart, _dtEnd).Where(t => t.Header.iStatus == (int)eOrderStatus_t.TO_ORDER_CONFIRMED && t.Line.iLineStatus == (int)eOrderStatus_t.TO_ORDER_CONFIRMED && t.Header.iLineType == (int)eOrderLineType_t.RESERVATION).ToList<bxResHeaderLines>().OrderByDescending(t => t.Line.iRoomId).ToList<bxResHeaderLines>();
+                    List<bxResHeaderLines> lstResLines = _DBInterface.ResHeaderLines(iItemId, _dtStart, _dtEnd).Where(t => t.Header.iStatus == (int)eDbRowStatus_t.Active && t.Line.iLineStatus == (int)eDbRowStatus_t.Active && t.Header.iLineType == (int)eOrderLineType_t.Reservation).ToList<bxResHeaderLines>().OrderByDescending(t => t.Line.iRoomId).ToList<bxResHeaderLines>();
 
                     foreach (bxResHeaderLines dr in lstResLines)
                     {

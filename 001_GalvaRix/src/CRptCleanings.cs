@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using EldeTro.Reservations;
-using EzModel.DataBridge.Interfaces;
 
 namespace GalvaRix
 {

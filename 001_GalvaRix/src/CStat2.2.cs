@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using EldeTro;
-using EldeTro.CPrint;
 using Newtonsoft.Json.Linq;
-using RalteRia.Data.FullsDTO;
-using static RalteRia.Data.Entity.IReservation;
 
 namespace GalvaRix
 {

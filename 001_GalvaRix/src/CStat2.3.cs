@@ -104,7 +104,7 @@ namespace GalvaRix
                     // reads its rows.
                     lds = _DBInterface.dsRptIncome_Lina(stItemTmp.iItemId, stItemTmp.bHeadOffice, eReportType, _dtStart, _dtEnd, dtTimePoint, bByPackages, bIncludeCancelaed, bIgnoreProfitCenters, iExtraId, iOrderId);
 
-                    lstAddsLine_AsIs = NewCStat2.Fill_AsIs(lds, eCStat3_LineSource_t.eCStat3_LineSource_Rooms);
+                    lstAddsLine_AsIs = NewCStat2.Fill_AsIs(lds, eCStat3_LineSource_t.Room);
                 }
                 else
                 {
@@ -116,10 +116,10 @@ namespace GalvaRix
                 
                     // Room extras and reservation extras are always queried, in every mode.
                     DataSet ldsExtras = _DBInterface.dsRptIncome_RoomExtras(stItemTmp.iItemId, stItemTmp.bHeadOffice, eReportType, _dtStart, _dtEnd, dtTimePoint, bByPackages,bIncludeCancelaed,bIgnoreProfitCenters, iExtraId, iOrderId);
-                    List<CStat2_AddsLine_AsIs> lstAddsLine_AsIs_Room = NewCStat2.Fill_AsIs(ldsExtras, eCStat3_LineSource_t.eCStat3_LineSource_RoomExtras);
+                    List<CStat2_AddsLine_AsIs> lstAddsLine_AsIs_Room = NewCStat2.Fill_AsIs(ldsExtras, eCStat3_LineSource_t.RoomExtra);
                 
                     DataSet ldsResExtras = _DBInterface.dsRptIncome_ResExtras(stItemTmp.iItemId, stItemTmp.bHeadOffice, eReportType, _dtStart, _dtEnd, dtTimePoint, bByPackages, bIncludeCancelaed, bIgnoreProfitCenters, iExtraId, iOrderId);
-                    List<CStat2_AddsLine_AsIs> lstAddsLine_AsIs_Res = NewCStat2.Fill_AsIs(ldsResExtras, eCStat3_LineSource_t.eCStat3_LineSource_ResExtras);
+                    List<CStat2_AddsLine_AsIs> lstAddsLine_AsIs_Res = NewCStat2.Fill_AsIs(ldsResExtras, eCStat3_LineSource_t.ResExtra);
 
                     try
                     {
@@ -148,7 +148,7 @@ namespace GalvaRix
                                                 decimal cProfitCenterPercent = 100;
                                                 Int16 iDeptId = 17;
 
-                                                stLine = Process_Extra(eCStat3_LineSource_t.eCStat3_LineSource_Rooms, stItemTmp,
+                                                stLine = Process_Extra(eCStat3_LineSource_t.Room, stItemTmp,
                                                     stItemTmp.iItemId, _dtStart, _dtEnd, stLineTmp, bByPackages, bRptPropOwner
                                                     , iDeptId, cProfitCenterPercent, _CurrExtra, eReportType);
 
@@ -228,7 +228,7 @@ namespace GalvaRix
                                         }
 
 
-                                        stLine = Process_Extra(eCStat3_LineSource_t.eCStat3_LineSource_RoomExtras, stItemTmp,
+                                        stLine = Process_Extra(eCStat3_LineSource_t.RoomExtra, stItemTmp,
                                             stItemTmp.iItemId, _dtStart, _dtEnd, stLineTmp, bByPackages, bRptPropOwner,
                                               iDeptId, cProfitCenterPercent
                                             , _CurrExtra
@@ -271,7 +271,7 @@ namespace GalvaRix
                                                         }
                                                     }
 
-                                                    stLine = Process_Extra(eCStat3_LineSource_t.eCStat3_LineSource_RoomExtras, stItemTmp,
+                                                    stLine = Process_Extra(eCStat3_LineSource_t.RoomExtra, stItemTmp,
                                                                           stItemTmp.iItemId, _dtStart, _dtEnd, stPackageLineTmp, bByPackages, bRptPropOwner,
                                                               iPackageDeptId, cProfitCenterPercent
                                                             , _PackageCurrExtra
@@ -378,7 +378,7 @@ namespace GalvaRix
                                     }
 
 
-                                    stLine = Process_Extra(eCStat3_LineSource_t.eCStat3_LineSource_ResExtras, stItemTmp,
+                                    stLine = Process_Extra(eCStat3_LineSource_t.ResExtra, stItemTmp,
                                       stItemTmp.iItemId, _dtStart, _dtEnd, stLineTmp, bByPackages, bRptPropOwner,
                                       iDeptId, cProfitCenterPercent
                                     , _CurrExtra
@@ -417,7 +417,7 @@ namespace GalvaRix
                                                     }
                                                 }
 
-                                                stLine = Process_Extra(eCStat3_LineSource_t.eCStat3_LineSource_ResExtras, stItemTmp,
+                                                stLine = Process_Extra(eCStat3_LineSource_t.ResExtra, stItemTmp,
                                                                       stItemTmp.iItemId, _dtStart, _dtEnd, stPackageLineTmp, bByPackages, bRptPropOwner,
                                                               iPackageDeptId, cProfitCenterPercent
                                                             , _PackageCurrExtra

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using EldeTro;
 using RalteRia.Data.Types;
+using CCouponType = EldeTro.CCouponType;
 
 namespace GalvaRix
 {
@@ -40,23 +41,23 @@ namespace GalvaRix
             aLine.iResMode = L.iResMode;
             aLine.iReservationLineId = L.iReservationLineId;
 
-            if (eLineSource == EldeTro.eCStat3_LineSource_t.eHotel || eLineSource == EldeTro.eCStat3_LineSource_t.eAddOns)
+            if (eLineSource == EldeTro.eCStat3_LineSource_t.Room || eLineSource == EldeTro.eCStat3_LineSource_t.RoomExtra)
             {
                 aLine.iSubItemId = L.iSubItemId;
                 aLine.iRoomId = L.iRoomId;
             }
             // An extra is booked for a single day, so both night counts are 1. This makes the
             // per-night scaling a no-op for extras.
-            if (eLineSource == EldeTro.eCStat3_LineSource_t.eExtras)
+            if (eLineSource == EldeTro.eCStat3_LineSource_t.ResExtra)
             {
                 aLine.iNightsInRange = 1;
                 aLine.iTotalNights = 1;
             }
 
-            if (eLineSource == EldeTro.eCStat3_LineSource_t.eHotel)
+            if (eLineSource == EldeTro.eCStat3_LineSource_t.Room)
             {
                 aLine.iCurrency = L.iOCurrency;
-                aLine.sDeptDesc = (_eLang == EldeTro.eLang_t.HE) ? ("חדר") : ((_eLang == EldeTro.eLang_t.EN) ? ("Room") : (_DBInterface.Translate("Room", _eLang)));
+                aLine.sDeptDesc = (_eLang == EldeTro.eLang_t.Heb) ? ("חדר") : ((_eLang == EldeTro.eLang_t.Esh) ? ("Room") : (_DBInterface.Translate("Room", _eLang)));
                 aLine.iAdults = L.iQty_Adult;
                 aLine.iChilds = L.iQty_Child;
                 aLine.iInfants = L.iInfants;
@@ -76,7 +77,7 @@ namespace GalvaRix
             }
             catch { }
 
-            if (eLineSource == EldeTro.eCStat3_LineSource_t.eExtras)
+            if (eLineSource == EldeTro.eCStat3_LineSource_t.ResExtra)
             {
                 try
                 {
@@ -138,10 +139,10 @@ namespace GalvaRix
                     switch (aLine.iCurrency)
                     {
                         case 1:
-                            dcExtraExchangeRate = _aExchangeRates[(Int16)EldeTro.eCountry_t.eILS];
+                            dcExtraExchangeRate = _aExchangeRates[(Int16)RalteRia.Data.Types.eCurrency_t.ILS];
                             break;
                         case 2:
-                            dcExtraExchangeRate = _aExchangeRates[(Int16)EldeTro.eCountry_t.eUSD];
+                            dcExtraExchangeRate = _aExchangeRates[(Int16)RalteRia.Data.Types.eCurrency_t.USD];
                             break;
                         default:
                             dcExtraExchangeRate = 1;
@@ -159,7 +160,7 @@ namespace GalvaRix
 
             aLine.iPayClientId = L.iPayClientId;
             aLine.iClientId = L.iClientId;
-            if (eLineSource == EldeTro.eCStat3_LineSource_t.eHotel)
+            if (eLineSource == EldeTro.eCStat3_LineSource_t.Room)
             {
                 try
                 {
@@ -176,7 +177,7 @@ namespace GalvaRix
                         // Only the first coupon row found for this reservation line is used. Any
                         // failure leaves the coupon ids at 0, which later stops the coupon-value
                         // lookup.
-                        System.Data.DataSet ds = _DBInterface.dsResLinesLines(aLine.iItemId, aLine.iReservationLineId, (short)EldeTro.eSlideMenuActions.COUPON);
+                        System.Data.DataSet ds = _DBInterface.dsResLinesLines(aLine.iItemId, aLine.iReservationLineId, (short)EldeTro.eResLinesLines_LineType_t.Coupon);
 
                         if (ds.Tables[0].Rows.Count > 0)
                         {
@@ -497,7 +498,7 @@ namespace GalvaRix
                             EldeTro.eAgentType_t eType = (EldeTro.eAgentType_t)(Convert.ToInt32(ds.Tables[0].Rows[i]["iAgentType"]));
                             Int16 iAgentId = Convert.ToInt16(ds.Tables[0].Rows[i]["iAgentId"]);
                             Decimal cPercent = Convert.ToDecimal(ds.Tables[0].Rows[i]["cAgent"]);
-                            if (eType == EldeTro.eAgentType_t.ePercent || (eType == EldeTro.eAgentType_t.eFix && cPercent > 0)) { _lstAgentsPercent.Add(iAgentId, cPercent); }
+                            if (eType == EldeTro.eAgentType_t.Percent || (eType == EldeTro.eAgentType_t.Paying && cPercent > 0)) { _lstAgentsPercent.Add(iAgentId, cPercent); }
                         }
                     }
                     if (_lstAgentsPercent.ContainsKey(Convert.ToInt16(aLine.iAgentId)))
@@ -548,7 +549,7 @@ namespace GalvaRix
                 aLine.iQty_Childs = Convert.ToDouble(L.iQty_Child) * Convert.ToDouble(cProfitCenterPercent / Convert.ToDecimal(100));
                 Decimal dcDiscount = L.dcODiscount;
                 Decimal cCouponAmount = 0;
-                if (eLineSource == EldeTro.eCStat3_LineSource_t.eAddOns)
+                if (eLineSource == EldeTro.eCStat3_LineSource_t.RoomExtra)
                 {
                     cCouponAmount = L.dcRDiscount;
                 }
@@ -594,7 +595,7 @@ namespace GalvaRix
                     }
                 }
 
-                if (eLineSource == EldeTro.eCStat3_LineSource_t.eAddOns)
+                if (eLineSource == EldeTro.eCStat3_LineSource_t.RoomExtra)
                 {
                     aLine.dtStart = L.dtValue;
                     // A value date before the period is moved to _dtStart. A date on or after the
@@ -695,7 +696,7 @@ namespace GalvaRix
                 if (cVat == 0)
                     cVat = _Items[L.iItemId].cVat;
 
-                if (eLineSource == EldeTro.eCStat3_LineSource_t.eExtras)
+                if (eLineSource == EldeTro.eCStat3_LineSource_t.ResExtra)
                 {
                     Int16 iCallCenter = L.iCallCenter;
                     Decimal cMidaliaCommission = Convert.ToDecimal(L.cMidaliaCommission) * Convert.ToDecimal(cProfitCenterPercent / Convert.ToDecimal(100));
@@ -745,7 +746,7 @@ namespace GalvaRix
                 }
 
                 // Only add-ons are split by nights. An extra counts in full on its single day.
-                if (eLineSource == EldeTro.eCStat3_LineSource_t.eAddOns)
+                if (eLineSource == EldeTro.eCStat3_LineSource_t.RoomExtra)
                 {
                     aLine.cExtras_NoCoupons = aLine.cExtras_NoCoupons / aLine.iTotalNights * aLine.iNightsInRange;
                 }
@@ -781,13 +782,13 @@ namespace GalvaRix
                     }
                     aLine.cExtras_CouponsOnly = aLine.cExtras_CouponsOnly * dcExtraExchangeRate;
                 }
-                if (eLineSource == EldeTro.eCStat3_LineSource_t.eAddOns)
+                if (eLineSource == EldeTro.eCStat3_LineSource_t.RoomExtra)
                 {
                     aLine.cExtras_CouponsOnly = aLine.cExtras_CouponsOnly / aLine.iTotalNights * aLine.iNightsInRange;
                 }
 
                 // The tourist total is always 0, so the scaling that follows leaves it at 0.
-                if (eLineSource == EldeTro.eCStat3_LineSource_t.eAddOns)
+                if (eLineSource == EldeTro.eCStat3_LineSource_t.RoomExtra)
                 {
                     //turist_Extra
                     aLine.cExtras_Turists = 0;
@@ -833,13 +834,13 @@ namespace GalvaRix
                         aLine.cExtras_PropertyOwner = aLine.cExtras_PropertyOwner * (_Extra.cPropertyOwnerPercent / Convert.ToDecimal(100));
                         aLine.cExtras_PropertyOwner = aLine.cExtras_PropertyOwner * dcExtraExchangeRate;
                     }
-                    if (eLineSource == EldeTro.eCStat3_LineSource_t.eAddOns)
+                    if (eLineSource == EldeTro.eCStat3_LineSource_t.RoomExtra)
                     {
                         aLine.cExtras_PropertyOwner = aLine.cExtras_PropertyOwner / aLine.iTotalNights * aLine.iNightsInRange;
                     }
                 }
                 //
-                if (eLineSource == EldeTro.eCStat3_LineSource_t.eAddOns)
+                if (eLineSource == EldeTro.eCStat3_LineSource_t.RoomExtra)
                 {
                     // Add-ons carry no agent commission. Extras use the same cached agent table as
                     // rooms.
@@ -860,7 +861,7 @@ namespace GalvaRix
                                 EldeTro.eAgentType_t eType = (EldeTro.eAgentType_t)(Convert.ToInt16(ds.Tables[0].Rows[i]["iAgentType"]));
                                 Int16 iAgentId = Convert.ToInt16(ds.Tables[0].Rows[i]["iAgentId"]);
                                 Decimal cPercent = Convert.ToDecimal(ds.Tables[0].Rows[i]["cAgent"]);
-                                if (eType == EldeTro.eAgentType_t.ePercent || (eType == EldeTro.eAgentType_t.eFix && cPercent > 0)) { _lstAgentsPercent.Add(iAgentId, cPercent); }
+                                if (eType == EldeTro.eAgentType_t.Percent || (eType == EldeTro.eAgentType_t.Paying && cPercent > 0)) { _lstAgentsPercent.Add(iAgentId, cPercent); }
                             }
                         }
                         if (_lstAgentsPercent.ContainsKey(Convert.ToInt16(aLine.iAgentId)))
@@ -879,7 +880,7 @@ namespace GalvaRix
 
 
                 
-                if (eLineSource == EldeTro.eCStat3_LineSource_t.eExtras)
+                if (eLineSource == EldeTro.eCStat3_LineSource_t.ResExtra)
                 {
                     // Extras are clamped to the period the same way add-ons are above.
                     aLine.dtStart = L.dtValue;
@@ -909,7 +910,7 @@ namespace GalvaRix
                         // on VAT. A VAT-exclusive line takes VAT off a VAT-inclusive list price. A
                         // VAT-inclusive line adds VAT to a VAT-exclusive list price, unless a
                         // tourist-exempt client is excluded.
-                        if ((_Items[L.iItemId].eExtrasPriceListIncVat == eExtraPriceListIncVat_e.eWithOutVat && L.bPriceWithNoVat == false) || (L.bPriceWithNoVat == true && _Items[L.iItemId].eExtrasPriceListIncVat == eExtraPriceListIncVat_e.eWithVat))
+                        if ((_Items[L.iItemId].eExtrasPriceListIncVat == eExtraPriceListIncVat_e.NotIncVat && L.bPriceWithNoVat == false) || (L.bPriceWithNoVat == true && _Items[L.iItemId].eExtrasPriceListIncVat == eExtraPriceListIncVat_e.IncVat))
                         {
                             if (L.bPriceWithNoVat == true)
                             {
@@ -944,7 +945,7 @@ namespace GalvaRix
 
                         // A VAT-inclusive line on a VAT-inclusive or default price list drops VAT
                         // for an exempt client when the extra is tourist-exempt.
-                        if (_Items[L.iItemId].eExtrasPriceListIncVat == eExtraPriceListIncVat_e.eWithVat || _Items[L.iItemId].eExtrasPriceListIncVat == eExtraPriceListIncVat_e.eDefault)
+                        if (_Items[L.iItemId].eExtrasPriceListIncVat == eExtraPriceListIncVat_e.IncVat || _Items[L.iItemId].eExtrasPriceListIncVat == eExtraPriceListIncVat_e.ByContext)
                         {
                             if (L.bPriceWithNoVat == false && _Extra.bTuristNoVat && _Items[L.iItemId].bHotel_Gets_Turist_Vat == false)
                             {

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using TorteLin.Sql;
 using RalteRia.Data;
 using EldeTro;
 
@@ -45,9 +44,9 @@ namespace GalvaRix
             {
                 // All three full-board bases get the first meal. eFBA adds the second meal, and
                 // eFBFP and eFBA add the third.
-                case (short)eBoard_t.eFB: // 3
-                case (short)eBoard_t.eFBFP: // 11
-                case (short)eBoard_t.eFBA: // 15
+                case (short)eBoardBase_t.b_and_b: // 3
+                case (short)eBoardBase_t.HalfBoard: // 11
+                case (short)eBoardBase_t.FullBoard: // 15
 
                     oNewLine = new CStatLine();
                     oNewLine.iStatus = Line.iStatus;
@@ -78,7 +77,7 @@ namespace GalvaRix
                     oNewLine.bCoupon = Line.bCoupon;
                     // Marking the line as an extra makes the split meal report as an extras charge
                     // rather than as room revenue.
-                    oNewLine.iLineSource = (short)DocFileds.DTransTerms.Extras;
+                    oNewLine.iLineSource = (short)eCStat3_LineSource_t.ResExtra;
                     oNewLine.iExtraId = B.iExtraId;
                     oNewLine.iDeptId = B.iDeptId;
                     oNewLine.sDeptDesc = B.sDesc;
@@ -96,7 +95,7 @@ namespace GalvaRix
                     // report. A price of 117 that includes VAT becomes 100 in a no-VAT report.
                     // When the price list already matches the report basis, the price is left as
                     // is.
-                    if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.eYes)
+                    if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.IncVat)
                     {
                         if (_bRptsWithNoVat == false)
                         {
@@ -130,7 +129,7 @@ namespace GalvaRix
                     lstStatLines.Add(oNewLine);
 
                     // Only eFBA gets the second meal as a separate line.
-                    if (Line.iBoardBase == (short)eBoard_t.eFBA)
+                    if (Line.iBoardBase == (short)eBoardBase_t.FullBoard)
                     {
                         oNewLine = new CStatLine();
                         oNewLine.iStatus = Line.iStatus;
@@ -157,7 +156,7 @@ namespace GalvaRix
                         oNewLine.dtStart = Line.dtStart;
                         oNewLine.dtEnd = Line.dtEnd;
                         oNewLine.bCoupon = Line.bCoupon;
-                        oNewLine.iLineSource = (short)DocFileds.DTransTerms.Extras;
+                        oNewLine.iLineSource = (short)eCStat3_LineSource_t.ResExtra;
                         oNewLine.iExtraId = H.iExtraId;
                         // The department is taken from the first meal for every split line.
                         oNewLine.iDeptId = B.iDeptId;
@@ -168,7 +167,7 @@ namespace GalvaRix
 
                         decimal H_BasePrice = new decimal();
                         H_BasePrice = H.cBasePrice;
-                        if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.eYes)
+                        if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.IncVat)
                         {
                             if (_bRptsWithNoVat == false)
                             {
@@ -198,7 +197,7 @@ namespace GalvaRix
                     }
 
                     // Both eFBFP and eFBA get the third meal line.
-                    if (Line.iBoardBase == (short)eBoard_t.eFBFP || Line.iBoardBase == (short)eBoard_t.eFBA)
+                    if (Line.iBoardBase == (short)eBoardBase_t.HalfBoard || Line.iBoardBase == (short)eBoardBase_t.FullBoard)
                     {
                         oNewLine = new CStatLine();
                         oNewLine.iStatus = Line.iStatus;
@@ -225,7 +224,7 @@ namespace GalvaRix
                         oNewLine.dtStart = Line.dtStart;
                         oNewLine.dtEnd = Line.dtEnd;
                         oNewLine.bCoupon = Line.bCoupon;
-                        oNewLine.iLineSource = (short)DocFileds.DTransTerms.Extras;
+                        oNewLine.iLineSource = (short)eCStat3_LineSource_t.ResExtra;
                         oNewLine.iExtraId = RO.iExtraId;
                         oNewLine.iDeptId = B.iDeptId;
                         oNewLine.sDeptDesc = RO.sDesc;
@@ -235,7 +234,7 @@ namespace GalvaRix
 
                         decimal RO_BasePrice = new decimal();
                         RO_BasePrice = RO.cBasePrice;
-                        if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.eYes)
+                        if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.IncVat)
                         {
                             if (_bRptsWithNoVat == false)
                             {

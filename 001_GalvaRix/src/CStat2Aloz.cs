@@ -252,7 +252,7 @@ namespace GalvaRix
                         short iLineSource = Convert.ToInt16(drv["iLineSource"]);
                         eDebitType_t eExtraDebitType = (eDebitType_t)Convert.ToInt32(drv["eExtraDebitType"]);
 
-                        if (iLineSource == Convert.ToInt16(eLineSource_t.Extra)
+                        if (iLineSource == Convert.ToInt16(eCStat3_LineSource_t.ResExtra)
                         && eExtraDebitType == eDebitType_t.StatClientPays_CouponPrice
                             )
                         {
@@ -261,7 +261,7 @@ namespace GalvaRix
                             // amount into the month.
                             dPartOf = iDaysInMonth / ItemQty;
                         }
-                        else if (iLineSource == Convert.ToInt16(eLineSource_t.Extra)
+                        else if (iLineSource == Convert.ToInt16(eCStat3_LineSource_t.ResExtra)
                             && (eExtraDebitType == eDebitType_t.ClientPays_CouponPrice
                                     || eExtraDebitType == eDebitType_t.Agent_CouponPrice)
                         ) {
@@ -272,15 +272,15 @@ namespace GalvaRix
                             // of 8 nights gives 0.5.
                             dPartOf = (double)iDaysInMonth / unitDuration;
                         }
-                        else if (iLineSource == Convert.ToInt16(eLineSource_t.Extra)
+                        else if (iLineSource == Convert.ToInt16(eCStat3_LineSource_t.ResExtra)
                             && eExtraDebitType == default(eDebitType_t)) {
                             dPartOf = 1;
                         }
-                        else if (iLineSource == Convert.ToInt16(eLineSource_t.Extra))
+                        else if (iLineSource == Convert.ToInt16(eCStat3_LineSource_t.ResExtra))
                         {
                             dPartOf = 1;
                         }
-                        else if ( (iDaysInMonth < ItemQty) && ( iLineSource == Convert.ToInt16(eLineSource_t.Room) ) )
+                        else if ( (iDaysInMonth < ItemQty) && ( iLineSource == Convert.ToInt16(eCStat3_LineSource_t.Room) ) )
                         {
                             // A room line split across months is prorated by days only when the
                             // slice is shorter than its quantity. Otherwise the whole amount lands

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
-using EzModel.Base.Classes;
-using RalteRia.Data.DataSources;
-using EzModel.ExternalServices;
 
 
 using EldeTro;

@@ -20,7 +20,7 @@ namespace GalvaRix
             var dv = dsLines.Tables[0].DefaultView;
             // Headers sort first, so a header is in the dictionary before its part lines look it
             // up. Other sources keep the view order.
-            if (eLineSource == EldeTro.eCStat3_LineSource_t.Rate || eLineSource == EldeTro.eCStat3_LineSource_t.Extra) { dv.Sort = "A_bIsPackageHeader desc"; }
+            if (eLineSource == EldeTro.eCStat3_LineSource_t.Room || eLineSource == EldeTro.eCStat3_LineSource_t.ResExtra) { dv.Sort = "A_bIsPackageHeader desc"; }
             try
             {
                 foreach (DataRowView dr in dv)
@@ -32,7 +32,7 @@ namespace GalvaRix
                     line.iStatus = Convert.ToInt16(dr[nameof(line.iStatus)]);
 
                     // adds data -----------------------------
-                    if (eLineSource == EldeTro.eCStat3_LineSource_t.Rate || eLineSource == EldeTro.eCStat3_LineSource_t.Extra)
+                    if (eLineSource == EldeTro.eCStat3_LineSource_t.Room || eLineSource == EldeTro.eCStat3_LineSource_t.ResExtra)
                     {
                         line.iAddsLineId = Convert.ToInt32(dr[nameof(line.iAddsLineId)]);
                         // sAddsRemark may be absent from the result set; the remark then stays
@@ -74,7 +74,7 @@ namespace GalvaRix
                     line.bPriceWithNoVat = Convert.ToBoolean(dr[nameof(line.bPriceWithNoVat)]);
                     line.dcODiscount = Convert.ToDecimal(dr[nameof(line.dcODiscount)]);
                     line.dcOPrice = Convert.ToDecimal(dr[nameof(line.dcOPrice)]);
-                    if (eLineSource == EldeTro.eCStat3_LineSource_t.Reservation)
+                    if (eLineSource == EldeTro.eCStat3_LineSource_t.Room)
                     {
                         line.dcRPrice = Convert.ToDecimal(dr[nameof(line.dcRPrice)]);
                     }
@@ -89,7 +89,7 @@ namespace GalvaRix
                     line.dcRDiscount = Convert.ToDecimal(dr[nameof(line.dcRDiscount)]);
                     line.iQty_Adult = Convert.ToInt16(dr["iAdults"]);
                     line.iQty_Child = Convert.ToInt16(dr["iChilds"]);
-                    if (eLineSource == EldeTro.eCStat3_LineSource_t.Reservation)
+                    if (eLineSource == EldeTro.eCStat3_LineSource_t.Room)
                     {
                         line.iInfants = Convert.ToInt16(dr["iInfants"]);
                         line.R_iClientId = Convert.ToInt32(dr[nameof(line.R_iClientId)]);
@@ -132,7 +132,7 @@ namespace GalvaRix
                     DateTime d, d1;
                     // Only Extra and Reservation sources set start and end dates. A Rate line
                     // keeps DateTime.MinValue.
-                    if (eLineSource == EldeTro.eCStat3_LineSource_t.Extra)
+                    if (eLineSource == EldeTro.eCStat3_LineSource_t.ResExtra)
                     {
                         line.R_dtStart = d = Convert.ToDateTime(dr[nameof(line.R_dtStart)]);
                         line.R_dtEnd = d1 = Convert.ToDateTime(dr[nameof(line.R_dtEnd)]);
@@ -140,7 +140,7 @@ namespace GalvaRix
 
 
                     }
-                    else if (eLineSource == EldeTro.eCStat3_LineSource_t.Reservation)
+                    else if (eLineSource == EldeTro.eCStat3_LineSource_t.Room)
                     {
                         line.R_dtStart = d = Convert.ToDateTime(dr["dtStart"]);
                         line.R_dtEnd = d1 = Convert.ToDateTime(dr["dtEnd"]);
@@ -150,17 +150,17 @@ namespace GalvaRix
 
                     // Non-reservation sources must supply dtValue; reservation rows leave it at
                     // the default.
-                    if (eLineSource != EldeTro.eCStat3_LineSource_t.Reservation)
+                    if (eLineSource != EldeTro.eCStat3_LineSource_t.Room)
                     {
                         line.dtValue = Convert.ToDateTime(dr[nameof(line.dtValue)]);
                     }
-                    if (eLineSource == EldeTro.eCStat3_LineSource_t.Reservation)
+                    if (eLineSource == EldeTro.eCStat3_LineSource_t.Room)
                     {
                         // Reservation lines are keyed by iReservationLineId, whereas adds lines
                         // use iAddsLineId. A duplicate key throws and the fill returns null.
                         dicPackageMasters.Add(new Tuple1(line.iItemId, line.iReservationLineId), line);
                     }
-                    else if (eLineSource != EldeTro.eCStat3_LineSource_t.Reservation
+                    else if (eLineSource != EldeTro.eCStat3_LineSource_t.Room
                         && !line.bIsPackageHeader && line.iPackageParentLineId > 0)
                     {
                         // The lookup uses the parent id with the same item. A part line whose

@@ -66,11 +66,11 @@ namespace GalvaRix
                     break;
 
                 case eStatusTypes_t.ACTIVITY_TYPE_TYPE:
-                    dicStatus.Add((int)eActivityType_t.Timing, string.Format("{0} {1}", this._DBInterface.Translate("Timing", eLang), this._DBInterface.Translate("Only", eLang)));
+                    dicStatus.Add((int)eActivityType_t.LocationOnly, string.Format("{0} {1}", this._DBInterface.Translate("Timing", eLang), this._DBInterface.Translate("Only", eLang)));
                     // Hebrew omits the space after the translated "and", since it joins the next
                     // word there, while other languages keep it.
-                    dicStatus.Add((int)eActivityType_t.ActivityTreatType, string.Format("{0} {1}{2}{3}", this._DBInterface.Translate("Timing", eLang), this._DBInterface.Translate("and", eLang), eLang == eLang_t.HEBREW ? String.Empty : " ", this._DBInterface.Translate("ActvTreatTypes", eLang)));
-                    dicStatus.Add((int)eActivityType_t.Attendant, string.Format("{0} {1}{2}{3} {4}{5}{6}", this._DBInterface.Translate("Timing", eLang), this._DBInterface.Translate("and", eLang), eLang == eLang_t.HEBREW ? String.Empty : " ", this._DBInterface.Translate("ActvTreatTypes", eLang), this._DBInterface.Translate("and", eLang), eLang == eLang_t.HEBREW ? String.Empty : " ", this._DBInterface.Translate("attendant", eLang)));
+                    dicStatus.Add((int)eActivityType_t.TreatType, string.Format("{0} {1}{2}{3}", this._DBInterface.Translate("Timing", eLang), this._DBInterface.Translate("and", eLang), eLang == eLang_t.Heb ? String.Empty : " ", this._DBInterface.Translate("ActvTreatTypes", eLang)));
+                    dicStatus.Add((int)eActivityType_t.Attendant, string.Format("{0} {1}{2}{3} {4}{5}{6}", this._DBInterface.Translate("Timing", eLang), this._DBInterface.Translate("and", eLang), eLang == eLang_t.Heb ? String.Empty : " ", this._DBInterface.Translate("ActvTreatTypes", eLang), this._DBInterface.Translate("and", eLang), eLang == eLang_t.Heb ? String.Empty : " ", this._DBInterface.Translate("attendant", eLang)));
                     dicStatus.Add((int)eActivityType_t.Resource, string.Format("{0} {1}", this._DBInterface.Translate("Timing", eLang), this._DBInterface.Translate("Resource", eLang)));
                     // Key 17 is used here as a literal rather than an eActivityType_t value.
                     dicStatus.Add(17, string.Format("{0} {1} {2}", this._DBInterface.Translate("Timing", eLang), this._DBInterface.Translate("and", eLang), this._DBInterface.Translate("Guide", eLang)));
@@ -92,10 +92,10 @@ namespace GalvaRix
                     break;
 
                 case eStatusTypes_t.ROOM_STATUS:
-                    dicStatus.Add((int)eReservationStatus_t.Reserved, this._DBInterface.Translate("Status", eLang) + " - " + this._DBInterface.Translate("reserved", eLang));
-                    dicStatus.Add((int)eReservationStatus_t.Confirmed, this._DBInterface.Translate("confirmed", eLang));
-                    dicStatus.Add((int)eReservationStatus_t.CheckedIn, this._DBInterface.Translate("CheckedIn", eLang));
-                    dicStatus.Add((int)eReservationStatus_t.CheckedOut, this._DBInterface.Translate("CheckedOut", eLang));
+                    dicStatus.Add((int)eRoomStatus_t.Reserved, this._DBInterface.Translate("Status", eLang) + " - " + this._DBInterface.Translate("reserved", eLang));
+                    dicStatus.Add((int)eRoomStatus_t.Approved, this._DBInterface.Translate("confirmed", eLang));
+                    dicStatus.Add((int)eRoomStatus_t.Checkedin, this._DBInterface.Translate("CheckedIn", eLang));
+                    dicStatus.Add((int)eRoomStatus_t.Checkedout, this._DBInterface.Translate("CheckedOut", eLang));
                     // Custom room statuses from the DB follow the four fixed reservation statuses
                     // and must not reuse their ids.
                     foreach (DataRow drRow in this._DBInterface.dsRoomStatus(iItemId).Tables[0].Rows)
@@ -105,11 +105,11 @@ namespace GalvaRix
                     break;
 
                 case eStatusTypes_t.BOARD_BASE:
-                    dicStatus.Add((int)eBoardBase_t.BB_NONE, this._DBInterface.Translate("None", eLang));
-                    dicStatus.Add((int)eBoardBase_t.BB_RO, this._DBInterface.Translate("RO", eLang));
-                    dicStatus.Add((int)eBoardBase_t.BB_BB, this._DBInterface.Translate("BB", eLang));
-                    dicStatus.Add((int)eBoardBase_t.BB_HB, this._DBInterface.Translate("HB", eLang));
-                    dicStatus.Add((int)eBoardBase_t.BB_FB, this._DBInterface.Translate("FB", eLang));
+                    dicStatus.Add((int)eBoardBase_t.NotSet_ByPriceLevel, this._DBInterface.Translate("None", eLang));
+                    dicStatus.Add((int)eBoardBase_t.RoomOnly, this._DBInterface.Translate("RO", eLang));
+                    dicStatus.Add((int)eBoardBase_t.b_and_b, this._DBInterface.Translate("BB", eLang));
+                    dicStatus.Add((int)eBoardBase_t.HalfBoard, this._DBInterface.Translate("HB", eLang));
+                    dicStatus.Add((int)eBoardBase_t.FullBoard, this._DBInterface.Translate("FB", eLang));
                     // Special boards are added after the five standard board bases, so their
                     // iBoardId values must differ from those.
                     foreach (CSpecialBoard objBoard in new CSpecialBoards(iItemId, this._DBInterface)._dicSpecialBoard.Values)
@@ -126,11 +126,11 @@ namespace GalvaRix
                     break;
 
                 case eStatusTypes_t.PERMISSIONS:
-                    dicStatus.Add((int)ePermissions_t.Clerk, this._DBInterface.Translate("Clerk", eLang));
-                    dicStatus.Add((int)ePermissions_t.SeniorClerk, this._DBInterface.Translate("SeniorClerk", eLang));
-                    dicStatus.Add((int)ePermissions_t.Manager, this._DBInterface.Translate("Manager", eLang));
-                    dicStatus.Add((int)ePermissions_t.SeniorManager, this._DBInterface.Translate("SeniorManager", eLang));
-                    dicStatus.Add((int)ePermissions_t.Admin, this._DBInterface.Translate("Admin", eLang));
+                    dicStatus.Add((int)EldeTro.eUserPermission_t.Clerk, this._DBInterface.Translate("Clerk", eLang));
+                    dicStatus.Add((int)EldeTro.eUserPermission_t.SeniorClerk, this._DBInterface.Translate("SeniorClerk", eLang));
+                    dicStatus.Add((int)EldeTro.eUserPermission_t.Manager, this._DBInterface.Translate("Manager", eLang));
+                    dicStatus.Add((int)EldeTro.eUserPermission_t.SeniorManager, this._DBInterface.Translate("SeniorManager", eLang));
+                    dicStatus.Add((int)EldeTro.eUserPermission_t.Admin, this._DBInterface.Translate("Admin", eLang));
                     break;
 
                 case eStatusTypes_t.COUNTRIES:
@@ -149,13 +149,13 @@ namespace GalvaRix
                     // The four built-in currencies take their symbols from fixed cultures, so they
                     // do not depend on the server culture; fr-FR is used for the euro.
                     var ci = new CultureInfo("he-IL");
-                    dicStatus.Add((int)eCurrency_t.ils, ci.NumberFormat.CurrencySymbol);
+                    dicStatus.Add((int)RalteRia.Data.Types.eCurrency_t.ILS, ci.NumberFormat.CurrencySymbol);
                     ci = new CultureInfo("en-US");
-                    dicStatus.Add((int)eCurrency_t.usd, ci.NumberFormat.CurrencySymbol);
+                    dicStatus.Add((int)RalteRia.Data.Types.eCurrency_t.USD, ci.NumberFormat.CurrencySymbol);
                     ci = new CultureInfo("fr-FR");
-                    dicStatus.Add((int)eCurrency_t.eur, ci.NumberFormat.CurrencySymbol);
+                    dicStatus.Add((int)RalteRia.Data.Types.eCurrency_t.EUR, ci.NumberFormat.CurrencySymbol);
                     ci = new CultureInfo("en-GB");
-                    dicStatus.Add((int)eCurrency_t.gbp, ci.NumberFormat.CurrencySymbol);
+                    dicStatus.Add((int)RalteRia.Data.Types.eCurrency_t.GBP, ci.NumberFormat.CurrencySymbol);
 
                     // Item currencies are appended after the built-ins; an iCurrencyId equal to a
                     // built-in id throws on Add.
@@ -176,12 +176,12 @@ namespace GalvaRix
                     break;
 
                 case eStatusTypes_t.Business_Type:
-                    dicStatus.Add((int)eBusinessType_t.Authorized_Biz, _DBInterface.Translate("Authorized_Biz_Short", eLang));
-                    dicStatus.Add((int)eBusinessType_t.PrivateCompany, _DBInterface.Translate("PrivateCompany_Short", eLang));
-                    dicStatus.Add((int)eBusinessType_t.LTD, _DBInterface.Translate("LTD", eLang));
-                    dicStatus.Add((int)eBusinessType_t.Association, _DBInterface.Translate("Association", eLang));
-                    dicStatus.Add((int)eBusinessType_t.Non_Proft_Org, _DBInterface.Translate("Non_Profit_Org", eLang));
-                    dicStatus.Add((int)eBusinessType_t.exempt_dealer, _DBInterface.Translate("exempt dealer_short", eLang));
+                    dicStatus.Add((int)Invoices.eBussinessType_t.Authorized_Biz, _DBInterface.Translate("Authorized_Biz_Short", eLang));
+                    dicStatus.Add((int)Invoices.eBussinessType_t.PrivateCompany, _DBInterface.Translate("PrivateCompany_Short", eLang));
+                    dicStatus.Add((int)Invoices.eBussinessType_t.LTD, _DBInterface.Translate("LTD", eLang));
+                    dicStatus.Add((int)Invoices.eBussinessType_t.Association, _DBInterface.Translate("Association", eLang));
+                    dicStatus.Add((int)Invoices.eBussinessType_t.Non_Profit_Organisation, _DBInterface.Translate("Non_Profit_Org", eLang));
+                    dicStatus.Add((int)Invoices.eBussinessType_t.exempt_dealer, _DBInterface.Translate("exempt dealer_short", eLang));
 
                     break;
             }

@@ -105,7 +105,7 @@ namespace GalvaRix
                             {
                                 ItemId = SubItem.iItemId,
                                 SubItemId = SubItem.iSubItemId,
-                                Name = Lang == eLang_t.Hebrew ? SubItem.sName : (String.IsNullOrEmpty(SubItem.sName_1) ? SubItem.sName : SubItem.sName_1),
+                                Name = Lang == eLang_t.Heb ? SubItem.sName : (String.IsNullOrEmpty(SubItem.sName_1) ? SubItem.sName : SubItem.sName_1),
                                 Dorm = (byte)(SubItem.bDorm ? 1 : 0),
                                 Qty = SubItem.iQty
                             };
@@ -132,12 +132,12 @@ namespace GalvaRix
                                 {
                                     short Adults = Reservation.iAdults;
                                     short Childs = Reservation.iChilds;
-                                    if (Reservation.iLineType == (Int16)eLineType.Reservation)
+                                    if (Reservation.iLineType == (Int16)eOrderLineType_t.Reservation)
                                         Vacs -= (short)(Adults + Childs);
                                 }
                                 else
                                 {
-                                    if (Reservation.iLineType == (Int16)eLineType.Reservation)
+                                    if (Reservation.iLineType == (Int16)eOrderLineType_t.Reservation)
                                         Vacs--;
                                 }
                                 // Vacancy is reduced before the group check below, so every row of
@@ -238,7 +238,7 @@ namespace GalvaRix
                                 {
                                     ItemId = SubItem.iItemId,
                                     SubItemId = SubItem.iSubItemId,
-                                    Name = Lang == eLang_t.Hebrew ? SubItem.sName : SubItem.sName_1,
+                                    Name = Lang == eLang_t.Heb ? SubItem.sName : SubItem.sName_1,
                                     Dorm = (Byte)(SubItem.bDorm ? 1 : 0),
                                     Qty = SubItem.iQty
                                 };
@@ -259,12 +259,12 @@ namespace GalvaRix
                                     {
                                         short Adults = Reservation.iAdults;
                                         short Childs = Reservation.iChilds;
-                                        if (Reservation.iLineType == (Int16)eLineType.Reservation)
+                                        if (Reservation.iLineType == (Int16)eOrderLineType_t.Reservation)
                                             Vacs -= (Int16)(Adults + Childs);
                                     }
                                     else
                                     {
-                                        if (Reservation.iLineType == (Int16)eLineType.Reservation)
+                                        if (Reservation.iLineType == (Int16)eOrderLineType_t.Reservation)
                                             Vacs--;
                                     }
                                     bxOrders InvoiceHeader = Data.ResHeader(Reservation.iItemId, Reservation.iOrderId, Reservation.iLineType);
@@ -454,7 +454,7 @@ namespace GalvaRix
         {
             // The mask is 2 raised to the PrePayment flag index. A prepaid order or a zero-price
             // order always counts as paid.
-            if ((Order.iFlag & (short)Math.Pow(2, (short)eOrder_Flag_t.PrePayment)) > 0)
+            if ((Order.iFlag & (short)Math.Pow(2, (short)eOrderFlag.PrePayment)) > 0)
                 return 1;
             if (Order.cPrice == 0)
                 return 1;
@@ -467,7 +467,7 @@ namespace GalvaRix
         /// </summary>
         protected byte ToPaid(bxOrders Order, bxReservations Reservation, Int16 ItemId, int LineId)
         {
-            if ((Order.iFlag & (Int16)Math.Pow(2, (Int16)eOrder_Flag_t.PrePayment)) > 0)
+            if ((Order.iFlag & (Int16)Math.Pow(2, (Int16)eOrderFlag.PrePayment)) > 0)
                 return (Byte)1;
             if (Order.iOTH_HU > 0)
                 return (Byte)1;
@@ -477,7 +477,7 @@ namespace GalvaRix
                 return (Byte)1;
             if (Reservation.bCoupon)
             {
-                List<bxResLinesLines> L = Data.ResLinesLines(ItemId, LineId, (Int16)eResLineTable.Coupon).Where(R => R.iValue > 0 || R.iLineId == 0).ToList();
+                List<bxResLinesLines> L = Data.ResLinesLines(ItemId, LineId, (Int16)eResLinesLines_LineType_t.Coupon).Where(R => R.iValue > 0 || R.iLineId == 0).ToList();
                 if (L.Count > 0 && L[0].bCouponRecieved)
                     return (Byte)3;
             }
@@ -532,7 +532,7 @@ namespace GalvaRix
         {
             if (!Coupon)
                 return 0;
-            return (byte)(Data.ResLinesLines(ItemId, LineId, (Int16)eResLineTable.Coupon).Where(R => (R.iValue > 0 || R.iLineId == 0) && R.bCouponRecieved).ToList().Count > 0 ? 1 : 0);
+            return (byte)(Data.ResLinesLines(ItemId, LineId, (Int16)eResLinesLines_LineType_t.Coupon).Where(R => (R.iValue > 0 || R.iLineId == 0) && R.bCouponRecieved).ToList().Count > 0 ? 1 : 0);
         }
 
         /// <summary>
@@ -544,7 +544,7 @@ namespace GalvaRix
             Tuple<byte, byte> T = ToCoupoAndCouponRecieved(ItemId, OrderId, LineType, Reservation, Coupon, CouponRecieved);
             if (T.Item1 == 1)
             {
-                List<bxResLinesLines> CouponLines = Data.ResLinesLines(ItemId, Reservation, (Int16)eResLineTable.Coupon);
+                List<bxResLinesLines> CouponLines = Data.ResLinesLines(ItemId, Reservation, (Int16)eResLinesLines_LineType_t.Coupon);
                 if (CouponLines.Count == 0)
                     return T;
                 if (DiscountCoupon(ItemId, (Int16)CouponLines[0].iValue))
@@ -559,7 +559,7 @@ namespace GalvaRix
             bxCouponTypes CT = Data.CouponType(ItemId, CouponId);
             if (CT == null)
                 return false;
-            if ((CT.iFlag & Convert.ToInt32(eCouponType_Flag_t.bIsDiscountCoupon)) > 0)
+            if ((CT.iFlag & Convert.ToInt32(eCouponType_Flag_t.DiscountCoupon)) > 0)
                 return true;
             return false;
         }
@@ -621,7 +621,7 @@ namespace GalvaRix
             // A line without a room gets an empty name and no lookup.
             if (RoomId <= 0)
                 return string.Empty;
-            bxRooms R = Data.RoomName(ItemId, RoomId);
+            EldeTro.Cache.bxtblSIRoomsNames R = Data.RoomName(ItemId, RoomId);
             return R.sRoomName;
         }
         

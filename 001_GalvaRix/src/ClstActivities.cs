@@ -307,7 +307,7 @@ namespace GalvaRix
             iResult = 9;
             if (Activity.iActivityItemId != 0 && Activity.iActivityId != 0 && Activity.iQty != 0)
             {
-                iResult = (int)EldeTro.eVacancyEngine_RetVal_t.SUCCESS;
+                iResult = (int)EldeTro.eVacancyEngine_RetVal_t.OK;
 
                 VacancyEngine.CActvVacancyEngine VacancyEngine = new VacancyEngine.CActvVacancyEngine(_DBInterface);
                 EldeTro.eVacancyEngine_RetVal_t RetVal = VacancyEngine.CheckVacancy(Activity.iItemId, Activity, iIgnore_AddsLineId, iIgnore_Index);

@@ -4,6 +4,7 @@ using RalteRia.Data.Cache;
 using RalteRia.Data.Types;
 using EldeTro;
 using EldeTro.Cache;
+using eUserPermission_t = EldeTro.eUserPermission_t;
 
 namespace GalvaRix
 {
@@ -46,7 +47,7 @@ namespace GalvaRix
         public static bool HasEdtPermission(string sAction, eUserPermission_t eUserPermission, BCDBInterface Data, short iItemId, short iParentItemId, int iOrderId, short iLineType)
         {
             bool b = true; bool bPast = false;
-            if (eUserPermission == eUserPermission_t.Limited) { return false; }
+            if (eUserPermission == eUserPermission_t.ReadOnly) { return false; }
             var iMinUserPermission_EdtPastRes = 5;
             var param = Data.GetParam(iParentItemId, "iMinUserPermission_EdtPastRes");
             // A missing or non-numeric parameter keeps the threshold at 5.
@@ -122,16 +123,16 @@ namespace GalvaRix
                 {
                     case eOverBooking_t.NoBookingNoOverBooking:
                         // Hebrew joins "For" and the next word with no space.
-                        overBookingCaption = $"{User.Translate("Open")} {User.Translate("For")}{(Lang == eLang_t.Hebrew ? string.Empty : " ")}{User.Translate("Booking")}";
-                        overBooking = $"{User.Translate("Close")} {User.Translate("For")}{(Lang == eLang_t.Hebrew ? string.Empty : " ")}{User.Translate("Booking")}";
+                        overBookingCaption = $"{User.Translate("Open")} {User.Translate("For")}{(Lang == eLang_t.Heb ? string.Empty : " ")}{User.Translate("Booking")}";
+                        overBooking = $"{User.Translate("Close")} {User.Translate("For")}{(Lang == eLang_t.Heb ? string.Empty : " ")}{User.Translate("Booking")}";
                         break;
                     case eOverBooking_t.BookingOnNoOverBooking:
-                        overBookingCaption = $"{User.Translate("Open")} {User.Translate("For")}{(Lang == eLang_t.Hebrew ? string.Empty : " ")}{User.Translate("Booking")}, {User.Translate("Close")} {User.Translate("For")}{(Lang == eLang_t.Hebrew ? string.Empty : " ")}{User.Translate("OverBooking")}";
-                        overBooking = $"{User.Translate("Close")} {User.Translate("For")}{(Lang == eLang_t.Hebrew ? string.Empty : " ")}{User.Translate("Booking")}";
+                        overBookingCaption = $"{User.Translate("Open")} {User.Translate("For")}{(Lang == eLang_t.Heb ? string.Empty : " ")}{User.Translate("Booking")}, {User.Translate("Close")} {User.Translate("For")}{(Lang == eLang_t.Heb ? string.Empty : " ")}{User.Translate("OverBooking")}";
+                        overBooking = $"{User.Translate("Close")} {User.Translate("For")}{(Lang == eLang_t.Heb ? string.Empty : " ")}{User.Translate("Booking")}";
                         break;
                     default:
-                        overBookingCaption = $"{User.Translate("Open")} {User.Translate("For")}{(Lang == eLang_t.Hebrew ? string.Empty : " ")}{User.Translate("Booking")}, {User.Translate("Close")} {User.Translate("For")}{(Lang == eLang_t.Hebrew ? string.Empty : " ")}{User.Translate("OverBooking")}";
-                        overBooking = $"{User.Translate("Open")} {User.Translate("For")}{(Lang == eLang_t.Hebrew ? "" : " ")}{User.Translate("Booking")}";
+                        overBookingCaption = $"{User.Translate("Open")} {User.Translate("For")}{(Lang == eLang_t.Heb ? string.Empty : " ")}{User.Translate("Booking")}, {User.Translate("Close")} {User.Translate("For")}{(Lang == eLang_t.Heb ? string.Empty : " ")}{User.Translate("OverBooking")}";
+                        overBooking = $"{User.Translate("Open")} {User.Translate("For")}{(Lang == eLang_t.Heb ? "" : " ")}{User.Translate("Booking")}";
                         break;
                 }
                 // The option order must match the sel-to-state mapping below: option 1 is the

@@ -56,7 +56,7 @@ namespace GalvaRix
                 {
                     if (dctRooms.ContainsKey(L.iRoomId))
                     {
-                        if (L.iRefType == (byte)bxRessReferenceType_t.enReservation)
+                        if (L.iRefType == (byte)eRefType_t.ReservationLine)
                         {
                             bxReservations ResLine = DBInterface.ResLine(itemId, L.iRefLineId);
                             // Cancelled reservations, meaning status or line status zero, are

@@ -101,7 +101,7 @@ namespace GalvaRix
                             {
                                 ItemId = SubItem.iItemId,
                                 SubItemId = SubItem.iSubItemId,
-                                Name = Lang == eLang_t.HE ? SubItem.sName : SubItem.sName_1,
+                                Name = Lang == eLang_t.Heb ? SubItem.sName : SubItem.sName_1,
                                 Dorm = (byte)(SubItem.bDorm ? 1 : 0),
                                 Qty = SubItem.iQty
                             };
@@ -201,7 +201,7 @@ namespace GalvaRix
                                             ReceptionResLine.Night = ToNight(Res_Order.dtStart.Date);
                                             ReceptionResLine.RoomName = ToRoomName(SubItem.iItemId, Res.iRoomId);
                                             ReceptionResLine.RoomId = Res.iRoomId;
-                                            ReceptionResLine.SubItem = Lang == eLang_t.HE ? SubItem.sName : SubItem.sName_1;
+                                            ReceptionResLine.SubItem = Lang == eLang_t.Heb ? SubItem.sName : SubItem.sName_1;
                                             ReceptionResLine.ResLineId = Res.iResLineId;
                                             ReceptionResLine.LineId = Res.iLineId;
                                             ReceptionResLine.HasRemark = HasRemark(CheckInOut, Res_Order.sRemark, Res_Order.sPrivateRemark, Res.sRemark);
@@ -276,7 +276,7 @@ namespace GalvaRix
                                 {
                                     ItemId = SubItem.iItemId,
                                     SubItemId = SubItem.iSubItemId,
-                                    Name = Lang == eLang_t.HE ? SubItem.sName : SubItem.sName_1,
+                                    Name = Lang == eLang_t.Heb ? SubItem.sName : SubItem.sName_1,
                                     Dorm = (byte)(SubItem.bDorm ? 1 : 0),
                                     Qty = SubItem.iQty,
                                 };
@@ -353,7 +353,7 @@ namespace GalvaRix
                                                 Night = ToNight(Res_Order.dtStart),
                                                 RoomName = ToRoomName(SubItem.iItemId, Res.iRoomId),
                                                 RoomId = Res.iRoomId,
-                                                SubItem = Lang == eLang_t.HE ? SubItem.sName : SubItem.sName_1,
+                                                SubItem = Lang == eLang_t.Heb ? SubItem.sName : SubItem.sName_1,
                                                 ResLineId = Res.iResLineId,
                                                 LineId = Res.iLineId,
                                                 HasRemark = HasRemark(CheckInOut, Res_Order.sRemark, Res_Order.sPrivateRemark, Res.sRemark),

@@ -118,13 +118,13 @@ namespace GalvaRix
                 // 
                 CResTerms CResTerms = new CResTerms(_DBInterface);
                 //
-                CResTerms.Fill(iItemId, eResTermsSettings_LineType_t.eLt_Logo);
+                CResTerms.Fill(iItemId, eResTermsSettings_LineType_t.Logo);
                 List<BCResTermsSetting> Lst = new List<BCResTermsSetting>();
                 // iResTermsFlag comes from the branch row, so a branch can pick different logo
                 // terms than the head office; it stays 0 when no branch is given or the row cannot
                 // be read.
-                Lst = CResTerms.GetValues(iItemId, iItemBranchId, Item.iParentItemId, 0, eResTermsSettings_LineType_t.eLt_Logo, iResTermsFlag,
-                    eOrderLineType_t.eOrderLineType_Reservation,
+                Lst = CResTerms.GetValues(iItemId, iItemBranchId, Item.iParentItemId, 0, eResTermsSettings_LineType_t.Logo, iResTermsFlag,
+                    eOrderLineType_t.Reservation,
                     false, false, false, false, 0, 0, new List<int>(), new List<int>());
                 if (Lst.Count > 0)
                 {
@@ -168,11 +168,11 @@ namespace GalvaRix
 
                         // Numeric position codes written to the XML; any style other than center
                         // or left maps to "1".
-                        if (((CResTermsSetting_Logo)Lst[0]).Style == eResTermsSettings_Style_t.eStyle_Center)
+                        if (((CResTermsSetting_Logo)Lst[0]).Style == eResTermsSettings_Style_t.BBlock)
                         {
                             sLogoLocation = "5";
                         }
-                        else if (((CResTermsSetting_Logo)Lst[0]).Style == eResTermsSettings_Style_t.eStyle_Left)
+                        else if (((CResTermsSetting_Logo)Lst[0]).Style == eResTermsSettings_Style_t.FFloatOposite)
                         {
                             sLogoLocation = "9";
                         }

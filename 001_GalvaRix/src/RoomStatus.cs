@@ -31,7 +31,7 @@ namespace GalvaRix
             try
             {
                 result.iErr = 0;
-                if ((iRoomStatus == (int)eRoomStatus_t.ROOM_STATUS_CHECK_IN || iRoomStatus == (int)eRoomStatus_t.ROOM_STATUS_CHECK_OUT) && iReservationLineId > 0)
+                if ((iRoomStatus == (int)eRoomStatus_t.Checkedin || iRoomStatus == (int)eRoomStatus_t.Checkedout) && iReservationLineId > 0)
                 {
                     bxReservations oReservation = _DBInterface.ResLine(iItemId, iReservationLineId);
                     try
@@ -47,7 +47,7 @@ namespace GalvaRix
                 }
                 switch (iRoomStatus)
                 {
-                    case (int)eRoomStatus_t.ROOM_STATUS_CHECK_IN:
+                    case (int)eRoomStatus_t.Checkedin:
                         {
                             if (iReservationLineId > 0)
                             {
@@ -84,7 +84,7 @@ namespace GalvaRix
                             }
                         }
                         break;
-                    case (int)eRoomStatus_t.ROOM_STATUS_CHECK_OUT:
+                    case (int)eRoomStatus_t.Checkedout:
                         {
                             // Blocks check-out when the reservation ends after today. If the line
                             // was not read, the 2001 date always passes this check.
@@ -100,7 +100,7 @@ namespace GalvaRix
                 if (result.bStatus)
                 {
                     // The line type is always RESERVATION here, whatever eOrderType is passed.
-                    if (!_DBInterface.UpdReservation_iRoomStatus(iItemId, iReservationLineId, eOrderLineType_t.RESERVATION, iOrderId, iResLineId, iRoomStatus, bHistory, iUpdateBy))
+                    if (!_DBInterface.UpdReservation_iRoomStatus(iItemId, iReservationLineId, eOrderLineType_t.Reservation, iOrderId, iResLineId, iRoomStatus, bHistory, iUpdateBy))
                     {
                         result.iErr = 45;
                         result.sErrMsg = "Action failed!";
@@ -128,7 +128,7 @@ namespace GalvaRix
                 bool bOutSideOrder = false;
                 int iOrderId = 0;
 
-                if (eRoomReceptionStatus == eRoomReceptionStatus_t.ROOM_STATUS_CHECK_IN || eRoomReceptionStatus == eRoomReceptionStatus_t.ROOM_STATUS_CHECK_OUT)
+                if (eRoomReceptionStatus == eRoomReceptionStatus_t.CheckIn || eRoomReceptionStatus == eRoomReceptionStatus_t.CheckOut)
                 {
                     bxReservations oReservation = _DBInterface.ResLine(iItemId, iReservationsLineId);
                     try
@@ -162,7 +162,7 @@ namespace GalvaRix
                     DateTime iiNow = DateTime.Now;
                     // A confirmed line may change status from its start until one day after its
                     // end, counted by date. An outside order needs only to have started.
-                    bool bCan = (iLineStatus == (int)eOrderStatus_t.TO_ORDER_CONFIRMED && ((dtStart <= dtEnd && dtStart <= iiNow && Convert.ToDateTime(iiNow.ToShortDateString()) <= dtEnd.AddDays(1)) || (bOutSideOrder && dtStart <= iiNow)));
+                    bool bCan = (iLineStatus == (int)eDbRowStatus_t.Active && ((dtStart <= dtEnd && dtStart <= iiNow && Convert.ToDateTime(iiNow.ToShortDateString()) <= dtEnd.AddDays(1)) || (bOutSideOrder && dtStart <= iiNow)));
 
                     if (bCan)
                     {
@@ -188,7 +188,7 @@ namespace GalvaRix
                             short iLineStatus2 = 0;
                             int iOrderId2 = 0;
 
-                            if (eRoomReceptionStatus == eRoomReceptionStatus_t.ROOM_STATUS_CHECK_IN || eRoomReceptionStatus == eRoomReceptionStatus_t.ROOM_STATUS_CHECK_OUT)
+                            if (eRoomReceptionStatus == eRoomReceptionStatus_t.CheckIn || eRoomReceptionStatus == eRoomReceptionStatus_t.CheckOut)
                             {
                                 try
                                 {
@@ -200,7 +200,7 @@ namespace GalvaRix
                                 }
                                 catch (Exception) { }
 
-                                if (eRoomReceptionStatus == eRoomReceptionStatus_t.ROOM_STATUS_CHECK_IN)
+                                if (eRoomReceptionStatus == eRoomReceptionStatus_t.CheckIn)
                                     bCan = (dtStart > dtStart2);
                             }
                         }

@@ -169,7 +169,7 @@ namespace GalvaRix
                      }
                      else
                      {
-                        dsSubInfo = _DBInterface.dsOrder_SubInfo("SALES_SEGMENT", iResItemId, iOrderId);
+                        dsSubInfo = _DBInterface.dsOrder_SubInfo("SALES_SEGMENT", iResItemId, iOrderId, (short)eOrderLineType_t.Reservation);
                         if (dsSubInfo.Tables.Count > 0)
                         {
                            if (dsSubInfo.Tables[0].Rows.Count > 0)
@@ -194,19 +194,19 @@ namespace GalvaRix
             // iRefType is the grouping type used for department assignment. iTrueRefType keeps the
             // raw type, except that prepaid types are folded into Coupons for both.
             if (iRefType == (Int16)eRefType_t.AdditionalService)
-               iRefType = (Int16)eRefType_t.Extra;
+               iRefType = (Int16)eRefType_t.AddsLine;
             else if (iRefType == (Int16)eRefType_t.BreakFast_TMP)
             {
                iRefType = (Int16)eRefType_t.Accountenvelope;
             }
-            else if (iRefType == (Int16)eRefType_t.PrePaid || iRefType == (Int16)eRefType_t.PrePaidExecuted)
+            else if (iRefType == (Int16)eRefType_t.PreSaleCoupon || iRefType == (Int16)eRefType_t.PrePaidExecuted)
             {
-               iRefType = (Int16)eRefType_t.Coupons;
-               iTrueRefType = (Int16)eRefType_t.Coupons;
+               iRefType = (Int16)eRefType_t.Coupon;
+               iTrueRefType = (Int16)eRefType_t.Coupon;
             }
 
             i = 1;
-            if (iRefType == (Int16)eRefType_t.Extra)
+            if (iRefType == (Int16)eRefType_t.AddsLine)
             {
                if (iItemInternalKey == 0)
                {
@@ -418,7 +418,7 @@ namespace GalvaRix
                // cNet is the discounted amount in local currency, sign-flipped for credit
                // invoices. Example: amount 200 with 10 discount gives 180; with iCurrency nonzero
                // and rate 3.5 that is 630, and -630 on a CREDIT invoice.
-               cNet = (cPrice2) * (line.iCurrency != 0 ? line.cExchangeRate : (Decimal)1) * (oInvoiceType == eInvoiceType_t.CREDIT ? (Decimal)(-1) : (Decimal)1);
+               cNet = (cPrice2) * (line.iCurrency != 0 ? line.cExchangeRate : (Decimal)1) * (oInvoiceType == eInvoiceType_t.InvoiceCredit ? (Decimal)(-1) : (Decimal)1);
 
 
                cVatSum = 0;
@@ -488,7 +488,7 @@ namespace GalvaRix
 
                // Quantity is also split by the centre share, so a split line can carry a
                // fractional quantity such as 0.6.
-               cVatSum = Convert.ToDecimal(drv["iQty"]) * (oInvoiceType == eInvoiceType_t.CREDIT ? (Decimal)(-1) : (Decimal)1);
+               cVatSum = Convert.ToDecimal(drv["iQty"]) * (oInvoiceType == eInvoiceType_t.InvoiceCredit ? (Decimal)(-1) : (Decimal)1);
                cVatSum = cVatSum * (mnCentersPercent / Convert.ToDecimal(100));
                line.iQty = Convert.ToDouble(cVatSum);
 
@@ -511,7 +511,7 @@ namespace GalvaRix
          //****
          //**** קולות
          //****
-         if (eIncludeCouponsAndMimushim_t.None != eIncludeCouponsAndMimushim)
+         if (eIncludeCouponsAndMimushim_t.No != eIncludeCouponsAndMimushim)
          {
             oDVLines.RowFilter = String.Format("(iInvoiceType < 6 OR iInvoiceType = 25)");
             oDVLines.RowFilter += String.Format(" and iHPIndex = {0}", iHPIndex);
@@ -523,17 +523,17 @@ namespace GalvaRix
                iResItemId = Convert.ToInt16(drv["iResItemId"]);
                iTrueRefType = iRefType = Convert.ToInt16(drv["iRefType"]);
                oRefType = (eRefType_t)iRefType;
-               if (oRefType == eRefType_t.PrePaid || oRefType == eRefType_t.PrePaidExecuted)
+               if (oRefType == eRefType_t.PreSaleCoupon || oRefType == eRefType_t.PrePaidExecuted)
                {
-                  oRefType = eRefType_t.Coupons;
+                  oRefType = eRefType_t.Coupon;
                }
 
 
                // All takes every row. Coupons and Mimushim each take only their own kind, with
                // prepaid types counted as coupons.
-               if (eIncludeCouponsAndMimushim_t.All == eIncludeCouponsAndMimushim ||
-                   oRefType == eRefType_t.Coupons && eIncludeCouponsAndMimushim == eIncludeCouponsAndMimushim_t.Coupons ||
-                   (oRefType == eRefType_t.Mimush && eIncludeCouponsAndMimushim == eIncludeCouponsAndMimushim_t.Mimushim))
+               if (eIncludeCouponsAndMimushim_t.Both == eIncludeCouponsAndMimushim ||
+                   oRefType == eRefType_t.Coupon && eIncludeCouponsAndMimushim == eIncludeCouponsAndMimushim_t.Coupons ||
+                   (oRefType == eRefType_t.MimushExtraLine && eIncludeCouponsAndMimushim == eIncludeCouponsAndMimushim_t.Mimushim))
                {
                   iOrderId = Convert.ToInt32(drv["iOrderId"]);
 
@@ -561,7 +561,7 @@ namespace GalvaRix
                            }
                            else
                            {
-                              dsSubInfo = _DBInterface.dsOrder_SubInfo("SALES_SEGMENT", iResItemId, iOrderId);
+                              dsSubInfo = _DBInterface.dsOrder_SubInfo("SALES_SEGMENT", iResItemId, iOrderId, (short)eOrderLineType_t.Reservation);
                               if (dsSubInfo.Tables.Count > 0)
                               {
                                  if (dsSubInfo.Tables[0].Rows.Count > 0)
@@ -581,8 +581,8 @@ namespace GalvaRix
 
                   oInvoiceType = (eInvoiceType_t)Convert.ToInt16(drv["iInvoiceType"]);
                   i = 1;
-                  if (iRefType == (Int16)eRefType_t.Extra || iRefType == (Int16)eRefType_t.Mimush ||
-                      iRefType == (Int16)eRefType_t.PrePaid || iRefType == (Int16)eRefType_t.PrePaidExecuted)
+                  if (iRefType == (Int16)eRefType_t.AddsLine || iRefType == (Int16)eRefType_t.MimushExtraLine ||
+                      iRefType == (Int16)eRefType_t.PreSaleCoupon || iRefType == (Int16)eRefType_t.PrePaidExecuted)
                   {
                      // Here the extra is fetched without a null check, so an unknown item key
                      // throws out of the method.
@@ -689,7 +689,7 @@ namespace GalvaRix
                      {
                         cPrice2 = cPrice1 - ((cPrice1) * (line.cDiscount / Convert.ToDecimal(100)));
                      }
-                     cNet = (cPrice2) * (line.iCurrency != 0 ? line.cExchangeRate : (Decimal)1) * (oInvoiceType == eInvoiceType_t.CREDIT ? (Decimal)(-1) : (Decimal)1);
+                     cNet = (cPrice2) * (line.iCurrency != 0 ? line.cExchangeRate : (Decimal)1) * (oInvoiceType == eInvoiceType_t.InvoiceCredit ? (Decimal)(-1) : (Decimal)1);
 
                      // Exempt is always 0 in this pass. Other rows that match neither branch get 0
                      // VAT and 0 taxable, unless the Mimush block below fills them.
@@ -704,13 +704,13 @@ namespace GalvaRix
                      // Coupons and purchases take VAT at the item's parameter rate (mnVAT), not
                      // the row rate, on quantity times unit price treated as gross. Example: 2 x
                      // 58.5 at 17 gives taxable 100 and VAT 17.
-                     if (iRefType == (Int16)eRefType_t.Coupons || iRefType == (Int16)eRefType_t.PrePaid ||
+                     if (iRefType == (Int16)eRefType_t.Coupon || iRefType == (Int16)eRefType_t.PreSaleCoupon ||
                          iRefType == (Int16)eRefType_t.PrePaidExecuted ||
                          oInvoiceType == eInvoiceType_t.PURCHASE)
                      {
                         decimal cPriceWithVat1 = Convert.ToDecimal(drv["iQty"]) * Convert.ToDecimal(drv["cUnitPrice"]);
                         cVatSum = cPriceWithVat1 - (cPriceWithVat1 / ((Decimal)1 + mnVAT / Convert.ToDecimal(100)));
-                        cVatSum = cVatSum * (line.iInvoiceType == (short)eInvoiceType_t.CREDIT ? (Decimal)(-1) : (Decimal)1);
+                        cVatSum = cVatSum * (line.iInvoiceType == (short)eInvoiceType_t.InvoiceCredit ? (Decimal)(-1) : (Decimal)1);
 
                         cVatSum = cVatSum * (mnCentersPercent / Convert.ToDecimal(100));
 
@@ -718,12 +718,12 @@ namespace GalvaRix
                      line.cSumVat = cVatSum;
 
                      cVatSum = 0;
-                     if (iRefType == (Int16)eRefType_t.Coupons || iRefType == (Int16)eRefType_t.PrePaid ||
+                     if (iRefType == (Int16)eRefType_t.Coupon || iRefType == (Int16)eRefType_t.PreSaleCoupon ||
                          iRefType == (Int16)eRefType_t.PrePaidExecuted ||
                          oInvoiceType == eInvoiceType_t.PURCHASE)
                      {
                         cVatSum = Convert.ToDecimal(drv["iQty"]) * Convert.ToDecimal(drv["cUnitPrice"]) / ((Decimal)1 + mnVAT / Convert.ToDecimal(100));
-                        cVatSum = cVatSum * (line.iInvoiceType == (short)eInvoiceType_t.CREDIT ? (Decimal)(-1) : (Decimal)1);
+                        cVatSum = cVatSum * (line.iInvoiceType == (short)eInvoiceType_t.InvoiceCredit ? (Decimal)(-1) : (Decimal)1);
                         cVatSum = cVatSum * (mnCentersPercent / Convert.ToDecimal(100));
                      }
                      line.cSumHayav = cVatSum;
@@ -731,17 +731,17 @@ namespace GalvaRix
                      cVatSum = 0;
                      // The discount amount applies only to invoice types up to CREDIT. It is taken
                      // from the row amount minus the row discount amount, times the percentage.
-                     if (line.cDiscount > (Decimal)0 && line.iInvoiceType <= (Int32)eInvoiceType_t.CREDIT)
+                     if (line.cDiscount > (Decimal)0 && line.iInvoiceType <= (Int32)eInvoiceType_t.InvoiceCredit)
                      {
                         cVatSum = (Convert.ToDecimal(drv["IL_cAmount"]) - Convert.ToDecimal(drv["IL_cDiscount"])) * (line.cDiscount / Convert.ToDecimal(100));
-                        cVatSum = cVatSum * (line.iInvoiceType == (short)eInvoiceType_t.CREDIT ? (Decimal)(-1) : (Decimal)1);
+                        cVatSum = cVatSum * (line.iInvoiceType == (short)eInvoiceType_t.InvoiceCredit ? (Decimal)(-1) : (Decimal)1);
                         cVatSum = cVatSum * (mnCentersPercent / Convert.ToDecimal(100));
                      }
                      line.cDiscount = cVatSum;
 
-                     cVatSum = Convert.ToDecimal(drv["iQty"]) * (oInvoiceType == eInvoiceType_t.CREDIT ? (Decimal)(-1) : (Decimal)1);
+                     cVatSum = Convert.ToDecimal(drv["iQty"]) * (oInvoiceType == eInvoiceType_t.InvoiceCredit ? (Decimal)(-1) : (Decimal)1);
                      // Mimush quantity is not scaled by the centre share, unlike every other type.
-                     if (iRefType != (Int16)eRefType_t.Mimush)
+                     if (iRefType != (Int16)eRefType_t.MimushExtraLine)
                      {
                         cVatSum = cVatSum * (mnCentersPercent / Convert.ToDecimal(100));
                      }
@@ -751,7 +751,7 @@ namespace GalvaRix
                      line.iResItemId = iResItemId;
 
                      //**קולות
-                     if (iRefType == (Int16)eRefType_t.Mimush && line.cSumHayav == (Decimal)0)
+                     if (iRefType == (Int16)eRefType_t.MimushExtraLine && line.cSumHayav == (Decimal)0)
                      {
                         iOrderId = Convert.ToInt32(drv["iOrderId"]);
                         Int32 iRefId = Convert.ToInt32(drv["iRefId"]);

@@ -86,7 +86,7 @@ namespace GalvaRix
                 _sFullName = "לקוח מזדמן";
                 _sTel1 = "";
                 _bClientNoVat = false;
-                _eLang = eLang_t.Hebrew;
+                _eLang = eLang_t.Heb;
                 _bVIP = false;
                 _sAddress = _sID = "";
             }
@@ -96,7 +96,7 @@ namespace GalvaRix
                 _sFullName = "";
                 _sTel1 = "";
                 _bClientNoVat = false;
-                _eLang = eLang_t.English;
+                _eLang = eLang_t.Esh;
                 _bVIP = false;
                 _sAddress = _sID = "";
             }

@@ -121,7 +121,7 @@ namespace GalvaRix
         private System.Collections.ArrayList lstSons;
         private System.Collections.ArrayList lstSonsNames;
         private BCDBInterface _DBInterface;
-        private eLang_t _eLang = eLang_t.English;
+        private eLang_t _eLang = eLang_t.Esh;
 
         Dictionary<short, string> lDoctionary = new Dictionary<short, string>();
 

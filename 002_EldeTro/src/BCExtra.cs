@@ -1172,19 +1172,19 @@ namespace EldeTro
         {
             get
             {
-                if (eExtraType == RalteRia.Data.Types.eExtraType_t.ITDF_LUNCH)
+                if (eExtraType == RalteRia.Data.Types.eExtraType_t.Lunch)
                 {
                     return true;
                 }
-                if (eExtraType == RalteRia.Data.Types.eExtraType_t.ITDF_BREAKFAST)
+                if (eExtraType == RalteRia.Data.Types.eExtraType_t.Breakfast)
                 {
                     return true;
                 }
-                if (eExtraType == RalteRia.Data.Types.eExtraType_t.ITDF_DINNER)
+                if (eExtraType == RalteRia.Data.Types.eExtraType_t.Dinner)
                 {
                     return true;
                 }
-                if (eExtraType == RalteRia.Data.Types.eExtraType_t.ITDF_EARLY_LUNCH)
+                if (eExtraType == RalteRia.Data.Types.eExtraType_t.OtherMeal)
                 {
                     return true;
                 }

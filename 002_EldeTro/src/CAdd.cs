@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RalteRia.Data.Extentions;
 using RalteRia.Data.Types;
 
 namespace EldeTro
@@ -101,7 +100,7 @@ namespace EldeTro
         /// <summary>
         /// An extra with type None also counts as a meal.
         /// </summary>
-        public bool bIsMeal { get { return eExtraType == eExtraType_t.DoubleMeal | eExtraType == eExtraType_t.SingleMeal | eExtraType == eExtraType_t.MealDeal | eExtraType == eExtraType_t.None; } }
+        public bool bIsMeal { get { return eExtraType == eExtraType_t.Lunch | eExtraType == eExtraType_t.Breakfast | eExtraType == eExtraType_t.Dinner | eExtraType == eExtraType_t.None; } }
         public bool bTiming { get { return this.sdtTime.Length > 0; } }
     }
 }

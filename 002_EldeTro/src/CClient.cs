@@ -500,22 +500,22 @@ namespace EldeTro
         /// </summary>
         public bool bMale
         {
-            get { return (_iFlag & (int)eClientsFlag.Male) > 0; }
+            get { return (_iFlag & (int)eClientFlag.Male) > 0; }
             set
             {
                 if (value)
                 {
-                    if ((_iFlag & (int)eClientsFlag.Male) == 0)
+                    if ((_iFlag & (int)eClientFlag.Male) == 0)
                     {
-                        _iFlag = _iFlag + (int)eClientsFlag.Male;
+                        _iFlag = _iFlag + (int)eClientFlag.Male;
                         _bSet_iFlag = true;
                     }
                 }
                 else
                 {
-                    if ((_iFlag & (int)eClientsFlag.Male) > 0)
+                    if ((_iFlag & (int)eClientFlag.Male) > 0)
                     {
-                        _iFlag = _iFlag - (int)eClientsFlag.Male;
+                        _iFlag = _iFlag - (int)eClientFlag.Male;
                         _bSet_iFlag = true;
                     }
                 }
@@ -523,22 +523,22 @@ namespace EldeTro
         }
         public bool bFemale
         {
-            get { return (_iFlag & (int)eClientsFlag.Female) > 0; }
+            get { return (_iFlag & (int)eClientFlag.Female) > 0; }
             set
             {
                 if (value)
                 {
-                    if ((_iFlag & (int)eClientsFlag.Female) == 0)
+                    if ((_iFlag & (int)eClientFlag.Female) == 0)
                     {
-                        _iFlag = _iFlag + (int)eClientsFlag.Female;
+                        _iFlag = _iFlag + (int)eClientFlag.Female;
                         _bSet_iFlag = true;
                     }
                 }
                 else
                 {
-                    if ((_iFlag & (int)eClientsFlag.Female) > 0)
+                    if ((_iFlag & (int)eClientFlag.Female) > 0)
                     {
-                        _iFlag = _iFlag - (int)eClientsFlag.Female;
+                        _iFlag = _iFlag - (int)eClientFlag.Female;
                         _bSet_iFlag = true;
                     }
                 }
@@ -548,22 +548,22 @@ namespace EldeTro
         {
             // These use the iFlag property, whose setter already marks the field as set, unlike
             // bMale and bFemale, which write the field directly.
-            get { return (iFlag & (int)eClientsFlag.ClubMember) > 0; }
+            get { return (iFlag & (int)eClientFlag.ClubMember) > 0; }
             set
             {
                 if (value)
                 {
-                    if ((iFlag & (int)eClientsFlag.ClubMember) == 0)
+                    if ((iFlag & (int)eClientFlag.ClubMember) == 0)
                     {
-                        iFlag = iFlag + (int)eClientsFlag.ClubMember;
+                        iFlag = iFlag + (int)eClientFlag.ClubMember;
                         _bSet_iFlag = true;
                     }
                 }
                 else
                 {
-                    if ((iFlag & (int)eClientsFlag.ClubMember) > 0)
+                    if ((iFlag & (int)eClientFlag.ClubMember) > 0)
                     {
-                        iFlag = iFlag - (int)eClientsFlag.ClubMember;
+                        iFlag = iFlag - (int)eClientFlag.ClubMember;
                         _bSet_iFlag = true;
                     }
                 }
@@ -571,22 +571,22 @@ namespace EldeTro
         }
         public bool bConfirmAdds
         {
-            get { return (iFlag & (int)eClientsFlag.ConfirmAdds) > 0; }
+            get { return (iFlag & (int)eClientFlag.ConfirmAdds) > 0; }
             set
             {
                 if (value)
                 {
-                    if ((iFlag & (int)eClientsFlag.ConfirmAdds) == 0)
+                    if ((iFlag & (int)eClientFlag.ConfirmAdds) == 0)
                     {
-                        iFlag = iFlag + (int)eClientsFlag.ConfirmAdds;
+                        iFlag = iFlag + (int)eClientFlag.ConfirmAdds;
                         _bSet_iFlag = true;
                     }
                 }
                 else
                 {
-                    if ((iFlag & (int)eClientsFlag.ConfirmAdds) > 0)
+                    if ((iFlag & (int)eClientFlag.ConfirmAdds) > 0)
                     {
-                        iFlag = iFlag - (int)eClientsFlag.ConfirmAdds;
+                        iFlag = iFlag - (int)eClientFlag.ConfirmAdds;
                         _bSet_iFlag = true;
                     }
                 }
@@ -594,22 +594,22 @@ namespace EldeTro
         }
         public bool bRevokeAdds
         {
-            get { return (iFlag & (int)eClientsFlag.RevokeAdds) > 0; }
+            get { return (iFlag & (int)eClientFlag.RevokeAdds) > 0; }
             set
             {
                 if (value)
                 {
-                    if ((iFlag & (int)eClientsFlag.RevokeAdds) == 0)
+                    if ((iFlag & (int)eClientFlag.RevokeAdds) == 0)
                     {
-                        iFlag = iFlag + (int)eClientsFlag.RevokeAdds;
+                        iFlag = iFlag + (int)eClientFlag.RevokeAdds;
                         _bSet_iFlag = true;
                     }
                 }
                 else
                 {
-                    if ((iFlag & (int)eClientsFlag.RevokeAdds) > 0)
+                    if ((iFlag & (int)eClientFlag.RevokeAdds) > 0)
                     {
-                        iFlag = iFlag - (int)eClientsFlag.RevokeAdds;
+                        iFlag = iFlag - (int)eClientFlag.RevokeAdds;
                         _bSet_iFlag = true;
                     }
                 }

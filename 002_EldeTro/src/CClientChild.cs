@@ -1,4 +1,3 @@
-using RalteRia.Data.Extentions;
 using System;
 
 

@@ -28,7 +28,7 @@ namespace EldeTro
         public DateTime dtEnd = Convert.ToDateTime("2000-01-01");
         public string sCouponCode = "";
         public string sBenefitId = "";
-        public RalteRia.Data.Types.eFormCouponTypes_t eFrmType = eFormCouponTypes_t.eGlobal;
+        public RalteRia.Data.Types.eFormCouponTypes_t eFrmType = eFormCouponTypes_t.Coupons;
         /// <summary>
         /// Typed view over iCouponType; the enum value is cast to short when stored, so it must fit
         /// in a short.
@@ -53,7 +53,7 @@ namespace EldeTro
         {
             get
             {
-                return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMultiplyQty)) > 0);
+                return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MultiplyQty)) > 0);
             }
             set
             {
@@ -62,13 +62,13 @@ namespace EldeTro
                     // Flags are changed by adding or subtracting and not by OR or AND-NOT, so each
                     // test first checks the bit to avoid adding it twice or subtracting a missing
                     // bit. This holds only while each eCouponType_Flag_t value is a single bit.
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMultiplyQty)) == 0)
-                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMultiplyQty);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MultiplyQty)) == 0)
+                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MultiplyQty);
                 }
                 else
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMultiplyQty)) > 0)
-                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMultiplyQty);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MultiplyQty)) > 0)
+                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MultiplyQty);
                 }
             }
         }
@@ -77,19 +77,19 @@ namespace EldeTro
         {
             get
             {
-                return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eQuantitativeVoucher)) > 0);
+                return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Quantitative)) > 0);
             }
             set
             {
                 if (value)
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eQuantitativeVoucher)) == 0)
-                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eQuantitativeVoucher);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Quantitative)) == 0)
+                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Quantitative);
                 }
                 else
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eQuantitativeVoucher)) > 0)
-                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eQuantitativeVoucher);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Quantitative)) > 0)
+                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Quantitative);
                 }
             }
         }
@@ -97,18 +97,18 @@ namespace EldeTro
 
         public bool bDiscountCoupon
         {
-            get { return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eDiscountCoupon)) > 0); }
+            get { return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.DiscountCoupon)) > 0); }
             set
             {
                 if (value)
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eDiscountCoupon)) == 0)
-                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eDiscountCoupon);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.DiscountCoupon)) == 0)
+                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.DiscountCoupon);
                 }
                 else
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eDiscountCoupon)) > 0)
-                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eDiscountCoupon);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.DiscountCoupon)) > 0)
+                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.DiscountCoupon);
                 }
             }
         }
@@ -120,28 +120,28 @@ namespace EldeTro
         {
             // Both the weekend and midweek bits together mean all week, so this reads false when
             // both are set and only a lone weekend bit counts.
-            get { return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eWeekend)) > 0) && ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMidWeek)) == 0); }
+            get { return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend)) > 0) && ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek)) == 0); }
             set
             {
                 if (value)
                 {
                     // When the weekend bit is already present nothing changes, so setting true on
                     // an all-week coupon leaves it all week and this getter still reads false.
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eWeekend)) == 0)
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend)) == 0)
                     {
                         // Adding the weekend bit drops the midweek bit, so setting this on a
                         // coupon with only midweek switches it to weekend rather than all week.
-                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eWeekend);
-                        if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMidWeek)) > 0)
-                            this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMidWeek);
+                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend);
+                        if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek)) > 0)
+                            this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek);
                     }
                 }
                 else
                 {
                     // Clearing weekend leaves any midweek bit in place, so an all-week coupon
                     // becomes midweek only.
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eWeekend)) > 0)
-                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eWeekend);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend)) > 0)
+                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend);
                 }
             }
         }
@@ -149,24 +149,24 @@ namespace EldeTro
         public bool bMidWeek
         {
             // Mirrors bWeekend: true only for a lone midweek bit, false when all week.
-            get { return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMidWeek)) > 0) && ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eWeekend)) == 0); }
+            get { return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek)) > 0) && ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend)) == 0); }
             set
             {
                 if (value)
                 {
                     // If midweek is already set, nothing changes, so an all-week coupon stays all
                     // week.
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMidWeek)) == 0)
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek)) == 0)
                     {
-                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMidWeek);
-                        if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eWeekend)) > 0)
-                            this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eWeekend);
+                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek);
+                        if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend)) > 0)
+                            this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend);
                     }
                 }
                 else
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMidWeek)) > 0)
-                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMidWeek);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek)) > 0)
+                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek);
                 }
             }
         }
@@ -177,7 +177,7 @@ namespace EldeTro
             {
                 // Lina and extra follow the same pattern as weekend and midweek: both bits
                 // together mean bLina_And_Extra, and this reads true only for a lone lina bit.
-                return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eLina)) > 0 && ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eExtra)) == 0));
+                return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina)) > 0 && ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra)) == 0));
             }
             set
             {
@@ -185,17 +185,17 @@ namespace EldeTro
                 {
                     // Adding lina drops extra, but only when lina was not already set, so a coupon
                     // with both stays unchanged.
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eLina)) == 0)
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina)) == 0)
                     {
-                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eLina);
-                        if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eExtra)) > 0)
-                            this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eExtra);
+                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina);
+                        if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra)) > 0)
+                            this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra);
                     }
                 }
                 else
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eLina)) > 0)
-                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eLina);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina)) > 0)
+                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina);
                 }
             }
         }
@@ -206,23 +206,23 @@ namespace EldeTro
             {
                 // True only for a lone extra bit, false when lina is also set.
                 return ((
-                    this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eExtra)) > 0 && ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eLina)) == 0));
+                    this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra)) > 0 && ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina)) == 0));
             }
             set
             {
                 if (value)
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eExtra)) == 0)
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra)) == 0)
                     {
-                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eExtra);
-                        if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eLina)) > 0)
-                            this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eLina);
+                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra);
+                        if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina)) > 0)
+                            this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina);
                     }
                 }
                 else
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eExtra)) > 0)
-                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eExtra);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra)) > 0)
+                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra);
                 }
             }
         }
@@ -233,7 +233,7 @@ namespace EldeTro
             {
                 // True only when both day bits are set, which also makes bWeekend and bMidWeek
                 // read false.
-                return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eWeekend)) > 0 && ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMidWeek)) > 0));
+                return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend)) > 0 && ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek)) > 0));
             }
             set
             {
@@ -241,10 +241,10 @@ namespace EldeTro
                 // bMidWeek instead.
                 if (value)
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eWeekend)) == 0)
-                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eWeekend);
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMidWeek)) == 0)
-                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eMidWeek);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend)) == 0)
+                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek)) == 0)
+                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek);
                 }
             }
         }
@@ -253,17 +253,17 @@ namespace EldeTro
         {
             get
             {
-                return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eLina)) > 0 && ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eExtra)) > 0));
+                return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina)) > 0 && ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra)) > 0));
             }
             set
             {
                 // Setting false does nothing; use bLina or bExtra to clear a bit.
                 if (value)
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eLina)) == 0)
-                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eLina);
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eExtra)) == 0)
-                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eExtra);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina)) == 0)
+                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra)) == 0)
+                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra);
                 }
             }
         }
@@ -273,19 +273,19 @@ namespace EldeTro
             get
             {
                 // Independent bit with no pairing rule, unlike the day and lina/extra flags.
-                return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eOrderConfirmationHideValue)) > 0);
+                return ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.OrderConfirmationHideValue)) > 0);
             }
             set
             {
                 if (value)
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eOrderConfirmationHideValue)) == 0)
-                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eOrderConfirmationHideValue);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.OrderConfirmationHideValue)) == 0)
+                        this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.OrderConfirmationHideValue);
                 }
                 else
                 {
-                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eOrderConfirmationHideValue)) > 0)
-                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.eOrderConfirmationHideValue);
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.OrderConfirmationHideValue)) > 0)
+                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.OrderConfirmationHideValue);
                 }
             }
         }

@@ -183,7 +183,7 @@ namespace EldeTro
 			get
 			{
 				if (_iParentItemId > 0 &&
-					(_iChainStatus & (int)eItemChainStatus_t.Slave) > 0
+					(_iChainStatus & (int)eChainStatus_t.ItemSlave) > 0
 					)
 				{
 					return _iParentItemId;
@@ -220,7 +220,7 @@ namespace EldeTro
             }
             else if (bSlave)
             {
-                if ((_iChainStatus & (int)eItemChainStatus_t.CHAIN_BEAR) > 0)
+                if ((_iChainStatus & (int)eChainStatus_t.SelfEMailAddOnSlave) > 0)
                 {
                     return (iItemId);
                 }
@@ -266,11 +266,11 @@ namespace EldeTro
 		}
 		public bool bHeadOffice
 		{
-			get { return (_iChainStatus & (int)eItemChainStatus_t.HeadOffice) > 0; }
+			get { return (_iChainStatus & (int)eChainStatus_t.HeadOffice) > 0; }
 		}
 		public bool bSlave
 		{
-			get { return (_iChainStatus & (int)eItemChainStatus_t.Slave) > 0; }
+			get { return (_iChainStatus & (int)eChainStatus_t.ItemSlave) > 0; }
 		}
 
 		public short iInvoiceItemId
@@ -281,7 +281,7 @@ namespace EldeTro
 				{
 					return _iInvoiceItemId;
 				}
-				else if ((_iChainStatus & (int)eItemChainStatus_t.CHAIN_INVOICE_HEAD) > 0)
+				else if ((_iChainStatus & (int)eChainStatus_t.ChainInvoice) > 0)
 				{
 					return (iParentItemId);
 				}
@@ -300,7 +300,7 @@ namespace EldeTro
 		{
 			get
 			{
-				if (iParentItemId > 0 && (_iChainStatus & (int)eItemChainStatus_t.Slave) > 0)
+				if (iParentItemId > 0 && (_iChainStatus & (int)eChainStatus_t.ItemSlave) > 0)
 				{
 					return iParentItemId;
 				}
@@ -315,7 +315,7 @@ namespace EldeTro
 
 		public bool bForeignItem
 		{
-			get { return ((iChainStatus & (int)eItemChainStatus_t.Foreign_Login) > 0); }
+			get { return ((iChainStatus & (int)eChainStatus_t.ForeignItem) > 0); }
 		}
 
 

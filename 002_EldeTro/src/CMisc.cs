@@ -43,11 +43,11 @@ namespace EldeTro
 		{
 			if (eExtraType == RalteRia.Data.Types.eExtraType_t.Dinner)
 				return true;
-			if (eExtraType == RalteRia.Data.Types.eExtraType_t.Dinner_Ex)
+			if (eExtraType == RalteRia.Data.Types.eExtraType_t.Lunch)
 				return true;
-			if (eExtraType == RalteRia.Data.Types.eExtraType_t.MealPlan)
+			if (eExtraType == RalteRia.Data.Types.eExtraType_t.Breakfast)
 				return true;
-			if (eExtraType == RalteRia.Data.Types.eExtraType_t.DinnerOnly)
+			if (eExtraType == RalteRia.Data.Types.eExtraType_t.OtherMeal)
 				return true;
 			return false;
 		}

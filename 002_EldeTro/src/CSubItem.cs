@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using RalteRia.Data.Extentions;
 
 namespace EldeTro
 {
@@ -52,15 +51,15 @@ namespace EldeTro
         {
             get
             {
-                // A coupon with a positive discount counts as Discount; otherwise it counts as
-                // CashBack.
+                // A coupon with a positive discount counts as Offsetting; otherwise it counts as
+                // Paying.
                 if (bCoupon)
                 {
                     if (cDiscount > 0)
                     {
-                        return RalteRia.Data.Types.eCouponType_t.Discount;
+                        return RalteRia.Data.Types.eCouponType_t.Offsetting;
                     }
-                    return RalteRia.Data.Types.eCouponType_t.CashBack;
+                    return RalteRia.Data.Types.eCouponType_t.Paying;
                 }
                 return RalteRia.Data.Types.eCouponType_t.None;
             }

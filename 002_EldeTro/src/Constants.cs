@@ -4,19 +4,19 @@ namespace EldeTro
      *          Enums
     ---------------------------------------------------
      */
-    public enum eNoVat_t {  No =99, NotSet = 0, Yes=1}
+    public enum eNoVat_t {  No =99, NotSet = 0, Yes=1, Ignore = 2}
     /// <summary>
     /// Values are fixed integers; they are stored and compared as numbers, so renumbering an
     /// existing member changes the meaning of data already saved.
     /// </summary>
-    public enum eLineType_t { Reg=0, ItemsList = 1, ItemsListHeader = 2, TotalList = 3, TwoColumns = 4, DescColonValue = 5 }
-    public enum eResConfLineType_t { Reg = 0, DateTimeSaparated = 5 }
+    public enum eLineType_t { Reg=0, ItemsList = 1, ItemsListHeader = 2, TotalList = 3, TwoColumns = 4, DescColonValue = 5, Service = 6 }
+    public enum eResConfLineType_t { Reg = 0, DateTimeSaparated = 5, Adds_Time = 6 }
     public enum ePeriod_t { Monthly = 0, Weekly = 1, Daily = 2, Monthly_Totals = 3, TwoWeeks = 4, ThreeWeeks = 5}
-    public enum eSaleType_t {PerNight=0,  PerRes=1, PerDay=2}
-    public enum eTariffType_t { Reg = 0, Daily=1, Monthly =2, PersonPerNight=3, PerHour=4}
-    public enum eWorkerType_t { All =0, Attendant=1, Cleaner=2, Waiter=3, Guide=4,Resource=9}
+    public enum eSaleType_t {PerNight=0,  PerRes=1, PerDay=2, EarlyCheckInSale = 3, ReservationSale = 4, DiscountSale = 5, NWNightOffSale = 6}
+    public enum eTariffType_t { Reg = 0, Daily=1, Monthly =2, PersonPerNight=3, PerHour=4, Cycle = 5, ConfirmOnPayment = 6, DayUse = 7, Housing = 8, OnGoing = 9, Compliment = 10, ENExact = 11, SIExact = 12, BY_ROOM = 13, OUTSIDE_ORDER = 14}
+    public enum eWorkerType_t { All =0, Attendant=1, Cleaner=2, Waiter=3, Guide=4,Resource=9, Individual = 5, ActivitiesInstructor = 6}
 
-    public enum eLineDiscountType_t {Amount=0, Percent=1}
+    public enum eLineDiscountType_t {Amount=0, Percent=1, Regular = 2, Sum = 3, Policy = 4, Item = 5}
 
     public enum etblTextMiscType_t { DayUsePriceList = 1, CashRegister_TablesList=2 }
     
@@ -30,10 +30,11 @@ namespace EldeTro
         Reservation = 100,
         Invoice = 35,
         InvoiceReciept=32, Reciept=40, InvoiceCredit =33,
-        InvoiceDelivery    = 200
+        InvoiceDelivery    = 200,
+        InvoiceCashRegister = 300
 
     }
-    public enum eTaxDealType_t { Service = 1, Sale = 2, ServiceAndSale = 3 }
+    public enum eTaxDealType_t { Service = 1, Sale = 2, ServiceAndSale = 3, eHome = 4 }
 
     /// <summary>
     /// Reference types identify the kind of row held in tblText; each number must stay unique, and
@@ -63,11 +64,30 @@ namespace EldeTro
         , CouponRemark = 32
         , ExtraByHourPriceList = 33
         , DynamicActvPossibleDurations = 34
+        , ResPolicies = 35
+        , Client = 36
+        , Additional_ReservationTerms_Header_Agent = 37
+        , Additional_ReservationTerms_Header_Client = 38
+        , Additional_ReservationTerms_Header_INTERNAL = 39
+        , Additional_ReservationTerms_Body_Agent = 40
+        , Additional_ReservationTerms_Body_Client = 41
+        , Additional_ReservationTerms_Body_INTERNAL = 42
+        , DayUsePriceList = 43
+        , Orders = 44
+        , ReservationLineDesc = 45
+        , ResInitQutationPrice = 46
+        , ResAdditional_RTermsHdr = 47
+        , ResAdditional_OReqTermsHdr = 48
+        , ResAdditional_QTermsHdr = 49
+        , ResAdditional_RTermsBody = 50
+        , ResAdditional_OReqTermsBody = 51
+        , ResAdditional_QTermsBody = 52
+        , LoadFromOsBooking = 53
     }
 
     // Detailed on the resform
-    public enum eResFill_t { ResForm =0, ResConfirmation=1 }
-    public enum eResFormType_t {  NotSet = 0, ForAgent=1, ForAgentGuest=2, ForPrivateGuest=3}
+    public enum eResFill_t { ResForm =0, ResConfirmation=1, WikiGood = 2, Full = 3 }
+    public enum eResFormType_t {  NotSet = 0, ForAgent=1, ForAgentGuest=2, ForPrivateGuest=3, Guest_ByReservation = 4, Guest_ByOrder = 5, AgentReseller = 6, VouchersForBookings = 7, TariffForm = 8, EventForm = 9, Only_Names_Hide_Prices = 10}
 
     /// <summary>
     /// Each field is a distinct power of two, so several fields can be combined in one value with
@@ -105,12 +125,13 @@ namespace EldeTro
     , ContactUs = 10
     , SimpleText_NoHtmlBody =11
     , Quotation=12, WaitingList =13, Invoice=14
-    , TestMail2 =15}
+    , TestMail2 =15
+    , editUserLicense = 16, ForgotPassword = 17, ConfirmPax = 18}
     public enum eVacancy_t {  NotSet =0, No=1, Yes=2 }
     
     public enum eRoomCalMode_t { Regular = 0, Cleaning = 1, DinningRoom = 2, CleaningTotalRpt=3}
-    public enum eOthHu_t { None = 0, OTH = 1 , HU=2, OOO=3 }
-    public enum eOverBooking_t { Default_Open_CloseForOverBooking=0, Open=1, Close=2}
+    public enum eOthHu_t { None = 0, OTH = 1 , HU=2, OOO=3, FullSys_I = 4, FullSys_II = 5 }
+    public enum eOverBooking_t { Default_Open_CloseForOverBooking=0, Open=1, Close=2, NoBookingNoOverBooking = 3, BookingOnNoOverBooking = 4, BookingOnOverBookingOn = 5, OK = 6, NEGATIVE_INVENTORY = 7}
 
     /// <summary>
     /// Change types are powers of two and can be combined, e.g. RoomId | Dates = 10.
@@ -126,7 +147,11 @@ namespace EldeTro
         TREAT_WORKER_NOT_COMPITABLE = 3 , WORKER_NOT_FREE = 4,
         TREAT_ACTV_NOT_COMPITABLE = 5  ,       
         NO_TREAT = 6 , 
-        OTHER = 9
+        OTHER = 9,
+        OverrideByBlackRoom = 10,
+        MaximumQuantity = 11,
+        CannotGoBackBefore = 12,
+        NotOverlapByItem = 13
     }
     public enum eResTermsSettings_LineType_t { TermText = 1, BottomText = 2 , AttachFiles=3, DisplayName=4, DisplayCityName=5
     , HeaderPicture=6, BottomPicture=7, WebSiteAddress=8, Logo =9, ImgLink =10, SMS=11 , Survey =12}
@@ -143,7 +168,7 @@ namespace EldeTro
     /// All is -1, outside the range of real line types, so it can be used as a filter that matches
     /// every type.
     /// </summary>
-    public enum eOrderLineType_t { All = -1 , Reservation = 0, Quotation = 1 , WaitingList = 2}
+    public enum eOrderLineType_t { All = -1 , Reservation = 0, Quotation = 1 , WaitingList = 2, OnRequest = 3, Adds_Alone = 4, CoupnOrder = 5, CoupnOrderForGiveaway = 6, BGW = 7, Customer = 8}
 
     /// <summary>
     /// Unlike the bit-valued enums here, these flags are sequential numbers, so only one can be
@@ -164,7 +189,7 @@ namespace EldeTro
         ChnlMgr = 10,
         DirectChnlMgr = 11
     }
-    public enum ePrnSlipType_t { CC = 1, Invoice = 2, Receipt = 3, InvoiceReceipt = 4 , KitchenBon = 5 , ExtraBon = 6 ,ServiceInvoice = 7}
+    public enum ePrnSlipType_t { CC = 1, Invoice = 2, Receipt = 3, InvoiceReceipt = 4 , KitchenBon = 5 , ExtraBon = 6 ,ServiceInvoice = 7, RefundInvoice = 8}
 
     /// <summary>
     /// Licence modules are bit values that can be combined into one licence mask, e.g. Hotel |
@@ -185,6 +210,10 @@ namespace EldeTro
         , DiningRoomSeats = 0x10000
         , MailSending = 0x20000
         , MailGreetsSending = 0x40000
+        , CELL_SUPPLIER_MAIL_VOUCHER = 0x80000
+        , CELL_SUPPLIER_MAIL_REQUEST = 0x100000
+        , PMS = 0x200000
+        , IS_ERP_LITE = 0x400000
 
     }
 
@@ -194,6 +223,16 @@ namespace EldeTro
     public enum eRefType_t { None = 0, ReservationLine = 1 , AddsLine = 2 , PreSaleCoupon =3 , ManagementFee = 4
     , Maint =5, Expense = 6, Reservations_MonthlyPaiment = 7 , Extra_MonthlyPayment = 8
     , Department =9, Coupon =10, MimushExtraLine = 11, ItemCoupon = 12, ChainCoupon = 13
+    , MonthlyPayAgentPackage = 14
+    , ePOS = 15
+    , eExtraRoom = 16
+    , Climate = 17
+    , Package = 18
+    , Meal = 19
+    , AdditionalService = 20
+    , BreakFast_TMP = 21
+    , Accountenvelope = 22
+    , PrePaidExecuted = 23
     }
     public enum eRefType_t2 { None = 0 , ReservationLine =1 , AddsLine =2 , InvoiceInternalKey = 3 }
     public enum eUserDecision_t { None =0 , NeedAsk =1 , Yes=2, No=3}
@@ -215,7 +254,7 @@ namespace EldeTro
         , Inventory = 4194304
     }
 
-    public enum eWhichDB_t { LocalDB = 0 , MSSQL =1 }
+    public enum eWhichDB_t { LocalDB = 0 , MSSQL =1, MtxB2C = 2 }
 
     /// <summary>
     /// Thin_CashReg_Plus_Clients (15) lies between Smart_CashReg (10) and Thin_CashReg (20), so the
@@ -231,7 +270,13 @@ namespace EldeTro
     public enum eSimpleHtml_t
     {
         Unknown = 0,
-        Rpt = 1
+        Rpt = 1,
+        eSimpleHtml_Print,
+        Invoice,
+        Server_Printer,
+        Choose,
+        Fax,
+        Printing
     }
 
     public enum eSaleType_DiscountType {
@@ -243,5 +288,8 @@ namespace EldeTro
     public enum eTenderType_t {
         Cash =1, Check=2 , CreditCard = 3 , BankTrans = 4
         , Vauchers = 5
+        , CashorCheck = 6
+        , NIKUY = 7
+        , BackforDelivery = 8
     }
 }

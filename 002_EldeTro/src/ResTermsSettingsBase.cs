@@ -1,5 +1,4 @@
 using System;
-using EldeTroGB;
 
 namespace EldeTro {
     public enum eResTermsSettings_Language_t
@@ -8,33 +7,6 @@ namespace EldeTro {
         English = 1,
         Hebrew = 2
     };
-
-    /// <summary>
-    /// The numeric values are what identify each line type, so keep them as they are.
-    /// </summary>
-    public enum eResTermsSettings_LineType_t
-    {
-        Sort = 0,
-        TermText = 1,
-        BottomText = 2,
-        Survey = 3,
-        Logo = 4,
-        HeaderPicture = 5,
-        BottomPicture = 6,
-        DisplayName = 7,
-        DisplayCityName = 8,
-        WebSiteAddress = 9,
-        AttachFiles = 10,
-        ImgLink = 11,
-        SMS = 12
-    }
-
-    public enum eResTermsSettings_Style_t
-    {
-        Left = 0,
-        Center = 1,
-        Rigth = 2
-    }
 
     /// <summary>
     /// Base class for one line of the reservation terms page. Its setters raise bNeedUpdate only

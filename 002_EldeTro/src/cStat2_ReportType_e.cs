@@ -7,6 +7,8 @@ namespace EldeTro
     {
         ByDatesRange = 0,
         ByDtCreated = 1,
-        ByDtStart = 2
+        ByDtStart = 2,
+        eMesofRange_Sale_Consumption = 3,
+        eMesofRange_Consumption = 4
     }
 }

@@ -12,6 +12,7 @@ namespace EldeTro
         TreatType = 2,
         Attendant = 4,
         Resource = 8,
-        Guide = 16
+        Guide = 16,
+        _Logistic_ = 32
     }
 }

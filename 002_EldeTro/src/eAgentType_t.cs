@@ -7,6 +7,11 @@ namespace EldeTro
     {
         none,
         Paying,
-        Percent
+        Percent,
+        TravelAgnet,
+        Offsiter,
+        SmSupplier,
+        Client,
+        Broker
     }
 }

@@ -6,6 +6,8 @@ namespace EldeTro
     public enum eAttrBoard_CalcPersonsToOrderBy_t
     {
         Reservation = 0,
-        Dept = 1
+        Dept = 1,
+        RoomCategory = 2,
+        ExtraType = 3
     }
 }

@@ -17,6 +17,12 @@ namespace EldeTro
         PaymentToPropertyOwner = 8,
         InvPay_for_ServiceInvoice = 9,
         InvPay_for_Delivery = 10,
-        ExternalRestaurant = 11
+        ExternalRestaurant = 11,
+        OpenCredit = 12,
+        MonthlyPayment = 13,
+        Presale = 14,
+        MonthlyPaymentRecipientTransfer = 15,
+        Tour = 16,
+        ColesDebtBalance = 17
     }
 }

@@ -7,6 +7,7 @@ namespace EldeTro
     {
         Regular,
         AgentBill,
-        ExtraBill
+        ExtraBill,
+        Guest
     }
 }

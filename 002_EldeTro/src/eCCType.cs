@@ -12,6 +12,8 @@ namespace EldeTro
         AmericanExpress = 4,
         JCB = 5,
         LeumiCard = 6,
-        UnknownCardType = 7
+        UnknownCardType = 7,
+        Star = 8,
+        Cal = 9
     }
 }

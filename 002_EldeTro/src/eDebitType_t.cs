@@ -14,6 +14,21 @@ namespace EldeTro
         Monthly = 6,
         Meter = 8,
         MemberShip_Monthly = 9,
-        MemberShip_Tab = 10
+        MemberShip_Tab = 10,
+        Deb_OneTime_By_Voucher_Code = 11,
+        PersonAdultsPerDay = 12,
+        PersonAdultsPerStay = 13,
+        InvLMeal = 14,
+        SpaCenter = 15,
+        SpaCenter_Noc = 16,
+        RestaurantMealingAdds = 17,
+        Coupon = 18,
+        eNight = 19,
+        eNightTuristBed = 20,
+        eHourNightBed = 21,
+        eNightBed = 22,
+        StatClientPays_CouponPrice = 23,
+        ClientPays_CouponPrice = 24,
+        Agent_CouponPrice = 25
     }
 }

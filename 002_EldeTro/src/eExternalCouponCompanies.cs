@@ -7,6 +7,8 @@ namespace EldeTro
     {
         DTS = 10,
         ICMEGA = 11,
-        MULTIPASS = 12
+        MULTIPASS = 12,
+        Leumi = 13,
+        Visa = 14
     }
 }

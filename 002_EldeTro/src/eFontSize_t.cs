@@ -7,6 +7,7 @@ namespace EldeTro
     {
         Small = 4,
         Medium = 5,
-        Large = 6
+        Large = 6,
+        Adds = 7
     }
 }

@@ -18,6 +18,13 @@ namespace EldeTro
         ServiceInvoiceBasedOn = 9,
         DownPaymentOnly = 10,
         Inv100Vat = 11,
-        RptAgents = 12
+        RptAgents = 12,
+        Payment = 13,
+        UnpaidOrders = 14,
+        AgentUnpaidOrders = 15,
+        EditInvoiceLines = 16,
+        AddInvoiceLines = 17,
+        MonthlyRecipientList = 18,
+        GeneralInvoice = 19
     }
 }

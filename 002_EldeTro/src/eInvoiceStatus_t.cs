@@ -7,6 +7,7 @@ namespace EldeTro
     {
         None = -1,
         Open = 0,
-        Close = 1
+        Close = 1,
+        Accepted = 2
     }
 }

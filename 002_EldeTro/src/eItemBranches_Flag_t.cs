@@ -12,6 +12,7 @@ namespace EldeTro
         UseParent_ResTerms = 2,
         UseParent_Logo = 4,
         UseParent_AttachFiles = 8,
-        UseParent_WebSiteAddress = 16
+        UseParent_WebSiteAddress = 16,
+        _BranchName_IsNotKey = 1
     }
 }

@@ -7,6 +7,12 @@ namespace EldeTro
     {
         NotSet = 0,
         Zimmer = 1,
-        Hotel = 2
+        Hotel = 2,
+        RoomId_1 = 1,
+        Extra_2 = 2,
+        ExtraType_10 = 10,
+        SubDept_11 = 11,
+        SalesSegment_20 = 20,
+        Invoice_21 = 21
     }
 }

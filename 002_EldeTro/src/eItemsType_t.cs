@@ -8,6 +8,10 @@ namespace EldeTro
         All = 0,
         SimpleOnly = 2,
         RestaurantOnly = 3,
-        EditMode_All = 4
+        EditMode_All = 4,
+        MenuItems = 5,
+        ExtrasInner = 6,
+        SpaItems = 7,
+        SpaServices = 8
     }
 }

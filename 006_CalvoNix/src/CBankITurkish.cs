@@ -8,6 +8,8 @@ namespace CalvoNix
     {
         private decimal _cPennysAddToRate;
         private System.Array _aRates;
+        // The rate page; appSettings "TurkishRatesUrl" overrides.
+        public static string sRatesUrl = System.Configuration.ConfigurationManager.AppSettings["TurkishRatesUrl"] ?? "http://www.kktcmerkezbankasi.org/veriler/doviz_kurlari/kur_sorgulama";
 
         public CBankITurkish(System.Array a_aRates, decimal a_cPennysAddToRate)
         {
@@ -24,7 +26,7 @@ namespace CalvoNix
 
             dRate = 0;
 
-            sUrl = "http://www.kktcmerkezbankasi.org/veriler/doviz_kurlari/kur_sorgulama";
+            sUrl = sRatesUrl;
             try
             {
                 WebClient web = new WebClient();

@@ -11,6 +11,9 @@ namespace CalvoNix
     {
         private decimal _cPennysAddToRate;
         private System.Array _aRates;
+        // The rate site and its fallback page; appSettings "BankIsraelRatesUrl" / "BizportalRatesUrl" override.
+        public static string sRatesUrl = System.Configuration.ConfigurationManager.AppSettings["BankIsraelRatesUrl"] ?? "https://www.boi.org.il/currency.xml";
+        public static string sFallbackUrl = System.Configuration.ConfigurationManager.AppSettings["BizportalRatesUrl"] ?? "http://www.bizportal.co.il/shukhahon/matah.shtml";
 
         public CBankIsraelRates(System.Array a_aRates, decimal a_cPennysAddToRate)
         {
@@ -29,7 +32,7 @@ namespace CalvoNix
 
             dRate = 0;
 
-            sUrl = "https://www.boi.org.il/currency.xml";
+            sUrl = sRatesUrl;
 
             try
             {
@@ -129,7 +132,7 @@ namespace CalvoNix
 
             if (!bOk)
             {
-                sUrl = "http://www.bizportal.co.il/shukhahon/matah.shtml";
+                sUrl = sFallbackUrl;
 
                 try
                 {

@@ -7,13 +7,16 @@ using System.Net;
 using System.Net.Mime;
 using System.Windows.Forms;
 using EldeTro;
-using SybeLix;
+using EZMisc;
 using System.Linq;
 
 namespace CalvoNix
 {
     public static class CMailing
     {
+        // The Gmail SMTP server; appSettings "GmailSmtpHost" overrides.
+        public static string sGmailSmtpHost = System.Configuration.ConfigurationManager.AppSettings["GmailSmtpHost"] ?? "smtp.gmail.com";
+
         public static eSendMailStatus_t SendMail(CInfoToken Token, bool bSendMailViaMidalia, string sSMTPServer, string sSMTP_UsrName, string sSMTP_Pwd,
             bool bEnableSSL, int iSmtpPort, string sEmailFrom, string sNameFrom, string sEmailTo, string sNameTo,
             eLang_t eLang, string sMailSubject, string sMailBody, string sPlainTextBody, string sAttachPics, string sAttachFiles,
@@ -37,7 +40,7 @@ namespace CalvoNix
             MailMessage mail;
             SmtpClient smtpClient;
 
-            eSendMailStatus_t eRc = eSendMailStatus_t.sendMailFAIL;
+            eSendMailStatus_t eRc = eSendMailStatus_t.Failed;
             EZdb.ezgocoil.EzSmtp smtp = null;
             string[] saEmail;
 
@@ -46,7 +49,7 @@ namespace CalvoNix
             {
                 if (bSendMailViaMidalia)
                 {
-                    smtp = EzSmtp(Token, (short)EZMailGatewayMode.MidaliaSmpt);
+                    smtp = EzSmtp(Token, (short)EZdb.ezgocoil.EzSmtp.eConnectionCodeTypes.midaliaSystemSmtp);
                 }
 
                 if (eMailType != eMailType_t.editUserLicense)
@@ -111,7 +114,7 @@ namespace CalvoNix
 
                 if (bSendGmailSsl)
                 {
-                    smtpClient = new SmtpClient("smtp.gmail.com");
+                    smtpClient = new SmtpClient(sGmailSmtpHost);
                     smtpClient.Timeout = 180000;
                 }
                 else if (!bSendMailViaMidalia)
@@ -147,7 +150,7 @@ namespace CalvoNix
                     catch (Exception ex)
                     {
                         CLogger.LogErr("SendMail.sAttachFile.Length>0 sAttachPics: " + sAttachPics, ex);
-                        return eSendMailStatus_t.sendMailFAIL;
+                        return eSendMailStatus_t.Failed;
                     }
 
                 }
@@ -223,7 +226,7 @@ namespace CalvoNix
                     "sMailBody: " + sMailBody + "; " +
                     "sAttachPics: " + sAttachPics + "; " +
                     "sAttachFiles:" + sAttachFiles, ex);
-                return eSendMailStatus_t.sendMailFAIL;
+                return eSendMailStatus_t.Failed;
             }
 
             if (bSendMailViaMidalia)
@@ -237,9 +240,9 @@ namespace CalvoNix
                 bool proceed = false;
 
                 if (eMailType >= eMailType_t.ConfirmPax)
-                    proceed = (Token.iLicenseType & (int)acpc.CELL_SUPPLIER_MAIL_VOUCHER) > 0;
+                    proceed = (Token.iLicenseType & (int)eLicenseType_t.CELL_SUPPLIER_MAIL_VOUCHER) > 0;
                 else
-                    proceed = (Token.iLicenseType & (int)acpc.CELL_SUPPLIER_MAIL_REQUEST) > 0;
+                    proceed = (Token.iLicenseType & (int)eLicenseType_t.CELL_SUPPLIER_MAIL_REQUEST) > 0;
 
 
                 if (proceed)
@@ -254,7 +257,7 @@ namespace CalvoNix
                         Body = email
                     };
                     if (act.Send())
-                        eRc = eSendMailStatus_t.sendMailSucceeded;
+                        eRc = eSendMailStatus_t.Success;
                     else
                         CLogger.LogErr(string.Format("Sending mail via mail supplier using [{0}] Failed: {1}", sEmailFrom, act.Error));
                 }
@@ -283,7 +286,7 @@ namespace CalvoNix
                         }
                         CLogger.LogErr( String.Format("smtpClient.Send: EnableSsl: {0}, Host: {1}, Port: {2}, User: [{3}], Pass: [{4}], UseDefaultCredentials: {5}", smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, sSMTP_UsrName, "****", smtpClient.UseDefaultCredentials) );
                         smtpClient.Send(mail);
-                        eRc = eSendMailStatus_t.sendMailSucceeded;
+                        eRc = eSendMailStatus_t.Success;
                     }
                     catch (SmtpFailedRecipientException ex)
                     {
@@ -293,7 +296,7 @@ namespace CalvoNix
 
                         if (sEmailTo.IndexOf(sRecepient) == -1)
                         {
-                            eRc = eSendMailStatus_t.sendMailSucceeded;
+                            eRc = eSendMailStatus_t.Success;
                         }
                         else
                         {
@@ -303,7 +306,7 @@ namespace CalvoNix
                                 smtpClient.UseDefaultCredentials = true;
                                 CLogger.LogErr( String.Format("smtpClient.Send: EnableSsl: {0}, Host: {1}, Port: {2}, User: [{3}], Pass: [{4}], UseDefaultCredentials: {5}", smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, sSMTP_UsrName, "****", smtpClient.UseDefaultCredentials) );
                                 smtpClient.Send(mail);
-                                eRc = eSendMailStatus_t.sendMailSucceeded;
+                                eRc = eSendMailStatus_t.Success;
                             }
                             catch (Exception ex1)
                             {
@@ -315,7 +318,7 @@ namespace CalvoNix
                             "sMailBody:" + sMailBody
                             , ex1);
 
-                                eRc = eSendMailStatus_t.sendMailFAIL;
+                                eRc = eSendMailStatus_t.Failed;
                                 #endregion
                             }
                         }
@@ -336,7 +339,7 @@ namespace CalvoNix
                             "sMailBody:" + sMailBody + "\n" + tErrMsg
                             , ex);
 
-                        eRc = eSendMailStatus_t.sendMailFAIL;
+                        eRc = eSendMailStatus_t.Failed;
                     }
                     finally { mail.Dispose(); }
 
@@ -348,13 +351,13 @@ namespace CalvoNix
                         smtpClient.UseDefaultCredentials = true;
                         CLogger.LogErr( String.Format("smtpClient.Send: EnableSsl: {0}, Host: {1}, Port: {2}, User: [{3}], Pass: [{4}], UseDefaultCredentials: {5}", smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, sSMTP_UsrName, "****", smtpClient.UseDefaultCredentials) );
                         smtpClient.Send(mail);
-                        eRc = eSendMailStatus_t.sendMailSucceeded;
+                        eRc = eSendMailStatus_t.Success;
                     }
                     catch (SmtpFailedRecipientException ex)
                     {
                         CLogger.LogErr("SendMail.Faild_20: RecipientException: sEmailTo:" + sEmailTo + " sSMTPServer: " + sSMTPServer + ", Will Try in Other Way",
                             ex);
-                        eRc = eSendMailStatus_t.sendMailFAIL;
+                        eRc = eSendMailStatus_t.Failed;
                     }
                     catch (Exception ex)
                     {
@@ -365,14 +368,14 @@ namespace CalvoNix
                             "sAttachFile: " + sAttachPics + " " +
                             "sMailBody:" + sMailBody, ex);
 
-                        eRc = eSendMailStatus_t.sendMailFAIL;
+                        eRc = eSendMailStatus_t.Failed;
                         try
                         {
                             smtpClient.UseDefaultCredentials = false;
                             smtpClient.Credentials = CredentialCache.DefaultNetworkCredentials;
                             CLogger.LogErr( String.Format("smtpClient.Send: EnableSsl: {0}, Host: {1}, Port: {2}, User: [{3}], Pass: [{4}], UseDefaultCredentials: {5}", smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, sSMTP_UsrName, "****", smtpClient.UseDefaultCredentials) );
                             smtpClient.Send(mail);
-                            eRc = eSendMailStatus_t.sendMailSucceeded;
+                            eRc = eSendMailStatus_t.Success;
                             CLogger.LogErr("SendMail.Success - Last Try for Test:");
                         }
                         catch (Exception ex1)
@@ -433,7 +436,7 @@ namespace CalvoNix
             else // normal
             {
                 string sGreetingsAndRegards;
-                if (eLang == eLang_t.heb)
+                if (eLang == eLang_t.Heb)
                 {
                     try { sGreetingsAndRegards = _mdb.GetParamLong(_Token.iMailItemId, "Greetings_Regards_Line_" + Convert.ToInt32(eMailType).ToString()); }
                     catch { sGreetingsAndRegards = ""; }
@@ -452,12 +455,12 @@ namespace CalvoNix
                     sGreetingsAndRegards = _mdb.Translate("BestRegards", eLang);
 
                 sMailBody = CWasMisc.InnerHTML("GreetingMail.htm", _mdb, _Token, eLang);
-                if (eLang != eLang_t.heb)
+                if (eLang != eLang_t.Heb)
                     sMailBody = sMailBody.Replace(@"dir='rtl'", @"dir='ltr'");
 
                 sMailBody = sMailBody.Replace("@Regards", sGreetingsAndRegards);
                 sMailSubject = _mdb.Translate(eMailType.ToString(), eLang);
-                if (eLang == eLang_t.heb)
+                if (eLang == eLang_t.Heb)
                     sAttachFiles = _mdb.GetParamLong(_Token.iMailItemId, "Greetings_AttachFile_" + Convert.ToInt32(eMailType).ToString());
                 else
                     sAttachFiles = _mdb.GetParamLong(_Token.iMailItemId, "Greetings_AttachFile_" + Convert.ToInt32(eLang).ToString() + "_" + Convert.ToInt32(eMailType).ToString());
@@ -484,8 +487,10 @@ namespace CalvoNix
         }
         public static EZdb.ezgocoil.EzSmtp EzSmtp(CInfoToken Token, short Type)
         {
-            var ws = (Token.eAppMode == AppMode.Gateway) ? new EZdb.CWebService(Token) : null;
+            var ws = (Token.eAppMode == AppMode.OnLine) ? new EZdb.CWebService(Token) : null;
             return ws.Mail_Get_Smtp(Type);
         }
     }
+    /// <summary>Ids of the program's own texts in the messages table.</summary>
+    public enum eParamUserMidaliaTexts { Renew = 2000 }
 }

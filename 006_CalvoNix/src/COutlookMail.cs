@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
 using System.Data.SqlClient;
 using EldeTro;
-using EZdb.MyClasses;
-using GalvaRix;
 
 namespace CalvoNix
 {

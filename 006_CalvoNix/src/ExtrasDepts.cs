@@ -32,7 +32,7 @@ namespace CalvoNix
             _iParentDeptId = a_iParentDeptId;
 
             // The designer sets right-to-left, and only a Hebrew UI keeps it.
-            if (_Token.eLang != EldeTro.eLang_t.he)
+            if (_Token.eLang != EldeTro.eLang_t.Heb)
             {
                 this.RightToLeft = System.Windows.Forms.RightToLeft.No;
             }
@@ -192,7 +192,7 @@ namespace CalvoNix
                         {
                             // Standalone writes go to the local database. Otherwise one web
                             // service instance is created on first need and reused for later rows.
-                            if (_Token.eAppMode == EldeTro.AppMode.Standalone)
+                            if (_Token.eAppMode == EldeTro.AppMode.OffLine)
                             {
                                 _Dept.mdb = _mdb;
                             }
@@ -211,7 +211,7 @@ namespace CalvoNix
                             if (_Dept.iDeptId >= 0 && _Dept.iDeptId < 10)
                             {
                                 bOk = _mdb.SetParam(_Token.iParentItemId, "DeptColor_" + _Dept.iDeptId.ToString(), _Dept.sColor);
-                                if (_Token.eAppMode == EldeTro.AppMode.Client)
+                                if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                                 {
                                     bOk = _Service.InsUpdItemParam(_Token.iParentItemId, "DeptColor_" + _Dept.iDeptId.ToString(), _Dept.sColor);
                                 }
@@ -225,7 +225,7 @@ namespace CalvoNix
                     }
                     // In client mode replication runs on another thread after all rows are
                     // written. The list is then reloaded from the database.
-                    if (_Token.eAppMode == EldeTro.AppMode.Client)
+                    if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                     {
                         CDoRepl.ReplOnDiferentThread(_Token);
                     }
@@ -296,7 +296,7 @@ namespace CalvoNix
         {
             try
             {
-                if (_Token.eLang == EldeTro.eLang_t.en)
+                if (_Token.eLang == EldeTro.eLang_t.Esh)
                 { sName = "en"; }
                 CMisc.InputLang(sName);
                 string[] _Id = sId.Split(Convert.ToChar(";"));

@@ -3,9 +3,6 @@ using EldeTro;
 using EldeTro.Cache;
 using RalteRia.Data.Request;
 using RalteRia.Data.Response;
-using RalteRia.Data.Treatments;
-using EzModel.Tiv.AccessRights;
-using EZBrain.Tiv;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -163,7 +160,7 @@ namespace GalvaRix.ActivitiesBoard
                         // Rows with up to three lines show all of them.
                         if (lstItem.lstLines == null || lstItem.iQty <= 3)
                         {
-                            lstItem.iRowDisplay = lstItem.iQty;
+                            ((BCActvBoardLineHeader)lstItem).iRowDisplay = lstItem.iQty;
                         }
                         else
                         {
@@ -177,7 +174,7 @@ namespace GalvaRix.ActivitiesBoard
                                 bEmpty = lstItem.lstLines[i++].bEmpty;
                             }
 
-                            lstItem.iRowDisplay = i ;
+                            ((BCActvBoardLineHeader)lstItem).iRowDisplay = i ;
                         }
                     }
                 }
@@ -289,7 +286,7 @@ namespace GalvaRix.ActivitiesBoard
                         // Day view gets one cell per interval from the earliest start up to, but
                         // not including, the end. Other periods get one cell per day, both ends
                         // included.
-                        if (_Params.ePeriod == ePeriod_t.Day)
+                        if (_Params.ePeriod == ePeriod_t.Daily)
                         {
                             for (DateTime dt = dtMin_Start; dt < dtMax_End; dt = dt.AddMinutes(_Params.iActvInterval))
                             {
@@ -402,7 +399,7 @@ namespace GalvaRix.ActivitiesBoard
 
                                 actvHeader1.lstLines.Add(actvLine);
 
-                                if (_Params.ePeriod == ePeriod_t.Day)
+                                if (_Params.ePeriod == ePeriod_t.Daily)
                                 {
                                     for (DateTime dt = dtMin_Start; dt < dtMax_End; dt = dt.AddMinutes(_Params.iActvInterval))
                                     {
@@ -644,7 +641,7 @@ namespace GalvaRix.ActivitiesBoard
                         DateTime dtStart;
                         DateTime dtEnd;
 
-                        if (_Params.ePeriod == ePeriod_t.Day)
+                        if (_Params.ePeriod == ePeriod_t.Daily)
                         {
                             dtStart = lstItem.dtStart;
                             dtEnd = lstItem.dtEnd;
@@ -709,7 +706,7 @@ namespace GalvaRix.ActivitiesBoard
                         string sClientName = "";
                         bool bVIP = false;
 
-                        if (_Params.ePeriod == ePeriod_t.Day)
+                        if (_Params.ePeriod == ePeriod_t.Daily)
                         {
                             if (iClientId > 0)
                             {
@@ -753,7 +750,7 @@ namespace GalvaRix.ActivitiesBoard
                         catch (Exception) { }
 
 
-                        if (_Params.ePeriod == ePeriod_t.Day)
+                        if (_Params.ePeriod == ePeriod_t.Daily)
                         {
                             sExtraDesc = _DBInterface.ItemExtrasPriceList(Add.iItemId, (int)Add.iExtraId).sDesc;
 
@@ -794,7 +791,7 @@ namespace GalvaRix.ActivitiesBoard
                             {
                                 if (lstItem.iTreatId > 0)
                                 {
-                                    bxActivitiesTypes Treat = _DBInterface.ActvTreatTypes(lstItem.iItemId, lstItem.iTreatId);
+                                    bxActvTreatTypes Treat = _DBInterface.ActvTreatTypes(lstItem.iItemId, lstItem.iTreatId);
                                     sTreatName = Treat.sDesc;
                                 }
                             }
@@ -843,7 +840,7 @@ namespace GalvaRix.ActivitiesBoard
                         }
 
 
-                        if (_Params.ePeriod == ePeriod_t.Day)
+                        if (_Params.ePeriod == ePeriod_t.Daily)
                         {
                             int iIndex = 0;
                             CActvBoardLineHeader lstActvListBox;

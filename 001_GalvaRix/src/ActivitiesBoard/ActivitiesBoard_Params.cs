@@ -19,7 +19,7 @@ namespace GalvaRix.ActivitiesBoard
 
         public Int16 __iItemId = 0;
 
-        public ePeriod_t ePeriod = ePeriod_t.Day;
+        public ePeriod_t ePeriod = ePeriod_t.Daily;
 
         private int _iActvInterval = -1;
         public int _iWorkingHoursStart = -1;
@@ -172,13 +172,13 @@ namespace GalvaRix.ActivitiesBoard
             {
                 switch (ePeriod)
                 {
-                    case ePeriod_t.Day:
+                    case ePeriod_t.Daily:
                         // The hour is put into a text value and parsed back, so it has to form a
                         // valid time, 0 to 23.
                         return Convert.ToDateTime(dtDate.ToString("yyyy-MM-dd") + " " + iWorkingHoursStart.ToString() + ":00");
-                    case ePeriod_t.Week:
+                    case ePeriod_t.Weekly:
                         return _dtDate;
-                    case ePeriod_t.Month:
+                    case ePeriod_t.Monthly:
                         CDateTime dt = new CDateTime();
                         dt.SetDate(_dtDate);
                         dt.SetFirstDayOfMonth();
@@ -197,18 +197,18 @@ namespace GalvaRix.ActivitiesBoard
             {
                 switch (ePeriod)
                 {
-                    case ePeriod_t.Day:
+                    case ePeriod_t.Daily:
                         DateTime dt = dtDate;
                         dt = Convert.ToDateTime(dt.ToString("yyyy-MM-dd") + " 00:00");
                         // Adding the hours allows an end of 24, which means midnight of the next
                         // day.
                         return dt.AddHours(iWorkingHoursEnd);
-                    case ePeriod_t.Week:
+                    case ePeriod_t.Weekly:
                         dt = dtStart;
                         // A week covers seven days counted from the date as given, not from a
                         // fixed weekday.
                         return dt.AddDays(6);
-                    case ePeriod_t.Month:
+                    case ePeriod_t.Monthly:
                         CDateTime dt1 = new CDateTime();
                         dt1.SetDate(_dtDate);
                         dt1.SetFirstDayOfMonth();

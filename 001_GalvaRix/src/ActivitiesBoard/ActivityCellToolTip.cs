@@ -32,7 +32,7 @@ namespace GalvaRix.ActivitiesBoard
             bxAdds Add = _DBInterface.Adds(iItemId, iAddsLineId);
             // The order is reached through the service line, so a missing Adds row fails here
             // before any section is built.
-            bxOrders Order = _DBInterface.ResHeader(iItemId, Add.iOrderId);
+            bxOrders Order = _DBInterface.ResHeader(iItemId, Add.iOrderId, Add.iLineType);
             bxActivitiesTypes ActivityType = _DBInterface.ActivitiesType(iItemId, iActivityId);
             bxActivities Activity = _DBInterface.Activities(iItemId, iAddsLineId, iIndex);
 
@@ -135,7 +135,7 @@ namespace GalvaRix.ActivitiesBoard
                 acAgLine.Value = Order.sPrivateRemark;
             }
 
-            if ((eActvBooard_ViewType == eActvBooard_ViewType_t.Workers) && !string.IsNullOrEmpty(ActivityType.sDesc))
+            if ((eActvBooard_ViewType == eActvBooard_ViewType_t.ByAttendant) && !string.IsNullOrEmpty(ActivityType.sDesc))
             {
                 //פעילות
                 acAgLine = new CellToolTip_Line();

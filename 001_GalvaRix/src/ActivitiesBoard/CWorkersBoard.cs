@@ -6,8 +6,6 @@ using System.Web;
 using RalteRia.Data.Cache;
 using EldeTro;
 using EldeTro.Cache;
-using EzModel.Exceptions;
-using TorteLin.External.Services.Mofat.FiscalProtocol.V2.Definitions;
 
 namespace GalvaRix.ActivitiesBoard
 {
@@ -43,7 +41,7 @@ namespace GalvaRix.ActivitiesBoard
         {
             _Params.iItemId = iItemId;
             _Params.dtDate = dtDate;
-            _Params.ePeriod = ePeriod_t.Day;
+            _Params.ePeriod = ePeriod_t.Daily;
             // Department filtering is always reset to 0 here, so Get never keeps a department left
             // over from an earlier call.
             _Params.iDeptId = 0;
@@ -550,7 +548,7 @@ namespace GalvaRix.ActivitiesBoard
                     // On MsSql an activity is skipped when the activity, its extras line, its
                     // reservation header or its reservation line has status 0. Other databases
                     // check only the activity status.
-                    if (_DBInterface.eWhichDB() == eWhichDB_t.MsSql)
+                    if (_DBInterface.eWhichDB() == eWhichDB_t.MSSQL)
                     {
                         __x++;
 

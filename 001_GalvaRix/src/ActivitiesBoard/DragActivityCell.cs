@@ -4,6 +4,7 @@ using RalteRia.Data.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using eUserPermission_t = EldeTro.eUserPermission_t;
 
 namespace GalvaRix.ActivitiesBoard
 {
@@ -302,7 +303,6 @@ namespace GalvaRix.ActivitiesBoard
                                     activityExcClientDemands = oRes4.Count > 0;
                                     if (activityExcClientDemands)
                                     {
-                                        DateTime dStart1 = Dragger.ActivityStart(SourceId), dStart2 = Dragger.ActivityStart(TargetId);
                                         if (iActivityItemId1 == iActivityItemId2)
                                         {
                                             if (iActivityId1 == iActivityId2 && dStart1 == dStart2)

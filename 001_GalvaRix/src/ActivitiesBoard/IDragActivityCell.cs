@@ -3,7 +3,7 @@ using System.Web;
 using RalteRia.Data.Cache;
 using RalteRia.Data.Types;
 using EldeTro;
-using EzModel.Exceptions;
+using eUserPermission_t = EldeTro.eUserPermission_t;
 
 namespace GalvaRix.ActivitiesBoard
 {

@@ -113,7 +113,7 @@ namespace GalvaRix.ActivitiesBoard
             {
                 if (_Order == null)
                 {
-                    _Order = Data.ResHeader(ItemId, Reservation.iOrderId);
+                    _Order = Data.ResHeader(ItemId, Reservation.iOrderId, Reservation.iLineType);
                 } //if
                 return _Order; 
             }

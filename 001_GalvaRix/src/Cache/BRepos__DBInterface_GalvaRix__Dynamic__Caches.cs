@@ -1,8 +1,5 @@
 using EldeTro;
 using EldeTro.Cache;
-using EldeTro.Collections;
-using EldeTro.FileHelpers;
-using EldeTro.ORM;
 using System;
 using System.Collections.Generic;
 using System.Data;

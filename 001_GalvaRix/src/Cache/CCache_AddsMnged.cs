@@ -235,7 +235,7 @@ namespace GalvaRix.Cache
 
                 int iExtraId = Convert.ToInt32(dr["iExtraId"]);
                 bxItemExtrasPriceList ext = this._DBInterface.ItemExtrasPriceList(
-                    iItemId: iItemId, iPK: iExtraId);
+                    iItemId: iItemId, iExtraId: iExtraId);
 
                 if (!ext.bTiming && !ext.bIsJoinActivity)
                     return;
@@ -587,7 +587,7 @@ namespace GalvaRix.Cache
             bxItemExtrasPriceList ext;
             try
             {
-                ext = _DBInterface.ItemExtrasPriceList(iItemId: iItemId, iPK: iExtraId);
+                ext = _DBInterface.ItemExtrasPriceList(iItemId: iItemId, iExtraId: iExtraId);
                 if (!ext.bTiming && !ext.bIsJoinActivity)
                     return;
             }
@@ -854,7 +854,7 @@ namespace GalvaRix.Cache
                         if (!extrasPrices.ContainsKey(sTempKey))
                         {
                             extrasPrices.Add(sTempKey,
-                                _DBInterface.ItemExtrasPriceList(iItemId: iItemId, iPK: iExtraId));
+                                _DBInterface.ItemExtrasPriceList(iItemId: iItemId, iExtraId: iExtraId));
                         }
                         bxItemExtrasPriceList ext = extrasPrices[sTempKey];
 

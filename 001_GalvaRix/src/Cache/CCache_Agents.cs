@@ -5,9 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using EldeTro;
 using EldeTro.Cache;
-using EldeTro.FileHelpers;
-using EldeTro.ORM;
-using EldeTro.Collections;
 
 namespace GalvaRix.Cache
 {

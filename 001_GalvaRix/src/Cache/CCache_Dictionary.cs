@@ -97,9 +97,9 @@ namespace GalvaRix.Cache
                 string sTranslated = _DBInterface.Translate(sWord, eLang);
                 // When the translation equals the word in a non-English language, the English
                 // translation is used instead.
-                if ((sTranslated == sWord) && (eLang != eLang_t.English))
+                if ((sTranslated == sWord) && (eLang != eLang_t.Esh))
                 {
-                    sTranslated = _DBInterface.Translate(sWord, eLang_t.English);
+                    sTranslated = _DBInterface.Translate(sWord, eLang_t.Esh);
                 }
                 // The database reads above run outside the write lock, so other readers are
                 // blocked only while the dictionary is updated.

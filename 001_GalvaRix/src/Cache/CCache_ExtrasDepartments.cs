@@ -33,7 +33,7 @@ namespace GalvaRix.Cache
         /// </summary>
         protected override DataSet _ds(short iItemId) { return _DBInterface.dsExtrasDepartments(iItemId,0); }
         protected override DataSet _ds(short iItemId, short PK) { return _DBInterface.dsExtrasDepartments(iItemId, PK); }
-        protected override DataSet _dsFirstTime(short iItemId) { return base._ds(iItemId); }//This will fill the keys list
+        protected override DataSet _dsFirstTime(short iItemId) { return _ds(iItemId); }//This will fill the keys list
         
         /// <summary>
         /// A null row leaves L unchanged instead of calling Fill.

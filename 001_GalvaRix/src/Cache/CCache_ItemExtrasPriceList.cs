@@ -34,7 +34,7 @@ namespace GalvaRix.Cache
         /// </summary>
         protected override DataSet _ds(short iItemId) { return _DBInterface.dsItemExtrasPriceList(iItemId, 0); }
         protected override DataSet _ds(short iItemId, int iPK) { return _DBInterface.dsItemExtrasPriceList(iItemId, iPK); }
-        protected override DataSet _dsFirstTime(short iItemId) { return base._ds(iItemId); }//This will fill the keys list
+        protected override DataSet _dsFirstTime(short iItemId) { return _ds(iItemId); }//This will fill the keys list
         protected override void Clean(ref bxItemExtrasPriceList L, DataRow dr)
         {
             L.Fill(dr); 

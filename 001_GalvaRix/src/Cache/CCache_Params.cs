@@ -44,7 +44,7 @@ namespace GalvaRix.Cache
         /// </summary>
         protected override DataSet _ds(short iItemId) { return null; }
         protected override DataSet _ds(short iItemId, string PK) { return _DBInterface.dsParams(iItemId, PK); }
-        protected override DataSet _dsFirstTime(short iItemId) { return base._ds(iItemId); }//This will fill the keys list
+        protected override DataSet _dsFirstTime(short iItemId) { return _ds(iItemId); }//This will fill the keys list
         /// <summary>
         /// A null row leaves L unchanged. Null text columns become empty strings.
         /// </summary>

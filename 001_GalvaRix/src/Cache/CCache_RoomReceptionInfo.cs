@@ -33,9 +33,9 @@ namespace GalvaRix.Cache
         /// </summary>
         protected override DataSet _ds(short iItemId, short iPK) { return _DBInterface.dsRoomReceptionInfo(iItemId, iPK); }
         /// <summary>
-        /// Uses the base class load so the base can build its list of keys.
+        /// Loads the whole table, from which the base builds its list of keys.
         /// </summary>
-        protected override DataSet _dsFirstTime(short iItemId) { return base._ds(iItemId); }//This will fill the keys list
+        protected override DataSet _dsFirstTime(short iItemId) { return _ds(iItemId); }//This will fill the keys list
         
         protected override void Clean(ref  bxRoomReceptionInfo L, DataRow dr)
         {

@@ -32,9 +32,9 @@ namespace GalvaRix.Cache
 		protected override DataSet _ds(short iItemId) { return _DBInterface.dsSubItems(iItemId); }
 		protected override DataSet _ds(short iItemId, int iPK) { return _DBInterface.dsSubItems(iItemId, iPK); } 
 		/// <summary>
-		/// Uses the base class load so the base can build its list of keys.
+		/// Loads the whole table, from which the base builds its list of keys.
 		/// </summary>
-		protected override DataSet _dsFirstTime(short iItemId) { return base._ds(iItemId); }//This will fill the keys list
+		protected override DataSet _dsFirstTime(short iItemId) { return _ds(iItemId); }//This will fill the keys list
 		// ...................................................................................
 		// Adaptation classes
 

@@ -13,6 +13,18 @@ namespace GalvaRix.Cache
             _DBInterface = a_DBInterface;
         }
 
+        // Sessions live only in memory: there is no table to load them from, so the loads return
+        // nothing and a missing key is a new empty session.
+        protected override System.Data.DataSet _ds(short iItemId) { return null; }
+        protected override System.Data.DataSet _ds(short iItemId, string PK) { return null; }
+        protected override System.Data.DataSet _dsFirstTime(short iItemId) { return null; }
+        protected override void Clean(ref bxSession L, System.Data.DataRow dr) { }
+        public override bxSession NewLine(short iItemId, string PK) { return new xSession { iItemId = iItemId }; }
+        protected override System.Collections.Generic.List<bxSession> Copy(System.Collections.Generic.List<bxSession> lstToCopy)
+        {
+            return lstToCopy.ConvertAll(Copy);
+        }
+
         protected override bxSession Copy(bxSession ToCopy)
         {
             bxSession L = ToCopy.NewMe();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using EzApi.ApiModels.Response;
 using EldeTro;
 using EldeTro.Cache;
 using Newtonsoft.Json;
@@ -484,7 +483,7 @@ namespace GalvaRix.Coupon
                 {
                     switch (Company)
                     {
-                        case (int)EldeTro.Cache.bxLinaCompanies.eCompanyIndexes.DTS:
+                        case (int)EldeTro.eExternalCouponCompanies.DTS:
                             var list = TryFindCoupon(balanceItem.FullBarCode);
                             if (list.Count > 0)
                             {
@@ -563,7 +562,7 @@ namespace GalvaRix.Coupon
                             else
                                 Msg = string.Format(Data.Msg(2015, Lang), balanceItem.FullBarCode);
                             break;
-                        case (int)EldeTro.Cache.bxLinaCompanies.eCompanyIndexes.Leumi:
+                        case (int)EldeTro.eExternalCouponCompanies.Leumi:
                             var findcoupons = TryFindCoupon(balanceItem.BenefitId);
                             if (findcoupons.Count > 0)
                             {
@@ -590,7 +589,7 @@ namespace GalvaRix.Coupon
                         // counts as 1 when it is 0. For example, a quantity of "2" with a default
                         // of 3 gives a Qty of 6, and a coupon value of 90 gives a Value of 30 per
                         // unit.
-                        case (int)EldeTro.Cache.bxLinaCompanies.eCompanyIndexes.Visa:
+                        case (int)EldeTro.eExternalCouponCompanies.Visa:
                             var findcoupons2 = TryFindCoupon(balanceItem.BenefitId);
                             if (findcoupons2.Count > 0)
                             {

@@ -115,13 +115,13 @@ namespace GalvaRix.CreditCard
                 string sHtml = "<img src='{0}'/>";
                 switch ((eCCType)(Int16)_oColumn)
                 {
-                    case eCCType.MC:
+                    case eCCType.IsraCard:
                         return string.Format(string.Format("{0}", sHtml), "Images/Lorrelio/MasterCard.png");
-                    case eCCType.Visa:
+                    case eCCType.VisaCal:
                         return string.Format(string.Format("{0}", sHtml), "Images/Lorrelio/Visa.png");
-                    case eCCType.Diner:
+                    case eCCType.Dyners:
                         return string.Format(string.Format("{0}", sHtml), "Images/Lorrelio/Dyners.jpg");
-                    case eCCType.Amex:
+                    case eCCType.AmericanExpress:
                         return string.Format(string.Format("{0}", sHtml), "Images/Lorrelio/Amex.png");
                     case eCCType.Star:
                         return string.Format(string.Format("{0}", sHtml), "Images/QuestionMark.png");

@@ -287,7 +287,7 @@ namespace GalvaRix.Engine
             Obj.Date_Start = Date_Start;
             Obj.iNights = iNights;
             // Currency 0 means ILS; any other value means Dollar.
-            Obj.eCurrency = (iCurrency == 0) ? RalteRia.Data.Types.eCurrency_t.ILS : RalteRia.Data.Types.eCurrency_t.Dollar;
+            Obj.eCurrency = (iCurrency == 0) ? RalteRia.Data.Types.eCurrency_t.ILS : RalteRia.Data.Types.eCurrency_t.USD;
             // Asks for BB or higher, with the moreThan_Eq options, rather than an exact match.
             Obj.eBoardBase = RalteRia.Data.Types.eBoardBase_t.BB;
             Obj.eBoardBaseOption = RalteRia.Data.Types.eResultOption_t.moreThan_Eq;

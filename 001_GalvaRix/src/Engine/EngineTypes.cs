@@ -6,6 +6,7 @@ using System.Data;
 using RalteRia.Data.Response;
 using RalteRia.Data.Types;
 using RalteRia.Data.Request;
+using eBoardBase_t = RalteRia.Data.Types.eBoardBase_t;
 
 namespace GalvaRix.Engine
 {
@@ -230,7 +231,7 @@ namespace GalvaRix.Engine
         {
             get
             {
-                if (eBoardBase == eBoardBase_t.RoomOnly)
+                if (eBoardBase == eBoardBase_t.RO)
                 {
                     if (_iLang != 0)
                         return "Room Only";

@@ -78,7 +78,7 @@ namespace GalvaRix.HashExport
             _iInvoiceItemId = a_iInvoiceItemId;
             _InvoiceItem = new CItem(_DBInterface);
             _InvoiceItem.iItemId = _iInvoiceItemId;
-            _Items = new CItems(_DBInterface, eLang_t.eLang_t_HeportAndSysMessages);
+            _Items = new CItems(_DBInterface, eLang_t.Heb);
             _dtStart = a_dtStart;
             _dtEnd = a_dtEnd;
             _iLastDepositExport_DepositId = a_iLastDepositExport_DepositId;
@@ -97,7 +97,7 @@ namespace GalvaRix.HashExport
             _iInvoiceItemId = a_iInvoiceItemId;
             _InvoiceItem = new CItem(_DBInterface);
             _InvoiceItem.iItemId = _iInvoiceItemId;
-            _Items = new CItems(_DBInterface, eLang_t.eLang_t_HeportAndSysMessages);
+            _Items = new CItems(_DBInterface, eLang_t.Heb);
             _iLastHashExport_InvoiceInternalKey = a_iLastHashExport_InvoiceInternalKey;
             _iMax_InvoiceInternalKey = a_iMax_InvoiceInternalKey;
             _iLastDepositExport_DepositId = a_iLastDepositExport_DepositId;
@@ -208,11 +208,11 @@ namespace GalvaRix.HashExport
                     // is used.
                     if (_dtStart > Convert.ToDateTime("2001-01-01"))
                     {
-                        _dsHeader = _DBInterface.dsInvoiceHeader_BydtValue(_iInvoiceItemId, _dtStart, _dtEnd);
+                        _dsHeader = _DBInterface.dsInvoiceHeader_BydtValue(_iInvoiceItemId, _dtStart, _dtEnd, 0);
                     }
                     else
                     {
-                        _dsHeader = _DBInterface.dsInvoiceHeader(_iInvoiceItemId, _iLastHashExport_InvoiceInternalKey, _iMax_InvoiceInternalKey);
+                        _dsHeader = _DBInterface.dsInvoiceHeader(_iInvoiceItemId, _iLastHashExport_InvoiceInternalKey, _iMax_InvoiceInternalKey, 0);
                     }
                     __dsHeader = _dsHeader;
                     DataTable dt = _dsHeader.Tables[0];
@@ -285,11 +285,11 @@ namespace GalvaRix.HashExport
                     DataSet _dsLines;
                     if (_dtStart > Convert.ToDateTime("2001-01-01"))
                     {
-                        _dsLines = _DBInterface.dsInvoiceHeaderLines_BydtValue(_iInvoiceItemId, _dtStart, _dtEnd);
+                        _dsLines = _DBInterface.dsInvoiceHeaderLines_BydtValue(_iInvoiceItemId, _dtStart, _dtEnd, 0, 0);
                     }
                     else
                     {
-                        _dsLines = _DBInterface.dsInvoiceHeaderLines(_iInvoiceItemId, _iLastHashExport_InvoiceInternalKey, _iMax_InvoiceInternalKey);
+                        _dsLines = _DBInterface.dsInvoiceHeaderLines(_iInvoiceItemId, _iLastHashExport_InvoiceInternalKey, _iMax_InvoiceInternalKey, 0, 0);
                     }
                     __dsLines = _dsLines;
 
@@ -312,7 +312,7 @@ namespace GalvaRix.HashExport
                             // Only "Adds" lines are traced back to a room. The reservation line's
                             // sub-item and room are copied onto the line, and 0 is kept when
                             // either lookup finds no row.
-                            if (Convert.ToInt32(drLine["iRefType"]) == (int)BCBill.eRefType_t.Adds)
+                            if (Convert.ToInt32(drLine["iRefType"]) == (int)eRefType_t.AddsLine)
                             {
                                 int iRefId = Convert.ToInt32(drLine["iRefId"]);
                                 if (iRefId > 0)
@@ -538,7 +538,7 @@ namespace GalvaRix.HashExport
                 {
                     try
                     {
-                        dtStart = Convert.ToDateTime(_DBInterface.dsInvoiceHeader(_iInvoiceItemId, _iLastHashExport_InvoiceInternalKey, _iLastHashExport_InvoiceInternalKey + 1).Tables[0].Rows[0]["dtCreated"]).Date;
+                        dtStart = Convert.ToDateTime(_DBInterface.dsInvoiceHeader(_iInvoiceItemId, _iLastHashExport_InvoiceInternalKey, _iLastHashExport_InvoiceInternalKey + 1, 0).Tables[0].Rows[0]["dtCreated"]).Date;
                         dtEnd = System.DateTime.Today;
                     }
                     catch

@@ -1,5 +1,4 @@
 using EldeTro;
-using EldeTro.Assets;
 using EldeTro.Cache;
 
 namespace GalvaRix.HashExport

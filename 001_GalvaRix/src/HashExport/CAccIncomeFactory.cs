@@ -52,11 +52,11 @@ namespace GalvaRix.HashExport
                 aItems.Add(mItem);
             }
 
-            CItems mOItems = new CItems(_DBInterface, eLang_t.EN_0);
+            CItems mOItems = new CItems(_DBInterface, eLang_t.Esh);
             // The repository constructor already gathers the same items and fills itself. Adding
             // the rows again below leaves existing lines in place and overwrites their barcode
             // fields with the same row values.
-            _BarcodesRepo = new CBarcodesRepo(_DBInterface, mOItems, eLang_t.EN_0, a_iItemId);
+            _BarcodesRepo = new CBarcodesRepo(_DBInterface, mOItems, eLang_t.Esh, a_iItemId);
             foreach (CItem mItemA in aItems)
             {
                 DataSet ds = mOItems[mItemA.iItemId].tblBarcodes;

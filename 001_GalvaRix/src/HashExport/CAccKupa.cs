@@ -35,9 +35,9 @@ namespace GalvaRix.HashExport
             else if (iTenderId == (short)eTenderInvoiceType_t.Reservation_3 && iCCType == (short)eRoomLogTenderCreditCard_t.UICredit)
                 iCCType = (short)eRoomLogTenderCreditCard_t.Onlineplus_5;
 
-            // Currencies above LAR_3 share one OTHER_4 key. For example, currency 7 becomes 4, and
+            // Currencies above GBP share one OTHER key. For example, currency 7 becomes 4, and
             // the search then steps down through 3, 2, 1 and 0.
-            short iOrgCurrency = (short)((iCurrency > (short)eCurrency_t.LAR_3) ? (short)eCurrency_t.OTHER_4 : iCurrency);
+            short iOrgCurrency = (short)((iCurrency > (short)RalteRia.Data.Types.eCurrency_t.GBP) ? (short)RalteRia.Data.Types.eCurrency_t.OTHER : iCurrency);
 
             string sParam = "";
 
@@ -82,7 +82,7 @@ namespace GalvaRix.HashExport
 
                     // Steps the currency down one at a time to REGULAR_0. Each step caches its own
                     // key, so repeated misses cost nothing after the first call.
-                    while (sAccKupa.Length == 0 && iOrgCurrency > (short)eCurrency_t.REGULAR_0)
+                    while (sAccKupa.Length == 0 && iOrgCurrency > (short)RalteRia.Data.Types.eCurrency_t.ILS)
                     {
                         sParam = "KupaAcc_" + iTenderId.ToString() + "_" + (--iOrgCurrency).ToString();
                         sKey = iItemId.ToString() + "~" + sParam;
@@ -124,7 +124,7 @@ namespace GalvaRix.HashExport
                     // Fixed-rate add-on tenders reuse the FixedRate_2 parameter at the same
                     // currency before the currency step-down. From here on, the step-down uses
                     // FixedRate_2 keys.
-                    if (sAccKupa == "" && iCCType == (short)eRoomLogTenderCreditCard_t.FixedRateAddon_6 && iCurrency > (short)eCurrency_t.REGULAR_0 && sAccKupa == "" && iCCType == (short)eRoomLogTenderCreditCard_t.FixedRateAddon_6)
+                    if (sAccKupa == "" && iCCType == (short)eRoomLogTenderCreditCard_t.FixedRateAddon_6 && iCurrency > (short)RalteRia.Data.Types.eCurrency_t.ILS && sAccKupa == "" && iCCType == (short)eRoomLogTenderCreditCard_t.FixedRateAddon_6)
                     {
                         //FIXED RETE ADD ON
                         iCCType = (short)eRoomLogTenderCreditCard_t.FixedRate_2;
@@ -146,7 +146,7 @@ namespace GalvaRix.HashExport
                         sAccKupa = _lstAccKupa[sKey];
                     }
 
-                    while (sAccKupa.Length == 0 && iOrgCurrency > (short)eCurrency_t.REGULAR_0)
+                    while (sAccKupa.Length == 0 && iOrgCurrency > (short)RalteRia.Data.Types.eCurrency_t.ILS)
                     {
                         sParam = "KupaAcc_" + iTenderId.ToString() + "_" + iCCType.ToString() + "_" + (--iOrgCurrency).ToString();
                         sKey = iItemId.ToString() + "~" + sParam;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using TorteLin.External.Services.Hash;
 
 namespace GalvaRix.HashExport
 {
@@ -24,7 +25,7 @@ namespace GalvaRix.HashExport
             {
                 if (_BarcodesRepo == null)
                 {
-                    _BarcodesRepo = new CBarcodesRepo(_DBInterface, _Items, EldeTro.eLang_t.heb, _iInvoiceItemId);
+                    _BarcodesRepo = new CBarcodesRepo(_DBInterface, _Items, EldeTro.eLang_t.Heb, _iInvoiceItemId);
                 }
                 if (_AccKupa == null)
                 {

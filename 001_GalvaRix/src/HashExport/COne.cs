@@ -31,7 +31,7 @@ namespace GalvaRix.HashExport
             {
                 if (_BarcodesRepo == null)
                 {
-                    _BarcodesRepo = new CBarcodesRepo(_DBInterface, _Items, EldeTro.eLang_t.he_il, _iInvoiceItemId);
+                    _BarcodesRepo = new CBarcodesRepo(_DBInterface, _Items, EldeTro.eLang_t.Heb, _iInvoiceItemId);
                 }
 
                 if (_AccKupa == null)
@@ -440,13 +440,13 @@ namespace GalvaRix.HashExport
                             switch (iTender)
                             {
                                 case (short)eTenderType_t.Cash: sMsg += "מזומן"; break;
-                                case (short)eTenderType_t.Checks: sMsg += "שיקים"; break;
+                                case (short)eTenderType_t.Check: sMsg += "שיקים"; break;
                                 case (short)eTenderType_t.CreditCard: sMsg += "כ. אשראי"; break;
-                                case (short)eTenderType_t.BankTransfer: sMsg += "העבר בנקאית"; break;
+                                case (short)eTenderType_t.BankTrans: sMsg += "העבר בנקאית"; break;
                                 default: sMsg += "סוג תשלום לא ידוע"; break;
                             }
 
-                            if (ln.iCurrency == (short)eCurrency_t.NIS) sMsg += " שקלי"; else
+                            if (ln.iCurrency == (short)RalteRia.Data.Types.eCurrency_t.ILS) sMsg += " שקלי"; else
                             {
                                 sMsg += " מטבע חוץ";
                             }

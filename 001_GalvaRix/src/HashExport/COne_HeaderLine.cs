@@ -33,12 +33,12 @@ namespace GalvaRix.HashExport
             string s = "";
             int iLen;
 
-            iLen = 3; s += GalvaRix.EldeTro.CStr.Format(sFileLinesType, iLen, " ");
-            iLen = 2; s += GalvaRix.EldeTro.CStr.Format(sCompanyCode, iLen, " ");
-            iLen = 60; s += GalvaRix.EldeTro.CStr.Format(sRemark, iLen, " ");
-            iLen = 6; s += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
-            iLen = 20; s += GalvaRix.EldeTro.CStr.Format(sFolderName, iLen, " ");
-            iLen = 109; s += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
+            iLen = 3; s += EldeTro.CStr.Format(sFileLinesType, iLen, " ");
+            iLen = 2; s += EldeTro.CStr.Format(sCompanyCode, iLen, " ");
+            iLen = 60; s += EldeTro.CStr.Format(sRemark, iLen, " ");
+            iLen = 6; s += EldeTro.CStr.Format("", iLen, " ");
+            iLen = 20; s += EldeTro.CStr.Format(sFolderName, iLen, " ");
+            iLen = 109; s += EldeTro.CStr.Format("", iLen, " ");
 
             return s;
 

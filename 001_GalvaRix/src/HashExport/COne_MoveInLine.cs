@@ -1,4 +1,3 @@
-using GalvaRix.EldeTro;
 using System;
 
 namespace GalvaRix.HashExport
@@ -74,6 +73,11 @@ namespace GalvaRix.HashExport
         }
 
         /// <summary>
+        /// The record with invoice index 0, as FileLines lists it.
+        /// </summary>
+        public override string ToString() { return ToString(0); }
+
+        /// <summary>
         /// Builds one fixed-width record in which most account and text fields are left blank; only
         /// income lines carry quantity, VAT and the foreign amount.
         /// </summary>
@@ -81,71 +85,71 @@ namespace GalvaRix.HashExport
         {
             int iLen;
             string sLn = "";
-            iLen = 3; sLn += GalvaRix.EldeTro.CStr.Format("212", iLen, " ");
-            iLen = 2; string sTransCode = "1"; sLn += GalvaRix.EldeTro.CStr.Format(sTransCode, iLen, " ", true);
+            iLen = 3; sLn += EldeTro.CStr.Format("212", iLen, " ");
+            iLen = 2; string sTransCode = "1"; sLn += EldeTro.CStr.Format(sTransCode, iLen, " ", true);
             // The invoice index from WriteToFile, right aligned in 4 characters, so more than 9999
             // invoices no longer fit the field.
-            iLen = 4; sLn += GalvaRix.EldeTro.CStr.Format(iInvIndex.ToString(), iLen, " ", true);
+            iLen = 4; sLn += EldeTro.CStr.Format(iInvIndex.ToString(), iLen, " ", true);
             iLen = 1;
             if (eLineType == eOneLineType_t.Income)
             {
                 // Income lines are flagged in this single character; all other line types leave it
                 // blank.
-                sLn += GalvaRix.EldeTro.CStr.Format(@"ע", iLen, " ");
+                sLn += EldeTro.CStr.Format(@"ע", iLen, " ");
             }
             else
             {
-                sLn += GalvaRix.EldeTro.CStr.Format(@" ", iLen, " ");
+                sLn += EldeTro.CStr.Format(@" ", iLen, " ");
             }
 
 
-            iLen = 8; sLn += GalvaRix.EldeTro.CStr.Format(dtCreated.ToString("yyyyMMdd"), iLen, " ");
-            iLen = 8; sLn += GalvaRix.EldeTro.CStr.Format(dtPayment.ToString("yyyyMMdd"), iLen, " ");
-            iLen = 8; sLn += GalvaRix.EldeTro.CStr.Format(dtValue.ToString("yyyyMMdd"), iLen, " ");
+            iLen = 8; sLn += EldeTro.CStr.Format(dtCreated.ToString("yyyyMMdd"), iLen, " ");
+            iLen = 8; sLn += EldeTro.CStr.Format(dtPayment.ToString("yyyyMMdd"), iLen, " ");
+            iLen = 8; sLn += EldeTro.CStr.Format(dtValue.ToString("yyyyMMdd"), iLen, " ");
 
-            iLen = 9; sLn += GalvaRix.EldeTro.CStr.Format(iInvoiceId.ToString(), iLen, " ", true);
-            iLen = 9; sLn += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
-            iLen = 9; sLn += GalvaRix.EldeTro.CStr.Format(sAcc, iLen, " ");
-            iLen = 9; sLn += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
+            iLen = 9; sLn += EldeTro.CStr.Format(iInvoiceId.ToString(), iLen, " ", true);
+            iLen = 9; sLn += EldeTro.CStr.Format("", iLen, " ");
+            iLen = 9; sLn += EldeTro.CStr.Format(sAcc, iLen, " ");
+            iLen = 9; sLn += EldeTro.CStr.Format("", iLen, " ");
 
-            iLen = 1;sLn += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
+            iLen = 1;sLn += EldeTro.CStr.Format("", iLen, " ");
 
 
-            iLen = 9; sLn += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
-            iLen = 9; sLn += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
-            iLen = 9; sLn += GalvaRix.EldeTro.CStr.Format((_Params.bReverseHeb ? GalvaRix.EldeTro.CStr.ReverseHeb("") : ""), iLen, " ", true);
-            iLen = 9; sLn += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
+            iLen = 9; sLn += EldeTro.CStr.Format("", iLen, " ");
+            iLen = 9; sLn += EldeTro.CStr.Format("", iLen, " ");
+            iLen = 9; sLn += EldeTro.CStr.Format((_Params.bReverseHeb ? EldeTro.CStr.ReverseHeb("") : ""), iLen, " ", true);
+            iLen = 9; sLn += EldeTro.CStr.Format("", iLen, " ");
 
             if (eLineType == eOneLineType_t.Income)
             {
-                iLen = 12; decimal qty = Convert.ToDecimal(iQty); sLn += GalvaRix.EldeTro.CStr.Format(Math.Round(qty, 2).ToString("N2").Replace(",", ""), iLen, " ", true);
+                iLen = 12; decimal qty = Convert.ToDecimal(iQty); sLn += EldeTro.CStr.Format(Math.Round(qty, 2).ToString("N2").Replace(",", ""), iLen, " ", true);
             }
             else
             {
-                iLen = 12; sLn += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
+                iLen = 12; sLn += EldeTro.CStr.Format("", iLen, " ");
             }
 
 
 
-            iLen = 12; sLn += GalvaRix.EldeTro.CStr.Format((Math.Round(cAmount, 2)).ToString("N2").Replace(",", ""), iLen, " ", true);
+            iLen = 12; sLn += EldeTro.CStr.Format((Math.Round(cAmount, 2)).ToString("N2").Replace(",", ""), iLen, " ", true);
 
             if (eLineType == eOneLineType_t.Income)
             {
                 // This rounds the stored VAT, so building the string also changes the object.
-                iLen = 12; cVat = Math.Round(cVat, 2); sLn += GalvaRix.EldeTro.CStr.Format(cVat.ToString("N2").Replace(",", ""), iLen, " ", true);
+                iLen = 12; cVat = Math.Round(cVat, 2); sLn += EldeTro.CStr.Format(cVat.ToString("N2").Replace(",", ""), iLen, " ", true);
             }
             else
             {
-                iLen = 12; sLn += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
+                iLen = 12; sLn += EldeTro.CStr.Format("", iLen, " ");
             }
 
             if (iCurrency >0 && eLineType == eOneLineType_t.Income)
             {
-                iLen = 12; cAmountForiegn = Math.Round(cAmountForiegn, 2); sLn += GalvaRix.EldeTro.CStr.Format((cAmountForiegn).ToString("N2").Replace(",", ""), iLen, " ", true);
+                iLen = 12; cAmountForiegn = Math.Round(cAmountForiegn, 2); sLn += EldeTro.CStr.Format((cAmountForiegn).ToString("N2").Replace(",", ""), iLen, " ", true);
             }
             else
             {
-                iLen = 12; sLn += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
+                iLen = 12; sLn += EldeTro.CStr.Format("", iLen, " ");
             }
 
             iLen = 2;
@@ -156,24 +160,24 @@ namespace GalvaRix.HashExport
 
                 switch (iCurrency)
                 {
-                    case (short)eCurrency_t.NIS: sTransCode = "1"; break;
-                    case (short)eCurrency_t.USD: sTransCode = "2"; break;
+                    case (short)RalteRia.Data.Types.eCurrency_t.ILS: sTransCode = "1"; break;
+                    case (short)RalteRia.Data.Types.eCurrency_t.USD: sTransCode = "2"; break;
                     // The appended "90" is the code used for any currency other than the two
                     // listed.
                     default: sTransCode += "90"; break;
                 }
 
-                sLn += GalvaRix.EldeTro.CStr.Format(sTransCode, iLen, " ", true);
+                sLn += EldeTro.CStr.Format(sTransCode, iLen, " ", true);
             }
             else
             {
-                sLn += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
+                sLn += EldeTro.CStr.Format("", iLen, " ");
             }
 
-            iLen = 20; sLn += GalvaRix.EldeTro.CStr.Format(_Params.bReverseHeb ? GalvaRix.EldeTro.CStr.ReverseHeb(sDetails) : sDetails, iLen,  " ", true);
-            iLen = 20; sLn += GalvaRix.EldeTro.CStr.Format((_Params.bReverseHeb ? GalvaRix.EldeTro.CStr.ReverseHeb("") : ""), iLen, " ", true);
+            iLen = 20; sLn += EldeTro.CStr.Format(_Params.bReverseHeb ? EldeTro.CStr.ReverseHeb(sDetails) : sDetails, iLen,  " ", true);
+            iLen = 20; sLn += EldeTro.CStr.Format((_Params.bReverseHeb ? EldeTro.CStr.ReverseHeb("") : ""), iLen, " ", true);
 
-            iLen = 2; sLn += GalvaRix.EldeTro.CStr.Format("", iLen, " ");
+            iLen = 2; sLn += EldeTro.CStr.Format("", iLen, " ");
 
             return sLn;
         }

@@ -1,4 +1,3 @@
-using EzApi.ApiModel;
 using System;
 using System.Collections;
 using System.Data;
@@ -22,7 +21,7 @@ namespace GalvaRix.HashExport
                 // before FillLines, which dereferences both.
                 if (_BarcodesRepo == null)
                 {
-                    _BarcodesRepo = new CBarcodesRepo(_DBInterface, _Items, EldeTro.eLang_t.Hebrew, _iInvoiceItemId);
+                    _BarcodesRepo = new CBarcodesRepo(_DBInterface, _Items, EldeTro.eLang_t.Heb, _iInvoiceItemId);
                 }
 
                 if (_AccKupa == null)
@@ -167,7 +166,7 @@ namespace GalvaRix.HashExport
                     hv = _dvHeader[i];
 
                     sInvoiceType = Convert.ToInt16(hv["iInvoiceType"]);
-                    _bIsCreditDoc = (sInvoiceType == (Int16)EldeTro.eInvoiceType_t.CreditInvoice );
+                    _bIsCreditDoc = (sInvoiceType == (Int16)EldeTro.eInvoiceType_t.InvoiceCredit );
 
                     bool bNoVatDoc = sInvoiceType == (Int16)EldeTro.eInvoiceType_t.Reciept;
 
@@ -300,7 +299,7 @@ namespace GalvaRix.HashExport
                         ml = new CZoom_MoveInLine(_Params);
                         lstIncomeLines.Add(ml);
 
-                        ml.sMoveType = _Params.Get_MoveType(_bIsCreditDoc ? EldeTro.eInvoiceType_t.CreditInvoice : EldeTro.eInvoiceType_t.Invoice, bClientNoVat);
+                        ml.sMoveType = _Params.Get_MoveType(_bIsCreditDoc ? EldeTro.eInvoiceType_t.InvoiceCredit : EldeTro.eInvoiceType_t.Invoice, bClientNoVat);
 
                         ml.iInvoiceId = Convert.ToInt32(hv["iInvoiceId"]);
                         ml.iLineIndex = ++iMoves;
@@ -483,7 +482,7 @@ namespace GalvaRix.HashExport
                             if (iOrderId > 0)
                             {
 
-                                DataSet dsLines = _DBInterface.dsResLines(Convert.ToInt16(rv["iResItemId"]), iOrderId, (short)(EldeTro.eResLineStatus_t.Active));
+                                DataSet dsLines = _DBInterface.dsResLines(Convert.ToInt16(rv["iResItemId"]), iOrderId, (short)(RalteRia.Data.eResLineStatus.Line_Not_Canceled));
                                 int iMax = 0;
                                 int iMin = 0;
                                 Int16 iRoomIdMax = 0;
@@ -808,7 +807,7 @@ namespace GalvaRix.HashExport
                         // dates, fields 2 to 4 of the ';'-separated details give the instalment
                         // count, the first amount and the second-stage amount. Unparsable fields
                         // keep their defaults: 1 instalment and amount 0.
-                        if (iTenderType == (int)eSupTenderIDS.Cc )
+                        if (iTenderType == (int)EldeTro.eTenderType_t.CreditCard )
                         {
                             sTenderDetails = tv["sDetails"].ToString();
                             try
@@ -923,16 +922,16 @@ namespace GalvaRix.HashExport
                                 String sAccMsg = "";
                                 switch (iTenderType)
                                 {
-                                    case (Int16)eSupTenderIDS.Cash:
+                                    case (Int16)EldeTro.eTenderType_t.Cash:
                                         sAccMsg += "מזומן";
                                         break;
-                                    case (Int16)eSupTenderIDS.Checks:
+                                    case (Int16)EldeTro.eTenderType_t.Check:
                                         sAccMsg += "שיקים";
                                         break;
-                                    case (Int16)eSupTenderIDS.Cc:
+                                    case (Int16)EldeTro.eTenderType_t.CreditCard:
                                         sAccMsg += "כ. אשראי";
                                         break;
-                                    case  (Int16)eSupTenderIDS.Transfer:
+                                    case  (Int16)EldeTro.eTenderType_t.BankTrans:
                                         sAccMsg += "העבר בנקאית";
                                         break;
                                     default:
@@ -963,7 +962,7 @@ namespace GalvaRix.HashExport
 
                             // Credit-note tender amounts are negated, unlike income lines, which
                             // flip debit/credit instead.
-                            if (sInvoiceType == (Int16)EldeTro.eInvoiceType_t.CreditInvoice)
+                            if (sInvoiceType == (Int16)EldeTro.eInvoiceType_t.InvoiceCredit)
                             {
                                 ml.cAmount = ml.cAmount* -1;
                             }

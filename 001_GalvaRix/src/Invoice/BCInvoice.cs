@@ -154,7 +154,7 @@ namespace GalvaRix.Invoice
         public decimal cAmount;
     }
 
-    public abstract class BCInvoiceBase : EldeTro.BBCInvoice
+    public abstract class BCInvoiceBase : BBCInvoice
     {
         public eInvoiceType_t InvoiceType
         {

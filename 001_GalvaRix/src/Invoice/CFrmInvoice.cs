@@ -105,7 +105,7 @@ namespace GalvaRix.Invoice
                     if (this._LoadingOptions.eServiceInvoiceBasedOn == eBoolean_t.True)
                         break;
 
-                    if (this._LoadingOptions.eServiceInvoiceBasedOn == eBoolean_t.NotSet)
+                    if (this._LoadingOptions.eServiceInvoiceBasedOn == eBoolean_t.Null)
                     {
 
                         // An answer that cannot be parsed counts as false, not as unanswered.
@@ -267,7 +267,7 @@ namespace GalvaRix.Invoice
                                 }
                                 else
                                 {
-                                    this._LoadingOptions.eBillType = eBill_Type_t.NormalBill;
+                                    this._LoadingOptions.eBillType = eBill_Type_t.Regular;
                                     this._LoadingOptions.bBillType_Set = true;
                                 }
                             }
@@ -275,12 +275,12 @@ namespace GalvaRix.Invoice
                         }
                         else
                         {
-                            this._LoadingOptions.eBillType = eBill_Type_t.NormalBill;
+                            this._LoadingOptions.eBillType = eBill_Type_t.Regular;
                             this._LoadingOptions.bBillType_Set = true;
                         }
                     }
 
-                    if (this._LoadingOptions.eThisRoomOnly == eBoolean_t.NotSet)
+                    if (this._LoadingOptions.eThisRoomOnly == eBoolean_t.Null)
                     {
                         var k = GetAnswer(Request.HandShakeAnswers, "ORDER_OR_ROOM");
                         if (!String.IsNullOrEmpty(k))
@@ -306,7 +306,7 @@ namespace GalvaRix.Invoice
                             }
 
 
-                            if (this._O.iRooms > 1 && this._LoadingOptions.eBillType == eBill_Type_t.NormalBill)
+                            if (this._O.iRooms > 1 && this._LoadingOptions.eBillType == eBill_Type_t.Regular)
                             {
                                 // When a separate paying client exists, a multi-room normal bill
                                 // is always billed as a whole order, and any selected lines are
@@ -413,7 +413,7 @@ namespace GalvaRix.Invoice
                         break;
                     }
 
-                    if (this._LoadingOptions.eDownPaymentOnly == eBoolean_t.NotSet)
+                    if (this._LoadingOptions.eDownPaymentOnly == eBoolean_t.Null)
                     {
 
                         var k = GetAnswer(Request.HandShakeAnswers, "DOWN_PAYMENT");
@@ -445,9 +445,9 @@ namespace GalvaRix.Invoice
                             {
                                 try
                                 {
-                                    var k4 = this._DBInterface.ResHeader(Request.iResItemId, Request.iOrderId);
-                                    var lst = from r in this._DBInterface.ResLines(Request.iResItemId, Request.iOrderId) where r.iLineStatus == 1 select r;
-                                    var lstExtras = from r in this._DBInterface.Adds(Request.iResItemId, Request.iOrderId) where r.iLineStatus == 1 select r;
+                                    var k4 = this._DBInterface.ResHeader(Request.iResItemId, Request.iOrderId, (short)eOrderLineType_t.Reservation);
+                                    var lst = from r in this._DBInterface.ResLines(Request.iResItemId, Request.iOrderId, (short)eOrderLineType_t.Reservation) where r.iLineStatus == 1 select r;
+                                    var lstExtras = from r in this._DBInterface.Adds(Request.iResItemId, Request.iOrderId, (short)eOrderLineType_t.Reservation) where r.iLineStatus == 1 select r;
 
                                     decimal cCommFields = 0;
                                     foreach (var rLine in lst)
@@ -605,7 +605,7 @@ namespace GalvaRix.Invoice
                     break;
                 case eFrmInvoice_OpenParamType_t.UnpaidOrders:
 
-                    if (this._LoadingOptions.eTakeFutureReses == eBoolean_t.NotSet)
+                    if (this._LoadingOptions.eTakeFutureReses == eBoolean_t.Null)
                     {
 
                         var k = GetAnswer(Request.HandShakeAnswers, "TakeFutureReses");
@@ -736,7 +736,7 @@ namespace GalvaRix.Invoice
                         else
                         {
 
-                            this._LoadingOptions.SecondaryLoadingType = this._Res.bMonthly ? eFrmInvoice_SecondaryLoadingType_t.CURRENTMONTH :
+                            this._LoadingOptions.SecondaryLoadingType = this._Res.bMonthly ? eFrmInvoice_SecondaryLoadingType_t.RES_MONTHLY :
                                 eFrmInvoice_SecondaryLoadingType_t.RES;
                             this._Request.iInvoiceType = (short)this._ItemParams.eDefaultInvoiceType;
                             this._Get(ref Response);
@@ -756,7 +756,7 @@ namespace GalvaRix.Invoice
                     case eFrmInvoice_OpenParamType_t.AgentUnpaidOrders:
                         this._LoadingOptions.SecondaryLoadingType = eFrmInvoice_SecondaryLoadingType_t.NotSet;
                         this._Request.iInvoiceType = 0;
-                        this._LoadingOptions.eBillType = eBill_Type_t.Agent;
+                        this._LoadingOptions.eBillType = eBill_Type_t.AgentBill;
                         this._LoadingOptions.bBillType_Set = true;
                         Response = this._Get_Merakezet(ref Response,
                             (eFrmInvoice_OpenParamType_t)Request.iLoadingType);
@@ -783,7 +783,7 @@ namespace GalvaRix.Invoice
                         break;
 
                     case eFrmInvoice_OpenParamType_t.ServiceInvoiceBasedOn:
-                        this._Request.iInvoiceType = (short)eInvoiceType_t.TaxInvoiceReceipt;
+                        this._Request.iInvoiceType = (short)eInvoiceType_t.InvoiceReciept;
                         Response = this._Get_ServiceInvoiceBasedOn(ref Response);
                         break;
 
@@ -1001,7 +1001,7 @@ namespace GalvaRix.Invoice
                 eRefType_t eRefType = (eRefType_t)Convert.ToInt16(drInvLn["iRefType"]);
                 int iItemInternalKey = Convert.ToInt32(drInvLn["iItemInternalKey"]);
                 CInvoiceLines_Plus InvLine = new CInvoiceLines_Plus();
-                CBarcode oCBarcode = new CBarcode(iResItemId, eRefType,
+                CBarcode oCBarcode = new CBarcode(iResItemId, (eInternalItemType_t)eRefType,
                     iItemInternalKey,
                     iRefRoomId);
                 InvLine.sItemInternalKey = oCBarcode.ToString();
@@ -1055,7 +1055,7 @@ namespace GalvaRix.Invoice
 
             CInvoiceLines_Plus InvLine = new CInvoiceLines_Plus();
             CBarcode oCBarcode = new CBarcode(oLineToLoad_PreSaleCoupon.iCouponItemId,
-                eInternalItemType_t.Coupon,
+                eInternalItemType_t.PreSaleCoupon,
                 (int)oLineToLoad_PreSaleCoupon.iCouponId);
             InvLine.sItemInternalKey = oCBarcode.ToString();
 
@@ -1154,7 +1154,7 @@ namespace GalvaRix.Invoice
                     InvLine.cUnitPrice = InvLine.cAmount / InvLine.iQty;
                     InvLine.bIsReservationLine = false;
                     InvLine.iLineId = Convert.ToInt32(-1);
-                    InvLine.iBaseDocType = (Int16)bInvoiceItemBaseDocType_t.order;
+                    InvLine.iBaseDocType = (Int16)eTaxBaseDocType_t.Reservation;
                     InvLine.iBaseDocId = Convert.ToInt32(drInv["iOrderId"]);
                     InvLine.iTaxDealType = (Int16)bInvoiceItemTaxDealType_t.normal;
 
@@ -1195,14 +1195,14 @@ namespace GalvaRix.Invoice
                 // barcode and reference type name the underlying line.
                 switch ((eRefType_t)oLine.iRefType)
                 {
-                    case eRefType_t.MonthlyPayAgentService:
-                    case eRefType_t.MonthlyPayAgentExpense:
+                    case eRefType_t.ManagementFee:
+                    case eRefType_t.Expense:
                     case eRefType_t.MonthlyPayAgentPackage:
-                    case eRefType_t.MonthlyAdd:
-                        oLine.iRefType = (short)eRefType_t.SubItem;
+                    case eRefType_t.Reservations_MonthlyPaiment:
+                        oLine.iRefType = (short)eRefType_t.ReservationLine;
                         break;
-                    case eRefType_t.MonthlyAddPackage:
-                        oLine.iRefType = (short)eRefType_t.Xtr;
+                    case eRefType_t.Extra_MonthlyPayment:
+                        oLine.iRefType = (short)eRefType_t.AddsLine;
                         break;
 
                 }
@@ -1213,7 +1213,7 @@ namespace GalvaRix.Invoice
                 CBarcode oCBarcode = new CBarcode(oLine.iItemId,
                     (eInternalItemType_t)oLine.iRefType,
                     oLine.iItemInternalKey,
-                    eRefType_t2 != eRefType_t.Xtr
+                    eRefType_t2 != eRefType_t.AddsLine
                     && oLine.iRoomId > 0 ? oLine.iRoomId : (short)0);
                 InvLine.sItemInternalKey = oCBarcode.ToString();
 
@@ -1232,7 +1232,7 @@ namespace GalvaRix.Invoice
                 InvLine.sDesc = sDesc;
                 InvLine.bIsReservationLine = false;
                 InvLine.iLineId = Convert.ToInt32(-1);
-                InvLine.iBaseDocType = (Int16)bInvoiceItemBaseDocType_t.order;
+                InvLine.iBaseDocType = (Int16)eTaxBaseDocType_t.Reservation;
                 InvLine.iBaseDocId = oLine.iOrderId;
                 InvLine.iTaxDealType = (Int16)bInvoiceItemTaxDealType_t.normal;
 
@@ -1389,7 +1389,7 @@ namespace GalvaRix.Invoice
                         if (iItemInternalKey == 0)
                         {
                             iItemInternalKey = oCSubItem.iSubItemId;
-                            eRefType = eRefType_t.SubItem;
+                            eRefType = eRefType_t.ReservationLine;
                         }
                         // VAT is charged on the price net of commission. Example: price 1000,
                         // commission 100, VAT 17 gives 900*0.17 = 153.
@@ -1404,7 +1404,7 @@ namespace GalvaRix.Invoice
                     if (iItemInternalKey == 0)
                     {
                         iItemInternalKey = oCAdd.iExtraId;
-                        eRefType = eRefType_t.Xtr;
+                        eRefType = eRefType_t.AddsLine;
                     }
                     cVatSum += (oCAdd.cPrice - oCAdd.cMidaliaCommission) * (this._cVat / 100);
 
@@ -1422,12 +1422,12 @@ namespace GalvaRix.Invoice
                 CInvoiceLines_Plus InvLine = new CInvoiceLines_Plus();
                 InvLine.iResItemId = this._Res.iItemId;
                 InvLine.sDesc = this._DBInterface.Translate("VAT", this._Client.eLang);
-                InvLine.bIsReservationLine = eRefType == eRefType_t.SubItem;
+                InvLine.bIsReservationLine = eRefType == eRefType_t.ReservationLine;
                 InvLine.bLineNoVat = this._Client.bClientNoVat;
                 InvLine.cAmount = cVatSum;
                 InvLine.iQty = 1;
                 InvLine.cUnitPrice = cVatSum;
-                InvLine.iBaseDocType = (Int16)bInvoiceItemBaseDocType_t.order;
+                InvLine.iBaseDocType = (Int16)eTaxBaseDocType_t.Reservation;
                 InvLine.iBaseDocId = this._Res.iOrderId;
                 InvLine.iTaxDealType = (Int16)bInvoiceItemTaxDealType_t.normal;
                 InvLine.iRefId = 0;
@@ -1435,7 +1435,7 @@ namespace GalvaRix.Invoice
                 InvLine.iCurrency = this._Res.iCurrency;
                 InvLine.iRefType = (short)eRefType;
                 CBarcode oCBarcode = new CBarcode(InvLine.iResItemId,
-                    InvLine.bIsReservationLine ? eInternalItemType_t.SubItem : eInternalItemType_t.Add,
+                    InvLine.bIsReservationLine ? eInternalItemType_t.SubItem : eInternalItemType_t.Extra,
                     InvLine.iItemInternalKey);
                 InvLine.sItemInternalKey = oCBarcode.ToString();
                 lst100Lines.Add(InvLine);
@@ -1497,7 +1497,7 @@ namespace GalvaRix.Invoice
                         ((this._Request.iReservationsLineId == 0 && iItemInternalKey == 0)))
                     {
                         iItemInternalKey = oCSubItem.iSubItemId;
-                        eRefType = eRefType_t.SubItem;
+                        eRefType = eRefType_t.ReservationLine;
 
                     }
                 }
@@ -1508,7 +1508,7 @@ namespace GalvaRix.Invoice
                     if (iItemInternalKey == 0)
                     {
                         iItemInternalKey = oCAdd.iExtraId;
-                        eRefType = eRefType_t.Xtr;
+                        eRefType = eRefType_t.AddsLine;
 
                     }
                 }
@@ -1524,19 +1524,19 @@ namespace GalvaRix.Invoice
                 CInvoiceLines_Plus InvLine = new CInvoiceLines_Plus();
                 InvLine.iResItemId = this._Res.iItemId;
                 InvLine.sDesc = this._DBInterface.Translate("deposit", this._Client.eLang);
-                InvLine.bIsReservationLine = eRefType == eRefType_t.SubItem;
+                InvLine.bIsReservationLine = eRefType == eRefType_t.ReservationLine;
                 InvLine.bLineNoVat = this._Client.bClientNoVat;
                 InvLine.cAmount = cdwnpaymentPrice;
                 InvLine.iQty = 1;
                 InvLine.cUnitPrice = cdwnpaymentPrice;
-                InvLine.iBaseDocType = (Int16)bInvoiceItemBaseDocType_t.order;
+                InvLine.iBaseDocType = (Int16)eTaxBaseDocType_t.Reservation;
                 InvLine.iBaseDocId = this._Res.iOrderId;
                 InvLine.iTaxDealType = (Int16)bInvoiceItemTaxDealType_t.normal;
                 InvLine.iRefId = 0;
                 InvLine.iItemInternalKey = iItemInternalKey;
                 InvLine.iCurrency = this._Res.iCurrency;
                 InvLine.iRefType = (short)eRefType;
-                CBarcode oCBarcode = new CBarcode(InvLine.iResItemId, InvLine.bIsReservationLine ? eInternalItemType_t.SubItem : eInternalItemType_t.Add,
+                CBarcode oCBarcode = new CBarcode(InvLine.iResItemId, InvLine.bIsReservationLine ? eInternalItemType_t.SubItem : eInternalItemType_t.Extra,
                     InvLine.iItemInternalKey);
                 InvLine.sItemInternalKey = oCBarcode.ToString();
                 lstDwnPymntLines.Add(InvLine);
@@ -1660,7 +1660,7 @@ namespace GalvaRix.Invoice
                 if (this._Request.lstReservationLines.Count > 0 &&
                     this._Request.lstReservationLines.Contains(SubItem.iLineId))
                 {
-                    Response.Gui.Balance.Room.cRes_ResCurrency += SubItem.bCoupon && SubItem.eCouponType == eCouponType_t.ValueType ? 0 : SubItem.cPrice;
+                    Response.Gui.Balance.Room.cRes_ResCurrency += SubItem.bCoupon && SubItem.eCouponType == eCouponType_t.Paying ? 0 : SubItem.cPrice;
                 }
 
                 // Package lines are part of their parent's price. They are skipped everywhere so
@@ -1745,7 +1745,7 @@ namespace GalvaRix.Invoice
                 if (bIsIncome)
                 {
                     Int16 iAttribution = Convert.ToInt16(dr["iAttribution"]);
-                    eRefType_t iRefType = eRefType_t.NotSet;
+                    eRefType_t iRefType = eRefType_t.None;
                     int iRefId = 0;
                     int iRefId2 = 0;
                     if (!this._ItemParams.bRecieptsOnly)
@@ -1818,7 +1818,7 @@ namespace GalvaRix.Invoice
                             // For an agent bill where the agent's VAT must be added back, 100% VAT
                             // lines are zeroed. With bFoundIt set this path is not reached for
                             // such lines, and the branch is kept as it stands.
-                            if (this._LoadingOptions.eBillType == eBill_Type_t.Agent)
+                            if (this._LoadingOptions.eBillType == eBill_Type_t.AgentBill)
                             {
                                 if (this._bPayingNoVatAgent_NeedAddVat)
                                 {
@@ -1830,7 +1830,7 @@ namespace GalvaRix.Invoice
                             }
 
                             // Credit invoices reduce the amount paid, so their sign is flipped.
-                            cAmount = cAmount * (iInvoiceType == (short)eInvoiceType_t.CreditInvoice ? -1 : 1);
+                            cAmount = cAmount * (iInvoiceType == (short)eInvoiceType_t.InvoiceCredit ? -1 : 1);
 
                             Int16 iCurrency = Convert.ToInt16(dr["iCurrency"]);
                             decimal cExchangeRate = Convert.ToDecimal(dr["cExchangeRate"]);
@@ -1869,7 +1869,7 @@ namespace GalvaRix.Invoice
 
                             switch (iRefType)
                             {
-                                case eRefType_t.SubItem:
+                                case eRefType_t.ReservationLine:
                                     foreach (var SubItem in this._Res.lstSubItems)
                                     {
                                         if (SubItem.iLineId == iRefId && !SubItem.bIsPackageLine)
@@ -1889,7 +1889,7 @@ namespace GalvaRix.Invoice
                                     }
 
                                     break;
-                                case eRefType_t.Xtr:
+                                case eRefType_t.AddsLine:
                                     foreach (var SubItem in this._Res.lstSubItems)
                                     {
                                         foreach (var Extra in SubItem.lstAdds)
@@ -1928,7 +1928,7 @@ namespace GalvaRix.Invoice
 
 
                                     break;
-                                case eRefType_t.MonthlyAdd:
+                                case eRefType_t.Reservations_MonthlyPaiment:
                                     foreach (var SubItem in this._Res.lstSubItems)
                                     {
                                         if (SubItem.iLineId == iRefId)
@@ -1954,7 +1954,7 @@ namespace GalvaRix.Invoice
                                     }
 
                                     break;
-                                case eRefType_t.MonthlyAddPackage:
+                                case eRefType_t.Extra_MonthlyPayment:
                                     foreach (var SubItem in this._Res.lstSubItems)
                                     {
                                         foreach (var Extra in SubItem.lstAdds)
@@ -2041,7 +2041,7 @@ namespace GalvaRix.Invoice
             // bill. Agent bills and room-only loads keep the surplus aside in
             // cOpenings_ResCurrency.
             if (cOpenings_ResCurrency > 0 
-                && this._LoadingOptions.eBillType != eBill_Type_t.Agent
+                && this._LoadingOptions.eBillType != eBill_Type_t.AgentBill
                 && this._Request.lstReservationLines.Count == 0)
             {
                 // This is the total still open after the capping above. It becomes the divisor for
@@ -2085,8 +2085,8 @@ namespace GalvaRix.Invoice
 
             // Agent bills carry rooms and order-level extras. Guest bills carry room-level extras
             // only. Normal bills carry both.
-            bool bAddRoomLines = this._LoadingOptions.eBillType == eBill_Type_t.NormalBill || this._LoadingOptions.eBillType == eBill_Type_t.Agent;
-            bool bAddExtraLines = this._LoadingOptions.eBillType == eBill_Type_t.NormalBill || this._LoadingOptions.eBillType == eBill_Type_t.Guest;
+            bool bAddRoomLines = this._LoadingOptions.eBillType == eBill_Type_t.Regular || this._LoadingOptions.eBillType == eBill_Type_t.AgentBill;
+            bool bAddExtraLines = this._LoadingOptions.eBillType == eBill_Type_t.Regular || this._LoadingOptions.eBillType == eBill_Type_t.Guest;
 
             foreach (var SubItem in this._Res.lstSubItems)
             {
@@ -2546,7 +2546,7 @@ namespace GalvaRix.Invoice
                     {
                         // This changes _Res.iPayClientId on the cached reservation, which later
                         // readers will see.
-                        if (_LoadingOptions.eBillType == eBill_Type_t.Agent && _Res.iPayClientId == 0 && _Res.iAgentId > 0 && oAgentLight.eAgentType == eAgentType_t.Offsiter)
+                        if (_LoadingOptions.eBillType == eBill_Type_t.AgentBill && _Res.iPayClientId == 0 && _Res.iAgentId > 0 && oAgentLight.eAgentType == eAgentType_t.Offsiter)
                         {
                             this._Res.iPayClientId = oAgentLight.iAgentClientId;
                         }
@@ -2557,7 +2557,7 @@ namespace GalvaRix.Invoice
                             {
                                 if (oAgentLight.iAgentClientId == this._Res.iPayClientId)
                                 {
-                                    if (_LoadingOptions.eBillType == eBill_Type_t.Agent)
+                                    if (_LoadingOptions.eBillType == eBill_Type_t.AgentBill)
                                     {
                                         iClientId = oAgentLight.iAgentClientId;
                                     }
@@ -3003,8 +3003,8 @@ namespace GalvaRix.Invoice
                 {
                     try
                     {
-                        this.__O = this._DBInterface.ResHeader(this._Request.iResItemId, this._Request.iOrderId);
-                        var lst = from t in this._DBInterface.ResLines(this._Request.iResItemId, (int)this._Request.iOrderId) where t.iLineStatus == 1 select t;
+                        this.__O = this._DBInterface.ResHeader(this._Request.iResItemId, this._Request.iOrderId, (short)eOrderLineType_t.Reservation);
+                        var lst = from t in this._DBInterface.ResLines(this._Request.iResItemId, (int)this._Request.iOrderId, (short)eOrderLineType_t.Reservation) where t.iLineStatus == 1 select t;
                         this.__O.iRooms = (short)lst.ToList().Count;
                     }
                     catch (Exception ex)
@@ -3042,7 +3042,7 @@ namespace GalvaRix.Invoice
                         DataSet oFlightsData = null;
                         this.__Res = new CReservation();
                         this.__Res.DBInterface = this._DBInterface;
-                        bSuccess = this.__Res.Fill(this._ItemParams.iClientsItemId, this._Request.iResItemId, EldeTro.eOrderLineType_t.NotSet, this._Request.iOrderId,
+                        bSuccess = this.__Res.Fill(this._ItemParams.iClientsItemId, this._Request.iResItemId, EldeTro.eOrderLineType_t.All, this._Request.iOrderId,
                             ((short)this._eLang), 
                             ref oFlightsData, this._ItemParams.bMnthlyPay_CoordinatePayments, this._Request.lstReservationLines.Count == 1 ? this._Request.lstReservationLines.First():0,
                             eResFill_t.Full);
@@ -3179,13 +3179,13 @@ namespace GalvaRix.Invoice
                 switch ((eFrmInvoice_OpenParamType_t)this._Request.iLoadingType)
                 {
                     case eFrmInvoice_OpenParamType_t.MonthlyRecipientList:
-                        eDefault_ddlInvoiceType = eInvoiceType_t.InvoiceReceipt;
+                        eDefault_ddlInvoiceType = eInvoiceType_t.InvoiceReciept;
                         break;
                     case eFrmInvoice_OpenParamType_t.DeliveryList:
                         eDefault_ddlInvoiceType = eInvoiceType_t.Invoice;
                         break;
                     case eFrmInvoice_OpenParamType_t.PreSaleCoupons:
-                        eDefault_ddlInvoiceType = eInvoiceType_t.TaxInvoiceReceipt;
+                        eDefault_ddlInvoiceType = eInvoiceType_t.InvoiceReciept;
                         break;
                     default:
                         eDefault_ddlInvoiceType = this._ItemParams.eDefaultInvoiceType;
@@ -3264,11 +3264,11 @@ namespace GalvaRix.Invoice
                 switch ((eFrmInvoice_OpenParamType_t)this._Request.iLoadingType)
                 {
                     case eFrmInvoice_OpenParamType_t.MonthlyRecipientList:
-                        d.Add((int)eInvoiceType_t.InvoiceReceipt, this._DBInterface.Translate(eInvoiceType_t.InvoiceReceipt.ToString(), (eLang_t)(int)this._Request.iLang));
+                        d.Add((int)eInvoiceType_t.InvoiceReciept, this._DBInterface.Translate(eInvoiceType_t.InvoiceReciept.ToString(), (eLang_t)(int)this._Request.iLang));
                         break;
                     case eFrmInvoice_OpenParamType_t.DeliveryList:
                         d.Add((int)eInvoiceType_t.Invoice, this._DBInterface.Translate(eInvoiceType_t.Invoice.ToString(), (eLang_t)(int)this._Request.iLang));
-                        d.Add((int)eInvoiceType_t.TaxInvoiceReceipt, this._DBInterface.Translate(eInvoiceType_t.TaxInvoiceReceipt.ToString(), (eLang_t)(int)this._Request.iLang));
+                        d.Add((int)eInvoiceType_t.InvoiceReciept, this._DBInterface.Translate(eInvoiceType_t.InvoiceReciept.ToString(), (eLang_t)(int)this._Request.iLang));
                         break;
                     default:
                         CStatusTypes oCStatusTypes = new CStatusTypes(this._DBInterface);

@@ -40,7 +40,7 @@ namespace GalvaRix.Invoice
             // barcode never carries a stale room. Example: item 12, kind 3, key 500 gives
             // "12~3~500~0".
             return String.Format("{0}~{1}~{2}~{3}", iItemId, (int)eInternalItemType, iItemInternalKey,
-                (eInternalItemType == eInternalItemType_t.room ? iRoomId : (short)0));
+                (eInternalItemType == eInternalItemType_t.SubItem ? iRoomId : (short)0));
         }
 
         public void FromString(string sValue)

@@ -9,9 +9,7 @@ using BData = RalteRia.Data;
 using BLogic = GalvaRix;
 using BCCard = GalvaRix.CreditCard;
 using BEntity = RalteRia.Data.Entity;
-using Global = EZBrain.Global;
 
-using static EldeTro.General;
 
 namespace GalvaRix.Invoice
 {
@@ -81,10 +79,10 @@ namespace GalvaRix.Invoice
             var bStatus = FillByForm(ref invoice, ref lstJoinLines, bDraft);
             Invoice = invoice;
             if (Invoice.InvoiceType == EldeTro.eInvoiceType_t.Invoice ||
-                 Invoice.InvoiceType == EldeTro.eInvoiceType_t.InvoicePlusReciept ||
+                 Invoice.InvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept ||
                  Invoice.InvoiceType == EldeTro.eInvoiceType_t.InvoiceReciept ||
                  Invoice.InvoiceType == EldeTro.eInvoiceType_t.RefundInvoice ||
-                 Invoice.InvoiceType == EldeTro.eInvoiceType_t.Credit)
+                 Invoice.InvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit)
             {
                 if (bStatus)
                 {
@@ -197,10 +195,10 @@ namespace GalvaRix.Invoice
                 var InvoiceType = User.InvoiceType;
                 switch (InvoiceType)
                 {
-                    case EldeTro.eInvoiceType_t.InvoicePlusReciept:
+                    case EldeTro.eInvoiceType_t.Invoice_Plus_Reciept:
                         Invoice.eInvoiceType = EldeTro.eInvoiceType_t.Invoice;
                         break;
-                    case EldeTro.eInvoiceType_t.RefundReciept:
+                    case EldeTro.eInvoiceType_t.RecieptCredit:
                         Invoice.eInvoiceType = EldeTro.eInvoiceType_t.Reciept;
                         break;
                     default:
@@ -258,7 +256,7 @@ namespace GalvaRix.Invoice
                         oInvoiceLine = Invoice.lstInvoiceLines[i];
                         if (oInvoiceLine.bInclude && oInvoiceLine.cVat > Decimal.Zero)
                         {
-                            if (User.IsManualInvoice || (oInvoiceLine.iRefId > 0 && (oInvoiceLine.eRefType == EldeTro.eRefType_t.Room || oInvoiceLine.eRefType == EldeTro.eRefType_t.Climate)))
+                            if (User.IsManualInvoice || (oInvoiceLine.iRefId > 0 && (oInvoiceLine.eRefType == EldeTro.eRefType_t.ReservationLine || oInvoiceLine.eRefType == EldeTro.eRefType_t.Climate)))
                             {
                                 cItemPrice = oInvoiceLine.cPrice * (oInvoiceLine.iCurrency != User.CountryCurrency ? oInvoiceLine.cExchangeRate : Decimal.One) -
                                               ((oInvoiceLine.cPrice * (oInvoiceLine.iCurrency != User.CountryCurrency ? oInvoiceLine.cExchangeRate : Decimal.One)) * Invoice.cDiscount) / 100; // Discount from Line
@@ -297,7 +295,7 @@ namespace GalvaRix.Invoice
                         };
                     }
                 }
-                if (bStatus && InvoiceType == EldeTro.eInvoiceType_t.InvoicePlusReciept)
+                if (bStatus && InvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept)
                 {
                     Reciept = User.Invoice;
                     Reciept.InvoiceType = EldeTro.eInvoiceType_t.Reciept;
@@ -479,7 +477,7 @@ namespace GalvaRix.Invoice
                     for (int i = 0; bIdentical && i < Invoice.lstInvoiceLines.Count; i++)
                     {
                         CInvoiceLine oInvoiceLine = Invoice.lstInvoiceLines[i];
-                        if (oInvoiceLine.bInclude && oInvoiceLine.eTaxBaseDocType == EldeTro.eTaxBaseDocType_t.Reservations)
+                        if (oInvoiceLine.bInclude && oInvoiceLine.eTaxBaseDocType == EldeTro.eTaxBaseDocType_t.Reservation)
                         {
                             if (iOrderId == 0)
                             {
@@ -508,7 +506,7 @@ namespace GalvaRix.Invoice
             bDis = false;
             EldeTro.eInvoiceType_t InvoiceType;
             InvoiceType = User.InvoiceType;
-            if (InvoiceType == EldeTro.eInvoiceType_t.Credit)
+            if (InvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit)
             {
                 try
                 {
@@ -555,10 +553,10 @@ namespace GalvaRix.Invoice
                 switch (InvoiceType)
                 {
                     case EldeTro.eInvoiceType_t.Reciept:
-                    case EldeTro.eInvoiceType_t.RefundReciept:
+                    case EldeTro.eInvoiceType_t.RecieptCredit:
                     case EldeTro.eInvoiceType_t.InvoiceReciept:
-                    case EldeTro.eInvoiceType_t.InvoicePlusReciept:
-                    case EldeTro.eInvoiceType_t.Credit when bDis:
+                    case EldeTro.eInvoiceType_t.Invoice_Plus_Reciept:
+                    case EldeTro.eInvoiceType_t.InvoiceCredit when bDis:
                     case EldeTro.eInvoiceType_t.Combined:
                     case EldeTro.eInvoiceType_t.ConsignmentReciept:
                         {
@@ -641,14 +639,14 @@ namespace GalvaRix.Invoice
                 return bStatus;
             }
 
-            if ((InvoiceType == EldeTro.eInvoiceType_t.InvoiceReciept || InvoiceType == EldeTro.eInvoiceType_t.Reciept || InvoiceType == EldeTro.eInvoiceType_t.RefundReciept || InvoiceType == EldeTro.eInvoiceType_t.InvoicePlusReciept) | bDis || InvoiceType == EldeTro.eInvoiceType_t.Combined || InvoiceType == EldeTro.eInvoiceType_t.ConsignmentReciept)
+            if ((InvoiceType == EldeTro.eInvoiceType_t.InvoiceReciept || InvoiceType == EldeTro.eInvoiceType_t.Reciept || InvoiceType == EldeTro.eInvoiceType_t.RecieptCredit || InvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept) | bDis || InvoiceType == EldeTro.eInvoiceType_t.Combined || InvoiceType == EldeTro.eInvoiceType_t.ConsignmentReciept)
             {
                 List<BEntity.Payment> lstPayments;
                 try
                 {
 
                     decimal tPayments = User.TotalPayments;
-                    if (InvoiceType == EldeTro.eInvoiceType_t.InvoicePlusReciept)
+                    if (InvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept)
                     {
                         if ((User.Total > Decimal.Zero) && !(tPayments > Decimal.Zero))
                         {
@@ -760,7 +758,7 @@ namespace GalvaRix.Invoice
                             break;
                         }
 
-                    case EldeTro.eInvoiceType_t.InvoicePlusReciept:
+                    case EldeTro.eInvoiceType_t.Invoice_Plus_Reciept:
                         {
                             try
                             {
@@ -786,7 +784,7 @@ namespace GalvaRix.Invoice
                         }
 
                     case EldeTro.eInvoiceType_t.Reciept:
-                    case EldeTro.eInvoiceType_t.RefundReciept:
+                    case EldeTro.eInvoiceType_t.RecieptCredit:
                     case EldeTro.eInvoiceType_t.Combined:
                     case EldeTro.eInvoiceType_t.ConsignmentReciept:
                         {
@@ -820,8 +818,8 @@ namespace GalvaRix.Invoice
                 switch (InvoiceType)
                 {
                     case EldeTro.eInvoiceType_t.Invoice:
-                    case EldeTro.eInvoiceType_t.InvoicePlusReciept:
-                    case EldeTro.eInvoiceType_t.Credit:
+                    case EldeTro.eInvoiceType_t.Invoice_Plus_Reciept:
+                    case EldeTro.eInvoiceType_t.InvoiceCredit:
                     case EldeTro.eInvoiceType_t.InvoiceReciept:
                         {
 
@@ -843,7 +841,7 @@ namespace GalvaRix.Invoice
                 switch (InvoiceType)
                 {
                     case EldeTro.eInvoiceType_t.InvoiceReciept:
-                    case EldeTro.eInvoiceType_t.InvoicePlusReciept:
+                    case EldeTro.eInvoiceType_t.Invoice_Plus_Reciept:
                         {
                             bCheckTender = true;
                             break;
@@ -881,7 +879,7 @@ namespace GalvaRix.Invoice
                 }
             }
 
-            if (bStatus && (InvoiceType != EldeTro.eInvoiceType_t.Reciept && InvoiceType != EldeTro.eInvoiceType_t.RefundReciept && InvoiceType != EldeTro.eInvoiceType_t.Combined))
+            if (bStatus && (InvoiceType != EldeTro.eInvoiceType_t.Reciept && InvoiceType != EldeTro.eInvoiceType_t.RecieptCredit && InvoiceType != EldeTro.eInvoiceType_t.Combined))
             {
                 for (int i = 0; i < User.InvoiceLines; i++)
                 {
@@ -904,7 +902,7 @@ namespace GalvaRix.Invoice
                 }
             }
 
-            if ((bStatus) && (InvoiceType != EldeTro.eInvoiceType_t.Reciept && InvoiceType != EldeTro.eInvoiceType_t.RefundReciept && InvoiceType != EldeTro.eInvoiceType_t.Combined && InvoiceType != EldeTro.eInvoiceType_t.ConsignmentReciept))
+            if ((bStatus) && (InvoiceType != EldeTro.eInvoiceType_t.Reciept && InvoiceType != EldeTro.eInvoiceType_t.RecieptCredit && InvoiceType != EldeTro.eInvoiceType_t.Combined && InvoiceType != EldeTro.eInvoiceType_t.ConsignmentReciept))
             {
 
                 for (int iLineIndex = 0; iLineIndex < User.InvoiceLines; iLineIndex++)
@@ -1082,7 +1080,7 @@ namespace GalvaRix.Invoice
 
 
 
-                    if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Invoice || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.InvoicePlusReciept)
+                    if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Invoice || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept)
                     {
                         try
                         {
@@ -1097,7 +1095,7 @@ namespace GalvaRix.Invoice
                     {
                         Invoice.dtPayment = DateTime.Now;
                     }
-                    if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Invoice || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.InvoicePlusReciept || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Credit)
+                    if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Invoice || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit)
                     {
                         try
                         {
@@ -1205,7 +1203,7 @@ namespace GalvaRix.Invoice
                                 oInvoiceLine.iRefId = User.InvoiceLineRefId(i);
                                 oInvoiceLine.iRefId2 = User.InvoiceLineRefId2(i);
                                 oInvoiceLine.iItemInternalKey = User.InvoiceLineItemInternalKey(i);
-                                if (oInvoiceLine.eRefType == EldeTro.eRefType_t.Reservation)
+                                if (oInvoiceLine.eRefType == EldeTro.eRefType_t.ReservationLine)
                                 {
                                     oInvoiceLine.bMonthlyPayment = true;
                                     oInvoiceLine.iPaymentIndex = (Int16)User.InvoiceLineRefId2(i);
@@ -1221,9 +1219,9 @@ namespace GalvaRix.Invoice
                             if (User.ReservationsLineId > 0 && oInvoiceLine.iRefId == 0)
                             {
                                 oInvoiceLine.iRefId = User.ReservationsLineId;
-                                if (oInvoiceLine.eRefType != EldeTro.eRefType_t.Room)
+                                if (oInvoiceLine.eRefType != EldeTro.eRefType_t.ReservationLine)
                                 {
-                                    oInvoiceLine.eRefType = EldeTro.eRefType_t.Room;
+                                    oInvoiceLine.eRefType = EldeTro.eRefType_t.ReservationLine;
                                     Tuple<int, Int16> RefData = User.GetRoom(oInvoiceLine.iResItemId, oInvoiceLine.iRefId);
                                     if (RefData != null)
                                     {
@@ -1279,11 +1277,11 @@ namespace GalvaRix.Invoice
                     {
                         Invoice.cNikuyMasBaMakor = Convert.ToDecimal(User.NikuyMasBaMakor);
                     }
-                    if (eOriginalInvoiceType == EldeTro.eInvoiceType_t.RefundReciept)
+                    if (eOriginalInvoiceType == EldeTro.eInvoiceType_t.RecieptCredit)
                     {
                         Invoice.cAmount *= -1;
                     }
-                    if (eOriginalInvoiceType == EldeTro.eInvoiceType_t.RefundReciept)
+                    if (eOriginalInvoiceType == EldeTro.eInvoiceType_t.RecieptCredit)
                     {
                         Invoice.cNikuyMasBaMakor *= -1;
                     }
@@ -1307,7 +1305,7 @@ namespace GalvaRix.Invoice
                 }
 
                 if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Reciept ||
-                     Invoice.eInvoiceType == EldeTro.eInvoiceType_t.RefundReciept ||
+                     Invoice.eInvoiceType == EldeTro.eInvoiceType_t.RecieptCredit ||
                      Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Combined ||
                      eOriginalInvoiceType == EldeTro.eInvoiceType_t.ConsignmentReciept)
                 {
@@ -1339,7 +1337,7 @@ namespace GalvaRix.Invoice
                 Invoice.lstTenderLines.Clear();
                 if (!bDraft)
                 {
-                    if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.InvoiceReciept || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Reciept || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.RefundReciept || (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Credit && User.InvoiceCreadit_ShowTenderArea) || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Combined || eOriginalInvoiceType == EldeTro.eInvoiceType_t.ConsignmentReciept)
+                    if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.InvoiceReciept || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Reciept || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.RecieptCredit || (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit && User.InvoiceCreadit_ShowTenderArea) || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Combined || eOriginalInvoiceType == EldeTro.eInvoiceType_t.ConsignmentReciept)
                     {
                         {
                             var lstPayments = User.Payments;
@@ -1356,7 +1354,7 @@ namespace GalvaRix.Invoice
                                         Int16 iCurrency = lstPayments[i].Currency;
                                         oInvoiceTender.iCurrency = iCurrency;
                                         oInvoiceTender.cExchangeRate = User.GetExchangeRate(iCurrency);
-                                        if (Invoice.eInvoiceType != EldeTro.eInvoiceType_t.Credit && eOriginalInvoiceType != EldeTro.eInvoiceType_t.RefundReciept)
+                                        if (Invoice.eInvoiceType != EldeTro.eInvoiceType_t.InvoiceCredit && eOriginalInvoiceType != EldeTro.eInvoiceType_t.RecieptCredit)
                                         {
                                             oInvoiceTender.cAmount = cAmount * oInvoiceTender.cExchangeRate;
                                         }
@@ -1374,7 +1372,7 @@ namespace GalvaRix.Invoice
 
                                                 fieldCount = 1;
                                                 break;
-                                            case EldeTro.eTenderType_t.Card:
+                                            case EldeTro.eTenderType_t.CreditCard:
                                                 fieldCount = 5;
                                                 break;
                                             case EldeTro.eTenderType_t.NIKUY:
@@ -1407,7 +1405,7 @@ namespace GalvaRix.Invoice
                     for (int i = 0; !bCommonRefType && i < Invoice.lstInvoiceLines.Count; i++)
                     {
                         CInvoiceLine oInvoiceLine = Invoice.lstInvoiceLines[i];
-                        bCommonRefType = oInvoiceLine.bInclude && oInvoiceLine.iRefId > 0 && (oInvoiceLine.eRefType == EldeTro.eRefType_t.Room || oInvoiceLine.eRefType == EldeTro.eRefType_t.Climate);
+                        bCommonRefType = oInvoiceLine.bInclude && oInvoiceLine.iRefId > 0 && (oInvoiceLine.eRefType == EldeTro.eRefType_t.ReservationLine || oInvoiceLine.eRefType == EldeTro.eRefType_t.Climate);
                     }
                 }
                 if (bCommonRefType || User.IsManualInvoice)
@@ -1429,7 +1427,7 @@ namespace GalvaRix.Invoice
                         {
                             tTenderAmount += Convert.ToDecimal(Invoice.lstTenderLines[i].cAmount);
                         }
-                        if (eOriginalInvoiceType == EldeTro.eInvoiceType_t.RefundReciept)
+                        if (eOriginalInvoiceType == EldeTro.eInvoiceType_t.RecieptCredit)
                         {
                             Invoice.cAmount *= -1;
                             Invoice.cVat *= -1;
@@ -1440,7 +1438,7 @@ namespace GalvaRix.Invoice
                         }
                         bStatus = (Math.Abs(tTenderAmount - Invoice.cAmount)) < 1;
                     }
-                    else if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Credit && User.InvoiceCreadit_ShowTenderArea)
+                    else if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit && User.InvoiceCreadit_ShowTenderArea)
                     {
                         decimal tTenderAmount;
                         tTenderAmount = 0;
@@ -1542,7 +1540,7 @@ namespace GalvaRix.Invoice
             }
 
             IList<CInvoiceTenderLine> lstTenderLines;
-            if (eType == EldeTro.eInvoiceType_t.InvoicePlusReciept)
+            if (eType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept)
             {
                 lstTenderLines = Reciept.lstTenderLines;
             }
@@ -1572,7 +1570,7 @@ namespace GalvaRix.Invoice
                 if (oTenderLine.iTenderId == 3 && oTenderLine.sDetails.Length == 0)
                 {
                     bool bConfirmed = true;
-                    if (eType == EldeTro.eInvoiceType_t.Credit || eType == EldeTro.eInvoiceType_t.RefundReciept)
+                    if (eType == EldeTro.eInvoiceType_t.InvoiceCredit || eType == EldeTro.eInvoiceType_t.RecieptCredit)
                     {
                         Echo = new BEntity.UserEcho
                         {
@@ -1740,7 +1738,7 @@ namespace GalvaRix.Invoice
             try
             {
                 var eInvoiceType = User.InvoiceType;
-                if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Reciept || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.RefundReciept)
+                if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Reciept || Invoice.eInvoiceType == EldeTro.eInvoiceType_t.RecieptCredit)
                 {
                     if (!User.ReceiptWithDetails)
                     {
@@ -1748,7 +1746,7 @@ namespace GalvaRix.Invoice
                     }
                 }
 
-                if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.Credit)
+                if (Invoice.eInvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit)
                 {
                     CPaidProcs.Upd_Paid_Marks(Data, (BBCInvoice)Invoice, eResPaidMark_WhatChanged_t.Before_Create_Invoice_Credit);
                 }
@@ -1873,7 +1871,7 @@ namespace GalvaRix.Invoice
             bStatus_UpdMarks = true;
             if (bStatus == true)
             {
-                if (Invoice.InvoiceType == EldeTro.eInvoiceType_t.InvoicePlusReciept || Invoice.InvoiceType == EldeTro.eInvoiceType_t.InvoiceReciept || Invoice.InvoiceType == EldeTro.eInvoiceType_t.Reciept)
+                if (Invoice.InvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept || Invoice.InvoiceType == EldeTro.eInvoiceType_t.InvoiceReciept || Invoice.InvoiceType == EldeTro.eInvoiceType_t.Reciept)
                 {
                     try
                     {
@@ -1918,10 +1916,10 @@ namespace GalvaRix.Invoice
                         {
                             case EldeTro.eInvoiceType_t.Invoice:
                             case EldeTro.eInvoiceType_t.InvoiceReciept:
-                            case EldeTro.eInvoiceType_t.Credit:
-                            case EldeTro.eInvoiceType_t.InvoicePlusReciept:
+                            case EldeTro.eInvoiceType_t.InvoiceCredit:
+                            case EldeTro.eInvoiceType_t.Invoice_Plus_Reciept:
                             case EldeTro.eInvoiceType_t.RefundInvoice:
-                            case EldeTro.eInvoiceType_t.ServiceCredit:
+                            case EldeTro.eInvoiceType_t.ServiceInvoiceCredit:
                                 bStatus = Data.dsInvoiceLines(User.GGlobalsItemInvoiceItemId, Invoice.iInvoiceInternalKey).Tables[0].Rows.Count > 0;
                                 if (!bStatus)
                                 {
@@ -1945,7 +1943,7 @@ namespace GalvaRix.Invoice
                         {
                             case EldeTro.eInvoiceType_t.Reciept:
                             case EldeTro.eInvoiceType_t.InvoiceReciept:
-                            case EldeTro.eInvoiceType_t.RefundReciept:
+                            case EldeTro.eInvoiceType_t.RecieptCredit:
                                 bStatus = Data.dsInvoiceTender(User.GGlobalsItemInvoiceItemId, Invoice.iInvoiceInternalKey).Tables[0].Rows.Count > 0;
                                 if (!bStatus)
                                 {
@@ -1980,7 +1978,7 @@ namespace GalvaRix.Invoice
                     {
                         var bSlip = false;
                         IList<CInvoiceTenderLine> lstTenders;
-                        if (User.InvoiceType == EldeTro.eInvoiceType_t.InvoicePlusReciept)
+                        if (User.InvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept)
                         {
                             lstTenders = Reciept.lstTenderLines;
                         }
@@ -2093,13 +2091,13 @@ namespace GalvaRix.Invoice
                         {
 
                             case EldeTro.eInvoiceType_t.InvoiceReciept:
-                                ePrnSlipType = EldeTro.ePrnSlipType_t.InvoiceReciept;
+                                ePrnSlipType = EldeTro.ePrnSlipType_t.InvoiceReceipt;
                                 break;
                             case EldeTro.eInvoiceType_t.Invoice:
                                 ePrnSlipType = EldeTro.ePrnSlipType_t.Invoice;
                                 break;
                             case EldeTro.eInvoiceType_t.Reciept:
-                                ePrnSlipType = EldeTro.ePrnSlipType_t.Reciept;
+                                ePrnSlipType = EldeTro.ePrnSlipType_t.Receipt;
                                 break;
                             case EldeTro.eInvoiceType_t.RefundInvoice:
                                 ePrnSlipType = EldeTro.ePrnSlipType_t.RefundInvoice;
@@ -2119,7 +2117,7 @@ namespace GalvaRix.Invoice
                             {
                                 EldeTro.CLogger.LogErr("CInvoice.OnLine.Service.InvoiceSetPrint ", exp);
                             }
-                            if (User.InvoiceType == EldeTro.eInvoiceType_t.InvoicePlusReciept)
+                            if (User.InvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept)
                             {
                                 Reciept.PosPrinterPrint((EldeTro.CDictionary)(object)User.Dictionary, User.Item, Reciept.iInvoiceInternalKey, (EldeTro.eLang_t)User.Lang);
                                 try
@@ -2142,7 +2140,7 @@ namespace GalvaRix.Invoice
                             }
                             bool bIsDup = true;
                             User.InvoicePrint(Invoice, !bShowBeforePrint, bIsDup, 0);
-                            if (User.InvoiceType == EldeTro.eInvoiceType_t.InvoicePlusReciept && Reciept.iInvoiceInternalKey != 0)
+                            if (User.InvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept && Reciept.iInvoiceInternalKey != 0)
                             {
                                 User.InvoicePrint(Reciept, !bShowBeforePrint, bIsDup, 0);
                             }
@@ -2154,7 +2152,7 @@ namespace GalvaRix.Invoice
                                 if (dv.Count > 0)
                                 {
                                     User.InvoicePrint(Invoice, !bShowBeforePrint, bIsDup, 500);
-                                    if (User.InvoiceType == EldeTro.eInvoiceType_t.InvoicePlusReciept && Reciept.iInvoiceInternalKey != 0)
+                                    if (User.InvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept && Reciept.iInvoiceInternalKey != 0)
                                     {
                                         User.InvoicePrint(Reciept, !bShowBeforePrint, bIsDup, 0);
                                     }
@@ -2230,7 +2228,7 @@ namespace GalvaRix.Invoice
             try
             {
                 BCInvJoinLine oInvJoinLine;
-                if (User.InvoiceType == EldeTro.eInvoiceType_t.Credit)
+                if (User.InvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit)
                 {
                     for (int iLineJoinLine = 0; bStatus && iLineJoinLine < lstJoinLines.Count; iLineJoinLine++)
                     {
@@ -2246,7 +2244,7 @@ namespace GalvaRix.Invoice
                         bStatus = oInvJoinLine.Insert();
                     }
                 }
-                else if (User.InvoiceType == EldeTro.eInvoiceType_t.ServiceCredit)
+                else if (User.InvoiceType == EldeTro.eInvoiceType_t.ServiceInvoiceCredit)
                 {
                     for (int iLineJoinLine = 0; bStatus && iLineJoinLine < lstJoinLines.Count; iLineJoinLine++)
                     {
@@ -2318,7 +2316,7 @@ namespace GalvaRix.Invoice
                         bStatus = oInvJoinLine.Insert();
                     }
                 }
-                if (User.InvoiceType == EldeTro.eInvoiceType_t.InvoicePlusReciept)
+                if (User.InvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept)
                 {
                     if ((Reciept.cAmount != Decimal.Zero) && User.IsOnLine)
                     {
@@ -2475,7 +2473,7 @@ namespace GalvaRix.Invoice
                 for (int i = 0; i < Invoice.lstInvoiceLines.Count; i++)
                 {
                     CInvoiceLine oInvoiceLine = Invoice.lstInvoiceLines[i];
-                    if (oInvoiceLine.eTaxBaseDocType == EldeTro.eTaxBaseDocType_t.Reservations)
+                    if (oInvoiceLine.eTaxBaseDocType == EldeTro.eTaxBaseDocType_t.Reservation)
                     {
                         iOrderId = oInvoiceLine.iBaseDocId;
                     }
@@ -2541,7 +2539,7 @@ namespace GalvaRix.Invoice
             for (int i = 0; i < Invoice.lstInvoiceLines.Count; i++)
             {
                 CInvoiceLine oInvoiceLine = Invoice.lstInvoiceLines[i];
-                if (oInvoiceLine.eTaxBaseDocType == EldeTro.eTaxBaseDocType_t.Reservations)
+                if (oInvoiceLine.eTaxBaseDocType == EldeTro.eTaxBaseDocType_t.Reservation)
                 {
                     iOrderId = oInvoiceLine.iBaseDocId;
                 }

@@ -1,7 +1,5 @@
 using EldeTro;
-using EldeTro.Barcode;
 using EldeTro.Cache;
-using EZLib;
 using RalteRia.Data;
 using RalteRia.Data.Entity;
 using RalteRia.Data.Types;

@@ -1059,7 +1059,7 @@ namespace GalvaRix.Invoices
                     // Room-charge documents use their own bottom line. Others try the
                     // language-specific key first, then the general key. If all are empty, a fixed
                     // text chosen by language is used.
-                    if (eInvoiceType == eInvoiceType_t.ChargeToRoom)
+                    if (eInvoiceType == eInvoiceType_t.RoomCharge)
                     {
                         sBottomLine = _DBInterface.GetParam(iItemId, "InvRoomChargeBottomLine");
                     }
@@ -1479,7 +1479,7 @@ namespace GalvaRix.Invoices
                         cAmount = Convert.ToDecimal(dr["cAmount"]);
                         // Credit invoices print their line prices negated. The sign of the stored
                         // cAmount is not changed.
-                        if (eInvoiceType == eInvoiceType_t.CreditInvoice)
+                        if (eInvoiceType == eInvoiceType_t.InvoiceCredit)
                         {
                             cAmount = cAmount * -1;
                         }
@@ -1780,7 +1780,7 @@ namespace GalvaRix.Invoices
                                 {
                                 }
                             }
-                            else if (i == 0 && iTenderId == Convert.ToInt32(eTenderType_t.Voucher))
+                            else if (i == 0 && iTenderId == Convert.ToInt32(eTenderType_t.Vauchers))
                             {
                                 sData1.Substring(0, 1);
 
@@ -1844,7 +1844,7 @@ namespace GalvaRix.Invoices
         /// under root. A null name, address or HP number becomes empty text. Null phone values are
         /// not handled this way, because their lengths are read directly.
         /// </summary>
-        void InvoiceBusinessHeader_AddToXML(BCInvoiceBusinessHeader InvoiceBusinessHeader, ref XmlDocument xmlDoc, XmlElement RootNode)
+        public static void InvoiceBusinessHeader_AddToXML(BCInvoiceBusinessHeader InvoiceBusinessHeader, ref XmlDocument xmlDoc, XmlElement RootNode)
         {
 
             XmlElement _Node;

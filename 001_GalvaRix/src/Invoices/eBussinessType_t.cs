@@ -10,6 +10,8 @@ namespace GalvaRix.Invoices
         PrivateCompany,
         LTD,
         Association,
-        Non_Profit_Organisation
+        Non_Profit_Organisation,
+        Authorized_Biz,
+        exempt_dealer
     }
 }

@@ -31,23 +31,23 @@ namespace GalvaRix.Order
                     {
                         // Client contact checks apply only when a ClientId is present; an order
                         // without a client passes them even if the bits are set.
-                        if (Request.Order.ClientId != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmMandatoryFields_t.Email) > 0 && string.IsNullOrEmpty(Model.EMail))
+                        if (Request.Order.ClientId != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmFields.EMail) > 0 && string.IsNullOrEmpty(Model.EMail))
                         {
                             return new RalteRia.Data.Response.UpsertOrderResponse { Ok = false, Error = 8, Message = $"{Model.Translate("mandatory", Request.Lang)} - {Model.Translate("EMail", Request.Lang)}" };
                         }
-                        if (Request.Order.ClientId != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmMandatoryFields_t.Tel) > 0 && string.IsNullOrEmpty(Model.Tel))
+                        if (Request.Order.ClientId != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmFields.Tel) > 0 && string.IsNullOrEmpty(Model.Tel))
                         {
                             return new RalteRia.Data.Response.UpsertOrderResponse { Ok = false, Error = 9, Message = $"{Model.Translate("mandatory", Request.Lang)} - {Model.Translate("Tel", Request.Lang)}" };
                         }
-                        if (Request.Order.ClientId != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmMandatoryFields_t.Tel2) > 0 && string.IsNullOrEmpty(Model.Tel2))
+                        if (Request.Order.ClientId != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmFields.Tes_Additional) > 0 && string.IsNullOrEmpty(Model.Tel2))
                         {
                             return new RalteRia.Data.Response.UpsertOrderResponse { Ok = false, Error = 10, Message = $"{Model.Translate("mandatory", Request.Lang)} - {Model.Translate("Tel", Request.Lang)} {Model.Translate("Ad", Request.Lang)}" };
                         }
-                        if (Request.Order.ClientId != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmMandatoryFields_t.Address) > 0 && string.IsNullOrEmpty(Model.Address))
+                        if (Request.Order.ClientId != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmFields.Address) > 0 && string.IsNullOrEmpty(Model.Address))
                         {
                             return new RalteRia.Data.Response.UpsertOrderResponse { Ok = false, Error = 11, Message = $"{Model.Translate("mandatory", Request.Lang)} - {Model.Translate("Address", Request.Lang)}" };
                         }
-                        if ((ResFrmMandatoryFields & (int)EldeTro.eResFrmMandatoryFields_t.CountryKindOfArrival) > 0)
+                        if ((ResFrmMandatoryFields & (int)EldeTro.eResFrmFields.Country) > 0)
                         {
                             // Country is demanded only when PriceWithNoVat is explicitly true;
                             // null or false lets a zero country through.
@@ -60,20 +60,20 @@ namespace GalvaRix.Order
                                 }
                             }
                         }
-                        if (Request.Order.ClientId != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmMandatoryFields_t.Passport) > 0 && string.IsNullOrEmpty(Model.ID))
+                        if (Request.Order.ClientId != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmFields.ID) > 0 && string.IsNullOrEmpty(Model.ID))
                         {
                             return new RalteRia.Data.Response.UpsertOrderResponse { Ok = false, Error = 13, Message = $"{Model.Translate("mandatory", Request.Lang)} - {Model.Translate("id_passport", Request.Lang)}" };
                         }
                         // A null SalesSegment passes; only an explicit 0 fails, and AdvertiserId
                         // below follows the same rule.
-                        if (Request.Order.SalesSegment != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmMandatoryFields_t.SalesSegment) > 0)
+                        if (Request.Order.SalesSegment != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmFields.SalesSegment) > 0)
                         {
                             if (Request.Order.SalesSegment == 0)
                             {
                                 return new RalteRia.Data.Response.UpsertOrderResponse { Ok = false, Error = 14, Message = $"{Model.Translate("mandatory", Request.Lang)} - {Model.Translate("SalesSegment", Request.Lang)}" };
                             }
                         }
-                        if (Request.Order.AdvertiserId != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmMandatoryFields_t.Advertisers) > 0)
+                        if (Request.Order.AdvertiserId != null && (ResFrmMandatoryFields & (int)EldeTro.eResFrmFields.Advertiser) > 0)
                         {
                             if (Request.Order.AdvertiserId == 0)
                             {
@@ -82,7 +82,7 @@ namespace GalvaRix.Order
                         }
 
 
-                        if ((ResFrmMandatoryFields & (int)EldeTro.eResFrmMandatoryFields_t.BoardBase) > 0)
+                        if ((ResFrmMandatoryFields & (int)EldeTro.eResFrmFields.BoardBase) > 0)
                         {
                             // Board is required only when the order has at least one room.
                             if (Request.Order.Rooms != null && Request.Order.Rooms.Count > 0)
@@ -97,7 +97,7 @@ namespace GalvaRix.Order
 
                         // Applies only to new orders (OrderId 0); existing orders are never asked
                         // for a card here.
-                        if (Request.Order.OrderId == 0 && (ResFrmMandatoryFields & (int)EldeTro.eResFrmMandatoryFields_t.CreditCard) > 0)
+                        if (Request.Order.OrderId == 0 && (ResFrmMandatoryFields & (int)EldeTro.eResFrmFields.CCDetails) > 0)
                         {
                             return new RalteRia.Data.Response.UpsertOrderResponse { Ok = false, Error = 17, Message = $"{Model.Translate("mandatory", Request.Lang)} - {Model.Translate("credit card", Request.Lang)}" };
                         }
@@ -158,7 +158,7 @@ namespace GalvaRix.Order
             {
                 if(_AgentType == null)
                 {
-                    _AgentType = EldeTro.eAgentType_t.None;
+                    _AgentType = EldeTro.eAgentType_t.none;
                     if (Request.Order.AgentId != null)
                     {
                         _AgentType = (EldeTro.eAgentType_t)Convert.ToInt16(Model.AgentType(Model.ParentItmId, Request.Order.AgentId.Value));

@@ -9,6 +9,7 @@ using RalteRia.Data.Response;
 using RalteRia.Data.Types;
 using EldeTro;
 using RalteRia.Data;
+using eBoardBase_t = RalteRia.Data.Types.eBoardBase_t;
 
 namespace GalvaRix.Order
 {
@@ -733,7 +734,7 @@ namespace GalvaRix.Order
                     if (Parent.ExtraId > 0 && (extType == eExtraType_t.Breakfast
                                        || extType == eExtraType_t.Lunch
                                            || extType == eExtraType_t.Dinner
-                                               || extType == eExtraType_t.Other))
+                                               || extType == eExtraType_t.OtherMeal))
                         if (Parent.Meals != null)
                         {
                             // The totals are short. The adults summed over the meal entries must

@@ -36,7 +36,7 @@ namespace GalvaRix.Order
             get
             {
                 if (_Order == null)
-                    _Order = EldeTro.Cache.Data.ResHeader(ItemId, OrderId, (short)LineType);
+                    _Order = Data.ResHeader(ItemId, OrderId, (short)LineType);
                 return _Order;
             }
         }
@@ -53,7 +53,7 @@ namespace GalvaRix.Order
                     {
                         try
                         {
-                            _ResLine = EldeTro.Cache.Data.ResLine(ItemId, ReservationsLineId);
+                            _ResLine = Data.ResLine(ItemId, ReservationsLineId);
                         }
                         catch
                         {
@@ -77,8 +77,8 @@ namespace GalvaRix.Order
                 // with no lines, leaves the branch id at 0 and the item name is used instead.
                 try
                 {
-                    List<bxReservations> L = EldeTro.Cache.Data.ResLines(ItemId, OrderId, LineType);
-                    iItemBranchId = EldeTro.Cache.Data.SubItems(ItemId, L[0].iSubItemId).iItemBranchId;
+                    List<bxReservations> L = Data.ResLines(ItemId, OrderId, LineType);
+                    iItemBranchId = Data.SubItems(ItemId, L[0].iSubItemId).iItemBranchId;
                 }
                 catch
                 {
@@ -93,12 +93,12 @@ namespace GalvaRix.Order
                     sBranchName = Branch.sName;
                 }
 
-                string _Text = EldeTro.Cache.Data.Msg(2140, ClientLang);
-                _Text = _Text.Replace("@eLineType@", EldeTro.Cache.Data.Translate(((eOrderLineType_t)LineType).ToString(), ClientLang));
+                string _Text = Data.Msg(2140, ClientLang);
+                _Text = _Text.Replace("@eLineType@", Data.Translate(((eOrderLineType_t)LineType).ToString(), ClientLang));
                 // Replaces only the "&amp;" entity, so the name is not fully HTML-decoded.
                 _Text = _Text.Replace("@CLIENTNAME@", Client.Tables[0].Rows[0]["sFullName"].ToString().Replace("&amp;", "&"));
                 if (string.IsNullOrEmpty(sBranchName))
-                    sBranchName = EldeTro.Cache.Data.ItemName(ItemId, ClientLang);
+                    sBranchName = Data.ItemName(ItemId, ClientLang);
                 _Text = _Text.Replace("@SITENAME@", sBranchName);
                 _Text = _Text.Replace("@RESID@", OrderId.ToString());
                 try
@@ -124,7 +124,7 @@ namespace GalvaRix.Order
             get
             {
                 if (_Branches == null)
-                    _Branches = EldeTro.Cache.Data.Branches(ItemId);
+                    _Branches = Data.Branches(ItemId);
                 return _Branches;
             }
         }
@@ -135,7 +135,7 @@ namespace GalvaRix.Order
             get
             {
                 if (_Client == null)
-                    _Client = EldeTro.Cache.Data.dsClientDetails(ClientsItemId, ClientId);
+                    _Client = Data.dsClientDetails(ClientsItemId, ClientId);
                 return _Client;
             }
         }

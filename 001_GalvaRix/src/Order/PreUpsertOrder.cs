@@ -142,7 +142,7 @@ namespace GalvaRix.Order
                     return new UpsertOrderResponse()
                     {
                         Ok = false,
-                        Error = (int)eUpsertOrderError_t.MissingPrevOrderType
+                        Error = (int)UpsertOrderErrorTypes.MissingPrevLineType
                     };
                 }
                 else
@@ -203,7 +203,7 @@ namespace GalvaRix.Order
                                                     return new UpsertOrderResponse()
                                                     {
                                                         Ok = false,
-                                                        Error = (int)eUpsertOrderError_t.RoomingList_Only_CountryCurrency_Extras,
+                                                        Error = (int)UpsertOrderErrorTypes.RoomingList_Only_CountryCurrency_Extras,
                                                         Message = Model.Translate(84, Request.Lang)
                                                     };
 
@@ -240,7 +240,7 @@ namespace GalvaRix.Order
                                     return new UpsertOrderResponse()
                                     {
                                         Ok = false,
-                                        Error = (int)eUpsertOrderError_t.RoomingList_Only_CountryCurrency_Extras,
+                                        Error = (int)UpsertOrderErrorTypes.RoomingList_Only_CountryCurrency_Extras,
                                                     Message = Model.Translate(84, Request.Lang)
                                     };
 

@@ -3,7 +3,6 @@ using System;
 using RalteRia.Data.Entity;
 using RalteRia.Data.Request;
 using RalteRia.Data.Types;
-using RalteRia.Data.Types.Extensions;
 using EzApi.Iface;
 using RalteRia.Data.Response;
 

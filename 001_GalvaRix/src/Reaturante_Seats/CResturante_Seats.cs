@@ -5,6 +5,7 @@ using System.Linq;
 using RalteRia.Data.Entity;
 using RalteRia.Data.Types;
 using EldeTro;
+using eBoardBase_t = EldeTro.eBoardBase_t;
 
 namespace GalvaRix.Reaturante_Seats
 {
@@ -221,13 +222,13 @@ namespace GalvaRix.Reaturante_Seats
                                     bRun = false;
                                     switch (eBoardBase)
                                     {
-                                        case eBoardBase_t.A:
+                                        case eBoardBase_t.b_and_b:
                                             bRun = eExtraType == eExtraType_t.Breakfast;
                                             break;
-                                        case eBoardBase_t.BB:
+                                        case eBoardBase_t.HalfBoard:
                                             bRun = eExtraType == eExtraType_t.Breakfast || eExtraType == eExtraType_t.Dinner;
                                             break;
-                                        case eBoardBase_t.FB:
+                                        case eBoardBase_t.FullBoard:
                                             bRun = eExtraType == eExtraType_t.Breakfast || eExtraType == eExtraType_t.Lunch || eExtraType == eExtraType_t.Dinner;
                                             break;
                                     }
@@ -280,7 +281,7 @@ namespace GalvaRix.Reaturante_Seats
                                             // Lunch on an FB stay is left out on dtResOut. In this
                                             // branch that date is the night's own date, and the
                                             // flag is not checked before counting here.
-                                            if (eExtraType == eExtraType_t.Lunch && eBoardBase == eBoardBase_t.FB)
+                                            if (eExtraType == eExtraType_t.Lunch && eBoardBase == eBoardBase_t.FullBoard)
                                             {
                                                 bRun = dtDate != dtResOut;
                                             }
@@ -321,13 +322,13 @@ namespace GalvaRix.Reaturante_Seats
                                 bRun = false;
                                 switch (eBoardBase)
                                 {
-                                    case eBoardBase_t.A:
+                                    case eBoardBase_t.b_and_b:
                                         bRun = eExtraType == eExtraType_t.Breakfast;
                                         break;
-                                    case eBoardBase_t.BB:
+                                    case eBoardBase_t.HalfBoard:
                                         bRun = eExtraType == eExtraType_t.Breakfast || eExtraType == eExtraType_t.Dinner;
                                         break;
-                                    case eBoardBase_t.FB:
+                                    case eBoardBase_t.FullBoard:
                                         bRun = eExtraType == eExtraType_t.Breakfast || eExtraType == eExtraType_t.Lunch || eExtraType == eExtraType_t.Dinner;
                                         break;
                                 }
@@ -364,7 +365,7 @@ namespace GalvaRix.Reaturante_Seats
 
                                     for (DateTime dtDate = dtResDateFrom; dtDate <= dtResDateTo; dtDate = dtDate.AddDays(1))
                                     {
-                                        if (eExtraType == eExtraType_t.Lunch && eBoardBase == eBoardBase_t.FB)
+                                        if (eExtraType == eExtraType_t.Lunch && eBoardBase == eBoardBase_t.FullBoard)
                                         {
                                             bRun = dtDate != dtResOut;
                                         }
@@ -449,7 +450,7 @@ namespace GalvaRix.Reaturante_Seats
             else
             {
                 EzSerializer<CResturante_Seat_Settings> SeatSettingsJson = new EzSerializer<CResturante_Seat_Settings>();
-                return SeatSettingsJson.Deserialize(sSeatSettings);
+                return (CResturante_Seat_Settings)SeatSettingsJson.Deserialize(sSeatSettings);
             }
         }
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EldeTro;
-using EldeTro.AppInterface;
-using EldeTro.Assets;
 using EldeTro.Cache;
 
 namespace GalvaRix.Reception
@@ -50,7 +48,7 @@ namespace GalvaRix.Reception
             // Sorting by iSort and then iSubItemId fixes the order of _Data, which
             // GetFirstEmptyRoom scans to pick the first free room.
             var lstRoomsIds = dicRooms.Values.ToList().OrderBy(t => t.iSort).ThenBy(t=>t.iSubItemId).ToList();
-            var d = new Cleanings(_DBInterface, iItemId, 0, dtDate, dtDate, ePeriod_t.Day)
+            var d = new Cleanings(_DBInterface, iItemId, 0, dtDate, dtDate, ePeriod_t.Daily)
                 { 
                 bShortVersion = true
                 };

@@ -4,7 +4,6 @@ using EldeTro;
 using System.Linq;
 using System.Collections.Generic;
 using EldeTro.Cache;
-using EldeTro.Assets;
 
 namespace GalvaRix.Reception
     {

@@ -122,16 +122,16 @@ namespace GalvaRix.Reports
                     //
                     cLine.iLineStatus = cActivity.iStatus;
                     //
-                    if (_DBInterface.eWhichDB() == EldeTro.eWhichDB_t.eLocal)
+                    if (_DBInterface.eWhichDB() == EldeTro.eWhichDB_t.LocalDB)
                     {
                         cLine.iLineStatus = cActivity.iStatus;
-                        if (cAdd.iLineStatus == (short)AddsLine.State.Cancelled || cAdd.iStatus == (short)Adds.State.Cancelled)
+                        if (cAdd.iLineStatus == (short)EldeTro.eDbRowStatus_t.Deleted || cAdd.iStatus == (short)EldeTro.eDbRowStatus_t.Deleted)
                         {
-                            cLine.iLineStatus = (short)AddsLine.State.Cancelled;
+                            cLine.iLineStatus = (short)EldeTro.eDbRowStatus_t.Deleted;
                         }
-                        if(cReservation != null && cReservation.iLineStatus == (short)Reservations.LineStatus.Cancelled)
+                        if(cReservation != null && cReservation.iLineStatus == (short)EldeTro.eDbRowStatus_t.Deleted)
                         {
-                            cLine.iLineStatus = (short)AddsLine.State.Cancelled;
+                            cLine.iLineStatus = (short)EldeTro.eDbRowStatus_t.Deleted;
                         }
                     }
                     //
@@ -162,8 +162,8 @@ namespace GalvaRix.Reports
                     }
                     else
                     {
-                        cLine.iActivityType = (short)Activity.eType.Stay;
-                        cLine.iDeptId = (short)DefActivity.eDep.BR;
+                        cLine.iActivityType = (short)EldeTro.eActivityType_t.LocationOnly;
+                        cLine.iDeptId = (short)EldeTro.eActivityType_t.LocationOnly;
                         cLine.iActivityQty = 0;
                         cLine.sActivityDesc = _DBInterface.SubItems(cReservation.iItemId, cReservation.iSubItemId).sName;
                         bxtblSIRoomsNames cR = _DBInterface.tblSIRoomsNames(cReservation.iItemId, cReservation.iRoomId).Values.First();

@@ -109,9 +109,9 @@ namespace GalvaRix.Reports
                         // Only confirmed activities count; on the local database a cancelled adds
                         // line, adds header or reservation turns them into cancelled and they are
                         // skipped.
-                        if (iStatus == (short)Activity.eStatus.Confirm)
+                        if (iStatus == (short)eDbRowStatus_t.Active)
                         {
-                            if (_DBInterface.eWhichDB() == EldeTro.eWhichDB_t.eLocal)
+                            if (_DBInterface.eWhichDB() == EldeTro.eWhichDB_t.LocalDB)
                             {
                                 bxAdds cAdd = _DBInterface.Adds(cA.iItemId, cA.iAddsLineId);
                                 bxOrders cOrder = _DBInterface.ResHeader(cAdd.iItemId, cAdd.iOrderId, cAdd.iLineType);
@@ -119,17 +119,17 @@ namespace GalvaRix.Reports
                                 bxReservations cReservation = cAdd.iReservationLineId > 0
                                     ? _DBInterface.ResLine(iItemId, cAdd.iReservationLineId)
                                     : null;
-                                if (cAdd.iLineStatus == (short)AddsLine.State.Cancelled || cAdd.iStatus == (short)Adds.State.Cancelled)
+                                if (cAdd.iLineStatus == (short)eDbRowStatus_t.Deleted || cAdd.iStatus == (short)eDbRowStatus_t.Deleted)
                                 {
-                                    iStatus = (short)AddsLine.State.Cancelled;
+                                    iStatus = (short)eDbRowStatus_t.Deleted;
                                 }
-                                if (cReservation != null && cReservation.iLineStatus == (short)Reservations.LineStatus.Cancelled)
+                                if (cReservation != null && cReservation.iLineStatus == (short)eDbRowStatus_t.Deleted)
                                 {
-                                    iStatus = (short)AddsLine.State.Cancelled;
+                                    iStatus = (short)eDbRowStatus_t.Deleted;
                                 }
                             }
                             //
-                            if (iStatus == (short)Activity.eStatus.Confirm){
+                            if (iStatus == (short)eDbRowStatus_t.Active){
                                 if (!_lstLines.ContainsKey(cA.iActivityId))
                                 {
                                     CRptActvOcc_Line cLn2 = new CRptActvOcc_Line();
@@ -138,7 +138,7 @@ namespace GalvaRix.Reports
                                     // an unknown id falls back to its number as name and one unit.
                                     if (cA.iActivityId == -1)
                                     {
-                                        cLn2.sActivityDesc = _DBInterface.Translate("GuestRoom", eLang_t.eEn);
+                                        cLn2.sActivityDesc = _DBInterface.Translate("GuestRoom", eLang_t.Esh);
                                         cLn2.iQty = 1;
                                     }
                                     else

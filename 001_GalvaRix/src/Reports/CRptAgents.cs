@@ -1,6 +1,5 @@
 using EldeTro;
 using EldeTro.Cache;
-using EldeTro.Resources;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -210,7 +209,7 @@ namespace GalvaRix.Reports
                 foreach (var x in lst)
                 {
                     CRptAgents_Line oL;
-                    var lstAdds = _DBInterface.Adds(x.Key.iItemId, x.Key.iOrderId, (short)x.Key.eOrderLineType).Where(t => t.iLineStatus == (short)eResLineStatus_t.OK && t.iResLineId == (short)eLineType_t.Service).ToList();
+                    var lstAdds = _DBInterface.Adds(x.Key.iItemId, x.Key.iOrderId, (short)x.Key.eOrderLineType).Where(t => t.iLineStatus == (short)RalteRia.Data.eResLineStatus.Line_Not_Canceled && t.iResLineId == (short)eLineType_t.Service).ToList();
                     foreach (bxAdds t in lstAdds)
                     {
                         if (t.iPackageId <= 0 || t.bIsPackageHeader)

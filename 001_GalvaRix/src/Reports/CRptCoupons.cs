@@ -230,7 +230,7 @@ namespace GalvaRix.Reports
             int iI;
             foreach (DataRow dr in dsIJ.Tables[0].Rows)
             {
-                if (Convert.ToInt32(dr["iLineStatus"]) == Convert.ToInt32((short)EldeTro.eInvoiceJoinLineStatus_t.OK))
+                if (Convert.ToInt32(dr["iLineStatus"]) == Convert.ToInt32((short)EldeTro.eDbRowStatus_t.Active))
                 {
                     iB = Convert.ToInt32(dr["iBaseInvInternalKey"]);
                     iI = Convert.ToInt32(dr["iInvInternalKey"]);
@@ -330,7 +330,7 @@ namespace GalvaRix.Reports
                     if (dicInv == null)
                     {
                         dicInv = new Dictionary<Int32, Int32>();
-                        DataSet ds1 = _DBInterface.dsInvoiceLines_By_iBaseDocType_dtCreated(_Items[_iItemId].iInvoiceItemId, (short)EldeTro.eBaseDocType_t.InvoiceCashRegister, dtStart);
+                        DataSet ds1 = _DBInterface.dsInvoiceLines_By_iBaseDocType_dtCreated(_Items[_iItemId].iInvoiceItemId, (short)EldeTro.eTaxBaseDocType_t.InvoiceCashRegister, dtStart);
                         for (int ri1 = 0; ri1 < ds1.Tables[0].Rows.Count; ri1++)
                         {
                             // This reuses dr for the invoice line, so writes after this point go

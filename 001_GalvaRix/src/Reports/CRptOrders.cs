@@ -126,19 +126,19 @@ namespace GalvaRix.Reports
                 sRetVal += "|";
                 switch (eByWhat)
                 {
-                    case RptOrders_ByWhat_e.dtCreated:
+                    case RptOrders_ByWhat_e.By_dtCreated:
                         sRetVal += _DBInterface.Translate("by", _eLang) + " " + _DBInterface.Translate("dtCreated", _eLang);
                         break;
-                    case RptOrders_ByWhat_e.dtEnd:
+                    case RptOrders_ByWhat_e.By_dtEnd:
                         sRetVal += _DBInterface.Translate("by", _eLang) + " " + _DBInterface.Translate("dtEnd", _eLang);
                         break;
-                    case RptOrders_ByWhat_e.dtGlobal:
+                    case RptOrders_ByWhat_e.By_dtRange:
                         sRetVal += _DBInterface.Translate("by", _eLang) + " " + _DBInterface.Translate("Range", _eLang);
                         break;
-                    case RptOrders_ByWhat_e.dtStart:
+                    case RptOrders_ByWhat_e.By_dtStart:
                         sRetVal += _DBInterface.Translate("by", _eLang) + " " + _DBInterface.Translate("dtStart", _eLang);
                         break;
-                    case RptOrders_ByWhat_e.dtUpdate:
+                    case RptOrders_ByWhat_e.By_dtUpdate:
                         sRetVal += _DBInterface.Translate("by", _eLang) + " " + _DBInterface.Translate("dtUpdate", _eLang);
                         break;
                 }

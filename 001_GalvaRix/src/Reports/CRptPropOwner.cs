@@ -19,11 +19,11 @@ namespace GalvaRix.Reports
             _iItemId = iItemId;
             _DBInterface = DBInterface;
         }
-        Cache.bxItemx _Item;
+        EldeTro.Cache.bxItemx _Item;
         /// <summary>
         /// The item is loaded on first use and cached for the life of the instance.
         /// </summary>
-        private Cache.bxItemx Item
+        private EldeTro.Cache.bxItemx Item
         {
             get
             {
@@ -35,8 +35,8 @@ namespace GalvaRix.Reports
                 return _Item;
             }
         }
-        Dictionary<int, Cache.bxAgents> _dicAgents;
-        private Dictionary<int, Cache.bxAgents> dicAgents
+        Dictionary<int, EldeTro.Cache.bxAgents> _dicAgents;
+        private Dictionary<int, EldeTro.Cache.bxAgents> dicAgents
         {
             get
             {
@@ -274,9 +274,9 @@ namespace GalvaRix.Reports
                     {
                     }
                     decimal cPaid = 0;
-                    foreach (System.Data.DataRow drPaid in _DBInterface.dsInvoiceHeaderLines_ByRefTypeId(Item.iInvoiceItemId, Item.iItemId, (Int16)eHeaderRefType_t.PMS_ReservationLine, current.iReservationLineId).Tables[0].Rows)
+                    foreach (System.Data.DataRow drPaid in _DBInterface.dsInvoiceHeaderLines_ByRefTypeId(Item.iInvoiceItemId, Item.iItemId, (Int16)eRefType_t.ReservationLine, current.iReservationLineId).Tables[0].Rows)
                     {
-                        if (Convert.ToInt32(drPaid["iRefType"]) == (int)eLineRefType_t.bxMonthlyPayments)
+                        if (Convert.ToInt32(drPaid["iRefType"]) == (int)eRefType_t.Reservations_MonthlyPaiment)
                         {
                             // Monthly payment lines match on iRefId2 against the month index, and
                             // a non-monthly row matches 0. Credits are subtracted.
@@ -285,7 +285,7 @@ namespace GalvaRix.Reports
                                 Int16 iInvoiceType = Convert.ToInt16(drPaid["iInvoiceType"]);
                                 try
                                 {
-                                    cPaid += (decimal)(iInvoiceType == (int)eInvoiceType_t.Credit ? -1 : 1) * Convert.ToDecimal(drPaid["IL_cAmount"]);
+                                    cPaid += (decimal)(iInvoiceType == (int)eInvoiceType_t.InvoiceCredit ? -1 : 1) * Convert.ToDecimal(drPaid["IL_cAmount"]);
                                 }
                                 catch
                                 {
@@ -522,7 +522,7 @@ namespace GalvaRix.Reports
                                 // Counting live reservation lines is deferred until a line refers
                                 // to something other than this reservation line, and it is done at
                                 // most once per row (-1 means not yet counted).
-                                if (iRefType != (int)eLineRefType_t.resline_index || iRefId != current.iReservationLineId)
+                                if (iRefType != (int)eRefType_t.ReservationLine || iRefId != current.iReservationLineId)
                                 {
                                     if (iReservationsLines == -1)
                                     {
@@ -539,14 +539,14 @@ namespace GalvaRix.Reports
                                 }
 
                                 decimal LocalRate = decimal.One;
-                                if (iRefType == (int)eLineRefType_t.resline_index)
+                                if (iRefType == (int)eRefType_t.ReservationLine)
                                 {
                                     // A resline_index invoice line counts toward this rent line
                                     // when it points at it, or when the order has exactly one live
                                     // line, so any resline_index line in the order belongs to it.
                                     if (iReservationsLines == 1 || iRefId == current.iReservationLineId)
                                     {
-                                        decimal cAmountInCurrency = Convert.ToDecimal(iInvoiceType == (int)eInvoiceType_t.Credit ?
+                                        decimal cAmountInCurrency = Convert.ToDecimal(iInvoiceType == (int)eInvoiceType_t.InvoiceCredit ?
                                                                         -1 : 1) *
                                                         Convert.ToDecimal(drL["IL_cAmount"]);
                                         LocalRate = Convert.ToDecimal(drL["cExchangeRate"]);
@@ -841,7 +841,7 @@ namespace GalvaRix.Reports
                                 cManagementFee = Room.cManagementFee;
                             }
 
-                            List<Cache.bxtblJoins> lstJoins;
+                            List<EldeTro.Cache.bxtblJoins> lstJoins;
                             if (current.eRptPropOwnerLineType == eRptPropOwnerLineType_t.Lina)
                             {
                                 lstJoins = _DBInterface.TblJoins(current.iItemId, eJoinType_t.Room_ReservationLine,
@@ -875,7 +875,7 @@ namespace GalvaRix.Reports
 
                         decimal cInPropertyCurrency_WithVat_In_This_InvoiceLines = 0;
 
-                        var dtInvoiceLines = _DBInterface.dsInvoiceHeaderLines_ByRefTypeId(Item.iInvoiceItemId, Item.iItemId, (Int16)eHeaderRefType_t.Extra,
+                        var dtInvoiceLines = _DBInterface.dsInvoiceHeaderLines_ByRefTypeId(Item.iInvoiceItemId, Item.iItemId, (Int16)eRefType_t.AddsLine,
                             Convert.ToInt32(dtPhoneCalls.Rows[i]["iAddsLineId"]));
                         foreach (DataRow drInvoice_Line in dtInvoiceLines.Tables[0].Rows)
                         {
@@ -886,7 +886,7 @@ namespace GalvaRix.Reports
 
                                 Int16 iInvoiceType = Convert.ToInt16(drInvoice_Line["iInvoiceType"]);
                                 decimal cAmountOfThisLine = Convert.ToDecimal(drInvoice_Line["IL_cAmount"]);
-                                cAmountOfThisLine = cAmountOfThisLine * (iInvoiceType == (int)eInvoiceType_t.Credit ?
+                                cAmountOfThisLine = cAmountOfThisLine * (iInvoiceType == (int)eInvoiceType_t.InvoiceCredit ?
                                                 -1 : 1);
 
                                 // In receipt-only mode, receipts, adds and credits count as paid.
@@ -899,7 +899,7 @@ namespace GalvaRix.Reports
                                         case (int)eInvoiceType_t.Dept:
                                         case (int)eInvoiceType_t.Adds:
 
-                                        case (int)eInvoiceType_t.Credit:
+                                        case (int)eInvoiceType_t.InvoiceCredit:
                                             break;
                                         default:
                                             continue;
@@ -911,7 +911,7 @@ namespace GalvaRix.Reports
                                 else
                                 {
                                     if (iInvoiceType == (int)eInvoiceType_t.Reciept ||
-                                        iInvoiceType == (int)eInvoiceType_t.Adds || iInvoiceType == (int)eInvoiceType_t.Credit)
+                                        iInvoiceType == (int)eInvoiceType_t.Adds || iInvoiceType == (int)eInvoiceType_t.InvoiceCredit)
                                     {
                                         cInPropertyCurrency_WithVat_In_This_InvoiceLines += cAmountOfThisLine;
                                     }
@@ -1116,8 +1116,8 @@ namespace GalvaRix.Reports
                 {
                     __lstRoomInfo = new Dictionary<string, ST_RoomInfo>();
 
-                    Dictionary<int, Cache.bxtblJoins> lst_Room_ReservationLine = _DBInterface.TblJoins_dic_byRight(_iItemId, eJoinType_t.RoomsGroup_Room);
-                    Dictionary<int, Cache.bxtblJoins> lst_Owner_Room = _DBInterface.TblJoins_dic_byRight(_iItemId, eJoinType_t.Owner_Room);
+                    Dictionary<int, EldeTro.Cache.bxtblJoins> lst_Room_ReservationLine = _DBInterface.TblJoins_dic_byRight(_iItemId, eJoinType_t.RoomsGroup_Room);
+                    Dictionary<int, EldeTro.Cache.bxtblJoins> lst_Owner_Room = _DBInterface.TblJoins_dic_byRight(_iItemId, eJoinType_t.Owner_Room);
                     Dictionary<int, bxSubItems> dicSIs = _DBInterface.SubItems(_iItemId);
                     foreach (EldeTro.Cache.bxtblSIRoomsNames res_line in _DBInterface.tblSIRoomsNames(_iItemId, 0).Values)
                     {

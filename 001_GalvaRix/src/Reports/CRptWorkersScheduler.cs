@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using EldeTro;
 using EldeTro.Cache;
 using RalteRia.Data.Cache;
-using EldeTro.Assets;
-using EldeTro.AppInterface;
 
 namespace GalvaRix.Reports
     {

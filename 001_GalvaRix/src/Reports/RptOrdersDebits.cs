@@ -278,7 +278,7 @@ namespace GalvaRix.Reports
                 {
                     try
                     {
-                        if ((_DBInterface.CouponType(iItemId, iCouponId).iFlag & (Int16)eCouponType.asBuy) > 0)
+                        if ((_DBInterface.CouponType(iItemId, iCouponId).iFlag & (Int16)RalteRia.Data.Types.eCouponType_Flag_t.asBuy) > 0)
                         {
                             continue;
                         }
@@ -321,7 +321,7 @@ namespace GalvaRix.Reports
                     bool bCouponRecieved = Convert.ToBoolean(dr["bCouponRecieved"]);
                     try
                     {
-                        if ((_DBInterface.CouponType(iItemId, iCouponId).iFlag & (Int16)eCouponType.asBuy) > 0)
+                        if ((_DBInterface.CouponType(iItemId, iCouponId).iFlag & (Int16)RalteRia.Data.Types.eCouponType_Flag_t.asBuy) > 0)
                         {
                             continue;
                         }

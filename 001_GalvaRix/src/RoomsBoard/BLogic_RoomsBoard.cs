@@ -12,7 +12,7 @@ namespace GalvaRix.RoomsBoard
         public void Cange()
         {
             // Guests may view the board but never change a room's status.
-            if (User.UserPermission == RalteRia.Data.Types.eUserPermission_t.Guest)
+            if (User.UserPermission == RalteRia.Data.Types.eUserPermission_t.ReadOnly)
             {
                 User.Inform(User.Translate("Access denied"));
                 return;
@@ -34,12 +34,12 @@ namespace GalvaRix.RoomsBoard
 
             #region //..Get Inputs
             Int16 iItemId = User.RoomItemId;
-            Int16 iSubItemId = User.RoomSubItemId;
+            Int32 iSubItemId = User.RoomSubItemId;
             Int32 iOrderId = User.RoomOrderId;
             DateTime dtDate = User.RoomDate;
             Int16 iroomId = User.RoomId;
             Int32 iResLineId = User.RoomResLineId;
-            Byte bPaid = User.RoomPaid;
+            bool bPaid = User.RoomPaid;
             Int16 iRoomStatus = User.RoomStatus;
             iResLineMangementId = User.RoomReservationsLineId;
             #endregion
@@ -447,9 +447,9 @@ namespace GalvaRix.RoomsBoard
                 // on the 10th and end on the 9th means the guest arrives and leaves on the 10th. A
                 // DayUse tariff also counts as one day below.
                 bool isOneDayUse = dtStart > dtEnd;
-                eTariffType_t tariffType = eTariffType_t.Unknown;
+                eTariffType_t tariffType = eTariffType_t.Reg;
                 // The tariff comes from the order header, not from the line.
-                tariffType = (eTariffType_t)Data.ResHeader(iItemId, iOrderId).iTariffType;
+                tariffType = (eTariffType_t)Data.ResHeader(iItemId, iOrderId, res.iLineType).iTariffType;
                 if (!isOneDayUse)
                 {
                     isOneDayUse = tariffType == eTariffType_t.DayUse;

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SubItemRoom = EldeTro.Cache.bxtblSIRoomsNames;
+using eUserPermission_t = EldeTro.eUserPermission_t;
 
 namespace GalvaRix.RoomsBoard
 {
@@ -46,7 +47,7 @@ namespace GalvaRix.RoomsBoard
 
         public bool Click()
         {
-            if (this.Permission == eUserPermission_t.eNone)
+            if (this.Permission == eUserPermission_t.ReadOnly)
             {
                 this.User.Inform(this.User.Translate("Access denied"));
                 return false;
@@ -64,7 +65,7 @@ namespace GalvaRix.RoomsBoard
             short iPrevCurrentNumber = 0;
             short iCurrentNumber = 0;
             List<bxReservations> L = this.Data.ResLines(ItemId, this.OrderId, (short)0);
-            L = L.Where(x => x.iLineId == this.ReservationsLineId && x.iLineStatus == (short)eLineStatus_t.ACTIVE).ToList();
+            L = L.Where(x => x.iLineId == this.ReservationsLineId && x.iLineStatus == (short)RalteRia.Data.eResLineStatus.Line_Not_Canceled).ToList();
             this.PrevSubItemId = 0;
             this.PrevRoomId = 0;
 
@@ -206,7 +207,7 @@ namespace GalvaRix.RoomsBoard
                             TimeSpan X = dtEnd - dtSystemTodayOnly;
                             iCurrentNumber = Convert.ToInt16(X.Days + 1);
 
-                            if (this.User.AppMode == AppMode.eOffLine)
+                            if (this.User.AppMode == AppMode.OffLine)
                             {
                                 iNewLineId2 = ReservationsLineId;
 
@@ -224,7 +225,7 @@ namespace GalvaRix.RoomsBoard
                                     for (DateTime i = dtStart; bStartIsSysToday && i < dtSystemTodayOnly; i = i.AddDays(1))
                                     {
                                         List<bxReservations> R = this.Data.ResLines(this.ItemId, i, i);
-                                        R = R.Where(x => x.iRoomId == iNewRoomId && x.iLineType == (short)eDayLineType.STAY && x.iLineStatus == (short)eLineStatus_t.ACTIVE).ToList();
+                                        R = R.Where(x => x.iRoomId == iNewRoomId && x.iLineType == (short)eDayLineType.STAY && x.iLineStatus == (short)RalteRia.Data.eResLineStatus.Line_Not_Canceled).ToList();
 
                                         bStartIsSysToday = R.Count == 0;
                                     }
@@ -259,7 +260,7 @@ namespace GalvaRix.RoomsBoard
                                     for (DateTime i = dtStart; bStartIsSysToday && i < dtSystemTodayOnly; i = i.AddDays(1))
                                     {
                                         List<bxReservations> R = this.Data.ResLines(this.ItemId, i, i);
-                                        R = R.Where(x => x.iRoomId == iNewRoomId && x.iLineType == (short)eDayLineType.STAY && x.iLineStatus == (short)eLineStatus_t.ACTIVE).ToList();
+                                        R = R.Where(x => x.iRoomId == iNewRoomId && x.iLineType == (short)eDayLineType.STAY && x.iLineStatus == (short)RalteRia.Data.eResLineStatus.Line_Not_Canceled).ToList();
 
                                         bStartIsSysToday = R.Count == 0;
                                     }
@@ -281,7 +282,7 @@ namespace GalvaRix.RoomsBoard
                                 else
                                 {
                                     // split room
-                                    iNewLineId = this.Data.SplitRoom_OnLine(this.ItemId, ReservationsLineId, this.User.CurrentUserId, (short)eOrderLineType_t.eRes, OrderId, PrevSubItemId, (short)ResLineId, dtStart, iNewRoomId, iCurrentNumber, dtSystemTodayOnly);
+                                    iNewLineId = this.Data.SplitRoom_OnLine(this.ItemId, ReservationsLineId, this.User.CurrentUserId, (short)eOrderLineType_t.Reservation, OrderId, PrevSubItemId, (short)ResLineId, dtStart, iNewRoomId, iCurrentNumber, dtSystemTodayOnly);
                                     // The id of the split part is kept on the instance so the
                                     // caller can read it after the call.
                                     this.SplitRoom_ReservationsLineId = iNewLineId;
@@ -293,7 +294,7 @@ namespace GalvaRix.RoomsBoard
                             // the split returned.
                             if (iNewLineId > 0)
                             {
-                                if (this.User.AppMode == AppMode.eOffLine)
+                                if (this.User.AppMode == AppMode.OffLine)
                                 {
                                     // The offline move is keyed by the reservation line of the new
                                     // part, so it is read again before the move.
@@ -329,7 +330,7 @@ namespace GalvaRix.RoomsBoard
                                     // day-use handling.
                                     short iRoomStatus = this.Data.ResLine(this.ItemId, iNewLineId).iRoomStatus;
 
-                                    RoomStatus oRoomStatus = new RoomStatus(this.Data);
+                                    GalvaRix.RoomStatus oRoomStatus = new GalvaRix.RoomStatus(this.Data);
                                     oRoomStatus.SetRoomReceptionStatus(this.ItemId, iNewLineId, (eRoomReceptionStatus_t)iRoomStatus);
 
                                     var dayUse = new DynamicCheckInOutDayUse();
@@ -342,7 +343,7 @@ namespace GalvaRix.RoomsBoard
                         // Day Use
                         else
                         {
-                            if (this.User.AppMode == AppMode.eOffLine)
+                            if (this.User.AppMode == AppMode.OffLine)
                             {
                                 if (bDayUse)
                                 {
@@ -414,7 +415,7 @@ namespace GalvaRix.RoomsBoard
 
                                             // The cached copy of this line is marked dirty so the
                                             // next read loads the moved room again.
-                                            this.Data.Cache.ResLines.MarkDirty(this.ItemId, ReservationsLineId, (short)eLineType.OK, Convert.ToDateTime("2001-01-01"), Convert.ToDateTime("2001-01-01"));
+                                            this.Data.Cache.ResLines.MarkDirty(this.ItemId, ReservationsLineId, (short)RalteRia.Data.eResLineStatus.Line_Not_Canceled, Convert.ToDateTime("2001-01-01"), Convert.ToDateTime("2001-01-01"));
                                         }
                                         else
                                         {
@@ -428,7 +429,7 @@ namespace GalvaRix.RoomsBoard
                                         int iNewId = 0;
                                         if (iNewLineId > 0)
                                         {
-                                            iNewId = this.Data.UpdReservation_TryMergeRoom_OnLine(this.ItemId, this.User.CurrentUserId, (short)eOrderLineType_t.eRes, iNewLineId);
+                                            iNewId = this.Data.UpdReservation_TryMergeRoom_OnLine(this.ItemId, this.User.CurrentUserId, (short)eOrderLineType_t.Reservation, iNewLineId);
 
                                             this.User.Replicate();
                                         }
@@ -482,7 +483,7 @@ namespace GalvaRix.RoomsBoard
                                 Sort = (byte)SubItem.iSort,
                                 SubItemId = SubItem.iSubItemId,
                                 Name = SubItem.sName,
-                                Rooms = new List<Room>()
+                                Rooms = new List<RalteRia.Data.Entity.Room>()
                             };
                             this._Rooms.Add(roomType);
 
@@ -490,14 +491,14 @@ namespace GalvaRix.RoomsBoard
                             {
                                 var c = this.Data.RoomReceptionInfo(this.ItemId, R.iRoomId);
 
-                                Room oRoom = new Room()
+                                RalteRia.Data.Entity.Room oRoom = new RalteRia.Data.Entity.Room()
                                 {
                                     RoomId = R.iRoomId,
                                     Name = R.sRoomName,
                                     Clean = MarkCleanRoomsReception ?
                                                 (
                                                     (c != null &&
-                                                    c.iLastAction == (int)eRoomAction_t.MarkCleanRoom &&
+                                                    c.iLastAction == (int)eRoomReceptionStatus_t.MarkClean &&
                                                     c.dtMarkClean > R.dtCleanDate &&
                                                     c.dtMarkClean > c.dtCheckIn &&
                                                     c.dtMarkClean > c.dtCheckOut &&
@@ -505,16 +506,16 @@ namespace GalvaRix.RoomsBoard
                                                     c.dtMarkReception > c.dtCheckOut &&
                                                     c.dtMarkReception > c.dtMarkClean) 
                                                     ||
-                                                    (R.bClean && !(c.iLastAction == (int)eRoomAction_t.CheckOut && c.dtCheckOut > R.dtCleanDate) && !(c.iLastAction == (int)eRoomAction_t.MarkDirtyRoom && c.dtMarkClean > R.dtCleanDate) && R.bClean && c.dtMarkReception > c.dtCheckIn && c.dtMarkReception > c.dtCheckOut && c.dtMarkReception > c.dtMarkClean) 
+                                                    (R.bClean && !(c.iLastAction == (int)eRoomReceptionStatus_t.CheckOut && c.dtCheckOut > R.dtCleanDate) && !(c.iLastAction == (int)eRoomReceptionStatus_t.UnMarkClean && c.dtMarkClean > R.dtCleanDate) && R.bClean && c.dtMarkReception > c.dtCheckIn && c.dtMarkReception > c.dtCheckOut && c.dtMarkReception > c.dtMarkClean) 
                                                  )
                                                 :
                                                 ((c != null &&
-                                                c.iLastAction == (int)eRoomAction_t.MarkCleanRoom &&
+                                                c.iLastAction == (int)eRoomReceptionStatus_t.MarkClean &&
                                                 c.dtMarkClean > R.dtCleanDate &&
                                                 c.dtMarkClean > c.dtCheckIn &&
                                                 c.dtMarkClean > c.dtCheckOut)
                                                 ||
-                                                (R.bClean && !(c.iLastAction == (int)eRoomAction_t.CheckOut && c.dtCheckOut > R.dtCleanDate) && !(c.iLastAction == (int)eRoomAction_t.MarkDirtyRoom && c.dtMarkClean > R.dtCleanDate) 
+                                                (R.bClean && !(c.iLastAction == (int)eRoomReceptionStatus_t.CheckOut && c.dtCheckOut > R.dtCleanDate) && !(c.iLastAction == (int)eRoomReceptionStatus_t.UnMarkClean && c.dtMarkClean > R.dtCleanDate) 
                                                 && R.bClean)),
 
                                     Sort = (byte)R.iSort

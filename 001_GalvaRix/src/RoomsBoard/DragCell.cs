@@ -1,9 +1,6 @@
 using System;
 
-using mdl = EzModel;
-using propex = EzModel.PropEx;
 using types = RalteRia.Data.Types;
-using ses = TorteLin.Session;
 using srv = TorteLin.External.Services;
 
 namespace GalvaRix.RoomsBoard
@@ -32,7 +29,7 @@ namespace GalvaRix.RoomsBoard
         {
             // A user who may only view prices cannot move anything. The check runs before any cell
             // is read.
-            if (Dragger.UserPermission == mdl.Data.Types.eUserPermission_t.ViewPrice)
+            if (Dragger.UserPermission == EldeTro.eUserPermission_t.ReadOnly)
             {
                 Dragger.Inform(Dragger.Translate("Access denied"));
                 return;
@@ -342,7 +339,7 @@ namespace GalvaRix.RoomsBoard
                                     // The new stay keeps the source's reception status, and its
                                     // dynamic check-in/out is handled again.
                                     if (t2 <= 0) return;
-                                    var rs = new RoomStatus(Dragger.Data);
+                                    var rs = new GalvaRix.RoomStatus(Dragger.Data);
                                     rs.SetRoomReceptionStatus(iRoomsElementIdSource, t2, (EldeTro.eRoomReceptionStatus_t)iReceptionStatus);
                                     Dragger.DynamicCheckInOutDayUseHandle(iRoomsElementIdSource, t2, iReceptionStatus, false);
                                     return;
@@ -498,7 +495,7 @@ namespace GalvaRix.RoomsBoard
 
                                     if (t1 <= 0) return;
 
-                                    var rs = new RoomStatus(Dragger.Data);
+                                    var rs = new GalvaRix.RoomStatus(Dragger.Data);
 
                                     rs.SetRoomReceptionStatus(iRoomsElementIdSource, t1, (EldeTro.eRoomReceptionStatus_t)iReceptionStatus);
 

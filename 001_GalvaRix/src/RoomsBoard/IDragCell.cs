@@ -3,6 +3,7 @@ using RalteRia.Data.Entity;
 using RalteRia.Data.Types;
 using RalteRia.Data;
 using System;
+using eUserPermission_t = EldeTro.eUserPermission_t;
 
 namespace GalvaRix.RoomsBoard
 {

@@ -2,10 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using mdl = EzModel;
-using propex = EzModel.PropEx;
 using types = RalteRia.Data.Types;
-using ses = TorteLin.Session;
 
 using EldeTro;
 
@@ -74,7 +71,7 @@ namespace GalvaRix.RoomsBoard
                 {
                     CMealPlanLine l = (CMealPlanLine)ThePlan.lst[i];
                     // Lines with no valid board take the reservation board.
-                    if (l.eBoardBase == eBoardBase_t.Invalid)
+                    if (l.eBoardBase == eBoardBase_t.NotSet_ByPriceLevel)
                     {
                         l.eBoardBase = User.Board;
                     }
@@ -94,13 +91,13 @@ namespace GalvaRix.RoomsBoard
                         CResNightPrice rnp = (CResNightPrice)User.NightsPrice.lst[i];
                         CMealPlanLine l = new CMealPlanLine();
                         l.iIndex = Convert.ToInt16(i);
-                        l.eBoardBase = rnp.eBoardBase == eBoardBase_t.Invalid ? User.Board : rnp.eBoardBase;
+                        l.eBoardBase = rnp.eBoardBase == eBoardBase_t.NotSet_ByPriceLevel ? User.Board : rnp.eBoardBase;
                         l.iMeals = l.iPrevMeals = -1;
                         ThePlan.lst.Add(l);
                     }
                     CMealPlanLine l2 = new CMealPlanLine();
                     l2.iIndex = Convert.ToInt16(User.NightsPrice.lst.Count);
-                    l2.eBoardBase = eBoardBase_t.NoMeals;
+                    l2.eBoardBase = eBoardBase_t.RoomOnly;
                     l2.iMeals = l2.iPrevMeals = -1;
                     ThePlan.lst.Add(l2);
                 }
@@ -115,7 +112,7 @@ namespace GalvaRix.RoomsBoard
                         l.iIndex = (short)(ts1.Days);
                         eBoardBase_t eOption = User.RoomBoard(User.Board);
 
-                        l.eBoardBase = dt == User.Checkout ? eBoardBase_t.NoMeals : eOption;
+                        l.eBoardBase = dt == User.Checkout ? eBoardBase_t.RoomOnly : eOption;
                         l.iMeals = l.iPrevMeals = -1;
                         ThePlan.lst.Add(l);
                     }

@@ -47,7 +47,7 @@ namespace GalvaRix.Timing
                     // sorted last by its sort value of 1000.
                     if (this.SubItemId > 0)
                     {
-                        bxSubItems SubItem = this.Data.SubItems(this.ItemId)[this.SubItemId];
+                        RalteRia.Data.Cache.bxSubItems SubItem = this.Data.SubItems(this.ItemId)[this.SubItemId];
 
                         if ((SubItem.iFlag & 2) > 0)
                         {

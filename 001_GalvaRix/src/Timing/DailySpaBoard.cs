@@ -716,7 +716,7 @@ namespace GalvaRix.Timing
                     {
                         // This applies the same operative re-check as AllActivities. It changes
                         // the row's status in place.
-                        if (T.iStatus == (int)EldeTro.eDbRowStatus_t.Active && _Data.eWhichDB() == EldeTro.eWhichDB_t.Operative)
+                        if (T.iStatus == (int)EldeTro.eDbRowStatus_t.Active && _Data.eWhichDB() == EldeTro.eWhichDB_t.MSSQL)
                         {
                             EldeTro.Cache.bxAdds A = _Data.Adds(ItemId, T.iAddsLineId);
                             bool Active = A.iStatus == (int)EldeTro.eDbRowStatus_t.Active && A.iLineStatus == (int)EldeTro.eDbRowStatus_t.Active &&
@@ -760,7 +760,7 @@ namespace GalvaRix.Timing
                     {
                         foreach (EldeTro.Cache.bxActivities T in _Data.Activities(ItemId, _AddsId))
                         {
-                            if (T.iStatus == (int)EldeTro.eDbRowStatus_t.Active && _Data.eWhichDB() == EldeTro.eWhichDB_t.Operative)
+                            if (T.iStatus == (int)EldeTro.eDbRowStatus_t.Active && _Data.eWhichDB() == EldeTro.eWhichDB_t.MSSQL)
                             {
                                 EldeTro.Cache.bxAdds A = _Data.Adds(ItemId, T.iAddsLineId);
                                 bool Active = A.iStatus == (int)EldeTro.eDbRowStatus_t.Active && A.iLineStatus == (int)EldeTro.eDbRowStatus_t.Active &&
@@ -1164,7 +1164,7 @@ namespace GalvaRix.Timing
                     {
                         // Instructors may take several cells of the same activity at once, as in a
                         // group class, so only those matches skip the clash tests.
-                        if (!(C.Activity.ActivityId == Activity && W.Type == (int)EldeTro.ePosition_t.Instructor))
+                        if (!(C.Activity.ActivityId == Activity && W.Type == (int)EldeTro.eWorkerType_t.Guide))
                         {
                             // Item1 false means the therapist is not available. Conflicts turns
                             // this into a true conflict flag with these codes.
@@ -1242,7 +1242,7 @@ namespace GalvaRix.Timing
                         // its therapist's gender matches (or no therapist is set), and its
                         // requested GenderId matches.
                         if (!(Cell.Activity.Therapist != null && Cell.Activity.Therapist.WorkerId > 0 && Cell.Activity.Therapist.Gender != Gender ||
-                            Cell.Activity.Therapist != null && Cell.Activity.Therapist.WorkerId > 0 && Workers[Cell.Activity.Therapist.WorkerId].Type == (byte)EldeTro.ePosition_t.Instructor ||
+                            Cell.Activity.Therapist != null && Cell.Activity.Therapist.WorkerId > 0 && Workers[Cell.Activity.Therapist.WorkerId].Type == (byte)EldeTro.eWorkerType_t.Guide ||
                             Cell.Activity.GenderId != Gender))
                         {
                             if (Start >= Cell.Time && Start < Cell.End)
@@ -1294,7 +1294,7 @@ namespace GalvaRix.Timing
 
                     if (Cell.Filled && Cell.Type == (int)EldeTro.eBoardColType.Therapist)
                     {
-                        if (!(Cell.Activity.Therapist != null && Cell.Activity.Therapist.WorkerId > 0 && Workers[Cell.Activity.Therapist.WorkerId].Type == (byte)EldeTro.ePosition_t.Instructor))
+                        if (!(Cell.Activity.Therapist != null && Cell.Activity.Therapist.WorkerId > 0 && Workers[Cell.Activity.Therapist.WorkerId].Type == (byte)EldeTro.eWorkerType_t.Guide))
                         {
                             if (Start >= Cell.Time && Start < Cell.End)
                             {
@@ -1685,7 +1685,7 @@ namespace GalvaRix.Timing
                     _Attendants = new Dictionary<short, Worker>();
                     foreach (Worker W in Workers.Actives)
                     {
-                        if (W.Type == (int)EldeTro.ePosition_t.Attendant)
+                        if (W.Type == (int)EldeTro.eWorkerType_t.Attendant)
                             _Attendants[W.WorkerId] = W;
                     }
                 }
@@ -1705,7 +1705,7 @@ namespace GalvaRix.Timing
                     _Instructors = new List<Worker>();
                     foreach (Worker W in Workers.Actives)
                     {
-                        if (W.Type == (int)EldeTro.ePosition_t.Instructor)
+                        if (W.Type == (int)EldeTro.eWorkerType_t.Guide)
                         {
                             // With no extra allow-list every instructor is included; otherwise an
                             // instructor needs at least one of the listed treatments.
@@ -1814,7 +1814,7 @@ namespace GalvaRix.Timing
                         // reservation. Cancelled ones are marked deleted on the row object itself.
                         if (T.iStatus == (int)EldeTro.eDbRowStatus_t.Active)
                         {
-                            if (_Data.eWhichDB() == EldeTro.eWhichDB_t.Operative)
+                            if (_Data.eWhichDB() == EldeTro.eWhichDB_t.MSSQL)
                             {
                                 EldeTro.Cache.bxAdds A = _Data.Adds(ItemId, T.iAddsLineId);
                                 bool Active = A.iStatus == (int)EldeTro.eDbRowStatus_t.Active && A.iLineStatus == (int)EldeTro.eDbRowStatus_t.Active &&
@@ -1868,7 +1868,7 @@ namespace GalvaRix.Timing
                         {
                             if (T.iStatus == (int)EldeTro.eDbRowStatus_t.Active)
                             {
-                                if (_Data.eWhichDB() == EldeTro.eWhichDB_t.Operative)
+                                if (_Data.eWhichDB() == EldeTro.eWhichDB_t.MSSQL)
                                 {
                                     EldeTro.Cache.bxAdds A = _Data.Adds(ItemId, T.iAddsLineId);
                                     bool Active = A.iStatus == (int)EldeTro.eDbRowStatus_t.Active && A.iLineStatus == (int)EldeTro.eDbRowStatus_t.Active &&
@@ -1959,7 +1959,7 @@ namespace GalvaRix.Timing
             {
                 if (T.iStatus == (int)EldeTro.eDbRowStatus_t.Active)
                 {
-                    if (_Data.eWhichDB() == EldeTro.eWhichDB_t.Operative)
+                    if (_Data.eWhichDB() == EldeTro.eWhichDB_t.MSSQL)
                     {
                         EldeTro.Cache.bxAdds A = _Data.Adds(ItemId, T.iAddsLineId);
                         bool Active = A.iStatus == (int)EldeTro.eDbRowStatus_t.Active && A.iLineStatus == (int)EldeTro.eDbRowStatus_t.Active &&
@@ -2005,7 +2005,7 @@ namespace GalvaRix.Timing
                 {
                     if (T.iStatus == (int)EldeTro.eDbRowStatus_t.Active)
                     {
-                        if (_Data.eWhichDB() == EldeTro.eWhichDB_t.Operative)
+                        if (_Data.eWhichDB() == EldeTro.eWhichDB_t.MSSQL)
                         {
                             EldeTro.Cache.bxAdds A = _Data.Adds(ItemId, T.iAddsLineId);
                             bool Active = A.iStatus == (int)EldeTro.eDbRowStatus_t.Active && A.iLineStatus == (int)EldeTro.eDbRowStatus_t.Active &&

@@ -261,7 +261,7 @@ namespace GalvaRix.Timing
         public override List<ActivityType> FreeActivities(DateTime Start, DateTime End)
         {
             // New ActivityType objects are made so the Qty decrements below change only this list.
-            List<EldeTro.ActivityType> ret = ActivityTypes.Values.Where(AT => AT.Type == 7 || AT.Type == 17).OrderBy(AT => AT.Desc).Select(AT => new EldeTro.ActivityType()
+            List<ActivityType> ret = ActivityTypes.Values.Where(AT => AT.Type == 7 || AT.Type == 17).OrderBy(AT => AT.Desc).Select(AT => new ActivityType()
             {
                 ActivityId = AT.ActivityId,
                 Qty = AT.Qty,
@@ -294,7 +294,7 @@ namespace GalvaRix.Timing
 
                         if (Cond)
                         {
-                            List<EldeTro.ActivityType> ListAT = ret.Where(AT => AT.ActivityId == Cell.Activity.ActivityId).ToList();
+                            List<ActivityType> ListAT = ret.Where(AT => AT.ActivityId == Cell.Activity.ActivityId).ToList();
                             if (ListAT.Count > 0)
                             {
                                 // A type leaves the list once its count reaches 0, so later
@@ -326,7 +326,7 @@ namespace GalvaRix.Timing
 
                     if (Cond)
                     {
-                        List<EldeTro.ActivityType> ListAT = ret.Where(AT => AT.ActivityId == Unatt.ActivityId).ToList();
+                        List<ActivityType> ListAT = ret.Where(AT => AT.ActivityId == Unatt.ActivityId).ToList();
                         if (ListAT.Count > 0)
                         {
                             ListAT[0].Qty--;
@@ -817,7 +817,7 @@ namespace GalvaRix.Timing
                     // On the local database an active booking is kept only if its adds line is
                     // active, of line type 0, and its reservation line, when it has one, is active
                     // too.
-                    if (A.iStatus == 1 && _Data.eWhichDB() == eWhichDB_t.Local)
+                    if (A.iStatus == 1 && _Data.eWhichDB() == eWhichDB_t.LocalDB)
                     {
                         bxAdds BA = _Data.Adds(ItemId, A.iAddsLineId);
                         bool Ok = BA.iStatus == 1 && BA.iLineStatus == 1 && BA.iLineType == 0;
@@ -883,7 +883,7 @@ namespace GalvaRix.Timing
                 {
                     foreach (bxActivities A in _Data.Activities(ItemId, _AddsId))
                     {
-                        if (A.iStatus == 1 && _Data.eWhichDB() == eWhichDB_t.Local)
+                        if (A.iStatus == 1 && _Data.eWhichDB() == eWhichDB_t.LocalDB)
                         {
                             bxAdds BA = _Data.Adds(ItemId, A.iAddsLineId);
                             bool Ok = BA.iStatus == 1 && BA.iLineStatus == 1 && BA.iLineType == 0;

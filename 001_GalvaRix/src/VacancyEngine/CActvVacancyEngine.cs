@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using EldeTro;
 using EldeTro.Cache;
-using EldeTro.Extension;
 
 namespace GalvaRix.VacancyEngine
 {
@@ -143,7 +142,7 @@ namespace GalvaRix.VacancyEngine
             short iIgnore_Index = -1;
             var RetVal = new List<KeyVacancyPair>();
 
-            Fill(iItemId, eWorkerType_t._Unknown_, iExtraId, dtStart, dtCheckOut, iAddsLineId_ToIgnore);
+            Fill(iItemId, eWorkerType_t.All, iExtraId, dtStart, dtCheckOut, iAddsLineId_ToIgnore);
             foreach (var item in _ActivitiesTypes.Values)
             {
                 // With an extra given, only activities joined to that extra through an active link
@@ -179,7 +178,7 @@ namespace GalvaRix.VacancyEngine
         KeyVacancyPair Get(short iItemId, short iExtraId, int iActivityId, DateTime dtStart, DateTime dtCheckOut, int iAddsLineId_ToIgnore, short iIgnore_Index)
         {
             KeyVacancyPair RetVal = new KeyVacancyPair();
-            Fill(iItemId, eWorkerType_t._Unknown_, iExtraId, dtStart, dtCheckOut, iAddsLineId_ToIgnore);
+            Fill(iItemId, eWorkerType_t.All, iExtraId, dtStart, dtCheckOut, iAddsLineId_ToIgnore);
 
             if (_ActivitiesTypes.ContainsKey(iActivityId))
             {
@@ -210,7 +209,7 @@ namespace GalvaRix.VacancyEngine
 
             foreach (var worker in _Workers.Values)
             {
-                if (eWorkerType == eWorkerType_t._Unknown_ || eWorkerType == (eWorkerType_t)worker.iWorkerType)
+                if (eWorkerType == eWorkerType_t.All || eWorkerType == (eWorkerType_t)worker.iWorkerType)
                 {
                     if (worker.bActive)
                     {
@@ -290,7 +289,7 @@ namespace GalvaRix.VacancyEngine
                     {
                         // Only the first matching confirmed row is taken, because iActvId stops
                         // being zero after it.
-                        if (iActvId == 0 && Convert.ToInt16(dr["iStatus"]) == (int)eReservationLineStatus.Confirmed && Convert.ToInt32(dr["iWorkerId"]) == iWorkerId && Convert.ToDateTime(dr["dtStart"]) == dtStart && Convert.ToDateTime(dr["dtEnd"]) == dtCheckOut)
+                        if (iActvId == 0 && Convert.ToInt16(dr["iStatus"]) == (int)eDbRowStatus_t.Active && Convert.ToInt32(dr["iWorkerId"]) == iWorkerId && Convert.ToDateTime(dr["dtStart"]) == dtStart && Convert.ToDateTime(dr["dtEnd"]) == dtCheckOut)
                         {
                             iActvId = Convert.ToInt32(dr["iActivityId"]);
                         }
@@ -372,7 +371,7 @@ namespace GalvaRix.VacancyEngine
         #region CheckVacancy Extensions
         public eVacancyEngine_RetVal_t CheckVacancy(short iItemId, CActivityLine ActivityLine, Int32 iIgnore_AddsLineId, short iIgnore_Index)
         {
-            eVacancyEngine_RetVal_t RetVal = eVacancyEngine_RetVal_t._OK_;
+            eVacancyEngine_RetVal_t RetVal = eVacancyEngine_RetVal_t.OK;
 
             try
             {
@@ -382,10 +381,10 @@ namespace GalvaRix.VacancyEngine
                 var engine = new CActvVacancyEngine(_DBInterface);
                 if (ActivityLine.iActivityId > 0 && engine.Get(ActivityLine.iItemId, (int)ActivityLine.iActivityId, ActivityLine.dtStart, ActivityLine.dtEnd, iIgnore_AddsLineId).iVacancy < ActivityLine.iQty)
                 {
-                    RetVal = eVacancyEngine_RetVal_t.NO_VACANCY;
+                    RetVal = eVacancyEngine_RetVal_t.NO_ROOM;
                 }
 
-                if (RetVal == eVacancyEngine_RetVal_t._OK_ && ActivityLine.iWorkerId > 0)
+                if (RetVal == eVacancyEngine_RetVal_t.OK && ActivityLine.iWorkerId > 0)
                 {
                     Boolean bIgnore_WorkersScheduler = false;
                     try
@@ -406,18 +405,18 @@ namespace GalvaRix.VacancyEngine
                     // shift.
                     if (vacancy == null || vacancy.iVacancy < 1)
                     {
-                        RetVal = eVacancyEngine_RetVal_t.ERR_WORKER_NOT_AVAILABLE;
+                        RetVal = eVacancyEngine_RetVal_t.WORKER_NOT_FREE;
                     }
                 }
 
-                if (RetVal == eVacancyEngine_RetVal_t._OK_ && ActivityLine.iWorkerId > 0 && ActivityLine.iTreatId > 0)
+                if (RetVal == eVacancyEngine_RetVal_t.OK && ActivityLine.iWorkerId > 0 && ActivityLine.iTreatId > 0)
                 {
                     var Worker = engine.GetWorker(ActivityLine.iWorkerId);
                     // iTreats is a bit mask, so an attendant must have every bit of iTreatId set
                     // to qualify.
                     if (Worker.iWorkerType == (int)eWorkerType_t.Attendant && (Worker.iTreats & ActivityLine.iTreatId) <= 0)
                     {
-                        RetVal = eVacancyEngine_RetVal_t.ERR_WORKER_NOT_MATARA;
+                        RetVal = eVacancyEngine_RetVal_t.TREAT_WORKER_NOT_COMPITABLE;
                     }
                 }
                 #endregion
@@ -425,7 +424,7 @@ namespace GalvaRix.VacancyEngine
             }
             catch
             {
-                RetVal = eVacancyEngine_RetVal_t.ERR_UNKNOWN_;
+                RetVal = eVacancyEngine_RetVal_t.OTHER;
             }
             return RetVal;
         }
@@ -940,7 +939,7 @@ namespace GalvaRix.VacancyEngine
                     {
                         bFill = false;
                     }
-                    if (bFill && Convert.ToInt16(dr["iStatus"]) == (int)eReservationLineStatus.Confirmed)
+                    if (bFill && Convert.ToInt16(dr["iStatus"]) == (int)eDbRowStatus_t.Active)
                     {
                         // On this database a booking row counts only when its adds line, and the
                         // reservation line if it has one, are also confirmed and in line status A.
@@ -948,11 +947,11 @@ namespace GalvaRix.VacancyEngine
                         {
                             var iAddsLineId = Convert.ToInt32(dr["iAddsLineId"]);
                             var addsLine = _DBInterface.Adds(iItemId, iAddsLineId);
-                            bFill = addsLine.iStatus == (Int32)eReservationLineStatus.Confirmed && addsLine.iLineStatus == (Int32)eLineStatus.A;
+                            bFill = addsLine.iStatus == (Int32)eDbRowStatus_t.Active && addsLine.iLineStatus == (Int32)RalteRia.Data.eResLineStatus.Line_Not_Canceled;
                             if (bFill && addsLine.iReservationLineId > 0)
                             {
                                 var reservLine = _DBInterface.ResLine(iItemId, addsLine.iReservationLineId);
-                                bFill = reservLine.iStatus == (Int32)eReservationLineStatus.Confirmed && reservLine.iLineStatus == (Int32)eLineStatus.A;
+                                bFill = reservLine.iStatus == (Int32)eDbRowStatus_t.Active && reservLine.iLineStatus == (Int32)RalteRia.Data.eResLineStatus.Line_Not_Canceled;
                             }
                         }
                         if (bFill)
@@ -975,7 +974,7 @@ namespace GalvaRix.VacancyEngine
 
                             if (bRetVal && worker != null)
                             {
-                                if (eWorkerType == eWorkerType_t._Unknown_ || worker.iWorkerType == (Int32)eWorkerType)
+                                if (eWorkerType == eWorkerType_t.All || worker.iWorkerType == (Int32)eWorkerType)
                                 {
                                     // For guides, each worker and activity pair is counted once.
                                     // cDuplicates is created fresh for every row, so it never
@@ -1016,14 +1015,14 @@ namespace GalvaRix.VacancyEngine
                                 // Rows count toward gender occupancy when the activity type
                                 // matches the requested worker type by bit flag, or for any type
                                 // when the worker type is unknown.
-                                if (eWorkerType == eWorkerType_t._Unknown_ || (eWorkerType == eWorkerType_t.Attendant && (actvType.iType & (Int32)eActivityType_t._Attendant_) > 0) || (eWorkerType == eWorkerType_t.Guide) && (actvType.iType & (Int32)eActivityType_t._Guide_) > 0)
+                                if (eWorkerType == eWorkerType_t.All || (eWorkerType == eWorkerType_t.Attendant && (actvType.iType & (Int32)eActivityType_t.Attendant) > 0) || (eWorkerType == eWorkerType_t.Guide) && (actvType.iType & (Int32)eActivityType_t.Guide) > 0)
                                 {
                                     int iGenderId = 0;
 
                                     // An assigned attendant uses their own gender. An unassigned
                                     // row uses the row's iGender column. Guides or missing columns
                                     // fall back to 0.
-                                    if ((actvType.iType & (Int32)eActivityType_t._Attendant_) > 0)
+                                    if ((actvType.iType & (Int32)eActivityType_t.Attendant) > 0)
                                     {
                                         #region Matara Barige
                                         try
@@ -1043,7 +1042,7 @@ namespace GalvaRix.VacancyEngine
                                         catch { }
                                         #endregion
                                     }
-                                    else if ((actvType.iType & (Int32)eActivityType_t._Guide_) > 0 && iGuideActivityId > 0 && iGuideActivityId == Convert.ToInt32(dr["iActivityId"]))
+                                    else if ((actvType.iType & (Int32)eActivityType_t.Guide) > 0 && iGuideActivityId > 0 && iGuideActivityId == Convert.ToInt32(dr["iActivityId"]))
                                     {
                                         bFill = false;
                                     }

@@ -38,9 +38,9 @@ namespace GalvaRix.VacancyEngine
                 }
             }
             if (!bRes)
-                return eVacancyEngine_RetVal_t.Vacancy_Not_enough_rooms;
+                return eVacancyEngine_RetVal_t.NO_ROOM;
 
-            return eVacancyEngine_RetVal_t.ok;
+            return eVacancyEngine_RetVal_t.OK;
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace GalvaRix.VacancyEngine
         /// </summary>
         public eVacancyEngine_RetVal_t Block_Attendent(ref CActivityLine Actv)
         {
-            eVacancyEngine_RetVal_t iRes = eVacancyEngine_RetVal_t.ok;
+            eVacancyEngine_RetVal_t iRes = eVacancyEngine_RetVal_t.OK;
 
             if (Actv.iWorkerId == 0)
             {
@@ -69,7 +69,7 @@ namespace GalvaRix.VacancyEngine
                 }
 
                 if (Actv.iTreatId == 0)
-                    iRes = eVacancyEngine_RetVal_t.Worker_No_Treat;
+                    iRes = eVacancyEngine_RetVal_t.TREAT_WORKER_NOT_COMPITABLE;
                 else
                 {
                     // Block_Room may already have created the engine, so it is shared between
@@ -95,7 +95,7 @@ namespace GalvaRix.VacancyEngine
                         }
                     }
 
-                    iRes = Actv.iWorkerId > 0 ? eVacancyEngine_RetVal_t.ok : eVacancyEngine_RetVal_t.Worker_Is_Busy;
+                    iRes = Actv.iWorkerId > 0 ? eVacancyEngine_RetVal_t.OK : eVacancyEngine_RetVal_t.WORKER_NOT_FREE;
                 }
             }
 

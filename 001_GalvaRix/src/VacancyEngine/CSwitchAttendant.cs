@@ -26,7 +26,7 @@ namespace GalvaRix.VacancyEngine
             CActvVacancyEngine oVac;
 
             bool bRes = true;
-            eVacancyEngine_RetVal_t iRes = eVacancyEngine_RetVal_t.ok;
+            eVacancyEngine_RetVal_t iRes = eVacancyEngine_RetVal_t.OK;
             bool bIsIgnoreWorkers = false;
 
             // A worker id of zero or less returns ok with nothing changed.
@@ -50,7 +50,7 @@ namespace GalvaRix.VacancyEngine
                             {
                                 bRes = oVac.Get_Worker(iItemId, iWorkerId_2, iActvWorkerId, Obj.dtStart, Obj.dtEnd, 0).iVacancy > 0;
                                 if (!bRes)
-                                    iRes = eVacancyEngine_RetVal_t.Worker_Is_Busy;
+                                    iRes = eVacancyEngine_RetVal_t.WORKER_NOT_FREE;
                             }
 
                             // Records whether every activity fitted worker 2's schedule; when
@@ -71,7 +71,7 @@ namespace GalvaRix.VacancyEngine
                             {
                                 bRes = oVac.Get_Worker_Ignore_WorkersScheduler(iItemId, iWorkerId_2, iActvWorkerId, Obj.dtStart, Obj.dtEnd, 0).iVacancy > 0;
                                 if (!bRes)
-                                    iRes = eVacancyEngine_RetVal_t.Worker_Is_Busy;
+                                    iRes = eVacancyEngine_RetVal_t.WORKER_NOT_FREE;
                             }
                         }
                     }
@@ -85,7 +85,7 @@ namespace GalvaRix.VacancyEngine
                             // with each activity's treatment.
                             bRes = (bxSrvcWorker.iTreats & Obj.iTreatId) > 0;
                             if (!bRes)
-                                iRes = eVacancyEngine_RetVal_t.Worker_No_Such_Treat;
+                                iRes = eVacancyEngine_RetVal_t.TREAT_WORKER_NOT_COMPITABLE;
                         }
                     }
 

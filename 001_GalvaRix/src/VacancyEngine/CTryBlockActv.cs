@@ -6,8 +6,6 @@ using System.Linq;
 using EldeTro.Cache;
 using RalteRia.Data.Response;
 using RalteRia.Data.Cache;
-using RalteRia.Data.SharedPackages_OC;
-using HC_Extra;
 
 namespace GalvaRix.VacancyEngine
 {
@@ -51,7 +49,7 @@ namespace GalvaRix.VacancyEngine
                 {
                     _DayActvVacancyEngine.Add(A.dtStart.Date, null);
                     _DayActvVacancyEngine[A.dtStart.Date] = new CActvVacancyEngine(_DBInterface);
-                    _DayActvVacancyEngine[A.dtStart.Date].Get_FreeWorkers(_iItemId, 0, A.dtStart.Date, A.dtStart.Date.AddDays(1));
+                    _DayActvVacancyEngine[A.dtStart.Date].Get_FreeWorkers(_iItemId, 0, A.dtStart.Date, A.dtStart.Date.AddDays(1), 0);
                 }
                 if (!_DayWorkersScheduler.ContainsKey(A.dtStart.Date))
                 {
@@ -103,11 +101,11 @@ namespace GalvaRix.VacancyEngine
             // When the type has neither flag, eType stays 0 and the line needs no worker. If both
             // flags are set, the instructor check runs second and wins.
             eWorkerType_t eType = 0;
-            if ((_ActivitiesTypes[CurrActivity.iActivityId].iType & (int)eActivityType.Treatment) > 0)
+            if ((_ActivitiesTypes[CurrActivity.iActivityId].iType & (int)eActivityType_t.Attendant) > 0)
             {
-                eType = eWorkerType_t.Therapist;
+                eType = eWorkerType_t.Attendant;
             }
-            if ((_ActivitiesTypes[CurrActivity.iActivityId].iType & (int)eActivityType.ActivityService) > 0)
+            if ((_ActivitiesTypes[CurrActivity.iActivityId].iType & (int)eActivityType_t.Guide) > 0)
             {
                 eType = eWorkerType_t.ActivitiesInstructor;
             }
@@ -129,7 +127,7 @@ namespace GalvaRix.VacancyEngine
                 {
                     // Only therapists are filtered by activity id. Instructors are asked for with
                     // activity 0.
-                    List<EldeTro.Cache.bxServiceWorkers> W = _DayActvVacancyEngine[dtStart.Date].Get_FreeWorkers(_iItemId, eType, eType == eWorkerType_t.Therapist ? CurrActivity.iActivityId : (short)0, dtStart, dtEnd);
+                    List<EldeTro.Cache.bxServiceWorkers> W = _DayActvVacancyEngine[dtStart.Date].Get_FreeWorkers(_iItemId, eType, eType == eWorkerType_t.Attendant ? CurrActivity.iActivityId : (short)0, dtStart, dtEnd, 0);
 
                     foreach (bxServiceWorkers worker in W)
                     {
@@ -218,7 +216,7 @@ namespace GalvaRix.VacancyEngine
                 {
                     _DayActvVacancyEngine.Add(A.dtStart.Date, null);
                     _DayActvVacancyEngine[A.dtStart.Date] = new CActvVacancyEngine(_DBInterface);
-                    _DayActvVacancyEngine[A.dtStart.Date].Get_FreeWorkers(_iItemId, 0, A.dtStart.Date, A.dtStart.Date.AddDays(1));
+                    _DayActvVacancyEngine[A.dtStart.Date].Get_FreeWorkers(_iItemId, 0, A.dtStart.Date, A.dtStart.Date.AddDays(1), 0);
                 }
             }
 
@@ -250,7 +248,7 @@ namespace GalvaRix.VacancyEngine
             // nothing, because every candidate is in TriedWorkers or does not fit.
             while (bFound == false && bTryAgain == true)
             {
-                foreach (KeyVacancyPair P in _DayActvVacancyEngine[dtStart.Date].Get_BY_Extra(_iItemId, iExtraId, dtStart, dtEnd))
+                foreach (KeyVacancyPair P in _DayActvVacancyEngine[dtStart.Date].Get_BY_Extra(_iItemId, iExtraId, dtStart, dtEnd, 0))
                 {
                     // Vacancy is checked against this line's iQty only. Earlier cart lines that
                     // share the room are left out of the count, and time overlap alone excludes

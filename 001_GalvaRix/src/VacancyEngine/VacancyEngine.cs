@@ -5,9 +5,7 @@ using System.Data;
 using System.Data.SqlClient;
 using EldeTro;
 using EldeTro.Cache;
-using RalteRia.Data.Host;
 using RalteRia.Data.Cache;
-using HC_Extra;
 using RalteRia.Data.Response;
 
 namespace GalvaRix.VacancyEngine
@@ -192,7 +190,7 @@ namespace GalvaRix.VacancyEngine
                     tmp.iRooms = Curr.iRooms;
                     tmp.Next = Curr.Next;
                     tmp.eOverBooking = Curr.eOverBooking;
-                    Curr.eOverBooking = eOverBooking_t.None;
+                    Curr.eOverBooking = eOverBooking_t.Default_Open_CloseForOverBooking;
                     Curr.dt = dt;
                     Curr.Next = tmp;
                     Curr.iRooms = 0;
@@ -433,7 +431,7 @@ namespace GalvaRix.VacancyEngine
                     {
                         if (_ItemOverBooking.ContainsKey(dt))
                         {
-                            if (_ItemOverBooking[dt].iStatus == (int)eOverBooking_t.NotAllowed)
+                            if (_ItemOverBooking[dt].iStatus == (int)eOverBooking_t.Close)
                             {
                                 iOcc = 10000;
                             }
@@ -504,10 +502,10 @@ namespace GalvaRix.VacancyEngine
                     switch (Curr.eOverBooking)
                     {
                         //Currently allowing it
-                        case eOverBooking_t.Allowed:
+                        case eOverBooking_t.Open:
                             iOcc = 0;
                             break;
-                        case eOverBooking_t.NotAllowed:
+                        case eOverBooking_t.Close:
                             iOcc = 10000;
                             break;
                         default:
@@ -541,7 +539,7 @@ namespace GalvaRix.VacancyEngine
                 _Matrix.Clear();
                 bRoomAdded = FillDataSets(iItemId, iSubItemId, a_dtStart, a_dtCheckOut);
                 int iCountRecords = _dsResLines.Tables[0].Rows.Count;
-                eOverBooking_t BaseStatus = eOverBooking_t.None;
+                eOverBooking_t BaseStatus = eOverBooking_t.Default_Open_CloseForOverBooking;
                 foreach (DataRow dr in _dsResLines.Tables[0].Rows)
                 {
                     iSubItemId = Convert.ToInt32(dr["iSubItemId"]);
@@ -561,11 +559,11 @@ namespace GalvaRix.VacancyEngine
                     }
                     if (bInsert)
                     {
-                        if (Convert.ToInt16(dr["iLineType"]) == (short)eReservationLineType.Reservation)
+                        if (Convert.ToInt16(dr["iLineType"]) == (short)EldeTro.eOrderLineType_t.Reservation)
                         {
-                            if (Convert.ToInt16(dr["iStatus"]) == (short)eReservationStatus_temp.NotCancelled)
+                            if (Convert.ToInt16(dr["iStatus"]) == (short)eDbRowStatus_t.Active)
                             {
-                                if (Convert.ToInt16(dr["iLineStatus"]) == (short)eReservationLineStatus_temp.NotCancelled)
+                                if (Convert.ToInt16(dr["iLineStatus"]) == (short)RalteRia.Data.eResLineStatus.Line_Not_Canceled)
                                 {
                                     DateTime dtStart = Convert.ToDateTime(dr["dtStart"]).Date;
                                     DateTime dtEnd = Convert.ToDateTime(dr["dtEnd"]).Date;
@@ -667,7 +665,7 @@ namespace GalvaRix.VacancyEngine
                         }
                     }
                 }
-                BaseStatus = eOverBooking_t.None;
+                BaseStatus = eOverBooking_t.Default_Open_CloseForOverBooking;
                 // Goes through every day up to and including the check-out day. NotAllowed applies
                 // to every sub-item, but Allowed only to sub-items that permit overbooking. None
                 // leaves the node untouched.
@@ -680,8 +678,8 @@ namespace GalvaRix.VacancyEngine
                     }
                     foreach (KeyValuePair<int, CVacancyNode> kvp in _Matrix)
                     {
-                        if (OverBookingStatus == eOverBooking_t.NotAllowed ||
-                            (OverBookingStatus == eOverBooking_t.Allowed && _SubItems[kvp.Key].bAllowOverBooking == true))
+                        if (OverBookingStatus == eOverBooking_t.Close ||
+                            (OverBookingStatus == eOverBooking_t.Open && _SubItems[kvp.Key].bAllowOverBooking == true))
                         {
                             // A node is made at midnight of the day so the status has a period to
                             // attach to. When a node already exists that day, it is tagged

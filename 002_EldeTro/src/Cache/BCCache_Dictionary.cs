@@ -1,4 +1,3 @@
-using RalteRia.Utilities;
 using System.Collections.Generic;
 
 namespace EldeTro.Cache

@@ -1,4 +1,3 @@
-using RalteRia.Utilities;
 using System;
 using System.Data;
 

@@ -15,7 +15,7 @@ namespace TorteLin.External.Services.Cache
         {
             using (var Http = new HttpClient())
             {
-                var TheResult = Http.PostAsJsonAsync("http://localhost:8005/Update", Upd);
+                var TheResult = Http.PostAsJsonAsync((System.Configuration.ConfigurationManager.AppSettings["EzCache.Url"] ?? "http://localhost:8005") + "/Update", Upd);
                 var Result = TheResult.Result;
                 var Response = Result.Content.ReadAsStringAsync().Result;
 

@@ -28,6 +28,7 @@ namespace TorteLin.External.Services.CallBox
     /// </summary>
     public class SimplePostCall
     {
+        private static readonly string _Url = System.Configuration.ConfigurationManager.AppSettings["CallBox.Url"] ?? "https://scripts.callbox.example/app/global.php";
 
         public string Contact { get; set; }
         public Int16 Lang { get; set; }
@@ -42,7 +43,7 @@ namespace TorteLin.External.Services.CallBox
         {
             using (var Http = new HttpClient())
             {
-                var TheResult = Http.PostAsJsonAsync("https://scripts.callbox.example/app/global.php", Call);
+                var TheResult = Http.PostAsJsonAsync(_Url, Call);
                 var Result = TheResult.Result;
                 var Response = Result.Content.ReadAsStringAsync().Result;
 
@@ -58,7 +59,7 @@ namespace TorteLin.External.Services.CallBox
         {
             using (var Http = new HttpClient())
             {
-                var TheResult = await Http.PostAsJsonAsync("https://scripts.callbox.example/app/global.php", Call);
+                var TheResult = await Http.PostAsJsonAsync(_Url, Call);
                 var Response = TheResult.Content.ReadAsStringAsync().Result;
 
                 _CallBox = JsonConvert.DeserializeObject<CallBoxResponse>(Response);

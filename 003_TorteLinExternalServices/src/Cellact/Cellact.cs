@@ -21,7 +21,8 @@ namespace TorteLin.External.Services.Cellact
         private static readonly string _Username = "<cellact-username>";
         private static readonly string _Password = "<cellact-password>";
         private static readonly string _Company = "<cellact-company>";
-        private static readonly string _Url = "https://cellactpro.net/mewsext/wsext2.asmx";
+        private static readonly string _Url = System.Configuration.ConfigurationManager.AppSettings["Cellact.Url"] ?? "https://cellactpro.net/mewsext/wsext2.asmx";
+        private static readonly string _SendUrl = System.Configuration.ConfigurationManager.AppSettings["Cellact.SendUrl"] ?? "https://cellactpro.net/mewsext/wssend.asmx";
 
 
         public string ContentPath { get; set; }
@@ -38,6 +39,7 @@ namespace TorteLin.External.Services.Cellact
         protected static string Password { get { return _Password; } }
         protected static string Company { get { return _Company; } }
         protected static string Url { get { return _Url; } }
+        protected static string SendUrl { get { return _SendUrl; } }
 
         public virtual bool SendMail()
         {
@@ -344,7 +346,7 @@ namespace TorteLin.External.Services.Cellact
         public bool Send()
         {
             // Uses the send endpoint, not the Url used for upload and template calls.
-            using (var Req = new HttpRequestMessage(HttpMethod.Post, "https://cellactpro.net/mewsext/wssend.asmx"))
+            using (var Req = new HttpRequestMessage(HttpMethod.Post, Cellact.SendUrl))
             {
                 // RecipientMail goes into RecipientMails as raw inner XML, so it must already hold
                 // <string> elements.
@@ -451,7 +453,7 @@ namespace TorteLin.External.Services.Cellact
         public string Text { get; set; }
         public string Callback { get; set; }
 
-        private readonly string _Url = "https://cellactpro.net/mewsext/wssend.asmx";
+        private readonly string _Url = SendUrl;
         private readonly string _Action = "http://cellact.com/SendSMS2";
 
         public bool Post()

@@ -11,7 +11,7 @@ namespace TorteLin.External.Services.Cnn
     public class Cnn
 
     {
-        private static readonly string _Url = "https://cpnclub.co.il/api/v1";
+        private static readonly string _Url = System.Configuration.ConfigurationManager.AppSettings["Cnn.Url"] ?? "https://cpnclub.co.il/api/v1";
 
         public string Path { get; set; }
         public string Code { get; set; }

@@ -23,7 +23,7 @@ namespace TorteLin.External.Services.Currency
             {
                 // Timeout is three minutes, and .Result blocks the caller for that long at most.
                 Clt.Timeout = System.TimeSpan.FromSeconds(180);
-                var Task = Clt.GetAsync("https://boi.org.il/PublicApi/GetExchangeRates");
+                var Task = Clt.GetAsync(System.Configuration.ConfigurationManager.AppSettings["Boi.Url"] ?? "https://boi.org.il/PublicApi/GetExchangeRates");
                 var Response = Task.Result;
 
                 var BodyAsString = Response.Content.ReadAsStringAsync().Result;

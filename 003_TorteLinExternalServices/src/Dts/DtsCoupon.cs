@@ -1,4 +1,4 @@
-using Lorraro.Common.Utils.Xml;
+using EldeTro;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -14,7 +14,7 @@ namespace TorteLin.External.Services.Dts
     /// </summary>
     public class DtsCoupon
     {
-        protected static string _ServiceUrl = "https://dtsposservicesv2.dts.co.il/DtsPosServices.asmx";
+        protected static string _ServiceUrl = System.Configuration.ConfigurationManager.AppSettings["Dts.Url"] ?? "https://dtsposservicesv2.dts.co.il/DtsPosServices.asmx";
 
         private string _ResponseAsString;
 

@@ -1,4 +1,3 @@
-using Lorraro.Common.Utils.Xml;
 using System.Net.Http;
 using System.Net.Http.Headers;
 

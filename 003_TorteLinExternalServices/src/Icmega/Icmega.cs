@@ -8,7 +8,7 @@ namespace TorteLin.External.Services.Icmega
 {
     public class Icmega
     {
-        protected static string _ServiceUrl = "https://center.icmega.co.il/api/v2/kod";
+        protected static string _ServiceUrl = System.Configuration.ConfigurationManager.AppSettings["Icmega.Url"] ?? "https://center.icmega.co.il/api/v2/kod";
         string _ResponseAsString;
 
         public IcmegaRequest Request { get; set; }

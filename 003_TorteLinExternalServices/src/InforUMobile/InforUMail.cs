@@ -11,7 +11,7 @@ namespace TorteLin.External.Services.InforUMobile
 
         public bool Send()
         {
-            using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "https://capi.inforu.co.il/api/v2/Umail/Message/Send"))
+            using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, _Url + "/Umail/Message/Send"))
             {
                 var json = string.Format("{{\"Data\": {0}}}", JsonConvert.SerializeObject(Data));
                 request.Content = new StringContent(json);
@@ -84,5 +84,6 @@ namespace TorteLin.External.Services.InforUMobile
     public class InforUMobile
     {
         protected static string _Token = "Basic <inforu-credentials>";
+        protected static string _Url = System.Configuration.ConfigurationManager.AppSettings["InforU.Url"] ?? "https://capi.inforu.co.il/api/v2";
     }
 }

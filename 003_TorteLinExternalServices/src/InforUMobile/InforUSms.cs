@@ -14,7 +14,7 @@ namespace TorteLin.External.Services.InforUMobile
 
         public bool Send()
         {
-            using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "https://capi.inforu.co.il/api/v2/SMS/SendSms"))
+            using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, _Url + "/SMS/SendSms"))
             {
                 var json = string.Format("{{\"Data\": {0}}}", JsonConvert.SerializeObject(Sms));
                 request.Content = new StringContent(json, Encoding.UTF8, "application/json");

@@ -8,7 +8,7 @@ namespace TorteLin.External.Services.MidaLia
 {
     public class MidaLia
     {
-        private static readonly string _BaseUrl = "https://api.vendor.example/Service.asmx";
+        private static readonly string _BaseUrl = System.Configuration.ConfigurationManager.AppSettings["MidaLia.Url"] ?? "https://api.vendor.example/Service.asmx";
 
         private byte[] _Bytes;
         private string _ErrorAsString;

@@ -19,7 +19,7 @@ namespace TorteLin.External.Services.MidaLia
             if (Ok)
             {
                 var Response = response.Content.ReadAsStringAsync().Result;
-                var Item = new Lorraro.Common.Utils.Xml.EzSerializer<ShortResponse>().Deserialize(Response) as ShortResponse;
+                var Item = new EldeTro.EzSerializer<ShortResponse>().Deserialize(Response) as ShortResponse;
                 return Item.Value;
             }
 

@@ -1,5 +1,5 @@
 using RalteRia.Data.Entity;
-using Lorraro.Common.Utils.Xml;
+using EldeTro;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Text;

@@ -8,7 +8,7 @@ namespace TorteLin.External.Services.MidaLia
     /// </summary>
     public class MidaLiaHelp
     {
-        protected string Help = "https://helpdesk.example";
+        protected string Help = System.Configuration.ConfigurationManager.AppSettings["MidaLia.HelpUrl"] ?? "https://helpdesk.example";
         protected string Url { get; set; }
         public bool Ok { get; set; }
         protected string Result { get; set; }

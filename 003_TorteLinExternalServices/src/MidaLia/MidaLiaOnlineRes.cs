@@ -10,7 +10,7 @@ namespace TorteLin.External.Services.MidaLia
     /// </summary>
     public class MidaLiaOnlineRes
     {
-        private static readonly string Url = "https://onlineres.example";
+        private static readonly string Url = System.Configuration.ConfigurationManager.AppSettings["MidaLia.OnlineResUrl"] ?? "https://onlineres.example";
         public string Target { get; set; }
         public string Body { get; set; }
         public string Result { get; set; }

@@ -1,5 +1,5 @@
 using RalteRia.Data.Entity;
-using Lorraro.Common.Utils.Xml;
+using EldeTro;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Text;
@@ -45,9 +45,9 @@ namespace TorteLin.External.Services.MidaLia
                 return JsonConvert.DeserializeObject<wsInsUpd_Response>(obj.Value);
             }
 
-            // When Ok is false a ResExceptionError result is built here, so callers always receive
+            // When Ok is false an UnknownError result is built here, so callers always receive
             // an object.
-            return new wsInsUpd_Response() {eResult = eUpdResError_t.ResExceptionError, sErrMessage = "Operation failed"};
+            return new wsInsUpd_Response() {eResult = eUpdResError_t.UnknownError, sErrMessage = "Operation failed"};
         }
     }
 }

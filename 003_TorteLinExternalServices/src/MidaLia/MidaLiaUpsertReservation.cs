@@ -1,7 +1,7 @@
 using RalteRia.Data.Entity;
 using RalteRia.Data.Request;
 using RalteRia.Data.Response;
-using Lorraro.Common.Utils.Xml;
+using EldeTro;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Text;

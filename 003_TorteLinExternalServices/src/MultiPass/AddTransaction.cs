@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Lorraro.Common.Utils.Xml;
+using EldeTro;
 
 namespace TorteLin.External.Services.MultiPass
 {

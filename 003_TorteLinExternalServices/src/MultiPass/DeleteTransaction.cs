@@ -1,5 +1,5 @@
 using System;
-using Lorraro.Common.Utils.Xml;
+using EldeTro;
 using System.Xml.Serialization;
 
 namespace TorteLin.External.Services.MultiPass

@@ -1,4 +1,4 @@
-using Lorraro.Common.Utils.Xml;
+using EldeTro;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;

@@ -3,13 +3,12 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using Lorraro.Common.Utils.Xml;
 
 namespace TorteLin.External.Services.MultiPass
 {
     public abstract class MultiPassBase
     {
-        protected readonly String _Url = "https://wsSec1.mltp.co.il/GenericTransactionsService.asmx";
+        protected readonly String _Url = System.Configuration.ConfigurationManager.AppSettings["MultiPass.Url"] ?? "https://wsSec1.mltp.co.il/GenericTransactionsService.asmx";
 
         public int OrganizationID { get; set; }
         public String OrganizationUserName { get; set; }

@@ -11,7 +11,7 @@ namespace TorteLin.External.Services.SpaPlus
         {
             using (var client = new System.Net.Http.HttpClient())
             {
-                var Task = System.Net.Http.HttpClientExtensions.PostAsJsonAsync(client, "https://www.vii.co.il/api/brameVo/prices.php", Push);
+                var Task = System.Net.Http.HttpClientExtensions.PostAsJsonAsync(client, System.Configuration.ConfigurationManager.AppSettings["SpaPlus.Url"] ?? "https://www.vii.co.il/api/brameVo/prices.php", Push);
                 var Response = Task.Result;
                 var ResponseStr = Response.Content.ReadAsStringAsync().Result;
             }

@@ -2,13 +2,13 @@ using System;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using Lorraro.Common.Utils.Xml;
+using EldeTro;
 
 namespace TorteLin.External.Services.Zcredit
 {
     public class TerminalSettings
 	{
-        private readonly string _Url = "https://pci.zcredit.co.il/zcreditws.asmx";
+        private readonly string _Url = System.Configuration.ConfigurationManager.AppSettings["Zcredit.Url"] ?? "https://pci.zcredit.co.il/zcreditws.asmx";
         private static string _BodyAsText;
 
         public string TerminalId { get; set; }

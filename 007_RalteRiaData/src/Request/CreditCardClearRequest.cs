@@ -1,5 +1,3 @@
-using static RalteRia.Data.Const.Enums;
-using RalteRia.Data.Const;
 using RalteRia.Data.Entity;
 
 namespace RalteRia.Data.Request

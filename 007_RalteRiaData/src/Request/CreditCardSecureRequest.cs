@@ -1,4 +1,3 @@
-using static RalteRia.Data.Const.Enums;
 
 namespace RalteRia.Data.Request
 {

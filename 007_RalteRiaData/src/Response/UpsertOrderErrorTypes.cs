@@ -49,7 +49,11 @@ namespace RalteRia.Data.Response
         RoomTimingsExceedQty=38,
         ExtraTimingsExceedQty=39,
         DynamicInventoryNoSaleOnThisDate = 40,
-        DynamicInventoryLeftForSale = 41
+        DynamicInventoryLeftForSale = 41,
+        PleaseSelectRoomType = 42,
+        MissingFields = 43,
+        RoomTypesNotMatch = 44,
+        RoomingList_Only_CountryCurrency_Extras = 45
 
     }
 }

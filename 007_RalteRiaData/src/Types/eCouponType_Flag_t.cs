@@ -13,6 +13,7 @@ namespace RalteRia.Data.Types
         Lina = 16,
         Extra = 32,
         Quantitative = 64,
-        OrderConfirmationHideValue = 128
+        OrderConfirmationHideValue = 128,
+        asBuy = 256
     }
 }

@@ -7,5 +7,8 @@ namespace RalteRia.Data.Types
     {
         ILS = 0,
         USD = 1,
+        EUR = 2,
+        GBP = 3,
+        OTHER = 4,
     }
 }

@@ -11,6 +11,14 @@ namespace RalteRia.Data.Types
         Dinner = 3,
         OtherMeal = 4,
         Spa = 5,
-        Restaurant = 6
+        Restaurant = 6,
+        PopMenu = 7,
+        PopUp = 8,
+        ExtraButton = 9,
+        Checkbox = 10,
+        UnForced = 11,
+        IncludedInLinePrice = 12,
+        BFRe = 13,
+        All = 14
     }
 }

@@ -5,6 +5,6 @@ namespace RalteRia.Data.Types
     /// </summary>
     public enum eResultOption_t
     {
-        Specific, CheapestResult, AllCombination
+        Specific, CheapestResult, AllCombination, moreThan_Eq
     }
 }

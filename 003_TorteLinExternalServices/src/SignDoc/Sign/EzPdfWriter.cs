@@ -146,7 +146,7 @@ namespace TorteLin.External.Services.SignDoc.Sign
             {
                 if (_Document == null)
                 {
-                    _Document = new Document(PageSize.A4, 25f, 25f, 15f, 15f);
+                    _Document = new Document(iTextSharp.text.PageSize.A4, 25f, 25f, 15f, 15f);
                     var FileStream = new FileStream(File, FileMode.Create);
                     PdfWriter.GetInstance(_Document, FileStream);
                 }

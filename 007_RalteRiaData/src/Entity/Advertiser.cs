@@ -1,0 +1,6 @@
+namespace RalteRia.Data.Entity
+{
+    public class Advertiser
+    {
+    }
+}

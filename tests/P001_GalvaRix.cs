@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using EldeTro;
+using GalvaRix.HashExport;
+using GalvaRix.Invoice;
+using GalvaRix.Order;
+using RalteRia.Data.Entity;
+using RalteRia.Data.Request;
+using RalteRia.Data.Response;
+using RalteRia.Data.Types;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    public class P001_BookKeeping
+    {
+        [Fact]
+        public void One_HeaderAndTrailer_Are200CharRecords()
+        {
+            var h = new COne_HeaderLine("07") { sRemark = "exp", sFolderName = "F1" };
+            string sH = h.ToString();
+            Assert.Equal(200, sH.Length);
+            Assert.StartsWith("21207exp ", sH);
+            Assert.Equal("F1", sH.Substring(71, 20).Trim());
+
+            var f = new COne_FooterLine { iTotal_Invoices = 2, iTotal_InvoiceLines = 5, cTotal_Debits = 1234.5M, cTotal_Credits = 10M };
+            string sF = f.ToString();
+            Assert.Equal(200, sF.Length);
+            Assert.Equal("99901000000002000000005", sF.Substring(0, 23));
+            Assert.Equal("     1234.50", sF.Substring(23, 12));
+            Assert.Equal("       10.00", sF.Substring(35, 12));
+        }
+
+        [Fact]
+        public void Hash_MoveInLine_DosRecord_PlacesFieldsByWidth()
+        {
+            var p = new CBookKeepingExportParams(null, 1) { bHashDos = true, bReverseHeb = false };
+            var ml = new CHash_MoveInLine(p)
+            {
+                sMoveType = "HSH", sRef1 = "123", sRef2 = "77", iCurrency = 0,
+                dtRef1 = new DateTime(2024, 3, 5), dtValue = new DateTime(2024, 3, 6),
+                sDetails = "room", sAccDebit1 = "1001", sAccCredit1 = "4000",
+                cAccDebit1 = 117M, cAccCredit1 = 117M
+            };
+            string s = ml.ToString();
+            Assert.StartsWith("HSH00123", s);
+            Assert.Equal("050324060324", s.Substring(13, 12));
+            // A local-currency move writes "$" as its currency code.
+            Assert.Equal("$ ", s.Substring(25, 2));
+            Assert.Equal("room", s.Substring(27, 22).Trim());
+            Assert.Equal("1001", s.Substring(49, 8).Trim());
+            Assert.Equal("4000", s.Substring(65, 8).Trim());
+        }
+    }
+
+    public class P001_InvoiceLine
+    {
+        [Fact]
+        public void Price_TakesFlatThenPercentDiscount_AndUnitPriceReversesIt()
+        {
+            var l = new CInvoiceLine { iQty = 2, cUnitPrice = 50, cDiscount = 10, cResDiscount = 10 };
+            Assert.Equal(81M, l.cCalaculatedPrice);
+            l.cPrice = 81M;
+            Assert.Equal(50M, l.cCalaculatedUnitPrice);
+        }
+
+        [Fact]
+        public void Barcode_RoundTrips_AndKeepsRoomOnlyForRooms()
+        {
+            Assert.Equal("12~1~500~7", new CBarcode(12, eInternalItemType_t.SubItem, 500, 7).ToString());
+            Assert.Equal("12~2~33~0", new CBarcode(12, eInternalItemType_t.Extra, 33, 7).ToString());
+            var b = new CBarcode();
+            b.FromString("12~1~500~7");
+            Assert.Equal(eInternalItemType_t.SubItem, b.eInternalItemType);
+            Assert.Equal(500, b.iItemInternalKey);
+            Assert.Equal((short)7, b.iRoomId);
+        }
+    }
+
+    public class P001_Order
+    {
+        class Model : EzApi.Iface.IPreUpsertModel
+        {
+            public Dictionary<string, string> Params = new Dictionary<string, string>();
+            public DataSet Rooms_ = new DataSet();
+            public string Translate(int iTextId, short iLang) { return iTextId.ToString(); }
+            public string Translate(string sKey, short iLang) { return sKey; }
+            public string GetItemParam(short iItemId, string sParamName) { return Params.TryGetValue(sParamName, out var s) ? s : ""; }
+            public Order Order { get; set; }
+            public List<OrderRoom> Rooms { get; set; }
+            public List<OrderRoom> RoomList { get; set; }
+            public Dictionary<int, Extra> Extras { get; set; }
+            public ExtraPrice Extra(short iItemId, short iExtraId) { return null; }
+            public int? Inventory(short iExtraId, int iDays) { return null; }
+            public Dictionary<short, CResturante_Seat_Settings> SeatSettings { get; set; }
+            public Dictionary<short, Dictionary<int, PacakgeRoom>> PackageRooms { get; set; }
+            public DataSet RoomNames { get { return Rooms_; } }
+            public bool HasRomingList { get; set; }
+            public short CountryCurrency { get; set; }
+            public short ParentItmId { get; set; }
+            public short AgentType(short iItemId, short iAgentId) { return 0; }
+            public string Tel { get; set; }
+            public string Tel2 { get; set; }
+            public string EMail { get; set; }
+            public string Address { get; set; }
+            public string ID { get; set; }
+            public short Country { get; set; }
+            public bool MandatoryCustField_0 { get; set; }
+            public bool MandatoryCustField_1 { get; set; }
+            public bool MandatoryCustField_2 { get; set; }
+            public int CouponUsed(short iItemId, int iOrderId, short iCouponId, string sCouponNo) { return 0; }
+            public DataSet CouponExtras(short iItemId, short iCouponId, string sCouponNo) { return null; }
+            public DataSet CouponType(short iItemId, short iCouponId) { return null; }
+            public DataSet CouponLines(short iItemId, short iCouponId, string sCouponNo) { return null; }
+            public DataSet CouponHeader(short iItemId, short iCouponId) { return null; }
+            public int CouponCompany(short iCouponId) { return 0; }
+        }
+
+        static UpsertOrderRequest Request(short iMode, params OrderRoom[] rooms)
+        {
+            return new UpsertOrderRequest { Order = new Order { ItemId = 1, ClientId = 9, ReservationMode = iMode, Rooms = new List<OrderRoom>(rooms) } };
+        }
+
+        [Fact]
+        public void PreUpsert_NeedsRooms_AndARoomOfItsOwnType()
+        {
+            var m = new Model();
+            var r = new PreUpsertOrder { Model = m, Request = Request(eReservationMode_t.Reservation) }.Begin();
+            Assert.False(r.Ok);
+            Assert.Equal((int)UpsertOrderErrorTypes.PleaseSelectRoomType, r.Error);
+
+            var t = m.Rooms_.Tables.Add();
+            t.Columns.Add("iSubItemId", typeof(int));
+            t.Columns.Add("iRoomId", typeof(short));
+            t.Rows.Add(5, (short)12);
+            t.Rows.Add(6, (short)13);
+            r = new PreUpsertOrder { Model = m, Request = Request(eReservationMode_t.Guided, new OrderRoom { SubItemId = 5, RoomId = 13 }) }.Begin();
+            Assert.False(r.Ok);
+            Assert.Equal((int)UpsertOrderErrorTypes.RoomTypesNotMatch, r.Error);
+        }
+
+        [Fact]
+        public void MandatoryFields_ReportTheFirstMissingField()
+        {
+            var m = new Model { Tel = "03-1234567" };
+            m.Params["iResFrmMandatoryFields"] = ((int)(eResFrmFields.EMail | eResFrmFields.Tel)).ToString();
+            var req = Request(eReservationMode_t.Reservation);
+            req.Order.AgentId = 3;
+            var r = new MandatoryFields { Model = m, Request = req }.Check();
+            Assert.False(r.Ok);
+            Assert.Equal(8, r.Error);
+
+            m = new Model { Tel = "03-1234567", EMail = "a@b.c" };
+            m.Params["iResFrmMandatoryFields"] = ((int)(eResFrmFields.EMail | eResFrmFields.Tel)).ToString();
+            Assert.True(new MandatoryFields { Model = m, Request = req }.Check().Ok);
+        }
+    }
+}

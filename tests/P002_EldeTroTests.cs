@@ -1,0 +1,222 @@
+using System;
+using System.Collections;
+using EldeTro;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    public class P002_CStr
+    {
+        [Fact]
+        public void Format_PadsZeroLeftAndTextRight_AndCutsToLength()
+        {
+            Assert.Equal("00042", CStr.Format(42, 5, "0"));
+            Assert.Equal("ab   ", CStr.Format("ab", 5, " "));
+            Assert.Equal("abc", CStr.Format("abcdef", 3, " "));
+        }
+
+        [Fact]
+        public void CreditCardNo_EncodeDecode_RoundTrip()
+        {
+            string s = CStr.EnCode_CreditCardNo("4580123412341234");
+            Assert.Equal("4580#xyz123412341234", s);
+            Assert.Equal("4580123412341234", CStr.DeCode_CreditCardNo(s));
+        }
+
+        [Fact]
+        public void ParseXmlCompitible_EscapesForXml()
+        {
+            Assert.Equal("a &amp; b &lt;c&gt;", CStr.ParseXmlCompitible(" a & b <c> "));
+            Assert.Equal("", CStr.ParseXmlCompitible(null));
+        }
+    }
+
+    public class P002_CMisc
+    {
+        [Fact]
+        public void CouponSaleNumber_SplitsBackToItemRefAndValue()
+        {
+            string s = CMisc.CouponSaleNumber(12, eRefType_t2.AddsLine, 3456);
+            var t = CMisc.CouponSaleSplit(s + "-1");
+            Assert.Equal((short)12, t.Item1);
+            Assert.Equal(eRefType_t2.AddsLine, t.Item2);
+            Assert.Equal(3456, t.Item3);
+        }
+
+        [Fact]
+        public void SetiMonthiDays_CountsWholeMonthsThenDays()
+        {
+            int iMonth = 0, iDays = 0;
+            CMisc.SetiMonthiDays(new DateTime(2024, 1, 10), 45, ref iMonth, ref iDays);
+            Assert.Equal(1, iMonth);
+            Assert.Equal(14, iDays);
+        }
+
+        [Fact]
+        public void FillActiveDaysPeriods_JoinsConsecutiveActiveDays()
+        {
+            ArrayList lstStart = null, lstEnd = null;
+            // Bit 1 + DayOfWeek: Friday (6) and Saturday (7).
+            int iActive = (1 << 6) | (1 << 7);
+            CMisc.FillActiveDaysPeriods(new DateTime(2024, 3, 1), new DateTime(2024, 3, 10), iActive, ref lstStart, ref lstEnd);
+            Assert.Equal(2, lstStart.Count);
+            Assert.Equal(new DateTime(2024, 3, 1), lstStart[0]);
+            Assert.Equal(new DateTime(2024, 3, 2), lstEnd[0]);
+            Assert.Equal(new DateTime(2024, 3, 8), lstStart[1]);
+        }
+    }
+
+    public class P002_EzSerializer
+    {
+        public class Sample { public int Id; public string Name; }
+
+        [Fact]
+        public void SerializeDeserialize_RoundTrip()
+        {
+            var ser = new EzSerializer<Sample>();
+            string xml = ser.Serialize(new Sample { Id = 7, Name = "שלום" });
+            Assert.Contains("utf-8", xml);
+            var back = ser.Deserialize(xml) as Sample;
+            Assert.Equal(7, back.Id);
+            Assert.Equal("שלום", back.Name);
+        }
+    }
+
+    public class P002_CCouponType
+    {
+        [Fact]
+        public void WeekendAndMidWeek_AreExclusive_BothMeanAllWeek()
+        {
+            var c = new CCouponType();
+            c.bMidWeek = true;
+            c.bWeekend = true;
+            Assert.True(c.bWeekend);
+            Assert.False(c.bMidWeek);
+            Assert.Equal((int)RalteRia.Data.Types.eCouponType_Flag_t.Weekend, c.iFlag);
+            c.bAllWeek = true;
+            Assert.True(c.bAllWeek);
+            Assert.False(c.bWeekend);
+        }
+
+        [Fact]
+        public void LinaAndExtra_FlagBits()
+        {
+            var c = new CCouponType();
+            c.bLina_And_Extra = true;
+            Assert.True(c.bLina_And_Extra);
+            Assert.False(c.bLina);
+            c.bQuantitative = true;
+            Assert.True((c.iFlag & (int)RalteRia.Data.Types.eCouponType_Flag_t.Quantitative) > 0);
+        }
+    }
+
+    public class P002_CClient
+    {
+        [Fact]
+        public void GenderFlags_UseClientFlagBits()
+        {
+            var c = new CClient();
+            c.bFemale = true;
+            c.bClubMember = true;
+            Assert.Equal((int)(eClientFlag.Female | eClientFlag.ClubMember), c.iFlag);
+            c.bFemale = false;
+            Assert.False(c.bFemale);
+            Assert.True(c.bClubMember);
+        }
+    }
+
+    public class P002_CItem
+    {
+        [Fact]
+        public void ChainStatus_SlaveUsesParentForClients_SelfMailKeepsOwnMail()
+        {
+            var i = new CItem { iItemId = 5, iParentItemId = 1, iChainStatus = (int)(eChainStatus_t.ItemSlave | eChainStatus_t.SelfEMailAddOnSlave) };
+            Assert.True(i.bSlave);
+            Assert.Equal((short)1, i.iClientItemId);
+            Assert.Equal((short)5, i.iMailItemId);
+            Assert.Equal((short)5, i.iInvoiceItemId);
+            i.iChainStatus = (int)(eChainStatus_t.ItemSlave | eChainStatus_t.ChainInvoice);
+            Assert.Equal((short)1, i.iInvoiceItemId);
+            Assert.Equal((short)1, i.iMailItemId);
+        }
+    }
+
+    public class P002_CMyEncryptString
+    {
+        [Fact]
+        public void EncryptDecrypt_RoundTrip_AndKeyMatters()
+        {
+            string enc = CMyEncryptString.Encrypt("key-1", "4580 1234");
+            Assert.NotEqual("4580 1234", enc);
+            Assert.Equal("4580 1234", CMyEncryptString.Decrypt("key-1", enc));
+            string wrong = null;
+            try { wrong = CMyEncryptString.Decrypt("key-2", enc); } catch (System.Security.Cryptography.CryptographicException) { }
+            Assert.NotEqual("4580 1234", wrong);
+        }
+    }
+
+    public class P002_CSmsFriendlyLinkParams
+    {
+        [Fact]
+        public void TicketCode_RoundTrip()
+        {
+            string s = CSmsFriendlyLinkParams.Encrypt_TicketCode(123, 4567, 98765);
+            Assert.Equal("3123654567", s);
+            var t = CSmsFriendlyLinkParams.Decrypt_TicketCode(s);
+            Assert.Equal((short)123, t.Item1);
+            Assert.Equal(4567, t.Item2);
+            Assert.Equal((short)65, t.Item3);
+        }
+
+        [Fact]
+        public void OrderAndInvoiceIds_RoundTrip_ChecksumRejectsTampering()
+        {
+            var p = new CSmsFriendlyLinkParams();
+            var o = p.Decrypt_OrderId(p.Encrypt_OrderId(12, 98765, 1, 4321, true));
+            Assert.Equal((short)12, o.iItemId);
+            Assert.Equal(98765, o.iOrderId);
+            Assert.Equal((short)1, o.iLineType);
+            Assert.Equal(4321, o.iReservationLineId);
+            Assert.True(o.bSignature);
+            string inv = p.Encrypt_InvoiceId(12, 555, true);
+            Assert.Equal(Tuple.Create((short)12, 555), p.Decrypt_InvoiceId(inv, true));
+            string bad = p.Encrypt_InvoiceId(12, 555);
+            bad = bad.Substring(0, bad.Length - 2) + (bad[bad.Length - 2] == 'a' ? "b" : "a") + bad.Substring(bad.Length - 1);
+            Assert.Equal(0, p.Decrypt_InvoiceId(bad).Item2);
+        }
+    }
+    public class P002_BCExtra
+    {
+        class Extra : BCExtra { }
+
+        [Fact]
+        public void GetPrice_CategoryThenWeekendThenDiscount_ChildFallsBackToAdult()
+        {
+            var e = new Extra { cPrice = 100M, cWeekendDiff = 130M, eDebitType = eDebitType_t.PerPerson };
+            e.lstPriceCategorys = new System.Collections.Generic.Dictionary<int, CExtraPriceCategory>
+            {
+                { 2, new CExtraPriceCategory { iCategoryId = 2, cPrice = 120M, cWeekendPrice = 150M } }
+            };
+            int iSat = 1 << (int)DayOfWeek.Saturday;
+            var sat = new DateTime(2024, 3, 2);
+            Assert.Equal(135M, e.GetPrice(2, 10, sat, iSat));
+            Assert.Equal(120M, e.GetChildPrice(2, 0, sat.AddDays(1), iSat));
+            Assert.Equal(130M, e.GetPrice(1, 0, sat, iSat));
+            Assert.Equal(100M, e.GetPrice(1, 0));
+        }
+    }
+
+    public class P002_EzBarcode
+    {
+        [Fact]
+        public void Generate_GivesJpegQrOf20PixelModules()
+        {
+            var b = new EzBarcode();
+            b.Generate("https://secure.linkhost.example/C?1.2a");
+            Assert.Equal(0, b.Image.Width % 20);
+            byte[] jpg = Convert.FromBase64String(b.ImageAsString());
+            Assert.Equal(0xFF, jpg[0]);
+            Assert.Equal(0xD8, jpg[1]);
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using EldeTro;
+using EZdb;
+using EZMisc;
+using GalvaRix;
+using GalvaRix.VacancyEngine;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// The 001 jobs that read through BCDBInterface, over EZdb.CDBInterface on a local database made
+    /// by CMdb.Upgrade4: one hotel (item 1) with a room type of two rooms and one booking of three
+    /// nights from today in room 101.
+    /// </summary>
+    public class P006_CDBI : IDisposable
+    {
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P006_CDBI_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly CMdb _mdb;
+        readonly CDBInterface _dbi;
+        readonly DateTime _dt0 = DateTime.Today;
+
+        public P006_CDBI()
+        {
+            Directory.CreateDirectory(_sDir);
+            CInfoToken Token = new CInfoToken();
+            Token.sDataDir = _sDir;
+            Token.iItemId = 1;
+            File.WriteAllBytes(Token.sMdbPath, new byte[0]);
+            _mdb = new CMdb(Token, _sDir + "log.txt");
+            Assert.True(_mdb.Upgrade4());
+            _dbi = new CDBInterface(_mdb);
+
+            // What the program writes itself goes through its own writes; the rest is inserted.
+            Ins("Items", "iItemId", (short)1, "iParentItemId", (short)0, "iChainStatus", 0, "sName", "Hotel", "iItemType", (short)0);
+            Assert.Equal(1, _dbi.Upsert_SubItem(new CSubItemDetails { iItemId = 1, iSubItemId = 1, sName = "Double", iQty = 2, iSort = 1, iStandardPersons = 2, iMaxPersons = 3 }));
+            _dbi.SetParam(1, "CheckInTime", "14:00");
+            foreach (short iRoomId in new short[] { 101, 102 })
+                Ins("tblSIRoomsNames", "iItemId", (short)1, "iLineId", (int)iRoomId, "iRoomId", iRoomId, "iSubItemId", 1, "sRoomName", iRoomId.ToString(), "iSort", iRoomId);
+            Ins("Clients", "iItemId", (short)1, "iClientId", 5, "sFullName", "Guest", "bNoVat", false, "iLang", (short)0, "bVIP", false);
+            Ins("Orders", "iItemId", (short)1, "iOrderId", 10, "iLineType", (short)0, "iClientId", 5, "iPayClientId", 5, "iStatus", (short)1, "dtStart", _dt0, "dtCreated", _dt0,
+                "cPrice", 300m, "cDiscount", 0m, "iCurrency", (short)0, "cExchangeRate", 1m, "bPriceWithNoVat", false, "iOTH_HU", (short)0, "iRooms", (short)1, "iNights", (short)3);
+            Ins("Reservations", "iItemId", (short)1, "iLineId", 1, "iOrderId", 10, "iLineType", (short)0, "iResLineId", (short)1, "iSubItemId", 1, "iRoomId", (short)101,
+                "dtStart", _dt0, "dtEnd", _dt0.AddDays(2), "iAdults", (short)2, "iChilds", (short)0, "iInfants", (short)0, "cPrice", 300m, "cUnitPrice", 100m, "cDiscount", 0m,
+                "iStatus", (short)1, "iLineStatus", (short)1, "iClientId", 5, "bPaid", false, "bCoupon", false, "bBlock", false, "iFlag", 0, "iPackageId", (short)0, "iRoomStatus", (short)0, "iBoardBase", (short)0);
+            Ins("CleanTypes", "iItemId", (short)1, "iCleanId", (short)1, "sDesc", "Check out", "bCheckIn", false, "bCheckOut", true, "bDaily", false);
+        }
+
+        public void Dispose()
+        {
+            _mdb.Dispose();
+            try { Directory.Delete(_sDir, true); } catch { }
+        }
+
+        void Ins(string sTable, params object[] a)
+        {
+            List<EzSqlParam> p = new List<EzSqlParam>();
+            List<string> cols = new List<string>();
+            for (int i = 0; i < a.Length; i += 2)
+            {
+                cols.Add((string)a[i]);
+                object v = a[i + 1];
+                p.Add(new EzSqlParam(v is DateTime ? SqlDbType.DateTime : v is bool ? SqlDbType.Bit : v is decimal ? SqlDbType.Money : v is string ? SqlDbType.NVarChar : SqlDbType.Int, v, "@" + a[i]));
+            }
+            Assert.True(_mdb.ExecuteSQL("insert into " + sTable + " (" + string.Join(", ", cols) + ") values (@" + string.Join(", @", cols) + ")", p.ToArray()));
+        }
+
+        [Fact]
+        public void Caches_LoadItemsSubItemsAndParams()
+        {
+            GalvaRix.Cache.CCache Cache = new GalvaRix.Cache.CCache(_dbi);
+            _dbi.Cache = Cache;
+
+            Assert.Equal("Hotel", Cache.Items.Get(1).sName);
+            Assert.Equal("Double", Cache.SubItems.Get(1, 1).sName);
+            Assert.Equal(2, Cache.SubItems.Get(1, 1).iQty);
+            Assert.Equal("14:00", _dbi.GetParam(1, "CheckInTime"));
+            Assert.Equal(2, _dbi.tblSIRoomsNames(1, 0).Count);
+        }
+
+        [Fact]
+        public void OccupancyReport_CountsTheBookedNightsOfTheRange()
+        {
+            COccRpts Rpt = new COccRpts(_dbi, eLang_t.Esh, "Occ", 1, 0, _dt0, _dt0.AddDays(6));
+            Assert.True(Rpt.Fill(false));
+            Assert.Equal(3, Rpt.TotalInfo.iOcc);
+        }
+
+        [Fact]
+        public void CleaningReport_ShowsTheCheckOutCleaningScheduledForTheBooking()
+        {
+            Assert.True(_dbi.SchedAutoRoomCleanings_OffLine(1, 1));
+            CRptCleanings Rpt = new CRptCleanings(_dbi);
+            Assert.True(Rpt.Fill(1, 0, ePeriod_t.Daily, _dt0.AddDays(3)));
+            CRoomCleaningInfo Room = Rpt.lstRooms.Single(r => r.iRoomId == 101);
+            Assert.Equal(1, Room.days[0].iCleanId);
+            Assert.True(Room.days[0].bCheckOut);
+        }
+
+        [Fact]
+        public void VacancyEngine_FindsTheFreeRoom()
+        {
+            CSubItemVacancy v = new CRoomsVacancyEngine(_dbi).Get(1, 1, _dt0.AddDays(1), _dt0.AddDays(2), 0);
+            Assert.Equal(1, v.iVacancy);
+            Assert.Equal(0, v.Rooms.Single(r => r.iPK == 101).iVacancy);
+            Assert.Equal(1, v.Rooms.Single(r => r.iPK == 102).iVacancy);
+        }
+    }
+}

@@ -91,6 +91,14 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void IncomeReport_HasTheBookingsRevenue()
+        {
+            CStat2 Stat = new CStat2(_dbi, eLang_t.Esh);
+            Assert.True(Stat.FillStatLines(eFillSource_t.UserRequest, 1, 0, _dt0, _dt0.AddDays(6), cStat2_ReportType_e.ByDatesRange, false, false, false, false, 0));
+            Assert.Equal(300m, Stat.lstDataAsIs.Where(l => l.iOrderId == 10).Sum(l => l.cLina));
+        }
+
+        [Fact]
         public void CleaningReport_ShowsTheCheckOutCleaningScheduledForTheBooking()
         {
             Assert.True(_dbi.SchedAutoRoomCleanings_OffLine(1, 1));

@@ -13,10 +13,20 @@ using Xunit;
 namespace Enterprise.Tests
 {
     /// <summary>
+    /// Runs apart from the other test classes: its first HTTP calls set up the process's
+    /// configuration, which under Mono races with other classes reading their URL settings.
+    /// </summary>
+    [CollectionDefinition("P006_WS", DisableParallelization = true)]
+    public class P006_WS_Collection
+    {
+    }
+
+    /// <summary>
     /// EZdb.CWebService, CDoRepl and CReplicator against the central-server stand-in, started here
     /// on a free loopback port with a database of its own; the station's local database is a
     /// zero-byte file that Upgrade4 fills, as CSettings.Init makes it.
     /// </summary>
+    [Collection("P006_WS")]
     public class P006_WS_CentralServer : IDisposable
     {
         readonly string _sDir = Path.Combine(Path.GetTempPath(), "P006_WS_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
@@ -28,13 +38,25 @@ namespace Enterprise.Tests
         public P006_WS_CentralServer()
         {
             Directory.CreateDirectory(_sDir);
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int iPort = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            _Server = new CCentralServer("http://127.0.0.1:" + iPort + "/", _sDir + "server.db");
-            _Server.Start();
-            CWebService.sServiceUrl = "http://127.0.0.1:" + iPort + "/Service.asmx";
+            // A free loopback port, tried again should another process take it first.
+            for (int i = 0; _Server == null; i++)
+            {
+                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                string sUrl = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/";
+                l.Stop();
+                CCentralServer Server = new CCentralServer(sUrl, _sDir + "server.db");
+                try
+                {
+                    Server.Start();
+                    _Server = Server;
+                    CWebService.sServiceUrl = sUrl + "Service.asmx";
+                }
+                catch (Exception) when (i < 5)
+                {
+                    Server.Dispose();
+                }
+            }
 
             _Token.sDataDir = _sDir;
             _Token.iItemId = 1;

@@ -166,7 +166,7 @@ namespace GalvaRix {
                         r.iTimingType = Convert.ToInt32(ds_cleanings.Tables[0].Rows[j]["iTimingType"]);
                         r.iTimingTypeValue = Convert.ToInt32(ds_cleanings.Tables[0].Rows[j]["iTimingTypeValue"]);
                         r.dtDate = Convert.ToDateTime(ds_cleanings.Tables[0].Rows[j]["dtDate"]);
-                        r.iLineStatus = (int)BCCleaningLine.eLineStatus.Valid;
+                        r.iLineStatus = (int)eDbRowStatus_t.Active;
 
                         l.lstCleanings.Add(r);
                     }
@@ -180,7 +180,7 @@ namespace GalvaRix {
                         r.iRoomId = l.iRoomId;
                         r.iWhoPays = Convert.ToInt16(ds_orderbills.Tables[0].Rows[j]["iWhoPays"]);
                         r.cAmount = Convert.ToDecimal(ds_orderbills.Tables[0].Rows[j]["cOnHotel"]);
-                        r.iLineStatus = (int)BCCleaningLine.eLineStatus.Valid;
+                        r.iLineStatus = (int)eDbRowStatus_t.Active;
 
                         l.lstBills.Add(r);
                     }

@@ -24,21 +24,21 @@ namespace GalvaRix
             {
                 GalvaRix.Reaturante_Seats.CResturante_Seats CResturante_Seats = new GalvaRix.Reaturante_Seats.CResturante_Seats(this._DBInterface);
                 _Seat_Settings = new Dictionary<eExtraType_t, CResturante_Seat_Settings>();
-                _Seat_Settings.Add(eExtraType_t.OrderSect_Meals, CResturante_Seats.GetSeatSettings(iItemId, eExtraType_t.OrderSect_Meals));
-                _Seat_Settings.Add(eExtraType_t.OrderSect_Breakfast, CResturante_Seats.GetSeatSettings(iItemId, eExtraType_t.OrderSect_Breakfast));
-                _Seat_Settings.Add(eExtraType_t.OrderSect_Table, CResturante_Seats.GetSeatSettings(iItemId, eExtraType_t.OrderSect_Table));
+                _Seat_Settings.Add(eExtraType_t.Breakfast, CResturante_Seats.GetSeatSettings(iItemId, eExtraType_t.Breakfast));
+                _Seat_Settings.Add(eExtraType_t.Lunch, CResturante_Seats.GetSeatSettings(iItemId, eExtraType_t.Lunch));
+                _Seat_Settings.Add(eExtraType_t.Dinner, CResturante_Seats.GetSeatSettings(iItemId, eExtraType_t.Dinner));
             }
 
             switch (eExtraType)
             {
-                case eExtraType_t.OrderSect_Meals:
-                    sRetVal = _Seat_Settings[eExtraType_t.OrderSect_Meals].GetSeatStartTime(iSeat);
+                case eExtraType_t.Breakfast:
+                    sRetVal = _Seat_Settings[eExtraType_t.Breakfast].GetSeatStartTime(iSeat);
                     break;
-                case eExtraType_t.OrderSect_Breakfast:
-                    sRetVal = _Seat_Settings[eExtraType_t.OrderSect_Breakfast].GetSeatStartTime(iSeat);
+                case eExtraType_t.Lunch:
+                    sRetVal = _Seat_Settings[eExtraType_t.Lunch].GetSeatStartTime(iSeat);
                     break;
-                case eExtraType_t.OrderSect_Table:
-                    sRetVal = _Seat_Settings[eExtraType_t.OrderSect_Table].GetSeatStartTime(iSeat);
+                case eExtraType_t.Dinner:
+                    sRetVal = _Seat_Settings[eExtraType_t.Dinner].GetSeatStartTime(iSeat);
                     break;
             }
 
@@ -78,9 +78,9 @@ namespace GalvaRix
             {
                 GalvaRix.Reaturante_Seats.CResturante_Seats CResturante_Seats = new GalvaRix.Reaturante_Seats.CResturante_Seats(this._DBInterface);
                 _Seat_Settings = new Dictionary<eExtraType_t, CResturante_Seat_Settings>();
-                _Seat_Settings.Add(eExtraType_t.OrderSect_Meals, CResturante_Seats.GetSeatSettings(iItemId, eExtraType_t.OrderSect_Meals));
-                _Seat_Settings.Add(eExtraType_t.OrderSect_Breakfast, CResturante_Seats.GetSeatSettings(iItemId, eExtraType_t.OrderSect_Breakfast));
-                _Seat_Settings.Add(eExtraType_t.OrderSect_Table, CResturante_Seats.GetSeatSettings(iItemId, eExtraType_t.OrderSect_Table));
+                _Seat_Settings.Add(eExtraType_t.Breakfast, CResturante_Seats.GetSeatSettings(iItemId, eExtraType_t.Breakfast));
+                _Seat_Settings.Add(eExtraType_t.Lunch, CResturante_Seats.GetSeatSettings(iItemId, eExtraType_t.Lunch));
+                _Seat_Settings.Add(eExtraType_t.Dinner, CResturante_Seats.GetSeatSettings(iItemId, eExtraType_t.Dinner));
             }
 
             switch (eBoardBase)
@@ -90,19 +90,19 @@ namespace GalvaRix
                 case eBoardBase_t.FullBoard:
                     // A time is added only for a positive seat number in a section that has more
                     // than one seat, because a single seat has no choice to show.
-                    if (iSeat_Br > 0 && _Seat_Settings[eExtraType_t.OrderSect_Meals].iSeats > 1)
-                        sSeat_Br = _Seat_Settings[eExtraType_t.OrderSect_Meals].GetSeatStartTime(iSeat_Br);
+                    if (iSeat_Br > 0 && _Seat_Settings[eExtraType_t.Breakfast].iSeats > 1)
+                        sSeat_Br = _Seat_Settings[eExtraType_t.Breakfast].GetSeatStartTime(iSeat_Br);
                     break;
             }
 
             if (eBoardBase == eBoardBase_t.FullBoard)
-                if (iSeat_Ln > 0 && _Seat_Settings[eExtraType_t.OrderSect_Breakfast].iSeats > 1)
-                    sSeat_Ln = _Seat_Settings[eExtraType_t.OrderSect_Breakfast].GetSeatStartTime(iSeat_Ln);
+                if (iSeat_Ln > 0 && _Seat_Settings[eExtraType_t.Lunch].iSeats > 1)
+                    sSeat_Ln = _Seat_Settings[eExtraType_t.Lunch].GetSeatStartTime(iSeat_Ln);
 
             if (eBoardBase == eBoardBase_t.HalfBoard || eBoardBase == eBoardBase_t.FullBoard)
             {
-                if (iSeat_Di > 0 && _Seat_Settings[eExtraType_t.OrderSect_Table].iSeats > 1)
-                    sSeat_Di += _Seat_Settings[eExtraType_t.OrderSect_Table].GetSeatStartTime(iSeat_Di);
+                if (iSeat_Di > 0 && _Seat_Settings[eExtraType_t.Dinner].iSeats > 1)
+                    sSeat_Di += _Seat_Settings[eExtraType_t.Dinner].GetSeatStartTime(iSeat_Di);
             }
 
             // The result always has brackets, so with no times it is "()". A separator is added
@@ -110,20 +110,20 @@ namespace GalvaRix
             sRetVal += "(";
 
             if (sSeat_Br.Length > 0)
-                sRetVal += string.Format("{0}: {1}", _DBInterface.Translate(eExtraType_t.OrderSect_Meals.ToString(), eLang), sSeat_Br);
+                sRetVal += string.Format("{0}: {1}", _DBInterface.Translate(eExtraType_t.Breakfast.ToString(), eLang), sSeat_Br);
 
             if (sSeat_Ln.Length > 0)
             {
                 if (sRetVal.Length > 1)
                     sRetVal += ", ";
-                sRetVal += string.Format("{0}: {1}", _DBInterface.Translate(eExtraType_t.OrderSect_Breakfast.ToString(), eLang), sSeat_Ln);
+                sRetVal += string.Format("{0}: {1}", _DBInterface.Translate(eExtraType_t.Lunch.ToString(), eLang), sSeat_Ln);
             }
 
             if (sSeat_Di.Length > 0)
             {
                 if (sRetVal.Length > 1)
                     sRetVal += ", ";
-                sRetVal += string.Format("{0}: {1}", _DBInterface.Translate(eExtraType_t.OrderSect_Table.ToString(), eLang), sSeat_Di);
+                sRetVal += string.Format("{0}: {1}", _DBInterface.Translate(eExtraType_t.Dinner.ToString(), eLang), sSeat_Di);
             }
 
             sRetVal += ")";
@@ -278,7 +278,7 @@ namespace GalvaRix
                     }
                     else
                     {
-                        if (oCoupon.eCouponType == eCouponType_t.Gift)
+                        if (oCoupon.eCouponType == eCouponType_t.Paying)
                         {
                             Line.cPrice = -888;
                             if (Params.bResForm_Display_CouponName && oCoupon.sDesc.Length > 0)
@@ -381,7 +381,7 @@ namespace GalvaRix
                 // Except in Due_Out mode, a dinner-section meal is shown one day after its stored
                 // date. Other meal types keep the stored date.
                 if (Res.eResMode != FormResMode_t.Due_Out)
-                    Line.sDate = A.lstMealsTiming[0].dtDate.AddDays(A.eExtraType == eExtraType_t.OrderSect_Meals ? 1 : 0).ToString("dd/MM/yyyy");
+                    Line.sDate = A.lstMealsTiming[0].dtDate.AddDays(A.eExtraType == eExtraType_t.Breakfast ? 1 : 0).ToString("dd/MM/yyyy");
                 else
                     Line.sDate = A.lstMealsTiming[0].dtDate.ToString("dd/MM/yyyy");
 
@@ -439,7 +439,7 @@ namespace GalvaRix
 
             if (A.bCoupon && oCoupon != null)
             {
-                if (oCoupon.eCouponType == eCouponType_t.Normal || oCoupon.eCouponType == eCouponType_t.Billing)
+                if (oCoupon.eCouponType == eCouponType_t.Offsetting || oCoupon.eCouponType == eCouponType_t.OffsettingPercentage)
                 {
                     Line = new ByRoomLine();
 
@@ -767,7 +767,7 @@ namespace GalvaRix
                     // in Int16.
                     Line.iQty = Convert.ToInt16(A.lstMealsTiming[iTime].iAdults + A.lstMealsTiming[iTime].iChilds);
 
-                    Line.sDate = "  " + A.lstMealsTiming[iTime].dtDate.AddDays(A.eExtraType == eExtraType_t.OrderSect_Meals ? 1 : 0).ToString("dd/MM/yyyy");
+                    Line.sDate = "  " + A.lstMealsTiming[iTime].dtDate.AddDays(A.eExtraType == eExtraType_t.Breakfast ? 1 : 0).ToString("dd/MM/yyyy");
                     lstRet.Add(Line);
                 }
             }

@@ -941,7 +941,7 @@ namespace GalvaRix
                     }
 
                     sLine = new CtblRemarkLine(this._DBInterface);
-                    sLine.etblTextRefType = etblTextRefType_t.KitchenRemark;
+                    sLine.etblTextRefType = etblTextRefType_t.ResKitchenRemark;
                     sLine.iItemId = iItemId;
                     sLine.iRefId = iOrderId;
                     sLine.LoadFromDB();
@@ -987,7 +987,7 @@ namespace GalvaRix
                 #endregion
                 {
                     CtblTextLine oText = new CtblTextLine(this._DBInterface);
-                    oText.etblTextRefType = etblTextRefType_t.QutationPriceList;
+                    oText.etblTextRefType = etblTextRefType_t.QutationResPriceList;
                     oText.iItemId = iItemId;
                     oText.iRefId = iOrderId;
                     oText.LoadFromDB();

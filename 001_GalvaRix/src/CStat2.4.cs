@@ -571,7 +571,7 @@ namespace GalvaRix
                             CCouponType oTmp = lstCouponTypes[string.Format("{0}~{1}", aLine.iCouponItemId, aLine.iCouponId)];
 
                             if (oTmp.bMultiplyQty == true && oTmp.bMyCoupons == false &&
-                                oTmp.eCouponType == eCouponType_t.eCoupon)
+                                oTmp.eCouponType == eCouponType_t.Paying)
                             {
                                 cPriceIlsWithVat = Convert.ToDecimal(aLine.iQty) * oTmp.cCouponValue;
                             }

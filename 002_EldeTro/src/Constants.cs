@@ -156,7 +156,7 @@ namespace EldeTro
     public enum eResTermsSettings_LineType_t { TermText = 1, BottomText = 2 , AttachFiles=3, DisplayName=4, DisplayCityName=5
     , HeaderPicture=6, BottomPicture=7, WebSiteAddress=8, Logo =9, ImgLink =10, SMS=11 , Survey =12}
     public enum eResTermsSettings_Style_t { FFloat = 1 , BBlock = 2 , FFloatOposite = 3}
-    public enum eResLinesLines_LineType_t { None = 0 , Coupon = 1 }
+    public enum eResLinesLines_LineType_t { None = 0 , Coupon = 1, Open = 2 }
     /// <summary>
     /// Values follow the order of the language fields in tblText, so they are column positions and
     /// 3 is skipped.
@@ -187,7 +187,8 @@ namespace EldeTro
         SurveyFilled=8,
         Engine=9,
         ChnlMgr = 10,
-        DirectChnlMgr = 11
+        DirectChnlMgr = 11,
+        PrePayment = 12
     }
     public enum ePrnSlipType_t { CC = 1, Invoice = 2, Receipt = 3, InvoiceReceipt = 4 , KitchenBon = 5 , ExtraBon = 6 ,ServiceInvoice = 7, RefundInvoice = 8}
 
@@ -214,6 +215,7 @@ namespace EldeTro
         , CELL_SUPPLIER_MAIL_REQUEST = 0x100000
         , PMS = 0x200000
         , IS_ERP_LITE = 0x400000
+        , ResSurvey = 0x800000
 
     }
 

@@ -24,6 +24,7 @@ namespace EldeTro
         New = 15,
         Query = 16,
         Normal = 17,
-        MnthlyExpns = 18
+        MnthlyExpns = 18,
+        Walkin = 19
     }
 }

@@ -330,7 +330,7 @@ namespace GalvaRix.Coupon
 
             CtblRemarkLine _CtblRemarkLine = new CtblRemarkLine(_DBInterface);
             _CtblRemarkLine.iItemId = iCouponItemId;
-            _CtblRemarkLine.etblTextRefType = etblTextRefType_t.et_32_DynamicCoupon_CouponRemark;
+            _CtblRemarkLine.etblTextRefType = etblTextRefType_t.CouponRemark;
             _CtblRemarkLine.iRefId = iCouponId;
             _CtblRemarkLine.LoadFromDB();
             if (!string.IsNullOrEmpty(_CtblRemarkLine.sRemark))

@@ -397,10 +397,10 @@ namespace GalvaRix.Reports
                             // create an entry.
                             if (cAmount != 0)
                             {
-                                if ((iRefType == (int)EldeTro.COrderKey.eMapiResTypes.Adds) || (iRefType == (int)EldeTro.COrderKey.eMapiResTypes.Line))
+                                if ((iRefType == (int)EldeTro.eRefType_t.AddsLine) || (iRefType == (int)EldeTro.eRefType_t.ReservationLine))
                                 {
                                     bool bIsCoupon = false;
-                                    if (iRefType == (int)EldeTro.COrderKey.eMapiResTypes.Line)
+                                    if (iRefType == (int)EldeTro.eRefType_t.ReservationLine)
                                     {
                                         bIsCoupon = _DBInterface.ResLine(iResItemId, iRefId).bCoupon;
                                         if (bIsCoupon)

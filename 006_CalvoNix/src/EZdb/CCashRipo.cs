@@ -7,10 +7,11 @@ using GalvaRix;
 
 namespace EZdb
 {
-    /// <summary>What the cash register and boards of one item need at hand: its extras and its cleaning types.</summary>
+    /// <summary>What the cash register and boards of one item need at hand: its extras, departments and cleaning types.</summary>
     public class CItemCashRepo
     {
         public CExtrasList ExtrasList;
+        public CDeptsList DeptsList;
         public Dictionary<int, CClean> lstCleanings = new Dictionary<int, CClean>();
 
         public CItemCashRepo(CInfoToken Token, CMdb mdb, short iItemId, eLang_t eLang)
@@ -18,6 +19,8 @@ namespace EZdb
             CItem Itm = Token.GetItem(iItemId);
             ExtrasList = new CExtrasList(new CDBInterface(mdb, null, Token.Cache), iItemId, Itm == null ? iItemId : Itm.iParentItemId, eLang);
             ExtrasList.LoadFromDB(iItemId, eLang);
+            DeptsList = new CDeptsList(Token);
+            DeptsList.LoadFromDB(iItemId, Itm == null ? iItemId : Itm.iParentItemId, mdb, eLang);
             DataSet oDs = mdb.Fill("select * from CleanTypes where iItemId = @iItemId", new[] { new EzSqlParam(SqlDbType.SmallInt, iItemId, "@iItemId") });
             if (oDs == null) return;
             foreach (DataRow dr in oDs.Tables[0].Rows)

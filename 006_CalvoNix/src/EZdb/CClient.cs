@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Reflection;
 using EldeTro;
+using EZMisc;
 
 namespace EZdb
 {
@@ -13,6 +14,15 @@ namespace EZdb
         public CClient(CMdb mdb)
         {
             _mdb = mdb;
+        }
+
+        /// <summary>Saves the client: through the central server when one is given, else in the local database. Sets iClientId.</summary>
+        public bool InsUpdClient(CInfoToken Token, CMdb mdb, CWebService Service)
+        {
+            int iId = Service != null ? Service.InsUpdClientDetails(iItemId, this) : mdb.InsUpdClient1(this);
+            if (iId <= 0) return false;
+            iClientId = iId;
+            return true;
         }
     }
 

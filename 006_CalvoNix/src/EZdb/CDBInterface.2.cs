@@ -22,9 +22,14 @@ namespace EZdb
 
         public override DataSet dsRoomsPaid(Int16 iInvoiceItemId, Int16 iItemId, Int32 iOrderId)
         {
-            return Q("select R.iLineId, R.bCoupon, ifnull(sum(IL.cAmount), 0) as cPaid from Reservations R left join InvoiceLines IL on IL.iItemId = @iInvItemId and IL.iRefType = 1 and IL.iRefId = R.iLineId "
-                + "where R.iItemId = @iItemId and R.iOrderId = @iOrderId and R.iLineStatus = 1 group by R.iLineId, R.bCoupon",
-                "@iInvItemId", iInvoiceItemId, "@iItemId", iItemId, "@iOrderId", iOrderId);
+            // The payments of the order (receipt lines), each with the room line it paid (0 for the
+            // order); bCoupon and bMarkUsed start at 0 for the caller to mark.
+            return Q("select IL.iLineId, IL.iInvoiceInternalKey, case when IL.iRefType = 1 then IL.iRefId else 0 end as iReservationsLineId, ifnull(IL.cAmount, 0) as cInvoices, "
+                + "ifnull(IH.iCurrency, 0) as iCurrency, ifnull(IH.cExchangeRate, 1) as cExchangeRate, 0 as bCoupon, 0 as bMarkUsed from InvoiceHeader IH "
+                + "inner join InvoiceLines IL on IL.iItemId = IH.iItemId and IL.iInvoiceInternalKey = IH.iInvoiceInternalKey "
+                + "where IH.iItemId = @iInvItemId and IH.iResItemId = @iItemId and IH.iOrderId = @iOrderId and IH.bStatus = 1 and IH.iInvoiceType in (@r, @ir, @ipr, @rc) order by IL.iInvoiceInternalKey, IL.iLineId",
+                "@iInvItemId", iInvoiceItemId, "@iItemId", iItemId, "@iOrderId", iOrderId, "@r", (Int16)eInvoiceType_t.Reciept, "@ir", (Int16)eInvoiceType_t.InvoiceReciept,
+                "@ipr", (Int16)eInvoiceType_t.Invoice_Plus_Reciept, "@rc", (Int16)eInvoiceType_t.RecieptCredit);
         }
 
         public override DataSet dsOrder_InvoiceLines(Int16 iInvoiceItemId, Int16 iItemId, Int32 iOrderId, Int32 iAttribution, Int16 iRefType, Int32 iRefId)
@@ -65,7 +70,7 @@ namespace EZdb
         public override DataSet dsResNightPrice_FirstTime(Int16 iItemId)
         {
             // The night prices of the lines that the cache loads first: from the start of this month on.
-            return Keyed(Q("select N.* from ResNightPrice N inner join Reservations R on R.iItemId = N.iItemId and R.iLineId = N.iReservationsLineId where N.iItemId = @iItemId and N.bActive = 1 and R.dtEnd >= @dtStart order by N.iReservationsLineId, N.iNightIndex",
+            return Keyed(Q("select N.* from ResNightPrice N inner join Reservations R on R.iItemId = N.iItemId and R.iLineId = N.iReservationsLineId where N.iItemId = @iItemId and N.bActive = 1 and max(R.dtEnd, R.dtStart) >= @dtStart order by N.iReservationsLineId, N.iNightIndex",
                 "@iItemId", iItemId, "@dtStart", CMisc.StartOfMonth(DateTime.Today)), "iReservationsLineId", typeof(Int32), "iNightIndex", typeof(Int16));
         }
 
@@ -409,8 +414,9 @@ namespace EZdb
 
         public override DataSet dsReservations(bool bHeadOffice, Int16 iItemId, DateTime dtStart, DateTime dtEnd)
         {
+            // The lines of the range and those checking out on its first day (last night the day before).
             return Q(sResOrders + "where (R.iItemId = @iItemId or (@bHO = 1 and R.iItemId in (select iItemId from Items where iParentItemId = @iItemId))) and R.iLineType = 0 and R.iLineStatus = 1 and R.iStatus = 1 "
-                + "and R.dtStart < @dtEnd and R.dtEnd >= @dtStart order by R.dtStart", "@iItemId", iItemId, "@bHO", bHeadOffice, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
+                + "and R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart order by R.dtStart", "@iItemId", iItemId, "@bHO", bHeadOffice, "@dtStart", D0(dtStart).AddDays(-1), "@dtEnd", D1(dtEnd));
         }
 
         public override DataSet dsReservations_2(Int16 iItemId, Int16 iItemBranchId, DateTime dtStart, DateTime dtEnd)
@@ -419,7 +425,7 @@ namespace EZdb
             return Q("select R.iItemId, R.iOrderId, R.iLineId, R.iSubItemId, R.iRoomId, R.dtStart, R.dtEnd, O.iStatus, ifnull(O.iOTH_HU, 0) as iOTH_HU, 1 as iQty, ifnull(R.iAdults, 0) + ifnull(R.iChilds, 0) as iBeds "
                 + "from Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType "
                 + "left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId "
-                + "where R.iItemId = @iItemId and R.iLineType = 0 and R.iLineStatus = 1 and (@iBranch = 0 or S.iItemBranchId = @iBranch) and R.dtStart < @dtEnd and R.dtEnd >= @dtStart order by R.dtStart",
+                + "where R.iItemId = @iItemId and R.iLineType = 0 and R.iLineStatus = 1 and (@iBranch = 0 or S.iItemBranchId = @iBranch) and R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart order by R.dtStart",
                 "@iItemId", iItemId, "@iBranch", iItemBranchId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
         }
 
@@ -427,7 +433,7 @@ namespace EZdb
         {
             return Q("select R.*, (select count(*) from ResNightPrice N where N.iItemId = R.iItemId and N.iReservationsLineId = R.iLineId and N.bActive = 1) as iResNightPrice "
                 + "from Reservations R where (R.iItemId = @iItemId or (@bHO = 1 and R.iItemId in (select iItemId from Items where iParentItemId = @iItemId))) and R.iLineType = 0 and R.iLineStatus = 1 and R.iStatus = 1 "
-                + "and R.dtStart < @dtEnd and R.dtEnd >= @dtStart order by R.dtStart", "@iItemId", iItemId, "@bHO", bHeadOffice, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
+                + "and R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart order by R.dtStart", "@iItemId", iItemId, "@bHO", bHeadOffice, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
         }
 
         public override DataSet dsNightPrice(Int16 iItemId, DateTime dtDate)
@@ -436,7 +442,7 @@ namespace EZdb
             return Q("select R.iItemId, R.iLineId as iReservationsLineId, R.iRoomId, R.iSubItemId, ifnull(N.iAdults, ifnull(R.iAdults, 0)) as iAdults, ifnull(N.iChilds, ifnull(R.iChilds, 0)) as iChilds, "
                 + "ifnull(N.iInfants, ifnull(R.iInfants, 0)) as iInfants, ifnull(N.iBoardBase, R.iBoardBase) as iBoardBase from Reservations R "
                 + "left join ResNightPrice N on N.iItemId = R.iItemId and N.iReservationsLineId = R.iLineId and N.bActive = 1 and N.iNightIndex = cast(julianday(@dtStart) - julianday(date(R.dtStart)) as integer) "
-                + "where R.iItemId = @iItemId and R.iLineType = 0 and R.iLineStatus = 1 and R.iStatus = 1 and R.dtStart < @dtEnd and R.dtEnd >= @dtStart",
+                + "where R.iItemId = @iItemId and R.iLineType = 0 and R.iLineStatus = 1 and R.iStatus = 1 and R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart",
                 "@iItemId", iItemId, "@dtStart", D0(dtDate), "@dtEnd", D1(dtDate));
         }
 
@@ -495,7 +501,7 @@ namespace EZdb
 
         public override DataSet dsReservationsToday(Int16 iItemId, DateTime dtDate)
         {
-            return Q(sResOrders + "where R.iItemId = @iItemId and R.iLineStatus = 1 and R.iStatus = 1 and R.dtStart < @dtEnd and R.dtEnd >= @dtStart order by R.iRoomId",
+            return Q(sResOrders + "where R.iItemId = @iItemId and R.iLineStatus = 1 and R.iStatus = 1 and R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart order by R.iRoomId",
                 "@iItemId", iItemId, "@dtStart", D0(dtDate), "@dtEnd", D1(dtDate));
         }
 

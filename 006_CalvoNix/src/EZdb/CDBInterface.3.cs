@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 
 using EldeTro;
-using RalteRia.Data.Types;
 
 namespace EZdb
 {
@@ -124,7 +123,7 @@ namespace EZdb
         public override DataSet dsRptOrdersDebits_CouponCompany(Int16 iItemId, DateTime dtStart, DateTime dtEnd)
         {
             return Q("select R.iItemId, R.iOrderId, RLL.iCouponId, R.dtStart, R.dtEnd, R.cPrice from Reservations R inner join ResLinesLines RLL on RLL.iItemId = R.iItemId and RLL.iReservationLineId = R.iLineId and RLL.iLineType = 1 "
-                + "where R.iItemId = @iItemId and R.iLineStatus = 1 and R.bCoupon = 1 and R.dtStart < @dtEnd and R.dtEnd >= @dtStart order by R.dtStart",
+                + "where R.iItemId = @iItemId and R.iLineStatus = 1 and R.bCoupon = 1 and R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart order by R.dtStart",
                 "@iItemId", iItemId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
         }
 
@@ -193,7 +192,7 @@ namespace EZdb
         {
             // The room types offered on line with how many rooms are free on every night of the stay.
             return Q("select S.*, S.iSubItemId as iPriceSubItemId, S.iMaxPersons as iDisplayMaxPersons, S.iStandardPersons as iAdultsIncInPrice, "
-                + "S.iQty - (select count(distinct R.iLineId) from Reservations R where R.iItemId = S.iItemId and R.iSubItemId = S.iSubItemId and R.iLineStatus = 1 and R.iStatus = 1 and R.dtStart < @dtEnd and R.dtEnd >= @dtStart) as iFree "
+                + "S.iQty - (select count(distinct R.iLineId) from Reservations R where R.iItemId = S.iItemId and R.iSubItemId = S.iSubItemId and R.iLineStatus = 1 and R.iStatus = 1 and R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart) as iFree "
                 + "from SubItems S where S.iItemId = @iItemId and ifnull(S.bHide, 0) = 0 and S.iQty > 0 and (@iBranch = 0 or S.iItemBranchId = @iBranch) order by S.iSort",
                 "@iItemId", iItemId, "@iBranch", iItemBranchId, "@dtStart", D0(dtStart), "@dtEnd", D0(dtStart).AddDays(iNights));
         }
@@ -218,8 +217,10 @@ namespace EZdb
         }
 
         private const String sIHL = "select IH.*, IL.iLineId, IL.iRefType, IL.iRefId, IL.iRefId2, IL.iItemInternalKey, IL.iQty, IL.cUnitPrice, IL.cDiscount, IL.sDesc as IL_sDesc, IL.cAmount as IL_cAmount, IL.iBaseDocType, IL.iBaseDocId, "
-            + "IL.iResItemId as IL_iResItemId, R.iSubItemId, R.iRoomId, R.iLineId as iReservationLineId from InvoiceHeader IH inner join InvoiceLines IL on IL.iItemId = IH.iItemId and IL.iInvoiceInternalKey = IH.iInvoiceInternalKey "
-            + "left join Reservations R on IL.iRefType = 1 and R.iItemId = IH.iResItemId and R.iLineId = IL.iRefId where IH.iItemId = @iItemId and (@iResItemId = 0 or IH.iResItemId = @iResItemId) ";
+            + "IL.iResItemId as IL_iResItemId, R.iSubItemId, R.iRoomId, R.iLineId as iReservationLineId, ifnull(RA.iSubItemId, 0) as iParentRoom_SubItemId, ifnull(RA.iRoomId, 0) as iParentRoom_RoomId "
+            + "from InvoiceHeader IH inner join InvoiceLines IL on IL.iItemId = IH.iItemId and IL.iInvoiceInternalKey = IH.iInvoiceInternalKey "
+            + "left join Reservations R on IL.iRefType = 1 and R.iItemId = IH.iResItemId and R.iLineId = IL.iRefId left join Adds A on IL.iRefType = 2 and A.iItemId = IH.iResItemId and A.iLineId = IL.iRefId "
+            + "left join Reservations RA on RA.iItemId = A.iItemId and RA.iLineId = A.iReservationLineId where IH.iItemId = @iItemId and (@iResItemId = 0 or IH.iResItemId = @iResItemId) ";
 
         public override DataSet dsInvoiceHeaderLines(Int16 iItemId, DateTime dtStart, DateTime dtEnd, Int16 iResItemId, Int16 iExtraId)
         {
@@ -274,7 +275,7 @@ namespace EZdb
             return Q(sIHT + "and IH.iResItemId = @iResItemId and IH.iOrderId = @iOrderId order by IH.iInvoiceInternalKey", "@iItemId", iItemId, "@iResItemId", iResItemId, "@iOrderId", iOrderId);
         }
 
-        private const String sIH = "select IH.*, C.sFullName, C.sFullName as sClientName, C.sTel1, C.sTel2, (select count(*) from InvoiceLines L where L.iItemId = IH.iItemId and L.iInvoiceInternalKey = IH.iInvoiceInternalKey) as iCount_ILines, "
+        private const String sIH = "select IH.*, C.sFullName, C.sFullName as sClientName, C.sTel1, C.sTel2, C.sHashClientId, (select count(*) from InvoiceLines L where L.iItemId = IH.iItemId and L.iInvoiceInternalKey = IH.iInvoiceInternalKey) as iCount_ILines, "
             + "(select count(*) from InvoiceTender T where T.iItemId = IH.iItemId and T.iInvoiceInternalKey = IH.iInvoiceInternalKey) as iCount_ITender from InvoiceHeader IH left join Clients C on C.iItemId = IH.iItemId and C.iClientId = IH.iClientId "
             + "where IH.iItemId = @iItemId and (@iResItemId = 0 or IH.iResItemId = @iResItemId) ";
 
@@ -532,7 +533,7 @@ namespace EZdb
 
         public override DataSet dsRoomingList(Int16 iItemId, Int32 iOrderId, EldeTro.eOrderLineType_t eLineType)
         {
-            return Q("select R.*, ifnull(RL.sClientName, '') as sClientName, ifnull(RL.bStaff, 0) as bStaff, ifnull(RL.iNoVat, 0) as iNoVat, ifnull(S.sName, '') as sSubItemName, ifnull(N.sRoomName, '') as sRoomName, "
+            return Q("select R.*, ifnull(RL.sClientName, '') as sClientName, ifnull(RL.bStaff, 0) as bStaff, ifnull(RL.iNoVat, 0) as iNoVat, ifnull(S.sName, '') as sSubItemName, ifnull(N.sRoomName, '') as sRoomName, ifnull(S.iSort, 0) as iSort2, ifnull(N.iBlockSort, 0) as iBlockSort, "
                 + "(select count(*) from ResNightPrice P where P.iItemId = R.iItemId and P.iReservationsLineId = R.iLineId and P.bActive = 1) as iNightPrice from Reservations R "
                 + "left join RoomingList RL on RL.iItemId = R.iItemId and RL.iReservationsLineId = R.iLineId left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId "
                 + "left join tblSIRoomsNames N on N.iItemId = R.iItemId and N.iRoomId = R.iRoomId where R.iItemId = @iItemId and R.iOrderId = @iOrderId and R.iLineType = @iLineType and R.iLineStatus = 1 order by R.iResLineId",
@@ -621,7 +622,7 @@ namespace EZdb
                 + "case O.iCurrency when 1 then R.cPrice * @c1 when 2 then R.cPrice * @c2 else R.cPrice end as cPriceInCountryCurrency, N.cPropertyOwnerPercent "
                 + "from tblJoins J inner join Reservations R on R.iItemId = J.iItemId and R.iRoomId = J.iRightId inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType "
                 + "left join tblSIRoomsNames N on N.iItemId = R.iItemId and N.iRoomId = R.iRoomId "
-                + "where J.iItemId = @iItemId and J.iJoinType = @iJoinType and J.bActive = 1 and (@iOwner = 0 or J.iLeftId = @iOwner) and R.iLineType = 0 and R.iLineStatus = 1 and O.iStatus = 1 and R.dtStart < @dtEnd and R.dtEnd >= @dtStart",
+                + "where J.iItemId = @iItemId and J.iJoinType = @iJoinType and J.bActive = 1 and (@iOwner = 0 or J.iLeftId = @iOwner) and R.iLineType = 0 and R.iLineStatus = 1 and O.iStatus = 1 and R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart",
                 "@iItemId", iItemId, "@iJoinType", (Int32)eJoinType_t.Owner_Room, "@iOwner", iPropertyOwnerId, "@c1", cExchangeRate_1, "@c2", cExchangeRate_2, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
         }
 
@@ -837,7 +838,7 @@ namespace EZdb
             return Q(String.Format(sCouponRpt, "R", 1, "RLL.iLineId", 0, "R.iLineId", "R.iSubItemId", "R.iRoomId", 0, "ifnull(R.iPackageId, 0)", 1, "R.dtStart", "ifnull(R.cPrice, 0)", "RLL", 0, "ifnull(RLL.iCouponInvoiceId, 0)", "ifnull(RLL.bCouponRecieved, 0)")
                 + "from Reservations R inner join ResLinesLines RLL on RLL.iItemId = R.iItemId and RLL.iReservationLineId = R.iLineId and RLL.iLineType = 1 "
                 + "inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType " + String.Format(sCouponRptJoins, "RLL", "R")
-                + "where R.iItemId = @iItemId and R.iLineStatus = 1 and R.dtStart < @dtEnd and R.dtEnd >= @dtStart order by R.dtStart", "@iItemId", iItemId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
+                + "where R.iItemId = @iItemId and R.iLineStatus = 1 and R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart order by R.dtStart", "@iItemId", iItemId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
         }
 
         public override DataSet dsRptCoupons_Adds(Int16 iItemId, Int16 iInvoiceItemId, DateTime dtStart, DateTime dtEnd)
@@ -983,7 +984,7 @@ namespace EZdb
                 + "ifnull(R.iAdults, 0) as iAdults, ifnull(R.iChilds, 0) as iChilds, ifnull(R.iInfants, 0) as iInfants, ifnull(R.iClientId, 0) as R_iClientId, ifnull(R.bCoupon, 0) as bCoupon, ifnull(O.iCurrency, 0) as iCurrency, "
                 + "0 as iAddsLineId, '' as sAddsRemark, ifnull(R.iPackageId, 0) as A_iPackageId, 0 as A_bIsPackageHeader, 0 as iPackageParentLineId, 0 as iExtraId, ifnull(O.iCurrency, 0) as iACurrency, 0 as cAdds, 0 as iQty, 0 as iCouponId, 0 as iCouponItemId "
                 + "from Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType where R.iLineType = 0 and R.iLineStatus = 1"
-                + IncomeWhere(eReportType, bIncludeCancelaed, "R.dtStart < @dtEnd and R.dtEnd >= @dtStart"), IncomeArgs(iItemId, bHeadOffice, dtStart, dtEnd, iExtraId, iOrderId));
+                + IncomeWhere(eReportType, bIncludeCancelaed, "R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart"), IncomeArgs(iItemId, bHeadOffice, dtStart, dtEnd, iExtraId, iOrderId));
         }
 
         private DataSet IncomeExtras(bool bRoomExtras, Int16 iItemId, bool bHeadOffice, cStat2_ReportType_e eReportType, DateTime dtStart, DateTime dtEnd, bool bIncludeCancelaed, Int16 iExtraId, Int32 iOrderId)

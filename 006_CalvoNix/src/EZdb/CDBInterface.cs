@@ -1,11 +1,8 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 
 using EldeTro;
-using EZMisc;
-using RalteRia.Data.Types;
 
 namespace EZdb
 {
@@ -128,7 +125,10 @@ namespace EZdb
             return I("select ifnull(max(" + sCol + "), 0) + 1 from " + sTbl + " where iItemId = @iItemId", "@iItemId", iItemId);
         }
 
-        /// <summary>A date range as [first day, day after the last day).</summary>
+        /// <summary>
+        /// A date range as [first day, day after the last day). A reservation line stays from dtStart
+        /// to its last night dtEnd; a day use has dtEnd before dtStart, hence max(dtEnd, dtStart).
+        /// </summary>
         private static DateTime D0(DateTime dt) { return dt.Date; }
         private static DateTime D1(DateTime dt) { return dt.Date.AddDays(1); }
 
@@ -370,7 +370,10 @@ namespace EZdb
             return Currencies(_mdb.Token.iItemId, iCurrency).sCurrencySymbol;
         }
 
-        private const String sExtraInfo = "select E.*, D.iParentDeptId from ItemExtrasPriceList E left join ExtrasDepartments D on D.iItemId = E.iItemId and D.iDeptId = E.iDeptId where E.iItemId = @iItemId";
+        // An extra with its department, sub department and, for a package, the package's flags.
+        private const String sExtraInfo = "select E.*, D.iParentDeptId, ifnull(SD.sDesc, '') as sSubDeptDesc, ifnull(P.bWithLina, 0) as bPackageWithRoom, ifnull(P.bVirtual, 0) as bPackageVirtual, "
+            + "ifnull(P.bDynamic, 0) as bPackageDynamic, ifnull(P.bTicket, 0) as bPackageTicket from ItemExtrasPriceList E left join ExtrasDepartments D on D.iItemId = E.iItemId and D.iDeptId = E.iDeptId "
+            + "left join ExtrasDepartments SD on SD.iItemId = E.iItemId and SD.iDeptId = E.iSubDeptId left join PackageHeader P on P.iItemId = E.iItemId and P.iPackageId = E.iPackageId and E.iPackageId > 0 where E.iItemId = @iItemId";
 
         public override DataSet dsExtraInfo(Int16 iItemId, Int16 iExtraId, DateTime dtRepl)
         {
@@ -579,7 +582,7 @@ namespace EZdb
 
         public override DataSet dsResHeader(Int16 iItemId, DateTime dtStart, DateTime dtEnd)
         {
-            return Q("select O.* from Orders O where O.iItemId = @iItemId and exists (select 1 from Reservations R where R.iItemId = O.iItemId and R.iOrderId = O.iOrderId and R.iLineType = O.iLineType and R.dtStart < @dtEnd and R.dtEnd >= @dtStart) "
+            return Q("select O.* from Orders O where O.iItemId = @iItemId and exists (select 1 from Reservations R where R.iItemId = O.iItemId and R.iOrderId = O.iOrderId and R.iLineType = O.iLineType and R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart) "
                 + "or (O.iItemId = @iItemId and O.dtStart >= @dtStart and O.dtStart < @dtEnd)",
                 "@iItemId", iItemId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
         }
@@ -597,7 +600,7 @@ namespace EZdb
 
         public override DataSet dsResLines(Int16 iItemId, DateTime dtStart, DateTime dtEnd)
         {
-            return Q("select * from Reservations where iItemId = @iItemId and dtStart < @dtEnd and dtEnd >= @dtStart order by dtStart",
+            return Q("select * from Reservations where iItemId = @iItemId and dtStart < @dtEnd and max(dtEnd, dtStart) >= @dtStart order by dtStart",
                 "@iItemId", iItemId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
         }
 
@@ -608,13 +611,13 @@ namespace EZdb
                 + "O.iTariffType, O.iClerkId, O.iMarketingLineId, O.iOTH_HU, O.sAgentOrderId, O.sCCard, O.sPrivateRemark, O.sChnlRemark, O.sChnlInfoExt, O.iContactId, O.iCompanyId, O.iAgentContact, O.iActiveDays, O.cCommission, O.cCPI, O.cPropertyOwnerFixed, "
                 + "O.cTax_0, O.cTax_1, O.cTax_2, O.iSelfCustFld_0, O.iSelfCustFld_1, O.iSelfCustFld_2 "
                 + "from Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType "
-                + "where R.iItemId = @iItemId and R.dtStart < @dtEnd and R.dtEnd >= @dtStart and R.iLineStatus = 1 order by R.dtStart",
+                + "where R.iItemId = @iItemId and R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart and R.iLineStatus = 1 order by R.dtStart",
                 "@iItemId", iItemId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
         }
 
         public override DataSet dsResLines(Int16 iItemId, Int32 iSubItemId, DateTime dtStart, DateTime dtEnd)
         {
-            return Q("select * from Reservations where iItemId = @iItemId and iSubItemId = @iSubItemId and dtStart < @dtEnd and dtEnd >= @dtStart order by dtStart",
+            return Q("select * from Reservations where iItemId = @iItemId and (@iSubItemId = 0 or iSubItemId = @iSubItemId) and dtStart < @dtEnd and max(dtEnd, dtStart) >= @dtStart order by dtStart",
                 "@iItemId", iItemId, "@iSubItemId", iSubItemId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
         }
 

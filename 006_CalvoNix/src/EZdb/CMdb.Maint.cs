@@ -143,7 +143,7 @@ namespace EZdb
         public ArrayList FillLstItems(short iItemId, bool bWithChilds)
         {
             ArrayList lst = new ArrayList();
-            DataSet oDs = Fill("select * from Items where iItemId = @iItemId" + (bWithChilds ? " or iParentItemId = @iItemId" : "")
+            DataSet oDs = Fill("select * from Items where iItemId = @iItemId" + (bWithChilds ? " or iParentItemId = @iItemId or iRealParentItemId = @iItemId" : "")
                 + " order by case when iItemId = @iItemId then 0 else 1 end, iSort, iItemId",
                 new[] { new EzSqlParam(SqlDbType.SmallInt, iItemId, "@iItemId") });
             if (oDs == null) return lst;
@@ -152,7 +152,7 @@ namespace EZdb
                 CItem Itm = new CItem();
                 Itm.iItemId = Convert.ToInt16(dr["iItemId"]);
                 Itm.sName = dr["sName"].ToString();
-                Itm.iParentItemId = ToShort(dr["iParentItemId"]);
+                Itm.iParentItemId = ToShort(dr["iRealParentItemId"]) > 0 ? ToShort(dr["iRealParentItemId"]) : ToShort(dr["iParentItemId"]);
                 Itm.iChainStatus = ToShort(dr["iChainStatus"]);
                 Itm.iLicenseType = dr["iLicenseType"] is DBNull ? 0 : Convert.ToInt32(dr["iLicenseType"]);
                 Itm.iItemType = ToShort(dr["iItemType"]);

@@ -65,12 +65,12 @@ namespace EZdb
         {
             lock (_oLock)
             {
-            _bKeepConnOpen = false;
-            if (_Conn != null)
-            {
-                _Conn.Dispose();
-                _Conn = null;
-            }
+                _bKeepConnOpen = false;
+                if (_Conn != null)
+                {
+                    _Conn.Dispose();
+                    _Conn = null;
+                }
             }
         }
 

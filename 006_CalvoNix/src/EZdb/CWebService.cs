@@ -22,10 +22,17 @@ namespace EZdb
     /// </summary>
     public partial class CWebService
     {
+        private static string _sServiceUrl;
+
         /// <summary>
-        /// Address of Service.asmx, from the setting "CentralServerUrl" (default: the vendor's own).
+        /// Address of Service.asmx, from the setting "CentralServerUrl" (default: the vendor's own)
+        /// unless set here.
         /// </summary>
-        public static string sServiceUrl = ConfigurationManager.AppSettings["CentralServerUrl"] ?? "https://api.vendor.example/Service.asmx";
+        public static string sServiceUrl
+        {
+            get { return _sServiceUrl ?? (_sServiceUrl = ConfigurationManager.AppSettings["CentralServerUrl"] ?? "https://api.vendor.example/Service.asmx"); }
+            set { _sServiceUrl = value; }
+        }
 
         private CInfoToken _Token;
         private bool _Ok;

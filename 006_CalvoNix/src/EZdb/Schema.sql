@@ -586,6 +586,8 @@ CREATE TABLE IF NOT EXISTS [InvoiceLines] (
   [iBaseDocId] int DEFAULT 0,
   [iBaseDocType] int DEFAULT 0,
   [iCashRegistrNo] int DEFAULT 0,
+  [iCouponId] int DEFAULT 0,
+  [iCouponItemId] int DEFAULT 0,
   [iCurrency] smallint DEFAULT 0,
   [iHPIndex] int DEFAULT 0,
   [iInvoiceInternalKey] int DEFAULT 0,
@@ -596,6 +598,7 @@ CREATE TABLE IF NOT EXISTS [InvoiceLines] (
   [iRefId2] int DEFAULT 0,
   [iRefType] int DEFAULT 0,
   [iResItemId] smallint DEFAULT 0,
+  [sCouponNo] nvarchar(255),
   [sDesc] nvarchar(255),
   PRIMARY KEY ([iItemId], [iInvoiceInternalKey], [iLineId])
 );
@@ -751,6 +754,7 @@ CREATE TABLE IF NOT EXISTS [Items] (
   [iMailItemId] int DEFAULT 0,
   [iMaxActivities_InLicense] int DEFAULT 0,
   [iParentItemId] smallint DEFAULT 0,
+  [iRealParentItemId] int DEFAULT 0,
   [iSMSCredit] int DEFAULT 0,
   [iSort] int DEFAULT 0,
   [iStatus] int DEFAULT 0,
@@ -1438,6 +1442,8 @@ CREATE TABLE IF NOT EXISTS [tmpInvoiceLines] (
   [iBaseDocId] int DEFAULT 0,
   [iBaseDocType] int DEFAULT 0,
   [iCashRegistrNo] int DEFAULT 0,
+  [iCouponId] int DEFAULT 0,
+  [iCouponItemId] int DEFAULT 0,
   [iCurrency] smallint DEFAULT 0,
   [iHPIndex] int DEFAULT 0,
   [iInvoiceInternalKey] int DEFAULT 0,
@@ -1448,6 +1454,7 @@ CREATE TABLE IF NOT EXISTS [tmpInvoiceLines] (
   [iRefId2] int DEFAULT 0,
   [iRefType] int DEFAULT 0,
   [iResItemId] smallint DEFAULT 0,
+  [sCouponNo] nvarchar(255),
   [sDesc] nvarchar(255)
 );
 

@@ -78,6 +78,35 @@ namespace Enterprise.Tests
         }
     }
 
+    public class P001_Reservation
+    {
+        [Fact]
+        public void Total_DiscountsEveryLine_AndConvertsOnlyForeignExtras()
+        {
+            var r = new GalvaRix.CReservation { cDiscount = 10, iCurrency = 0, cExchangeRate = 4 };
+            var si = new CSubItem { cPrice = 200 };
+            si.lstAdds = new List<CAdd> { new CAdd { cPrice = 100, iCurrency = 1 } };
+            r.lstSubItems = new List<CSubItem> { si };
+            r.lstAdds = new List<CAdd> { new CAdd { cPrice = 50, iCurrency = 0 } };
+            // 200 - 20, (100 - 10) / 4, 50 - 5
+            Assert.Equal(180M + 22.5M + 45M, r.cTotal);
+        }
+    }
+
+    public class P001_SalePrice
+    {
+        [Fact]
+        public void EarlyCheckIn_TakesPercentOnlyOnItsDaysWithinRange()
+        {
+            // 2024-03-04 is a Monday (bit 1); iX 2 allows Mondays only.
+            var s = new GalvaRix.CItemSalePrice(eLang_t.Esh) { iYType = 20, iX = 2, cY = 15, dtStart = new DateTime(2024, 3, 1), dtEnd = new DateTime(2024, 3, 31) };
+            Assert.Equal(eSaleType_t.EarlyCheckInSale, s.eSaleType);
+            Assert.Equal(170M, s.GetExtraPrice_AfterSaleDiscount(200M, new DateTime(2024, 3, 4)));
+            Assert.Equal(200M, s.GetExtraPrice_AfterSaleDiscount(200M, new DateTime(2024, 3, 5)));
+            Assert.Equal(200M, s.GetExtraPrice_AfterSaleDiscount(200M, new DateTime(2024, 4, 1)));
+        }
+    }
+
     public class P001_Order
     {
         class Model : EzApi.Iface.IPreUpsertModel

@@ -83,6 +83,18 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Reservation_FillsTheBookingAndItsLines()
+        {
+            CReservation Res = new CReservation { DBInterface = _dbi };
+            DataSet ds = null;
+            Assert.True(Res.Fill(1, 1, eOrderLineType_t.Reservation, 10, 0, ref ds, false, eInvoiceType_t.Invoice, false, false, 0, eResFill_t.ResForm));
+            Assert.Single(Res.lstSubItems);
+            Assert.Equal(101, Res.lstSubItems[0].iRoomId);
+            Assert.Equal(300m, Res.lstSubItems[0].cPrice);
+            Assert.Equal(3, Res.iNights);
+        }
+
+        [Fact]
         public void OccupancyReport_CountsTheBookedNightsOfTheRange()
         {
             COccRpts Rpt = new COccRpts(_dbi, eLang_t.Esh, "Occ", 1, 0, _dt0, _dt0.AddDays(6));
@@ -107,6 +119,14 @@ namespace Enterprise.Tests
             CRoomCleaningInfo Room = Rpt.lstRooms.Single(r => r.iRoomId == 101);
             Assert.Equal(1, Room.days[0].iCleanId);
             Assert.True(Room.days[0].bCheckOut);
+        }
+
+        [Fact]
+        public void Writes_StayLocal_WhenAServiceIsGivenButTheStationIsOffLine()
+        {
+            CDBInterface dbi = new CDBInterface(_mdb, new CWebService(_mdb.Token));
+            Assert.True(dbi.InsUpdtblRemarks(1, etblTextRefType_t.Reservation, 10, "late arrival"));
+            Assert.Equal("late arrival", _dbi.dstblRemarks(1, etblTextRefType_t.Reservation, 10).Tables[0].Rows[0]["sRemark"]);
         }
 
         [Fact]

@@ -70,12 +70,13 @@ namespace GalvaRix
     }
 
     /// <summary>
-    /// Agents (client ids) that stand for a booking channel.
+    /// Agents (client ids) that stand for a booking channel. Their ids are not in this repository,
+    /// so they are negative and match no agent.
     /// </summary>
     public enum eFixedClients_t
     {
-        BEAgents = 1,
-        OsBooking = 2
+        BEAgents = -1,
+        OsBooking = -2
     }
 
     /// <summary>

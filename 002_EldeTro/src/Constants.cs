@@ -13,7 +13,7 @@ namespace EldeTro
     public enum eResConfLineType_t { Reg = 0, DateTimeSaparated = 5, Adds_Time = 6 }
     public enum ePeriod_t { Monthly = 0, Weekly = 1, Daily = 2, Monthly_Totals = 3, TwoWeeks = 4, ThreeWeeks = 5}
     public enum eSaleType_t {PerNight=0,  PerRes=1, PerDay=2, EarlyCheckInSale = 3, ReservationSale = 4, DiscountSale = 5, NWNightOffSale = 6}
-    public enum eTariffType_t { Reg = 0, Daily=1, Monthly =2, PersonPerNight=3, PerHour=4, Cycle = 5, ConfirmOnPayment = 6, DayUse = 7, Housing = 8, OnGoing = 9, Compliment = 10, ENExact = 11, SIExact = 12, BY_ROOM = 13, OUTSIDE_ORDER = 14}
+    public enum eTariffType_t { Reg = 0, Daily=1, Monthly =2, PersonPerNight=3, PerHour=4, Cycle = 5, ConfirmOnPayment = 6, DayUse = 7, Housing = 8, OnGoing = 9, Compliment = 10, ENExact = 11, SIExact = 12, BY_ROOM = 13, OUTSIDE_ORDER = 14, FullBoard = 15}
     public enum eWorkerType_t { All =0, Attendant=1, Cleaner=2, Waiter=3, Guide=4,Resource=9, Individual = 5, ActivitiesInstructor = 6}
 
     public enum eLineDiscountType_t {Amount=0, Percent=1, Regular = 2, Sum = 3, Policy = 4, Item = 5}
@@ -83,6 +83,7 @@ namespace EldeTro
         , ResAdditional_OReqTermsBody = 51
         , ResAdditional_QTermsBody = 52
         , LoadFromOsBooking = 53
+        , BnbItemActivities = 54
     }
 
     // Detailed on the resform
@@ -131,7 +132,7 @@ namespace EldeTro
     
     public enum eRoomCalMode_t { Regular = 0, Cleaning = 1, DinningRoom = 2, CleaningTotalRpt=3}
     public enum eOthHu_t { None = 0, OTH = 1 , HU=2, OOO=3, FullSys_I = 4, FullSys_II = 5 }
-    public enum eOverBooking_t { Default_Open_CloseForOverBooking=0, Open=1, Close=2, NoBookingNoOverBooking = 3, BookingOnNoOverBooking = 4, BookingOnOverBookingOn = 5, OK = 6, NEGATIVE_INVENTORY = 7}
+    public enum eOverBooking_t { Default_Open_CloseForOverBooking=0, Open=1, Close=2, NoBookingNoOverBooking = 3, BookingOnNoOverBooking = 4, BookingOnOverBookingOn = 5, OK = 6, NEGATIVE_INVENTORY = 7, CloseAvailability = 8, Unavailable = 9, AutoApproveOverbooking = 10}
 
     /// <summary>
     /// Change types are powers of two and can be combined, e.g. RoomId | Dates = 10.

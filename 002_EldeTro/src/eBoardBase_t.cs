@@ -11,6 +11,10 @@ namespace EldeTro
         lina_Breakfast_lunch = 7,
         HalfBoard = 11,
         FullBoard = 15,
-        SpecialBoard = 20
+        SpecialBoard = 20,
+        // Single meal bits of the values below SpecialBoard: breakfast, lunch, dinner.
+        BB = 2,
+        HB = 4,
+        BD = 8
     }
 }

@@ -79,7 +79,7 @@ namespace GarbeZa
       string s = ToString();
 			// In touch-screen mode the value is also sent through the web service before being
 			// stored locally.
-			if (_Token.eAppMode == AppMode.TouchScreen)
+			if (_Token.eAppMode == AppMode.OnLine)
 			{
 				CWebService _WebService = new CWebService(_Token);
 				_WebService.InsUpdItemParamLong(_Token.iInvoiceItemId, 0, "HashLastExportValues", s);

@@ -32,7 +32,7 @@ namespace GarbeZa
         {                        
             bool bRes = false;
 
-            if (_Token.eAppMode == CGlobal.AppMode.LOCAL)
+            if (_Token.eAppMode == AppMode.LOCAL)
             {
                 // Line ids are per iItemId across all registers; the next id is the current max
                 // plus one, computed before the insert, so two concurrent inserts can collide.

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using EldeTro;
 
-using EzModel.InOut;
 
 using EZdb;
 using EZMisc;

@@ -24,7 +24,7 @@ namespace GarbeZa
         {
             get { return _sTel1; }
         }
-        private CGlobal.eLang_t _eLang = CGlobal.eLang_t.eEN;
+        private eLang_t _eLang = eLang_t.Esh;
         public bool bClientNoVat
         {
             get { return _bClientNoVat; }
@@ -33,7 +33,7 @@ namespace GarbeZa
         {
             get { return _bVIP; }
         }
-        public CGlobal.eLang_t eLang
+        public eLang_t eLang
         {
             get { return _eLang; }
         }
@@ -74,7 +74,7 @@ namespace GarbeZa
                 }
                 catch { }
                 _bClientNoVat = Convert.ToBoolean(ds.Tables[0].Rows[0]["bNoVat"]);
-                _eLang = (CGlobal.eLang_t)(Convert.ToInt32(ds.Tables[0].Rows[0]["iLang"]));
+                _eLang = (eLang_t)(Convert.ToInt32(ds.Tables[0].Rows[0]["iLang"]));
                 _bVIP = Convert.ToBoolean(ds.Tables[0].Rows[0]["bVIP"]);
             }
             else if (_iClientId > 0 && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count == 0)
@@ -84,7 +84,7 @@ namespace GarbeZa
                 _sFullName = "לקוח מזדמן";
                 _sTel1 = "";
                 _bClientNoVat = false;
-                _eLang = CGlobal.eLang_t.eHE;
+                _eLang = eLang_t.Heb;
                 _bVIP = false;
             }
             else
@@ -95,7 +95,7 @@ namespace GarbeZa
                 _sFullName = "";
                 _sTel1 = "";
                 _bClientNoVat = false;
-                _eLang = CGlobal.eLang_t.eEN;
+                _eLang = eLang_t.Esh;
                 _bVIP = false;
             }
         }

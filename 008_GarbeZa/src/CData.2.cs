@@ -59,7 +59,7 @@ namespace GarbeZa
                 // The header is the opening NewDataSet plus item info and the report name. Each
                 // case adds its own body and the closing tag, so every path that sets sXml must
                 // end with "</NewDataSet>".
-                sHeader += _mdb.xmlItemInfo(iInvoiceItemId, iHPIndex, eLang_t.Hebrew);
+                sHeader += _mdb.xmlItemInfo(iInvoiceItemId, iHPIndex, eLang_t.Heb);
 
                 sHeader = sHeader + "<sRptName>" + sRptName + "</sRptName>";
 

@@ -12,13 +12,12 @@ using System.Text;
 using System.Security.Cryptography.X509Certificates;
 using EldeTro;
 using GalvaRix.RoomsBoard;
-using PortMapper;
 using System.Web.UI;
 using System.Web.Script.Serialization;
 
 namespace GarbeZa
 {
-    public class CData : IDynamicCheckInOutDayUse, IRoomingListLine, IBezeqAlarmSystem
+    public partial class CData : IDynamicCheckInOutDayUse, IRoomingListLine, IBezeqAlarmSystem
     {
         private struct ST_OrderPayments {
             public short iItemId;
@@ -373,7 +372,7 @@ namespace GarbeZa
         /// </summary>
         public bool UpdateOrderTotal(short ItemId, int OrderId, eOrderLineType_t eLineType)
         {
-            if (Token.eAppMode == AppMode.eLocal)
+            if (Token.eAppMode == AppMode.OffLine)
             {
                 var sSql = $"select sum(cPrice) from Reservations where iItemId = {ItemId} and iOrderId = {OrderId} and iLineType = {(int)CResourceManagerSql.ResLinesTypes_t.Reservations} and iLineStatus = {(int)CResourceManagerSql.ResLinesStatus_t.Active}";
                 decimal cTotalRes = 0.0M;
@@ -408,7 +407,7 @@ namespace GarbeZa
 
                 // The decimals are formatted with the current culture inside the SQL text. Under a
                 // comma-decimal culture this statement would carry commas.
-                sSql = $"update orders set cPrice = {cTotal}, cVat={cVatTotal}, dtRepl = '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}' where iItemId = {ItemId} and iOrderId = {OrderId} and iLineType = {(int)eOrderLineType_t.eRes}";
+                sSql = $"update orders set cPrice = {cTotal}, cVat={cVatTotal}, dtRepl = '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}' where iItemId = {ItemId} and iOrderId = {OrderId} and iLineType = {(int)eOrderLineType_t.Reservation}";
                 return Db.ExecuteSQL(sSql);
             }
             else

@@ -11,7 +11,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 
 using System.Xml.Serialization;
-using TorteLin.External.Services.WS.Models;
 using System.Web.Script.Serialization;
 
 using System.Security.Cryptography;
@@ -428,7 +427,7 @@ namespace GarbeZa
 
             //dir
             objTempElement = objXML.CreateElement("dir");
-            objData = objXML.CreateTextNode(eLang == EldeTro.eLang_t.English ? "0" : "1");
+            objData = objXML.CreateTextNode(eLang == EldeTro.eLang_t.Esh ? "0" : "1");
             objTempElement.AppendChild(objData);
             objRootElement.AppendChild(objTempElement);
 

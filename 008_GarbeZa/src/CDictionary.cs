@@ -19,7 +19,7 @@ namespace GarbeZa
         /// CDictionary
         /// </summary>
         /// <param name="a_mdb">a_mdb</param>
-        public CDictionary(CMdb a_mdb, EZMisc.CGlobal.eLang_t eLang)
+        public CDictionary(CMdb a_mdb, eLang_t eLang)
         {
             _mdb = a_mdb;
             _eLang = eLang;
@@ -57,7 +57,7 @@ namespace GarbeZa
         /// <param name="sKey">sKey</param>
         /// <param name="eLang">language</param>
         /// <returns>translated key</returns>
-        public override string Translate(string sKey, CGlobal.eLang_t eLang)
+        public override string Translate(string sKey, eLang_t eLang)
         {
             string sres = sKey;
             try

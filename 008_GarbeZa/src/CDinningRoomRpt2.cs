@@ -63,7 +63,7 @@ namespace GarbeZa
 			if(_MealsTyps == null)
 			{
 				_MealsTyps = new CMealsTypes();
-				_MealsTyps.Fill(_Token.iItemId, _mdb, _Token.eLang, EZMisc.dt.Now(), (eRpt_t)(_eGroupBy == eDinningRoomGroupBy_t.ByRoom ? 1 : 0));
+				_MealsTyps.Fill(_Token.iItemId, _mdb, _Token.eLang, EldeTro.dt.Now(), (eRpt_t)(_eGroupBy == eDinningRoomGroupBy_t.ByRoom ? 1 : 0));
 
 				if(_eGroupBy == eDinningRoomGroupBy_t.ByRoomSingleMeal)
 				{
@@ -1555,7 +1555,7 @@ namespace GarbeZa
 									{
 										// A failure is logged with the meal flag, and the loop
 										// continues with the next row.
-										EZMisc.CLogger.LogErr("MealsTyps.GetMealTypeIndex(iExtraType, iExtraId " + iMealFlag);
+										EldeTro.CLogger.LogErr("MealsTyps.GetMealTypeIndex(iExtraType, iExtraId " + iMealFlag);
 									}
 								}
 								#endregion
@@ -1569,7 +1569,7 @@ namespace GarbeZa
 			{
 				// Any exception ends the whole fill. Counts already booked stay in aDates, and the
 				// log shows the last reservation line read.
-				EZMisc.CLogger.LogErr("FillMeals iReservationsLineId:" + iReservationsLineId, x);
+				EldeTro.CLogger.LogErr("FillMeals iReservationsLineId:" + iReservationsLineId, x);
 			}
 			finally
 			{

@@ -9,30 +9,13 @@ using System.Windows.Forms;
 using CalvoNix;
 using Microsoft.PointOfService;
 using Microsoft.Win32;
+using EldeTro;
+using GalvaRix;
 
 namespace GarbeZa
 {
-    public enum eActivityType_t
-    {
-        LocationOnly = 1,
-        TreatType = 2,
-        Attendant = 4,
-        Resource = 8,
-    }
 
-    public enum eActvBooard_ViewType_t
-    {
-        ByRoom = 0,
-        ByAttendant = 1,
-    }
 
-    public enum eCashRegHistory_ActionType_t
-    {
-        None = 0,
-        Closure = 1,
-        PaidOut = 2,
-        Openning = 3,
-    }
 
     /// <summary>
     /// Static entry points that price a stay. All amounts are decimal, and the result is the total
@@ -52,7 +35,7 @@ namespace GarbeZa
         /// iRooms is 0. One room goes straight to the single-room calculation. With several rooms,
         /// the guests are first spread across the rooms.
         /// </summary>
-        public static decimal CalcSIFullPrice(CInfoToken _Token, CWebService _Service, CMdb _mdb, EZMisc.CItem ResItem, bool bPriceWithNoVat, bool bClientNoVat, CGlobal.eTariffType_t eTariffType, CGlobal.eOthHu_t eOTH_HU, int iSubItemId, short iPriceLevel, short iCurrency, eBoardBase_t eBoadrBase, DateTime dtStart, short iNights, short iAdults, short iChilds, short iInfants, short iRooms, int iActiveWeekDays, ref string sRestrictionRemark)
+        public static decimal CalcSIFullPrice(CInfoToken _Token, CWebService _Service, CMdb _mdb, EldeTro.CItem ResItem, bool bPriceWithNoVat, bool bClientNoVat, eTariffType_t eTariffType, eOthHu_t eOTH_HU, int iSubItemId, short iPriceLevel, short iCurrency, eBoardBase_t eBoadrBase, DateTime dtStart, short iNights, short iAdults, short iChilds, short iInfants, short iRooms, int iActiveWeekDays, ref string sRestrictionRemark)
         {
             decimal cOneRoomPrice = (decimal)0;
             bool bIgnorePriceLists = false;
@@ -66,8 +49,8 @@ namespace GarbeZa
             if (bIgnorePriceLists)
                 return 0;
 
-            CRateConfig oRateConfig = new CRateConfig();
-            oRateConfig.LoadFromDB(_mdb, ResItem.iItemId, iPriceLevel);
+            CRateConfig oRateConfig = new CRateConfig(new CDBInterface(_mdb));
+            oRateConfig.LoadFromDB(ResItem.iItemId, iPriceLevel);
             // The rate config may point rooms at a different price level, so every later call uses
             // that level and not the one the caller passed in.
             iPriceLevel = (short)oRateConfig.iPriceLevel_Rooms;
@@ -83,7 +66,7 @@ namespace GarbeZa
                 GroupRes_DevideGuestsToRooms(ref aAdults, ref aChilds, ref aInfants, iAdults, iChilds, iInfants, iRooms);
                 // For RackRate each room is priced with its own guest mix. For any other tariff
                 // only room 0's mix is priced, once, and that value is returned as the total.
-                if (eTariffType == CGlobal.eTariffType_t.RackRate)
+                if (eTariffType == eTariffType_t.Reg)
                 {
                     Dictionary<string, decimal> dicPrices = new Dictionary<string, decimal>();
                     for (int i = 0; i < iRooms; i++)
@@ -177,9 +160,9 @@ namespace GarbeZa
         {
             decimal cFullPrice = 0;
 
-            CtblTextLine oTblTextLine = new CtblTextLine(_mdb);
+            CtblTextLine oTblTextLine = new CtblTextLine(new CDBInterface(_mdb));
             oTblTextLine.iItemId = a_ResItem.iItemId;
-            oTblTextLine.etblTextRefType = etblTextRefType_t.tblHosting_DayUse_PriceList;
+            oTblTextLine.etblTextRefType = etblTextRefType_t.BnbItemActivities;
             // The day-use list is stored as one encoded text line under ref id 1 for the item.
             oTblTextLine.iRefId = 1;
             oTblTextLine.LoadFromDB();
@@ -205,13 +188,13 @@ namespace GarbeZa
         /// Overload for callers that do not need the per-night breakdown. The list it builds is
         /// thrown away.
         /// </summary>
-        public static decimal CalcSIFullPrice_OneRoom(CInfoToken _Token, CWebService _Service, CMdb _mdb, CItem a_ResItem, bool bPriceWithNoVat, bool bClientNoVat, CGlobal.eTariffType_t eTariffType, CGlobal.eOthHu_t eOTH_HU, int iSubItemId, short iPriceLevel, short iCurrency, eBoardBase_t eBoardBase, DateTime dtStart, short iNights, short iAdults, short iChilds, short iInfants, int iActiveWeekDays, ref string sRestrictionRemark)
+        public static decimal CalcSIFullPrice_OneRoom(CInfoToken _Token, CWebService _Service, CMdb _mdb, CItem a_ResItem, bool bPriceWithNoVat, bool bClientNoVat, eTariffType_t eTariffType, eOthHu_t eOTH_HU, int iSubItemId, short iPriceLevel, short iCurrency, eBoardBase_t eBoardBase, DateTime dtStart, short iNights, short iAdults, short iChilds, short iInfants, int iActiveWeekDays, ref string sRestrictionRemark)
         {
             ArrayList lstDayPrice = new ArrayList();
             return CalcSIFullPrice_OneRoom(_Token, _Service, _mdb, a_ResItem, bPriceWithNoVat, bClientNoVat, eTariffType, eOTH_HU, iSubItemId, iPriceLevel, iCurrency, eBoardBase, dtStart, iNights, iAdults, iChilds, iInfants, iActiveWeekDays, ref lstDayPrice, ref sRestrictionRemark);
         }
 
-        public static decimal CalcSIFullPrice_OneRoom(CInfoToken _Token, CWebService _Service, CMdb _mdb, CItem a_ResItem, bool bPriceWithNoVat, bool bClientNoVat, CGlobal.eTariffType_t eTariffType, CGlobal.eOthHu_t eOTH_HU, int iSubItemId, short iPriceLevel, short iCurrency, eBoardBase_t eBoardBase, DateTime dtStart, short iNights, short iAdults, short iChilds, short iInfants, int iActiveWeekDays, ref ArrayList lstDayPrice, ref string sRestrictionRemark)
+        public static decimal CalcSIFullPrice_OneRoom(CInfoToken _Token, CWebService _Service, CMdb _mdb, CItem a_ResItem, bool bPriceWithNoVat, bool bClientNoVat, eTariffType_t eTariffType, eOthHu_t eOTH_HU, int iSubItemId, short iPriceLevel, short iCurrency, eBoardBase_t eBoardBase, DateTime dtStart, short iNights, short iAdults, short iChilds, short iInfants, int iActiveWeekDays, ref ArrayList lstDayPrice, ref string sRestrictionRemark)
         {
             // The one-night special rates apply only when the whole stay is exactly one night.
             return CalcSIFullPrice_OneRoom(_Token, _Service, _mdb, a_ResItem, bPriceWithNoVat, bClientNoVat, eTariffType, eOTH_HU, iSubItemId, iPriceLevel, iCurrency, eBoardBase, dtStart, iNights, iAdults, iChilds, iInfants, iActiveWeekDays, ref lstDayPrice, (iNights == 1), ref sRestrictionRemark);
@@ -222,7 +205,7 @@ namespace GarbeZa
         /// Prices one room for the stay and adds each night's amount to lstDayPrice. The result is
         /// the sum of those amounts, after any room-level discount at the end.
         /// </summary>
-        public static decimal CalcSIFullPrice_OneRoom(CInfoToken _Token, CWebService _Service, CMdb _mdb, CItem a_ResItem, bool bPriceWithNoVat, bool bClientNoVat, CGlobal.eTariffType_t eTariffType, CGlobal.eOthHu_t eOTH_HU, int iSubItemId, short iPriceLevel, short iCurrency, eBoardBase_t eBoardBase, DateTime dtStart, short iNights, short iAdults, short iChilds, short iInfants, int iActiveWeekDays, ref ArrayList lstDayPrice, bool bIsSingleNight, ref string sRestrictionRemark)
+        public static decimal CalcSIFullPrice_OneRoom(CInfoToken _Token, CWebService _Service, CMdb _mdb, CItem a_ResItem, bool bPriceWithNoVat, bool bClientNoVat, eTariffType_t eTariffType, eOthHu_t eOTH_HU, int iSubItemId, short iPriceLevel, short iCurrency, eBoardBase_t eBoardBase, DateTime dtStart, short iNights, short iAdults, short iChilds, short iInfants, int iActiveWeekDays, ref ArrayList lstDayPrice, bool bIsSingleNight, ref string sRestrictionRemark)
         {
             CSIPrice oSIPrice = new CSIPrice();
 
@@ -234,7 +217,7 @@ namespace GarbeZa
             decimal cOneRoomPrice = 0;
             bool bInmPrRoomsPriceLevel_is_higher = false;
             string sParams = "";
-            CRateConfig oRateConfig = new CRateConfig();
+            CRateConfig oRateConfig = new CRateConfig(new CDBInterface(_mdb));
 
 
             // Internet
@@ -281,7 +264,7 @@ namespace GarbeZa
 
                 // The online price is fetched only in EZBooking mode. In any other mode this
                 // branch returns 0 and leaves the day list empty.
-                if (_Token.eAppMode == CGlobal.AppMode.EZBooking)
+                if (_Token.eAppMode == AppMode.OnLine)
                 {
                     try
                     {
@@ -374,13 +357,13 @@ namespace GarbeZa
 
                     try
                     {
-                        bWeekend_5 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem, "bWeekend_5"));
-                        bWeekend_6 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem, "bWeekend_6"));
-                        bWeekend_7 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem, "bWeekend_7"));
-                        bWeekend_1 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem, "bWeekend_1"));
+                        bWeekend_5 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem.iItemId, "bWeekend_5"));
+                        bWeekend_6 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem.iItemId, "bWeekend_6"));
+                        bWeekend_7 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem.iItemId, "bWeekend_7"));
+                        bWeekend_1 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem.iItemId, "bWeekend_1"));
                         try
                         {
-                            bHolidaysWeekendPrice = (_mdb.GetParam(a_ResItem, "bHolidaysWeekendPrice") == true.ToString());
+                            bHolidaysWeekendPrice = (_mdb.GetParam(a_ResItem.iItemId, "bHolidaysWeekendPrice") == true.ToString());
                         }
                         catch { }
                     }
@@ -420,10 +403,10 @@ namespace GarbeZa
                     // -- Room Config
 
 
-                    if (eTariffType != CGlobal.eTariffType_t.Room && eOTH_HU == CGlobal.eOthHu_t.NONE)
-                        oSIPrice.LoadFromDB(a_ResItem.bForeignItem ? a_ResItem.iCallCntrItemId : a_ResItem.iItemId, iRatePlanMirrorSubItemId, iPriceLevel, iCurrency, eBoardBase, dtStart, _mdb, true);
+                    if (eTariffType != eTariffType_t.BY_ROOM && eOTH_HU == eOthHu_t.None)
+                        oSIPrice.LoadFromDB(new CDBInterface(_mdb), a_ResItem.bForeignItem ? a_ResItem.iCallCntrItemId : a_ResItem.iItemId, iRatePlanMirrorSubItemId, iPriceLevel, iCurrency, eBoardBase, dtStart, true);
                     // Room tariffs and OTH/HU stays are not priced here, so the result is 0.
-                    if (eTariffType == CGlobal.eTariffType_t.Room || eOTH_HU != CGlobal.eOthHu_t.NONE)
+                    if (eTariffType == eTariffType_t.BY_ROOM || eOTH_HU != eOthHu_t.None)
                     {
                         oSIPrice.Clear();
                         return 0;
@@ -432,12 +415,12 @@ namespace GarbeZa
                     // Person and FullBoard tariffs return a single stored rate, not a sum over the
                     // nights. FullBoard uses the single rate only for one adult in a non-dorm
                     // room.
-                    if (eTariffType == CGlobal.eTariffType_t.Person)
+                    if (eTariffType == eTariffType_t.PersonPerNight)
                     {
                         return (oSIPrice.cPersonRate);
                     }
 
-                    if (eTariffType == CGlobal.eTariffType_t.FullBoard)
+                    if (eTariffType == eTariffType_t.FullBoard)
                     {
                         if (_mdb.IsDorm(iSubItemId))
                             return (oSIPrice.cDailyRes);
@@ -479,7 +462,7 @@ namespace GarbeZa
 
                             // Rates are reloaded for each night, so seasonal rates can change
                             // partway through a stay.
-                            oSIPrice.LoadFromDB(a_ResItem.bForeignItem ? a_ResItem.iCallCntrItemId : a_ResItem.iItemId, iRatePlanMirrorSubItemId, iPriceLevel, iCurrency, eBoardBase, dtNow, _mdb, true);
+                            oSIPrice.LoadFromDB(new CDBInterface(_mdb), a_ResItem.bForeignItem ? a_ResItem.iCallCntrItemId : a_ResItem.iItemId, iRatePlanMirrorSubItemId, iPriceLevel, iCurrency, eBoardBase, dtNow, true);
 
                             // The one-night rates choose weekend or midweek based on the start
                             // date. Longer stays use the current night.
@@ -612,7 +595,7 @@ namespace GarbeZa
                                 {
                                     if (iAdults > oSIPrice.iAdultsIncInPrice * iRooms)
                                     {
-                                        if (eTariffType != CGlobal.eTariffType_t.RackRate)
+                                        if (eTariffType != eTariffType_t.Reg)
                                         {
                                             cDayPrice += (iMidWeeks * (iAdults - oSIPrice.iAdultsIncInPrice)) * oSIPrice.cAddAdult * iRooms;
                                             cDayPrice += (iWeekEnds * (iAdults - oSIPrice.iAdultsIncInPrice)) * oSIPrice.cAddAdult_Weekend * iRooms;
@@ -701,7 +684,7 @@ namespace GarbeZa
         /// with one entry per night. The lists start at 0 and are rebuilt on every call. Returns 0
         /// for Room, Person, FullBoard and OTH/HU.
         /// </summary>
-        public static decimal CalcSIFullPrice_OneRoom_Delta(CMdb _mdb, CItem a_ResItem, CGlobal.eTariffType_t eTariffType, CGlobal.eOthHu_t eOTH_HU, int iSubItemId, short iPriceLevel, short iCurrency, eBoardBase_t eBoardBase, DateTime dtStart, short iNights, short iAdults, short iChilds, short iInfants, int iActiveWeekDays, ref ArrayList lstDayAdultPrice, ref ArrayList lstDayChildPrice, ref ArrayList lstDayInfantPrice)
+        public static decimal CalcSIFullPrice_OneRoom_Delta(CMdb _mdb, CItem a_ResItem, eTariffType_t eTariffType, eOthHu_t eOTH_HU, int iSubItemId, short iPriceLevel, short iCurrency, eBoardBase_t eBoardBase, DateTime dtStart, short iNights, short iAdults, short iChilds, short iInfants, int iActiveWeekDays, ref ArrayList lstDayAdultPrice, ref ArrayList lstDayChildPrice, ref ArrayList lstDayInfantPrice)
         {
             if (lstDayAdultPrice == null)
                 lstDayAdultPrice = new ArrayList();
@@ -736,27 +719,27 @@ namespace GarbeZa
                 bWeekend_1 = false;
             try
             {
-                bWeekend_5 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem, "bWeekend_5"));
-                bWeekend_6 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem, "bWeekend_6"));
-                bWeekend_7 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem, "bWeekend_7"));
-                bWeekend_1 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem, "bWeekend_1"));
+                bWeekend_5 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem.iItemId, "bWeekend_5"));
+                bWeekend_6 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem.iItemId, "bWeekend_6"));
+                bWeekend_7 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem.iItemId, "bWeekend_7"));
+                bWeekend_1 = System.Convert.ToBoolean(_mdb.GetParam(a_ResItem.iItemId, "bWeekend_1"));
             }
             catch
             {
             }
 
-            if (eTariffType == CGlobal.eTariffType_t.Room || eOTH_HU != CGlobal.eOthHu_t.NONE)
+            if (eTariffType == eTariffType_t.BY_ROOM || eOTH_HU != eOthHu_t.None)
             {
                 oSIPrice.Clear();
                 return 0;
             }
 
-            if (eTariffType == CGlobal.eTariffType_t.Person)
+            if (eTariffType == eTariffType_t.PersonPerNight)
             {
                 return 0;
             }
 
-            if (eTariffType == CGlobal.eTariffType_t.FullBoard)
+            if (eTariffType == eTariffType_t.FullBoard)
             {
                 return 0;
             }
@@ -771,7 +754,7 @@ namespace GarbeZa
 
                     // This reads the sub-item's own rates, without the mirror lookup that the full
                     // price uses.
-                    oSIPrice.LoadFromDB(a_ResItem.bForeignItem ? a_ResItem.iCallCntrItemId : a_ResItem.iItemId, iSubItemId, iPriceLevel, iCurrency, eBoardBase, dtNow, _mdb, true);
+                    oSIPrice.LoadFromDB(new CDBInterface(_mdb), a_ResItem.bForeignItem ? a_ResItem.iCallCntrItemId : a_ResItem.iItemId, iSubItemId, iPriceLevel, iCurrency, eBoardBase, dtNow, true);
 
                     // Check if this date is weekend
                     if (!_mdb.IsDorm(iSubItemId))

@@ -358,7 +358,7 @@ namespace GarbeZa
                 //-- Add <dir> Bit (1 Is Left To Right) (0 Is Right To Left(Hebrew))
                 sb.Append("<dir>");
                 // 0 means right-to-left, which is used only for Hebrew.
-                sb.Append((_Token.eLang == EldeTro.eLang_t.eHebrew) ? "0" : "1");
+                sb.Append((_Token.eLang == EldeTro.eLang_t.Heb) ? "0" : "1");
                 sb.Append("</dir>");
                 //-- Add <iLang> Bit (1 Is English) (0 Is Hebrew)
                 sb.Append("<iLang>");
@@ -527,7 +527,7 @@ namespace GarbeZa
                     string sDiv_headline;
                     // The Hebrew headline is composed directly. Other languages go through
                     // Translate for both fixed words.
-                    if (_eLang == EldeTro.eLang_t.eHebrew)
+                    if (_eLang == EldeTro.eLang_t.Heb)
                         sDiv_headline = @"תפוסת " + _mdb.SubItemName(_iFilterBySubItem) + " בלבד";
                     else
                         sDiv_headline = _mdb.Translate("Occupation of", _eLang) + " " + _mdb.SubItemName(_iFilterBySubItem) + " " + _mdb.Translate("Only", _eLang);

@@ -453,7 +453,7 @@ namespace GarbeZa
                 GarbeZa.MyClasses.CResTermsSettings ResTermsSettings = new GarbeZa.MyClasses.CResTermsSettings(_Token, _mdb, null);
                 ResTermsSettings.Fill(GarbeZa.MyClasses.eResTermsSettings_LineType_t.WebSiteAddress);
 
-                List<MyClasses.CResTermsSetting> lstResTermsSetting = ResTermsSettings.GetValues(a_iItemId, iItemBranchId, a_iLang, MyClasses.eResTermsSettings_LineType_t.WebSiteAddress, iOsMode, CGlobal.eOrderLineType_t.Unknown, false, false, false, Convert.ToInt16(0), Convert.ToInt16(0), new ArrayList());
+                List<MyClasses.CResTermsSetting> lstResTermsSetting = ResTermsSettings.GetValues(a_iItemId, iItemBranchId, a_iLang, MyClasses.eResTermsSettings_LineType_t.WebSiteAddress, iOsMode, eOrderLineType_t.Unknown, false, false, false, Convert.ToInt16(0), Convert.ToInt16(0), new ArrayList());
                 // When several website settings are returned, the last one wins.
                 for (int ii = 0; ii < lstResTermsSetting.Count; ii++)
                 {

@@ -1,3 +1,4 @@
+using EldeTro;
 namespace GarbeZa
 {
     using System;

@@ -74,7 +74,7 @@ namespace GarbeZa
 						iTmp = 3;
 					oO.iRightId = ++ iTmp;
 					oO.mdb = _mdb;
-					if(_Token.eAppMode == EZMisc.CGlobal.AppMode.eWebMode)
+					if(_Token.eAppMode == AppMode.OnLine)
 					{
 						oO.Service = ws;
 					}
@@ -91,7 +91,7 @@ namespace GarbeZa
 			// pass leaves out the extras it just mapped.
 			if(bReFill)
 			{
-				if(_Token.eAppMode == EZMisc.CGlobal.AppMode.eWebMode)
+				if(_Token.eAppMode == AppMode.OnLine)
 				{
 					CDoRepl.ReplOnDiferentThread(_Token);
 				}

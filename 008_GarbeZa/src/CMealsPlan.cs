@@ -3,6 +3,7 @@ using System.Collections;
 
 using EZMisc;
 using EZdb;
+using EldeTro;
 
 namespace GarbeZa
 {

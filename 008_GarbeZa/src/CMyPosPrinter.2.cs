@@ -25,8 +25,8 @@ namespace GarbeZa
             // that. Only eCenter forces centering; any other alignment falls back to the
             // constructor's alignment.
             return _PrintLine(((CPosPrintLine)Line).sText, ((CPosPrintLine)Line).bBold,
-                ((CPosPrintLine)Line).eFontSize == ePosPrinterFontSize_t.psf_double,
-                ((CPosPrintLine)Line).eAlign == eAlign_t.eCenter);
+                ((CPosPrintLine)Line).eFontSize == ePosPrinterFontSize_t.Double,
+                ((CPosPrintLine)Line).eAlign == eAlign_t.Center);
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace GarbeZa
         public override bool _PrintLine(string sText, bool bBold, ePosPrinterFontSize_t ePosPrinterFontSize, bool bCenter)
         {
             // Any size other than psf_single is printed as double size.
-            return _PrintLine(sText, bBold, ePosPrinterFontSize != ePosPrinterFontSize_t.psf_single, bCenter);
+            return _PrintLine(sText, bBold, ePosPrinterFontSize != ePosPrinterFontSize_t.normal, bCenter);
 
         } // PrintLine
 
@@ -254,12 +254,12 @@ namespace GarbeZa
                 {
                     switch (_eAlign)
                     {
-                        case eAlign_t.eLeft:
+                        case eAlign_t.Left:
                             sLine += System.Text.Encoding.ASCII.GetString(new byte[] { 0x1b, 0x7c, 0x72, 0x41 });
                             break;
 
-                        case eAlign_t.eCenter:
-                        case eAlign_t.eRight:
+                        case eAlign_t.Center:
+                        case eAlign_t.Right:
                         default:
                             // Default to center anyway, might as well cater for a default property
                             sLine += System.Text.Encoding.ASCII.GetString(new byte[] { 0x1b, 0x7c, 0x63, 0x41 });

@@ -38,7 +38,7 @@ namespace GarbeZa
             set { _iLineLength = value; }
             get { return _iLineLength; }
         }
-        public eLineType_t eLineType = eLineType_t.normal;
+        public eLineType_t eLineType = eLineType_t.Reg;
         public CPosPrintLine(int iLineLength) 
         { 
             _iLineLength=iLineLength;
@@ -51,8 +51,7 @@ namespace GarbeZa
                 string sP, sP2;
                 switch (eLineType)
                 {                    
-                    case eLineType_t.LinePriceQty:
-                    case eLineType_t.LineCountPerUnit:
+                    case eLineType_t.ItemsList:
                         // The price field is 9 characters wide, right-aligned, followed by the
                         // currency symbol.
                         sP = cPrice.ToString("N2").PadLeft(9, System.Convert.ToChar(" "));
@@ -62,7 +61,7 @@ namespace GarbeZa
                         sQty = sP2 = "";
                         if (iQty > 1)
                         {
-                            if (eDir == EldeTro.eDir_t.L2R )
+                            if (eDir == EldeTro.eDir_t.ltr )
                             {
                                 sQty = " " + iQty.ToString() + "X ";
                             }
@@ -91,7 +90,7 @@ namespace GarbeZa
                         }
                         // L2R puts the price first, mirroring the right-to-left layout where the
                         // description comes first.
-                        if (eDir == EldeTro.eDir_t.L2R )
+                        if (eDir == EldeTro.eDir_t.ltr )
                         {
                             sRc = sP + sP2 + sQty + sDesc;
                         }
@@ -100,9 +99,9 @@ namespace GarbeZa
                             sRc = sDesc + sQty + sP2 + sP;
                         }
                         break;
-                    case eLineType_t.LineTotalPrice:
+                    case eLineType_t.TotalList:
                         sP2 = sP = "";
-                        if (eDir == EldeTro.eDir_t.L2R )
+                        if (eDir == EldeTro.eDir_t.ltr )
                         {
                             sP = sDesc2.PadLeft(9, System.Convert.ToChar(" "));
                         }
@@ -112,7 +111,7 @@ namespace GarbeZa
                         }
                         // This throws if sDesc plus the 9-character field is longer than the line.
                         sP2 = new string(' ', _iLineLength - sDesc.Length - sP.Length);
-                        if (eDir == EldeTro.eDir_t.L2R )
+                        if (eDir == EldeTro.eDir_t.ltr )
                         {
                             sRc = sP + sP2 + sDesc;
                         }
@@ -121,8 +120,8 @@ namespace GarbeZa
                             sRc = sDesc + sP2 + sP;
                         }
                         break;
-                    case eLineType_t.col1Desc2col2:
-                        if (eDir == EldeTro.eDir_t.L2R )
+                    case eLineType_t.DescColonValue:
+                        if (eDir == EldeTro.eDir_t.ltr )
                         {
                             sRc = sDesc2 + " :" + sDesc;
                         }
@@ -131,8 +130,8 @@ namespace GarbeZa
                             sRc = sDesc + ": " + sDesc2;
                         }
                         break;
-                    case eLineType_t.col1X2col2:
-                        if (eDir == EldeTro.eDir_t.L2R )
+                    case eLineType_t.TwoColumns:
+                        if (eDir == EldeTro.eDir_t.ltr )
                         {
                             {
                                 // Column two is padded to iLineLength - 15. Column one is at most
@@ -200,7 +199,7 @@ namespace GarbeZa
         }
         public override bool PrintLine(BCPosPrintLine Line)
         {
-            return _PrintLine(((CPosPrintLine)Line).sText, ((CPosPrintLine)Line).bBold, ((CPosPrintLine)Line).eFontSize == ePosPrinterFontSize_t.ePosPrinterFontSize_double, ((CPosPrintLine)Line).eAlign == eAlign_t.center);
+            return _PrintLine(((CPosPrintLine)Line).sText, ((CPosPrintLine)Line).bBold, ((CPosPrintLine)Line).eFontSize == ePosPrinterFontSize_t.Double, ((CPosPrintLine)Line).eAlign == eAlign_t.Center);
         }
         /// <summary>
         /// Claim must come before any PrintLine, because it creates RootNode. Calling it twice on

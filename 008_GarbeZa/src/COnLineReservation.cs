@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using EZdb;
 using EldeTro;
+using wsInsUpdRes_response = RalteRia.Data.Response.wsInsUpdRes_response;
 using EZMisc;
 
 namespace GarbeZa

@@ -29,11 +29,11 @@ namespace GarbeZa
                 // passed through, instead of using the generic simulator.
                 if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Epos)
                 {
-                    _PosPrinter = new CEPosPrinter(_Token.eLang == EldeTro.eLang_t.Eng ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right, _Token.PrintSettings.iCharsPerLine, bNoPrint);
+                    _PosPrinter = new CEPosPrinter(_Token.eLang == EldeTro.eLang_t.Esh ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right, _Token.PrintSettings.iCharsPerLine, bNoPrint);
                 }
                 else
                 {
-                    _PosPrinter = new CMyPosPrinterSimulator(_Token.eLang == EldeTro.eLang_t.Eng ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right, _Token, _mdb);
+                    _PosPrinter = new CMyPosPrinterSimulator(_Token.eLang == EldeTro.eLang_t.Esh ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right, _Token, _mdb);
                 }
 
             }
@@ -41,12 +41,12 @@ namespace GarbeZa
             {
                 if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Oposr)
                 {
-                    _PosPrinter = new CMyPosPrinter(_Token.eLang == EldeTro.eLang_t.Eng ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right);
+                    _PosPrinter = new CMyPosPrinter(_Token.eLang == EldeTro.eLang_t.Esh ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right);
                     bNoNeedReverseHeb = false;
                 }
                 else
                 {
-                    _PosPrinter = new CEPosPrinter(_Token.eLang == EldeTro.eLang_t.Eng ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right, _Token.PrintSettings.iCharsPerLine, bNoPrint);
+                    _PosPrinter = new CEPosPrinter(_Token.eLang == EldeTro.eLang_t.Esh ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right, _Token.PrintSettings.iCharsPerLine, bNoPrint);
                 }
             }
 
@@ -222,7 +222,7 @@ namespace GarbeZa
            
             // For English on an Oposr printer, the number comes first and the colon sits before
             // the label.
-            if (eLang == EldeTro.eLang_t.Eng && _Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Oposr)
+            if (eLang == EldeTro.eLang_t.Esh && _Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Oposr)
             {
                 _Line.sText = sHPNumber + " :" + sText;
             }
@@ -257,17 +257,17 @@ namespace GarbeZa
 
             //Date
             _Line = new CPosPrintLine(iPageWidth);
-            _Line.eAlign = eLang == EldeTro.eLang_t.Eng ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right;
+            _Line.eAlign = eLang == EldeTro.eLang_t.Esh ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right;
             sText = _mdb.Translate("date", eLang);
             sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
             if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Epos)
             {
-                _Line.eLineType = EldeTro.eLineType_t.Text;
+                _Line.eLineType = EldeTro.eLineType_t.Reg;
                 _Line.sDesc = sText + ": " + EldeTro.dt.Now().ToShortDateString() + " " + EldeTro.dt.Now().ToShortTimeString(); 
             }
             else
             {
-                _Line.eLineType = EldeTro.eLineType_t.DescAndPrice;
+                _Line.eLineType = EldeTro.eLineType_t.TotalList;
                 _Line.sDesc = sText;
                 _Line.sDesc2 = EldeTro.dt.Now().ToShortDateString() + " " + EldeTro.dt.Now().ToShortTimeString();
             }
@@ -281,12 +281,12 @@ namespace GarbeZa
                 sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
                 if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Epos)
                 {
-                    _Line.eLineType = EldeTro.eLineType_t.Text;
+                    _Line.eLineType = EldeTro.eLineType_t.Reg;
                     _Line.sDesc = sText + ": " + iCashRegistrNo.ToString();
                 }
                 else
                 {
-                    _Line.eLineType = EldeTro.eLineType_t.DescAndPrice;
+                    _Line.eLineType = EldeTro.eLineType_t.TotalList;
                     _Line.sDesc = sText;
                     _Line.sDesc2 = iCashRegistrNo.ToString();
                 }
@@ -319,12 +319,12 @@ namespace GarbeZa
             sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
             if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Epos)
             {
-                _Line.eLineType = EldeTro.eLineType_t.Text;
+                _Line.eLineType = EldeTro.eLineType_t.Reg;
                 _Line.sDesc = sText + ": " + sWaiterName;
             }
             else
             {
-                _Line.eLineType = EldeTro.eLineType_t.DescAndPrice;
+                _Line.eLineType = EldeTro.eLineType_t.TotalList;
                 _Line.sDesc = sText;
                 sText = sWaiterName;
                 sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
@@ -410,7 +410,7 @@ namespace GarbeZa
             //Copy/Original
 
             _Line = new CPosPrintLine(iPageWidth);
-            _Line.eAlign = eLang == EldeTro.eLang_t.Eng ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right;
+            _Line.eAlign = eLang == EldeTro.eLang_t.Esh ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right;
 
             if (bCopy)
             {
@@ -419,7 +419,7 @@ namespace GarbeZa
                 sText = _Token.Dictionary.Translate("Copy", eLang);
                 _Line.bBold = true;
                 sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
-                _Line.eLineType = EldeTro.eLineType_t.Text;
+                _Line.eLineType = EldeTro.eLineType_t.Reg;
                 _Line.sDesc = "***" + sText + "***";
                 _PosPrinter.PrintLine(_Line);
                 _PosPrinter.PrintLine_Simple("\n");
@@ -457,12 +457,12 @@ namespace GarbeZa
                 sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
                 if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Epos)
                 {
-                    _Line.eLineType = EldeTro.eLineType_t.Text;
+                    _Line.eLineType = EldeTro.eLineType_t.Reg;
                     _Line.sDesc = sText;
                 }
                 else
                 {
-                    _Line.eLineType = EldeTro.eLineType_t.DescAndPrice;
+                    _Line.eLineType = EldeTro.eLineType_t.TotalList;
                     _Line.sDesc = sText;
                     _Line.sDesc2 = "";
                 }
@@ -487,12 +487,12 @@ namespace GarbeZa
             sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
             if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Epos)
             {
-                _Line.eLineType = EldeTro.eLineType_t.Text;
+                _Line.eLineType = EldeTro.eLineType_t.Reg;
                 _Line.sDesc = sText;
             }
             else
             {
-                _Line.eLineType = EldeTro.eLineType_t.DescAndPrice;
+                _Line.eLineType = EldeTro.eLineType_t.TotalList;
                 _Line.sDesc = sText;
                 _Line.sDesc2 = "";
             }
@@ -506,12 +506,12 @@ namespace GarbeZa
             sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
             if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Epos)
             {
-                _Line.eLineType = EldeTro.eLineType_t.Text;
+                _Line.eLineType = EldeTro.eLineType_t.Reg;
                 _Line.sDesc = sText;
             }
             else
             {
-                _Line.eLineType = EldeTro.eLineType_t.DescAndPrice;
+                _Line.eLineType = EldeTro.eLineType_t.TotalList;
                 _Line.sDesc = sText;
                 _Line.sDesc2 = "";
             }
@@ -527,12 +527,12 @@ namespace GarbeZa
             sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
             if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Epos)
             {
-                _Line.eLineType = EldeTro.eLineType_t.Text;
+                _Line.eLineType = EldeTro.eLineType_t.Reg;
                 _Line.sDesc = sText + ": " + Bon.sBonNumber;
             }
             else
             {
-                _Line.eLineType = EldeTro.eLineType_t.DescAndPrice;
+                _Line.eLineType = EldeTro.eLineType_t.TotalList;
                 _Line.sDesc = sText;
                 _Line.sDesc2 = Bon.sBonNumber;
             }
@@ -547,12 +547,12 @@ namespace GarbeZa
             sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
             if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Epos)
             {
-                _Line.eLineType = EldeTro.eLineType_t.Text;
+                _Line.eLineType = EldeTro.eLineType_t.Reg;
                 _Line.sDesc = sText;
             }
             else
             {
-                _Line.eLineType = EldeTro.eLineType_t.DescAndPrice;
+                _Line.eLineType = EldeTro.eLineType_t.TotalList;
                 _Line.sDesc = sText;
                 _Line.sDesc2 = "";
             }

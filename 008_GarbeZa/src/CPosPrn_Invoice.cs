@@ -347,7 +347,7 @@ namespace GarbeZa
                 // Currency 0 gets a hard-coded symbol regardless of the token's table.
                 if (iCurrency == 0)
                 {
-                    sCurrencySymbol = eLang == eLang_t.HE ? "שח" : "ILS";
+                    sCurrencySymbol = eLang == eLang_t.Heb ? "שח" : "ILS";
                 }
 
                 int iCountryCurrency = _Token.iCountryCurrency;
@@ -367,7 +367,7 @@ namespace GarbeZa
                 // lookup.
                 if (_Token.iCountryCurrency == 0)
                 {
-                    toCurrencySymbol = eLang == eLang_t.HE ? "שח" : "ILS";
+                    toCurrencySymbol = eLang == eLang_t.Heb ? "שח" : "ILS";
                 }
 
                 // Never set to true here, so the exchange-rate line below is never printed.
@@ -443,17 +443,17 @@ namespace GarbeZa
                 // This pL is reused for the phone, date, cash-register, clerk, waiter and diners
                 // lines. Each branch must set the line type and text fields again, because old
                 // values carry over.
-                pL.eAlign = (eLang == eLang_t.HE && bInitalized == false ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right);
+                pL.eAlign = (eLang == eLang_t.Heb && bInitalized == false ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right);
                 // A POSPrn printer gets one "label: value" comment line. Other printers get a
                 // two-column label line with the value in sDesc2.
                 if (_Token.PrintSettings.ePosPrinter == ePosPrinter_t.POSPrn)
                 {
-                    pL.eLineType = eLineType_t.Line_comment;
+                    pL.eLineType = eLineType_t.Reg;
                     pL.sDesc = _Dictionary.Translate("tel", eLang) + ": " + sTel1;
                 }
                 else
                 {
-                    pL.eLineType = eLineType_t.Line_label;
+                    pL.eLineType = eLineType_t.ItemsListHeader;
                     String s = (bInitalized ? _Dictionary.Translate("tel", eLang) : CStr.ReverseHeb(_Dictionary.Translate("tel", eLang)));
                     pL.sDesc = s;
                     pL.sDesc2 = sTel1;
@@ -462,12 +462,12 @@ namespace GarbeZa
 
                 if (_Token.PrintSettings.ePosPrinter == ePosPrinter_t.POSPrn)
                 {
-                    pL.eLineType = eLineType_t.Line_comment;
+                    pL.eLineType = eLineType_t.Reg;
                     pL.sDesc = _Dictionary.Translate("date", eLang) + ": " + dtCreated.ToShortDateString() + " " + dtCreated.ToShortTimeString();
                 }
                 else
                 {
-                    pL.eLineType = eLineType_t.Line_label;
+                    pL.eLineType = eLineType_t.ItemsListHeader;
                     String s = _Dictionary.Translate("date", eLang);
                     s = (bInitalized ? s : CStr.ReverseHeb(s));
                     pL.sDesc = s;
@@ -482,12 +482,12 @@ namespace GarbeZa
                     string cashRegLbl = _Dictionary.Translate("cashregister", eLang) + " " + _Dictionary.Translate("No.", eLang);
                     if (_Token.PrintSettings.ePosPrinter == ePosPrinter_t.POSPrn)
                     {
-                        pL.eLineType = eLineType_t.Line_comment;
+                        pL.eLineType = eLineType_t.Reg;
                         pL.sDesc = cashRegLbl + ": " + iCashRegistrNo.ToString();
                     }
                     else
                     {
-                        pL.eLineType = eLineType_t.Line_label;
+                        pL.eLineType = eLineType_t.ItemsListHeader;
                         cashRegLbl = (bInitalized ? cashRegLbl : CStr.ReverseHeb(cashRegLbl));
                         pL.sDesc = cashRegLbl;
                         pL.sDesc2 = iCashRegistrNo.ToString();
@@ -526,18 +526,18 @@ namespace GarbeZa
                     sClerkName = _Dictionary.Translate("admin", eLang);
                 }
 
-                pL.eLineType = eLineType_t.Line_label;
+                pL.eLineType = eLineType_t.ItemsListHeader;
                 string sClerkLbl = _Dictionary.Translate("Clerk", eLang);
                 sClerkLbl = (bInitalized ? sClerkLbl : CStr.ReverseHeb(sClerkLbl));
                 if (_Token.PrintSettings.ePosPrinter == ePosPrinter_t.POSPrn)
                 {
-                    pL.eLineType = eLineType_t.Line_comment;
+                    pL.eLineType = eLineType_t.Reg;
                     pL.sDesc = sClerkLbl + ": " + sClerkName;
 
                 }
                 else
                 {
-                    pL.eLineType = eLineType_t.Line_label;
+                    pL.eLineType = eLineType_t.ItemsListHeader;
                     pL.sDesc = sClerkLbl;
                     string s3 = sClerkName;
                     s3 = (bInitalized ? s3 : CStr.ReverseHeb(s3));
@@ -549,17 +549,17 @@ namespace GarbeZa
                 // details list at least one diner.
                 if (eInvoiceType == EldeTro.eInvoiceType_t.Delivery && ifd != null && ifd.iDiners > 0)
                 {
-                    pL.eLineType = eLineType_t.Line_label;
+                    pL.eLineType = eLineType_t.ItemsListHeader;
                     string s2 = _Dictionary.Translate("Waiter", eLang);
                     s2 = (bInitalized ? s2 : CStr.ReverseHeb(s2));
                     if (_Token.PrintSettings.ePosPrinter == ePosPrinter_t.POSPrn)
                     {
-                        pL.eLineType = eLineType_t.Line_comment;
+                        pL.eLineType = eLineType_t.Reg;
                         pL.sDesc = s2 + ": " + ifd.sWaiterName;
                     }
                     else
                     {
-                        pL.eLineType = eLineType_t.Line_label;
+                        pL.eLineType = eLineType_t.ItemsListHeader;
                         pL.sDesc = s2;
                         string s3 = ifd.sWaiterName;
                         s3 = (bInitalized ? s3 : CStr.ReverseHeb(s3));
@@ -572,12 +572,12 @@ namespace GarbeZa
                     s = (bInitalized ? s : CStr.ReverseHeb(s));
                     if (_Token.PrintSettings.ePosPrinter == ePosPrinter_t.POSPrn)
                     {
-                        pL.eLineType = eLineType_t.Line_comment;
+                        pL.eLineType = eLineType_t.Reg;
                         pL.sDesc = s + ": " + ifd.iDiners;
                     }
                     else
                     {
-                        pL.eLineType = eLineType_t.Line_label;
+                        pL.eLineType = eLineType_t.ItemsListHeader;
                         pL.sDesc = s;
                         pL.sDesc = s;
                         pL.sDesc2 = ifd.iDiners.ToString();
@@ -657,10 +657,10 @@ namespace GarbeZa
                     _PosPrinter.PrintLine(pL);
                 }
                 pL.bBold = false;
-                pL.eAlign = (eLang == eLang_t.HE && !bInitalized ? eAlign_t.Left : eAlign_t.Right);
+                pL.eAlign = (eLang == eLang_t.Heb && !bInitalized ? eAlign_t.Left : eAlign_t.Right);
                 // Without RTL support the Hebrew line is built in reverse order, value first, so
                 // it reads correctly after reversal.
-                if (eLang == eLang_t.HE && !bInitalized)
+                if (eLang == eLang_t.Heb && !bInitalized)
                 {
                     pL.sText = (bInitalized ? clientName : CStr.ReverseHeb(clientName))
                         + " :" + (bInitalized ? _Dictionary.Translate("Client", eLang) : CStr.ReverseHeb(_Dictionary.Translate("Client", eLang)));
@@ -696,8 +696,8 @@ namespace GarbeZa
                         pL = new CPosPrintLine(numChars);
                         // eDir 0 is used exactly when Hebrew is reversed by hand; every item and
                         // total line repeats this rule.
-                        pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                        pL.eLineType = eLineType_t.Line_ItemTitle;
+                        pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                        pL.eLineType = eLineType_t.ItemsListHeader;
                         pL.bBold = true;
                         string s2 = _Dictionary.Translate("Desc", eLang);
                         s2 = (bInitalized ? s2 : CStr.ReverseHeb(s2));
@@ -752,8 +752,8 @@ namespace GarbeZa
                         foreach (GalvaRix.Invoice.CInvoiceLine il in lst)
                         {
                             pL = new CPosPrintLine(numChars);
-                            pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                            pL.eLineType = eLineType_t.Line_Simple;
+                            pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                            pL.eLineType = eLineType_t.Reg;
                             s2 = il.sDesc;
                             s2 = (bInitalized ? s2 : CStr.ReverseHeb(s2));
                             pL.sDesc = s2;
@@ -778,8 +778,8 @@ namespace GarbeZa
                         if (cDiscount > 0)
                         {
                             pL = new CPosPrintLine(numChars);
-                            pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                            pL.eLineType = eLineType_t.Line_total;
+                            pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                            pL.eLineType = eLineType_t.TotalList;
                             string s4 = _Dictionary.Translate("total", eLang) + " " + _Dictionary.Translate("before", eLang) + " " + _Dictionary.Translate("discount", eLang);
                             s4 = (bInitalized ? s4 : CStr.ReverseHeb(s4));
                             pL.sDesc = s4;
@@ -791,8 +791,8 @@ namespace GarbeZa
                             _PosPrinter.PrintLine(pL);
 
                             pL = new CPosPrintLine(numChars);
-                            pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                            pL.eLineType = eLineType_t.Line_total;
+                            pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                            pL.eLineType = eLineType_t.TotalList;
                             s4 = _Dictionary.Translate("discount", eLang) + " %" + cDiscount.ToString();
                             s4 = (bInitalized ? s4 : CStr.ReverseHeb(s4));
                             pL.sDesc = s4;
@@ -818,8 +818,8 @@ namespace GarbeZa
 
                             default:
                                 pL = new CPosPrintLine(numChars);
-                                pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                                pL.eLineType = eLineType_t.Line_total;
+                                pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                                pL.eLineType = eLineType_t.TotalList;
                                 string s4 = _Dictionary.Translate("total", eLang) + " " + _Dictionary.Translate("before", eLang) + " " + _Dictionary.Translate("vat", eLang);
                                 s4 = (bInitalized ? s4 : CStr.ReverseHeb(s4));
                                 pL.sDesc = s4;
@@ -827,8 +827,8 @@ namespace GarbeZa
                                 pL.cPrice = cPriceBeforeVat;
                                 _PosPrinter.PrintLine(pL);
                                 pL = new CPosPrintLine(numChars);
-                                pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                                pL.eLineType = eLineType_t.Line_total;
+                                pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                                pL.eLineType = eLineType_t.TotalList;
                                 // The rate is formatted with two decimals, for example "vat
                                 // %17.00".
                                 string sVat = _Dictionary.Translate("vat", eLang) + " %" + cVat.ToString("N2");
@@ -845,8 +845,8 @@ namespace GarbeZa
                         if (eInvoiceType == eInvoiceType_t.Invoice)
                         {
                             pL = new CPosPrintLine(numChars);
-                            pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                            pL.eLineType = eLineType_t.Line_total;
+                            pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                            pL.eLineType = eLineType_t.TotalList;
                             string s5 = _Dictionary.Translate("total", eLang) + " " + toCurrencySymbol;
                             s5 = (bInitalized ? s5 : CStr.ReverseHeb(s5));
                             pL.sDesc = s5;
@@ -857,8 +857,8 @@ namespace GarbeZa
                         else
                         {
                             pL = new CPosPrintLine(numChars);
-                            pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                            pL.eLineType = eLineType_t.Line_total;
+                            pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                            pL.eLineType = eLineType_t.TotalList;
 
                             if (eInvoiceType == EldeTro.eInvoiceType_t.Receipt)
                             {
@@ -882,8 +882,8 @@ namespace GarbeZa
                         if (iCurrency != iCountryCurrency)
                         {
                             pL = new CPosPrintLine(numChars);
-                            pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                            pL.eLineType = eLineType_t.Line_total;
+                            pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                            pL.eLineType = eLineType_t.TotalList;
                             string s4 = _Dictionary.Translate("amount due", eLang) + " " + sCurrencySymbol;
                             s4 = (bInitalized ? s4 : CStr.ReverseHeb(s4));
                             pL.sDesc = s4;
@@ -895,7 +895,7 @@ namespace GarbeZa
                         if (bIncludeLocalAmount)
                         {
                             pL = new CPosPrintLine(numChars);
-                            pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
+                            pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
                             string s5 = _Dictionary.Translate("currency rates", eLang) + ": 1" + func_val + "=" + toCurrencySymbol + cExchangeRate.ToString("N4");
                             s5 = (bInitalized ? s5 : CStr.ReverseHeb(s5));
                             pL.sText = s5;
@@ -961,7 +961,7 @@ namespace GarbeZa
                         {
                             pL = new CPosPrintLine(numChars);
 
-                            pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
+                            pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
                             pL.bBold = true;
                             string s2 = _Dictionary.Translate("Payment details", eLang);
                             s2 = (bInitalized ? s2 : CStr.ReverseHeb(s2));
@@ -984,13 +984,13 @@ namespace GarbeZa
                                 String itenderSymbol = _Token.GetCurrencySymbol(iTenderCurrency);
                                 if (iTenderCurrency == 0)
                                 {
-                                    itenderSymbol = eLang == eLang_t.HE ? "שח" : "ILS";
+                                    itenderSymbol = eLang == eLang_t.Heb ? "שח" : "ILS";
                                 }
 
                                 pL = new CPosPrintLine(numChars);
 
-                                pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                                pL.eLineType = eLineType_t.Line_total;
+                                pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                                pL.eLineType = eLineType_t.TotalList;
                                 string lang = "";
                                 switch (iTenderId)
                                 {
@@ -1042,8 +1042,8 @@ namespace GarbeZa
                                             {
                                                 pL = new CPosPrintLine(numChars);
 
-                                                pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                                                pL.eLineType = eLineType_t.Line_comment;
+                                                pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                                                pL.eLineType = eLineType_t.Reg;
                                                 s2 = _Dictionary.Translate("Payments", eLang);
                                                 pL.sDesc = s2 + " X" + num.ToString();
                                                 _PosPrinter.PrintLine(pL);
@@ -1061,8 +1061,8 @@ namespace GarbeZa
                             {
                                 pL = new CPosPrintLine(numChars);
 
-                                pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                                pL.eLineType = eLineType_t.Line_total;
+                                pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                                pL.eLineType = eLineType_t.TotalList;
                                 string s3 = _Dictionary.Translate("cNikuyMasBaMakor", eLang) + "(" + _Dictionary.Translate("local currency", eLang) + ")";
                                 s3 = s3 + " " + sCurrencySymbol;
                                 s3 = (bInitalized ? s3 : CStr.ReverseHeb(s3));
@@ -1072,8 +1072,8 @@ namespace GarbeZa
                             }
                             pL = new CPosPrintLine(numChars);
 
-                            pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
-                            pL.eLineType = eLineType_t.Line_total;
+                            pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
+                            pL.eLineType = eLineType_t.TotalList;
                             string sTotal = _Dictionary.Translate("Total", eLang) + "(" + _Dictionary.Translate("local currency", eLang) + ")";
                             sTotal = sTotal + " " + toCurrencySymbol;
                             sTotal = (bInitalized ? sTotal : CStr.ReverseHeb(sTotal));
@@ -1095,7 +1095,7 @@ namespace GarbeZa
                             string s3 = _Dictionary.Translate("Ref", eLang) + ": " + sRemark;
                             s3 = (bInitalized ? s3 : CStr.ReverseHeb(s3));
                             pL = new CPosPrintLine(numChars);
-                            pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
+                            pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
                             pL.sText = s3;
                             pL.eAlign = eAlign_t.Left;
                             _PosPrinter.PrintLine(pL);
@@ -1108,7 +1108,7 @@ namespace GarbeZa
                             string sRoomNo = _Dictionary.Translate("room", eLang) + ": _________________";
                             sRoomNo = (bInitalized ? sRoomNo : CStr.ReverseHeb(sRoomNo));
                             pL = new CPosPrintLine(numChars);
-                            pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
+                            pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
                             pL.sText = sRoomNo;
                             _PosPrinter.PrintLine(pL);
 
@@ -1133,7 +1133,7 @@ namespace GarbeZa
                         if (sBottomLine.Length > 0)
                         {
                             pL = new CPosPrintLine(numChars);
-                            pL.eDir = (eDir_t)(eLang == eLang_t.HE && !bInitalized ? 0 : 1);
+                            pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
                             pL.bBold = true;
                             pL.sText = s4;
                             pL.eAlign = eAlign_t.Center;

@@ -4,6 +4,7 @@ using System.Data;
 
 using EZMisc;
 using EZdb;
+using EldeTro;
 
 namespace GarbeZa
 {

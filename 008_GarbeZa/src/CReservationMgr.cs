@@ -15,7 +15,7 @@ namespace GarbeZa
         {
             CReservation Reservation;
 
-            if (_Token.eAppMode == EldeTro.AppMode.Local)
+            if (_Token.eAppMode == EldeTro.AppMode.OffLine)
             {
                 Reservation = new COffLineReservation(iItemId, _Token, _mdb);
             }
@@ -30,7 +30,7 @@ namespace GarbeZa
             bool bRet = Reservation.Revived();
             if (bRet)
             {
-                if (_Token.eAppMode == EldeTro.AppMode.Remote)
+                if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                 {
                     EZdb.CDoRepl.ReplOnDiferentThread(_Token);
                 }
@@ -196,7 +196,7 @@ namespace GarbeZa
                     sClientId = sClntIds.Split(System.Convert.ToChar(";"));
 
 
-                    if (_Token.eAppMode == EldeTro.AppMode.Local)
+                    if (_Token.eAppMode == EldeTro.AppMode.OffLine)
                     {
                         Reservation = new COffLineReservation(iItemId, _Token, _mdb);
                     }
@@ -210,7 +210,7 @@ namespace GarbeZa
                     // rows that hold them.
                     if (Reservation.Cancel(bLeaveClients))
                     {
-                        if (_Token.eAppMode == EldeTro.AppMode.Remote)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
                             EZdb.CDoRepl.ReplOnDiferentThread(_Token);
                         }
@@ -271,12 +271,12 @@ namespace GarbeZa
                             // In Remote mode the web service deletion must succeed before local
                             // rows are removed. In Local mode bOk carries over from the previous
                             // step and is ignored.
-                            if (_Token.eAppMode == EldeTro.AppMode.Remote)
+                            if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                             {
                                 bOk = new EZdb.CWebService(_Token).DelClient(iItemId, iClient);
                             }
 
-                            if (bOk || _Token.eAppMode == EldeTro.AppMode.Local)
+                            if (bOk || _Token.eAppMode == EldeTro.AppMode.OffLine)
                             {
                                 //Delete the client
                                 sCmd = "DELETE FROM Clients where iItemId = @iItemId and iClientId = @iClientId";

@@ -347,8 +347,8 @@ namespace GarbeZa
 		public short		iCurrency;
 		public string		sdtTime;
 		public DateTime		dtValue;
-		public CGlobal.eDebitType_t	eDebitType;
-		public CGlobal.eExtraType_t	    eExtraType;
+		public eDebitType_t	eDebitType;
+		public eExtraType_t	    eExtraType;
         public ArrayList	lstMealsTiming;
 
 		public bool			bCoupon;
@@ -381,10 +381,10 @@ namespace GarbeZa
 		}
 		public bool bIsMeal	
 		{
-			get{return 	eExtraType == CGlobal.eExtraType_t.LunchOnce ||
-				eExtraType == CGlobal.eExtraType_t.DinnerOnce ||
-				eExtraType == CGlobal.eExtraType_t.LunchCont ||
-				eExtraType == CGlobal.eExtraType_t.DinnerCont;}
+			get{return 	eExtraType == eExtraType_t.LunchOnce ||
+				eExtraType == eExtraType_t.DinnerOnce ||
+				eExtraType == eExtraType_t.LunchCont ||
+				eExtraType == eExtraType_t.DinnerCont;}
 		}
 
 		public bool bTiming
@@ -449,16 +449,16 @@ namespace GarbeZa
 	public class CInvoiceLine
 	{
 		public short iResItemId;
-		public CGlobal.eTaxDealType_t eTaxDealType = CGlobal.eTaxDealType_t.Normal;
+		public eTaxDealType_t eTaxDealType = eTaxDealType_t.Normal;
 		public decimal cPrice;
 		public bool bIsReservationLine;
 		public int iLineId;
 		public bool bInclude;
 		public string sDesc;
 
-		public CGlobal.eTaxBaseDocType_t    eTaxBaseDocType;
+		public eTaxBaseDocType_t    eTaxBaseDocType;
 		public int							iBaseDocId;
-		public CGlobal.eRefType_t			eRefType;
+		public eRefType_t			eRefType;
 		public int							iRefId;
         public int                          iRefId2;
         public short                        iRefRoomId;
@@ -476,7 +476,7 @@ namespace GarbeZa
 
         public short iRefType
         {
-            set { eRefType = (CGlobal.eRefType_t)value; }
+            set { eRefType = (eRefType_t)value; }
             get { return (short)eRefType; }
         }
 
@@ -715,7 +715,7 @@ namespace GarbeZa
 				// This looks up the invoice-receipt already joined to the canceled invoice. With
 				// no match the key stays 0 and the header step is skipped.
 				sSql = "select IJ.iInvInternalKey from InvoiceJoin as IJ inner join InvoiceHeader as IH2 on IJ.iItemId = IH2.iItemId and IJ.iInvInternalKey = IH2.iInvoiceInternalKey " +
-					"where IJ.iItemId = @iItemId and IJ.iLineStatus = 1 and IJ.iBaseInvInternalKey = @iBaseInvInternalKey and IH2.iInvoiceType = " + (int)CGlobal.eDocType_t.InvoiceReceipt;
+					"where IJ.iItemId = @iItemId and IJ.iLineStatus = 1 and IJ.iBaseInvInternalKey = @iBaseInvInternalKey and IH2.iInvoiceType = " + (int)eDocType_t.InvoiceReceipt;
 				sSql = sSql.Replace("@iItemId",   iItemId.ToString());
 				sSql = sSql.Replace("@iBaseInvInternalKey",   iBaseInvInternalKey.ToString());
 				try
@@ -726,7 +726,7 @@ namespace GarbeZa
 
 				if (iInvInternalKey2 > 0)
 				{
-					sSql = "select count(iInvInternalKey) from  InvoiceHeaderJoin where iItemId = @iItemId and iLineStatus = 1 and iInvInternalKey = @iInvInternalKey and iInvoiceType = " + (int)CGlobal.eDocType_t.InvoiceReceipt ;
+					sSql = "select count(iInvInternalKey) from  InvoiceHeaderJoin where iItemId = @iItemId and iLineStatus = 1 and iInvInternalKey = @iInvInternalKey and iInvoiceType = " + (int)eDocType_t.InvoiceReceipt ;
 					sSql = sSql.Replace("@iItemId",  iItemId.ToString());
 					sSql = sSql.Replace("@iInvInternalKey",  iInvInternalKey2.ToString());
 					iCount = Convert.ToInt32(_mdb.ExecuteScaler(sSql));
@@ -736,7 +736,7 @@ namespace GarbeZa
                 // for that key.
                 if (iCount > 0)
                 {
-                    sSql = "update InvoiceHeaderJoin set iLineStatus = 0 where iItemId = @iItemId and iInvInternalKey = @iInvInternalKey and iInvoiceType = " + (int)CGlobal.eDocType_t.InvoiceReceipt;
+                    sSql = "update InvoiceHeaderJoin set iLineStatus = 0 where iItemId = @iItemId and iInvInternalKey = @iInvInternalKey and iInvoiceType = " + (int)eDocType_t.InvoiceReceipt;
                     sSql = sSql.Replace("@iItemId", iItemId.ToString());
                     sSql = sSql.Replace("@iInvInternalKey", iInvInternalKey2.ToString());
                     bRet = _mdb.ExecuteSQL(sSql);
@@ -746,7 +746,7 @@ namespace GarbeZa
 				// return documents, whatever their current status. bRet keeps only the result of
 				// the last update.
 				sSql = "select iLineId from InvoiceJoin as IJ inner join InvoiceHeader as IH2 on IJ.iItemId = IH2.iItemId and IJ.iInvInternalKey = IH2.iInvoiceInternalKey " +
-					"where IJ.iItemId = @iItemId and IJ.iBaseInvInternalKey = @iBaseInvInternalKey and IH2.iInvoiceType <> " + (int)CGlobal.eDocType_t.InvoiceReturn;
+					"where IJ.iItemId = @iItemId and IJ.iBaseInvInternalKey = @iBaseInvInternalKey and IH2.iInvoiceType <> " + (int)eDocType_t.InvoiceReturn;
 
 				sSql = sSql.Replace("@iItemId",   iItemId.ToString());
 				sSql = sSql.Replace("@iBaseInvInternalKey",   iBaseInvInternalKey.ToString());
@@ -817,7 +817,7 @@ namespace GarbeZa
 		/// Writes one Line element under RootNode. Child order and names are what the layout reads,
 		/// so both must stay the same.
 		/// </summary>
-		public void Xsl(ref XmlDocument xmlDoc,ref XmlElement RootNode, CInfoToken _Token, CMdb _mdb, CGlobal.eLang_t eLang)
+		public void Xsl(ref XmlDocument xmlDoc,ref XmlElement RootNode, CInfoToken _Token, CMdb _mdb, eLang_t eLang)
 		{
 			XmlElement RecNode;
 

@@ -13,7 +13,7 @@ namespace GarbeZa
 	/// </summary>
 	public class CRoomingListLine
 	{
-		public short iLineStatus = (short)EZMisc.CGlobal.eLineStatus_t.Active_1;
+		public short iLineStatus = (short)eLineStatus_t.Active_1;
 		public short iItemId;
 		public int iReservationsLineId;
 		public int iSubItemId;
@@ -51,7 +51,7 @@ namespace GarbeZa
 		/// Returns false on any exception. When both parts are saved, the result reflects the last
 		/// step only.
 		/// </summary>
-		public bool InsUpd(CInfoToken _Token, CMdb _mdb, CWebService _Service, int iOrderId, EZMisc.CGlobal.eOrderLineType_t _eLineType)
+		public bool InsUpd(CInfoToken _Token, CMdb _mdb, CWebService _Service, int iOrderId, eOrderLineType_t _eLineType)
 		{
 			bool bRet = true;
 			int iRet = 0;
@@ -59,7 +59,7 @@ namespace GarbeZa
 			try
 			{
 
-			if(_Token.eAppMode == CGlobal.AppMode.eLocalMode)
+			if(_Token.eAppMode == AppMode.eLocalMode)
 			{
 			if(bResNeedUpdate)
 			{
@@ -107,7 +107,7 @@ namespace GarbeZa
 				oSI.sCheckOutTime = sCheckOutTime;
 
 				bRet = CMakeRes.InsUpdResLine(_Token, _mdb, oSI, iItemId, iOrderId, ss,
-					(_Token.iLicenseType & (int)EZMisc.CGlobal.eLicenseType_t.HasMidaLia) > 0);
+					(_Token.iLicenseType & (int)eLicenseType_t.HasMidaLia) > 0);
 
 				if(iReservationsLineId == -99)
 				{
@@ -164,7 +164,7 @@ namespace GarbeZa
 					oSI.eBoardBase = eBoardBase;
 					oSI.sCheckInTime = sCheckInTime;
 					oSI.sCheckOutTime = sCheckOutTime;
-					int iMidaLiaStatus = (_Token.iLicenseType & (int)EZMisc.CGlobal.eLicenseType_t.HasMidaLia);
+					int iMidaLiaStatus = (_Token.iLicenseType & (int)eLicenseType_t.HasMidaLia);
 					if(oSI.iChangeLevel > 0)
 					{
 						bool bIsPackage = true;

@@ -1,3 +1,4 @@
+using wsRes_Room = RalteRia.Data.Response.wsRes_Room;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,7 +56,7 @@ namespace GarbeZa {
             bool bRetV = true;
             // Hotel licence is a bit flag inside iLicenseType; any set bit of enHotel makes this
             // true.
-            bool bLic_Hotel = (_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.enHotel)) > 0;
+            bool bLic_Hotel = (_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Hotel)) > 0;
 
             CRoomingListLine l;
             wsRes_Room wsLine;
@@ -64,7 +65,7 @@ namespace GarbeZa {
             List<int> lstiUpdOrderIds = null;
             int iOrderId;
 
-            if(_Token.eAppMode == AppMode.enNormalClient) {
+            if(_Token.eAppMode == AppMode.OffLine) {
                 for (int i = 0; i < lst.Count; i++) {
                     l = lst[i];
                     iOrderId = lstiOrderIds[i];
@@ -79,7 +80,7 @@ namespace GarbeZa {
                 }
             }
 
-            if (_Token.eAppMode == AppMode.enLimitedClient) {
+            if (_Token.eAppMode == AppMode.OnLine) {
                 for (int i = 0; i < lst.Count; i++) {
                     l = lst[i];
                     iOrderId = lstiOrderIds[i];

@@ -1,4 +1,5 @@
 using System;
+using EldeTro;
 namespace GarbeZa
 {
 	/// <summary>
@@ -339,7 +340,7 @@ namespace GarbeZa
 			}
 			catch(Exception e)
 			{
-				EZMisc.CLogger.LogErr("LoadByLineId", e);
+				EldeTro.CLogger.LogErr("LoadByLineId", e);
 			}
 		}
 	}

@@ -258,7 +258,7 @@ namespace GarbeZa
               }
             }
 
-            if (eLineType == eOrderLineType_t.Undefined)
+            if (eLineType == eOrderLineType_t.All)
             {
               //  Over booking handling
               Dictionary<DateTime, eOverBooking_t> dictOB = new Dictionary<DateTime, eOverBooking_t>();

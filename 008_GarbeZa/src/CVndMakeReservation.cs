@@ -274,7 +274,7 @@ namespace GarbeZa
 
                     hElem = m_WebBrowser.Document.GetElementById("ddliCountryId");
 
-                    if (_Token.eLang == eLang_t.heb)
+                    if (_Token.eLang == eLang_t.Heb)
                     {
                         // Hebrew lists appear to use ids offset by 1000; when the list has no such
                         // option, the value reads back empty and the plain id is used.

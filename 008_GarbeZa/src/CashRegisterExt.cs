@@ -3,7 +3,6 @@ using System.Data;
 
 using EZMisc;
 using EldeTro;
-using EZSystemCalls;
 
 using GalvaRix;
 using GalvaRix.Invoice;

@@ -10,7 +10,6 @@ using EZdb;
 using EZMisc;
 using CalvoNix;
 using GarbeZa.MyClasses;
-using Lorraro.Pos.Model;
 
 namespace GarbeZa
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Windows.Forms;
 using EZdb;
 using EldeTro;
+using EldeTro.ExtensionMethods;
 using GarbeZa.MyClasses;
 using GalvaRix;
 using GarbeZa.Forms;

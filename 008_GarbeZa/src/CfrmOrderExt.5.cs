@@ -10,16 +10,8 @@ using System.Windows.Forms;
 
 namespace GarbeZa
 {
-    public class CfrmOrderExt:GalvaRix.RoomsBoard.IMealsPlan
+    public partial class CfrmOrderExt:GalvaRix.RoomsBoard.IMealsPlan
     {
-        private WebBrowser webBrowser1;
-        private CMdb _mdb;
-        private CWebService _Service;
-        private EZMisc.CInfoToken _Token;
-        private EldeTro.BCDBInterface _DBInterface;
-        private CfrmOrderParams _Params;
-        private IWin32Window _FrmParent;
-        private EldeTro.CResNightPriceList _NightsPrice;
         public void btNightPrice_Click(string sId, int iIndex, WebBrowser webBrowser1, frmOrder _frmOrder, Forms.Extras_FastInsert _frmExtras_FastInsert)
         {
             HtmlElement btText;
@@ -727,29 +719,4 @@ namespace GarbeZa
         #endregion
     }
 
-	/// <summary>
-	/// The common base for invoice output. The database and token are set through these write-only
-	/// properties before any Print or Show call, because subclasses read the protected fields.
-	/// </summary>
-	public abstract class BCInvoice : GalvaRix.Invoice.BCInvoiceBase
-	{
-		protected EZMisc.CInfoToken _Token;
-        protected CMdb _mdb;
-
-        public CMdb mdb { set { _mdb = value; } }
-        public EZMisc.CInfoToken Token { set { _Token = value; } }
-
-
-		protected BCInvoice()
-		{
-		}
-
-        public abstract void Print(IWin32Window _FrmParent, EldeTro.CItem Item, DataSet dsInvoice);
-        public abstract void Print(IWin32Window _FrmParent, EldeTro.CItem Item, int iInvoiceInternalKey);
-        public abstract void Print(IWin32Window _FrmParent, EldeTro.CItem Item, int iInvoiceInternalKey, bool bPrint);
-        public abstract void Print(IWin32Window _FrmParent, EldeTro.CItem Item, int iInvoiceInternalKey, bool bPrint, DataSet dsInvoice);
-        public abstract void Print(IWin32Window _FrmParent, EldeTro.CItem Item, int iInvoiceId, EldeTro.eInvoiceType_t eInvoiceType);
-        public abstract void Print(IWin32Window _FrmParent, EldeTro.CItem Item, int iInvoiceInternalKey, bool bPrint, DataSet dsInvoice, bool bFirstPrint);
-        public abstract void Show(IWin32Window _FrmParent, EldeTro.CItem Item, int iInvoiceInternalKey);
-    }
 }

@@ -35,7 +35,7 @@ namespace GarbeZa
             Procs_2 = new COrderProcs(webBrowser1, _Params);
             // The web service is created only in web mode; in other modes the DB interface gets a
             // null service.
-            if (_Token.eAppMode == AppMode.Web) { _Service = new EZdb.CWebService(_Token); }
+            if (_Token.eAppMode == AppMode.OnLine) { _Service = new EZdb.CWebService(_Token); }
             _DBInterface = new EZdb.CDBInterface(_mdb, _Service, _Token.Cache);
         }
         public bool FillByForm(ref string sErrMsg)

@@ -20,7 +20,7 @@ namespace GarbeZa
       int iSubItemId = 0;
       int iRoomId = 0;
       string sSQL;
-      frmList _frmList = new CalvoNix.frmList(_Token, _mdb);
+      frmList _frmList = new frmList(_Token, _mdb);
       _frmList.Title = _mdb.Translate("Find", _Token.eLang) + " " + _mdb.Translate("Room", _Token.eLang);
 
       _frmList.sXslPath = CalvoNix.XslFactory.XmlXslPath(_Token, _mdb, _Token.eLang, "List.xsl");
@@ -104,7 +104,7 @@ namespace GarbeZa
             }
             catch { }
 
-            if (iRoomStatus != (int)EldeTro.eRoomStatus_t.CheckOut)
+            if (iRoomStatus != (int)EldeTro.eRoomStatus_t.Checkedout)
             {
               CRoomChargeInfo retVal = new CRoomChargeInfo();
               retVal.iItemId = System.Convert.ToInt16(ds.Tables[0].Rows[0]["iItemId"]);

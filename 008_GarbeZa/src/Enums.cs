@@ -111,13 +111,6 @@ namespace GarbeZa
         Dinner = 8,
     }
 
-    public enum eResLinesLines_LineType_t
-    {
-        None = 0,
-        Coupon = 1,
-        MonthPayment = 2,
-        AddsMonthPayment = 3,
-    }
 
     /// <summary>
     /// The stored numbers are persisted, so reordering members changes the meaning of saved
@@ -146,4 +139,8 @@ namespace GarbeZa
         No = 0,
         Yes = 1,
     }
+    /// <summary>What the income-detailed report (CData.Fill_tmpIncomeDetailed) is grouped or dated by.</summary>
+    public enum RptIncomeDetailed_ByWhat_e { Income = 0, Occupancy = 1, Created = 2, ByDtStart = 3, ByDateOut = 4, ByReservationLine = 5 }
+    /// <summary>When a specific cleaning (Cleanings.iTimingType) recurs: on chosen weekdays, or on one date.</summary>
+    public enum TimingType { Day = 1, Date = 2 }
 }

@@ -3,7 +3,6 @@ using System.Collections;
 
 using System.Windows.Forms;
 
-using EZSystemCalls;
 using EldeTro;
 using EZdb;
 using EZMisc;

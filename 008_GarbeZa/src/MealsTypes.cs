@@ -17,7 +17,7 @@ namespace GarbeZa
         public ArrayList lstMealsHeader;   // List of CMealHeader entities
          
 
-        public void Fill(short iItemId, EZdb.CMdb mdb, EZMisc.CGlobal.eLang_t eLang, System.DateTime dtDate, eRpt_t eRpt)
+        public void Fill(short iItemId, EZdb.CMdb mdb, eLang_t eLang, System.DateTime dtDate, eRpt_t eRpt)
         {
             lstMealsHeader = new ArrayList();
             

@@ -1,4 +1,3 @@
-using Microsoft.PointOfService;
 
 namespace GarbeZa
 {

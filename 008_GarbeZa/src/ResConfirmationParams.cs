@@ -171,7 +171,7 @@ namespace GarbeZa
                 oResTermsSettings.Fill(MyClasses.eResTermsSettings_LineType_t.Logo);
                 List<GarbeZa.MyClasses.CResTermsSetting> lstResTermsSettings_Logo = new List<GarbeZa.MyClasses.CResTermsSetting>();
                 lstResTermsSettings_Logo = oResTermsSettings.GetValues(iItemId,
-                    iItemBranchId, 0, MyClasses.eResTermsSettings_LineType_t.Logo, iItemBranchFlag, CGlobal.eOrderLineType_t.none, false, false, false, 0, 0, new ArrayList());
+                    iItemBranchId, 0, MyClasses.eResTermsSettings_LineType_t.Logo, iItemBranchFlag, eOrderLineType_t.none, false, false, false, 0, 0, new ArrayList());
                 // Only the first logo setting returned is used; without one, the logo location and
                 // width keep their current values.
                 if (lstResTermsSettings_Logo.Count > 0)

@@ -9,9 +9,6 @@ using GalvaRix.Invoice;
 using System.Xml;
 using GalvaRix.Invoices;
 using EZdb.MyClasses;
-using EZBrain.Marks;
-using EZBrain.Marks.paid;
-using GalvaRix.Invoices.Zmanim;
 using EZMisc;
 using CalvoNix;
 using RalteRia.Data.Types;
@@ -409,7 +406,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
             #endregion
 
             // Hebrew renders right-to-left and every other language left-to-right.
-            frm.eDir = (iLang == (int)eLang_t.heb) ? eDir_t.rtl : eDir_t.ltr;
+            frm.eDir = (iLang == (int)eLang_t.Heb) ? eDir_t.rtl : eDir_t.ltr;
 
             frm.eType = eSimpleHtml_t.Invoice;
             frm.LoadHtml(500, 360, _mdb);
@@ -501,7 +498,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                     #region Copy credit document from the original document
 
                     BCInvoice newInv;
-                    if (_Token.eAppMode == AppMode.Local)
+                    if (_Token.eAppMode == AppMode.OffLine)
                     {
                         newInv = new CInvoiceOffLine(_Token, _mdb);
                     }
@@ -1051,7 +1048,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                     #region Copy credit document from the original document
 
                     BCInvoice newInv;
-                    if (_Token.eAppMode == AppMode.Local)
+                    if (_Token.eAppMode == AppMode.OffLine)
                     {
                         newInv = new CInvoiceOffLine(_Token, _mdb);
                     }
@@ -1388,7 +1385,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                 );
                             if (bOk)
                             {
-                                if (_Token.eAppMode == AppMode.Local)
+                                if (_Token.eAppMode == AppMode.OffLine)
                                 {
                                     // In local mode DBInsert returns the new key directly. The
                                     // other path reads the key and the stored type back from the
@@ -2527,7 +2524,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                             sBottomLine = "";
                         if (sBottomLine.Length == 0)
                         {
-                            if (eLang == eLang_t.heb)
+                            if (eLang == eLang_t.Heb)
                                 sBottomLine = "תודה ולהתראות";
                             else
                                 sBottomLine = "Thank You for staying with us";
@@ -2896,7 +2893,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
 
                             string sCurrencySymbol = _Token.GetCurrencySymbol(Convert.ToInt16(tblInvLines.Rows[iRow]["iCurrency"]));
                             if (Convert.ToInt16(tblInvLines.Rows[iRow]["iCurrency"]) == 0)
-                                sCurrencySymbol = eLang == eLang_t.heb ? "שח" : "ILS";
+                                sCurrencySymbol = eLang == eLang_t.Heb ? "שח" : "ILS";
                             XerCol = xmlDoc.CreateElement("sCurrencySymbol");
                             XtCol = xmlDoc.CreateTextNode(sCurrencySymbol);
                             XerCol.AppendChild(XtCol);
@@ -3020,7 +3017,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
 
                             string sCurrencySymbol = _Token.GetCurrencySymbol(Convert.ToInt16(tblInvTenderLines.Rows[iRow]["iCurrency"]));
                             if (Convert.ToInt16(tblInvTenderLines.Rows[iRow]["iCurrency"]) == 0)
-                                sCurrencySymbol = eLang == eLang_t.heb ? "שח" : "ILS";
+                                sCurrencySymbol = eLang == eLang_t.Heb ? "שח" : "ILS";
                             XerCol = xmlDoc.CreateElement("sCurrencySymbol");
                             XtCol = xmlDoc.CreateTextNode(sCurrencySymbol);
                             XerCol.AppendChild(XtCol);

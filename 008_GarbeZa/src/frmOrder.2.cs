@@ -843,7 +843,7 @@ namespace GarbeZa
                         if (sValue == "999")
                             sValue = el.GetAttribute("name");
                         frmSimpleInput.Name = frmSimpleInput.Text = _Token.Dictionary.Translate(sDesc, _Token.eLang);
-                        if (_Token.eLang == eLang_t.Hebrew) frmSimpleInput.Dir = eDir_t.Rtl;
+                        if (_Token.eLang == eLang_t.Heb) frmSimpleInput.Dir = eDir_t.rtl;
                         if (sValue != null)
                             if (sValue.Length > 0)
                                 frmSimpleInput.sInput_0 = sValue;
@@ -934,7 +934,7 @@ namespace GarbeZa
                         if (sValue == "999")
                             sValue = el.GetAttribute("name");
                         frmSimpleInput.Name = frmSimpleInput.Text = _Token.Dictionary.Translate(sDesc, _Token.eLang);
-                        if (_Token.eLang == eLang_t.Hebrew) frmSimpleInput.Dir = eDir_t.Rtl;
+                        if (_Token.eLang == eLang_t.Heb) frmSimpleInput.Dir = eDir_t.rtl;
                         if (sValue != null)
                             if (sValue.Length > 0)
                                 frmSimpleInput.sInput_0 = sValue;

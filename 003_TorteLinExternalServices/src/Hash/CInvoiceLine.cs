@@ -43,7 +43,7 @@ namespace TorteLin.External.Services.Hash
             }
 
             // A price without VAT gets the VAT added on top; otherwise the VAT is taken out of it.
-            // For example 117 at 17 gives 100 net and 17 VAT either way round.
+            // At 17%, a price of 100 without VAT and a price of 117 with VAT both give 100 net and 17 VAT.
             if (bPriceWithNoVat)
             {
                 cAmount_NoVat = Math.Round(cAmount, 2);

@@ -655,15 +655,23 @@ namespace EZdb
 
         public override Int32 InsUpdActivity(Int16 iItemId, Int32 iAddsLineId, Int16 iIndex, Int16 iActivityItemId, Int16 iActivityId, DateTime dtStart, DateTime dtEnd, Int16 iQty, Int64 iTreatId, Int16 iWorkerId, String sRemark, String sGuestName, Byte iGender)
         {
+            // A slot of no length, quantity or activity is kept cancelled (iStatus 0).
+            Int16 iStatus = (Int16)(dtStart == dtEnd || iQty == 0 || iActivityId == 0 ? 0 : 1);
             if (bOnLine)
-                return _Service.InsUpdActivity(iItemId, iAddsLineId, iIndex, iActivityItemId, iActivityId, dtStart, dtEnd, iQty, 1, iTreatId, iWorkerId, sRemark);
-            if (iIndex <= 0)
-                iIndex = (Int16)I("select ifnull(max(iIndex), 0) + 1 from Activities where iItemId = @iItemId and iAddsLineId = @iAddsLineId", "@iItemId", iItemId, "@iAddsLineId", iAddsLineId);
-            object[] a = { "@iItemId", iItemId, "@iAddsLineId", iAddsLineId, "@iIndex", iIndex, "@iActItemId", iActivityItemId, "@iActivityId", iActivityId, "@dtStart", dtStart, "@dtEnd", dtEnd, "@iQty", iQty,
-                "@iTreatId", iTreatId, "@iWorkerId", iWorkerId, "@sRemark", sRemark ?? "", "@sGuestName", sGuestName ?? "", "@iGender", (Int16)iGender, "@dtNow", DateTime.Now };
+                return _Service.InsUpdActivity(iItemId, iAddsLineId, iIndex, iActivityItemId, iActivityId, dtStart, dtEnd, iQty, iStatus, iTreatId, iWorkerId, sRemark);
+            // Index -1 starts the extra's activities anew: the old ones are cancelled and this one is index 0.
+            object[] a = { "@iItemId", iItemId, "@iAddsLineId", iAddsLineId, "@iIndex", (Int16)Math.Max(iIndex, (short)0), "@iActItemId", iActivityItemId, "@iActivityId", iActivityId, "@dtStart", dtStart, "@dtEnd", dtEnd,
+                "@iQty", iQty, "@iTreatId", iTreatId, "@iWorkerId", iWorkerId, "@sRemark", sRemark ?? "", "@sGuestName", sGuestName ?? "", "@iGender", (Int16)iGender, "@dtNow", DateTime.Now,
+                "@iStatus", iStatus, "@dtValue", dtStart.Date };
+            if (iIndex == -1)
+                X("update Activities set iStatus = 0, dtRepl = @dtNow where iItemId = @iItemId and iAddsLineId = @iAddsLineId", a);
             X("delete from Activities where iItemId = @iItemId and iAddsLineId = @iAddsLineId and iIndex = @iIndex", a);
-            return X("insert into Activities (iItemId, iAddsLineId, iIndex, iActivityItemId, iActivityId, dtStart, dtEnd, iQty, iTreatId, iWorkerId, sRemark, sGuestName, iGender, iStatus, iRoomStatus, dtRepl) "
-                + "values (@iItemId, @iAddsLineId, @iIndex, @iActItemId, @iActivityId, @dtStart, @dtEnd, @iQty, @iTreatId, @iWorkerId, @sRemark, @sGuestName, @iGender, 1, 0, @dtNow)", a) ? iIndex : 0;
+            if (!X("insert into Activities (iItemId, iAddsLineId, iIndex, iActivityItemId, iActivityId, dtStart, dtEnd, iQty, iTreatId, iWorkerId, sRemark, sGuestName, iGender, iStatus, iRoomStatus, dtRepl) "
+                + "values (@iItemId, @iAddsLineId, @iIndex, @iActItemId, @iActivityId, @dtStart, @dtEnd, @iQty, @iTreatId, @iWorkerId, @sRemark, @sGuestName, @iGender, @iStatus, 0, @dtNow)", a))
+                return 0;
+            // The extra's date is its (last written) activity's day.
+            X("update Adds set dtValue = @dtValue, dtRepl = @dtNow, bForceOffLine = 1 where iItemId = @iItemId and iLineId = @iAddsLineId", a);
+            return 1;
         }
 
         public override bool UpdActivity_RoomStatus(Int16 iItemId, Int32 iAddsLineId, Int16 iIndex, Int16 iRoomStatus)

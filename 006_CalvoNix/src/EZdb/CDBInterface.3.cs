@@ -508,19 +508,34 @@ namespace EZdb
 
         public override bool InsUpdRoomingListLine(CRoomingListLine Line, int LicenseType, EldeTro.eOrderLineType_t eLineType, Int32 iOrderId, Int32 CurrUserId, IRoomingListLine User)
         {
+            // The reservation line and the rooming list line are each written when marked changed.
+            bool b = true;
             if (bOnLine)
-                return _Service.InsUpdRoomingList(Line.iItemId, Line.iReservationsLineId, Line.sClientName, Line.bStaff, (Int16)Line.eNoVat) > 0;
+            {
+                if (Line.bResNeedUpdate)
+                    b = _Service.UpdResLine(CurrUserId, Line.iItemId, 1, (LicenseType & (int)eLicenseType_t.Hotel) > 0, iOrderId, eLineType, Line.iLineStatus, Line.iSubItemId, Line.iReservationsLineId,
+                        Line.dtStart, Line.dtEnd, Line.iAdults, Line.iChilds, Line.iInfants, Line.cPrice, 0m, Line.bCoupon, Line.iResLineId, Line.iClientId, Line.cUnitPrice, Line.cDiscount,
+                        Line.sRemark, Line.iRoomId, Line.iRoomStatus, Line.sCheckInTime, Line.sCheckOutTime, true, Line.sOperationRemark) > 0;
+                if (b && Line.bRoomingListNeedUpdate)
+                    b = _Service.InsUpdRoomingList(Line.iItemId, Line.iReservationsLineId, Line.sClientName, Line.bStaff, (Int16)Line.eNoVat) > 0;
+                return b;
+            }
 
             object[] a = { "@iItemId", Line.iItemId, "@iLineId", Line.iReservationsLineId, "@sClientName", Line.sClientName ?? "", "@iNoVat", (Int16)Line.eNoVat, "@bStaff", Line.bStaff, "@dtNow", DateTime.Now,
                 "@iAdults", Line.iAdults, "@iChilds", Line.iChilds, "@iInfants", Line.iInfants, "@cPrice", Line.cPrice, "@cUnitPrice", Line.cUnitPrice, "@cDiscount", Line.cDiscount, "@sRemark", Line.sRemark ?? "",
                 "@sOperationRemark", Line.sOperationRemark ?? "", "@iRoomId", Line.iRoomId, "@iSubItemId", Line.iSubItemId, "@bBlock", Line.bBlock, "@bCoupon", Line.bCoupon, "@sSeats", Line.sSeats ?? "",
-                "@sCheckInTime", Line.sCheckInTime ?? "", "@sCheckOutTime", Line.sCheckOutTime ?? "", "@iLineStatus", Line.iLineStatus, "@iUpdateBy", CurrUserId };
-            X("delete from RoomingList where iItemId = @iItemId and iReservationsLineId = @iLineId", a);
-            bool b = X("insert into RoomingList (iItemId, iReservationsLineId, sClientName, iNoVat, bStaff, dtRepl) values (@iItemId, @iLineId, @sClientName, @iNoVat, @bStaff, @dtNow)", a);
+                "@sCheckInTime", Line.sCheckInTime ?? "", "@sCheckOutTime", Line.sCheckOutTime ?? "", "@iLineStatus", Line.iLineStatus, "@iRoomStatus", Line.iRoomStatus, "@iClientId", Line.iClientId,
+                "@iBoardBase", (Int16)Line.eBoardBase, "@dtStart", Line.dtStart, "@dtEnd", Line.dtEnd, "@iUpdateBy", CurrUserId };
             if (Line.bResNeedUpdate)
-                b &= X("update Reservations set iAdults = @iAdults, iChilds = @iChilds, iInfants = @iInfants, cPrice = @cPrice, cUnitPrice = @cUnitPrice, cDiscount = @cDiscount, sRemark = @sRemark, sOperationRemark = @sOperationRemark, "
-                    + "iRoomId = @iRoomId, iSubItemId = @iSubItemId, bBlock = @bBlock, bCoupon = @bCoupon, sSeats = @sSeats, sCheckInTime = @sCheckInTime, sCheckOutTime = @sCheckOutTime, iLineStatus = @iLineStatus, "
+                b = X("update Reservations set iAdults = @iAdults, iChilds = @iChilds, iInfants = @iInfants, cPrice = @cPrice, cUnitPrice = @cUnitPrice, cDiscount = @cDiscount, sRemark = @sRemark, "
+                    + "sOperationRemark = @sOperationRemark, iRoomId = @iRoomId, iSubItemId = @iSubItemId, bBlock = @bBlock, bCoupon = @bCoupon, sSeats = @sSeats, sCheckInTime = @sCheckInTime, "
+                    + "sCheckOutTime = @sCheckOutTime, iLineStatus = @iLineStatus, iRoomStatus = @iRoomStatus, iClientId = @iClientId, iBoardBase = @iBoardBase, dtStart = @dtStart, dtEnd = @dtEnd, "
                     + "iUpdateBy = @iUpdateBy, dtUpdate = @dtNow, dtRepl = @dtNow, bForceOffLine = 1 where iItemId = @iItemId and iLineId = @iLineId", a);
+            if (b && Line.bRoomingListNeedUpdate)
+            {
+                X("delete from RoomingList where iItemId = @iItemId and iReservationsLineId = @iLineId", a);
+                b = X("insert into RoomingList (iItemId, iReservationsLineId, sClientName, iNoVat, bStaff, dtRepl) values (@iItemId, @iLineId, @sClientName, @iNoVat, @bStaff, @dtNow)", a);
+            }
             return b;
         }
 
@@ -760,13 +775,24 @@ namespace EZdb
 
         public override DataSet dsRptOrders(Int16 iItemId, Int16 iItemBranchId, RptOrders_ByWhat_e eByWhat, EldeTro.eOrderLineType_t eOrderLineType, DateTime dtStart, DateTime dtEnd, Int16 iOrderStatus, Int32 iClientId, Int32 iOrderId, List<int> lstOrderIds)
         {
-            String sDate = eByWhat == RptOrders_ByWhat_e.By_dtCreated ? "O.dtCreated" : eByWhat == RptOrders_ByWhat_e.By_dtEnd ? "(select max(R.dtEnd) from Reservations R where R.iItemId = O.iItemId and R.iOrderId = O.iOrderId and R.iLineType = O.iLineType)" : "O.dtStart";
+            // One row per order: its columns, its lines' stay and persons, and what its receipts paid.
+            String sDate = eByWhat == RptOrders_ByWhat_e.By_dtCreated ? "O.dtCreated" : eByWhat == RptOrders_ByWhat_e.By_dtEnd ? "R.dtLastNight" : "O.dtStart";
             String sIds = lstOrderIds == null || lstOrderIds.Count == 0 ? "" : " and O.iOrderId in (" + String.Join(",", lstOrderIds) + ")";
-            return Q("select O.*, C.sFullName from Orders O left join Clients C on C.iClientId = O.iClientId and C.iItemId = @iParentItemId where O.iItemId = @iItemId and O.iLineType = @iLineType "
-                + "and (@iStatus < 0 or O.iStatus = @iStatus) and (@iClientId = 0 or O.iClientId = @iClientId) and (@iOrderId = 0 or O.iOrderId = @iOrderId)"
+            return Q("select O.iItemId, O.iOrderId, O.iLineType, O.iStatus, ifnull(O.iClientId, 0) as iClientId, ifnull(O.iAgentId, 0) as iAgentId, ifnull(O.iAdvertiserId, 0) as iAdvertiserId, "
+                + "ifnull(O.iClerkId, 0) as iClerkId, ifnull(O.iCurrency, 0) as iCurrency, ifnull(O.iFlag, 0) as iFlag, ifnull(O.iResMode, 0) as iResMode, ifnull(O.iRooms, 0) as iRooms, "
+                + "ifnull(O.iRoomStatus, 0) as iRoomStatus, ifnull(O.iSalesSegment, 0) as iSalesSegment, ifnull(O.iBoardBase, 0) as iBoardBase, ifnull(O.bPaid, 0) as bPaid, "
+                + "ifnull(O.bPriceWithNoVat, 0) as bPriceWithNoVat, ifnull(O.cExchangeRate, 1) as cExchangeRate, ifnull(O.cPrice, 0) as cPrice, O.dtCreated, O.dtStart, ifnull(O.dtUpdate, O.dtCreated) as dtUpdate, "
+                + "ifnull(R.R_dtStart, O.dtStart) as R_dtStart, date(ifnull(R.dtLastNight, O.dtStart), '+1 day') as dtCheckOut, ifnull(R.iAdults, 0) as iAdults, ifnull(R.iChilds, 0) as iChilds, "
+                + "ifnull(R.iInfants, 0) as iInfants, ifnull(R.iAdults, 0) + ifnull(R.iChilds, 0) as iPersons, ifnull(R.iMaxBoardBase, 0) as iMaxBoardBase, "
+                + "(select ifnull(sum(IH.cAmount), 0) from InvoiceHeader IH where IH.iResItemId = O.iItemId and IH.iOrderId = O.iOrderId and IH.bStatus = 1 and IH.iInvoiceType in (@r, @ir, @ipr)) as cDownPayment, C.sFullName "
+                + "from Orders O left join (select iItemId, iOrderId, iLineType, min(dtStart) as R_dtStart, max(dtEnd) as dtLastNight, sum(ifnull(iAdults, 0)) as iAdults, sum(ifnull(iChilds, 0)) as iChilds, "
+                + "sum(ifnull(iInfants, 0)) as iInfants, max(ifnull(iBoardBase, 0)) as iMaxBoardBase from Reservations where iLineStatus = 1 group by iItemId, iOrderId, iLineType) R "
+                + "on R.iItemId = O.iItemId and R.iOrderId = O.iOrderId and R.iLineType = O.iLineType left join Clients C on C.iClientId = O.iClientId and C.iItemId = @iParentItemId "
+                + "where O.iItemId = @iItemId and O.iLineType = @iLineType and (@iStatus < 0 or O.iStatus = @iStatus) and (@iClientId = 0 or O.iClientId = @iClientId) and (@iOrderId = 0 or O.iOrderId = @iOrderId)"
                 + (sIds.Length > 0 || iOrderId > 0 ? "" : " and " + sDate + " >= @dtStart and " + sDate + " < @dtEnd") + sIds + " order by O.dtStart",
                 "@iItemId", iItemId, "@iParentItemId", Item(iItemId).iParentItemId == 0 ? iItemId : Item(iItemId).iParentItemId, "@iLineType", (Int16)eOrderLineType, "@iStatus", iOrderStatus,
-                "@iClientId", iClientId, "@iOrderId", iOrderId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
+                "@iClientId", iClientId, "@iOrderId", iOrderId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd), "@r", (Int16)eInvoiceType_t.Reciept, "@ir", (Int16)eInvoiceType_t.InvoiceReciept,
+                "@ipr", (Int16)eInvoiceType_t.Invoice_Plus_Reciept);
         }
 
         public override DataSet dsRoomStatus(Int16 iItemId)
@@ -831,20 +857,20 @@ namespace EZdb
             + "ifnull(O.iAgentId, 0) as iAgentId, {13} as iInvoiceInternalKey, 0 as iInvoiceId, 0 as iInvoiceType, CT.sDesc as sCouponDesc, ifnull(CT.iCouponCompanyId, 0) as iCouponCompanyId, "
             + "'' as sCouponCompany, ifnull(CT.bMyCoupon, 0) as bMyCoupon, ifnull(CT.iCouponType, 0) as iCouponType, ifnull(S.sName, '') as sSIName ";
 
-        private const String sCouponRptJoins = "left join CouponTypes CT on CT.iItemId = {0}.iCouponItemId and CT.iCouponId = {0}.iCouponId left join SubItems S on S.iItemId = {1}.iItemId and S.iSubItemId = {1}.iSubItemId ";
+        private const String sCouponRptJoins = "left join CouponTypes CT on CT.iItemId = {0}.iCouponItemId and CT.iCouponId = {0}.iCouponId left join SubItems S on S.iItemId = @iItemId and S.iSubItemId = {1} ";
 
         public override DataSet dsRptCoupons_Rooms(Int16 iItemId, Int16 iInvoiceItemId, DateTime dtStart, DateTime dtEnd)
         {
             return Q(String.Format(sCouponRpt, "R", 1, "RLL.iLineId", 0, "R.iLineId", "R.iSubItemId", "R.iRoomId", 0, "ifnull(R.iPackageId, 0)", 1, "R.dtStart", "ifnull(R.cPrice, 0)", "RLL", 0, "ifnull(RLL.iCouponInvoiceId, 0)", "ifnull(RLL.bCouponRecieved, 0)")
                 + "from Reservations R inner join ResLinesLines RLL on RLL.iItemId = R.iItemId and RLL.iReservationLineId = R.iLineId and RLL.iLineType = 1 "
-                + "inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType " + String.Format(sCouponRptJoins, "RLL", "R")
+                + "inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType " + String.Format(sCouponRptJoins, "RLL", "R.iSubItemId")
                 + "where R.iItemId = @iItemId and R.iLineStatus = 1 and R.dtStart < @dtEnd and max(R.dtEnd, R.dtStart) >= @dtStart order by R.dtStart", "@iItemId", iItemId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
         }
 
         public override DataSet dsRptCoupons_Adds(Int16 iItemId, Int16 iInvoiceItemId, DateTime dtStart, DateTime dtEnd)
         {
             return Q(String.Format(sCouponRpt, "A", 2, "A.iLineId", 0, "ifnull(A.iReservationLineId, 0)", "ifnull(A.iSubItemId, 0)", "ifnull(A.iRoomId, 0)", "A.iExtraId", "ifnull(A.iPackageId, 0)", "ifnull(A.iQty, 0)", "A.dtValue", "ifnull(A.cAdds, 0)", "A", 0, "ifnull(A.iCouponInvoiceId, 0)", "ifnull(A.bCouponRecieved, 0)")
-                + "from Adds A inner join Orders O on O.iItemId = A.iItemId and O.iOrderId = A.iOrderId and O.iLineType = A.iLineType " + String.Format(sCouponRptJoins, "A", "A")
+                + "from Adds A inner join Orders O on O.iItemId = A.iItemId and O.iOrderId = A.iOrderId and O.iLineType = A.iLineType " + String.Format(sCouponRptJoins, "A", "A.iSubItemId")
                 + "where A.iItemId = @iItemId and A.iLineStatus = 1 and A.bCoupon = 1 and A.dtValue >= @dtStart and A.dtValue < @dtEnd order by A.dtValue", "@iItemId", iItemId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
         }
 
@@ -853,7 +879,7 @@ namespace EZdb
             // Coupons sold or used at the cash register: invoice lines that name a coupon.
             return Q(String.Format(sCouponRpt, "IH", 3, "IL.iLineId", 0, 0, 0, 0, "ifnull(IL.iRefId, 0)", 0, "ifnull(IL.iQty, 0)", "IH.dtCreated", "ifnull(IL.cAmount, 0)", "IL", "IH.iInvoiceInternalKey", "IH.iInvoiceInternalKey", 1)
                 + "from InvoiceHeader IH inner join InvoiceLines IL on IL.iItemId = IH.iItemId and IL.iInvoiceInternalKey = IH.iInvoiceInternalKey left join Orders O on O.iItemId = IH.iResItemId and O.iOrderId = IH.iOrderId and O.iLineType = 0 "
-                + String.Format(sCouponRptJoins, "IL", "IL") + "where IH.iItemId = @iInvItemId and IH.iResItemId = @iItemId and ifnull(IL.iCouponId, 0) > 0 and ifnull(IH.iOrderId, 0) = 0 and IH.dtCreated >= @dtStart and IH.dtCreated < @dtEnd",
+                + String.Format(sCouponRptJoins, "IL", "0") + "where IH.iItemId = @iInvItemId and IH.iResItemId = @iItemId and ifnull(IL.iCouponId, 0) > 0 and ifnull(IH.iOrderId, 0) = 0 and IH.dtCreated >= @dtStart and IH.dtCreated < @dtEnd",
                 "@iItemId", iItemId, "@iInvItemId", iInvoiceItemId, "@dtStart", D0(dtStart), "@dtEnd", D1(dtEnd));
         }
 

@@ -19,6 +19,7 @@ namespace RalteRia.Data.Types
         UnForced = 11,
         IncludedInLinePrice = 12,
         BFRe = 13,
-        All = 14
+        All = 14,
+        DayIn = 15
     }
 }

@@ -88,7 +88,7 @@ namespace GarbeZa.MyClasses
             DateTime dtStart, DateTime dtEnd, int iAddsLineId, Int16 iIndex)
         {
             EZdb.CWebService _Service = null;
-            if (_Token.eAppMode == AppMode.WS)
+            if (_Token.eAppMode == AppMode.OnLine)
             {
                 _Service = new EZdb.CWebService(_Token);
             }
@@ -115,7 +115,7 @@ namespace GarbeZa.MyClasses
             bool bRetVal = false;
             // POS mode blocks through the local activity line; the other modes call the service
             // and then copy the returned rows into the local Activities table.
-            if (_Token.eAppMode == AppMode.Pos)
+            if (_Token.eAppMode == AppMode.OffLine)
             {
                 bRetVal = BlockResource(_Token, _mdb, iItemId, iActivityId, iResourceId, dtStart, dtEnd, iAddsLineId, iIndex);
             }

@@ -208,8 +208,8 @@ namespace GarbeZa.MyClasses
 
                 _sCreditCardName = "test";
                 _sActionType = "01";
-                _eCardCredCompany = eCCType.Amex;
-                _eClearCredCompany = eCCType.Isracredit;
+                _eCardCredCompany = eCCType.AmericanExpress;
+                _eClearCredCompany = eCCType.IsraCard;
 
                 return "000";
             }
@@ -246,7 +246,7 @@ namespace GarbeZa.MyClasses
 
             try
             {
-                if (_eActionType == eCC_ActionType_t.ctValidate) // only validate card number - check card number is valid
+                if (_eActionType == eCC_ActionType_t.CardCheck) // only validate card number - check card number is valid
                 {
                     CLogger.LogErr("ZCreditPci.CardCheck: _sCardNumber:" + MaskForLog(_sCardNumber) + " _cAmount:" + _cAmount.ToString() + " sCurrency:" + sCurrency
                         + string.Format(" sPciToken:[{0}]", MaskForLog(sPciToken)) 
@@ -357,7 +357,7 @@ namespace GarbeZa.MyClasses
                     }
 
                     // TRANSTYPE ********************
-                    if (_eActionType == eCC_ActionType_t.ctValidate)
+                    if (_eActionType == eCC_ActionType_t.CardCheck)
                     {
                         trantype = 2;
                     }
@@ -583,10 +583,10 @@ namespace GarbeZa.MyClasses
             bool retVal ;
             switch (_eCardCredCompany)
             {
-                case eCCType.Visa: retVal = ValidCheckSum(_sCardNumber, 16); break;
-                case eCCType.Diners: retVal = ValidCheckSum(_sCardNumber, 14); break;
-                case eCCType.Amex: retVal = ValidCheckSum(_sCardNumber, 15); break;
-                case eCCType.Isracredit:
+                case eCCType.VisaCal: retVal = ValidCheckSum(_sCardNumber, 16); break;
+                case eCCType.Dyners: retVal = ValidCheckSum(_sCardNumber, 14); break;
+                case eCCType.AmericanExpress: retVal = ValidCheckSum(_sCardNumber, 15); break;
+                case eCCType.IsraCard:
                     if (_sCardNumber.Length == 8 || _sCardNumber.Length == 9)
                     {
                         retVal = ValidCheckSumShortIsraCard(_sCardNumber);
@@ -596,7 +596,7 @@ namespace GarbeZa.MyClasses
                         retVal = ValidCheckSum(_sCardNumber, 16);
                     }
                     break;
-                case eCCType.Master: retVal = ValidCheckSum(_sCardNumber, 16); break;
+                case eCCType.LeumiCard: retVal = ValidCheckSum(_sCardNumber, 16); break;
                 default: retVal = ValidCheckSum(_sCardNumber, _sCardNumber.Length); break;
             }//end switch( _eCCCredCompany )
 

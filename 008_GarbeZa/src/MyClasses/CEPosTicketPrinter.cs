@@ -5,7 +5,6 @@ using System.Drawing.Printing;
 using EldeTro;
 using EZdb;
 using System.Windows.Forms;
-using EldeTro.HelperClasses;
 using EZMisc;
 using Microsoft.PointOfService;
 
@@ -126,7 +125,7 @@ namespace GarbeZa.MyClasses
                 x = PrnStr.iXStart;
                 y = PrnStr.iYStart;
                 StringFormat myStringFormat;
-                if (PrnStr.eDirection == eDir_t.RTL)
+                if (PrnStr.eDirection == eDir_t.rtl)
                     myStringFormat = new System.Drawing.StringFormat(System.Drawing.StringFormatFlags.DirectionRightToLeft);
                 else
                     myStringFormat = new System.Drawing.StringFormat();
@@ -470,7 +469,7 @@ namespace GarbeZa.MyClasses
                             var sdir = aNvPair[1];
                             try
                             {
-                                PrnStr.eDirection = (sdir == "rtl" ? eDir_t.RTL : eDir_t.LTR);
+                                PrnStr.eDirection = (sdir == "rtl" ? eDir_t.rtl : eDir_t.ltr);
                             }
                             catch { }
                             break;

@@ -277,7 +277,7 @@ namespace GarbeZa.MyClasses
                             Decimal dRate;
                             try
                             {
-                                dRate = CMisc.ToDecimal(ds.Tables[0].Rows[0][0].ToString());
+                                dRate = EZMisc.CMisc.ToDecimal(ds.Tables[0].Rows[0][0].ToString());
                             }
                             catch
                             {

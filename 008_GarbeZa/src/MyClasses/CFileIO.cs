@@ -1,3 +1,4 @@
+using EldeTro;
 using System;
 using System.Linq;
 using System.Text;

@@ -5,7 +5,6 @@ using CalvoNix;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using EldeTro.HelperClasses;
 
 namespace GarbeZa.MyClasses
 {
@@ -111,7 +110,7 @@ namespace GarbeZa.MyClasses
 			else _frmsh.sTitle = _mdb.Translate(eLineType.ToString(), iClntLang);
 
 			// Language value 0 is shown right-to-left.
-			_frmsh.eDir = (int)iClntLang == 0 ? eDir_t.RTL : eDir_t.LTR;
+			_frmsh.eDir = (int)iClntLang == 0 ? eDir_t.rtl : eDir_t.ltr;
 
 			_frmsh.sXslPath = XslFactory.XmlXslPath(_Token, _mdb, iClntLang, "ReservationForm.xsl");
 

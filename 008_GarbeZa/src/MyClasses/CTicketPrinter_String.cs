@@ -11,7 +11,7 @@ namespace GarbeZa.MyClasses
         public int iYStart = 5;
         public string sFontName = "Courier New";
         public int iFontSize = 15;
-        public EldeTro.eDir_t eDirection = EldeTro.eDir_t.Normal;
+        public EldeTro.eDir_t eDirection = EldeTro.eDir_t.ltr;
         public bool bBold;
         public System.Drawing.Color Clr = System.Drawing.Color.Black;
     }

@@ -95,4 +95,30 @@ namespace Enterprise.Tests
             finally { Directory.Delete(sDir, true); }
         }
     }
+
+    public class P008_GarbePrice
+    {
+        [Fact]
+        public void DayUsePrice_ComesFromTheListTheDayUseScreenSaves()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "P008_Price_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(sDir);
+            File.WriteAllBytes(sDir + "Calrarex.sdf", new byte[0]);
+            try
+            {
+                var mdb = new EZdb.CMdb(new CInfoToken { sDataDir = sDir }, sDir + "log.txt");
+                mdb.Upgrade4();
+                var List = new GalvaRix.CDayUsePriceList();
+                List.Add(new GalvaRix.CDayUsePriceListNode { iItemId = 3, iSubItemId = 7, bActive = true, cPrice = 100, iMinutesInPrice = 120, cPriceEachInterval = 20, iMinutesExtraInterval = 60 });
+                // Saved the way the day-use price list screen saves it (Forms/DayUsePriceList.cs).
+                var Line = new GalvaRix.CtblTextLine(new EZdb.CDBInterface(mdb)) { iItemId = 3, etblTextRefType = etblTextRefType_t.BnbItemActivities, iRefId = 1, sText = List.ToString() };
+                Assert.True(Line.InsUpd());
+
+                // 09:00-12:30: two hours in the price, then intervals starting 11:00 and 12:00.
+                decimal cPrice = CCalcSIFullPrice.CalcSIFullPrice_DayUse(mdb, new CItem { iItemId = 3 }, 7, 0, new DateTime(2026, 5, 1, 9, 0, 0), new DateTime(2026, 5, 1, 12, 30, 0));
+                Assert.Equal(140m, cPrice);
+            }
+            finally { Directory.Delete(sDir, true); }
+        }
+    }
 }

@@ -392,9 +392,9 @@ namespace GalvaRix
                                         {
                                             if (iAddMealOff == -1)
                                             {
-                                                // Board bases at or above Stam are special boards.
-                                                // Values between RO and Stam are read as bit flags
-                                                // for BB, HB and BD.
+                                                // Board bases at or above SpecialBoard are special boards.
+                                                // Values between RoomOnly and SpecialBoard are read as
+                                                // bit flags for BB, HB and BD.
                                                 if (iBoardBase < (int)eBoardBase_t.SpecialBoard)
                                                 {
                                                     if (iBoardBase > (int)eBoardBase_t.RoomOnly)
@@ -404,7 +404,7 @@ namespace GalvaRix
                                                         // For CheckOutYesturday the next day is already
                                                         // dtDate, since dtDate is the day before the range
                                                         // starts.
-                                                        if ((iBoardBase & (int)eBoardBase_t.b_and_b) > 0)
+                                                        if ((iBoardBase & (int)eBoardBase_t.BB) > 0)
                                                         {
 
                                                             if (iAdults > 0 || iChilds > 0)
@@ -452,7 +452,7 @@ namespace GalvaRix
                                                         // HB adds lunch (type 2) to the next day, the same
                                                         // way as breakfast. This check uses the line's own
                                                         // guest counts, not the night-price counts.
-                                                        if ((iBoardBase & (int)eBoardBase_t.lina_Breakfast_lunch) > 0)
+                                                        if ((iBoardBase & (int)eBoardBase_t.HB) > 0)
                                                         {
 
                                                             if (iRes.iAdults > 0 || iRes.iChilds > 0)
@@ -494,7 +494,7 @@ namespace GalvaRix
 
                                                         // Dinner (type 3) is counted on the night's own day,
                                                         // so the day before the range never adds one.
-                                                        if ((iBoardBase & (int)eBoardBase_t.HalfBoard) > 0)
+                                                        if ((iBoardBase & (int)eBoardBase_t.BD) > 0)
                                                         {
                                                             if (iRes.iAdults > 0 || iRes.iChilds > 0)
                                                             {

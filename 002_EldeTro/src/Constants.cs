@@ -236,6 +236,7 @@ namespace EldeTro
     , BreakFast_TMP = 21
     , Accountenvelope = 22
     , PrePaidExecuted = 23
+    , MenuCateg = 24
     }
     public enum eRefType_t2 { None = 0 , ReservationLine =1 , AddsLine =2 , InvoiceInternalKey = 3 }
     public enum eUserDecision_t { None =0 , NeedAsk =1 , Yes=2, No=3}

@@ -10,6 +10,8 @@ namespace EldeTro
         AthorizationOnly = 2,
         CardCheck = 3,
         CardCheck2_Auth = 4,
-        CardFill = 5
+        CardFill = 5,
+        ctOnePayment_CreditCard = 6,
+        ctOnePayment_Isracredit = 7
     }
 }

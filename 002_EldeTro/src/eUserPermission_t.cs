@@ -17,6 +17,8 @@ namespace EldeTro
         /// Restricted roles have values above Admin, so numeric comparisons rank them highest.
         /// </summary>
         RealizeOnly = 150,
-        CleaningOnly = 151
+        CleaningOnly = 151,
+        Callcenter = 152,
+        Cs = 153
     }
 }

@@ -21,6 +21,34 @@ namespace GarbeZa
     public partial class CData : IDynamicCheckInOutDayUse, IRoomingListLine, IBezeqAlarmSystem
     {
 
+        /// <summary>
+        /// The issued documents of an invoice report as a DataSet: section 0 of the report's named
+        /// query (sRpt), its parameters filled in as xmlInvoiceRpt fills them for the invoice list.
+        /// </summary>
+        public static DataSet dsInvoiceRpt(CInfoToken _Token, CMdb _mdb, bool bHeadOffice, Int16 iInvoiceItemId, Int16 iItemId, Int16 iHPIndex,
+            string sRpt, string sRptName, int iInvoiceType, DateTime dtStart, DateTime dtEnd, bool bDemoInvoice, int iClientId,
+            int iOrderId = 0, int iInvoiceId = 0)
+        {
+            string sSQL = _mdb.RemoveRemarks(_mdb.SQLQuery(sRpt));
+            sSQL = sSQL.Replace("@bHeadOffice", bHeadOffice ? "1" : "0");
+            sSQL = sSQL.Replace("@iItemId", iInvoiceItemId.ToString());
+            sSQL = sSQL.Replace("@iResItemId", iItemId.ToString());
+            sSQL = sSQL.Replace("@iHPIndex", iHPIndex.ToString());
+            sSQL = sSQL.Replace("@iInvoiceType", iInvoiceType.ToString());
+            sSQL = sSQL.Replace("@dtStart", dtStart.ToString("yyyy-MM-dd"));
+            sSQL = sSQL.Replace("@dtEnd", dtEnd.ToString("yyyy-MM-dd"));
+            sSQL = sSQL.Replace("@iClientId", iClientId.ToString());
+            sSQL = sSQL.Replace("@iOrderId", iOrderId.ToString());
+            sSQL = sSQL.Replace("@iInvoiceId", iInvoiceId.ToString());
+            if (bDemoInvoice)
+            {
+                sSQL = sSQL.Replace("InvoiceHeader", "tmpInvoiceHeader");
+                sSQL = sSQL.Replace("InvoiceLines", "tmpInvoiceLines");
+                sSQL = sSQL.Replace("InvoiceTender", "tmpInvoiceTender");
+            }
+            return _mdb.ds(sSQL.Split(Convert.ToChar("~"))[0]);
+        }
+
         public static string xmlInvoiceRpt(CInfoToken _Token, CMdb _mdb, bool bHeadOffice, Int16 iInvoiceItemId, Int16 iItemId, Int16 iHPIndex,
             string sRpt, string sRptName, int iInvoiceType, DateTime dtStart, DateTime dtEnd, bool bDemoInvoice, int iClientId,
             int iOrderId, int iInvoiceId, eInvoiceStatus_t eInvoiceStatus, int iFilterBy_1CheckOrCCNumber, string sFilterValue,

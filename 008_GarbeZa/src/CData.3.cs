@@ -346,7 +346,7 @@ namespace GarbeZa
             Dialog.dtCheckOut = CheckOut;
             Dialog.cNewPrice = FullPrice;
             Dialog.ShowDialog();
-            return new Tuple<bool, decimal, System.DateTime, System.DateTime>(Dialog.DialogResult == DialogResult.OK || Token.eUserPermission == RalteRia.Data.Types.eUserPermission_t.Cs, Dialog.cNewPrice, Dialog.dtCheckIn, Dialog.dtCheckOut);
+            return new Tuple<bool, decimal, System.DateTime, System.DateTime>(Dialog.DialogResult == DialogResult.OK || Token.eUserPermission == eUserPermission_t.Cs, Dialog.cNewPrice, Dialog.dtCheckIn, Dialog.dtCheckOut);
         }
 
         public void ShowFatalError()
@@ -374,7 +374,7 @@ namespace GarbeZa
         {
             if (Token.eAppMode == AppMode.OffLine)
             {
-                var sSql = $"select sum(cPrice) from Reservations where iItemId = {ItemId} and iOrderId = {OrderId} and iLineType = {(int)CResourceManagerSql.ResLinesTypes_t.Reservations} and iLineStatus = {(int)CResourceManagerSql.ResLinesStatus_t.Active}";
+                var sSql = $"select sum(cPrice) from Reservations where iItemId = {ItemId} and iOrderId = {OrderId} and iLineType = {(int)eOrderLineType_t.Reservation} and iLineStatus = {(int)eDbRowStatus_t.Active}";
                 decimal cTotalRes = 0.0M;
                 try
                 {
@@ -387,7 +387,7 @@ namespace GarbeZa
                     cTotalRes = 0.0M;
                 }
 
-                sSql = $"select sum(cAdds) from Adds where iItemId = {ItemId} and iOrderId = {OrderId} and iLineType = {(int)CResourceManagerSql.ResLinesTypes_t.Reservations} and iLineStatus = {(int)CResourceManagerSql.ResLinesStatus_t.Active}";
+                sSql = $"select sum(cAdds) from Adds where iItemId = {ItemId} and iOrderId = {OrderId} and iLineType = {(int)eOrderLineType_t.Reservation} and iLineStatus = {(int)eDbRowStatus_t.Active}";
                 decimal cTotalAdds = 0.0M;
                 try
                 {
@@ -430,7 +430,7 @@ namespace GarbeZa
         {
             // Replication here runs only in services mode. UpdateOrderTotal replicates after every
             // service call regardless.
-            if (Token.eAppMode == AppMode.eServices)
+            if (Token.eAppMode == AppMode.OnLine)
             {
                 CDoRepl.ReplOnDiferentThread(Token);
             }

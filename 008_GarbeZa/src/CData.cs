@@ -910,15 +910,15 @@ namespace GarbeZa
                 {
                     if (All0_CheckIn1_checkOut2_CheckStay4 == 1)
                     {
-                        bSkipTroughReservation = iRoomStatus == (int)CReservation.RoomStatus_t.checkedInToday;
+                        bSkipTroughReservation = iRoomStatus == (int)eRoomStatus_t.Checkedin;
                     }
                     else if (All0_CheckIn1_checkOut2_CheckStay4 == 2)
                     {
-                        bSkipTroughReservation = iRoomStatus == (int)CReservation.RoomStatus_t.checkedOutToday;
+                        bSkipTroughReservation = iRoomStatus == (int)eRoomStatus_t.Checkedout;
                     }
                     else if (All0_CheckIn1_checkOut2_CheckStay4 == 3)
                     {
-                        bSkipTroughReservation = iRoomStatus < (int)CReservation.RoomStatus_t.checkedInToday;
+                        bSkipTroughReservation = iRoomStatus < (int)eRoomStatus_t.Checkedin;
                     }
 
                 }

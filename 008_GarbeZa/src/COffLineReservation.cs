@@ -20,7 +20,7 @@ namespace GarbeZa
             iItemId = a_iItemId;
             iUserId = _Token.iCurrUserId;
             _mdb = a_mdb;
-            _DBInterface = new CDBInterface(_mdb, (_Token.eAppMode == AppMode.vending) ? new CWebService(_Token) : null);
+            _DBInterface = new CDBInterface(_mdb, (_Token.eAppMode == AppMode.OnLine) ? new CWebService(_Token) : null);
             lstSubItems = new System.Collections.Generic.List<CSubItem>();
         }
 

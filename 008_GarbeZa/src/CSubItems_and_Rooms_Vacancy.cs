@@ -377,7 +377,7 @@ namespace GarbeZa
                 for (; dtCheckOut.Minute != 0 && dtCheckOut.Minute != 30; dtCheckOut = dtCheckOut.AddMinutes(-1)) ;
                 if (dtCheckOut == dtIn) { dtCheckOut = dtIn.AddMinutes(30); }
 
-                if (CMisc.IsOverlapRanges_DateAndTime(_dtCheckIn, _dtCheckOut, dtIn, dtCheckOut))
+                if (EZMisc.CMisc.IsOverlapRanges_DateAndTime(_dtCheckIn, _dtCheckOut, dtIn, dtCheckOut))
                 {
                   oSubItem = GetSubItem(iSubItemId);
 

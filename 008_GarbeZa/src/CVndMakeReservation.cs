@@ -19,7 +19,7 @@ namespace GarbeZa
         CMdb _mdb;
         CWebService _Service;
         CDBInterface _DBInterface;
-        public CClient m_Client;
+        public EZdb.CClient m_Client;
 
         public CVndMakeReservation(WebBrowser a_WebBrowser, CInfoToken a_Token, CMdb a_mdb, bool bOnLine)
         {
@@ -27,10 +27,10 @@ namespace GarbeZa
             _Token = a_Token;
             _mdb = a_mdb;
             // The service exists only in vending mode; otherwise the database interface gets null.
-            if (_Token.eAppMode == AppMode.vending) _Service = new CWebService(_Token);
+            if (_Token.eAppMode == AppMode.OnLine) _Service = new CWebService(_Token);
             _DBInterface = new CDBInterface(_mdb, _Service);
 
-            m_Client = new CClient(_mdb);
+            m_Client = new EZdb.CClient(_mdb);
 
         }
 
@@ -226,7 +226,7 @@ namespace GarbeZa
                             // masked.
                             hElem.SetAttribute("RealValue", sCreditCard);
 
-                            if (_Token.eUserPermission == RalteRia.Data.Types.eUserPermission_t.Callcenter)
+                            if (_Token.eUserPermission == eUserPermission_t.Callcenter)
                             {
                                 // Call-center users see "**" plus the last four digits; a number
                                 // of four digits or fewer shows "**" only.

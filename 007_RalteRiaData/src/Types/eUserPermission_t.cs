@@ -14,6 +14,8 @@ namespace RalteRia.Data.Types
         SeniorManager = 30,
         Admin = 99,
         RealizeOnly = 150,
-        CleaningOnly = 151
+        CleaningOnly = 151,
+        Callcenter = 152,
+        Cs = 153
     }
 }

@@ -8,6 +8,7 @@ namespace EldeTro
         None = -1,
         Open = 0,
         Close = 1,
-        Accepted = 2
+        Accepted = 2,
+        issued = 3
     }
 }

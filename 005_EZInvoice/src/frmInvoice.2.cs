@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using EldeTro;
 using GalvaRix.Invoice;
 using EZdb;
-using EZBrain.OrderManager.Order;
 using GalvaRix;
 using GalvaRix.CreditCard;
 using System.Data;
@@ -44,14 +43,14 @@ namespace EZInvoice
 
 					// This only runs while the type is InvRc and previous receipts exist. If the
 					// message is not confirmed, the select is set back to Full.
-					if(_bHasPrevReciepts && _eInvoiceType == EldeTro.eInvoiceType_t.InvRc
+					if(_bHasPrevReciepts && _eInvoiceType == EldeTro.eInvoiceType_t.InvoiceReciept
 						&& CalvoNix.CMsg.Show(_Token,_mdb.Msg(1149, _Token.eLang) , MessageBoxButtons.OK, MessageBoxIcon.Asterisk) != DialogResult.OK)
 					{
-						ele.SetAttribute("value", ((int)EldeTro.eInvoiceType_t.Full).ToString());
+						ele.SetAttribute("value", ((int)EldeTro.eInvoiceType_t.Invoice_Plus_Reciept).ToString());
 					}
 
-					if(_eInvoiceType == EldeTro.eInvoiceType_t.Receipt ||_eInvoiceType == EldeTro.eInvoiceType_t.Invoice
-						|| _eInvoiceType == EldeTro.eInvoiceType_t.CreditInvoice || _eInvoiceType == EldeTro.eInvoiceType_t.Full
+					if(_eInvoiceType == EldeTro.eInvoiceType_t.Reciept ||_eInvoiceType == EldeTro.eInvoiceType_t.Invoice
+						|| _eInvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit || _eInvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept
 						|| _eInvoiceType == EldeTro.eInvoiceType_t.BankCardTransaction)
 					{
 						webBrowser1.Document.InvokeScript("Show" , new string[] { "dtValueArea" });
@@ -61,7 +60,7 @@ namespace EZInvoice
 					else
 						webBrowser1.Document.InvokeScript("Hide" , new string[] { "dtValueArea" });
 
-					if(_eInvoiceType == EldeTro.eInvoiceType_t.Invoice || _eInvoiceType == EldeTro.eInvoiceType_t.Full)
+					if(_eInvoiceType == EldeTro.eInvoiceType_t.Invoice || _eInvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept)
 					{
 						webBrowser1.Document.InvokeScript("Show" , new string[] { "dtPaymentArea" });
 						ele = webBrowser1.Document.GetElementById("tbsdtPayment");
@@ -71,8 +70,8 @@ namespace EZInvoice
 						webBrowser1.Document.InvokeScript("Hide" , new string[] { "dtPaymentArea" });
 
 					// The remark is cleared only for types that do not carry their own remark.
-					if(_eInvoiceType != EldeTro.eInvoiceType_t.Invoice &&_eInvoiceType != EldeTro.eInvoiceType_t.InvRc
-						&& _eInvoiceType != EldeTro.eInvoiceType_t.Full && _eInvoiceType != EldeTro.eInvoiceType_t.Credit
+					if(_eInvoiceType != EldeTro.eInvoiceType_t.Invoice &&_eInvoiceType != EldeTro.eInvoiceType_t.InvoiceReciept
+						&& _eInvoiceType != EldeTro.eInvoiceType_t.Invoice_Plus_Reciept && _eInvoiceType != EldeTro.eInvoiceType_t.InvoiceCredit
 						&& _eInvoiceType != EldeTro.eInvoiceType_t.CreditCardConfirmation)
 					{
 
@@ -83,8 +82,8 @@ namespace EZInvoice
 					// CreditInvoice shows the tender area only when its "show tender area"
 					// checkbox is checked. The checked attribute is compared with the text form of
 					// true.
-					if(_eInvoiceType == EldeTro.eInvoiceType_t.InvRc  || _eInvoiceType == EldeTro.eInvoiceType_t.Receipt || _eInvoiceType == EldeTro.eInvoiceType_t.CreditReceipt || _eInvoiceType == EldeTro.eInvoiceType_t.Full
-						|| (_eInvoiceType == EldeTro.eInvoiceType_t.CreditInvoice  && webBrowser1.Document.GetElementById("bInvoiceCreadit_ShowTenderArea").GetAttribute("checked") == (true).ToString())
+					if(_eInvoiceType == EldeTro.eInvoiceType_t.InvoiceReciept  || _eInvoiceType == EldeTro.eInvoiceType_t.Reciept || _eInvoiceType == EldeTro.eInvoiceType_t.RecieptCredit || _eInvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept
+						|| (_eInvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit  && webBrowser1.Document.GetElementById("bInvoiceCreadit_ShowTenderArea").GetAttribute("checked") == (true).ToString())
 						|| (_eInvoiceType == EldeTro.eInvoiceType_t.BankCardTransaction || _eInvoiceType == EldeTro.eInvoiceType_t.CreditCardConfirmation))
 					{
 						ele = webBrowser1.Document.GetElementById("InvoiceTenderArea");
@@ -136,11 +135,11 @@ namespace EZInvoice
 
 					// Previous receipts are loaded only on a later change, not on the first one,
 					// and only for Full.
-					if(!bFirstTime_ddlChanged && _eInvoiceType == EldeTro.eInvoiceType_t.Full && _bHasPrevReciepts)
+					if(!bFirstTime_ddlChanged && _eInvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept && _bHasPrevReciepts)
 						Load_Gui_PrevReciepts();
 
 					ele = webBrowser1.Document.GetElementById("Area_PrevReciepts");
-					webBrowser1.Document.InvokeScript((_eInvoiceType == EldeTro.eInvoiceType_t.Full && _bHasPrevReciepts)?"Show":"Hide" , new string[] { ele.Id });
+					webBrowser1.Document.InvokeScript((_eInvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept && _bHasPrevReciepts)?"Show":"Hide" , new string[] { ele.Id });
 
 					if(_eInvoiceType == EldeTro.eInvoiceType_t.CreditCardConfirmation)
 					{
@@ -170,9 +169,9 @@ namespace EZInvoice
 						}
 
 					}
-					else if(_eInvoiceType == EldeTro.eInvoiceType_t.Receipt || _eInvoiceType == EldeTro.eInvoiceType_t.CreditReceipt || _eInvoiceType == EldeTro.eInvoiceType_t.BankCardTransaction)
+					else if(_eInvoiceType == EldeTro.eInvoiceType_t.Reciept || _eInvoiceType == EldeTro.eInvoiceType_t.RecieptCredit || _eInvoiceType == EldeTro.eInvoiceType_t.BankCardTransaction)
 					{
-						if(_eInvoiceType == EldeTro.eInvoiceType_t.Receipt || _eInvoiceType == EldeTro.eInvoiceType_t.CreditReceipt)
+						if(_eInvoiceType == EldeTro.eInvoiceType_t.Reciept || _eInvoiceType == EldeTro.eInvoiceType_t.RecieptCredit)
 						{
 							try
 							{
@@ -206,7 +205,7 @@ namespace EZInvoice
 						// 1 is the default mode. 2 means the user chose to settle open invoices in
 						// the options dialog.
 						int iNoPrevRecieptMode = 1;
-						if(_eInvoiceType == EldeTro.eInvoiceType_t.Receipt && !_bNeedMakeReciept)
+						if(_eInvoiceType == EldeTro.eInvoiceType_t.Reciept && !_bNeedMakeReciept)
 						{
 							// When _bFalseAlarm is set the dialog is skipped and mode 1 is kept.
 							if(!_bFalseAlarm)
@@ -360,7 +359,7 @@ namespace EZInvoice
 
 								// Only prices are filled, as a receipt, with the language fixed to
 								// Heb.
-								_Params.m_Reservation.Fill(_Token.GetItem(oOrderKey.iItemId).iParentItemId, oOrderKey.iItemId, EldeTro.eOrderLineType_t.Order, _Params.m_Reservation.iOrderId, Convert.ToInt16(EldeTro.eLang_t.Heb), ref ds, true, eInvoiceType_t.Receipt , true, _Params.bMnthlyPay_CoordinatePayments,
+								_Params.m_Reservation.Fill(_Token.GetItem(oOrderKey.iItemId).iParentItemId, oOrderKey.iItemId, EldeTro.eOrderLineType_t.Reservation, _Params.m_Reservation.iOrderId, Convert.ToInt16(EldeTro.eLang_t.Heb), ref ds, true, eInvoiceType_t.Reciept , true, _Params.bMnthlyPay_CoordinatePayments,
 																						eResFill_t.OnlyPrices);
 
 								_bReceiptWithDetails = true;
@@ -431,7 +430,7 @@ namespace EZInvoice
 
 						// After leaving Receipt the line elements are new, so handlers are
 						// attached row by row from 1 until an id is not found.
-						if(invoiceType_last == EldeTro.eInvoiceType_t.Receipt && _eInvoiceType != EldeTro.eInvoiceType_t.Receipt)
+						if(invoiceType_last == EldeTro.eInvoiceType_t.Reciept && _eInvoiceType != EldeTro.eInvoiceType_t.Reciept)
 						{
 							int iLine = 1;
 
@@ -488,7 +487,7 @@ namespace EZInvoice
 						}
 					}
 
-					if(_eInvoiceType == EldeTro.eInvoiceType_t.CreditInvoice)
+					if(_eInvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit)
 					{
 						// The form is cleared before a credit invoice is set up.
 						Clear();
@@ -507,7 +506,7 @@ namespace EZInvoice
 							// base the credit on. The order and client ids are put in by text
 							// replacement.
 							string sSql = "select max(iInvoiceInternalKey) from InvoiceHeader where iItemId = " + _GGlobals.iResItemId.ToString() + " and (iInvoiceType = "
-								+ ((int)eInvoiceType_t.Invoice).ToString() + " OR iInvoiceType = " + ((int)eInvoiceType_t.InvRc).ToString() 
+								+ ((int)eInvoiceType_t.Invoice).ToString() + " OR iInvoiceType = " + ((int)eInvoiceType_t.InvoiceReciept).ToString() 
 								+ ") AND iOrderId = @iOrderId AND iClientId = @iClientId";
 
 							sSql = sSql.Replace("@iOrderId", _GGlobals.iOrderId.ToString());
@@ -533,7 +532,7 @@ namespace EZInvoice
 
 					// A credit invoice with no base invoice shows the tender area checkbox already
 					// checked and runs its click handler.
-					if(_eInvoiceType == EldeTro.eInvoiceType_t.CreditInvoice && _iInvoiceCreditBasedOn == 0)
+					if(_eInvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit && _iInvoiceCreditBasedOn == 0)
 					{					
 						webBrowser1.Document.InvokeScript("Show" , new string[] { "InvoiceTenderArea_bShow" });						
 						ele = webBrowser1.Document.GetElementById("bInvoiceCreadit_ShowTenderArea");
@@ -558,7 +557,7 @@ namespace EZInvoice
 
 						// Receipt-like types have no invoice lines, so the multiple-adds button is
 						// hidden for them.
-						if(_eInvoiceType == EldeTro.eInvoiceType_t.Receipt   || _eInvoiceType == EldeTro.eInvoiceType_t.CreditReceipt || _eInvoiceType == EldeTro.eInvoiceType_t.BankCardTransaction)
+						if(_eInvoiceType == EldeTro.eInvoiceType_t.Reciept   || _eInvoiceType == EldeTro.eInvoiceType_t.RecieptCredit || _eInvoiceType == EldeTro.eInvoiceType_t.BankCardTransaction)
 							webBrowser1.Document.InvokeScript("Hide", new string[] { ele.Id });
 						else
 							webBrowser1.Document.InvokeScript("Show", new string[] { ele.Id });
@@ -578,7 +577,7 @@ namespace EZInvoice
 					if(iTenderId > 0)
 					{
 						// Only row 0 of a Receipt is prefilled, and only with a positive balance.
-						if(_eInvoiceType == EldeTro.eInvoiceType_t.Receipt && Convert.ToInt32(sTypes[1]) == 0  && _cBalance > 0)
+						if(_eInvoiceType == EldeTro.eInvoiceType_t.Reciept && Convert.ToInt32(sTypes[1]) == 0  && _cBalance > 0)
 						{
 							webBrowser1.Document.GetElementById("TendercPrice;" + sTypes[1]).SetAttribute("value",_cBalance.ToString());
 
@@ -630,7 +629,7 @@ namespace EZInvoice
 									return;
 								}
 
-								GalvaRix.CreditCard.CreditCards cd = new GalvaRix.CreditCard.CreditCards((_Token.GetItem(_GGlobals.iResItemId).iLicenseType & Convert.ToInt32(eLicenseType_t.FullCovers)) > 0);
+								GalvaRix.CreditCard.CreditCards cd = new GalvaRix.CreditCard.CreditCards((_Token.GetItem(_GGlobals.iResItemId).iLicenseType & Convert.ToInt32(eLicenseType_t.Hotel)) > 0);
 
 								cd.Add(card);
 
@@ -680,7 +679,7 @@ namespace EZInvoice
 
 					// Column ids "tbs;col;row" are read with the row in sTypes[2]. A voucher
 					// tender prices the row from its voucher type.
-					if(Convert.ToInt32(ele.GetAttribute("value")) == ((int)EldeTro.eTenderType_t.Voucher))
+					if(Convert.ToInt32(ele.GetAttribute("value")) == ((int)EldeTro.eTenderType_t.Vauchers))
 					{
 
 						decimal cValue = 0;

@@ -14,7 +14,6 @@ using GalvaRix;
 using EZInvoice.Calculations;
 using EZdb;
 using GarbeZa;
-using EZInvoice.Crystal;
 using GalvaRix.Invoice;
 using RalteRia.Data.Entity;
 using RalteRia.Data.Types;
@@ -23,7 +22,6 @@ using RalteRia.Data.Types;
 
 namespace EZInvoice
 {
-    [ComVisible(true)]
     [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
     public partial class frmInvoice : Form, InvoiceUser
     {
@@ -46,7 +44,7 @@ namespace EZInvoice
             // A down-payment-only request overrides whatever open type the caller passed, so the
             // later switch and branches take the down-payment path.
             if (a_bDownPaymentOnly)
-                eOpenParamType = eFrmInvoice_OpenParamType_t.downpaymentonly;
+                eOpenParamType = eFrmInvoice_OpenParamType_t.DownPaymentOnly;
 
             // The wait cursor is reset in the finally block, so any exception still leaves the
             // default cursor.
@@ -309,7 +307,7 @@ namespace EZInvoice
                  // line.
                  if (_iReservationsLineId > 0 || _lstReservationLines.Count > 0)
                 {
-                    if ( _eBillType == eBill_Type_t.PerGuest)
+                    if ( _eBillType == eBill_Type_t.Guest)
                     {
                         for (int i = 0; i < _Params.m_Reservation.lstSubItems.Count; i++)
                         {
@@ -342,7 +340,7 @@ namespace EZInvoice
                 {
                     // A grouped bill for a percent agent with no payer is billed to the agent's
                     // client. This writes iPayClientId onto the cached reservation.
-                    if (_eBillType == eBill_Type_t.GroupedBill &&
+                    if (_eBillType == eBill_Type_t.AgentBill &&
                         _Params.m_Reservation.iPayClientId == 0 &&
                         _Params.m_Reservation.iAgentId > 0 && agentLight.eAgentType == eAgentType_t.Percent)
                     {
@@ -357,7 +355,7 @@ namespace EZInvoice
                             // the agent, and other bill types go back to the guest.
                             if (agentLight.iAgentClientId == _Params.m_Reservation.iPayClientId)
                             {
-                                if (_eBillType == eBill_Type_t.GroupedBill)
+                                if (_eBillType == eBill_Type_t.AgentBill)
                                     _GGlobals.iClientId = agentLight.iAgentClientId;
                                 else
                                     _GGlobals.iClientId = _Params.m_Reservation.iClientId;
@@ -380,7 +378,7 @@ namespace EZInvoice
 
                     // For a 100%-VAT invoice, a billing client exempt from VAT is swapped for the
                     // reservation's own client so VAT is still charged.
-                    if (eOpenParamType == eFrmInvoice_OpenParamType_t.inv100vat && _GGlobals.iClientId != _Params.m_Reservation.iClientId )
+                    if (eOpenParamType == eFrmInvoice_OpenParamType_t.Inv100Vat && _GGlobals.iClientId != _Params.m_Reservation.iClientId )
                     {
                         CClientLight clntClient = new CClientLight(_Token.GetItem(_Params.m_Reservation.iItemId).iParentItemId, _DBInterface) { iClientId = _GGlobals.iClientId };
                         if (clntClient.bClientNoVat)
@@ -425,28 +423,28 @@ namespace EZInvoice
                             {
                                 CFrmInvoice frmInvoice = new CFrmInvoice(_DBInterface, _Token.eLang);
                                 if ( _lstReservationLines != null && _lstReservationLines.Count > 0)
-                                    frmInvoiceResponse = frmInvoice.Get(eFrmInvoice_SecondaryLoadingType_t.ByLineIds, _eInvoiceType, _eBillType,
+                                    frmInvoiceResponse = frmInvoice.Get(eFrmInvoice_SecondaryLoadingType_t.ROOMS, _eInvoiceType, _eBillType,
                                          OrderKey.iItemId, OrderKey.iOrderId, _lstReservationLines.lst);
 
                                 else if (_iReservationsLineId > 0)
-                                    frmInvoiceResponse = frmInvoice.Get(eFrmInvoice_SecondaryLoadingType_t.ByLineID, _eInvoiceType, _eBillType,
+                                    frmInvoiceResponse = frmInvoice.Get(eFrmInvoice_SecondaryLoadingType_t.ROOM, _eInvoiceType, _eBillType,
                                        OrderKey.iItemId, OrderKey.iOrderId, _iReservationsLineId);
                                 else
-                                    frmInvoiceResponse = frmInvoice.Get(eFrmInvoice_SecondaryLoadingType_t.ByOrderID, _eInvoiceType, _eBillType,
+                                    frmInvoiceResponse = frmInvoice.Get(eFrmInvoice_SecondaryLoadingType_t.RES, _eInvoiceType, _eBillType,
                                         OrderKey.iItemId, OrderKey.iOrderId);
                             }
                             break;
                         case eFrmInvoice_OpenParamType_t.shvaya:
                             break;
-                        case eFrmInvoice_OpenParamType_t.order:
+                        case eFrmInvoice_OpenParamType_t.PerOrder:
                             break;
                         case eFrmInvoice_OpenParamType_t.paydownpayment:
                             break;
                         case eFrmInvoice_OpenParamType_t.bydates:
                             break;
-                        case eFrmInvoice_OpenParamType_t.downpaymentonly:
+                        case eFrmInvoice_OpenParamType_t.DownPaymentOnly:
                             break;
-                        case eFrmInvoice_OpenParamType_t.inv100vat:
+                        case eFrmInvoice_OpenParamType_t.Inv100Vat:
                             break;
                     }
                     if (frmInvoiceResponse != null)
@@ -503,11 +501,11 @@ namespace EZInvoice
                 {
                 }
 
-                if (eOpenParamType == eFrmInvoice_OpenParamType_t.inv100vat)
+                if (eOpenParamType == eFrmInvoice_OpenParamType_t.Inv100Vat)
                 {
                     Load_Inv100Vat(OrderKey);
                 }
-                else if (eOpenParamType == eFrmInvoice_OpenParamType_t.downpaymentonly)
+                else if (eOpenParamType == eFrmInvoice_OpenParamType_t.DownPaymentOnly)
                 {
                     Load_DownPaymentOnly(OrderKey);
                 }
@@ -624,8 +622,8 @@ namespace EZInvoice
                         // selected. Otherwise an invoice-receipt is chosen. ddl_Change then
                         // updates the page for the chosen type.
                         webBrowser1.Document.InvokeScript("AddOption", new string[] { element.Id.ToString(),
-                        _Token.Dictionary.Translate("Invoice") + " + " + _Token.Dictionary.Translate("Receipt"), ((int)eInvoiceType_t.InvoiceOnPlus).ToString()});
-                        element.SetAttribute("value", System.Convert.ToInt32(eInvoiceType_t.InvoiceOnPlus).ToString());
+                        _Token.Dictionary.Translate("Invoice") + " + " + _Token.Dictionary.Translate("Receipt"), ((int)eInvoiceType_t.Invoice_Plus_Reciept).ToString()});
+                        element.SetAttribute("value", System.Convert.ToInt32(eInvoiceType_t.Invoice_Plus_Reciept).ToString());
                     }
                     else
                     {

@@ -17,11 +17,9 @@ using EZInvoice.MyClasses;
 using System.Security.Permissions;
 using GalvaRix.Invoice;
 using GalvaRix.RoomsBoard;
-using EZBrain.PMS;
 using RalteRia.Data;
 using RalteRia.Data.Entity;
 using GalvaRix.CreditCard;
-using EZBrain.InvoicePayTerms;
 
 
 namespace EZInvoice
@@ -40,7 +38,7 @@ namespace EZInvoice
         public frmInvoiceParams _Params = new frmInvoiceParams();
         private CDBInterface _DBInterface;
         private List<FrmInvoice_LineToLoad_Order> _lstOrderIds;
-        private CClient _Client;
+        private EZdb.CClient _Client;
         private CClientLight _ResClient;
         private CLstReservationLines _lstReservationLines = new CLstReservationLines();
         private bool _bForceBarcode = true;
@@ -423,15 +421,15 @@ namespace EZInvoice
             // are seen here.
             switch (this._eFrmInvoice_LoadingType)
             {
-                case eFrmInvoice_OpenParamType_t.Delivery:
-                    this._Invoice.InvoiceType = eInvoiceType_t.InvoiceReceipt;
+                case eFrmInvoice_OpenParamType_t.DeliveryList:
+                    this._Invoice.InvoiceType = eInvoiceType_t.InvoiceReciept;
                     this._lstDelivery = a_lst;
                     break;
-                case eFrmInvoice_OpenParamType_t.ServiceProviderInvoice:
+                case eFrmInvoice_OpenParamType_t.CouponList:
                     this._lstCouponsForInvoice = a_lst;
-                    this._Invoice.InvoiceType = eInvoiceType_t.InvoiceReceipt;
+                    this._Invoice.InvoiceType = eInvoiceType_t.InvoiceReciept;
                     break;
-                case eFrmInvoice_OpenParamType_t.MonthlyPropertyOwner:
+                case eFrmInvoice_OpenParamType_t.MonthlyPropertyOwnerList:
                     this._lstMonthlyPropertyOwner_LinesForInvoice = a_lst;
                     break;
                 case eFrmInvoice_OpenParamType_t.BillAndLinesFromStock:
@@ -548,7 +546,7 @@ namespace EZInvoice
                 c = c.Replace("Css\\", this._Token.sCssDir);
                 // Hebrew uses Hotel.css and any other language uses its number, e.g. iLang 2 gives
                 // Hotel_2.css.
-                c = c.Replace("Default.css", this._Token.eLang == eLang_t.Hebrew ? "Hotel.css" : "Hotel_" + this._Token.iLang.ToString() + ".css");
+                c = c.Replace("Default.css", this._Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + this._Token.iLang.ToString() + ".css");
 
                 // When bit 512 of the item's license type is set, removing the two markers below
                 // un-comments the Delivery block so it renders. Otherwise the block stays an HTML

@@ -50,6 +50,7 @@ namespace GalvaRix.Reports
     public enum eRptOrdersDebits_Source_t
     {
         None,
-        Board
+        Board,
+        RptOrdersDebits
     }
 }

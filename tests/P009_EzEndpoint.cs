@@ -20,16 +20,32 @@ namespace Enterprise.Tests
             public EzAccessResponse Write(EzAccess Access) { Calls += "W"; return new EzAccessResponse(); }
         }
 
-        /// <summary>Runs EzEndpoint in a domain whose config file names the endpoint, as its host's would.</summary>
-        public class Client : MarshalByRefObject
+        /// <summary>
+        /// Runs a loopback service and EzEndpoint in a domain whose config file names the endpoint,
+        /// as its host's would. Mono's WCF leaves a completed TransactionScope on the dispatch
+        /// threads, so it all stays in that domain.
+        /// </summary>
+        public class Domain : MarshalByRefObject
         {
-            public bool Run()
+            public string Run(string uri)
             {
-                var ep = new EzEndpoint();
-                ep.Start();
-                bool ok = ep.Read(new EzAccess()) != null && ep.Write(new EzAccess()) != null;
-                ep.Stop();
-                return ok;
+                var server = new Server();
+                var host = new ServiceHost(server, new Uri(uri));
+                host.AddServiceEndpoint(typeof(INorraDexServer), new BasicHttpBinding(), "");
+                host.Open();
+                try
+                {
+                    var ep = new EzEndpoint();
+                    ep.Start();
+                    if (ep.Read(new EzAccess()) == null || ep.Write(new EzAccess()) == null)
+                        return "no response";
+                    ep.Stop();
+                    return server.Calls;
+                }
+                finally
+                {
+                    host.Close();
+                }
             }
         }
 
@@ -40,11 +56,7 @@ namespace Enterprise.Tests
             l.Start();
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
-            var uri = new Uri("http://127.0.0.1:" + port + "/NorraDex");
-            var server = new Server();
-            var host = new ServiceHost(server, uri);
-            host.AddServiceEndpoint(typeof(INorraDexServer), new BasicHttpBinding(), "");
-            host.Open();
+            string uri = "http://127.0.0.1:" + port + "/NorraDex";
             string config = Path.GetTempFileName();
             AppDomain dom = null;
             try
@@ -52,14 +64,12 @@ namespace Enterprise.Tests
                 File.WriteAllText(config, "<configuration><system.serviceModel><client><endpoint address=\"" + uri +
                     "\" binding=\"basicHttpBinding\" contract=\"Lorraro.Pos.Api.Iface.INorraDexServer\" /></client></system.serviceModel></configuration>");
                 dom = AppDomain.CreateDomain("EzEndpoint", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
-                var client = (Client)dom.CreateInstanceAndUnwrap(typeof(Client).Assembly.FullName, typeof(Client).FullName);
-                Assert.True(client.Run());
-                Assert.Equal("RW", server.Calls);
+                var d = (Domain)dom.CreateInstanceAndUnwrap(typeof(Domain).Assembly.FullName, typeof(Domain).FullName);
+                Assert.Equal("RW", d.Run(uri));
             }
             finally
             {
                 if (dom != null) AppDomain.Unload(dom);
-                host.Close();
                 File.Delete(config);
             }
         }

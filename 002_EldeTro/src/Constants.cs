@@ -87,7 +87,7 @@ namespace EldeTro
     }
 
     // Detailed on the resform
-    public enum eResFill_t { ResForm =0, ResConfirmation=1, WikiGood = 2, Full = 3 }
+    public enum eResFill_t { ResForm =0, ResConfirmation=1, WikiGood = 2, Full = 3, OnlyPrices = 4 }
     public enum eResFormType_t {  NotSet = 0, ForAgent=1, ForAgentGuest=2, ForPrivateGuest=3, Guest_ByReservation = 4, Guest_ByOrder = 5, AgentReseller = 6, VouchersForBookings = 7, TariffForm = 8, EventForm = 9, Only_Names_Hide_Prices = 10}
 
     /// <summary>

@@ -25,6 +25,7 @@ namespace EldeTro
         Query = 16,
         Normal = 17,
         MnthlyExpns = 18,
-        Walkin = 19
+        Walkin = 19,
+        Level_111 = 20
     }
 }

@@ -12,6 +12,7 @@ namespace EldeTro
         Offsiter,
         SmSupplier,
         Client,
-        Broker
+        Broker,
+        Fixed
     }
 }

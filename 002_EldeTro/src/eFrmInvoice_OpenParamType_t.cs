@@ -25,6 +25,11 @@ namespace EldeTro
         EditInvoiceLines = 16,
         AddInvoiceLines = 17,
         MonthlyRecipientList = 18,
-        GeneralInvoice = 19
+        GeneralInvoice = 19,
+        all = 20,
+        shvaya = 21,
+        paydownpayment = 22,
+        bydates = 23,
+        BillAndLinesFromStock = 24
     }
 }

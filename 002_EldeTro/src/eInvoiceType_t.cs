@@ -49,6 +49,11 @@ namespace EldeTro
         Adds = 53,
         DISCOUNT = 54,
         PURCHASE = 55,
-        CREDIT100 = 100
+        CREDIT100 = 100,
+        BankCardTransaction = 56,
+        CreditCardConfirmation = 57,
+        Data = 58,
+        Bill = 59,
+        Complex_Invoices = 60
     }
 }

@@ -11,7 +11,6 @@ using EldeTro;
 using EZMisc;
 using CalvoNix;
 using GalvaRix;
-using EZInvoice.Calculations;
 using EZdb;
 using GarbeZa;
 using GalvaRix.Invoice;

@@ -11,6 +11,7 @@ using System.Net;
 using System.Security;
 using System.Text;
 using System.Threading;
+using System.Transactions;
 using System.Web;
 using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
@@ -43,7 +44,7 @@ namespace CentralServer
             { "OffLineToOnLineLog", "iItemId,iTransId" }, { "RestaurantTblsStatus", "iItemId,iTableId" }, { "SubItems", "iItemId,iSubItemId" },
             { "Currencies", "iItemId,iCurrencyId" }, { "RoomReceptionInfo", "iItemId,iRoomId" }, { "tblRemarks", "iItemId,iLineId" },
             { "tblTexts", "iItemId,iRefType,iRefId" }, { "ItemOverBooking", "iItemId,dtDate" }, { "WorkersScheduler", "iItemId,iLineId" },
-            { "AddsMealsTiming", "iItemId,iAddsLineId,dtDate" }, { "ItemExtrasPriceList", "iItemId,iExtraId" },
+            { "AddsMealsTiming", "iItemId,iAddsLineId,dtDate" }, { "ItemExtrasPriceList", "iItemId,iExtraId" }, { "tblExpenses", "iItemId,iLineId" },
         };
 
         /// <summary>
@@ -85,6 +86,7 @@ namespace CentralServer
             { "InsUpdItemOverBooking", new[] { "ItemOverBooking", "B" } }, { "InvoiceJoin_UpdLine", new[] { "InvoiceJoin", "UB" } },
             { "MoveDayUseRoom_RoomOnly", new[] { "Reservations", "UI" } }, { "MoveRoom_ByLineId2", new[] { "Reservations", "UI" } },
             { "RemRoomBlock", new[] { "Reservations", "UI" } }, { "InsUpdSIRoomsNames", new[] { "TblSIRoomsNames", "", "iItemId,iRoomId" } },
+            { "InsUpdExpense", new[] { "tblExpenses", "N" } },
         };
 
         private const string _sOwnTables =
@@ -101,7 +103,12 @@ namespace CentralServer
         {
             _Listener.Prefixes.Add(sUrl.EndsWith("/") ? sUrl : sUrl + "/");
             _Conn = new SqliteConnection("Data Source=" + sDbPath + ";Version=3;");
-            _Conn.Open();
+            // Mono.Data.Sqlite asks for the ambient transaction when it opens, and a completed one
+            // left on the thread would make it throw; the database takes part in none.
+            using (new TransactionScope(TransactionScopeOption.Suppress))
+            {
+                _Conn.Open();
+            }
             using (StreamReader sr = new StreamReader(typeof(CCentralServer).Assembly.GetManifestResourceStream("Schema.sql")))
             {
                 Exec(sr.ReadToEnd());

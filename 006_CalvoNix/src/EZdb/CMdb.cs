@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Transactions;
 using EldeTro;
 using EZMisc;
 using Mono.Data.Sqlite;
@@ -51,7 +52,15 @@ namespace EZdb
             {
                 _Conn = new SqliteConnection("Data Source=" + _Token.sMdbPath.Replace('\\', Path.DirectorySeparatorChar) + ";Version=3;");
             }
-            if (_Conn.State != ConnectionState.Open) _Conn.Open();
+            if (_Conn.State != ConnectionState.Open)
+            {
+                // The local database takes no part in an ambient transaction: Mono.Data.Sqlite's Open
+                // reads Transaction.Current, which throws when a finished scope is left on the thread.
+                using (new TransactionScope(TransactionScopeOption.Suppress))
+                {
+                    _Conn.Open();
+                }
+            }
             return _Conn;
         }
         private void Close()

@@ -7,7 +7,7 @@ namespace EZdb
 {
     /// <summary>
     /// The T-SQL functions the program's SQL uses, for SQLite: getdate, dateadd, datediff, len,
-    /// convert. Dates are kept as ISO text ("yyyy-MM-dd HH:mm:ss"), as Mono.Data.Sqlite writes them.
+    /// convert. Dates are kept as ISO text ("yyyy-MM-dd HH:mm:ss", a midnight as "yyyy-MM-dd").
     /// Translate() turns the rest of the T-SQL the queries use into SQLite's form.
     /// </summary>
     internal static class CSqliteFunctions
@@ -79,9 +79,10 @@ namespace EZdb
             if (o is long || o is double) return new DateTime(1900, 1, 1).AddDays(Convert.ToDouble(o));
             return DateTime.Parse(Convert.ToString(o, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
         }
+        /// <summary>A date as ISO text; a midnight as the date alone, so it equals the date-only literals the SQL compares with.</summary>
         internal static string ToText(DateTime d)
         {
-            return d.ToString(sDateFormat, CultureInfo.InvariantCulture);
+            return d.ToString(d.TimeOfDay == TimeSpan.Zero ? "yyyy-MM-dd" : sDateFormat, CultureInfo.InvariantCulture);
         }
 
         internal static DateTime Add(string sUnit, int n, DateTime d)

@@ -153,6 +153,12 @@ namespace EZdb
             return PostInt("InsUpd_CashRegisterHistory", "iItemId", iItemId, "iLineId", iLineId, "iCashRegisterNo", iCashRegisterNo, "iActionType", iActionType, "iUpdateBy", iUpdateBy, "dtCreated", dtCreated, "sValue", sValue);
         }
 
+        /// <summary>Writes an expense line (tblExpenses); answers its line id, a new one when it has none.</summary>
+        public int InsUpdExpense(short iItemId, int iLineId, int iSubItemId, short iRoomId, int iParentLineId, bool bHasChilds, short iExpenseId, DateTime dtCreated, DateTime dtValue, decimal cInputAmount, decimal cAmountNoVat, decimal cVat, decimal cAmount)
+        {
+            return PostInt("InsUpdExpense", "iItemId", iItemId, "iLineId", iLineId, "iSubItemId", iSubItemId, "iRoomId", iRoomId, "iParentLineId", iParentLineId, "bHasChilds", bHasChilds, "iExpenseId", iExpenseId, "dtCreated", dtCreated, "dtValue", dtValue, "cInputAmount", cInputAmount, "cAmountNoVat", cAmountNoVat, "cVat", cVat, "cAmount", cAmount);
+        }
+
         #endregion
 
         #region activities

@@ -45,6 +45,7 @@ INSERT OR IGNORE INTO [Msgs] ([iMsgId], [iLang], [sMsg]) VALUES (2000, 1, 'Your 
 -- The program's tables (key: the columns a row is replicated by).
 CREATE TABLE IF NOT EXISTS [Activities] (
   [iItemId] smallint DEFAULT 0,
+  [bFirstTime] bit DEFAULT 0,
   [bSMS] bit DEFAULT 0,
   [dtEnd] datetime,
   [dtRepl] datetime,
@@ -78,6 +79,7 @@ CREATE TABLE IF NOT EXISTS [ActivitiesJoinExtras] (
 CREATE TABLE IF NOT EXISTS [ActivitiesTypes] (
   [iItemId] smallint DEFAULT 0,
   [bActive] bit DEFAULT 0,
+  [bFirstTime] bit DEFAULT 0,
   [dtRepl] datetime,
   [iActivityId] int DEFAULT 0,
   [iDefaultCleanId] int DEFAULT 0,
@@ -104,6 +106,7 @@ CREATE TABLE IF NOT EXISTS [ActvRistrictions] (
 CREATE TABLE IF NOT EXISTS [ActvTreatTypes] (
   [iItemId] smallint DEFAULT 0,
   [bActive] bit DEFAULT 0,
+  [bFirstTime] bit DEFAULT 0,
   [dtRepl] datetime,
   [iDeptId] int DEFAULT 0,
   [iTreatId] int DEFAULT 0,
@@ -117,6 +120,7 @@ CREATE TABLE IF NOT EXISTS [Adds] (
   [bBonPrinted] bit DEFAULT 0,
   [bCoupon] bit DEFAULT 0,
   [bCouponRecieved] bit DEFAULT 0,
+  [bFirstTime] bit DEFAULT 0,
   [bForceOffLine] bit DEFAULT 0,
   [bIsPackageHeader] bit DEFAULT 0,
   [bOnLine] bit DEFAULT 0,
@@ -124,11 +128,14 @@ CREATE TABLE IF NOT EXISTS [Adds] (
   [cAdds] money DEFAULT 0,
   [cDiscount] money DEFAULT 0,
   [cMidaliaCommission] money DEFAULT 0,
+  [cPrice] money DEFAULT 0,
   [cUnitPrice] money DEFAULT 0,
   [cUnitPrice_Adult] money DEFAULT 0,
   [cUnitPrice_Child] money DEFAULT 0,
   [dtCreated] datetime,
+  [dtEnd] datetime,
   [dtRepl] datetime,
+  [dtStart] datetime,
   [dtUpdate] datetime,
   [dtValue] datetime,
   [iChildIndex] int DEFAULT 0,
@@ -200,6 +207,7 @@ CREATE TABLE IF NOT EXISTS [Advertisers] (
   [iItemId] smallint DEFAULT 0,
   [bActive] bit DEFAULT 0,
   [dtRepl] datetime,
+  [dtTmpMarketingLinesStatus] datetime,
   [iAdvertiserId] int DEFAULT 0,
   [sDesc] nvarchar(255)
 );
@@ -301,11 +309,13 @@ CREATE TABLE IF NOT EXISTS [Clients] (
   [iItemId] smallint DEFAULT 0,
   [bActive] bit DEFAULT 0,
   [bBlackList] bit DEFAULT 0,
+  [bFirstTime] bit DEFAULT 0,
   [bForceOffLine] bit DEFAULT 0,
   [bFreeTextMail] bit DEFAULT 0,
   [bNoNewsLetter] bit DEFAULT 0,
   [bNoVat] bit DEFAULT 0,
   [bVIP] bit DEFAULT 0,
+  [CalcDtLastOrder] datetime,
   [dtBirth] datetime,
   [dtBirth2] datetime,
   [dtBirthMail] datetime,
@@ -622,6 +632,7 @@ CREATE TABLE IF NOT EXISTS [InvoiceLines] (
 
 CREATE TABLE IF NOT EXISTS [InvoiceTender] (
   [iItemId] smallint DEFAULT 0,
+  [bHasTenderLines] bit DEFAULT 0,
   [cAmount] money DEFAULT 0,
   [cExchangeRate] money DEFAULT 0,
   [cLineAmount] money DEFAULT 0,
@@ -667,6 +678,7 @@ CREATE TABLE IF NOT EXISTS [ItemExtrasPriceList] (
   [bByCouponOnly] bit DEFAULT 0,
   [bCostOnly] bit DEFAULT 0,
   [bCPI] bit DEFAULT 0,
+  [bFirstTime] bit DEFAULT 0,
   [bFixedMenu] bit DEFAULT 0,
   [bIsActivity] bit DEFAULT 0,
   [bIsJoinActivity] bit DEFAULT 0,
@@ -753,13 +765,16 @@ CREATE TABLE IF NOT EXISTS [ItemPrice] (
 
 CREATE TABLE IF NOT EXISTS [Items] (
   [iItemId] smallint DEFAULT 0,
+  [bFirstTime] bit DEFAULT 0,
   [bGreet_] bit DEFAULT 0,
   [bGreet_3] bit DEFAULT 0,
   [bGreet_4] bit DEFAULT 0,
   [bGreet_5] bit DEFAULT 0,
   [bGreetSMS_] bit DEFAULT 0,
+  [bSHowClients] bit DEFAULT 0,
   [dtRepl] datetime,
   [dtStart] datetime,
+  [dtTmpMarketingLinesStatus] datetime,
   [iAgentId] int DEFAULT 0,
   [iAgentType] int DEFAULT 0,
   [iCallCntrItemId] int DEFAULT 0,
@@ -831,6 +846,7 @@ CREATE TABLE IF NOT EXISTS [MarketingLines] (
   [dtNextStatus] datetime,
   [dtRepl] datetime,
   [dtStatus] datetime,
+  [dtTmpMarketingLinesStatus] datetime,
   [iClerkId] int DEFAULT 0,
   [iHeaderLineId] int DEFAULT 0,
   [iLineId] int DEFAULT 0,
@@ -877,6 +893,11 @@ CREATE TABLE IF NOT EXISTS [Notices] (
 CREATE TABLE IF NOT EXISTS [OffLineToOnLineLog] (
   [iItemId] smallint DEFAULT 0,
   [dtRepl] datetime,
+  [dtUpdate] datetime,
+  [iEntityType] int DEFAULT 0,
+  [iLineType] smallint DEFAULT 0,
+  [iNewKey] int DEFAULT 0,
+  [iOldKey] int DEFAULT 0,
   [iTransId] int DEFAULT 0
 );
 
@@ -897,10 +918,12 @@ CREATE TABLE IF NOT EXISTS [Orders] (
   [iItemId] smallint DEFAULT 0,
   [bByeByeMail] bit DEFAULT 0,
   [bByeByeSMS] bit DEFAULT 0,
+  [bFirstTime] bit DEFAULT 0,
   [bForceOffLine] bit DEFAULT 0,
   [bMonthly] bit DEFAULT 0,
   [bPaid] bit DEFAULT 0,
   [bPriceWithNoVat] bit DEFAULT 0,
+  [bSHowClients] bit DEFAULT 0,
   [bWelcomeMail] bit DEFAULT 0,
   [bWelcomeSMS] bit DEFAULT 0,
   [cAdds] money DEFAULT 0,
@@ -1225,6 +1248,7 @@ CREATE TABLE IF NOT EXISTS [Sales] (
 CREATE TABLE IF NOT EXISTS [ServiceWorkers] (
   [iItemId] smallint DEFAULT 0,
   [bActive] bit DEFAULT 0,
+  [bFirstTime] bit DEFAULT 0,
   [dtRepl] datetime,
   [iGender] int DEFAULT 0,
   [iTreats] int DEFAULT 0,
@@ -1244,6 +1268,7 @@ CREATE TABLE IF NOT EXISTS [SubItems] (
   [bExcStat] bit DEFAULT 0,
   [bHide] bit DEFAULT 0,
   [bMngByBed] bit DEFAULT 0,
+  [bSHowClients] bit DEFAULT 0,
   [cPropertyOwnerPercent] money DEFAULT 0,
   [dtRepl] datetime,
   [iFlag] int DEFAULT 0,
@@ -1380,6 +1405,8 @@ CREATE TABLE IF NOT EXISTS [TblSIRoomsNames] (
   [iCategories] int DEFAULT 0,
   [iCleanId] int DEFAULT 0,
   [iLineId] int DEFAULT 0,
+  [iPropertyOwnerId] int DEFAULT 0,
+  [iRoomGroup] int DEFAULT 0,
   [iRoomId] int DEFAULT 0,
   [iSonRoomId] int DEFAULT 0,
   [iSort] int DEFAULT 0,
@@ -1417,6 +1444,7 @@ CREATE TABLE IF NOT EXISTS [tblTexts] (
 
 CREATE TABLE IF NOT EXISTS [tmpIncomeDetailed] (
   [iItemId] smallint DEFAULT 0,
+  [bSHowClients] bit DEFAULT 0,
   [cAgentPercent] money DEFAULT 0,
   [cExtras_CouponsOnly] money DEFAULT 0,
   [cExtras_CouponsOnly_NoVat] money DEFAULT 0,
@@ -1523,6 +1551,7 @@ CREATE TABLE IF NOT EXISTS [tmpInvoices] (
 
 CREATE TABLE IF NOT EXISTS [tmpInvoiceTender] (
   [iItemId] smallint DEFAULT 0,
+  [bHasTenderLines] bit DEFAULT 0,
   [cAmount] money DEFAULT 0,
   [cExchangeRate] money DEFAULT 0,
   [cLineAmount] money DEFAULT 0,

@@ -600,25 +600,25 @@ namespace GarbeZa
                     case EldeTro.eInvoiceType_t.Invoice:
                         sType = _Dictionary.Translate("Invoice", eLang);
                         break;
-                    case EldeTro.eInvoiceType_t.Receipt:
+                    case EldeTro.eInvoiceType_t.Reciept:
                         sType = _Dictionary.Translate("Receipt", eLang);
                         break;
-                    case EldeTro.eInvoiceType_t.InvoiceReceipt:
+                    case EldeTro.eInvoiceType_t.InvoiceReciept:
                         sType = _Dictionary.Translate("Invoice", eLang) + " " + _Dictionary.Translate("Receipt", eLang);
                         break;
-                    case EldeTro.eInvoiceType_t.CreditInvoice:
+                    case EldeTro.eInvoiceType_t.InvoiceCredit:
                         sType = _Dictionary.Translate("Credit Invoice", eLang);
                         break;
                     case EldeTro.eInvoiceType_t.ServiceInvoice:
                         sType = _Dictionary.Translate("ServiceInvoice", eLang);
                         break;
-                    case EldeTro.eInvoiceType_t.ServiceCreditInvoice:
+                    case EldeTro.eInvoiceType_t.ServiceInvoiceCredit:
                         sType = _Dictionary.Translate("ServiceInvoice", eLang) + " " + _Dictionary.Translate("Credit", eLang);
                         break;
                     case EldeTro.eInvoiceType_t.Delivery:
                         sType = _Dictionary.Translate("Delivery", eLang);
                         break;
-                    case EldeTro.eInvoiceType_t.RoomBill:
+                    case EldeTro.eInvoiceType_t.RoomCharge:
                         sType = _Dictionary.Translate("RoomCharge", eLang);
                         break;
                     case EldeTro.eInvoiceType_t.DeliveryReturns:
@@ -812,8 +812,8 @@ namespace GarbeZa
                         // Receipts and room charges carry no VAT breakdown.
                         switch (eInvoiceType)
                         {
-                            case EldeTro.eInvoiceType_t.Receipt:
-                            case EldeTro.eInvoiceType_t.RoomBill:
+                            case EldeTro.eInvoiceType_t.Reciept:
+                            case EldeTro.eInvoiceType_t.RoomCharge:
                                 break;
 
                             default:
@@ -860,7 +860,7 @@ namespace GarbeZa
                             pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
                             pL.eLineType = eLineType_t.TotalList;
 
-                            if (eInvoiceType == EldeTro.eInvoiceType_t.Receipt)
+                            if (eInvoiceType == EldeTro.eInvoiceType_t.Reciept)
                             {
                                 string s5 = _Dictionary.Translate("total", eLang) + " " + toCurrencySymbol;
                                 s5 = (bInitalized ? s5 : CStr.ReverseHeb(s5));
@@ -1003,10 +1003,10 @@ namespace GarbeZa
                                     case (int)eTenderType_t.CreditCard:
                                         lang = _Dictionary.Translate("credit card", eLang);
                                         break;
-                                    case (int)eTenderType_t.BankTransfer:
+                                    case (int)eTenderType_t.BankTrans:
                                         lang = _Dictionary.Translate("bank transfer", eLang);
                                         break;
-                                    case (int)eTenderType_t.Voucher:
+                                    case (int)eTenderType_t.Vauchers:
                                         lang = _Dictionary.Translate("Vouchers", eLang);
                                         break;
                                     default:
@@ -1082,7 +1082,7 @@ namespace GarbeZa
                             // Only sText, boldness, size and centering are passed, and sText was
                             // never set on this line, so the label and the total amount set above
                             // do not reach the paper.
-                            _PosPrinter._PrintLine(pL.sText, pL.bBold, pL.eFontSize == EZMisc.ePosPrinterFontSize_t.FontSizeBIG, pL.eAlign == EZMisc.eAlign_t.Center);
+                            _PosPrinter._PrintLine(pL.sText, pL.bBold, pL.eFontSize == EZMisc.ePosPrinterFontSize_t.Double, pL.eAlign == EZMisc.eAlign_t.Center);
 
                             _PosPrinter.PrintLine_Simple(new string('-', numChars));
                         }
@@ -1103,7 +1103,7 @@ namespace GarbeZa
                         }
                         // Room charges end with blank room, name and signature lines for the guest
                         // to fill in.
-                        if (eInvoiceType == EldeTro.eInvoiceType_t.RoomBill)
+                        if (eInvoiceType == EldeTro.eInvoiceType_t.RoomCharge)
                         {
                             string sRoomNo = _Dictionary.Translate("room", eLang) + ": _________________";
                             sRoomNo = (bInitalized ? sRoomNo : CStr.ReverseHeb(sRoomNo));

@@ -131,13 +131,13 @@ namespace GarbeZa
 
                 // The type list decides which cancel-button rule applies. Types outside the list
                 // use the generic credit-invoice rule, and only when bFirstPrint is false.
-                if (eInvoiceType != eInvoiceType_t.Receipt
-                    && eInvoiceType != eInvoiceType_t.Credit
+                if (eInvoiceType != eInvoiceType_t.Reciept
+                    && eInvoiceType != eInvoiceType_t.InvoiceCredit
                     && eInvoiceType != eInvoiceType_t.Sale
                     && eInvoiceType != eInvoiceType_t.SaleCredit
-                    && eInvoiceType != eInvoiceType_t.ServiceOrder
-                    && eInvoiceType != eInvoiceType_t.ServiceOrderCredit
-                    && eInvoiceType != eInvoiceType_t.Room
+                    && eInvoiceType != eInvoiceType_t.ServiceInvoice
+                    && eInvoiceType != eInvoiceType_t.ServiceInvoiceCredit
+                    && eInvoiceType != eInvoiceType_t.RoomCharge
                     && eInvoiceType != eInvoiceType_t.BillingDeal
                     && eInvoiceType != eInvoiceType_t.Zmanim_InvoiceSupply
                     && eInvoiceType != eInvoiceType_t.Zmanim_InvoiceServices
@@ -174,7 +174,7 @@ namespace GarbeZa
                     }
 
                 }
-                else if (eInvoiceType == eInvoiceType_t.Receipt || eInvoiceType == eInvoiceType_t.BillingDeal)
+                else if (eInvoiceType == eInvoiceType_t.Reciept || eInvoiceType == eInvoiceType_t.BillingDeal)
                 {
                     #region
 
@@ -190,15 +190,15 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                     sSQL = sSQL.Replace("@iItemId", Item.iInvoiceItemId.ToString());
                     sSQL = sSQL.Replace("@iInvoiceInternalKey", iInvoiceInternalKey.ToString());
                     // The placeholder is filled with the numeric enum value, not the name.
-                    sSQL = sSQL.Replace("@iInvoiceType", eInvoiceType == eInvoiceType_t.Receipt ?
-                        ((int)eInvoiceType_t.Receipt).ToString() : ((int)eInvoiceType_t.BillingDeal).ToString());
+                    sSQL = sSQL.Replace("@iInvoiceType", eInvoiceType == eInvoiceType_t.Reciept ?
+                        ((int)eInvoiceType_t.Reciept).ToString() : ((int)eInvoiceType_t.BillingDeal).ToString());
 
                     if (Convert.ToInt32(_mdb.ExecuteScaler(sSQL)) == 0)
                     {
                         string sText = "";
                         frm.bShowBtOk = true;
 
-                        if (eInvoiceType == eInvoiceType_t.Receipt)
+                        if (eInvoiceType == eInvoiceType_t.Reciept)
                         {
                             sText = _Token.Dictionary.Translate("Cancel", _Token.eLang);
                             sText += " " + _Token.Dictionary.Translate("Reciept", _Token.eLang);
@@ -295,7 +295,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                     }
                     #endregion
                 }
-                else if (eInvoiceType == eInvoiceType_t.ServiceOrder || eInvoiceType == eInvoiceType_t.ServiceOrderCredit)
+                else if (eInvoiceType == eInvoiceType_t.ServiceInvoice || eInvoiceType == eInvoiceType_t.ServiceInvoiceCredit)
                 {
                     #region
 
@@ -325,14 +325,14 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
             finally { _mdb.bKeepConnOpen = false; }
 
             #region caption
-            if (eInvoiceType == eInvoiceType_t.Invoice_Reciept)
+            if (eInvoiceType == eInvoiceType_t.InvoiceReciept)
             {
                 // The first word uses the client's language and the second uses the user's
                 // language.
                 frm.sTitle = _mdb.Translate(eInvoiceType_t.Invoice.ToString(), (eLang_t)iLang) + " " +
-                    _mdb.Translate(eInvoiceType_t.Receipt.ToString(), _Token.eLang);
+                    _mdb.Translate(eInvoiceType_t.Reciept.ToString(), _Token.eLang);
             }
-            else if (eInvoiceType == eInvoiceType_t.Credit)
+            else if (eInvoiceType == eInvoiceType_t.InvoiceCredit)
                 frm.sTitle = _mdb.Translate("Credit Invoice", (eLang_t)iLang);
             else
                 frm.sTitle = _mdb.Translate(eInvoiceType.ToString(), (eLang_t)iLang);
@@ -371,21 +371,21 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
             frm.SetInvoice(Item.iInvoiceItemId, iInvoiceId, eInvoiceType, iInvoiceInternalKey);
 
             #region pos send procedure
-            ePrnSlipType_t ePrnSlipType = ePrnSlipType_t.PrintingInvoice;
+            ePrnSlipType_t ePrnSlipType = ePrnSlipType_t.Invoice;
             switch (eInvoiceType)
             {
-                case eInvoiceType_t.Invoice_Reciept:
-                case eInvoiceType_t.Credit:
-                    ePrnSlipType = ePrnSlipType_t.PrintingInvoiceCreditInvoice;
+                case eInvoiceType_t.InvoiceReciept:
+                case eInvoiceType_t.InvoiceCredit:
+                    ePrnSlipType = ePrnSlipType_t.InvoiceReceipt;
                     break;
-                case eInvoiceType_t.Receipt:
-                    ePrnSlipType = ePrnSlipType_t.PrintingInvoiceReciept;
+                case eInvoiceType_t.Reciept:
+                    ePrnSlipType = ePrnSlipType_t.Receipt;
                     break;
                 case eInvoiceType_t.Invoice:
-                    ePrnSlipType = ePrnSlipType_t.PrintingInvoice;
+                    ePrnSlipType = ePrnSlipType_t.Invoice;
                     break;
                 case eInvoiceType_t.Sale:
-                    ePrnSlipType = ePrnSlipType_t.SaleInvoice;
+                    ePrnSlipType = ePrnSlipType_t.Invoice;
                     break;
             }
             frm.bPosPrinter = _Token.PrintSettings.bPosPrinter
@@ -426,7 +426,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                 sSQL = "UPDATE InvoiceHeader SET bPrint = 1 WHERE iItemId = " + Item.iInvoiceItemId + " and iInvoiceInternalKey = " + iInvoiceInternalKey;
                 _mdb.ExecuteSQL(sSQL);
 
-                if (_Token.eAppMode == AppMode.Enterprise)
+                if (_Token.eAppMode == AppMode.OnLine)
                 {
                     #region update to webserver
                     try
@@ -482,7 +482,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                 #region button selected
 
                 #region CANCEL Receipt / BillingDeal / InvReqOrder by a credit of the same type
-                if (eInvoiceType == eInvoiceType_t.Receipt ||
+                if (eInvoiceType == eInvoiceType_t.Reciept ||
                     eInvoiceType == eInvoiceType_t.BillingDeal ||
                     eInvoiceType == eInvoiceType_t.InvReqOrder)
                 {
@@ -552,7 +552,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                 bool bUseEZCredit = false;
                                 // In this branch only a Receipt credit may run the card refund.
                                 // Clerks always run it; higher permissions are asked first.
-                                if (newInv.InvoiceType == eInvoiceType_t.Receipt)//auto - ezcredit
+                                if (newInv.InvoiceType == eInvoiceType_t.Reciept)//auto - ezcredit
                                 {
                                     bUseEZCredit = false;
 
@@ -819,7 +819,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                     if (bOk)
                     {
                         BCInvoiceJoin invJoin;
-                        if (_Token.eAppMode == AppMode.Enterprise)
+                        if (_Token.eAppMode == AppMode.OnLine)
                         {
                             if (Service == null)
                                 Service = new CWebService(_Token);
@@ -856,7 +856,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                     {
                         try
                         {
-                            if (_Token.eAppMode == AppMode.Enterprise)
+                            if (_Token.eAppMode == AppMode.OnLine)
                             {
                                 CDoRepl.ReplOnDiferentThread(_Token);
                             }
@@ -1062,16 +1062,16 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                     // become Credit, and Zmanim types keep their own type. ServiceOrder becomes
                     // ServiceOrderCredit, Sale becomes SaleCredit, and everything else becomes
                     // BillingDeal.
-                    if (eInvoiceType == eInvoiceType_t.Invoice_Reciept
+                    if (eInvoiceType == eInvoiceType_t.InvoiceReciept
                         || eInvoiceType == eInvoiceType_t.Invoice)
-                        newInv.InvoiceType = eInvoiceType_t.Credit;
+                        newInv.InvoiceType = eInvoiceType_t.InvoiceCredit;
                     else if (eInvoiceType == eInvoiceType_t.Zmanim_InvoiceSupply
                         || eInvoiceType == eInvoiceType_t.Zmanim_ShipmentSupply
                         || eInvoiceType == eInvoiceType_t.Zmanim_InvoiceServices
                         || eInvoiceType == eInvoiceType_t.Zmanim_ReceiptSupply)
                         newInv.InvoiceType = eInvoiceType;
-                    else if (eInvoiceType == eInvoiceType_t.ServiceOrder)
-                        newInv.InvoiceType = eInvoiceType_t.ServiceOrderCredit;
+                    else if (eInvoiceType == eInvoiceType_t.ServiceInvoice)
+                        newInv.InvoiceType = eInvoiceType_t.ServiceInvoiceCredit;
                     else if (eInvoiceType == eInvoiceType_t.Sale)
                         newInv.InvoiceType = eInvoiceType_t.SaleCredit;
                     else
@@ -1115,8 +1115,8 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                     // Here the card refund is automatic by default. Only Credit
                                     // and ReceiptCredit credit documents fall back to the clerk
                                     // rule or the confirmation question.
-                                    if (newInv.InvoiceType == eInvoiceType_t.Credit
-                                        || newInv.InvoiceType == eInvoiceType_t.ReceiptCredit
+                                    if (newInv.InvoiceType == eInvoiceType_t.InvoiceCredit
+                                        || newInv.InvoiceType == eInvoiceType_t.RecieptCredit
                                         )//auto - ezcredit
                                     {
                                         bUseEZCredit = false;
@@ -1411,7 +1411,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                         if (bOk)
                         {
                             BCInvoiceJoin invJoin;
-                            if (_Token.eAppMode == AppMode.Enterprise)
+                            if (_Token.eAppMode == AppMode.OnLine)
                             {
                                 if (Service == null)
                                     Service = new CWebService(_Token);
@@ -1468,7 +1468,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                         {
                             try
                             {
-                                if (_Token.eAppMode == AppMode.Enterprise)
+                                if (_Token.eAppMode == AppMode.OnLine)
                                 {
                                     CDoRepl.ReplOnDiferentThread(_Token);
                                 }
@@ -1779,7 +1779,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
             {
                 try
                 {
-                    if (eType != eInvoiceType_t.Receipt)
+                    if (eType != eInvoiceType_t.Reciept)
                         sSQL = "SELECT  case when IL.iCurrency is null then IH.iCurrency else IL.iCurrency end as iCurrency, case when max(IL.cExchangeRate) is null then IH.cExchangeRate else  max(IL.cExchangeRate) end as cExchangeRate from InvoiceHeader AS IH inner join InvoiceLines as IL on IH.iItemId = IL.iItemId and IH.iInvoiceInternalKey = IL.iInvoiceInternalKey WHERE IL.iCurrency > 0 and IH.iItemId = @iItemId and IH.iInvoiceInternalKey = @iInvoiceInternalKey GROUP BY IL.iCurrency, IH.iCurrency, IH.cExchangeRate";
                     else
                         sSQL = "SELECT  case when IT.iCurrency is null then IH.iCurrency else IT.iCurrency end as iCurrency, case when max(IT.cExchangeRate) is null then IH.cExchangeRate else  max(IT.cExchangeRate) end as cExchangeRate from InvoiceHeader AS IH inner join InvoiceTender as IT on IH.iItemId = IT.iItemId and IH.iInvoiceInternalKey = IT.iInvoiceInternalKey WHERE IT.iCurrency > 0 and IH.iItemId = @iItemId and IH.iInvoiceInternalKey = @iInvoiceInternalKey GROUP BY IT.iCurrency, IH.iCurrency, IH.cExchangeRate";
@@ -1828,7 +1828,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
             // Receipts print their detail lines only when bPrintRecieptDetails is "True",
             // BillingDeals never print them, and all other types always do.
             bool bPrintRecieptDetails = true;
-            if (eType == eInvoiceType_t.Receipt)
+            if (eType == eInvoiceType_t.Reciept)
             {
                 bPrintRecieptDetails = _mdb.GetParam(Item.iInvoiceItemId, "bPrintRecieptDetails")
                     == true.ToString();
@@ -1839,7 +1839,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
             }
 
             string sBottomLine = "";
-            if (eType == eInvoiceType_t.Room)
+            if (eType == eInvoiceType_t.RoomCharge)
             {
                 sBottomLine = _mdb.GetParam(Item.iInvoiceItemId, "InvRoomChargeBottomLine");
             }
@@ -1931,7 +1931,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                 DataTable tblInvTenderLines;
                 DataTable tblTenderTotal;
 
-                eInvoiceType_t eInvoiceType = eInvoiceType_t.Receipt;
+                eInvoiceType_t eInvoiceType = eInvoiceType_t.Reciept;
                 string dr = "", sTmp = "";
 
                 decimal cVat = decimal.Zero;
@@ -2506,7 +2506,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
 
                         #region
                         string sBottomLine = "";
-                        if (eInvoiceType == eInvoiceType_t.Room)
+                        if (eInvoiceType == eInvoiceType_t.RoomCharge)
                         {
                             sBottomLine = _mdb.GetParam(iItemId, "InvRoomChargeBottomLine");
                         }
@@ -2769,7 +2769,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                     string sFirstVat = "-1";
                     bool bPrintRecieptDetails = true;
                     // This checks the instance's type, not the type just read from the header.
-                    if (InvoiceType == eInvoiceType_t.Receipt)
+                    if (InvoiceType == eInvoiceType_t.Reciept)
                     {
                         bPrintRecieptDetails = _mdb.GetParam(iItemId, "bPrintRecieptDetails") == true.ToString();
                     }
@@ -3256,9 +3256,9 @@ iItemId = @iItemId and iInvoiceInternalKey = @iInvoiceInternalKey";
                 {
                     // The header amount keeps its sign for Credit, ServiceOrder and SaleCredit and
                     // is negated for the other types.
-                    if (eInvoiceType == eInvoiceType_t.Credit)
+                    if (eInvoiceType == eInvoiceType_t.InvoiceCredit)
                         cm1 = true;
-                    else if (eInvoiceType == eInvoiceType_t.ServiceOrder)
+                    else if (eInvoiceType == eInvoiceType_t.ServiceInvoice)
                         cm1 = true;
                     else if (eInvoiceType == eInvoiceType_t.SaleCredit)
                         cm1 = true;
@@ -3304,12 +3304,12 @@ iItemId = @iItemId and iInvoiceInternalKey = @iInvoiceInternalKey";
                         Invoice.sRemark = _Token.Dictionary.Translate("Cancel")
                             + " " + _Token.Dictionary.Translate(eInvoiceType.ToString()) + ": " + iInvoiceId;
                     }
-                    else if (eInvoiceType == eInvoiceType_t.ServiceOrderCredit)
+                    else if (eInvoiceType == eInvoiceType_t.ServiceInvoiceCredit)
                     {
                         Invoice.sRemark = _Token.Dictionary.Translate("Cancel")
-                            + " " + _Token.Dictionary.Translate(eInvoiceType_t.ServiceOrder.ToString()) + ": " + iInvoiceId;
+                            + " " + _Token.Dictionary.Translate(eInvoiceType_t.ServiceInvoice.ToString()) + ": " + iInvoiceId;
                     }
-                    else if (eInvoiceType == eInvoiceType_t.Credit)
+                    else if (eInvoiceType == eInvoiceType_t.InvoiceCredit)
                     {
                         Invoice.sRemark = _Token.Dictionary.Translate("Cancel")
                             + " " + _Token.Dictionary.Translate(eOrigInvType.ToString()) + ": " + iInvoiceId;
@@ -3349,7 +3349,7 @@ where iItemId = " + iItemId + " and iInvoiceInternalKey = " + iBaseInvoiceIntern
                             newLine.iQty *= (-1);
                         }
                         else
-                            newLine.cPrice = ((cm1 || eInvoiceType == eInvoiceType_t.Credit) ? 1 : -1) * Convert.ToDecimal(row["cAmount"]);
+                            newLine.cPrice = ((cm1 || eInvoiceType == eInvoiceType_t.InvoiceCredit) ? 1 : -1) * Convert.ToDecimal(row["cAmount"]);
                     }
                     else
                     {

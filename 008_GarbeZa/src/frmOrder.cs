@@ -275,7 +275,7 @@ namespace GarbeZa
                         E = webBrowser1.Document.GetElementById("tbcCouponValue;" + iCouponInternalKey2 + ";" + iRoomId2);
                         try
                         {
-                            cTmpCouponValue = EldeTro.CMisc.ToDecimal(E.GetAttribute("value"));
+                            cTmpCouponValue = EZMisc.CMisc.ToDecimal(E.GetAttribute("value"));
                         }
                         catch { }
                         // A positive value already typed in the coupon value field takes priority
@@ -717,7 +717,7 @@ namespace GarbeZa
                                         if (_Params.bMnthlyPay_CoordinatePayments == false)
                                         {
                                             EldeTro.CMisc.SetiMonthiDays(startDate, iNightss, ref iMonth, ref iDay);
-                                            cUnitPrice = cPriceDiscount * iMonth + Convert.ToDecimal(iDay) / Convert.ToDecimal(EldeTro.CMisc.iDaysOnMonth(startDate.AddDays(iNightss - 1))) * cPriceDiscount;
+                                            cUnitPrice = cPriceDiscount * iMonth + Convert.ToDecimal(iDay) / Convert.ToDecimal(EZMisc.CMisc.iDaysOnMonth(startDate.AddDays(iNightss - 1))) * cPriceDiscount;
                                         }
                                         else
                                         {
@@ -729,8 +729,8 @@ namespace GarbeZa
                                             // added.
                                             CMisc.SetiMonthiDays(startDate, startDate.AddDays(iNightss), ref iMonth, ref iDay, ref iPriceKey);
                                             cUnitPrice = cPriceDiscount * iMonth;
-                                            decimal prorataNext = (Convert.ToDecimal(iDay) / Convert.ToDecimal(EldeTro.CMisc.iDaysOnMonth(startDate.AddMonths(iMonth))) * cPriceDiscount);
-                                            decimal prorataFirst = (Convert.ToDecimal(iPriceKey) / Convert.ToDecimal(EldeTro.CMisc.iDaysOnMonth(startDate.AddDays(iNightss - 1))) * cPriceDiscount);
+                                            decimal prorataNext = (Convert.ToDecimal(iDay) / Convert.ToDecimal(EZMisc.CMisc.iDaysOnMonth(startDate.AddMonths(iMonth))) * cPriceDiscount);
+                                            decimal prorataFirst = (Convert.ToDecimal(iPriceKey) / Convert.ToDecimal(EZMisc.CMisc.iDaysOnMonth(startDate.AddDays(iNightss - 1))) * cPriceDiscount);
 
                                             cUnitPrice = cUnitPrice + prorataNext + prorataFirst;
                                         }
@@ -956,7 +956,7 @@ namespace GarbeZa
                         // Whole months plus leftover days prorated by the month the booking ends
                         // in. For example, diff 900, 2 months + 10 days of 30 gives 1800 + 300 =
                         // 2100, then × quantity.
-                        cNewPrice = cDiff * iMonth + Convert.ToDecimal(iDay) / Convert.ToDecimal(EldeTro.CMisc.iDaysOnMonth(_Params.cdtOrder.dtDate.AddDays(_Params.iNights - 1))) * cDiff;
+                        cNewPrice = cDiff * iMonth + Convert.ToDecimal(iDay) / Convert.ToDecimal(EZMisc.CMisc.iDaysOnMonth(_Params.cdtOrder.dtDate.AddDays(_Params.iNights - 1))) * cDiff;
 
                         E = webBrowser1.Document.GetElementById("cPrice_QuickComplex;" + iSubItemId + ";" + iOccurency);
                         E.SetAttribute("value", (iMaxQty * cNewPrice).ToString("N2"));

@@ -121,4 +121,97 @@ namespace Enterprise.Tests
             finally { Directory.Delete(sDir, true); }
         }
     }
+    /// <summary>The order form's room price (CCalcSIFullPrice) from the price list on a local database.</summary>
+    public class P008_GarbeOrderPrice
+    {
+        [Fact]
+        public void RoomPrice_SplitsGuestsIntoRoomsAndPricesWeekendAndExtraAdults()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "P008_OPrice_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(sDir);
+            File.WriteAllBytes(sDir + "Calrarex.sdf", new byte[0]);
+            var Token = new CInfoToken { sDataDir = sDir, iItemId = 1 };
+            var mdb = new EZdb.CMdb(Token, sDir + "log.txt");
+            try
+            {
+                mdb.Upgrade4();
+                // The default line of the price list (dated 2001-01-01): two adults in the room price.
+                Assert.True(mdb.ExecuteSQL("insert into ItemPrice (iItemId, iLineId, iSubItemId, iPriceLevel, iCurrency, iBoardBase, bActive, dtStart, dtEnd, cMidWeek, cWeekEnd, iAdultsIncInPrice, cAddAdult, cAddAdult_Weekend) "
+                    + "values (1, 1, 4, 0, 0, 0, 1, '2001-01-01', '2001-01-01', 300, 400, 2, 50, 60)"));
+                var Item = new CItem { iItemId = 1 };
+                string sRemark = "";
+
+                // Wednesday and Thursday nights (Thursday is a weekend night by default); five adults in two rooms: 3 and 2.
+                decimal cPrice = CCalcSIFullPrice.CalcSIFullPrice(Token, null, mdb, Item, false, false, eTariffType_t.Reg, eOthHu_t.None, 4, 0, 0,
+                    eBoardBase_t.NotSet_ByPriceLevel, new DateTime(2026, 5, 13), 2, 5, 0, 0, 2, 0, ref sRemark);
+                Assert.Equal((300m + 50m + 400m + 60m) + (300m + 400m), cPrice);
+
+                mdb.SetParam(1, "bIgnorePriceLists", true.ToString());
+                Assert.Equal(0m, CCalcSIFullPrice.CalcSIFullPrice(Token, null, mdb, Item, false, false, eTariffType_t.Reg, eOthHu_t.None, 4, 0, 0,
+                    eBoardBase_t.NotSet_ByPriceLevel, new DateTime(2026, 5, 13), 2, 5, 0, 0, 2, 0, ref sRemark));
+            }
+            finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
+        }
+    }
+    /// <summary>A reservation saved off line on a local database made by CMdb.Upgrade4, read back, cancelled and revived.</summary>
+    public class P008_GarbeOffLineRes
+    {
+        [Fact]
+        public void OffLineReservation_SavedReadBackCancelledAndRevived()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "P008_Res_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(sDir);
+            CInfoToken Token = new CInfoToken { sDataDir = sDir, iItemId = 1, iCurrUserId = 3, eAppMode = AppMode.OffLine, sQueriesDir = Path.Combine(FindRoot(), "004_MidaLia", "Queries") };
+            File.WriteAllBytes(Token.sMdbPath, new byte[0]);
+            var mdb = new EZdb.CMdb(Token, sDir + "log.txt");
+            try
+            {
+                Assert.True(mdb.Upgrade4());
+                DateTime dt0 = new DateTime(2026, 5, 10);
+                CDateTime cdt = new CDateTime();
+                cdt.SetDate(dt0);
+                CReservation Res = new COffLineReservation(1, Token, mdb);
+                Res.sDate = cdt.sDate;
+                Res.iNights = 2;
+                Res.iRooms = 1;
+                Res.cPrice = 450;
+                Res.sRemark = "late arrival";
+                CSubItem SI = new CSubItem { iItemId = 1, iSubItemId = 4, iRoomId = 12, iAdults = 2, cPrice = 400, cUnitPrice = 200, iResLineId = 1, lstAdds = new List<CAdd>() };
+                SI.dtStart = dt0;
+                SI.iNights = 2;
+                SI.lstAdds.Add(new CAdd { iItemId = 1, iExtraId = 7, sDesc = "Breakfast", iQty = 2, cUnitPrice = 25, cPrice = 50 });
+                Res.lstSubItems.Add(SI);
+
+                var Resp = Res.MakeReservation(5, "", false, false);
+
+                Assert.True(Resp.iOrderId > 0);
+                CReservation Back = new COffLineEditReservation(1, Token, mdb);
+                System.Data.DataSet ds = null;
+                Assert.True(Back.Fill(1, 1, eOrderLineType_t.Reservation, Resp.iOrderId, 0, ref ds, false, eResFill_t.Full));
+                Assert.Equal(5, Back.iClientId);
+                Assert.Equal("late arrival", Back.sRemark);
+                Assert.Equal(450m, Back.cPrice);
+                CSubItem Line = Assert.Single(Back.lstSubItems);
+                Assert.Equal(4, Line.iSubItemId);
+                Assert.Equal((short)12, Line.iRoomId);
+                Assert.Equal((short)2, Line.iAdults);
+                Assert.Equal(dt0, Line.dtStart.Date);
+                Assert.Equal(1, mdb.ExecuteIntScalar("select count(*) from Adds where iOrderId = " + Resp.iOrderId + " and iReservationLineId = " + Line.iLineId + " and iExtraId = 7"));
+
+                Assert.True(Res.Cancel(false));
+                Assert.Equal(0, mdb.ExecuteIntScalar("select count(*) from Reservations where iOrderId = " + Resp.iOrderId + " and iLineStatus = 1"));
+                Assert.True(Res.Revived());
+                Assert.Equal(1, mdb.ExecuteIntScalar("select iStatus from Orders where iOrderId = " + Resp.iOrderId));
+                Assert.Equal(1, mdb.ExecuteIntScalar("select count(*) from Reservations where iOrderId = " + Resp.iOrderId + " and iLineStatus = 1"));
+            }
+            finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
+        }
+
+        static string FindRoot()
+        {
+            string s = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(s, "Enterprise.sln"))) s = Path.GetDirectoryName(s.TrimEnd(Path.DirectorySeparatorChar));
+            return s;
+        }
+    }
 }

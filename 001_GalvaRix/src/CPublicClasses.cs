@@ -92,7 +92,9 @@ namespace GalvaRix
         DebitRes = 5,
         DebitRoom = 6,
         Before_Create_Invoice_Credit = 7,
-        Before_Res_Changed = 8
+        Before_Res_Changed = 8,
+        PosChg = 9,
+        CancelInvoice = 10
 
     }
 

@@ -217,6 +217,8 @@ namespace EldeTro
         , PMS = 0x200000
         , IS_ERP_LITE = 0x400000
         , ResSurvey = 0x800000
+        , Production = 0x1000000
+        , Basic = 0x2000000
 
     }
 

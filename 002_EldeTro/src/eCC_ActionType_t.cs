@@ -12,6 +12,7 @@ namespace EldeTro
         CardCheck2_Auth = 4,
         CardFill = 5,
         ctOnePayment_CreditCard = 6,
-        ctOnePayment_Isracredit = 7
+        ctOnePayment_Isracredit = 7,
+        Credit = 8
     }
 }

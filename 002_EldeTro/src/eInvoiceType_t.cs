@@ -54,6 +54,15 @@ namespace EldeTro
         CreditCardConfirmation = 57,
         Data = 58,
         Bill = 59,
-        Complex_Invoices = 60
+        Complex_Invoices = 60,
+        Sale = 61,
+        SaleCredit = 62,
+        BillingDeal = 63,
+        InvReqOrder = 64,
+        PaymentLink = 65,
+        Zmanim_InvoiceServices = 66,
+        Zmanim_ShipmentSupply = 67,
+        Zmanim_ReceiptSupply = 68,
+        Zmanim_InvoiceSupply = 69
     }
 }

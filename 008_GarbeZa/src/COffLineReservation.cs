@@ -5,6 +5,7 @@ using EZdb;
 using EldeTro;
 using wsInsUpdRes_response = RalteRia.Data.Response.wsInsUpdRes_response;
 using EZMisc;
+using CClient = EZdb.CClient;
 
 namespace GarbeZa
 {

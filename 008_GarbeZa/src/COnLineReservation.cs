@@ -5,6 +5,8 @@ using EZdb;
 using EldeTro;
 using wsInsUpdRes_response = RalteRia.Data.Response.wsInsUpdRes_response;
 using EZMisc;
+using CClient = EZdb.CClient;
+using CallBox = RalteRia.Data.Entity.CallBox;
 
 namespace GarbeZa
 {
@@ -82,7 +84,7 @@ namespace GarbeZa
                     {
                         cb = null;
                     }
-                    response = CMakeRes.InsUpdate_Reservation(_Token.iCurrUserId, _Service, this, bIsProduction, FormMode_t.normal, SendNotifications, 
+                    response = CMakeRes.InsUpdate_Reservation(_Token.iCurrUserId, _Service, this, bIsProduction, FormMode_t.EditMode, SendNotifications, 
                         bOverBookingEnabled, bMnthlyPay_CoordinatePayments, cb);
                 }
                 catch (System.Exception ex)
@@ -140,7 +142,7 @@ namespace GarbeZa
                     {
                         cb = null;
                     }
-                    response = CMakeRes.InsUpdate_Reservation(_Token.iCurrUserId, _Service, this, bIsProduction, FormMode_t.normal, SendNotifications,
+                    response = CMakeRes.InsUpdate_Reservation(_Token.iCurrUserId, _Service, this, bIsProduction, FormMode_t.EditMode, SendNotifications,
                         bOverBookingEnabled, bMnthlyPay_CoordinatePayments, cb);
 
                 }

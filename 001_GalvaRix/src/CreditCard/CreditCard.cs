@@ -16,6 +16,8 @@ namespace GalvaRix.CreditCard
     /// </summary>
     public class CreditCard : IEzCredit
     {
+        // The gateway's base address; a setting may point it elsewhere (a test, a stand-in).
+        private static readonly string _PciUrl = System.Configuration.ConfigurationManager.AppSettings["Zcredit.PciUrl"] ?? "https://pci.zcredit.co.il";
         private object _Request;
         private object Request { get { return _Request; } set { _Request = value; } }
 
@@ -75,7 +77,7 @@ namespace GalvaRix.CreditCard
 
         private ZCreditCommitFullTransactionResponse SendToCommit()
         {
-            var sJson = Send("https://pci.zcredit.co.il/ZCreditWS/api/Transaction/CommitFullTransaction");
+            var sJson = Send(_PciUrl + "/ZCreditWS/api/Transaction/CommitFullTransaction");
 
             var cRes = JsonConvert.DeserializeObject<ZCreditCommitFullTransactionResponse>(sJson);
 
@@ -84,7 +86,7 @@ namespace GalvaRix.CreditCard
 
         private ZCreditCommitFullTransactionResponse SendToCommit(TimeSpan Timeout)
         {
-            var sJson = Send("https://pci.zcredit.co.il/ZCreditWS/api/Transaction/CommitFullTransaction", Timeout);
+            var sJson = Send(_PciUrl + "/ZCreditWS/api/Transaction/CommitFullTransaction", Timeout);
             var cRes = JsonConvert.DeserializeObject<ZCreditCommitFullTransactionResponse>(sJson);
             return cRes;
         }
@@ -136,7 +138,7 @@ namespace GalvaRix.CreditCard
 
         private ZCreditCreateSessionResponse SendToCreateSession()
         {
-            var res = Send("https://pci.zcredit.co.il/webcheckout/api/WebCheckout/CreateSession");
+            var res = Send(_PciUrl + "/webcheckout/api/WebCheckout/CreateSession");
             var cres = JsonConvert.DeserializeObject<ZCreditCreateSessionResponse>(res);
             return cres;
         }
@@ -147,7 +149,7 @@ namespace GalvaRix.CreditCard
         /// </summary>
         public string RequestPaymentToken(string UrlParams)
         {
-            var Url = string.Format("https://pci.zcredit.co.il/WebControl/RequestToken.aspx?{0}", UrlParams);
+            var Url = string.Format("{0}/WebControl/RequestToken.aspx?{1}", _PciUrl, UrlParams);
             using (var client = new HttpClient())
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -166,7 +168,7 @@ namespace GalvaRix.CreditCard
             Request = Req;
             using (var client = new HttpClient())
             {
-                const string Url = "https://pci.zcredit.co.il/webcheckout/api/WebCheckout/CreateSession";
+                string Url = _PciUrl + "/webcheckout/api/WebCheckout/CreateSession";
                 using (var request = new HttpRequestMessage(HttpMethod.Post, Url))
                 {
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -195,7 +197,7 @@ namespace GalvaRix.CreditCard
             {
                 client.Timeout = Timeout;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                var response = client.PostAsJsonAsync("https://pci.zcredit.co.il/ZCreditWS/api/Token/GetTokenData", Request).Result;
+                var response = client.PostAsJsonAsync(_PciUrl + "/ZCreditWS/api/Token/GetTokenData", Request).Result;
                 var sJson = response.Content.ReadAsStringAsync().Result;
 
                 var cRes = JsonConvert.DeserializeObject<ZCreditTokenDataResponse>(sJson);
@@ -210,7 +212,7 @@ namespace GalvaRix.CreditCard
             {
                 client.Timeout = Timeout;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                var response = client.PostAsJsonAsync("https://pci.zcredit.co.il/ZCreditWS/api/Reports/GetTransactionsReport", Request).Result;
+                var response = client.PostAsJsonAsync(_PciUrl + "/ZCreditWS/api/Reports/GetTransactionsReport", Request).Result;
                 var sJson = response.Content.ReadAsStringAsync().Result;
 
                 var cRes = JsonConvert.DeserializeObject<ZCreditTransactionsResponse>(sJson);

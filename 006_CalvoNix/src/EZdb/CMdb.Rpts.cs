@@ -73,6 +73,15 @@ namespace EZdb
             }
             return sHtml;
         }
+        /// <summary>
+        /// After a local reservation change: the calendar is computed from the Reservations table
+        /// (dsItemCalendar), so what remains is to have the calendar boards rebuild their pages.
+        /// </summary>
+        public void Upd_tblCalendar()
+        {
+            _Token.MyPages.CalendarRooms.bNeedRefreshDisply = true;
+            _Token.MyPages.Reservations.bNeedRefreshDisply = true;
+        }
         /// <summary>Makes the cached room names of the current item reload.</summary>
         public void Refresh_tmpTblSIRoomsNames()
         {

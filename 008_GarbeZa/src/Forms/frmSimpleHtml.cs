@@ -133,7 +133,7 @@ namespace GarbeZa
         public bool bDisabled5 { set { _abDisabled[4] = value; } }
 
         /// <summary>The document shown is this order (its mail is logged under it).</summary>
-        public void SetOrder(int iOrderId, short iItemId, short iRealParentItemId, int iLineId, bool bReservation)
+        public void SetOrder(int iOrderId, short iItemId, short iRealParentItemId, eOrderLineType_t eLineType, bool bReservation, int iReservationsLineId = 0)
         {
             _iEntityItemId = iItemId;
             _iEntityId = iOrderId;

@@ -61,8 +61,8 @@ namespace GarbeZa.MyClasses
 					iClientId = 0;
 				}
 			}
-			eResFormType_t eResFormtype = eResFormType_t.Voucher;
-			if (!bShowPaid && os.eAgentType == eAgentType_t.customer && iReservationsLineId == 0)
+			eResFormType_t eResFormtype = eResFormType_t.ForAgentGuest;
+			if (!bShowPaid && os.eAgentType == eAgentType_t.Client && iReservationsLineId == 0)
 			{
 				DlgOption _dlgOption = new DlgOption(_Token);
 				_dlgOption.Msg1 = _mdb.Translate("HU-Long", _Token.eLang);
@@ -85,15 +85,15 @@ namespace GarbeZa.MyClasses
 			{
 				switch (eResFormtype)
 				{
-					case eResFormType_t.Hotel:
-					case eResFormType_t.Accommodation:
-					case eResFormType_t.Voucher:
+					case eResFormType_t.NotSet:
+					case eResFormType_t.ForPrivateGuest:
+					case eResFormType_t.ForAgentGuest:
 						iClientId = (os.iContactId > 0 ? os.iContactId : os.iClientId);
 						break;
 				}
-				if (eResFormtype == eResFormType_t.Hotel || eResFormtype == eResFormType_t.Agency)
+				if (eResFormtype == eResFormType_t.NotSet || eResFormtype == eResFormType_t.ForAgent)
 				{
-					if (os.iAgentId > 0 && os.eAgentType == eAgentType_t.customer)
+					if (os.iAgentId > 0 && os.eAgentType == eAgentType_t.Client)
 					{
 						iClientId = (os.iAgentContactId > 0 ? os.iAgentContactId : os.iPayClientId);
 					}

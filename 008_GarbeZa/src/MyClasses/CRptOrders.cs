@@ -63,7 +63,7 @@ namespace GarbeZa.MyClasses
                 // load orders
                 CStat2 objStat2 = new CStat2(new EZdb.CDBInterface(_mdb), _Token.eLang);
                 DataSet ds = new DataSet();
-                objStat2.FillStatLines(eFillSource_t.FromDB, _iItemId, _iItemBranchId, _dtStart, _dtEnd, _eReportType, _bRptPropOwner,
+                objStat2.FillStatLines(eFillSource_t.UserRequest, _iItemId, _iItemBranchId, _dtStart, _dtEnd, _eReportType, _bRptPropOwner,
                     _bIgnoreProfitCenters, _bIncludeCancelaed, _bByPackages);
                 _lstLines = objStat2.lstDataAsIs;
                 LoadExtrasList();
@@ -101,7 +101,7 @@ namespace GarbeZa.MyClasses
                 objOrder.dtStart = l.dtStart;
                 objOrder.dtEnd = l.dtEnd;
 
-                if (l.iLineSource == (short)eOrderLineSource.Rooms)
+                if (l.iLineSource == (short)eCStat3_LineSource_t.Room)
                 {
                     objOrder.iAdults += l.iAdults;
                     objOrder.iChilds += l.iChilds;
@@ -187,7 +187,7 @@ namespace GarbeZa.MyClasses
                 O.sClientName = CL.sFullName;
 
                 // 2020-05-18 - Get housekeeping room status of orders
-                if (O.iResMode == (short)eResMode_t.Housekeeping)
+                if (O.iResMode == (short)FormResMode_t.WithNoRoom)
                 {
                     string sGetRoomStatus = string.Format(@"SELECT min(ACTV.iRoomStatus) as iMin, max(ACTV.iRoomStatus) as iMax " +
                         "FROM Adds as A inner join Activities as ACTV on A.iItemId = ACTV.iItemId and A.iLineId = ACTV.iAddsLineId " +
@@ -238,7 +238,7 @@ namespace GarbeZa.MyClasses
                     // load orders
                     CStat2 objStat2 = new CStat2(new EZdb.CDBInterface(_mdb), _Token.eLang);
                     DataSet ds = new DataSet();
-                    objStat2.FillStatLines(eFillSource_t.FromDB, _iItemId, _iItemBranchId, _dtStart, _dtEnd, _eReportType, _bRptPropOwner,
+                    objStat2.FillStatLines(eFillSource_t.UserRequest, _iItemId, _iItemBranchId, _dtStart, _dtEnd, _eReportType, _bRptPropOwner,
                         _bIgnoreProfitCenters, _bIncludeCancelaed, _bByPackages);
                     _lstLines = objStat2.lstDataAsIs;
                     LoadExtrasList();
@@ -309,7 +309,7 @@ namespace GarbeZa.MyClasses
 
                     // Only room lines carry the as-is dates and the room client; extra lines leave
                     // them untouched.
-                    if (l.iLineSource == (short)eOrderLineSource.Rooms)
+                    if (l.iLineSource == (short)eCStat3_LineSource_t.Room)
                     {
                         objOrderRoom.dtStart_AsIs = l.dtStart_AsIs;
                         objOrderRoom.dtEnd_AsIs = l.dtEnd_AsIs;
@@ -319,7 +319,7 @@ namespace GarbeZa.MyClasses
                     // The row keeps the largest nights-in-range of any line that shares its key.
                     if (objOrderRoom.iNightsInRange < l.iNightsInRange) { objOrderRoom.iNightsInRange = l.iNightsInRange; }
 
-                    if (l.iLineSource == (short)eOrderLineSource.Rooms)
+                    if (l.iLineSource == (short)eCStat3_LineSource_t.Room)
                     {
                         objOrderRoom.iAdults += l.iAdults;
                         objOrderRoom.iChilds += l.iChilds;
@@ -424,7 +424,7 @@ namespace GarbeZa.MyClasses
                     }
                     
                     // 2020-05-18 - Get housekeeping room status of orders
-                    if (O.iResMode == (short)eResMode_t.Housekeeping)
+                    if (O.iResMode == (short)FormResMode_t.WithNoRoom)
                     {
                         sQuery = string.Format(@"SELECT min(ACTV.iRoomStatus) as iMin, max(ACTV.iRoomStatus) as iMax " +
                             "FROM Adds as A inner join Activities as ACTV on A.iItemId = ACTV.iItemId and A.iLineId = ACTV.iAddsLineId " +
@@ -467,7 +467,7 @@ namespace GarbeZa.MyClasses
         private void LoadExtrasList()
         {
             string sQuery;
-            eItemsType_t eItemType = eItemsType_t.Extra;
+            eItemsType_t eItemType = eItemsType_t.All;
             CExtrasList lstExtras = null;
 
             _Items_lstExtras = new Dictionary<short, CExtrasList>();
@@ -576,7 +576,7 @@ namespace GarbeZa.MyClasses
                     rw["iResMode"] = lstOrders[i].iResMode;
                     // This column holds the housekeeping mode value for housekeeping orders and 1
                     // for all others.
-                    rw["i1Lina7NoLina"] = lstOrders[i].iResMode == (short)eResMode_t.Housekeeping ? (short)eResMode_t.Housekeeping : (short)1;
+                    rw["i1Lina7NoLina"] = lstOrders[i].iResMode == (short)FormResMode_t.WithNoRoom ? (short)FormResMode_t.WithNoRoom : (short)1;
                     rw["iCurrency"] = lstOrders[i].iCurrency;
                     rw["iBoardBase"] = lstOrders[i].iBoardBase;
                     rw["iMaxBoardBase"] = lstOrders[i].iMaxBoardBase;
@@ -694,7 +694,7 @@ namespace GarbeZa.MyClasses
                     rw["sItemName"] = lstOrders[i].sItemName;
                     rw["iRoomStatus"] = lstOrders[i].iRoomStatus;
                     rw["iResMode"] = lstOrders[i].iResMode;
-                    rw["i1Lina7NoLina"] = lstOrders[i].iResMode == (short)eResMode_t.Housekeeping ? (short)eResMode_t.Housekeeping : (short)1;
+                    rw["i1Lina7NoLina"] = lstOrders[i].iResMode == (short)FormResMode_t.WithNoRoom ? (short)FormResMode_t.WithNoRoom : (short)1;
                     rw["iCurrency"] = lstOrders[i].iCurrency;
                     rw["iBoardBase"] = lstOrders[i].iBoardBase;
                     rw["iMaxBoardBase"] = lstOrders[i].iMaxBoardBase;
@@ -776,7 +776,7 @@ namespace GarbeZa.MyClasses
             {
                 // Housekeeping orders use dtEnd itself as the check-out date, with no extra day
                 // added.
-                if (iResMode == (short)eResMode_t.Housekeeping)
+                if (iResMode == (short)FormResMode_t.WithNoRoom)
                     return dtEnd;
                 else
                     return ((this.dtStart <= this.dtEnd) ? this.dtEnd.AddDays(1) : this.dtEnd);
@@ -818,7 +818,7 @@ namespace GarbeZa.MyClasses
         { 
             get 
             {
-                if (iResMode == (short)eResMode_t.Housekeeping)
+                if (iResMode == (short)FormResMode_t.WithNoRoom)
                     return dtEnd_AsIs;
                 else
                     return ((this.dtStart_AsIs <= this.dtEnd_AsIs) ? this.dtEnd_AsIs.AddDays(1) : this.dtEnd_AsIs);

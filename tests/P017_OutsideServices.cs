@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CalvoNix;
+using EldeTro;
+using EZMisc;
+using GarbeZa.ZCredit_Pci;
+using Newtonsoft.Json.Linq;
+using OutsideServices;
+using TorteLin.External.Services.Dts;
+using TorteLin.External.Services.Icmega;
+using TorteLin.External.Services.InforUMobile;
+using TorteLin.External.Services.MultiPass;
+using TorteLin.External.Services.Zcredit;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// The outside-services stand-in, started in-process on the loopback address that
+    /// tests/App.config gives the clients (127.0.0.1:18303). The collection runs alone, after the
+    /// parallel classes, so P003's own listener on that port is closed by then.
+    /// </summary>
+    public class P017_StandIn : IDisposable
+    {
+        public readonly COutsideServices Server = new COutsideServices("http://127.0.0.1:18303/", null, 0);
+
+        public P017_StandIn()
+        {
+            Server.Start();
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+    }
+
+    /// <summary>Charges 250 on one card through 008's Z-Credit web-service client.</summary>
+    public class P017_Charger : MarshalByRefObject
+    {
+        readonly string _Url = System.Configuration.ConfigurationManager.AppSettings["GarbeZa_CCredit_PCI_clsZCreditWS"];
+
+        public bool Charge()
+        {
+            string card = "4580000011112222", exp = "1230", auth = "", name, issuer, financer, brand, voucher, approval, message;
+            int code, reference;
+            bool ok = new clsZCreditWS { Url = _Url }.CommitFullTransaction("T17", "pw", "", ref card, ref exp, 250f, 1, 0f, 0f, false, 1, 1, 0, false, 0f, "", "", "", true, "", "", "", "",
+                ref auth, out code, out message, out name, out issuer, out financer, out brand, out reference, out voucher, out approval);
+            return ok && code == 0 && reference > 0;
+        }
+    }
+
+    [CollectionDefinition("P017_OutsideServices", DisableParallelization = true)]
+    public class P017_Collection : ICollectionFixture<P017_StandIn>
+    {
+    }
+
+    [Collection("P017_OutsideServices")]
+    public class P017_OutsideServices
+    {
+        readonly COutsideServices _Server;
+
+        public P017_OutsideServices(P017_StandIn StandIn)
+        {
+            _Server = StandIn.Server;
+        }
+
+        [Fact]
+        public void MultiPass_BudgetChecked_Consumed_AndCancelledBack()
+        {
+            _Server.Put("MultiPassCards", JObject.FromObject(new { CardCode = "4580", OrganizationID = 44, Budget = 300.5, ClientName = "Dana", Benefits = new[] { new { BenefitID = 7, BenefitName = "Spa", Amount = 2 } } }));
+            var budget = new CardBudget { OrganizationID = 44, UserName = "u", Password = "p", CardCode = "4580", PosId = 3 };
+            var before = budget.Get();
+            Assert.True(budget.Ok);
+            Assert.Equal(0, before.ResultId);
+            Assert.Equal(300.5, before.UpdatedBugdet);
+            Assert.Equal("Spa", before.BenefitList.Single().BenefitName);
+
+            var benefit = new CardBenefit { OrganizationID = 44, UserName = "u", Password = "p", CardCode = "4580", PosId = 3, TotalAmount = 125.50m, Items = new CatItems() };
+            var consumed = benefit.Consume();
+            Assert.Equal(0, consumed.ResultId);
+            Assert.Equal(175.0, budget.Get().UpdatedBugdet);
+
+            var tooMuch = new CardBenefit { OrganizationID = 44, UserName = "u", Password = "p", CardCode = "4580", PosId = 3, TotalAmount = 200m, Items = new CatItems() }.Consume();
+            Assert.NotEqual(0, tooMuch.ResultId);
+
+            var cancel = new CardTransaction { Transaction = consumed.MltpTransactionId };
+            Assert.Equal(0, cancel.Cancel().ResultId);
+            Assert.Equal(300.5, budget.Get().UpdatedBugdet);
+            Assert.NotEqual(0, new CardBudget { OrganizationID = 44, CardCode = "9999" }.Get().ResultId);
+        }
+
+        [Fact]
+        public void Dts_CouponUsed_OverUseRefused_AndCancelRestores()
+        {
+            _Server.Put("DtsMembers", JObject.FromObject(new { MemberId = "m1", Card = "778899", FirstName = "Dana", OrganizationId = "org", Items = new[] { new { FullBarCode = "B-1", Name = "Massage", Quantity = 2 } } }));
+            Func<DtsGetBalanceResult> balance = () => new HttpDtsGetBalance { Request = new DtsGetBalanceRequest { Request = new Request { ForeignTerminal = "TS_1", SearchString = "778899" } } }.Post();
+            Func<short, UseBenefitsResult> use = qty => new HttpDtsUseBenefits
+            {
+                Request = new DtsUseBenefitsRequest
+                {
+                    Request = new UseBenefitsRequest { ForeignTerminal = "TS_1", OriginalRequestId = "1017" },
+                    Customer = new Customer { MemberId = "m1" },
+                    Items = new List<UseBenefitsItemRequest> { new UseBenefitsItemRequest { OrganizationId = "org", FullBarCode = "B-1", Quantity = qty } }
+                }
+            }.Post();
+
+            Assert.Equal("2", balance().Items.Single().Quantity);
+            var used = use(1);
+            Assert.Equal("0", used.Result.ResultCode);
+            Assert.Equal("1", balance().Items.Single().Quantity);
+            Assert.NotEqual("0", use(2).Result.ResultCode);
+
+            var cancelled = new HttpDtsCancel { Request = new DtsCancelRequest { Request = new CancelRequest { ForeignTerminal = "TS_1" }, DtsConfirmationNumber = used.DtsConfirmationNumber } }.Post();
+            Assert.Equal("0", cancelled.Result.ResultCode);
+            Assert.Equal("2", balance().Items.Single().Quantity);
+        }
+
+        [Fact]
+        public void Icmega_BenefitChecked_UsedOnce()
+        {
+            _Server.Put("IcmegaVouchers", JObject.FromObject(new { sapak_id = "12", barcode = "55512", title = "Massage", q = "1", ticket_type = "3" }));
+            var check = new HttpIcmegaCheck { Request = new IcmegaRequest { sapak_id = "12", barcode = "55512" } }.Post();
+            Assert.Equal("200", check.statusCode);
+            Assert.Equal("Massage", check.title);
+
+            Assert.Equal("200", new HttpIcmegaUse { Request = new IcmegaRequest { sapak_id = "12", barcode = "55512" } }.Post().statusCode);
+            var again = new HttpIcmegaUse { Request = new IcmegaRequest { sapak_id = "12", barcode = "55512" } }.Post();
+            Assert.Equal("0", again.statusCode);
+            Assert.Equal("0", new HttpIcmegaCheck { Request = new IcmegaRequest { sapak_id = "99", barcode = "55512" } }.Post().statusCode);
+        }
+
+        [Fact]
+        public void Sms_SentThroughInforU_IsStored()
+        {
+            var sms = new InforUSms { Sms = new SmsData { Message = "Room 12 is ready", Recipients = new List<Recipient> { new Recipient { Phone = "0501234567" } }, Settings = new Settings { Sender = "Hotel" } } };
+            Assert.True(sms.Send());
+            Assert.Equal("1", sms.Result.Data.Recipients);
+            var stored = _Server.Get("Sms").Last();
+            Assert.Equal("Room 12 is ready", (string)stored["Message"]);
+            Assert.Equal("0501234567", (string)stored["Phones"][0]);
+
+            Assert.False(new InforUSms { Sms = new SmsData { Message = "x", Recipients = new List<Recipient>() } }.Send());
+        }
+
+        [Fact]
+        public void Mail_SentBySmtp_IsStored()
+        {
+            eSendMailStatus_t eRc = CMailing.SendMail(new CInfoToken(), false, "127.0.0.1", "user", "pwd", false, _Server.SmtpPort,
+                "hotel@example.com", "Hotel", "guest@example.com", "", eLang_t.Esh, "Welcome", "<p>Hello</p>", "", "", "",
+                eMailType_t.Welcome, "", false, "");
+
+            Assert.Equal(eSendMailStatus_t.Success, eRc);
+            var mail = _Server.Get("Mails").Last(m => (string)m["Via"] == "SMTP");
+            Assert.Equal("hotel@example.com", (string)mail["From"]);
+            Assert.Contains("guest@example.com", mail["To"].Select(t => (string)t));
+        }
+
+        [Fact]
+        public void ZCredit_ChargeRefusedUnpaid_UntilTheCardIsPutIn()
+        {
+            _Server.Put("ZCreditTerminals", JObject.FromObject(new { TerminalNumber = "T17", Password = "pw", TerminalName = "Hotel" }));
+            var terminal = new TerminalSettings { TerminalId = "T17", Password = "pw" };
+            Assert.True(terminal.Get());
+            Assert.True(terminal.Ok);
+            Assert.Equal("Hotel", terminal.TerminlaName);
+
+            // Under the test host, Mono's SOAP client swaps the domain's configuration system for the
+            // web one when it is first built (appSettings then read empty; a program's own exe config
+            // is kept), so the charges run in a domain of their own.
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
+            var domain = AppDomain.CreateDomain("P017_ZCredit", null, setup);
+            try
+            {
+                var charger = (P017_Charger)domain.CreateInstanceAndUnwrap(typeof(P017_Charger).Assembly.FullName, typeof(P017_Charger).FullName);
+                Func<bool> charge = charger.Charge;
+                Assert.False(charge());
+
+                _Server.Put("ZCreditCards", JObject.FromObject(new { CardNumber = "4580000011112222", ExpDate_MMYY = "1230", Limit = 400 }));
+                Assert.True(charge());
+                Assert.False(charge());
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        [Fact]
+        public void ExchangeRates_ReadFromTheCentralBanksPages()
+        {
+            _Server.Put("Rates", JArray.FromObject(new[] { new { Code = "USD", Name = "Dollar", Rate = 3.6512m }, new { Code = "EUR", Name = "Euro", Rate = 3.9876m }, new { Code = "JPY", Name = "Yen", Rate = 2.4m } }));
+            _Server.Put("TurkishRates", JObject.FromObject(new { Code = "GBP", Name = "İngiliz Sterlini", Rate = 41.25m }));
+            string sOldIsrael = CBankIsraelRates.sRatesUrl, sOldTurkish = CBankITurkish.sRatesUrl;
+            try
+            {
+                CBankIsraelRates.sRatesUrl = "http://127.0.0.1:18303/rates/currency.xml";
+                CBankITurkish.sRatesUrl = "http://127.0.0.1:18303/rates/kur_sorgulama";
+                var aRates = new decimal[] { 1, 1, 1, 1 };
+                new CBankIsraelRates(aRates, 5).Fill();
+                Assert.Equal(new[] { 1m, 3.7012m, 4.0376m, 1m }, aRates);
+
+                new CBankITurkish(aRates, 0).Fill();
+                Assert.Equal(41.25m, aRates[3]);
+            }
+            finally
+            {
+                CBankIsraelRates.sRatesUrl = sOldIsrael;
+                CBankITurkish.sRatesUrl = sOldTurkish;
+            }
+        }
+    }
+}

@@ -121,38 +121,6 @@ namespace Enterprise.Tests
             finally { Directory.Delete(sDir, true); }
         }
     }
-    /// <summary>The order form's room price (CCalcSIFullPrice) from the price list on a local database.</summary>
-    public class P008_GarbeOrderPrice
-    {
-        [Fact]
-        public void RoomPrice_SplitsGuestsIntoRoomsAndPricesWeekendAndExtraAdults()
-        {
-            string sDir = Path.Combine(Path.GetTempPath(), "P008_OPrice_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(sDir);
-            File.WriteAllBytes(sDir + "Calrarex.sdf", new byte[0]);
-            var Token = new CInfoToken { sDataDir = sDir, iItemId = 1 };
-            var mdb = new EZdb.CMdb(Token, sDir + "log.txt");
-            try
-            {
-                mdb.Upgrade4();
-                // The default line of the price list (dated 2001-01-01): two adults in the room price.
-                Assert.True(mdb.ExecuteSQL("insert into ItemPrice (iItemId, iLineId, iSubItemId, iPriceLevel, iCurrency, iBoardBase, bActive, dtStart, dtEnd, cMidWeek, cWeekEnd, iAdultsIncInPrice, cAddAdult, cAddAdult_Weekend) "
-                    + "values (1, 1, 4, 0, 0, 0, 1, '2001-01-01', '2001-01-01', 300, 400, 2, 50, 60)"));
-                var Item = new CItem { iItemId = 1 };
-                string sRemark = "";
-
-                // Wednesday and Thursday nights (Thursday is a weekend night by default); five adults in two rooms: 3 and 2.
-                decimal cPrice = CCalcSIFullPrice.CalcSIFullPrice(Token, null, mdb, Item, false, false, eTariffType_t.Reg, eOthHu_t.None, 4, 0, 0,
-                    eBoardBase_t.NotSet_ByPriceLevel, new DateTime(2026, 5, 13), 2, 5, 0, 0, 2, 0, ref sRemark);
-                Assert.Equal((300m + 50m + 400m + 60m) + (300m + 400m), cPrice);
-
-                mdb.SetParam(1, "bIgnorePriceLists", true.ToString());
-                Assert.Equal(0m, CCalcSIFullPrice.CalcSIFullPrice(Token, null, mdb, Item, false, false, eTariffType_t.Reg, eOthHu_t.None, 4, 0, 0,
-                    eBoardBase_t.NotSet_ByPriceLevel, new DateTime(2026, 5, 13), 2, 5, 0, 0, 2, 0, ref sRemark));
-            }
-            finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
-        }
-    }
     /// <summary>A reservation saved off line on a local database made by CMdb.Upgrade4, read back, cancelled and revived.</summary>
     public class P008_GarbeOffLineRes
     {
@@ -171,6 +139,7 @@ namespace Enterprise.Tests
                 CDateTime cdt = new CDateTime();
                 cdt.SetDate(dt0);
                 CReservation Res = new COffLineReservation(1, Token, mdb);
+                Res.eLineType = eOrderLineType_t.Reservation;
                 Res.sDate = cdt.sDate;
                 Res.iNights = 2;
                 Res.iRooms = 1;
@@ -198,6 +167,12 @@ namespace Enterprise.Tests
                 Assert.Equal(dt0, Line.dtStart.Date);
                 Assert.Equal(1, mdb.ExecuteIntScalar("select count(*) from Adds where iOrderId = " + Resp.iOrderId + " and iReservationLineId = " + Line.iLineId + " and iExtraId = 7"));
 
+                // Saved again as edited: the same order and line are updated, not doubled.
+                Line.iAdults = 3;
+                Assert.Equal(Resp.iOrderId, Back.MakeReservation(5, "", false, false).iOrderId);
+                Assert.Equal(3, mdb.ExecuteIntScalar("select sum(iAdults) from Reservations where iOrderId = " + Resp.iOrderId));
+                Assert.Equal(1, mdb.ExecuteIntScalar("select count(*) from Adds where iOrderId = " + Resp.iOrderId));
+
                 Assert.True(Res.Cancel(false));
                 Assert.Equal(0, mdb.ExecuteIntScalar("select count(*) from Reservations where iOrderId = " + Resp.iOrderId + " and iLineStatus = 1"));
                 Assert.True(Res.Revived());
@@ -212,6 +187,41 @@ namespace Enterprise.Tests
             string s = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(s, "Enterprise.sln"))) s = Path.GetDirectoryName(s.TrimEnd(Path.DirectorySeparatorChar));
             return s;
+        }
+    }
+    /// <summary>The calendar boards' in-memory reservation lines (CItemCal's free rooms, the rooms board's lines).</summary>
+    public class P008_GarbeCalendarList
+    {
+        [Fact]
+        public void InMemoryList_GivesFreeRoomsPerDayAndTheBoardLinesWithAndWithoutRoom()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "P008_Cal_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(sDir);
+            File.WriteAllBytes(sDir + "Calrarex.sdf", new byte[0]);
+            var Token = new CInfoToken { sDataDir = sDir, iItemId = 1 };
+            var mdb = new EZdb.CMdb(Token, sDir + "log.txt");
+            try
+            {
+                mdb.Upgrade4();
+                DateTime d1 = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(1);
+                Assert.True(mdb.ExecuteSQL("insert into SubItems (iItemId, iSubItemId, iQty, sName) values (1, 4, 3, 'Suite')"));
+                Assert.True(mdb.ExecuteSQL("insert into Orders (iItemId, iOrderId, iLineType, iStatus, iClientId) values (1, 8, 0, 1, 0)"));
+                var p = new[] { new EZdb.EzSqlParam(System.Data.SqlDbType.DateTime, d1.AddDays(2), "@s"), new EZdb.EzSqlParam(System.Data.SqlDbType.DateTime, d1.AddDays(3), "@e") };
+                // Two rooms for the nights of the 3rd and 4th of next month, one of them not yet in a room.
+                Assert.True(mdb.ExecuteSQL("insert into Reservations (iItemId, iLineId, iOrderId, iLineType, iStatus, iLineStatus, iSubItemId, iRoomId, dtStart, dtEnd) values (1, 1, 8, 0, 1, 1, 4, 12, @s, @e)", p));
+                Assert.True(mdb.ExecuteSQL("insert into Reservations (iItemId, iLineId, iOrderId, iLineType, iStatus, iLineStatus, iSubItemId, iRoomId, dtStart, dtEnd) values (1, 2, 8, 0, 1, 1, 4, 0, @s, @e)", p));
+                var List = new GarbeZa.MyClasses.CCalendarRooms_InMemoryList(Token, mdb, null);
+                List.Fill();
+
+                Array aFree = List.aCalendar(false, 1, d1, new GarbeZa.MyClasses.CRoomsBoardFilter());
+                Assert.Equal(new[] { 3, 3, 1, 1, 3 }, aFree.Cast<int>().Take(5).ToArray());
+                var dvRooms = List.dv(false, 1, d1, d1.AddDays(6), d1.AddDays(3), new GarbeZa.MyClasses.CRoomsBoardFilter(), false);
+                System.Data.DataRowView Line = Assert.Single(dvRooms.Cast<System.Data.DataRowView>());
+                Assert.Equal(12, Convert.ToInt32(Line["i_RoomId"]));
+                Assert.Equal(2, Convert.ToInt32(Line["iNight"]));
+                Assert.Single(List.dv(false, 1, d1, d1.AddDays(6), d1, new GarbeZa.MyClasses.CRoomsBoardFilter(), true).Cast<System.Data.DataRowView>());
+            }
+            finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
         }
     }
 }

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Reflection;
 using CalvoNix;
 using EldeTro;
 using EZMisc;
 using GarbeZa.ZCredit_Pci;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using OutsideServices;
 using TorteLin.External.Services.Dts;
@@ -23,7 +26,7 @@ namespace Enterprise.Tests
     /// </summary>
     public class P017_StandIn : IDisposable
     {
-        public readonly COutsideServices Server = new COutsideServices("http://127.0.0.1:18303/", null, 0);
+        public readonly COutsideServices Server = new COutsideServices(P017_OutsideServices.Url, null, 0);
 
         public P017_StandIn()
         {
@@ -36,40 +39,81 @@ namespace Enterprise.Tests
         }
     }
 
-    /// <summary>Charges 250 on one card through 008's Z-Credit web-service client.</summary>
-    public class P017_Charger : MarshalByRefObject
-    {
-        readonly string _Url = System.Configuration.ConfigurationManager.AppSettings["GarbeZa_CCredit_PCI_clsZCreditWS"];
-
-        public bool Charge()
-        {
-            string card = "4580000011112222", exp = "1230", auth = "", name, issuer, financer, brand, voucher, approval, message;
-            int code, reference;
-            bool ok = new clsZCreditWS { Url = _Url }.CommitFullTransaction("T17", "pw", "", ref card, ref exp, 250f, 1, 0f, 0f, false, 1, 1, 0, false, 0f, "", "", "", true, "", "", "", "",
-                ref auth, out code, out message, out name, out issuer, out financer, out brand, out reference, out voucher, out approval);
-            return ok && code == 0 && reference > 0;
-        }
-    }
-
     [CollectionDefinition("P017_OutsideServices", DisableParallelization = true)]
     public class P017_Collection : ICollectionFixture<P017_StandIn>
     {
     }
 
+    /// <summary>
+    /// Runs one test body in a domain of its own. Under the test host, Mono swaps a domain's
+    /// configuration system for the web one the first time System.Web's configuration is read
+    /// (e.g. by a SOAP client), and appSettings then read empty; the clients read
+    /// their url settings when they are built, so each body gets a fresh domain with the test config.
+    /// </summary>
+    public class P017_Runner : MarshalByRefObject
+    {
+        public string Run(string sBody, int iSmtpPort)
+        {
+            P017_OutsideServices.SmtpPort = iSmtpPort;
+            try
+            {
+                typeof(P017_OutsideServices).GetMethod(sBody, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                return null;
+            }
+            catch (TargetInvocationException Ex)
+            {
+                return Ex.InnerException.ToString();
+            }
+        }
+    }
+
     [Collection("P017_OutsideServices")]
     public class P017_OutsideServices
     {
-        readonly COutsideServices _Server;
+        public const string Url = "http://127.0.0.1:18303/";
+        public static int SmtpPort;
+        readonly P017_StandIn _StandIn;
 
         public P017_OutsideServices(P017_StandIn StandIn)
         {
-            _Server = StandIn.Server;
+            _StandIn = StandIn;
+        }
+
+        void Run(string sBody)
+        {
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
+            var domain = AppDomain.CreateDomain("P017_" + sBody, null, setup);
+            try
+            {
+                var runner = (P017_Runner)domain.CreateInstanceAndUnwrap(typeof(P017_Runner).Assembly.FullName, typeof(P017_Runner).FullName);
+                string sError = runner.Run(sBody, _StandIn.Server.SmtpPort);
+                Assert.True(sError == null, sError);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        // The stand-in's control path: puts data in, reads what was sent.
+        static void Put(string sList, object Entries)
+        {
+            using (var wc = new WebClient())
+                wc.UploadString(Url + "control/" + sList, JsonConvert.SerializeObject(Entries));
+        }
+
+        static JArray Get(string sList)
+        {
+            using (var wc = new WebClient())
+                return JArray.Parse(wc.DownloadString(Url + "control/" + sList));
         }
 
         [Fact]
-        public void MultiPass_BudgetChecked_Consumed_AndCancelledBack()
+        public void MultiPass_BudgetChecked_Consumed_AndCancelledBack() { Run(nameof(MultiPass)); }
+
+        static void MultiPass()
         {
-            _Server.Put("MultiPassCards", JObject.FromObject(new { CardCode = "4580", OrganizationID = 44, Budget = 300.5, ClientName = "Dana", Benefits = new[] { new { BenefitID = 7, BenefitName = "Spa", Amount = 2 } } }));
+            Put("MultiPassCards", new { CardCode = "4580", OrganizationID = 44, Budget = 300.5, ClientName = "Dana", Benefits = new[] { new { BenefitID = 7, BenefitName = "Spa", Amount = 2 } } });
             var budget = new CardBudget { OrganizationID = 44, UserName = "u", Password = "p", CardCode = "4580", PosId = 3 };
             var before = budget.Get();
             Assert.True(budget.Ok);
@@ -92,9 +136,11 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Dts_CouponUsed_OverUseRefused_AndCancelRestores()
+        public void Dts_CouponUsed_OverUseRefused_AndCancelRestores() { Run(nameof(Dts)); }
+
+        static void Dts()
         {
-            _Server.Put("DtsMembers", JObject.FromObject(new { MemberId = "m1", Card = "778899", FirstName = "Dana", OrganizationId = "org", Items = new[] { new { FullBarCode = "B-1", Name = "Massage", Quantity = 2 } } }));
+            Put("DtsMembers", new { MemberId = "m1", Card = "778899", FirstName = "Dana", OrganizationId = "org", Items = new[] { new { FullBarCode = "B-1", Name = "Massage", Quantity = 2 } } });
             Func<DtsGetBalanceResult> balance = () => new HttpDtsGetBalance { Request = new DtsGetBalanceRequest { Request = new Request { ForeignTerminal = "TS_1", SearchString = "778899" } } }.Post();
             Func<short, UseBenefitsResult> use = qty => new HttpDtsUseBenefits
             {
@@ -118,9 +164,11 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Icmega_BenefitChecked_UsedOnce()
+        public void Icmega_BenefitChecked_UsedOnce() { Run(nameof(Icmega)); }
+
+        static void Icmega()
         {
-            _Server.Put("IcmegaVouchers", JObject.FromObject(new { sapak_id = "12", barcode = "55512", title = "Massage", q = "1", ticket_type = "3" }));
+            Put("IcmegaVouchers", new { sapak_id = "12", barcode = "55512", title = "Massage", q = "1", ticket_type = "3" });
             var check = new HttpIcmegaCheck { Request = new IcmegaRequest { sapak_id = "12", barcode = "55512" } }.Post();
             Assert.Equal("200", check.statusCode);
             Assert.Equal("Massage", check.title);
@@ -132,12 +180,14 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Sms_SentThroughInforU_IsStored()
+        public void Sms_SentThroughInforU_IsStored() { Run(nameof(Sms)); }
+
+        static void Sms()
         {
             var sms = new InforUSms { Sms = new SmsData { Message = "Room 12 is ready", Recipients = new List<Recipient> { new Recipient { Phone = "0501234567" } }, Settings = new Settings { Sender = "Hotel" } } };
             Assert.True(sms.Send());
             Assert.Equal("1", sms.Result.Data.Recipients);
-            var stored = _Server.Get("Sms").Last();
+            var stored = Get("Sms").Last();
             Assert.Equal("Room 12 is ready", (string)stored["Message"]);
             Assert.Equal("0501234567", (string)stored["Phones"][0]);
 
@@ -145,70 +195,64 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Mail_SentBySmtp_IsStored()
+        public void Mail_SentBySmtp_IsStored() { Run(nameof(Mail)); }
+
+        static void Mail()
         {
-            eSendMailStatus_t eRc = CMailing.SendMail(new CInfoToken(), false, "127.0.0.1", "user", "pwd", false, _Server.SmtpPort,
+            eSendMailStatus_t eRc = CMailing.SendMail(new CInfoToken(), false, "127.0.0.1", "user", "pwd", false, SmtpPort,
                 "hotel@example.com", "Hotel", "guest@example.com", "", eLang_t.Esh, "Welcome", "<p>Hello</p>", "", "", "",
                 eMailType_t.Welcome, "", false, "");
 
             Assert.Equal(eSendMailStatus_t.Success, eRc);
-            var mail = _Server.Get("Mails").Last(m => (string)m["Via"] == "SMTP");
+            var mail = Get("Mails").Last(m => (string)m["Via"] == "SMTP");
             Assert.Equal("hotel@example.com", (string)mail["From"]);
             Assert.Contains("guest@example.com", mail["To"].Select(t => (string)t));
         }
 
         [Fact]
-        public void ZCredit_ChargeRefusedUnpaid_UntilTheCardIsPutIn()
+        public void ZCredit_ChargeRefusedUnpaid_UntilTheCardIsPutIn() { Run(nameof(ZCredit)); }
+
+        static void ZCredit()
         {
-            _Server.Put("ZCreditTerminals", JObject.FromObject(new { TerminalNumber = "T17", Password = "pw", TerminalName = "Hotel" }));
+            Put("ZCreditTerminals", new { TerminalNumber = "T17", Password = "pw", TerminalName = "Hotel" });
             var terminal = new TerminalSettings { TerminalId = "T17", Password = "pw" };
             Assert.True(terminal.Get());
             Assert.True(terminal.Ok);
             Assert.Equal("Hotel", terminal.TerminlaName);
 
-            // Under the test host, Mono's SOAP client swaps the domain's configuration system for the
-            // web one when it is first built (appSettings then read empty; a program's own exe config
-            // is kept), so the charges run in a domain of their own.
-            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
-            var domain = AppDomain.CreateDomain("P017_ZCredit", null, setup);
-            try
+            // Under the test host the SOAP client's base constructor already leaves this domain's
+            // appSettings empty (see P017_Runner) before 008's constructor reads its address, so the
+            // setting is read first and handed on.
+            string sUrl = System.Configuration.ConfigurationManager.AppSettings["GarbeZa_CCredit_PCI_clsZCreditWS"];
+            Func<bool> charge = () =>
             {
-                var charger = (P017_Charger)domain.CreateInstanceAndUnwrap(typeof(P017_Charger).Assembly.FullName, typeof(P017_Charger).FullName);
-                Func<bool> charge = charger.Charge;
-                Assert.False(charge());
+                string card = "4580000011112222", exp = "1230", auth = "", name, issuer, financer, brand, voucher, approval, message;
+                int code, reference;
+                bool ok = new clsZCreditWS { Url = sUrl }.CommitFullTransaction("T17", "pw", "", ref card, ref exp, 250f, 1, 0f, 0f, false, 1, 1, 0, false, 0f, "", "", "", true, "", "", "", "",
+                    ref auth, out code, out message, out name, out issuer, out financer, out brand, out reference, out voucher, out approval);
+                Assert.Equal(ok, code == 0 && reference > 0);
+                return ok;
+            };
+            Assert.False(charge());
 
-                _Server.Put("ZCreditCards", JObject.FromObject(new { CardNumber = "4580000011112222", ExpDate_MMYY = "1230", Limit = 400 }));
-                Assert.True(charge());
-                Assert.False(charge());
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            Put("ZCreditCards", new { CardNumber = "4580000011112222", ExpDate_MMYY = "1230", Limit = 400 });
+            Assert.True(charge());
+            Assert.False(charge());
         }
 
         [Fact]
-        public void ExchangeRates_ReadFromTheCentralBanksPages()
-        {
-            _Server.Put("Rates", JArray.FromObject(new[] { new { Code = "USD", Name = "Dollar", Rate = 3.6512m }, new { Code = "EUR", Name = "Euro", Rate = 3.9876m }, new { Code = "JPY", Name = "Yen", Rate = 2.4m } }));
-            _Server.Put("TurkishRates", JObject.FromObject(new { Code = "GBP", Name = "İngiliz Sterlini", Rate = 41.25m }));
-            string sOldIsrael = CBankIsraelRates.sRatesUrl, sOldTurkish = CBankITurkish.sRatesUrl;
-            try
-            {
-                CBankIsraelRates.sRatesUrl = "http://127.0.0.1:18303/rates/currency.xml";
-                CBankITurkish.sRatesUrl = "http://127.0.0.1:18303/rates/kur_sorgulama";
-                var aRates = new decimal[] { 1, 1, 1, 1 };
-                new CBankIsraelRates(aRates, 5).Fill();
-                Assert.Equal(new[] { 1m, 3.7012m, 4.0376m, 1m }, aRates);
+        public void ExchangeRates_ReadFromTheCentralBanksPages() { Run(nameof(ExchangeRates)); }
 
-                new CBankITurkish(aRates, 0).Fill();
-                Assert.Equal(41.25m, aRates[3]);
-            }
-            finally
-            {
-                CBankIsraelRates.sRatesUrl = sOldIsrael;
-                CBankITurkish.sRatesUrl = sOldTurkish;
-            }
+        static void ExchangeRates()
+        {
+            Put("Rates", new[] { new { Code = "USD", Name = "Dollar", Rate = 3.6512m }, new { Code = "EUR", Name = "Euro", Rate = 3.9876m }, new { Code = "JPY", Name = "Yen", Rate = 2.4m } });
+            Put("TurkishRates", new { Code = "GBP", Name = "İngiliz Sterlini", Rate = 41.25m });
+            var aRates = new decimal[] { 1, 1, 1, 1 };
+            new CBankIsraelRates(aRates, 5).Fill();
+            Assert.Equal(new[] { 1m, 3.7012m, 4.0376m, 1m }, aRates);
+
+            new CBankITurkish(aRates, 0).Fill();
+            Assert.Equal(41.25m, aRates[3]);
         }
     }
 }

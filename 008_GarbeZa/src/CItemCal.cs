@@ -61,7 +61,7 @@ namespace GarbeZa
         public void LoadPrevPeriod(bool bHeadOffice)
 		{
 			DateTime dtDate = m_cdtDate.dtDate.AddMonths(-1);
-            if (_Token.eUserPermission == RalteRia.Data.Types.eUserPermission_t.ePermClerk)
+            if (_Token.eUserPermission == eUserPermission_t.Clerk)
             {
                 if (_mdb.GetParam(_Token.iParentItemId, "bClerkCanNotSeeBackwards") == "True")
                 {

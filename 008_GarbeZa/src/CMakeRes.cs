@@ -238,45 +238,30 @@ namespace GarbeZa
                 if (R.dtEnd > dtEnd) dtEnd = R.dtEnd;
             }
 
-            bool bOk = mdb.Execute("DELETE FROM Orders WHERE iItemId = @iItemId AND iOrderId = @iOrderId AND iLineType = @iLineType",
-                Params("@iItemId", Res.iItemId, "@iOrderId", iOrderId, "@iLineType", iLineType)) >= 0;
-            if (bOk) bOk = mdb.Execute("INSERT INTO Orders (iItemId, iOrderId, iLineType, iStatus, iLineStatus, dtCreated, dtUpdate, dtRepl, dtStart, dtEnd, iClientId, iPayClientId, iUpdateBy, "
-                + "cPrice, cVat, cCommission, cDiscount, iRooms, iNights, sRemark, sChnlRemark, sPrivateRemark, iPriceLevel, iAgentId, iClerkId, cAgent, cTax_0, cTax_1, cTax_2, bMonthly, "
-                + "iOTH_HU, iCurrency, cExchangeRate, bPriceWithNoVat, iAdvertiserId, iResMode, sCheckInTime, sAgentOrderId, iAgentContact, iTariffType, iActiveDays, iContactId, "
-                + "iMarketingLineId, iSelfCustFld_0, iSelfCustFld_1, iSelfCustFld_2, iSalesSegment, iBoardBase, cPropertyOwnerFixed, cAgentFixed, cCPI, sCCard, iCompanyId, bPaid, sSeats) VALUES ("
-                + "@iItemId, @iOrderId, @iLineType, @iStatus, 1, @dtCreated, @dtNow, @dtNow, @dtStart, @dtEnd, @iClientId, @iPayClientId, @iUpdateBy, "
-                + "@cPrice, @cVat, @cCommission, @cDiscount, @iRooms, @iNights, @sRemark, @sChnlRemark, @sPrivateRemark, @iPriceLevel, @iAgentId, @iClerkId, @cAgent, @cTax_0, @cTax_1, @cTax_2, @bMonthly, "
-                + "@iOTH_HU, @iCurrency, @cExchangeRate, @bPriceWithNoVat, @iAdvertiserId, @iResMode, @sCheckInTime, @sAgentOrderId, @iAgentContact, @iTariffType, @iActiveDays, @iContactId, "
-                + "@iMarketingLineId, @iSelfCustFld_0, @iSelfCustFld_1, @iSelfCustFld_2, @iSalesSegment, @iBoardBase, @cPropertyOwnerFixed, @cAgentFixed, @cCPI, @sCCard, @iCompanyId, @bPaid, @sSeats)",
-                Params("@iItemId", Res.iItemId, "@iOrderId", iOrderId, "@iLineType", iLineType, "@iStatus", H.iStatus, "@dtCreated", (H.dtCreated.Year > 1900) ? H.dtCreated : dtNow,
-                    "@dtNow", dtNow, "@dtStart", dtStart, "@dtEnd", dtEnd, "@iClientId", H.iItemClientId, "@iPayClientId", H.iPayClientId, "@iUpdateBy", H.iUserId,
-                    "@cPrice", H.cPrice, "@cVat", H.cVat, "@cCommission", H.cCommission, "@cDiscount", H.cDiscount, "@iRooms", H.iRooms, "@iNights", H.iNights,
-                    "@sRemark", H.sRemark, "@sChnlRemark", H.sChnlRemark, "@sPrivateRemark", H.sPrivateRemark, "@iPriceLevel", H.iPriceLevel, "@iAgentId", H.iAgentId,
-                    "@iClerkId", H.iClerkId, "@cAgent", H.cAgent, "@cTax_0", H.cTax_0, "@cTax_1", H.cTax_1, "@cTax_2", H.cTax_2, "@bMonthly", H.bMonthly,
-                    "@iOTH_HU", H.iOTH_HU, "@iCurrency", H.iCurrency, "@cExchangeRate", H.cExchangeRate, "@bPriceWithNoVat", H.bPriceWithNoVat, "@iAdvertiserId", H.iAdvertiserId,
-                    "@iResMode", H.eResMode, "@sCheckInTime", H.sCheckinTime, "@sAgentOrderId", H.sAgentOrderId, "@iAgentContact", H.iAgentContact, "@iTariffType", H.eTariffType,
-                    "@iActiveDays", H.iActiveDays, "@iContactId", H.iContactId, "@iMarketingLineId", H.iMarketingLineId, "@iSelfCustFld_0", H.iSelfCustFld_0,
-                    "@iSelfCustFld_1", H.iSelfCustFld_1, "@iSelfCustFld_2", H.iSelfCustFld_2, "@iSalesSegment", H.iSalesSegment, "@iBoardBase", H.iBoardBase,
-                    "@cPropertyOwnerFixed", H.cPropertyOwnerFixed, "@cAgentFixed", H.cAgentFixed, "@cCPI", H.cCPI, "@sCCard", H.sCCard, "@iCompanyId", H.iCompanyId,
-                    "@bPaid", H.bPaid, "@sSeats", H.sSeats)) > 0;
+            bool bOk = Upsert(mdb, "Orders", 3, new object[] { "dtCreated", (H.dtCreated.Year > 1900) ? H.dtCreated : dtNow },
+                "iItemId", Res.iItemId, "iOrderId", iOrderId, "iLineType", iLineType, "iStatus", H.iStatus, "iLineStatus", 1, "dtUpdate", dtNow, "dtRepl", dtNow,
+                "dtStart", dtStart, "dtEnd", dtEnd, "iClientId", H.iItemClientId, "iPayClientId", H.iPayClientId, "iUpdateBy", H.iUserId,
+                "cPrice", H.cPrice, "cVat", H.cVat, "cCommission", H.cCommission, "cDiscount", H.cDiscount, "iRooms", H.iRooms, "iNights", H.iNights,
+                "sRemark", H.sRemark, "sChnlRemark", H.sChnlRemark, "sPrivateRemark", H.sPrivateRemark, "iPriceLevel", H.iPriceLevel, "iAgentId", H.iAgentId,
+                "iClerkId", H.iClerkId, "cAgent", H.cAgent, "cTax_0", H.cTax_0, "cTax_1", H.cTax_1, "cTax_2", H.cTax_2, "bMonthly", H.bMonthly,
+                "iOTH_HU", H.iOTH_HU, "iCurrency", H.iCurrency, "cExchangeRate", H.cExchangeRate, "bPriceWithNoVat", H.bPriceWithNoVat, "iAdvertiserId", H.iAdvertiserId,
+                "iResMode", H.eResMode, "sCheckInTime", H.sCheckinTime, "sAgentOrderId", H.sAgentOrderId, "iAgentContact", H.iAgentContact, "iTariffType", H.eTariffType,
+                "iActiveDays", H.iActiveDays, "iContactId", H.iContactId, "iMarketingLineId", H.iMarketingLineId, "iSelfCustFld_0", H.iSelfCustFld_0,
+                "iSelfCustFld_1", H.iSelfCustFld_1, "iSelfCustFld_2", H.iSelfCustFld_2, "iSalesSegment", H.iSalesSegment, "iBoardBase", H.iBoardBase,
+                "cPropertyOwnerFixed", H.cPropertyOwnerFixed, "cAgentFixed", H.cAgentFixed, "cCPI", H.cCPI, "sCCard", H.sCCard, "iCompanyId", H.iCompanyId,
+                "bPaid", H.bPaid, "sSeats", H.sSeats);
 
             for (int i = 0; bOk && i < wsRes.aLines.Length; i++)
             {
                 wsRes_Room R = wsRes.aLines[i];
-                int iLineId = R.iLineId;
-                if (iLineId <= 0) iLineId = NextLineId(mdb, "Reservations", Res.iItemId);
-                else mdb.Execute("DELETE FROM Reservations WHERE iItemId = @iItemId AND iLineId = @iLineId", Params("@iItemId", Res.iItemId, "@iLineId", iLineId));
-                bOk = mdb.Execute("INSERT INTO Reservations (iItemId, iLineId, iOrderId, iLineType, iStatus, iLineStatus, bOnLine, dtCreated, dtUpdate, dtRepl, iUpdateBy, iSubItemId, dtStart, dtEnd, "
-                    + "cPrice, iAdults, iChilds, iInfants, bCoupon, cMidaliaCommission, iResLineId, iClientId, sRemark, sOperationRemark, cUnitPrice, cDiscount, iRoomId, bPaid, iRoomStatus, "
-                    + "sCheckInTime, sCheckOutTime, iPackageId, bBlock, iBoardBase, sSeats) VALUES (@iItemId, @iLineId, @iOrderId, @iLineType, 1, 1, 0, @dtNow, @dtNow, @dtNow, @iUpdateBy, @iSubItemId, @dtStart, @dtEnd, "
-                    + "@cPrice, @iAdults, @iChilds, @iInfants, @bCoupon, @cMidaliaCommission, @iResLineId, @iClientId, @sRemark, @sOperationRemark, @cUnitPrice, @cDiscount, @iRoomId, @bPaid, @iRoomStatus, "
-                    + "@sCheckInTime, @sCheckOutTime, @iPackageId, @bBlock, @iBoardBase, @sSeats)",
-                    Params("@iItemId", Res.iItemId, "@iLineId", iLineId, "@iOrderId", iOrderId, "@iLineType", iLineType, "@dtNow", dtNow, "@iUpdateBy", H.iUserId,
-                        "@iSubItemId", R.iSubItemId, "@dtStart", R.dtStart, "@dtEnd", R.dtEnd, "@cPrice", R.cPrice, "@iAdults", R.iAdults, "@iChilds", R.iChilds,
-                        "@iInfants", R.iInfants, "@bCoupon", R.bCoupon, "@cMidaliaCommission", R.cMidaliaCommission, "@iResLineId", R.iResLineId, "@iClientId", R.iClientId,
-                        "@sRemark", R.sRemark, "@sOperationRemark", R.sOperationRemark, "@cUnitPrice", R.cUnitPrice, "@cDiscount", R.cDiscount, "@iRoomId", R.iRoomId,
-                        "@bPaid", R.bPaid, "@iRoomStatus", R.iRoomStatus, "@sCheckInTime", R.sCheckInTime, "@sCheckOutTime", R.sCheckOutTime, "@iPackageId", R.iPackageId,
-                        "@bBlock", R.bBlock, "@iBoardBase", R.eBoardBase, "@sSeats", R.sSeats)) > 0;
+                int iLineId = (R.iLineId > 0) ? R.iLineId : NextLineId(mdb, "Reservations", Res.iItemId);
+                bOk = Upsert(mdb, "Reservations", 2, new object[] { "dtCreated", dtNow },
+                    "iItemId", Res.iItemId, "iLineId", iLineId, "iOrderId", iOrderId, "iLineType", iLineType, "iStatus", 1, "iLineStatus", 1, "bOnLine", false,
+                    "dtUpdate", dtNow, "dtRepl", dtNow, "iUpdateBy", H.iUserId, "iSubItemId", R.iSubItemId, "dtStart", R.dtStart, "dtEnd", R.dtEnd, "cPrice", R.cPrice,
+                    "iAdults", R.iAdults, "iChilds", R.iChilds, "iInfants", R.iInfants, "bCoupon", R.bCoupon, "cMidaliaCommission", R.cMidaliaCommission,
+                    "iResLineId", R.iResLineId, "iClientId", R.iClientId, "sRemark", R.sRemark, "sOperationRemark", R.sOperationRemark, "cUnitPrice", R.cUnitPrice,
+                    "cDiscount", R.cDiscount, "iRoomId", R.iRoomId, "bPaid", R.bPaid, "iRoomStatus", R.iRoomStatus, "sCheckInTime", R.sCheckInTime,
+                    "sCheckOutTime", R.sCheckOutTime, "iPackageId", R.iPackageId, "bBlock", R.bBlock, "iBoardBase", R.eBoardBase, "sSeats", R.sSeats);
                 InsUpdRoom Room = new InsUpdRoom() { LineId = iLineId, Adds = new List<int>() };
                 if (Res.lstSubItems[i] != null) Res.lstSubItems[i].iLineId = iLineId;
                 foreach (wsRes_Extra E in R.aRoomExtras)
@@ -316,24 +301,38 @@ namespace GarbeZa
 
         private static int InsAdd(CMdb mdb, wsRes_Extra E, int iOrderId, int iReservationLineId, int iSubItemId, DateTime dtNow)
         {
-            int iLineId = E.iLineId;
-            if (iLineId <= 0) iLineId = NextLineId(mdb, "Adds", E.iItemId);
-            else mdb.Execute("DELETE FROM Adds WHERE iItemId = @iItemId AND iLineId = @iLineId", Params("@iItemId", E.iItemId, "@iLineId", iLineId));
-            bool bOk = mdb.Execute("INSERT INTO Adds (iItemId, iLineId, iOrderId, iLineType, iStatus, iLineStatus, bOnLine, dtCreated, dtUpdate, dtRepl, iUpdateBy, iCreatedBy, iResLineId, iReservationLineId, "
-                + "iExtraId, sAdds, cAdds, cPrice, iQty, cUnitPrice, cDiscount, iQty_Adult, cUnitPrice_Adult, iQty_Child, cUnitPrice_Child, iDebitType, iCurrency, dtValue, sRemark, "
-                + "bCoupon, iCouponItemId, iCouponId, sCouponNo, bIsPackageHeader, iPackageId, iPackageParentLineId, iSubItemId, iRoomId, cMidaliaCommission, iPriceCategory, bBonPrinted, iClientId, iChildIndex) VALUES ("
-                + "@iItemId, @iLineId, @iOrderId, @iLineType, 1, 1, 0, @dtNow, @dtNow, @dtNow, @iUpdateBy, @iUpdateBy, @iResLineId, @iReservationLineId, "
-                + "@iExtraId, @sDesc, @cPrice, @cPrice, @iQty, @cUnitPrice, @cDiscount, @iQty_Adult, @cUnitPrice_Adult, @iQty_Child, @cUnitPrice_Child, @iDebitType, @iCurrency, @dtValue, @sRemark, "
-                + "@bCoupon, @iCouponItemId, @iCouponId, @sCouponNo, @bIsPackageHeader, @iPackageId, @iPackageParentLineId, @iSubItemId, @iRoomId, @cMidaliaCommission, @iPriceCategory, @bBonPrinted, @iClientId, @iChildIndex)",
-                Params("@iItemId", E.iItemId, "@iLineId", iLineId, "@iOrderId", iOrderId, "@iLineType", E.iLineType, "@dtNow", dtNow, "@iUpdateBy", E.iUpdateBy,
-                    "@iResLineId", E.iResLineId, "@iReservationLineId", iReservationLineId, "@iExtraId", E.iExtraId, "@sDesc", E.sDesc, "@cPrice", E.cPrice, "@iQty", E.iQty,
-                    "@cUnitPrice", E.cUnitPrice, "@cDiscount", E.cDiscount, "@iQty_Adult", E.iQty_Adult, "@cUnitPrice_Adult", E.cUnitPrice_Adult, "@iQty_Child", E.iQty_Child,
-                    "@cUnitPrice_Child", E.cUnitPrice_Child, "@iDebitType", E.iDebitType, "@iCurrency", E.iCurrency, "@dtValue", (E.dtValue.Year > 1900) ? (object)E.dtValue : null,
-                    "@sRemark", E.sRemark, "@bCoupon", E.bCoupon, "@iCouponItemId", E.iCouponItemId, "@iCouponId", E.iCouponId, "@sCouponNo", E.sCouponNo,
-                    "@bIsPackageHeader", E.bIsPackageHeader, "@iPackageId", E.iPackageId, "@iPackageParentLineId", E.iPackageParentLineId, "@iSubItemId", iSubItemId,
-                    "@iRoomId", E.iRoomId, "@cMidaliaCommission", E.cMidaliaCommission, "@iPriceCategory", E.iPriceCategory, "@bBonPrinted", E.bBonPrinted,
-                    "@iClientId", E.iClientId, "@iChildIndex", E.iChildIndex)) > 0;
+            int iLineId = (E.iLineId > 0) ? E.iLineId : NextLineId(mdb, "Adds", E.iItemId);
+            bool bOk = Upsert(mdb, "Adds", 2, new object[] { "dtCreated", dtNow, "iCreatedBy", E.iUpdateBy },
+                "iItemId", E.iItemId, "iLineId", iLineId, "iOrderId", iOrderId, "iLineType", E.iLineType, "iStatus", 1, "iLineStatus", 1, "bOnLine", false,
+                "dtUpdate", dtNow, "dtRepl", dtNow, "iUpdateBy", E.iUpdateBy, "iResLineId", E.iResLineId, "iReservationLineId", iReservationLineId,
+                "iExtraId", E.iExtraId, "sAdds", E.sDesc, "cAdds", E.cPrice, "cPrice", E.cPrice, "iQty", E.iQty, "cUnitPrice", E.cUnitPrice, "cDiscount", E.cDiscount,
+                "iQty_Adult", E.iQty_Adult, "cUnitPrice_Adult", E.cUnitPrice_Adult, "iQty_Child", E.iQty_Child, "cUnitPrice_Child", E.cUnitPrice_Child,
+                "iDebitType", E.iDebitType, "iCurrency", E.iCurrency, "dtValue", (E.dtValue.Year > 1900) ? (object)E.dtValue : null, "sRemark", E.sRemark,
+                "bCoupon", E.bCoupon, "iCouponItemId", E.iCouponItemId, "iCouponId", E.iCouponId, "sCouponNo", E.sCouponNo, "bIsPackageHeader", E.bIsPackageHeader,
+                "iPackageId", E.iPackageId, "iPackageParentLineId", E.iPackageParentLineId, "iSubItemId", iSubItemId, "iRoomId", E.iRoomId,
+                "cMidaliaCommission", E.cMidaliaCommission, "iPriceCategory", E.iPriceCategory, "bBonPrinted", E.bBonPrinted, "iClientId", E.iClientId, "iChildIndex", E.iChildIndex);
             return bOk ? iLineId : 0;
+        }
+
+        /// <summary>
+        /// Updates the row of the key (the first iKeys name/value pairs) with the values, or, when
+        /// there is none, inserts it with the values and the insert-only ones (e.g. dtCreated).
+        /// </summary>
+        private static bool Upsert(CMdb mdb, string sTable, int iKeys, object[] aInsertOnly, params object[] a)
+        {
+            List<string> lstSet = new List<string>(), lstWhere = new List<string>(), lstCols = new List<string>();
+            for (int i = 0; i < a.Length; i += 2)
+            {
+                ((i / 2 < iKeys) ? lstWhere : lstSet).Add((string)a[i] + " = @" + (string)a[i]);
+                lstCols.Add((string)a[i]);
+            }
+            int iRows = mdb.Execute("UPDATE " + sTable + " SET " + string.Join(", ", lstSet) + " WHERE " + string.Join(" AND ", lstWhere), Params(a));
+            if (iRows != 0) return iRows > 0;
+            object[] aAll = new object[a.Length + aInsertOnly.Length];
+            a.CopyTo(aAll, 0);
+            aInsertOnly.CopyTo(aAll, a.Length);
+            for (int i = 0; i < aInsertOnly.Length; i += 2) lstCols.Add((string)aInsertOnly[i]);
+            return mdb.Execute("INSERT INTO " + sTable + " (" + string.Join(", ", lstCols) + ") VALUES (@" + string.Join(", @", lstCols) + ")", Params(aAll)) > 0;
         }
 
         private static int NextLineId(CMdb mdb, string sTable, short iItemId)
@@ -346,7 +345,7 @@ namespace GarbeZa
             EzSqlParam[] aParams = new EzSqlParam[a.Length / 2];
             for (int i = 0; i < aParams.Length; i++)
             {
-                aParams[i] = new EzSqlParam(SqlDbType.Variant, a[2 * i + 1], (string)a[2 * i]);
+                aParams[i] = new EzSqlParam(SqlDbType.Variant, a[2 * i + 1], "@" + ((string)a[2 * i]).TrimStart('@'));
             }
             return aParams;
         }

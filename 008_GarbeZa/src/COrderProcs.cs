@@ -27,12 +27,12 @@ namespace GarbeZa
             {
                 // For a tourist-exempt extra, a VAT-free client and a single-price list, when the
                 // hotel keeps tourist VAT, the gross price is kept as it is.
-                if (!(bExtra_TuristNoVat && bClient_VatFree && eExtrasPriceListIncVat == eExtraPriceListIncVat_e.SinglePrice && _Params.bLet_Hotel_Make_profit_from_Turist_Vat))
+                if (!(bExtra_TuristNoVat && bClient_VatFree && eExtrasPriceListIncVat == eExtraPriceListIncVat_e.IncVat && _Params.bLet_Hotel_Make_profit_from_Turist_Vat))
                 {
-                    if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.ExtraWithSpecialVat)
+                    if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.ByContext)
                     {
                     }
-                    else if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.SinglePrice)
+                    else if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.IncVat)
                     {
                         if (_Params.bPriceWithNoVat)
                         {
@@ -41,7 +41,7 @@ namespace GarbeZa
                             cUnitPrice = decimal.Round(a_cUnitPrice / (decimal.One + _Params.cVat / 100), 2);
                         }
                     }
-                    else if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.ExtrasNoVatSpecialIncVat && !_Params.bPriceWithNoVat)
+                    else if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.NotIncVat && !_Params.bPriceWithNoVat)
                     {
                         bool bNoVat = false;
                         // For a saved client (id > 0), the client's flag decides. Otherwise the

@@ -16,7 +16,7 @@ namespace GarbeZa
             string sPosPrinter = _Token.PrintSettings.sPosPrinterName;
             // Oposr takes the charset setting, while any other printer type reuses the Epos
             // page-width setting here.
-            short iCharSet = _Token.PrintSettings.ePosPrinter != EZMisc.ePosPrinter_t.Oposr ? _Token.PrintSettings.iPageWidth_EposOnly : _Token.PrintSettings.iCharSet_OposOnly;
+            int iCharSet = _Token.PrintSettings.ePosPrinter != EZMisc.ePosPrinter_t.OPOS ? _Token.PrintSettings.iPageWidth_EposOnly : _Token.PrintSettings.iCharSet_OposOnly;
 
             bSimulator = sPosPrinter.ToLower() == "demo";
             // The stored parameter must equal bool.ToString() ("True") for printing to be
@@ -39,7 +39,7 @@ namespace GarbeZa
             }
             else
             {
-                if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Oposr)
+                if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.OPOS)
                 {
                     _PosPrinter = new CMyPosPrinter(_Token.eLang == EldeTro.eLang_t.Esh ? EZMisc.eAlign_t.Left : EZMisc.eAlign_t.Right);
                     bNoNeedReverseHeb = false;
@@ -222,7 +222,7 @@ namespace GarbeZa
            
             // For English on an Oposr printer, the number comes first and the colon sits before
             // the label.
-            if (eLang == EldeTro.eLang_t.Esh && _Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Oposr)
+            if (eLang == EldeTro.eLang_t.Esh && _Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.OPOS)
             {
                 _Line.sText = sHPNumber + " :" + sText;
             }

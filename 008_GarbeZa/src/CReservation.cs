@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using EldeTro;
 using EZdb;
 using EZMisc;
 using CClient = EZdb.CClient;
@@ -24,5 +25,28 @@ namespace GarbeZa
         public abstract bool Cancel(bool bSaveHistory);
         public abstract int UpdReservation_iClientId(int a_iClientId);
         public abstract bool Revived();
+
+        /// <summary>
+        /// Whether the order's price is the sum of its room lines and extras (extras in another
+        /// currency converted at the order's rate), to the cent.
+        /// </summary>
+        public bool IsHeaderIsSumLines()
+        {
+            decimal cSum = 0;
+            if (lstSubItems != null)
+            {
+                foreach (CSubItem SI in lstSubItems)
+                {
+                    cSum += SI.cPrice;
+                    if (SI.lstAdds != null)
+                        foreach (CAdd Add in SI.lstAdds)
+                            cSum += Add.cPrice / (Add.iCurrency == iCurrency ? 1 : cExchangeRate);
+                }
+            }
+            if (lstAdds != null)
+                foreach (CAdd Add in lstAdds)
+                    cSum += Add.cPrice / (Add.iCurrency == iCurrency ? 1 : cExchangeRate);
+            return decimal.Round(cSum, 2) == decimal.Round(cPrice, 2);
+        }
     }
 }

@@ -1,0 +1,34 @@
+<?xml version="1.0" encoding="utf-8"?>
+<!-- PosPrinterSimulator.xsl: what the POS printer would print for GarbeZa.frmSimpleHtml: the fields of the root, then one table row per record -->
+<xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
+  <xsl:output method="html" encoding="utf-8" indent="yes" />
+  <xsl:template match="/">
+    <html>
+      <head>
+        <meta http-equiv="Content-Type" content="text/html; charset=utf-8" />
+        <link rel="stylesheet" type="text/css" href="Css\Hotel.css" />
+      </head>
+      <body dir="rtl">
+        <xsl:for-each select="*">
+          <table id="Header" class="RptHeader">
+            <xsl:for-each select="*[not(*)]">
+              <tr><td class="Title"><xsl:value-of select="name()" /></td><td><xsl:value-of select="." /></td></tr>
+            </xsl:for-each>
+          </table>
+        </xsl:for-each>
+        <table id="Rpt" class="List" dir="rtl">
+          <xsl:for-each select="*/*[*][1]">
+            <tr class="Header">
+              <xsl:for-each select="*[not(*)]"><th><xsl:value-of select="name()" /></th></xsl:for-each>
+            </tr>
+          </xsl:for-each>
+          <xsl:for-each select="*/*[*]">
+            <tr id="Row;{position()-1}" onclick="window.external.bt_Click(this.id)">
+              <xsl:for-each select="*[not(*)]"><td><xsl:value-of select="." /></td></xsl:for-each>
+            </tr>
+          </xsl:for-each>
+        </table>
+      </body>
+    </html>
+  </xsl:template>
+</xsl:stylesheet>

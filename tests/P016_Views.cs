@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Xml;
+using System.Xml.Xsl;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// The views shipped in 004_MidaLia/XmlXsl: every XSL compiles, transforms XML of its caller's shape and
+    /// gives the element ids its form reads.
+    /// </summary>
+    public class P016_Views
+    {
+        /// <summary>004_MidaLia/XmlXsl, found above the test assembly.</summary>
+        static string XslDir()
+        {
+            foreach (string sStart in new[] { Path.GetDirectoryName(typeof(P016_Views).Assembly.Location), AppDomain.CurrentDomain.BaseDirectory, Directory.GetCurrentDirectory() })
+                for (DirectoryInfo d = new DirectoryInfo(sStart); d != null; d = d.Parent)
+                {
+                    string s = Path.Combine(d.FullName, "004_MidaLia", "XmlXsl");
+                    if (Directory.Exists(s)) return s + Path.DirectorySeparatorChar;
+                }
+            throw new DirectoryNotFoundException("004_MidaLia/XmlXsl");
+        }
+
+        const string DataSet = "<NewDataSet><Table><iClientId>7</iClientId><sName>Dana</sName></Table><Table><iClientId>8</iClientId><sName>Tal</sName></Table></NewDataSet>";
+
+        /// <summary>XSL name, the XML its caller builds, the ids its form reads (a name not listed takes DataSet and "Row;1").</summary>
+        static readonly string[][] Cases =
+        {
+            new[] { "MealsTimingSet.xsl", "<NewDataSet><bResExtra>0</bResExtra><Line><iIndex>0</iIndex><dtDate>01/01/2026</dtDate><sDay>a</sDay><iAdults>2</iAdults><iChilds>1</iChilds></Line><Line><iIndex>1</iIndex><dtDate>02/01/2026</dtDate><sDay>b</sDay><iAdults>2</iAdults><iChilds>1</iChilds></Line></NewDataSet>",
+                "chkAll", "chk;1", "lblDate;1", "lblWeekDay;1", "btDate;1", "ddliAdults;1", "ddliChilds;1", "ddliSeat;1" },
+            new[] { "BoardBaseSeats.xsl", "<NewDataSet><iRooms>2</iRooms><Line><iAdults>2</iAdults><iChilds>0</iChilds></Line><Rooms><Line><iSerialNo>1</iSerialNo><iIndex>0</iIndex><iAdults>2</iAdults><iChilds>0</iChilds></Line><Line><iSerialNo>2</iSerialNo><iIndex>1</iIndex><iAdults>1</iAdults><iChilds>0</iChilds></Line></Rooms><Total><Meal><iMeal>3</iMeal><Seat><iIndex>2</iIndex><sStartTime>19:00</sStartTime><iMaxQty>40</iMaxQty><iOcc>3</iOcc></Seat></Meal></Total></NewDataSet>",
+                "ddliSeat;3", "ddliSeat_1;3", "ddliSeat_0;1", "Total3;2" },
+            new[] { "ActvTreatsList.xsl", "<NewDataSet><Table><iCounter>0</iCounter><iTreatId>4</iTreatId><sDesc>x</sDesc></Table><Table><iCounter>1</iCounter><iTreatId>5</iTreatId><sDesc>y</sDesc></Table></NewDataSet>",
+                "chk;0", "chk;1" },
+            new[] { "MealsPlan.xsl", "<root><MealsList><Meals><Meal>B</Meal><iMealIndex>0</iMealIndex><iMealCode>1</iMealCode></Meals></MealsList><Day><dtDate>01/01/2026</dtDate><sDayWeek>a</sDayWeek><iIndex>2</iIndex><Meal><bValue>True</bValue><iMealIndex>0</iMealIndex></Meal></Day></root>",
+                "MealHeader;0", "dtDate;2", "chkMeal;2;0" },
+            new[] { "CalendarRooms_Header.xsl", "<NewDataSet><ePeriod>1</ePeriod><SubItems><SubItem><iSubItemId>3</iSubItemId><sSubItemName>Suite</sSubItemName></SubItem></SubItems><RoomsGroup><RoomGroup><iRoomGroup>1</iRoomGroup><sRoomGroupName>A</sRoomGroupName></RoomGroup></RoomsGroup><Day><D>01/01</D><DATE>01/01/2026</DATE><WD>a</WD></Day></NewDataSet>",
+                "ddlSubItemId", "ddlRoomsGroup", "ddlPeriodMode", "ddliRoomStatus", "btFindSI", "btFindRoomsGroup", "btFilter", "HeaderGuest", "HeaderDay;01/01/2026" },
+            new[] { "CalendarRooms_HeaderCleanings.xsl", "<NewDataSet><Day><D>01/01</D><DATE>01/01/2026</DATE><WD>a</WD></Day></NewDataSet>",
+                "ddlPeriodMode", "HeaderGuest", "HeaderDay;01/01/2026" },
+            new[] { "CalendarRooms_2.xsl", "<NewDataSet><bCleaningMode>1</bCleaningMode><ddlCleanType><iValue>1</iValue><sValue>Full</sValue></ddlCleanType><Room><iItemId>1</iItemId><iRoomId>12</iRoomId><sName>12</sName><Day><CellKey>1_12_0_0_0_0_</CellKey></Day><Day><CellKey>1_12_1_0_0_0_</CellKey></Day></Room></NewDataSet>",
+                "divResButtons", "1_12_1_0_0_0_", "ddlCleanType_12", "chkActiveClean_12", "lbldCleanTime_12", "lblSumCleanTime", "NoRmKey[1]" },
+            new[] { "CalendarRooms_NonRoom.xsl", "<NewDataSet><Room><iItemId>1</iItemId><sName>x</sName><Day><iOrderId>9</iOrderId></Day></Room></NewDataSet>",
+                "divNonRoom", "NonRoom;1;0" },
+            new[] { "ImportCoupons.xsl", DataSet, "lblHeader", "Coupons" },
+            new[] { "CouponBenefitList.xsl", "<Benefits><Items><XslItem><Item>1</Item><Name>a</Name><Check>0</Check></XslItem><XslItem><Item>1</Item><Name>b</Name><Check>1</Check></XslItem></Items></Benefits>", "check;1" },
+            new[] { "CouponBenefitClient.xsl", "<BenefitClient><Rows><ClientRow><Name>n</Name><Value>v</Value></ClientRow></Rows></BenefitClient>", "tblClient" },
+            new[] { "ClientList.xsl", "<NewDataSet><Table><iItemId>1</iItemId><iClientId>8</iClientId><sFullName>Dana</sFullName></Table></NewDataSet>", "1;8", "imgMark;1;8" },
+            new[] { "ItemCalendar.xsl", "<root><iMonth>1</iMonth><iYear>2026</iYear><week><DayWeek><dtShort>01/01/2026</dtShort><iVacancy>3</iVacancy></DayWeek></week></root>", "Prev", "Next", "Cell;01/01/2026" },
+            new[] { "CalendarMonths.xsl", DataSet, "Cell;8" },
+            new[] { "ClientGreetingsList.xsl", DataSet, "8" },
+            new[] { "ReservationList.xsl", DataSet, "8" },
+            new[] { "RoomingList.xsl", DataSet, "tdlblOrderId", "lbliTotalRows;1" },
+        };
+
+        [Fact]
+        public void EveryShippedXslTransformsItsCallersXmlIntoTheIdsItsFormReads()
+        {
+            string[] aFiles = Directory.GetFiles(XslDir(), "*.xsl");
+            Assert.True(aFiles.Length >= 40);
+            foreach (string sFile in aFiles)
+            {
+                string sName = Path.GetFileName(sFile);
+                string[] aCase = Array.Find(Cases, c => c[0] == sName) ?? new[] { sName, DataSet, "Row;1" };
+                if (sName.StartsWith("Activit")) aCase = new[] { sName, DataSet, "trSession;1" };
+                else if (sName.StartsWith("CashRegister_")) aCase = new[] { sName, DataSet, sName.Contains("Items") ? "Col0;1" : "Table;1" };
+
+                string sXsl = File.ReadAllText(sFile);
+                XslCompiledTransform xsl = new XslCompiledTransform();
+                xsl.Load(sFile);
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(aCase[1]);
+                StringWriter sw = new StringWriter();
+                xsl.Transform(doc, null, sw);
+                string sHtml = sw.ToString();
+                for (int i = 2; i < aCase.Length; i++)
+                    Assert.True(sHtml.Contains("id=\"" + aCase[i] + "\""), sName + " lacks id " + aCase[i]);
+                // CWasMisc.TranslateScript reads '~' as a language block: none may stand in a shipped XSL
+                Assert.True(sXsl.IndexOf('~') < 0, sName);
+            }
+            // the toolbars hold every screen id Form1.bt_Click opens
+            string sBars = File.ReadAllText(XslDir() + "../Scripts/MainToolBar.htm") + File.ReadAllText(XslDir() + "../Scripts/TopBar.htm");
+            foreach (string sId in new[] { "frmReservations", "frmOccupancy", "DayUseBoard", "Reception", "frmStatistics", "frmReports", "frmInvoices", "frmCRM",
+                "PlanningBoard", "Marketing", "Restaurant", "Inquiries", "CashRegister", "ActivitiesBoard", "AttractionsBoard", "ActvAirPortBoard",
+                "btGroupReservations", "divGroupReservations", "BroupRes_Arrow_Down", "MainDiv", "lblActivitiesBoard", "btNarrow", "Logo", "Help", "ContactUs", "Exit" })
+                Assert.True(sBars.Contains("id=\"" + sId + "\""), sId);
+        }
+    }
+}

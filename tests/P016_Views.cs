@@ -26,6 +26,9 @@ namespace Enterprise.Tests
 
         const string DataSet = "<NewDataSet><Table><iClientId>7</iClientId><sName>Dana</sName></Table><Table><iClientId>8</iClientId><sName>Tal</sName></Table></NewDataSet>";
 
+        const string Board = "<SpaBoardXml><dtDate>01/01/2026</dtDate><XmlBoard><Rows><XmlRow><Header>R</Header><Cols><XmlCol><ColSpan>1</ColSpan><Row>2</Row><Col>3</Col><Filled>true</Filled><Guest>g</Guest></XmlCol></Cols></XmlRow></Rows></XmlBoard></SpaBoardXml>";
+        const string Timings = "<SpaTimings><Timings><Activity><Guest>g</Guest><DateAsString>01012026</DateAsString><StartTimeAsString>10:00</StartTimeAsString><Treat><Desc>t</Desc></Treat></Activity></Timings></SpaTimings>";
+
         /// <summary>XSL name, the XML its caller builds, the ids its form reads (a name not listed takes DataSet and "Row;1").</summary>
         static readonly string[][] Cases =
         {
@@ -46,6 +49,12 @@ namespace Enterprise.Tests
             new[] { "CalendarRooms_NonRoom.xsl", "<NewDataSet><Room><iItemId>1</iItemId><sName>x</sName><Day><iOrderId>9</iOrderId></Day></Room></NewDataSet>",
                 "divNonRoom", "NonRoom;1;0" },
             new[] { "ImportCoupons.xsl", DataSet, "lblHeader", "Coupons" },
+            new[] { "Selection.xsl", "<NewDataSet><sCaption>c</sCaption><iLang>0</iLang><Header><Col><sValue>h</sValue></Col></Header><Section><Line><Col><iLine>0</iLine><sValue>a</sValue></Col></Line><Line><Col><iLine>1</iLine><sValue>b</sValue></Col></Line></Section></NewDataSet>", "opt;1", "btOpt", "btCancel" },
+            new[] { "CashRegister_SelectTable.xsl", "<NewDataSet><bShowFreeTablesOnly>0</bShowFreeTablesOnly><Table><iTableId>4</iTableId><sTableName>T4</sTableName><iDiners>2</iDiners><bSelected>1</bSelected></Table></NewDataSet>", "btTable;4" },
+            new[] { "Activities_Matrix.xsl", Board, "divBoardCell;2;3" },
+            new[] { "Activities_Matrix_Workers.xsl", Board, "divBoardCell;2;3" },
+            new[] { "ActivityTiming_ListNew.xsl", Timings, "trSession;01012026" },
+            new[] { "ActivityTiming_ListNewWorkers.xsl", Timings, "trSession;01012026" },
             new[] { "CouponBenefitList.xsl", "<Benefits><Items><XslItem><Item>1</Item><Name>a</Name><Check>0</Check></XslItem><XslItem><Item>1</Item><Name>b</Name><Check>1</Check></XslItem></Items></Benefits>", "check;1" },
             new[] { "CouponBenefitClient.xsl", "<BenefitClient><Rows><ClientRow><Name>n</Name><Value>v</Value></ClientRow></Rows></BenefitClient>", "tblClient" },
             new[] { "ClientList.xsl", "<NewDataSet><Table><iItemId>1</iItemId><iClientId>8</iClientId><sFullName>Dana</sFullName></Table></NewDataSet>", "1;8", "imgMark;1;8" },
@@ -53,7 +62,8 @@ namespace Enterprise.Tests
             new[] { "CalendarMonths.xsl", DataSet, "Cell;8" },
             new[] { "ClientGreetingsList.xsl", DataSet, "8" },
             new[] { "ReservationList.xsl", DataSet, "8" },
-            new[] { "RoomingList.xsl", DataSet, "tdlblOrderId", "lbliTotalRows;1" },
+            new[] { "RoomingList.xsl", "<root><iOrderType>0</iOrderType><bShowPrices>1</bShowPrices><iOrderId>5</iOrderId><SubItemsList><SubItem><iSubItemId>2</iSubItemId><sName>s</sName></SubItem></SubItemsList><Bulk><iBulk>0</iBulk><Room><iLineIndex>1</iLineIndex><iAdults>2</iAdults><iChilds>0</iChilds><iInfants>0</iInfants></Room></Bulk></root>",
+                "tdlblOrderId", "BulkHeader;0", "tbsClientNameFilter;0", "ddlSubItemId;0;1", "ddlAdults;0;1", "ddliBoardBase;0;1", "tbcUnitPrice;0;1", "tbcPrice;0;1", "ddlRoomId;0;1", "bStaff;0;1", "tbcDiscount;0;1", "lbliTotalRows;0", "lbliTotalRows;-1" },
         };
 
         [Fact]
@@ -65,8 +75,8 @@ namespace Enterprise.Tests
             {
                 string sName = Path.GetFileName(sFile);
                 string[] aCase = Array.Find(Cases, c => c[0] == sName) ?? new[] { sName, DataSet, "Row;1" };
-                if (sName.StartsWith("Activit")) aCase = new[] { sName, DataSet, "trSession;1" };
-                else if (sName.StartsWith("CashRegister_")) aCase = new[] { sName, DataSet, sName.Contains("Items") ? "Col0;1" : "Table;1" };
+                if (sName == "Activities_OneActivity.xsl") aCase = new[] { sName, DataSet, "trSession;1" };
+                else if (sName == "CashRegister_ItemsList.xsl") aCase = new[] { sName, DataSet, "Col0;1" };
 
                 string sXsl = File.ReadAllText(sFile);
                 XslCompiledTransform xsl = new XslCompiledTransform();

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using CalvoNix;
 using EldeTro;
@@ -20,26 +22,34 @@ using Xunit;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// The outside-services stand-in, started in-process on the loopback address that
-    /// tests/App.config gives the clients (127.0.0.1:18303). The collection runs alone, after the
-    /// parallel classes, so P003's own listener on that port is closed by then.
+    /// The outside-services stand-in, started in-process on a free loopback port, and a copy of the
+    /// test config whose loopback addresses (127.0.0.1:18303, P003's listener) point at it instead.
     /// </summary>
     public class P017_StandIn : IDisposable
     {
-        public readonly COutsideServices Server = new COutsideServices(P017_OutsideServices.Url, null, 0);
+        public readonly string Url;
+        public readonly string ConfigFile = Path.Combine(Path.GetTempPath(), "P017-" + Guid.NewGuid() + ".config");
+        public readonly COutsideServices Server;
 
         public P017_StandIn()
         {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            Url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            File.WriteAllText(ConfigFile, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace("http://127.0.0.1:18303/", Url));
+            Server = new COutsideServices(Url, null, 0);
             Server.Start();
         }
 
         public void Dispose()
         {
             Server.Dispose();
+            File.Delete(ConfigFile);
         }
     }
 
-    [CollectionDefinition("P017_OutsideServices", DisableParallelization = true)]
+    [CollectionDefinition("P017_OutsideServices")]
     public class P017_Collection : ICollectionFixture<P017_StandIn>
     {
     }
@@ -48,12 +58,13 @@ namespace Enterprise.Tests
     /// Runs one test body in a domain of its own. Under the test host, Mono swaps a domain's
     /// configuration system for the web one the first time System.Web's configuration is read
     /// (e.g. by a SOAP client), and appSettings then read empty; the clients read
-    /// their url settings when they are built, so each body gets a fresh domain with the test config.
+    /// their url settings when they are built, so each body gets a fresh domain with the stand-in's config.
     /// </summary>
     public class P017_Runner : MarshalByRefObject
     {
-        public string Run(string sBody, int iSmtpPort)
+        public string Run(string sBody, string sUrl, int iSmtpPort)
         {
+            P017_OutsideServices.Url = sUrl;
             P017_OutsideServices.SmtpPort = iSmtpPort;
             try
             {
@@ -70,7 +81,7 @@ namespace Enterprise.Tests
     [Collection("P017_OutsideServices")]
     public class P017_OutsideServices
     {
-        public const string Url = "http://127.0.0.1:18303/";
+        public static string Url;
         public static int SmtpPort;
         readonly P017_StandIn _StandIn;
 
@@ -81,12 +92,12 @@ namespace Enterprise.Tests
 
         void Run(string sBody)
         {
-            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = _StandIn.ConfigFile };
             var domain = AppDomain.CreateDomain("P017_" + sBody, null, setup);
             try
             {
                 var runner = (P017_Runner)domain.CreateInstanceAndUnwrap(typeof(P017_Runner).Assembly.FullName, typeof(P017_Runner).FullName);
-                string sError = runner.Run(sBody, _StandIn.Server.SmtpPort);
+                string sError = runner.Run(sBody, _StandIn.Url, _StandIn.Server.SmtpPort);
                 Assert.True(sError == null, sError);
             }
             finally

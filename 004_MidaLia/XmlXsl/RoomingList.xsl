@@ -1,23 +1,67 @@
 <?xml version="1.0" encoding="utf-8"?>
-<!-- RoomingList.xsl: rooming list lines (RoomingList); bt_Click, Dbl_Click and ddl_Change are made window.external by the caller -->
+<!-- RoomingList.xsl: the rooming list of an order (CRoomingList.sXML: root with iOrderType, bShowPrices, iOrderId, SubItemsList/SubItem,
+     RoomsList/Room and one Bulk per date range with iBulk, dtStart, dtCheckOut and Room lines with iLineIndex, iSubItemId,
+     sRoomName, sClientName, iAdults, iChilds, iInfants, iBoardBase, cUnitPrice, cPrice) into the Content element of RoomingList.
+     Per bulk b: BulkHeader;b, the filters tbsClientNameFilter;b, tbsAdultsFilter;b, tbsChildsFilter;b, ddliFilterRoomId;b,
+     ddliFilterSubItemId;b, btMealsPlan;b and the totals lbliTotalRows;b, lbliTotalAdults;b, lbliTotalChilds;b, lbliTotalInfants;b,
+     lblcTotalPrice;b; per line b;n: ddlSubItemId, ddlAdults, ddlChilds, ddlInfants, ddliBoardBase, ddlRoomId, tbcUnitPrice, tbcPrice,
+     tbcDiscount, bStaff, btSeats, btNightPrice, lbl. RoomingList puts its sort field in place of SortByNumder_1 / SortByText_1 (in a _tmp copy). bt_Click, Dbl_Click,
+     ddl_Change(this.id) and ddl_Click(this.id) are made window.external by the caller. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="html" encoding="utf-8" indent="yes" />
   <xsl:template match="/">
-    <div>
-        <div id="tdlblOrderId"><xsl:value-of select="*/iOrderId" /></div>
-        <table id="Lines" class="List" dir="rtl">
-          <xsl:for-each select="*/*[*][1]">
-            <tr class="Header">
-              <xsl:for-each select="*[not(*)]"><th><xsl:value-of select="name()" /></th></xsl:for-each>
-            </tr>
-          </xsl:for-each>
-          <xsl:for-each select="*/*[*]">
-            <tr id="tr;{position()-1}" onclick="bt_Click(this.id)">
-              <xsl:for-each select="*[not(*)]"><td><xsl:value-of select="." /></td></xsl:for-each>
-              <td><span id="lbliTotalRows;{position()-1}"></span></td>
-            </tr>
-          </xsl:for-each>
-        </table>
-    </div>
+    <div id="tdlblOrderId"><xsl:value-of select="root/iOrderId" /></div>
+    <xsl:for-each select="root/Bulk">
+      <table id="BulkHeader;{iBulk}" class="List" dir="rtl">
+        <tr class="Header">
+          <th colspan="9"><xsl:value-of select="dtStart" /> - <xsl:value-of select="dtCheckOut" />
+            <input type="button" class="btSmall" id="btMealsPlan;{iBulk}" value="$Meals plan$" onclick="bt_Click(this.id)" /></th>
+        </tr>
+        <tr>
+          <td><select id="ddliFilterSubItemId;{iBulk}" onchange="ddl_Change(this.id)"><option value="0"></option>
+            <xsl:for-each select="/root/SubItemsList/SubItem"><option value="{iSubItemId}"><xsl:value-of select="sName" /></option></xsl:for-each></select></td>
+          <td><select id="ddliFilterRoomId;{iBulk}" onchange="ddl_Change(this.id)"><option value="0"></option>
+            <xsl:for-each select="/root/RoomsList/Room"><option value="{iRoomId}"><xsl:value-of select="sRoomName" /></option></xsl:for-each></select></td>
+          <td><input type="text" size="12" id="tbsClientNameFilter;{iBulk}" /></td>
+          <td><input type="text" size="2" id="tbsAdultsFilter;{iBulk}" /></td>
+          <td><input type="text" size="2" id="tbsChildsFilter;{iBulk}" /></td>
+          <td colspan="4"></td>
+        </tr>
+        <xsl:for-each select="Room">
+          <xsl:sort select="SortByNumder_1" data-type="number" />
+          <xsl:sort select="SortByText_1" />
+          <tr ondblclick="Dbl_Click(this.id)" id="tr;{../iBulk};{iLineIndex}">
+            <td><select id="ddlSubItemId;{../iBulk};{iLineIndex}" onchange="ddl_Change(this.id)">
+              <xsl:for-each select="/root/SubItemsList/SubItem"><option value="{iSubItemId}"><xsl:value-of select="sName" /></option></xsl:for-each></select></td>
+            <td><span id="lbl;{../iBulk};{iLineIndex}"></span>
+              <select id="ddlRoomId;{../iBulk};{iLineIndex}" onchange="ddl_Change(this.id)"><option value="{iRoomId}"><xsl:value-of select="sRoomName" /></option></select></td>
+            <td><xsl:value-of select="sClientName" /></td>
+            <td><select id="ddlAdults;{../iBulk};{iLineIndex}" onchange="ddl_Change(this.id)"><option value="{iAdults}"><xsl:value-of select="iAdults" /></option></select></td>
+            <td><select id="ddlChilds;{../iBulk};{iLineIndex}" onchange="ddl_Change(this.id)"><option value="{iChilds}"><xsl:value-of select="iChilds" /></option></select></td>
+            <td><select id="ddlInfants;{../iBulk};{iLineIndex}" onchange="ddl_Change(this.id)"><option value="{iInfants}"><xsl:value-of select="iInfants" /></option></select></td>
+            <td><select id="ddliBoardBase;{../iBulk};{iLineIndex}" onchange="ddl_Change(this.id)"><option value="{iBoardBase}"><xsl:value-of select="iBoardBase" /></option></select></td>
+            <td><input type="text" size="6" id="tbcUnitPrice;{../iBulk};{iLineIndex}" value="{cUnitPrice}" />
+              <input type="text" size="6" id="tbcPrice;{../iBulk};{iLineIndex}" value="{cPrice}" /></td>
+            <td><input type="text" size="4" id="tbcDiscount;{../iBulk};{iLineIndex}" value="{cDiscount}" />
+              <input type="checkbox" id="bStaff;{../iBulk};{iLineIndex}" onclick="bt_Click(this.id)">
+                <xsl:if test="bStaff = '1' or bStaff = 'True'"><xsl:attribute name="checked">checked</xsl:attribute></xsl:if>
+              </input>
+              <input type="button" class="btSmall" id="btSeats;{../iBulk};{iLineIndex}" value="$Seats$" onclick="bt_Click(this.id)" />
+              <input type="button" class="btSmall" id="btNightPrice;{../iBulk};{iLineIndex}" value="..." onclick="bt_Click(this.id)" /></td>
+          </tr>
+        </xsl:for-each>
+        <tr class="Header">
+          <td><span id="lbliTotalRows;{iBulk}"><xsl:value-of select="count(Room)" /></span></td>
+          <td colspan="2"></td>
+          <td><span id="lbliTotalAdults;{iBulk}"><xsl:value-of select="sum(Room/iAdults)" /></span></td>
+          <td><span id="lbliTotalChilds;{iBulk}"><xsl:value-of select="sum(Room/iChilds)" /></span></td>
+          <td><span id="lbliTotalInfants;{iBulk}"><xsl:value-of select="sum(Room/iInfants)" /></span></td>
+          <td></td>
+          <td><span id="lblcTotalPrice;{iBulk}"></span></td>
+          <td></td>
+        </tr>
+      </table>
+    </xsl:for-each>
+    <div>$Total$: <span id="lbliTotalRows;-1"><xsl:value-of select="count(root/Bulk/Room)" /></span></div>
   </xsl:template>
 </xsl:stylesheet>

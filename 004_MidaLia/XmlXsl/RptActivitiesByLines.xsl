@@ -23,7 +23,7 @@
             </tr>
           </xsl:for-each>
           <xsl:for-each select="*/*[*]">
-            <tr id="Row;{position()-1}" onclick="window.external.bt_Click(this.id)">
+            <tr id="Row;{position()-1}">
               <xsl:for-each select="*[not(*)]"><td><xsl:value-of select="." /></td></xsl:for-each>
             </tr>
           </xsl:for-each>

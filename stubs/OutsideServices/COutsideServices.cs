@@ -6,7 +6,8 @@
 //   inforu/Umail/Message/Send, inforu/SMS/SendSms        InforU.Url
 //   cellact/wsext2.asmx, cellact/wssend.asmx             Cellact.Url, Cellact.SendUrl
 //   zcredit/zcreditws.asmx         Zcredit.Url, GarbeZa_CCredit_PCI_clsZCreditWS (SOAP)
-//   zcredit/ZCreditWS/api/Transaction/CommitFullTransaction  (json card charging)
+//   zcredit/ZCreditWS/api/{Transaction/CommitFullTransaction|Token/GetTokenData|Reports/GetTransactionsReport}
+//                                  Zcredit.PciUrl (= .../zcredit; json card charging)
 //   boi/PublicApi/GetExchangeRates Boi.Url
 //   rates/currency.xml, rates/matah.shtml, rates/kur_sorgulama  BankIsraelRatesUrl, BizportalRatesUrl, TurkishRatesUrl
 //   callbox/app/global.php         CallBox.Url
@@ -21,6 +22,10 @@
 // The data (cards, coupons, vouchers, terminals, rates, addresses) is put in, and what was sent is
 // read back, through control/{list}: POST a json object or array adds or replaces entries by key,
 // GET returns the list. The lists are kept in memory and saved to the data file after each change.
+// Put in: MultiPassCards, DtsMembers, IcmegaVouchers, ZCreditTerminals, ZCreditCards, Rates,
+// TurkishRates, CnnVouchers, Addresses (shapes at each service below). Written by the calls: Mails
+// (InforU, Cellact, SMTP), Sms, MultiPassTransactions, DtsUses, ZCreditTransactions, CellactFiles,
+// CellactTemplates, CallBoxCalls, SpaPlusPrices, CacheRows, Advertisers, HelpIssues, OnlineRes, Hooks.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -202,6 +207,8 @@ namespace OutsideServices
                 case "zcredit":
                     if (sPath.EndsWith("CommitFullTransaction"))
                         Json(Reply, ZCreditCharge(JObject.Parse(sBody)));
+                    else if (sPath.EndsWith("GetTokenData") || sPath.EndsWith("GetTransactionsReport"))
+                        Json(Reply, ZCreditReport(aPath.Last(), JObject.Parse(sBody)));
                     else
                         ZCreditSoap(sAction, sBody, Reply);
                     return;
@@ -564,6 +571,32 @@ namespace OutsideServices
         {
             return Charge((string)Req["TerminalNumber"], (string)Req["Password"], (string)Req["CardNumber"], (string)Req["ExpDate_MMYY"],
                 Math.Abs(Number((string)Req["TransactionSum"])), ((string)Req["TransactionType"] ?? "01").TrimStart('0') == "53", (string)Req["J"] == "5");
+        }
+
+        // A token's card, and the terminal's transactions between two dates (yyyyMMdd or a full date).
+        private JObject ZCreditReport(string sOp, JObject Req)
+        {
+            if (!List("ZCreditTerminals").Any(t => (string)t["TerminalNumber"] == (string)Req["TerminalNumber"] && (string)t["Password"] == (string)Req["Password"]))
+                return new JObject { ["HasError"] = sOp == "GetTokenData" ? (JToken)"True" : true, ["ReturnCode"] = 1, ["ReturnMessage"] = "Terminal number or password is wrong" };
+            if (sOp == "GetTokenData")
+            {
+                var Card = List("ZCreditCards").FirstOrDefault(c => (string)c["Token"] == (string)Req["Token"]);
+                return Card == null ? new JObject { ["HasError"] = "True", ["ReturnCode"] = "2", ["ReturnMessage"] = "Token not found" }
+                    : new JObject { ["HasError"] = "False", ["ReturnCode"] = "0", ["ReturnMessage"] = "", ["CardNumber"] = Card["CardNumber"], ["ExpDate_MMYY"] = Card["ExpDate_MMYY"], ["HolderID"] = Card["HolderID"] };
+            }
+            DateTime Day(string s) { return DateTime.ParseExact(s.Length == 8 ? s : s.Substring(0, 10).Replace("-", ""), "yyyyMMdd", CultureInfo.InvariantCulture); }
+            DateTime dtFrom = Day((string)Req["FromDate"]), dtTo = Day((string)Req["ToDate"]).AddDays(1);
+            return new JObject
+            {
+                ["HasError"] = false, ["ReturnCode"] = 0, ["ReturnMessage"] = "",
+                ["Transactions"] = new JArray(List("ZCreditTransactions").Where(t => (string)t["TerminalNumber"] == (string)Req["TerminalNumber"] && (DateTime)t["Date"] >= dtFrom && (DateTime)t["Date"] < dtTo).Select(t => new JObject
+                {
+                    ["HasError"] = false, ["ReturnCode"] = 0, ["ReferenceNumber"] = ((int)t["ReferenceNumber"]).ToString(), ["VoucherNumber"] = ((int)t["ReferenceNumber"]).ToString(),
+                    ["CardNumber"] = "****" + ((string)t["CardNumber"]).Substring(Math.Max(0, ((string)t["CardNumber"]).Length - 4)), ["ExpDate_MMYY"] = t["ExpDate_MMYY"], ["Token"] = t["Token"],
+                    ["SaveDate"] = ((DateTime)t["Date"]).ToString("yyyy-MM-dd HH:mm:ss"), ["TransactionSum"] = ((double)t["Sum"]).ToString(CultureInfo.InvariantCulture),
+                    ["J"] = (bool?)t["AuthorizeOnly"] == true ? 5 : 0, ["DealTypeCode"] = (bool)t["IsRefund"] ? "53" : "00"
+                }))
+            };
         }
 
         private void ZCreditSoap(string sAction, string sBody, CReply Reply)

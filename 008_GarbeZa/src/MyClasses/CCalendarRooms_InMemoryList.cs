@@ -16,15 +16,14 @@ namespace GarbeZa.MyClasses
     {
         private CInfoToken _Token;
         private CMdb _mdb;
-        private CSubItemList _lstSubItems;
         private List<CCalendarRooms_InMemoryList_Line> _lst = new List<CCalendarRooms_InMemoryList_Line>();
         private DateTime _dtStartAt = DateTime.MaxValue;
 
+        /// <summary>The room counts come from the database (CMdb.RoomQty), as for the item calendar's database path.</summary>
         public CCalendarRooms_InMemoryList(CInfoToken Token, CMdb mdb, CSubItemList lstSubItems)
         {
             _Token = Token;
             _mdb = mdb;
-            _lstSubItems = lstSubItems;
         }
 
         /// <summary>The first date the list holds; before Fill no date is held.</summary>

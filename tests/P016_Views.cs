@@ -32,6 +32,8 @@ namespace Enterprise.Tests
         /// <summary>XSL name, the XML its caller builds, the ids its form reads (a name not listed takes DataSet and "Row;1").</summary>
         static readonly string[][] Cases =
         {
+            new[] { "ResNightsPrice.xsl", "<Nights bChangePrice=\"1\" bHidePersonsAndPrice=\"0\"><Night><iIndex>0</iIndex><dtDate>01/01/2026</dtDate><iAdults>2</iAdults><iChilds>0</iChilds><iInfants>0</iInfants><cPrice>100.00</cPrice></Night><Night><iIndex>1</iIndex><dtDate>02/01/2026</dtDate><iAdults>2</iAdults><iChilds>1</iChilds><iInfants>0</iInfants><cPrice>120.00</cPrice></Night></Nights>",
+                "ddlAdults;1", "ddlChilds;1", "ddlInfants;1", "cPrice;1", "btUpdate", "btReset", "btCancel" },
             new[] { "MealsTimingSet.xsl", "<NewDataSet><bResExtra>0</bResExtra><Line><iIndex>0</iIndex><dtDate>01/01/2026</dtDate><sDay>a</sDay><iAdults>2</iAdults><iChilds>1</iChilds></Line><Line><iIndex>1</iIndex><dtDate>02/01/2026</dtDate><sDay>b</sDay><iAdults>2</iAdults><iChilds>1</iChilds></Line></NewDataSet>",
                 "chkAll", "chk;1", "lblDate;1", "lblWeekDay;1", "btDate;1", "ddliAdults;1", "ddliChilds;1", "ddliSeat;1" },
             new[] { "BoardBaseSeats.xsl", "<NewDataSet><iRooms>2</iRooms><Line><iAdults>2</iAdults><iChilds>0</iChilds></Line><Rooms><Line><iSerialNo>1</iSerialNo><iIndex>0</iIndex><iAdults>2</iAdults><iChilds>0</iChilds></Line><Line><iSerialNo>2</iSerialNo><iIndex>1</iIndex><iAdults>1</iAdults><iChilds>0</iChilds></Line></Rooms><Total><Meal><iMeal>3</iMeal><Seat><iIndex>2</iIndex><sStartTime>19:00</sStartTime><iMaxQty>40</iMaxQty><iOcc>3</iOcc></Seat></Meal></Total></NewDataSet>",

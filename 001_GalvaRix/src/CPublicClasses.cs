@@ -73,7 +73,8 @@ namespace GalvaRix
         None = 0,
         Closure = 1,
         PaidOut = 2,
-        Openning = 3
+        Openning = 3,
+        eSalesKabala = 4
 
     }
 
@@ -110,7 +111,8 @@ namespace GalvaRix
     {
         Kitchen = 0,
         DininigRoom = 1,
-        TodayTommorow = 2
+        TodayTommorow = 2,
+        DayChange = 3
     }
 
 
@@ -130,7 +132,11 @@ namespace GalvaRix
     public enum eFillSource_t
     {
         UserRequest = 0,
-        Charts = 1
+        Charts = 1,
+        UseCashRegister = 2,
+        StatDirect = 3,
+        Db = 4,
+        Adds = 5
     }
 
     public enum eDinningRoomGroupBy_t

@@ -10,6 +10,16 @@ namespace GalvaRix
 {
     public static class Misc
     {
+        public static DateTime Min(DateTime dt1, DateTime dt2)
+        {
+            return dt1 < dt2 ? dt1 : dt2;
+        }
+
+        public static DateTime Max(DateTime dt1, DateTime dt2)
+        {
+            return dt1 > dt2 ? dt1 : dt2;
+        }
+
         /// <summary>
         /// The overlap tests use start-inclusive and end-exclusive bounds. For example, 1–3 against
         /// 3–5 does not overlap. A containment case is found through the swapped second pass.

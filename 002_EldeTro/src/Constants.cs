@@ -11,9 +11,9 @@ namespace EldeTro
     /// </summary>
     public enum eLineType_t { Reg=0, ItemsList = 1, ItemsListHeader = 2, TotalList = 3, TwoColumns = 4, DescColonValue = 5, Service = 6 }
     public enum eResConfLineType_t { Reg = 0, DateTimeSaparated = 5, Adds_Time = 6 }
-    public enum ePeriod_t { Monthly = 0, Weekly = 1, Daily = 2, Monthly_Totals = 3, TwoWeeks = 4, ThreeWeeks = 5}
+    public enum ePeriod_t { Monthly = 0, Weekly = 1, Daily = 2, Monthly_Totals = 3, TwoWeeks = 4, ThreeWeeks = 5, Year = 6, Days = 7, WeekPerDay = 8, GuestView = 9, Day_Across_Rooms = 10, TimeLine = 11, Roll = 12, NetRes = 13, WeeklyPivot = 14, DailyPivot = 15, MonthSummary = 16, TwoDaysBefeorToEndDate = 17}
     public enum eSaleType_t {PerNight=0,  PerRes=1, PerDay=2, EarlyCheckInSale = 3, ReservationSale = 4, DiscountSale = 5, NWNightOffSale = 6}
-    public enum eTariffType_t { Reg = 0, Daily=1, Monthly =2, PersonPerNight=3, PerHour=4, Cycle = 5, ConfirmOnPayment = 6, DayUse = 7, Housing = 8, OnGoing = 9, Compliment = 10, ENExact = 11, SIExact = 12, BY_ROOM = 13, OUTSIDE_ORDER = 14, FullBoard = 15}
+    public enum eTariffType_t { Reg = 0, Daily=1, Monthly =2, PersonPerNight=3, PerHour=4, Cycle = 5, ConfirmOnPayment = 6, DayUse = 7, Housing = 8, OnGoing = 9, Compliment = 10, ENExact = 11, SIExact = 12, BY_ROOM = 13, OUTSIDE_ORDER = 14, FullBoard = 15, Server_Occupancy_Special = 16, ALL_INCLUDED = 17, PkgTariff = 18, DayRate_Period = 19, DayRate_Forever = 20}
     public enum eWorkerType_t { All =0, Attendant=1, Cleaner=2, Waiter=3, Guide=4,Resource=9, Individual = 5, ActivitiesInstructor = 6}
 
     public enum eLineDiscountType_t {Amount=0, Percent=1, Regular = 2, Sum = 3, Policy = 4, Item = 5}
@@ -31,10 +31,11 @@ namespace EldeTro
         Invoice = 35,
         InvoiceReciept=32, Reciept=40, InvoiceCredit =33,
         InvoiceDelivery    = 200,
-        InvoiceCashRegister = 300
+        InvoiceCashRegister = 300,
+        NonDeductableTax = 400
 
     }
-    public enum eTaxDealType_t { Service = 1, Sale = 2, ServiceAndSale = 3, eHome = 4 }
+    public enum eTaxDealType_t { NoTax = 0, Service = 1, Sale = 2, ServiceAndSale = 3, eHome = 4 }
 
     /// <summary>
     /// Reference types identify the kind of row held in tblText; each number must stay unique, and
@@ -84,6 +85,11 @@ namespace EldeTro
         , ResAdditional_QTermsBody = 52
         , LoadFromOsBooking = 53
         , BnbItemActivities = 54
+        , eDynamicLine = 55
+        , POSAddresses = 56
+        , Restaurant = 57
+        , InvoiceLine = 59
+        , InvoiceHeader = 58
     }
 
     // Detailed on the resform
@@ -127,10 +133,11 @@ namespace EldeTro
     , SimpleText_NoHtmlBody =11
     , Quotation=12, WaitingList =13, Invoice=14
     , TestMail2 =15
-    , editUserLicense = 16, ForgotPassword = 17, ConfirmPax = 18}
+    , editUserLicense = 16, ForgotPassword = 17, ConfirmPax = 18
+    , Done = 19, FreeTextNewUsers = 20, POD2erp = 21, POD2erp_client = 22}
     public enum eVacancy_t {  NotSet =0, No=1, Yes=2 }
     
-    public enum eRoomCalMode_t { Regular = 0, Cleaning = 1, DinningRoom = 2, CleaningTotalRpt=3}
+    public enum eRoomCalMode_t { Regular = 0, Cleaning = 1, DinningRoom = 2, CleaningTotalRpt=3, DpAns = 4, CleaningByTime = 5, Days = 6, Assignment = 7, Rooming = 8, SubItems = 9}
     public enum eOthHu_t { None = 0, OTH = 1 , HU=2, OOO=3, FullSys_I = 4, FullSys_II = 5 }
     public enum eOverBooking_t { Default_Open_CloseForOverBooking=0, Open=1, Close=2, NoBookingNoOverBooking = 3, BookingOnNoOverBooking = 4, BookingOnOverBookingOn = 5, OK = 6, NEGATIVE_INVENTORY = 7, CloseAvailability = 8, Unavailable = 9, AutoApproveOverbooking = 10}
 
@@ -206,6 +213,8 @@ namespace EldeTro
         , CashRegister =0x100
         , Inventory = 0x200
         , DigitalSignature = 0x400
+        , VOICEMAIL = 0x800
+        , BACK_OFFICE = 0x1000
         , Marketing_Inquiries =0x2000
         , DigitalHandSignature = 0x4000
         , Disclaimers = 0x8000
@@ -219,12 +228,15 @@ namespace EldeTro
         , ResSurvey = 0x800000
         , Production = 0x1000000
         , Basic = 0x2000000
+        , TEST = 0x4000000
+        , iJournalVoucher = 0x8000000
+        , CMSImpl = 0x10000000
 
     }
 
     public enum eSearchEntity_t { None = 0,  ReservauionId =1 , ClientId = 2, dtStart=3, AgentOrderId =9, Coupon=7, Price =8 }
     public enum eSendMailVia_t { SelfSMTP = 0, MidaliaSMTP = 1 ,  }
-    public enum eSendMailStatus_t { Success =0, Failed=1, WrongEMailAddress=2, AttachFileNotFind=3, }
+    public enum eSendMailStatus_t { Success =0, Failed=1, WrongEMailAddress=2, AttachFileNotFind=3, ePartialyOk=4, eFailCertificate=5 }
     public enum eRefType_t { None = 0, ReservationLine = 1 , AddsLine = 2 , PreSaleCoupon =3 , ManagementFee = 4
     , Maint =5, Expense = 6, Reservations_MonthlyPaiment = 7 , Extra_MonthlyPayment = 8
     , Department =9, Coupon =10, MimushExtraLine = 11, ItemCoupon = 12, ChainCoupon = 13
@@ -239,6 +251,8 @@ namespace EldeTro
     , Accountenvelope = 22
     , PrePaidExecuted = 23
     , MenuCateg = 24
+    , Extra = 25
+    , InvoiceLine = 26
     }
     public enum eRefType_t2 { None = 0 , ReservationLine =1 , AddsLine =2 , InvoiceInternalKey = 3 }
     public enum eUserDecision_t { None =0 , NeedAsk =1 , Yes=2, No=3}
@@ -270,7 +284,10 @@ namespace EldeTro
     {
         Reg = 0 ,
         Smart_CashReg=10, Thin_CashReg =20 ,
-        Thin_CashReg_Plus_Clients = 15
+        Thin_CashReg_Plus_Clients = 15,
+        Kitchen = 30,
+        Deployment = 40,
+        Enterprise = 50
     }
 
     public enum eSimpleHtml_t

@@ -15,6 +15,17 @@ namespace EldeTro.ExtensionMethods
             return Math.Round(cValue, 2);
         }
 
+        /// <summary>The value as a short (Convert.ToInt16: rounded, an overflow throws).</summary>
+        public static short To_Int16(this int iValue)
+        {
+            return Convert.ToInt16(iValue);
+        }
+
+        public static short To_Int16(this decimal cValue)
+        {
+            return Convert.ToInt16(cValue);
+        }
+
         /// <summary>
         /// The text escaped for an XML element, as CStr.ParseXmlCompitible.
         /// </summary>

@@ -6,6 +6,7 @@ namespace EldeTro
     public enum FormMode_t
     {
         InsertMode,
-        EditMode
+        EditMode,
+        ReadOnly
     }
 }

@@ -26,6 +26,9 @@ namespace EldeTro
         Normal = 17,
         MnthlyExpns = 18,
         Walkin = 19,
-        Level_111 = 20
+        Level_111 = 20,
+        QuickComplex = 21,
+        FrmResModeType_Editing = 22,
+        Complex = 23
     }
 }

@@ -9,6 +9,9 @@ namespace EldeTro
         ByDtCreated = 1,
         ByDtStart = 2,
         eMesofRange_Sale_Consumption = 3,
-        eMesofRange_Consumption = 4
+        eMesofRange_Consumption = 4,
+        eExpenses = 5,
+        DoNotCountCouponUtilizationForRevenue = 6,
+        ExpecteToday_EPP = 7
     }
 }

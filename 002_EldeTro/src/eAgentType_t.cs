@@ -13,6 +13,7 @@ namespace EldeTro
         SmSupplier,
         Client,
         Broker,
-        Fixed
+        Fixed,
+        Pickup
     }
 }

@@ -23,6 +23,7 @@ namespace EldeTro
         Presale = 14,
         MonthlyPaymentRecipientTransfer = 15,
         Tour = 16,
-        ColesDebtBalance = 17
+        ColesDebtBalance = 17,
+        Agent = 18
     }
 }

@@ -6,6 +6,8 @@ namespace EldeTro
     public enum eCoatingStyle_t
     {
         BB = 0,
-        Hotel = 1
+        Hotel = 1,
+        ThreeD = 2,
+        eFlatStyle = 3
     }
 }

@@ -29,6 +29,11 @@ namespace EldeTro
         eNightBed = 22,
         StatClientPays_CouponPrice = 23,
         ClientPays_CouponPrice = 24,
-        Agent_CouponPrice = 25
+        Agent_CouponPrice = 25,
+        CheckOut = 26,
+        PerPersonPerNight_ByDateTiming = 27,
+        Data = 28,
+        ClientAccount = 29,
+        Credit = 30
     }
 }

@@ -9,6 +9,9 @@ namespace EldeTro
         ICMEGA = 11,
         MULTIPASS = 12,
         Leumi = 13,
-        Visa = 14
+        Visa = 14,
+        Ilan = 15,
+        newIsrael = 16,
+        MidaLia = 17
     }
 }

@@ -6,6 +6,10 @@ namespace EldeTro
     public enum eFlowType_t
     {
         Synchronous = 0,
-        NotSynchronous = 1
+        NotSynchronous = 1,
+        eGoMenuButton = 2,
+        HOME = 3,
+        FOH = 4,
+        GO1 = 5
     }
 }

@@ -7,6 +7,10 @@ namespace EldeTro
     {
         None = 0,
         HeadSlaves = 1,
-        HeadGroup = 2
+        HeadGroup = 2,
+        HQ = 3,
+        New_HQ = 4,
+        InvoiceSide = 5,
+        HeadMother = 6
     }
 }

@@ -11,6 +11,7 @@ namespace EldeTro
         No = 0,
         Coupons = 1,
         Mimushim = 2,
-        Both = 3
+        Both = 3,
+        ShowUtilisationButNotCost = 4
     }
 }

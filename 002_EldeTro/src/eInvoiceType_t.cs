@@ -50,6 +50,7 @@ namespace EldeTro
         DISCOUNT = 54,
         PURCHASE = 55,
         CREDIT100 = 100,
+        eInvoiceFromHotel_111 = 111,
         BankCardTransaction = 56,
         CreditCardConfirmation = 57,
         Data = 58,
@@ -63,6 +64,12 @@ namespace EldeTro
         Zmanim_InvoiceServices = 66,
         Zmanim_ShipmentSupply = 67,
         Zmanim_ReceiptSupply = 68,
-        Zmanim_InvoiceSupply = 69
+        Zmanim_InvoiceSupply = 69,
+        Donation = 70,
+        ReceiptHotel = 71,
+        Documents = 72,
+        PriceInvoice = 73,
+        Pending = 74,
+        ReferenceInvoice999 = 999
     }
 }

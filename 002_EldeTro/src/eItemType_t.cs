@@ -8,6 +8,8 @@ namespace EldeTro
         NotSet = 0,
         Zimmer = 1,
         Hotel = 2,
+        CageRental = 3,
+        Sites = 4,
         RoomId_1 = 1,
         Extra_2 = 2,
         ExtraType_10 = 10,

@@ -1,11 +1,12 @@
 namespace EldeTro
 {
     /// <summary>
-    /// The value 1 is unused, so a cast from 1 gives no named member.
+    /// The value 1 is Room_item.
     /// </summary>
     public enum eItemsType_t
     {
         All = 0,
+        Room_item = 1,
         SimpleOnly = 2,
         RestaurantOnly = 3,
         EditMode_All = 4,

@@ -5,12 +5,15 @@ namespace EldeTro
     /// </summary>
     public enum eUserPermission_t
     {
+        None = 0,
         ReadOnly = 2,
         Waiter = 3,	
+        CanAddTables = 4,
         Clerk=5,
         SeniorClerk = 10,
         RestaurantMgr = 15,
         Manager = 20,
+        Controller = 25,
         SeniorManager = 30,
         Admin = 99,
         /// <summary>

@@ -34,7 +34,10 @@ ORDER BY O.dtStart
 /* 3 */
 SELECT T.iItemId, T.iSubItemId, T.iRoomId, T.sRoomName, T.iSort, ifnull(T.iBlockSort, 0) as iRoomsGroup, ifnull(T.iCategories, 0) as iCategories, '' as sCategories,
 case when ifnull(T.bOOO, 0) = 1 then 1 else 0 end as bOOO, case when ifnull(T.bClean, 0) = 1 or ifnull(T.dtCleanDate, '2000-01-01') >= '@dtToday' then 1 else 0 end as bClean,
-ifnull((select max(M.sDesc) from RoomMaintenance M where M.iItemId = T.iItemId and M.iRoomId = T.iRoomId and ifnull(M.bDeleted, 0) = 0 and M.dtStart <= '@dtNow' and M.dtEnd >= '@dtNow'), '') as sMaintenance
+ifnull((select max(M.sDesc) from RoomMaintenance M where M.iItemId = T.iItemId and M.iRoomId = T.iRoomId and ifnull(M.bDeleted, 0) = 0 and M.dtStart <= '@dtNow' and M.dtEnd >= '@dtNow'), '') as sMaintenance,
+ifnull(T.iSonRoomId, 0) as iSonRoomId,
+case when exists (select 1 from Reservations R where R.iItemId = T.iItemId and R.iSubItemId = T.iSubItemId and R.iRoomId = T.iRoomId and ifnull(R.iRoomStatus, 0) = 5
+ and date(R.dtStart) <= '@dtToday' and date(R.dtEnd) >= '@dtToday') then 1 else 0 end as bClientInRoom
 FROM TblSIRoomsNames T
 WHERE T.iSubItemId = @iSubItemId
 ORDER BY T.iSort, T.iRoomId

@@ -30,7 +30,7 @@ namespace MidaLia
         int _iWorkingHoursStart = 10, _iWorkingHoursEnd = 20;
         DataSet _dsDepartments;
         int _iActvInterval = 15, _iDayDuration = 10;
-        ePeriod_t _ePeriod = ePeriod_t.Day;
+        ePeriod_t _ePeriod = ePeriod_t.Daily;
         Dictionary<ActvKey, CActvBoardLineHeader> _lstBoardActivities;
         public CActivitiesBoard_InMemoryList _InMemoryList;
         List<bxActivitiesTypes> _ActivitiesTypes;
@@ -91,9 +91,61 @@ namespace MidaLia
                             Cell1.iIndex == Cell2.iIndex;
         }
 
+        /// <summary>
+        /// An element named sName with one child per public field of o; a list field gives one
+        /// child per item, named after the item's type.
+        /// </summary>
+        private static XmlElement xmlFields(XmlDocument doc, string sName, object o)
+        {
+            XmlElement el = doc.CreateElement(sName);
+            foreach (System.Reflection.FieldInfo f in o.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+            {
+                object v = f.GetValue(o);
+                if (v is IList)
+                {
+                    XmlElement lst = doc.CreateElement(f.Name);
+                    foreach (object item in (IList)v)
+                        if (item != null)
+                            lst.AppendChild(xmlFields(doc, item.GetType().Name, item));
+                    el.AppendChild(lst);
+                }
+                else
+                {
+                    XmlElement fe = doc.CreateElement(f.Name);
+                    fe.InnerText = v == null ? "" : (v is bool ? ((bool)v ? "1" : "0") : Convert.ToString(v));
+                    el.AppendChild(fe);
+                }
+            }
+            return el;
+        }
+
         public void Clear_AfterDeptChanged()
         {
             _lstBoardActivities = null;
+        }
+
+        /// <summary>
+        /// The board of the department for the period, as Fill builds it: its activity rows with
+        /// their lines and cells, as XML under the root "Board" (empty when it cannot be filled).
+        /// </summary>
+        public string xmlBoard(short iDeptId, bool bForce)
+        {
+            try
+            {
+                if (!Fill(iDeptId, bForce) || _lstBoardActivities == null)
+                    return "<Board />";
+                XmlDocument doc = new XmlDocument();
+                XmlElement root = doc.CreateElement("Board");
+                doc.AppendChild(root);
+                foreach (CActvBoardLineHeader Header in _lstBoardActivities.Values)
+                    root.AppendChild(xmlFields(doc, "Activity", Header));
+                return doc.OuterXml;
+            }
+            catch (Exception e)
+            {
+                CLogger.LogErr("CActvBoard.xmlBoard", e);
+                return "<Board />";
+            }
         }
 
         /// <summary>
@@ -105,7 +157,7 @@ namespace MidaLia
         {
             switch(_ePeriod)
             {
-                case ePeriod_t.Day:
+                case ePeriod_t.Daily:
                     // Trimming through a yyyy-MM-dd string drops the time, so the date is
                     // midnight.
                     _dtDate = Convert.ToDateTime(_dtDate.ToString("yyyy-MM-dd"));
@@ -115,12 +167,12 @@ namespace MidaLia
                     // can pass 24. A 20:00 start with 10 hours gives 1*24 + 6 = 30.
                     _iWorkingHoursEnd = (Convert.ToDateTime(_dtEnd.ToShortDateString()) - Convert.ToDateTime(_dtStart.ToShortDateString())).Days * 24 + _dtEnd.Hour;
                     break;
-                case ePeriod_t.Week:
+                case ePeriod_t.Weekly:
                     _dtDate = Convert.ToDateTime(_dtDate.ToString("yyyy-MM-dd"));
                     _dtStart = _dtDate;
                     _dtEnd = _dtStart.AddDays(6);
                     break;
-                case ePeriod_t.Month:
+                case ePeriod_t.Monthly:
                     CDateTime objDateTime = new CDateTime();
                     objDateTime.SetDate(_dtDate);
                     objDateTime.SetFirstDayOfMonth();
@@ -537,7 +589,7 @@ namespace MidaLia
 
                         //Empty Cells are pseudocells that will be ffor Activiteis table.
                         //Day as columns.
-                        if (ePeriod == ePeriod_t.Day)
+                        if (ePeriod == ePeriod_t.Daily)
                             for (DateTime t = _dtStart; t < _dtEnd; t = t.AddMinutes(_iActvInterval))
                             {
                                 CActvBoardCell ActvBoardCell = new CActvBoardCell();
@@ -581,7 +633,7 @@ namespace MidaLia
                     // From the first of the current month on, and only online, data comes from the
                     // in-memory list. Earlier dates and offline mode read the database directly.
                     DateTime dtPresentMonth = Convert.ToDateTime(DateTime.Now.Year.ToString() + "-" + DateTime.Now.Month.ToString() + "-01");
-                    if (_dtDate >= dtPresentMonth && _Token.eAppMode == AppMode.Online)
+                    if (_dtDate >= dtPresentMonth && _Token.eAppMode == AppMode.OnLine)
                     {
                         if (_InMemoryList == null)
                         {
@@ -591,7 +643,7 @@ namespace MidaLia
                         // is refreshed, and Force is passed through.
                         if (_Token.Cache.Activities.bTrustCache)
                         {
-                            if (ePeriod == ePeriod_t.Day)
+                            if (ePeriod == ePeriod_t.Daily)
                                 bRes = _InMemoryList.FillByCash(_dtDate, _dtDate);
                             else
                                 bRes = _InMemoryList.FillByCash(_dtStart, _dtEnd);
@@ -602,7 +654,7 @@ namespace MidaLia
                         }
                         // For the day view, the filter range runs from the board date to the next
                         // midnight.
-                        if (ePeriod == ePeriod_t.Day)
+                        if (ePeriod == ePeriod_t.Daily)
                             dvActv = _InMemoryList.dv(_Token.bHeadOffice, _Token.iItemId, _dtDate, _dtDate.AddDays(1), iDeptId, 0);
                         else
                             dvActv = _InMemoryList.dv(_Token.bHeadOffice, _Token.iItemId, _dtStart, _dtEnd, iDeptId, 0);
@@ -616,7 +668,7 @@ namespace MidaLia
                         sSql = sSql.Split(Convert.ToChar("~"))[12];
                         sSql = sSql.Replace("@bHeadOffice", _Token.bHeadOffice ? "1" : "0");
                         sSql = sSql.Replace("@iItemId", _Token.iItemId.ToString());
-                        if (ePeriod == ePeriod_t.Day)
+                        if (ePeriod == ePeriod_t.Daily)
                         {
                             // Removing the ForBoardOnly comment markers turns on the query parts
                             // that are used only for the day board.
@@ -688,7 +740,7 @@ namespace MidaLia
                             }
                             // Rows whose order cannot be loaded or is not Active are skipped. A
                             // missing order is logged but not shown to the user.
-                            if (bCrappyOrder || OrderHeader.iStatus != (short)eOrderStatus_t.Active)
+                            if (bCrappyOrder || OrderHeader.iStatus != (short)eDbRowStatus_t.Active)
                                 continue;
 
                             xxx = 3;
@@ -703,8 +755,8 @@ namespace MidaLia
                             Qty = Convert.ToInt16(drv["iQty"]);
                             iAddsQty = Convert.ToInt16(drv["iAddsQty"]);
 
-                            bIsStorge = Convert.ToInt16(drv["iLineType"]) == (short)eLineType_t.Storge;
-                            if (ePeriod == ePeriod_t.Day)
+                            bIsStorge = Convert.ToInt16(drv["iLineType"]) == (short)EldeTro.eOrderLineType_t.Quotation;
+                            if (ePeriod == ePeriod_t.Daily)
                             {
                                 dt_Start = Convert.ToDateTime(drv["dtStart"]);
                                 dt_End = Convert.ToDateTime(drv["dtEnd"]);
@@ -783,7 +835,7 @@ namespace MidaLia
                             }
                             catch { }
 
-                            if (ePeriod == ePeriod_t.Day)
+                            if (ePeriod == ePeriod_t.Daily)
                             {
                                 sExtraDesc = drv["sExtraDesc"].ToString();
                                 iSubItemId = Convert.ToInt32(drv["iSubItemId"]);
@@ -831,7 +883,7 @@ namespace MidaLia
                                     sWorkerColor = "";
                                 }
                             }
-                            if (ePeriod == ePeriod_t.Day)
+                            if (ePeriod == ePeriod_t.Daily)
                             {
                                 int iLine = 0;
                                 CActvBoardLineHeader SETheader;
@@ -852,7 +904,7 @@ namespace MidaLia
                                     {
                                         // Only appointments repeat for each unit of Qty. Other
                                         // types are placed once.
-                                        if (iActivityType != (short)eActivityType_t.Appointment && j > 0)
+                                        if (iActivityType != (short)eActivityType_t.TreatType && j > 0)
                                             break;
                                         bool bCellsFound = false;
                                         // The scan starts at the activity start, or at the
@@ -1128,7 +1180,7 @@ namespace MidaLia
                 if (_dsDepartments == null)
                     _dsDepartments = _mdb.ds("select iDeptId, sDesc from ExtrasDepartments where iParentDeptId = -1 ORDER BY sDesc");
 
-                if (ePeriod == ePeriod_t.Day)
+                if (ePeriod == ePeriod_t.Daily)
                 {
                     xmlChild = docXml.CreateElement("dtDate");
                     xml_Node = docXml.CreateTextNode(_dtDate.ToShortDateString());
@@ -1145,7 +1197,7 @@ namespace MidaLia
                     xmlChild.AppendChild(xml_Node);
                     xmlRoot.AppendChild(xmlChild);
                 }
-                else if (ePeriod == ePeriod_t.Week)
+                else if (ePeriod == ePeriod_t.Weekly)
                 {
                     xmlChild = docXml.CreateElement("dtStart");
                     xml_Node = docXml.CreateTextNode(_dtStart.ToShortDateString());
@@ -1162,7 +1214,7 @@ namespace MidaLia
                 string sRemark;
                 string[] sRemarkArray;
 
-                if (ePeriod == ePeriod_t.Day)
+                if (ePeriod == ePeriod_t.Daily)
                 {
                     sTxt = _mdb.HolidayName(_Token.bHeadOffice, _Token.iParentItemId, _dtDate);
                     if (sTxt != null && sTxt.Length > 0)
@@ -1254,7 +1306,7 @@ namespace MidaLia
                         xmlRoot.AppendChild(xmlAct);
 
                         xmlChild = docXml.CreateElement("D");
-                        if (ePeriod == ePeriod_t.Month)
+                        if (ePeriod == ePeriod_t.Monthly)
                             xml_Node = docXml.CreateTextNode(t.Day.ToString().Length < 2 ? "0" + t.Day.ToString() : t.Day.ToString());
                         else
                             xml_Node = docXml.CreateTextNode(t.ToShortDateString());
@@ -1262,7 +1314,7 @@ namespace MidaLia
                         xmlAct.AppendChild(xmlChild);
 
                         xmlChild = docXml.CreateElement("WD");
-                        xml_Node = docXml.CreateTextNode(CMisc.sDayOfWeek(Convert.ToInt32(t.DayOfWeek), _Token.eLang));
+                        xml_Node = docXml.CreateTextNode(EldeTro.CMisc.sDayOfWeek(Convert.ToInt32(t.DayOfWeek), _Token.eLang));
                         xmlChild.AppendChild(xml_Node);
                         xmlAct.AppendChild(xmlChild);
 
@@ -1319,14 +1371,14 @@ namespace MidaLia
 
                 sRemark = "";
                 // This reads the stored period, not the ePeriod argument.
-                if (_ePeriod == EldeTro.ePeriod_t.Day)
+                if (_ePeriod == EldeTro.ePeriod_t.Daily)
                 {
-                    string sqRemark = "select sRemark from tblRemarks where iItemId = @iItemId and iRefType = " + ((int)eRemarkReferenceType.DailySchedule).ToString() + " and iRefId = @idt";
+                    string sqRemark = "select sRemark from tblRemarks where iItemId = @iItemId and iRefType = " + ((int)etblTextRefType_t.DayRemark).ToString() + " and iRefId = @idt";
                     Int16 iAccount = _Token.bHeadOffice ? _Token.iParentItemId : _Token.iItemId;
                     sqRemark = sqRemark.Replace("@iItemId", iAccount.ToString());
                     // The remark is keyed by the account, which is the parent item for head
                     // office, and by the date turned into an integer.
-                    sqRemark = sqRemark.Replace("@idt", CMisc.ToInt32(_dtDate).ToString());
+                    sqRemark = sqRemark.Replace("@idt", EZMisc.CMisc.ToInt32(_dtDate).ToString());
                     // A count is checked first, so a missing remark ends as an empty string.
                     if (_mdb.ExecuteIntScalar(sqRemark.Replace("sRemark", "count(*)")) > 0)
                     {

@@ -11,7 +11,6 @@ using GarbeZa;
 using EldeTro.Cache;
 using System.Data;
 
-using WRC.Common.Controls;
 using static EZdb.CMdb;
 
 namespace MidaLia
@@ -384,8 +383,8 @@ namespace MidaLia
                             actvCache = _Token.Cache.Activities.Get(item.iItemId, dtStart, dtEnd);
                         else
                         {
-                            foreach (bxActivities line in _Token.Cache.Activities.Get(item.iItemId, dtStart, dtEnd))
-                                actvCache.Add(line);
+                            foreach (bxActivities actv in _Token.Cache.Activities.Get(item.iItemId, dtStart, dtEnd))
+                                actvCache.Add(actv);
                         }
                     }
                 }

@@ -165,7 +165,7 @@ namespace MidaLia
         {
             try
             {
-                Frm.DisplayConnectToServer(true);
+                Frm.DisplayConnectToServer(true, false);
                 _bStatus = Replicate(Frm);
             }
             catch (Exception ex)
@@ -804,7 +804,7 @@ namespace MidaLia
             bool bStatus = true;
             CReservation OnLineRes = new COnLineReservation(_Settings.Token.iItemId, _Settings.Token, _mdb);
             CReservation OffLineRes = new COffLineReservation(_Settings.Token.iItemId, _Settings.Token, _mdb);
-            CClient Client = new CClient(_mdb);
+            EZdb.CClient Client = new EZdb.CClient(_mdb);
             bool bCoordinatePayments = (_mdb.GetParam(_Settings.Token.iItemId, "MnthlyPay_CoordinatePayments") == "1");
 
             CLogger.LogErr("TransferOffLineToOnLine");
@@ -812,7 +812,7 @@ namespace MidaLia
             try
             {
                 
-                Frm.DisplaySimpleProgressMsg((_Settings.Token.eLang == eLang_t.Hebrew) ? "מוריד עדכונים לתוכנה. אנא המתן..." : "Update Software, Please wait…", false);
+                Frm.DisplaySimpleProgressMsg((_Settings.Token.eLang == eLang_t.Heb) ? "מוריד עדכונים לתוכנה. אנא המתן..." : "Update Software, Please wait…", false);
 
                 // ++++++++++++ clients ++++++++++++ ;
                 int iLoopCounter;
@@ -899,7 +899,7 @@ namespace MidaLia
 
                                     if (bStatus == true)
                                     {
-                                        bStatus = CMakeRes.FillReservation(_Settings.Token, _mdb, _Settings.Token.iItemId, iOffLineOrderId, eOrderLineType_t.Reservations, ref OffLineRes, ref iNewOrderId);
+                                        bStatus = CMakeRes.FillReservation(_Settings.Token, _mdb, _Settings.Token.iItemId, iOffLineOrderId, eOrderLineType_t.Reservation, ref OffLineRes, ref iNewOrderId);
                                         OffLineRes.iOrderId = 0;
                                         for (int Subitem = 0; Subitem < OffLineRes.lstSubItems.Count; Subitem++)
                                         {
@@ -983,7 +983,7 @@ namespace MidaLia
                                     if (bStatus == true)
                                     {
                                         bStatus = CMakeRes.FillReservation(_Settings.Token, _mdb, _Settings.Token.iItemId, iOffLineOrderId
-                                            , eOrderLineType_t.Reservations, ref OffLineRes, ref iNewOrderId);
+                                            , eOrderLineType_t.Reservation, ref OffLineRes, ref iNewOrderId);
                                         OffLineRes.iOrderId = 0;
                                         for (int Subitem = 0; Subitem < OffLineRes.lstSubItems.Count; Subitem++)
                                         {

@@ -13,6 +13,10 @@ using System.Xml.XPath;
 
 namespace MidaLia
 {
+    /// <summary>
+    /// The CRM client list searches (CClientList.Load).
+    /// </summary>
+    public enum eSearchType_t { ByLikeExpr = 0, AdvancedSearch = 1, BirthDay = 2, Marriage = 3, GuestsBetweenDates = 4, NewClients = 5, BlackList = 6 }
 
     class CClientList
     {
@@ -802,7 +806,7 @@ namespace MidaLia
             {
                 // The icon file depends on the language: Hebrew uses CheckIn.png and every other
                 // language uses CheckOut.png.
-                if (_Settings.Token.eLang == eLang_t.HEBREW)
+                if (_Settings.Token.eLang == eLang_t.Heb)
                 {
                     scriptEl.InnerHtml = "<img src=\"" +
           _Settings.Token.sImagesDir + "CheckIn.png\" />";

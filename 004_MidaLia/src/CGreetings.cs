@@ -843,7 +843,7 @@ namespace MidaLia
 
                     // When mail goes through the external Midalia sender, free text and the two
                     // holidays are not written to the list here.
-                    bool bByPassMail = bSendMailViaMidalia && (uEmailType == EldeTro.eMailType_t.FreeText || uEmailType == EldeTro.eMailType_t.Passover || uEmailType == EldeTro.eMailType_t.RoshHashana);
+                    bool bByPassMail = bSendMailViaMidalia && (uEmailType == EldeTro.eMailType_t.FreeText || uEmailType == EldeTro.eMailType_t.Passover || uEmailType == EldeTro.eMailType_t.Roshhashana);
 
                     // Item 1002 always gets these lists, whatever the Midalia setting.
                     if (iItemId == 1002)
@@ -1027,7 +1027,7 @@ namespace MidaLia
                 }
 
                 bSendSMS = bSendMail = false;
-                uEmailType = EldeTro.eMailType_t.Bday;
+                uEmailType = EldeTro.eMailType_t.BirthDay;
                 iRet = CLocalMdb.iCheckSendMailSms(_mdb, this._Settings.Token.iMailItemId, uEmailType);
 
                 switch (iRet)
@@ -1095,7 +1095,7 @@ namespace MidaLia
                 }
 
                 bSendSMS = bSendMail = false;
-                uEmailType = EldeTro.eMailType_t.Anniversary;
+                uEmailType = EldeTro.eMailType_t.Marriage;
                 iRet = CLocalMdb.iCheckSendMailSms(_mdb, this._Settings.Token.iMailItemId, uEmailType);
 
                 switch (iRet)
@@ -1135,7 +1135,7 @@ namespace MidaLia
                     sb.Append(sTmp);
                 }
 
-                if (_Settings.Token.eLang == EldeTro.eLang_t.Hebrew)
+                if (_Settings.Token.eLang == EldeTro.eLang_t.Heb)
                 {
                     if (RoshHashana != null)
                     {
@@ -1554,7 +1554,7 @@ namespace MidaLia
                 bool bMail = false;
                 bool bSms = false;
 
-                EldeTro.eMailType_t uEmailType = EldeTro.eMailType_t.Bday;
+                EldeTro.eMailType_t uEmailType = EldeTro.eMailType_t.BirthDay;
 
                 int iRes = CLocalMdb.iCheckSendMailSms(_mdb, this._Settings.Token.iMailItemId, uEmailType);
 
@@ -1724,7 +1724,7 @@ namespace MidaLia
                 bool bMail = false;
                 bool bSms = false;
                 int iRes;
-                EldeTro.eMailType_t uEmailType = EldeTro.eMailType_t.Anniversary;
+                EldeTro.eMailType_t uEmailType = EldeTro.eMailType_t.Marriage;
 
                 iRes = CLocalMdb.iCheckSendMailSms(_mdb, this._Settings.Token.iMailItemId, uEmailType);
                 switch (iRes)
@@ -1769,7 +1769,7 @@ namespace MidaLia
         {
             if (_RoshHashana == null)
             {
-                if (_Settings.Token.eLang == EldeTro.eLang_t.Hebrew)
+                if (_Settings.Token.eLang == EldeTro.eLang_t.Heb)
                 {
                     string sSQL = _mdb.SQLQuery("ClientSMSList");
                     sSQL = sSQL.Replace("@bHeadOffice", HeadOffice ? "1" : "0");
@@ -1828,7 +1828,7 @@ namespace MidaLia
         {
             if (_Passover == null)
             {
-                if (_Settings.Token.eLang == EldeTro.eLang_t.Hebrew)
+                if (_Settings.Token.eLang == EldeTro.eLang_t.Heb)
                 {
                     string sSQL = _mdb.SQLQuery("ClientSMSList");
                     sSQL = sSQL.Replace("@bHeadOffice", HeadOffice ? "1" : "0");

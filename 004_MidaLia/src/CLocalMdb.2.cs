@@ -18,7 +18,7 @@ namespace MidaLia
     /// Static helpers shared by the back-office screens; every method takes its token and database
     /// from the caller.
     /// </summary>
-    public static class CLocalMdb
+    public static partial class CLocalMdb
     {
         public static bool LogExec(string sFileName, string sLine)
         {
@@ -74,7 +74,7 @@ namespace MidaLia
         {
             bool bOk = true;
 
-            if (_Token.eAppMode == AppMode.LocalOffice)
+            if (_Token.eAppMode == AppMode.OffLine)
             {
                 // An empty coupon number does nothing, and the method still returns true.
                 if (sCouponNo.Length > 0)
@@ -120,7 +120,7 @@ namespace MidaLia
         {
             bool bOk = true;
 
-            if (_Token.eAppMode == AppMode.LocalOffice)
+            if (_Token.eAppMode == AppMode.OffLine)
             {
                 string sSQL;
 
@@ -406,7 +406,7 @@ namespace MidaLia
 
                                         // A single web service instance is created lazily and is
                                         // shared by the batch save and the per-line calls below.
-                                        if (_Token.eAppMode == AppMode.Production && wService == null)
+                                        if (_Token.eAppMode == AppMode.OnLine && wService == null)
                                         {
                                             wService = new CWebService(_Token);
                                         }
@@ -465,7 +465,7 @@ namespace MidaLia
                         // stay in step.
                         iReservationsOrdersId = Convert.ToInt32(roomingListLines.lstiOrderIds[i]);
                         iReservationsLineId = gRLL.iReservationsLineId;
-                        if (_Token.eAppMode == AppMode.Production)
+                        if (_Token.eAppMode == AppMode.OnLine)
                         {
                             // In Production this result replaces the batch result; in other modes
                             // the result of InsUpd decides whether the local updates run.
@@ -501,7 +501,7 @@ namespace MidaLia
             #region preper query 1
             string sSQL = _mdb.SQLQuery("Statistics");
             
-            sSQL.Replace("@bHeadOffice", (bHeadOffice ? "1" : "0"))
+            sSQL = sSQL.Replace("@bHeadOffice", (bHeadOffice ? "1" : "0"))
                 .Replace("@iItemId", iItemId.ToString())
                 .Replace("@dtStart", dtStart.ToString("yyyy-MM-dd"))
                 .Replace("@dtEnd", dtEnd.ToString("yyyy-MM-dd"));
@@ -531,7 +531,7 @@ namespace MidaLia
             // register lines for that agent are reported.
             if (iAgentId == 0)
             {
-                objDS1 = CData.dsRptRevenueByInv(_Token, _mdb, _Token.bHeadOffice, _Token.Item.iInvoiceItemId, sRptName, dtStart, dtEnd, eIncludeCouponsAndMimushim_t.Include, bByAgent, _Token.iItemId);
+                objDS1 = EZInvoice.CData.dsRptRevenueByInv(_Token, _mdb, _Token.bHeadOffice, _Token.Item.iInvoiceItemId, sRptName, dtStart, dtEnd, eIncludeCouponsAndMimushim_t.Both, bByAgent, _Token.iItemId);
             } 
             #endregion
 
@@ -976,5 +976,67 @@ namespace MidaLia
             }
             return res;
         }
-    } // end of class    
+    } // end of class
+
+    /// <summary>A line of the services report (CLocalMdb.dsRptServices): one extra, from the cash register (2) or the orders (1), its department and its totals.</summary>
+    public class RptServicesRow
+    {
+        public int iOrders1_CashRegister2;
+        public short iItemId;
+        public int iExtraId;
+        public short iExtraType;
+        public short iSubDeptId;
+        public string sAdds = "";
+        public string sDeptDesc = "";
+        public string sSubDeptDesc = "";
+        public decimal cAdds;
+        public decimal cCost;
+        public int iQty;
+    }
+
+    /// <summary>
+    /// The yearly vacancy of an item (CLocalMdb.xmlRptYearlyVacancy): per month and room type, the
+    /// room nights there are, those taken by active reservations, and the share taken.
+    /// </summary>
+    public class CVacancyMap
+    {
+        private EZdb.CMdb _mdb;
+        private short _iItemId;
+        private short _iItemBranchId;
+        private System.Text.StringBuilder _sbLines = new System.Text.StringBuilder();
+
+        public void Init(EZdb.CMdb mdb, short iItemId, short iItemBranchId)
+        {
+            _mdb = mdb;
+            _iItemId = iItemId;
+            _iItemBranchId = iItemBranchId;
+        }
+
+        public void Fill(DateTime dtStart, DateTime dtEnd)
+        {
+            _sbLines.Clear();
+            EzSqlParam pItem = new EzSqlParam(SqlDbType.SmallInt, _iItemId, "@iItemId");
+            DataSet dsSI = _mdb.Fill("select iSubItemId, sName, iQty from SubItems where iItemId = @iItemId and iQty > 0 and (@iItemBranchId = 0 or iItemBranchId = @iItemBranchId) order by iSort, iSubItemId",
+                new EzSqlParam[] { pItem, new EzSqlParam(SqlDbType.Int, _iItemBranchId, "@iItemBranchId") });
+            if (dsSI == null) return;
+            for (DateTime dtMonth = new DateTime(dtStart.Year, dtStart.Month, 1); dtMonth <= dtEnd; dtMonth = dtMonth.AddMonths(1))
+            {
+                DateTime dtNext = dtMonth.AddMonths(1);
+                foreach (DataRow dr in dsSI.Tables[0].Rows)
+                {
+                    int iRoomNights = Convert.ToInt32(dr["iQty"]) * (dtNext - dtMonth).Days;
+                    int iTaken = Convert.ToInt32("0" + _mdb.ExecuteScaler("select sum(julianday(min(dtEnd, @dtNext)) - julianday(max(dtStart, @dtMonth))) from Reservations where iItemId = @iItemId and iSubItemId = @iSubItemId and iLineType = 0 and iLineStatus = 1 and dtStart < @dtNext and dtEnd > @dtMonth",
+                        new EzSqlParam[] { pItem, new EzSqlParam(SqlDbType.Int, dr["iSubItemId"], "@iSubItemId"),
+                            new EzSqlParam(SqlDbType.DateTime, dtMonth, "@dtMonth"), new EzSqlParam(SqlDbType.DateTime, dtNext, "@dtNext") }).Split('.')[0]);
+                    _sbLines.Append("<Line><dtMonth>" + dtMonth.ToString("MM/yyyy") + "</dtMonth><sName>" + System.Security.SecurityElement.Escape(dr["sName"].ToString())
+                        + "</sName><iRoomNights>" + iRoomNights + "</iRoomNights><iTaken>" + iTaken + "</iTaken><iPercent>" + (iRoomNights > 0 ? iTaken * 100 / iRoomNights : 0) + "</iPercent></Line>");
+                }
+            }
+        }
+
+        public string sXML(string sTitle)
+        {
+            return "<NewDataSet><sTitle>" + System.Security.SecurityElement.Escape(sTitle) + "</sTitle>" + _sbLines + "</NewDataSet>";
+        }
+    }
 }

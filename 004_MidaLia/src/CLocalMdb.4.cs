@@ -39,14 +39,14 @@ namespace MidaLia
                 // Only this '~'-separated section of the "Misc" query text is used. The parameter
                 // replacements above apply to the whole text before it is split.
                 sQuery = sQuery.Split(Convert.ToChar("~"))[42];
-                if (eByWhat == RptOrders_ByWhat_e.StayPeriod)
+                if (eByWhat == RptOrders_ByWhat_e.By_dtStart)
                 {
                     // Removing both markers turns on the SQL block that is commented out between
                     // them. Only one of the date filters is enabled.
                     sQuery = sQuery.Replace("/*ByDtStart", "");
                     sQuery = sQuery.Replace("ByDtStart*/", "");
                 }
-                else if (eByWhat == RptOrders_ByWhat_e.DtCreated)
+                else if (eByWhat == RptOrders_ByWhat_e.By_dtCreated)
                 {
                     sQuery = sQuery.Replace("/*ByDtCreated", "");
                     sQuery = sQuery.Replace("ByDtCreated*/", "");
@@ -250,7 +250,7 @@ namespace MidaLia
                             // persons = adults + children.
                             if (iPersons == -1 || iAdults == -1 || iChilds == -1)
                             {
-                                Tuple<short, short> TPersons = _mdb.GetOrderPersons(iRowItemId, iOrderId, iLineType);
+                                System.Tuple<short, short> TPersons = _mdb.GetOrderPersons(iRowItemId, iOrderId, iLineType);
 
                                 try
                                 {
@@ -473,7 +473,7 @@ namespace MidaLia
                                     int iLineId = Convert.ToInt32(ds.Tables[0].Rows[i]["iLineId"]);
                                     // One extra copy is made for each active client joined to this
                                     // room line.
-                                    sQuery = string.Format("select iRightId as iClientId from tblJoins where iItemId = {0} and iLeftId = {1} and bActive = 1 and iJoinType = {2}", Convert.ToInt32(ds.Tables[0].Rows[i]["R_iItemId"]), Convert.ToInt32(ds.Tables[0].Rows[i]["iLineId"]), (int)EldeTro.Enums.eJoinType.OrderLineToClient);
+                                    sQuery = string.Format("select iRightId as iClientId from tblJoins where iItemId = {0} and iLeftId = {1} and bActive = 1 and iJoinType = {2}", Convert.ToInt32(ds.Tables[0].Rows[i]["R_iItemId"]), Convert.ToInt32(ds.Tables[0].Rows[i]["iLineId"]), (int)EldeTro.eJoinType_t.ResLineClients);
                                     DataSet ds2 = _mdb.ds(sQuery);
                                     for (int j = 0; j < ds2.Tables[0].Rows.Count; ++j)
                                     {
@@ -686,7 +686,7 @@ namespace MidaLia
                 {
                     bool bRptsWithNoVat = _mdb.GetParam(iItemId, "bRptsWithNoVat") == true.ToString(); 
                     bool bIncludeMimushimAndKuponim = false;
-                    ds_FromDB = EZInvoice.CData.dsRptRevenueByInv(_Token, _mdb, _Token.bHeadOffice, _Token.Item.iInvoiceItemId, sRptName, dtStart, dtEnd, eIncludeCouponsAndMimushim_t.Include, bIncludeMimushimAndKuponim);
+                    ds_FromDB = EZInvoice.CData.dsRptRevenueByInv(_Token, _mdb, _Token.bHeadOffice, _Token.Item.iInvoiceItemId, sRptName, dtStart, dtEnd, eIncludeCouponsAndMimushim_t.Both, bIncludeMimushimAndKuponim);
                     dv = ds_FromDB.Tables[0].DefaultView;
                     // Only cash register documents of the listed reference types are taken.
                     dv.RowFilter = "(iRefType = 2 or iRefType > 3) and bCashReg=1";

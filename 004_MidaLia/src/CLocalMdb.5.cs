@@ -14,7 +14,7 @@ namespace MidaLia
     /// Static report helpers that work in place on the first table of a DataSet, either filling
     /// display columns from stored codes or turning rows into XML for printing.
     /// </summary>
-    public static class CLocalMdb
+    public static partial class CLocalMdb
     {
         /// <summary>
         /// Fills client columns on every row of ds.Tables[0] from the client named by its
@@ -31,7 +31,7 @@ namespace MidaLia
 
             DataSet dsLog = null;
 
-            Dictionary<int, EZdb.CClient> _Clients = new Dictionary<int, CClient>();
+            Dictionary<int, EZdb.CClient> _Clients = new Dictionary<int, EZdb.CClient>();
 
             for (int i = 0; i < odv.Count; i++)
             {
@@ -64,7 +64,7 @@ namespace MidaLia
                 }
                 else
                 {
-                    _oClient = new CClient(_mdb);
+                    _oClient = new EZdb.CClient(_mdb);
                     _oClient.Fill ( new EZdb.CDBInterface( _mdb), iItemId, _iClientId);
                     _Clients.Add(_iClientId, _oClient);
                 }

@@ -238,7 +238,7 @@ namespace MidaLia
                     // order filter, so any trailing clause there is dropped.
                     sSQL = sSQL.Substring(0, i) + s;
                     break;
-                case eMailType_t.ActivityReminder:
+                case eMailType_t.ActvityReminder:
                     i = sSQL.IndexOf("WHERE");
                     j = sSQL.IndexOf("GROUP BY");
                     s = string.Format(" WHERE O.iItemId = {0} and O.iOrderId = {1} and O.iLineType = 0 ", iItemId, iOrderId);
@@ -302,7 +302,7 @@ namespace MidaLia
                         id = Convert.ToInt32(dvSMS[i]["iClientId"].ToString());
                         sSQL = "UPDATE Clients SET dtMarriageSMS = '" + dt.Now().ToString("yyyy-MM-dd") + "' WHERE iItemId = " + iItemId + " and iClientId = " + id;
                         break;
-                    case eMailType_t.ActivityReminder:
+                    case eMailType_t.ActvityReminder:
                         iItemId = Convert.ToInt16(dvSMS[i]["iItemId"]);
                         int iAddsLineId = Convert.ToInt32(dvSMS[i]["iAddsLineId"]);
                         short iIndex = Convert.ToInt16(dvSMS[i]["iIndex"]);
@@ -590,7 +590,7 @@ namespace MidaLia
                         }
                     }
                     break;
-                case eMailType_t.ActivityReminder:
+                case eMailType_t.ActvityReminder:
                     for (i = 0; i < ds.Tables[0].Rows.Count; i++)
                     {
                         if (_checkCell == null)

@@ -226,7 +226,7 @@ namespace MidaLia
 
                 // For invoices, iNewKey holds the internal key. The number shown is the iInvoiceId
                 // found through the row's item and that internal key.
-                if (iEntityType == (int)EZEntities.eInvoice)
+                if (iEntityType == (int)eReplEntityType_t.Invoice)
                 {
                     sQ = string.Format("select iInvoiceId from InvoiceHeader where iItemId = {0} and iInvoiceInternalKey = {1}", Convert.ToInt16(dr["iItemId"]), iNewKey);
                     iNewKey = _mdb.ExecuteIntScalar(sQ);

@@ -158,7 +158,7 @@ namespace MidaLia
                         cAdds =dic_Clients[iClientId];
                     else
                     {
-                        cAdds = new CClient(_mdb);
+                        cAdds = new EZdb.CClient(_mdb);
                         cAdds.Fill(dbi, iItemId, iClientId);
                         dic_Clients.Add(iClientId, cAdds);
                     }

@@ -7,7 +7,6 @@ namespace MidaLia
 {
 	public static partial class CLocalMdb
 	{
-		public enum eDataSource_t { ALL, Reservations, CashRegistry }
 		public static DataSet dsRptCloseInquirySum(CMdb mdb, CInfoToken Token, DateTime dtStart, DateTime dtEnd)
 		{
 			// Takes the 45th "~"-separated Misc query; its placeholders get the parent item id and
@@ -60,6 +59,22 @@ namespace MidaLia
 			return dsQReport;
 		}
 		public enum eSendSmsEMailType_t { All, All_But_Activity, ActivityOnly, WelcomeOnly, ByeByeOnly }
+
+		/// <summary>
+		/// Empties the local database for the tests' flag file: every table is dropped, so that
+		/// CMdb.FillBlank makes a blank one again. False when a table could not be dropped.
+		/// </summary>
+		public static bool EmptyDB(CMdb mdb)
+		{
+			DataSet ds = mdb.ds("select name from sqlite_master where type = 'table' and name not like 'sqlite_%'");
+			if (ds == null) return false;
+			bool bOk = true;
+			foreach (DataRow dr in ds.Tables[0].Rows)
+			{
+				bOk &= mdb.ExecuteSQL("DROP TABLE [" + dr["name"] + "]");
+			}
+			return bOk;
+		}
 
 	}
 }

@@ -17,7 +17,7 @@ namespace MidaLia
             bool bRc = true;
             try
             {
-                CClient _Client;
+                EZdb.CClient _Client;
                 
                 string sFilePath;
                 string sTmp = "";
@@ -39,7 +39,7 @@ namespace MidaLia
                 DataSet dsStatus = null;
                 DataView dvStatus = null;
                 int iNoReg = dsClients.Tables.Count;
-                System.Collections.Generic.List<CClient> aClients = new List<CClient>();
+                System.Collections.Generic.List<EZdb.CClient> aClients = new List<EZdb.CClient>();
                 if (dsClients != null)
                 {
                     // Only the last table of the sheet is read. The loop stops as soon as bRc
@@ -47,7 +47,7 @@ namespace MidaLia
                     for (int i = 0; bRc && i < dsClients.Tables[dsClients.Tables.Count - 1].Rows.Count; i++)
                     {
                         tbRow = dsClients.Tables[dsClients.Tables.Count - 1].Rows[i];
-                        _Client = new CClient(_mdb);
+                        _Client = new EZdb.CClient(_mdb);
                         // Empty strings let the later Length checks run without null tests.
                         // 1900-01-01 is the "no date" value that the Year == 1900 and < 1900
                         // checks rely on.
@@ -1087,7 +1087,7 @@ namespace MidaLia
                                 {
                                     // New clients are uploaded only in Test mode. In any other
                                     // mode an unmatched row is built but never sent.
-                                    if (_Token.eAppMode == AppMode.Test)
+                                    if (_Token.eAppMode == AppMode.OnLine)
                                     {
                                         // Dates before year 1900 are moved to year 2000 with the
                                         // same month and day. For example, 0001-05-10 becomes
@@ -1228,7 +1228,7 @@ namespace MidaLia
 
                 // In Test mode, Clients is replicated with a fifty-minute lookback after the
                 // import.
-                if (_Token.eAppMode == AppMode.Test)
+                if (_Token.eAppMode == AppMode.OnLine)
                 {
                     CDoRepl.ReplOneTbl_OnDiferentThread(_Token, "Clients", dt.Now().AddMinutes(-50));
                 }

@@ -26,7 +26,7 @@ namespace MidaLia
             {
                 // The mode is set to local before the service is created, so the new CWebService
                 // sees it. On any failure, the code below sets it back to online.
-                _Token.eAppMode = AppMode.local;
+                _Token.eAppMode = AppMode.OffLine;
                 ws = new CWebService(_Token);
                 // Orders are sent first, then reservation lines and their sub-lines, then extras.
                 // The reservation and extra rows carry the iOrderId of an order sent earlier.
@@ -146,7 +146,7 @@ namespace MidaLia
             // On failure the token is always left in online mode, whichever step failed.
             if (!bSucc)
             {
-                _Token.eAppMode = AppMode.online;
+                _Token.eAppMode = AppMode.OnLine;
             }
             return bSucc;
         }
@@ -1263,10 +1263,10 @@ namespace MidaLia
                         {
                             bSucc = _Service.InsUpdItemParamLong(_Token.iItemId, Convert.ToInt16(_Token.iLang), "ResForm_sTermHeader_" + i.ToString(), sLine);
                         }
-                        sLine = _mdb.GetParamLong(_Token.iItemId, "ResForm_sTermHeader_" + i.ToString(), eLang_t.hebrew);
+                        sLine = _mdb.GetParamLong(_Token.iItemId, "ResForm_sTermHeader_" + i.ToString(), eLang_t.Heb);
                         if (sLine != null && sLine.Length > 0)
                         {
-                            bSucc = _Service.InsUpdItemParamLong(_Token.iItemId, Convert.ToInt16(eLang_t.hebrew), "ResForm_sTermHeader_" + i.ToString(), sLine);
+                            bSucc = _Service.InsUpdItemParamLong(_Token.iItemId, Convert.ToInt16(eLang_t.Heb), "ResForm_sTermHeader_" + i.ToString(), sLine);
                         }
                     }
                     for (int i = 0; i < 10; ++i)
@@ -1276,10 +1276,10 @@ namespace MidaLia
                         {
                             bSucc = _Service.InsUpdItemParamLong(_Token.iItemId, Convert.ToInt16(_Token.iLang), "ResForm_sTermLines_" + i.ToString(), sLine);
                         }
-                        sLine = _mdb.GetParamLong(_Token.iItemId, "ResForm_sTermLines_" + i.ToString(), eLang_t.hebrew);
+                        sLine = _mdb.GetParamLong(_Token.iItemId, "ResForm_sTermLines_" + i.ToString(), eLang_t.Heb);
                         if (sLine != null && sLine.Length > 0)
                         {
-                            bSucc = _Service.InsUpdItemParamLong(_Token.iItemId, Convert.ToInt16(eLang_t.hebrew), "ResForm_sTermLines_" + i.ToString(), sLine);
+                            bSucc = _Service.InsUpdItemParamLong(_Token.iItemId, Convert.ToInt16(eLang_t.Heb), "ResForm_sTermLines_" + i.ToString(), sLine);
                         }
                     }
                     sLine = _mdb.GetParamLong(_Token.iItemId, "ResForm_BottomLine");
@@ -1289,10 +1289,10 @@ namespace MidaLia
                     {
                         bSucc = _Service.InsUpdItemParamLong(_Token.iItemId, Convert.ToInt16(_Token.iLang), "ResForm_BottomLine", sLine);
                     }
-                    sLine = _mdb.GetParamLong(_Token.iItemId, "ResForm_BottomLine", eLang_t.hebrew);
+                    sLine = _mdb.GetParamLong(_Token.iItemId, "ResForm_BottomLine", eLang_t.Heb);
                     if (sLine != null)
                     {
-                        bSucc = _Service.InsUpdItemParamLong(_Token.iItemId, Convert.ToInt16(eLang_t.hebrew), "ResForm_BottomLine", sLine);
+                        bSucc = _Service.InsUpdItemParamLong(_Token.iItemId, Convert.ToInt16(eLang_t.Heb), "ResForm_BottomLine", sLine);
                     }
 
                     // Attachment parameters use up to 3 slots, named "sAttachFile;" plus the
@@ -1304,10 +1304,10 @@ namespace MidaLia
                         {
                             bSucc = _Service.InsUpdItemParamLong(_Token.iItemId, Convert.ToInt16(_Token.iLang), "sAttachFile;" + i.ToString(), sLine);
                         }
-                        sLine = _mdb.GetParamLong(_Token.iItemId, "sAttachFile;" + i.ToString(), eLang_t.hebrew);
+                        sLine = _mdb.GetParamLong(_Token.iItemId, "sAttachFile;" + i.ToString(), eLang_t.Heb);
                         if (sLine != null && sLine.Length > 0)
                         {
-                            bSucc = _Service.InsUpdItemParamLong(_Token.iItemId, Convert.ToInt16(eLang_t.hebrew), "sAttachFile;" + i.ToString(), sLine);
+                            bSucc = _Service.InsUpdItemParamLong(_Token.iItemId, Convert.ToInt16(eLang_t.Heb), "sAttachFile;" + i.ToString(), sLine);
                         }
                     }
                     sLine = _mdb.GetParamLong(_Token.iItemId, "sLogoPath");

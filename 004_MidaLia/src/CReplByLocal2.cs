@@ -25,7 +25,7 @@ namespace MidaLia
             _mdb = mdb;
             _dtStart = dtStart;
             _Service = null;
-            if (_Token.eAppMode == EldeTro.AppMode.Net)
+            if (_Token.eAppMode == EldeTro.AppMode.OnLine)
             {
                 _Service = new EZdb.CWebService(_Token);
             }
@@ -306,7 +306,7 @@ namespace MidaLia
                 if (bRes)
                 {
                     // Maybe bad to do it
-                    _Token.eAppMode = EldeTro.AppMode.Net;
+                    _Token.eAppMode = EldeTro.AppMode.OnLine;
                     // A service may not exist yet if the token started in local mode. It is
                     // created here so the uploads can reach the server.
                     if (_Service == null)
@@ -351,7 +351,7 @@ namespace MidaLia
 
             // Any failure, whether thrown or returned, leaves the desk in local mode.
             if (!bRes)
-                _Token.eAppMode = EldeTro.AppMode.Local;
+                _Token.eAppMode = EldeTro.AppMode.OffLine;
 
             EldeTro.CLogger.LogErr("OFF_LINE to ONL_INE - " + (bRes ? "SUCCESS" : "FAILED!") + _dtStart.ToString("yyyy-MM-dd HH:mm:ss"));
 
@@ -608,7 +608,7 @@ namespace MidaLia
                     // update never fails this method.
                     bRes = true; // tmp: Don't look if we havve Remarks
                     strSql = string.Format(@"UPDATE tblRemarks set iRefId = {2} where iItemId = {0} and iRefId = {1} and iRefType = {3}",
-                        iItemId, iOldKey, iNewKey, (int)EldeTro.eRemRef_t.Client);
+                        iItemId, iOldKey, iNewKey, (int)EldeTro.etblTextRefType_t.Client);
                     if (bRes)
                     {
                         bRes = _mdb.ExecuteSQL(strSql);
@@ -616,7 +616,7 @@ namespace MidaLia
 
                     bRes = true; // tmp: Don't look if we havve Remarks
                     strSql = string.Format(@"UPDATE tblRemarks set iRefId = {2} where iItemId = {0} and iRefId = {1} and iRefType = {3}",
-                        iItemId, iOldKey, iNewKey, (int)EldeTro.eRemRef_t.InvoiceHeader);
+                        iItemId, iOldKey, iNewKey, (int)EldeTro.etblTextRefType_t.InvoiceHeader);
                     if (bRes)
                     {
                         bRes = _mdb.ExecuteSQL(strSql);
@@ -624,7 +624,7 @@ namespace MidaLia
 
                     bRes = true; // tmp: Don't look if we havve Remarks
                     strSql = string.Format(@"UPDATE tblRemarks set iRefId = {2} where iItemId = {0} and iRefId = {1} and iRefType = {3}",
-                        iItemId, iOldKey, iNewKey, (int)EldeTro.eRemRef_t.Order);
+                        iItemId, iOldKey, iNewKey, (int)EldeTro.etblTextRefType_t.Orders);
                     if (bRes)
                     {
                         bRes = _mdb.ExecuteSQL(strSql);
@@ -963,7 +963,7 @@ namespace MidaLia
                     // If Fill fails, the failure is logged at line 1239, but bRes stays false and
                     // the loop stops.
                     bRes = Order.Fill(_Token.GetItem(iItemId).iParentItemId, iItemId, (eOrderLineType_t)iLineType, iOldOrderId,
-                                             Convert.ToInt16(eLang_t.Eng), ref dsReservationsToDel, bCoordinationPayment);
+                                             Convert.ToInt16(eLang_t.Esh), ref dsReservationsToDel, bCoordinationPayment, EldeTro.eResFill_t.Full);
                     if(!bRes)
                     {
                         bRes = bRes;
@@ -1180,14 +1180,14 @@ namespace MidaLia
                         if(bWasChanged)
                         {
                             bool bEnableDRIonExtrasChanged = true; // Leave like this
-                            EZdb.wsCalrarexClientReservation Copy = GarbeZa.CMakeRes.Copy(Order, false, FormMode_t.Add, bEnableDRIonExtrasChanged, bCoordinationPayment);
+                            RalteRia.Data.Response.wsCalrarexClientReservation Copy = GarbeZa.CMakeRes.Copy(Order, false, FormMode_t.InsertMode, bEnableDRIonExtrasChanged, bCoordinationPayment);
                             // A negative price level is sent as 0.
                             if (Copy.Header.iPriceLevel < 0)
                             {
                                 Copy.Header.iPriceLevel = 0;
                             }
                             
-                            EZdb.wsInsUpdRes_response response = _Service.InsUpdRes_NewWay(Copy, false, bEnableDRIonExtrasChanged, bCoordinationPayment);
+                            RalteRia.Data.Response.wsInsUpdRes_response response = _Service.InsUpdRes_NewWay(Copy, false, bEnableDRIonExtrasChanged, bCoordinationPayment);
                             // The upload counts as successful only if the server returns a
                             // positive order id.
                             bRes = response.iOrderId > 0;
@@ -1385,7 +1385,7 @@ namespace MidaLia
             Int16 iItemId = 0;
             int iOldIvnoiceInternalKey = 0;
             int iInvoiceId = 0;
-            EldeTro.eInvoiceType_t eInvoiceType = EldeTro.eInvoiceType_t.eRegular;
+            EldeTro.eInvoiceType_t eInvoiceType = EldeTro.eInvoiceType_t.Invoice;
 
             GarbeZa.BCInvoice Inv;
 

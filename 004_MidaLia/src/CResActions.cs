@@ -64,7 +64,7 @@ namespace MidaLia
             // In online mode a replication is forced when the last one is more than five minutes
             // old, so the checks below read current data. A failed replication only shows a
             // message and checkout goes on.
-            if (_Token.eAppMode == AppMode.Online)
+            if (_Token.eAppMode == AppMode.OnLine)
             {
                 if (_Token.dtLastRepl_LocalTime < DateTime.Now.AddMinutes(-5))
                 {
@@ -196,7 +196,7 @@ namespace MidaLia
 					if (CMsg.Show(_Token, sMessage + " " + iInvoiceId.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.OK)
 					{
 						Created_New_One = true;
-                        frmInvoice Invoice = new frmInvoice(false, _Token, _mdb, false, iItemId, eAttribution_t.ATTRIBUTION)
+                        frmInvoice Invoice = new frmInvoice(false, _Token, _mdb, false, iItemId, EldeTro.eAttribution_t.Reservation)
                         {
                             iServiceInvoiceBasedOn = iInvoiceInternalKey
                         };
@@ -218,9 +218,9 @@ namespace MidaLia
 				iLinesCount = Convert.ToInt16(_mdb.ExecuteScaler(sSql));
 
 				#region find the client id of reservation
-			    // The client id is read only under the Accounting or Exp license. With a line list
+			    // The client id is read only under the Invoice or InvoiceDemo license. With a line list
 			    // and no single line, the first listed line is used.
-			    if (((_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Accounting)) > 0) || ((_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Exp)) > 0))
+			    if (((_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0) || ((_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.InvoiceDemo)) > 0))
 			    {
 					if (iReservationsLineId > 0 || lstReservationLines.Count > 0)
 					{
@@ -255,7 +255,7 @@ namespace MidaLia
 
 				short iAgentId=0;
 				// A missing or unreadable agent id is treated as 0, meaning no agent, and the bill
-				// stays REGULAR.
+				// stays Regular.
 				sSql = "select iAgentId from Orders where iItemId = " + iItemId.ToString() + " and iLineType =" + ((int)eLineType).ToString() + " and iOrderId = " + iOrderId.ToString();
 				try
 				{
@@ -266,22 +266,22 @@ namespace MidaLia
 					iAgentId = 0;
 				}
 
-				eAgentType_t AgentType = eAgentType_t.REGULAR;
-				eBill_Type_t BillType = eBill_Type_t.REGULAR;
+				eAgentType_t AgentType = eAgentType_t.none;
+				eBill_Type_t BillType = eBill_Type_t.Regular;
 
 				if (iAgentId > 0)
 				{
 					AgentType = (eAgentType_t)Convert.ToInt32(_mdb.ExecuteScaler("select iAgentType from Items as I inner join Agents as T on I.iParentItemId = T.iItemId where I.iItemId = " + iItemId.ToString() + " and iAgentId = " + iAgentId.ToString()));
 				}
-				if ((iAgentId > 0) && (AgentType == eAgentType_t.AGENT))
+				if ((iAgentId > 0) && (AgentType == eAgentType_t.TravelAgnet))
 				{
 					// ShowOptions returns 1 for the second option and 2 for the first; any other
 					// result, such as a closed dialog, cancels checkout with 0.
 					int iRet = CMsg.ShowOptions(frmParent, _Token, _mdb.Translate("GuestBill", _Token.eLang), _mdb.Translate("AgentBill", _Token.eLang));
 					if (iRet == 2)
-					{ BillType = eBill_Type_t.GUEST; }
+					{ BillType = eBill_Type_t.Guest; }
 					else if (iRet == 1)
-					{ BillType = eBill_Type_t.AGENT; }
+					{ BillType = eBill_Type_t.AgentBill; }
 					else
 					{
 						return 0;
@@ -305,14 +305,14 @@ namespace MidaLia
 
 				// When the order has a single line, checking out that line is the same as checking
 				// out the order, so the line id is cleared, except for an agent bill.
-				if ((iLinesCount == 1) && (iReservationsLineId > 0) && (BillType!=eBill_Type_t.AGENT))
+				if ((iLinesCount == 1) && (iReservationsLineId > 0) && (BillType!=eBill_Type_t.AgentBill))
 				{
 					iReservationsLineId = 0;
 				}
 
-				// A multi-line REGULAR bill goes to the order's paying client when one is set; the
+				// A multi-line Regular bill goes to the order's paying client when one is set; the
 				// whole order is billed and any line selection is dropped.
-				if (((iLinesCount > 1) && (BillType == eBill_Type_t.REGULAR)))
+				if (((iLinesCount > 1) && (BillType == eBill_Type_t.Regular)))
 				{
 					sSql = "select iPayClientId from Orders where iItemId = " + iItemId.ToString() + " and iLineType =" + ((int)eLineType).ToString() + " and iOrderId = " + iOrderId.ToString();
 					try
@@ -371,9 +371,9 @@ namespace MidaLia
 					bAutoInvoice = false;
 				}
 
-				// License bits are checked in order Accounting, Exp, AccessCntl; the first one set
+				// License bits are checked in order Invoice, InvoiceDemo, EZCredit; the first one set
 				// decides the path, even when more than one bit is set.
-				if ((_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Accounting)) > 0)
+				if ((_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0)
 				{
                     // The coupon form is modal and comes before the invoice. A line id of -1 is
                     // sent as 0, meaning the whole order.
@@ -387,11 +387,11 @@ namespace MidaLia
 						// constructor is not reached from here.
 						if (origiInvoiceId > 0)
 						{
-							frm = new frmInvoice(bAutoInvoice, _Token, _mdb, iItemId, iOrderId, _Token.GetItem(iItemId).iCallCntrItemId, origiInvoiceId, origiInvoicePaid, eAttribution_t.ATTRIBUTION);
+							frm = new frmInvoice(bAutoInvoice, _Token, _mdb, iItemId, iOrderId, _Token.GetItem(iItemId).iCallCntrItemId, origiInvoiceId, origiInvoicePaid, EldeTro.eAttribution_t.Reservation);
 						}
 						else
 						{
-                        frm = new frmInvoice(bAutoInvoice, _Token, _mdb, iItemId, iOrderId, eAttribution_t.ATTRIBUTION);
+                        frm = new frmInvoice(bAutoInvoice, _Token, _mdb, iItemId, iOrderId, EldeTro.eAttribution_t.Reservation);
                     }
 
 					frm.iReservationsLineId = iReservationsLineId;
@@ -411,16 +411,16 @@ namespace MidaLia
 					else
 						frm.ShowDialog(frmParent);
 				}
-				else if ((_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Exp)) > 0)
+				else if ((_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.InvoiceDemo)) > 0)
 				{
-					frmInvoice frm = new frmInvoice(bAutoInvoice, _Token, _mdb, iItemId, iOrderId, true, eAttribution_t.ATTRIBUTION)
+					frmInvoice frm = new frmInvoice(bAutoInvoice, _Token, _mdb, iItemId, iOrderId, true, EldeTro.eAttribution_t.Reservation)
 					{
 						iReservationsLineId = iReservationsLineId,
 						eBillType = BillType
 					};
 					frm.Show();
 				}
-				else if ((_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.AccessCntl)) > 0)
+				else if ((_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.EZCredit)) > 0)
 				{
 					// The payer is iPayClientId when it is set and non-zero, otherwise the order's
 					// iClientId; a null currency becomes 0.
@@ -441,7 +441,8 @@ namespace MidaLia
 					catch
 					{
 					}
-					var cCreditCards = frmOrder.QueryCreditCards(_mdb, _Token.iLicenseType, iItemId, iOrderId, (int)CtblJoinLine.LineToJoin(eLineType), false);
+					var cCreditCards = new GalvaRix.CreditCard.CreditCards((_Token.GetItem(iItemId).iLicenseType & (int)eLicenseType_t.Hotel) > 0);
+					cCreditCards.AddRange(frmOrder.QueryCreditCards(_mdb, _Token.iLicenseType, iItemId, iOrderId, (int)CtblJoinLine.LineToJoin(eLineType), false));
 
 
 					// A card kept on the order is relocated only when other stored cards also
@@ -449,18 +450,18 @@ namespace MidaLia
 					if ((cCreditCards.Count>0)&&(!string.IsNullOrEmpty(sCCard)))
 					{
 						CWebService cc = null;
-						if (_Token.eAppMode == AppMode.Online)
+						if (_Token.eAppMode == AppMode.OnLine)
 						{ cc = new CWebService(_Token); }
 						frmOrder.RelocateCreditCard(_Token, _mdb, cc, sCCard, iOrderId, iItemId, eLineType);
 					}
 					if (!string.IsNullOrEmpty(sCCard))
 					{
-						CCard cCardTemp = new CCard();
+						EldeTro.CCard cCardTemp = new EldeTro.CCard();
 						cCardTemp.FromString(sCCard);
 						cCreditCards.Add(cCardTemp);
 					}
 
-					CCard CardToCharge = null;
+					EldeTro.CCard CardToCharge = null;
 					if (cCreditCards.Count > 0)
 					{
 						var frm = new SelectionForm(_Token, _mdb, cCreditCards);
@@ -476,7 +477,7 @@ namespace MidaLia
 						}
 					}
 
-					eCC_PaymentType_t PaymentType = eCC_PaymentType_t.eWord;
+					eCC_PaymentType_t PaymentType = eCC_PaymentType_t.Regular;
 					int iPaymentPlans = 1;
 
 					string sCardNumber = "";
@@ -503,7 +504,7 @@ namespace MidaLia
 
 					// Having an authorization number turns the action into a charge of that
 					// authorization; without one the card is only authorized.
-					frmCharge.OpenArgs("Form1", cPrice, iCurrency, (sAouthorizationNo.Length > 0 ? eCC_ActionType_t.CREDIT_CARD_CHARGE : eCC_ActionType_t.CREDIT_CARD_AUTHORIZE), sAouthorizationNo, sCardNumber, "", iCardExpMonth, iCardExpYear, ID, sCVV, PaymentType, iPaymentPlans, "", false);
+					frmCharge.OpenArgs("Form1", cPrice, iCurrency, (sAouthorizationNo.Length > 0 ? eCC_ActionType_t.Athorized : eCC_ActionType_t.AthorizationOnly), sAouthorizationNo, sCardNumber, "", iCardExpMonth, iCardExpYear, ID, sCVV, PaymentType, iPaymentPlans, "", false);
 					frmCharge.EzToken = bEzToken;
                     frmCharge.sPciToken = sToken;
 					if (CardToCharge != null)
@@ -537,7 +538,7 @@ namespace MidaLia
 
             try
             {
-                if (_Token.eUserPermission == eUserPermission_t.NoAccess)
+                if (_Token.eUserPermission == EldeTro.eUserPermission_t.None)
                 {
                     CalvoNix.CMsg.Show(_Token, _Token.Dictionary.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return false;
@@ -565,9 +566,9 @@ namespace MidaLia
                 {
                     // A cancel reason is asked for only on reservation-type lines, and only after
                     // the cancel succeeded.
-                    if (eLineType == eOrderLineType_t.Res)
+                    if (eLineType == eOrderLineType_t.Reservation)
                     {
-                        Remark frm = new Remark(_Token, _mdb, iItemId, etblTextRefType_t.Reservation3, iOrderId)
+                        Remark frm = new Remark(_Token, _mdb, iItemId, etblTextRefType_t.Reservation, iOrderId)
                         {
                             Name = _mdb.Translate("Cancel", _Token.eLang) + " - " + _mdb.Translate("reason", _Token.eLang)
                         };
@@ -628,11 +629,11 @@ namespace MidaLia
                     rateCfg.LoadFromDB(iItemId, iPriceLevel);
                 }
 
-                CashRegister frmItemsList = new CashRegister(_Token, iItemId, _mdb, eCashRegisterForm_t.AddExtrasToExistingReservation);
+                CashRegister frmItemsList = new CashRegister(_Token, iItemId, _mdb, eCashRegisterForm_t.AddNewExtrasToExistingReservation);
 
               frmItemsList.bAddNewExtrasToExistingReservation_ClientNoVat = cc.bClientNoVat;
 				frmItemsList.bAddNewExtrasToExistingReservation_PriceWithNoVat = bPriceWithNoVat;
-                frmItemsList.eItemsType = eItemsType_t.Extras;
+                frmItemsList.eItemsType = eItemsType_t.ExtrasInner;
 
 				if (rateCfg != null && rateCfg.iPriceLevel_Extras > 0)
 				{
@@ -645,18 +646,18 @@ namespace MidaLia
                     List<CCashRegItem> ItemsList = frmItemsList.RetVal_ItemsList;
 
                     CWebService cc1 = null;
-                    if (_Token.eAppMode == AppMode.Online)
+                    if (_Token.eAppMode == AppMode.OnLine)
                     {
                         cc1 = new CWebService(_Token);
                     }
                     // Paid marks are updated before the extras are added, and the extras are added
                     // only if that update succeeds. The mark kind depends on whether one line or
                     // the whole order changes.
-                    bRet = CPaidProcs.Upd_Paid_Marks(new CDBInterface(_mdb, cc1), _Token.GetItem(iItemId).iInvoiceItemId, iItemId, iOrderId, (iReservationsLineId > 0 ? eResPaidMark_WhatChanged_t.AddExtrasToExistingReservationRes : eResPaidMark_WhatChanged_t.AddExtrasToExistingReservationOrder), iReservationsLineId);
+                    bRet = CPaidProcs.Upd_Paid_Marks(new CDBInterface(_mdb, cc1), _Token.GetItem(iItemId).iInvoiceItemId, iItemId, iOrderId, (iReservationsLineId > 0 ? eResPaidMark_WhatChanged_t.RoomExtrasAdded : eResPaidMark_WhatChanged_t.ResExtrasAdded), iReservationsLineId);
 
                     if (bRet)
                     {
-                        bRet = CMakeRes.AddExtrasToReservation(eCallerOrigion_t.PropertyAdmin, _Token, cc1, _mdb, iItemId, iOrderId, eLineType, iReservationsLineId, ref ItemsList);
+                        bRet = CMakeRes.AddExtrasToReservation(eCallerOrigion_t.CashReg, _Token, cc1, _mdb, iItemId, iOrderId, eLineType, iReservationsLineId, ref ItemsList);
                     }
 
                     if (!bRet)
@@ -684,7 +685,7 @@ namespace MidaLia
             {
                 BlockRoom cBlock = new BlockRoom()
                 {
-                    Data = new CDBInterface(_mdb, _Token.eAppMode == AppMode.Online ? new CWebService(_Token) : null, _Token.Cache),
+                    Data = new CDBInterface(_mdb, _Token.eAppMode == AppMode.OnLine ? new CWebService(_Token) : null, _Token.Cache),
                     ItemId = iItemId,
                     OrderId = iOrderId,
                     Permission = _Token.eUserPermission,
@@ -783,7 +784,7 @@ namespace MidaLia
 
                     if (iRoomId > 0)
                     {
-                        sName = _mdb.RoomName(iItemId, iRoomId, eLang_t.NA);
+                        sName = _mdb.RoomName(iItemId, iRoomId, _Token.eLang);
                         // Lock systems need a numeric room; the room name is tried first, then the
                         // sub-item name. If neither parses, the method returns false without a
                         // message.
@@ -897,7 +898,7 @@ namespace MidaLia
 
 									int iQty_Of_Cards = 1;
 
-									DlgCalculator frmQty_Of_Cards = new DlgCalculator(eDlgDigits_t.Qty)
+									DlgCalculator frmQty_Of_Cards = new DlgCalculator(eDlgDigits_t.Integer)
 									{
 										Name = _Token.Dictionary.Translate("Qty", _Token.eLang) + " " + _Token.Dictionary.Translate("of", _Token.eLang) + " " + _Token.Dictionary.Translate("Keys", _Token.eLang)
 									};
@@ -1019,7 +1020,7 @@ namespace MidaLia
 								}
 							case "ORBITA":
 								{
-									List<Tuple<string, string>> lstLockerCells = GarbeZa.MyClasses.CLock.LockerRanges(_mdb, _Token, iItemId);
+									List<System.Tuple<string, string>> lstLockerCells = GarbeZa.MyClasses.CLock.LockerRanges(_mdb, _Token, iItemId);
 
 
 									if (lstLockerCells == null)

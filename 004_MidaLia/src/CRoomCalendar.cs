@@ -51,7 +51,7 @@ namespace MidaLia
         /// Rooms are keyed by item id and room id, not by sub-item id. Lookups by sub-item go
         /// through GetRoom and GetRoomIndex, which scan in dictionary order.
         /// </summary>
-        public Dictionary<RoomKey, CRoom> _lstRooms;
+        public Dictionary<GalvaRix.RoomKey, CRoom> _lstRooms;
         /// <summary>
         /// This is reset at the start of Init and subtracted in the daily totals. In the code shown
         /// it is never incremented, so it stays 0.
@@ -134,7 +134,7 @@ namespace MidaLia
         {
             _Token = a_Settings.Token;
             _mdb = a_Settings.mdb;
-            _lstRooms = new Dictionary<RoomKey, CRoom>();
+            _lstRooms = new Dictionary<GalvaRix.RoomKey, CRoom>();
             _eRoomCalMode = a_eRoomCalMode;
             _lstSubItems = a_lstSubItems;
 
@@ -156,7 +156,7 @@ namespace MidaLia
         {
             _Token = a_Token;
             _mdb = a_mdb;
-            _lstRooms = new Dictionary<RoomKey, CRoom>();
+            _lstRooms = new Dictionary<GalvaRix.RoomKey, CRoom>();
             _eRoomCalMode = a_eRoomCalMode;
 
             _bPropertyManagement = _mdb.GetParam(_Token.iItemId, "bPropertyManagement") == true.ToString();
@@ -536,7 +536,7 @@ namespace MidaLia
                         }
                         // The key uses the item id, not the sub-item id. Two sub-items of one item
                         // sharing a room id therefore overwrite each other here.
-                        _lstRooms[new RoomKey(oRoom.iItemId, oRoom.iRoomId)] = oRoom;
+                        _lstRooms[new GalvaRix.RoomKey(oRoom.iItemId, oRoom.iRoomId)] = oRoom;
                         // aRoomIds records only physical rooms, in insertion order. It is later
                         // used as an index into _lstRooms, which assumes the two keep the same
                         // order.
@@ -602,7 +602,7 @@ namespace MidaLia
 
                             // Bed names are 1-based positions within the dorm.
                             oDormRoom.sRoomName = (iQtyDorm + 1).ToString();
-                            _lstRooms[new RoomKey(oDormRoom.iItemId, oDormRoom.iRoomId)] = oDormRoom;
+                            _lstRooms[new GalvaRix.RoomKey(oDormRoom.iItemId, oDormRoom.iRoomId)] = oDormRoom;
                         }
                     }
                 }
@@ -686,7 +686,7 @@ namespace MidaLia
                 // The cache is used only for ranges it covers, in data mode with license bit 1.
                 // Otherwise both passes fall back to the "RoomsBoard" SQL.
                 if (this._dtStart >= this._InMemoryList.dtStartAt 
-                    && _Token.eAppMode == AppMode.data
+                    && _Token.eAppMode == AppMode.OnLine
                     && (this._Token.Item.iLicenseType & 1) > 0)
                 {
                     this._InMemoryList.Fill();
@@ -859,7 +859,7 @@ namespace MidaLia
                 }
 
                 if (this._dtStart >= this._InMemoryList.dtStartAt 
-                    && _Token.eAppMode == AppMode.data
+                    && _Token.eAppMode == AppMode.OnLine
                     && (this._Token.Item.iLicenseType & 1) > 0)
                 {
 
@@ -1854,7 +1854,7 @@ namespace MidaLia
                     _dtEnd = cDateTime.dtDate;
                     _dtEnd = _dtEnd.AddDays(31);
                 }
-                else if (_ePeriod == ePeriod_t.Weekly || _ePeriod == ePeriod_t.Two_Weeks)
+                else if (_ePeriod == ePeriod_t.Weekly || _ePeriod == ePeriod_t.TwoWeeks)
                 {
                     if (_eRoomCalMode == eRoomCalMode_t.CleaningByTime)
                     {
@@ -1873,7 +1873,7 @@ namespace MidaLia
                     {
                         _dtEnd = cDateTime.dtDate;
                         // Weekly is 7 days and two weeks is 14 days, starting on dtDate itself.
-                        _dtEnd = _dtEnd.AddDays(_ePeriod == ePeriod_t.Two_Weeks ? 14 : 7);
+                        _dtEnd = _dtEnd.AddDays(_ePeriod == ePeriod_t.TwoWeeks ? 14 : 7);
                     }
                 }
                 else
@@ -2105,7 +2105,7 @@ namespace MidaLia
 
             //days
 
-            if (_ePeriod == ePeriod_t.Weekly || _ePeriod == ePeriod_t.Two_Weeks)
+            if (_ePeriod == ePeriod_t.Weekly || _ePeriod == ePeriod_t.TwoWeeks)
             {
                 xmlElement = oXml.CreateElement("dtStart");
                 xmlText = oXml.CreateTextNode(_dtStart.ToShortDateString());
@@ -2187,7 +2187,7 @@ namespace MidaLia
                     SB.Append("</DATE>");
 
                     SB.Append("<WD>");
-                    SB.Append(CMisc.sDayOfWeek(Convert.ToInt32(dt.DayOfWeek), _Token.eLang));
+                    SB.Append(EldeTro.CMisc.sDayOfWeek(Convert.ToInt32(dt.DayOfWeek), _Token.eLang));
                     SB.Append("</WD>");
 
                     int iDayOfWeek = 0;
@@ -2239,7 +2239,7 @@ namespace MidaLia
 
                             // For an items group at head office, the placeholders become the
                             // column name, so the condition compares the column with itself.
-                            if (_Token.bHeadOffice && _Token.eHeadOfficeType == eHeadOffice_t.ItemsGroup)
+                            if (_Token.bHeadOffice && _Token.eHeadOfficeType == eHeadOffice_t.HeadGroup)
                             {
                                 sSQL = sSQL.Replace("@iItemId", "iItemId");
                                 sSQL = sSQL.Replace("@iParentItemId", "iItemId");
@@ -2361,7 +2361,7 @@ namespace MidaLia
                     SB.Append("</D>");
 
                     SB.Append("<WD>");
-                    SB.Append(CMisc.sDayOfWeek(Convert.ToInt32(dt.DayOfWeek), _Token.eLang));
+                    SB.Append(EldeTro.CMisc.sDayOfWeek(Convert.ToInt32(dt.DayOfWeek), _Token.eLang));
                     SB.Append("</WD>");
 
                     sHoliday = _mdb.HolidayName(_Token.bHeadOffice, _Token.iParentItemId, dt);
@@ -2865,7 +2865,7 @@ namespace MidaLia
                     {
                         if ((_eRoomCalMode != eRoomCalMode_t.CleaningByTime && (ePeriod == ePeriod_t.Weekly ||
                             ePeriod == ePeriod_t.Monthly ||
-                            ePeriod == ePeriod_t.Two_Weeks ||
+                            ePeriod == ePeriod_t.TwoWeeks ||
                             (ePeriod == ePeriod_t.Daily && i > 0))) ||
                             (_eRoomCalMode == eRoomCalMode_t.CleaningByTime && i > 0))
                         {
@@ -3556,7 +3556,7 @@ namespace MidaLia
                     SB.Append("</DayDevide>");
 
                 int i3 = 0;
-                if (ePeriod == ePeriod_t.Weekly || ePeriod == ePeriod_t.Two_Weeks)
+                if (ePeriod == ePeriod_t.Weekly || ePeriod == ePeriod_t.TwoWeeks)
                 {
                     xmlElement = xmlDoc.CreateElement("Notices");
                     NewDataSetNode.AppendChild(xmlElement);
@@ -3583,7 +3583,7 @@ namespace MidaLia
                     xmlElement = xmlDoc.CreateElement("Totals");
                     NewDataSetNode.AppendChild(xmlElement);
                     if (ePeriod == ePeriod_t.Weekly ||
-                        ePeriod == ePeriod_t.Two_Weeks ||
+                        ePeriod == ePeriod_t.TwoWeeks ||
                         ePeriod == ePeriod_t.Monthly)
                     {
                         i3 = 0;
@@ -4158,7 +4158,7 @@ namespace MidaLia
             }
         }
 
-        public Dictionary<RoomKey, CRoom> Rooms
+        public Dictionary<GalvaRix.RoomKey, CRoom> Rooms
         {
             get
             {

@@ -115,7 +115,7 @@ namespace MidaLia
                             {
                                 iSchedLoop_Counter = 0;
                                 _dtLastReplLocalTime = _Settings.Token.dtLastRepl_LocalTime;
-                                if (_Settings.eAppMode == EldeTro.AppMode.Agent)
+                                if (_Settings.eAppMode == EldeTro.AppMode.OnLine)
                                 {
                                     if (_iFaildCount < 6 && !(_bStop) &&
                                         EldeTro.dt.Now() > _dtLastReplLocalTime.AddSeconds(_iReplInterval))
@@ -167,7 +167,7 @@ namespace MidaLia
                                         }
                                     }
                                 }
-                                if (_Settings.eAppMode == EldeTro.AppMode.Local)
+                                if (_Settings.eAppMode == EldeTro.AppMode.OffLine)
                                 {
                                     if (!(_bStop))
                                     {
@@ -219,7 +219,7 @@ namespace MidaLia
                                             }
                                             try
                                             {
-                                                _Frm.DisplaySendMailMonitor(_mdb.Translate("SendMails", _Settings.Token.eLang), "", iMailSendTimer.ToString(), EldeTro.eMailType_t.WelcomeLetter);
+                                                _Frm.DisplaySendMailMonitor(_mdb.Translate("SendMails", _Settings.Token.eLang), "", iMailSendTimer.ToString(), EldeTro.eMailType_t.Welcome);
                                                 _bDisplaySendMailMonitorIsOpen = true;
                                             }
                                             catch (Exception Ex) { CLogger.LogErr("Send Mails 2", Ex); }
@@ -228,7 +228,7 @@ namespace MidaLia
                                                 _Settings.Token.MarkSystemClicked();
                                                 if (!_Mailing.SendOneMail(_Frm))
                                                 {
-                                                    _Frm.DisplaySendMailMonitor("", "", "", EldeTro.eMailType_t.WelcomeLetter);
+                                                    _Frm.DisplaySendMailMonitor("", "", "", EldeTro.eMailType_t.Welcome);
                                                     _bDisplaySendMailMonitorIsOpen = false;
                                                 }
                                                 _dtLastMailSend = EldeTro.dt.Now();
@@ -240,7 +240,7 @@ namespace MidaLia
                                     {
                                         if (_bDisplaySendMailMonitorIsOpen)
                                         {
-                                            _Frm.DisplaySendMailMonitor("", "", "", EldeTro.eMailType_t.WelcomeLetter);
+                                            _Frm.DisplaySendMailMonitor("", "", "", EldeTro.eMailType_t.Welcome);
                                             _bDisplaySendMailMonitorIsOpen = false;
                                         }
                                     }
@@ -279,7 +279,7 @@ namespace MidaLia
                                     }
                                     catch (Exception Ex) { CLogger.LogErr("Send Sms 1", Ex); }
                                 }
-                                if (_Settings.eAppMode == EldeTro.AppMode.Local)
+                                if (_Settings.eAppMode == EldeTro.AppMode.OffLine)
                                 {
                                     bool bForceOffLine = (_mdb.GetParam("bForceOffLine") == true.ToString());
                                     if (!(_bStop) && (!bForceOffLine) && EldeTro.dt.Now() > _dtLastSpy.AddDays(_iSpyInterval))

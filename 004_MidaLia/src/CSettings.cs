@@ -93,7 +93,7 @@ namespace MidaLia
                 Token.ResChangedEvent = new EZMisc.CResChangedEvent();
                 Token.DisplayConnectToServer_Event = new EZMisc.CDisplayConnectToServer_Event();
                 Token.GeneralEvent = new EZMisc.CGeneralEvent();
-                Token.eUserPermission =  RalteRia.Data.Types.eUserPermission_t.None;
+                Token.eUserPermission =  eUserPermission_t.None;
                 
                 sInit += "\nBegin 2";
                 _dtDebug = EldeTro.dt.Now();
@@ -692,7 +692,7 @@ namespace MidaLia
                         iLangParam = 0;
                     }
                     Token.eLang = (eLang_t)iLangParam;
-                    Token.eLangDir = iLangParam == 0 ? eDir_t.RTL : eDir_t.LTR;
+                    Token.eLangDir = iLangParam == 0 ? eDir_t.rtl : eDir_t.ltr;
                     Token.sTranslation_OK = mdb.Translate(true, "OK", Token.eLang);
                     Token.sTranslation_Cancel = mdb.Translate(true, "Cancel", Token.eLang);
                     Token.sTranslation_TryAgain = mdb.Translate(true, "Retry", Token.eLang);
@@ -721,7 +721,7 @@ namespace MidaLia
                 Token.eStationMode = eAppNetworkRole;
                 if (eAppNetworkRole == 0 && File.Exists(Token.sDataDir + "ThinCashReg.txt"))
                 {
-                    Token.eStationMode = eStationMode_t.ThinCashReg;
+                    Token.eStationMode = eStationMode_t.Thin_CashReg;
                 }
 
                 try
@@ -779,7 +779,7 @@ namespace MidaLia
             {
                 if (mdb.GetParam(Token.iItemId, "iCountryCode") == null)
                 {
-                    if (Token.eLang == eLang_t.Hebrew)
+                    if (Token.eLang == eLang_t.Heb)
                     {
                         mdb.SetParam(Token.iItemId, "iCountryCode", "109");
                     }
@@ -873,7 +873,7 @@ namespace MidaLia
         }
         public void InitCache()
         {
-            if (Token.eAppMode == AppMode.Offline)
+            if (Token.eAppMode == AppMode.OffLine)
             {
                 foreach (EldeTro.Cache.BCCache_Table Tbl in Token.Cache.lstCacheTables)
                 {
@@ -926,7 +926,7 @@ namespace MidaLia
                                 DataRow dr = dtLicense2.Rows[0];
                                 bool bClientOnLine = Convert.ToBoolean(dr["bClientOnLine"]);
                                 dtLicense = Convert.ToDateTime(dr["dtLicense"]);
-                                Token.eAppMode =  bClientOnLine ? AppMode.OnLine : AppMode.Offline;
+                                Token.eAppMode =  bClientOnLine ? AppMode.OnLine : AppMode.OffLine;
 
                                 aLicenseLst = new ArrayList();
                                 ds = Service.dstblRepl("ItemLicense", "01/01/2001", Token.iVer);
@@ -1068,7 +1068,7 @@ namespace MidaLia
                                 Token.iItemId = Convert.ToInt16(dr["iItemId"]);
                                 Token.iUserId = Convert.ToInt32(dr["iUserId"]);
                                 Token.eAppMode = Convert.ToBoolean(dr["bClientOnLine"])
-                                    ? AppMode.OnLine : AppMode.Offline;
+                                    ? AppMode.OnLine : AppMode.OffLine;
                                 Token.iLicenseType = Convert.ToInt32(dr["iLicenseType"]);
                                 dtLicense = Convert.ToDateTime(dr["dtLicense"]);
                                 DateTime dtServer = Convert.ToDateTime(dr["dtNow"]);
@@ -1076,7 +1076,7 @@ namespace MidaLia
                                 Itm.iItemId = Convert.ToInt16(dr["iItemId"]);
                                 Itm.iParentItemId = Convert.ToInt16(dr["iParentItemId"]);
                                 Itm.iChainStatus = Convert.ToInt32(dr["iChainStatus"]);
-                                Itm.eItemType = (Convert.ToBoolean(dr["bHotel"]) ? eItemType_t.Hotel : eItemType_t.ClientDetails);
+                                Itm.eItemType = (Convert.ToBoolean(dr["bHotel"]) ? eItemType_t.Hotel : eItemType_t.Zimmer);
                                 Token.AddItem(Itm);
                                 SetLastServerTime(Token, dtServer);
 
@@ -1149,7 +1149,7 @@ namespace MidaLia
                 }
                 Token.sPwd = sCh;
                 Token.eAppMode = (objBR.ReadInt16() == 0) ? 
-                    AppMode.Offline : AppMode.OnLine;
+                    AppMode.OffLine : AppMode.OnLine;
 
                 iTotSize = objBR.ReadInt32();
                 sCh = "";
@@ -1219,7 +1219,7 @@ namespace MidaLia
                     iChar = Convert.ToInt32(Convert.ToChar(sCh.Substring(i, 1))) + 777;
                     objBW.Write(iChar);
                 }
-                objBW.Write((Token.eAppMode == AppMode.Offline) ? 
+                objBW.Write((Token.eAppMode == AppMode.OffLine) ? 
                     Convert.ToInt16(0) : Convert.ToInt16(1));
                 sCh = dtLicense.ToString();
                 iChar = sCh.Length;
@@ -1385,8 +1385,8 @@ namespace MidaLia
             mdb.SetParam("Form1PosSize", "800,600,0,0");
             mdb.SetParam("Form1WindowState", "Normal");
             mdb.SetParam("Mails_Bcc_Bulk", "7");
-            mdb.SetParam("frmResMode", ((int)FormResMode_t.Resinsert).ToString());
-            if (Token.eLang == eLang_t.Hebrew)
+            mdb.SetParam("frmResMode", ((int)FormResMode_t.Regular).ToString());
+            if (Token.eLang == eLang_t.Heb)
             {
                 mdb.SetParam(Token.iParentItemId, "FirstDayOfWeek", "1");
             }
@@ -1412,7 +1412,7 @@ namespace MidaLia
                 sSQL = @"UPDATE Items set bGreet_" + i.ToString() + " = 0";
                 mdb.ExecuteSQL(sSQL);
             }
-            if (eAppMode == AppMode.Offline)
+            if (eAppMode == AppMode.OffLine)
             {
                 sSQL = "select count(iItemId) from PriceLevels where iItemId = " + Token.iItemId.ToString();
                 if (mdb.ExecuteIntScalar(sSQL) == 0)

@@ -22,8 +22,8 @@ namespace MidaLia
 			var dict = new Dictionary
 				<string, ST_RptActivities_AttendantSummary_Header>();
 			// The end date is moved back one day, so dtEnd is treated as exclusive. Only
-			// activities with status update and an assigned worker are counted.
-			foreach( var ac in _Token.Cache.Activities.Get(iItemId, dtStart, dtEnd.AddDays(-1)).Where(a => a.iStatus == (int)eStatus_t.update && a.iWorkerId > 0).ToList() ) 
+			// activities with an active status and an assigned worker are counted.
+			foreach( var ac in _Token.Cache.Activities.Get(iItemId, dtStart, dtEnd.AddDays(-1)).Where(a => a.iStatus == (int)eDbRowStatus_t.Active && a.iWorkerId > 0).ToList() ) 
 			{
 				var add = _Token.Cache.Adds.Get(ac.iItemId, ac.iAddsLineId);
 				if( add == null || add.iStatus == 0 || add.iLineStatus == 0)
@@ -82,7 +82,7 @@ namespace MidaLia
 				{
 					// Any worker type other than attendant gets a guide line. The casts further
 					// down rely on this choice matching eWorkerType.
-					if(ah.eWorkerType == eWorkerType_t.attendant)
+					if(ah.eWorkerType == eWorkerType_t.Attendant)
 						l = new ST_RptActivities_AttendantSummary_Line(iWeekendDays);
 					else
 						l = new ST_RptActivities_GuideSummary_Line(iWeekendDays);
@@ -98,7 +98,7 @@ namespace MidaLia
 				var dtStat = ac.dtStart;
 				var dtEnd1 = ac.dtEnd;
 
-				if (ah.eWorkerType == eWorkerType_t.guide) 
+				if (ah.eWorkerType == eWorkerType_t.Guide) 
 				{
 					// Guide lines collect time ranges through AddRange, and the quantity split
 					// below applies only to attendant lines.
@@ -391,7 +391,7 @@ namespace MidaLia
 					}
 				}
 				// Extras and meals are produced only for reservations.
-				if (eeOrderLineType == eOrderLineType_t.reservation)
+				if (eeOrderLineType == eOrderLineType_t.Reservation)
 				{
 
 					s = ss[2];
@@ -434,7 +434,7 @@ namespace MidaLia
 					var DinningRoomRpt2 = new CDinningRoomRpt2(new CDBInterface(mdb));
 					// When checkout equals start, the range is widened by one day so the meal
 					// report covers at least one day.
-					DinningRoomRpt2.Init(Token.iItemId, Token.eLang, eDinningRoomGroupBy_t.Meal, dtStart, dtCheckout == dtStart ? dtCheckout.AddDays(1) : dtCheckout);
+					DinningRoomRpt2.Init(Token.iItemId, Token.eLang, eDinningRoomGroupBy_t.ByDate, dtStart, dtCheckout == dtStart ? dtCheckout.AddDays(1) : dtCheckout);
 					DinningRoomRpt2.Fill(iOrderId > 0, iOrderId, false, 0, "RptResSummary");
 
 					var sRmsLst = DinningRoomRpt2.GetXml(sRptName, Token.eLang);

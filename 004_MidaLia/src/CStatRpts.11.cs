@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using MidaLia.Win.CommonForms;
 using System.Windows.Forms;
 using System.Drawing.Printing;
 

@@ -18,7 +18,8 @@ namespace MidaLia
         /// </summary>
         public static String xmlRptCosts(CInfoToken _Token, bool bHeadOffice, CMdb mdb, Int16 iItemId, String sRptName, DateTime dtStart, DateTime dtEnd, eLang_t eLang, bool bByRoomId, short iSalesSegment)
         {
-            CData.Fill_tmpIncomeDetailed(_Token, bHeadOffice, mdb, iItemId, dtStart, dtEnd,  RptIncomeDetailed_ByWhat_e.Date);
+            System.Data.DataSet dsRoomExtras = null, dsResExtras = null, dsNoLinaExtras = null;
+            CData.Fill_tmpIncomeDetailed(_Token, bHeadOffice, mdb, iItemId, dtStart, dtEnd, RptIncomeDetailed_ByWhat_e.Income, false, ref dsRoomExtras, ref dsResExtras, ref dsNoLinaExtras);
 
             String sQuery = mdb.SQLQuery("RptCosts");
             

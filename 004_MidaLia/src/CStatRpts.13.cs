@@ -477,19 +477,19 @@ namespace MidaLia
             return xmlDoc.OuterXml;
         }
 
-        public static string xmlRptOcc(CInfoToken _Token, bool bHeadOffice, CMdb mdb, short iItemId, short iItemBranchId, string sRptName, DateTime a_dtStart, DateTime a_dtEnd, eLang_t eLang, eGroupBy_t eGroupBy)
+        public static string xmlRptOcc(CInfoToken _Token, bool bHeadOffice, CMdb mdb, short iItemId, short iItemBranchId, string sRptName, DateTime a_dtStart, DateTime a_dtEnd, eLang_t eLang, EldeTro.eGroupBy_t eGroupBy)
         {
             // Overlap mode is used only for room-type and month grouping.
-            bool bOverlap = eGroupBy == eGroupBy_t.ByRoomType || eGroupBy == eGroupBy_t.ByMonth;
+            bool bOverlap = eGroupBy == EldeTro.eGroupBy_t.RoomType || eGroupBy == EldeTro.eGroupBy_t.Month;
             GalvaRix.COccRpts cOrp = new GalvaRix.COccRpts(new CDBInterface(mdb), eLang, sRptName, iItemId, iItemBranchId, a_dtStart, a_dtEnd);
             cOrp.HeadOffice = bHeadOffice;
             cOrp.Fill(bOverlap);
 
             switch (eGroupBy)
             {
-                case eGroupBy_t.ByMonth:
+                case EldeTro.eGroupBy_t.Month:
                     return cOrp.GetXml_ByMonth();
-                case eGroupBy_t.ByWeekDay:
+                case EldeTro.eGroupBy_t.WeekDays:
                     return cOrp.GetXml_WeekDays();
                 default:
                     // Every grouping not matched above lands here, with bOverlap as computed

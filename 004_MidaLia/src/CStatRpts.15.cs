@@ -9,7 +9,7 @@ namespace MidaLia
 	/**
 	 * Complete XML report of an item data.
 	 */
-	public static class CStatRpts
+	public static partial class CStatRpts
 	{
 		public static string RptOccRel(bool bHeadOffice,
 				CMdb mdb, short iItemId, short iItemBranchId, string sRptName, DateTime a_dtStart, DateTime a_dtEnd, eLang_t eLang)

@@ -384,10 +384,48 @@ namespace MidaLia
 			}
 		}
 
+		/// <summary>
+		/// Which date dsClerkProduction counts an order by: its creation or its start.
+		/// </summary>
+		public enum eByDateType_t
+		{
+			dtCreate,
+			dtStart
+		}
+
+		/// <summary>
+		/// One report line of a sub item (or of one of its rooms) with a value per calendar month.
+		/// </summary>
+		public class SI_MonthValues
+		{
+			public int iSubItemId;
+			public string sName;
+			public short iRoomId;
+			public string sRoomName;
+			public short iQty;
+			public Array aMonthValues_Lina;
+			public Array aMonthValues_Adds;
+			public Array aiOOO;
+		}
+
+		/// <summary>
+		/// A reservation line's price, summed over its price rows.
+		/// </summary>
+		public class CRoomPriceAndPaid
+		{
+			public short iItemId;
+			public int iOrderId;
+			public int iReservationsLineId;
+			public short iCurrency;
+			public decimal cPrice;
+		}
+
 		public enum eGroupBy_t
 		{
 			PerRoom = 1,
-			PerOrder = 2
+			PerOrder = 2,
+			MainItems = 3,
+			AllRooms = 4
 		}
 
 		public abstract class BST_RptActivities_AttendantSummary_Line
@@ -479,7 +517,7 @@ namespace MidaLia
 
 			public bool IsOverLap(System.DateTime dtS, System.DateTime dtE)
 			{
-				return CDT.IsTimeOverlap(this.dtStart, this.dtEnd, dtS, dtE);
+				return GalvaRix.Misc.IsTimeOverlap(this.dtStart, this.dtEnd, dtS, dtE);
         }
 		}
 		public class ST_RptActivities_GuideSummary_Line
@@ -698,8 +736,8 @@ namespace MidaLia
 				iTotal = 0;
 
 
-				Dictionary<int, Tuple<DateTime, DateTime>> dicPeriods;
-				dicPeriods = new Dictionary<int, Tuple<DateTime, DateTime>>();
+				Dictionary<int, System.Tuple<DateTime, DateTime>> dicPeriods;
+				dicPeriods = new Dictionary<int, System.Tuple<DateTime, DateTime>>();
 
 				TimeSpan ts;
 				// For non-attendant workers every line must be a guide line, or this cast throws.
@@ -720,18 +758,18 @@ namespace MidaLia
 						// minutes.
 						foreach (var kv2 in dicPeriods.ToList())
 						{
-							if (CDT.IsTimeOverlap(dtStart, dtEnd, kv2.Value.Item1, kv2.Value.Item2))
+							if (GalvaRix.Misc.IsTimeOverlap(dtStart, dtEnd, kv2.Value.Item1, kv2.Value.Item2))
 							{
 								bMerged = true;
-								dicPeriods[kv2.Key] = new Tuple<DateTime, DateTime>(CDT.Min(dtStart, kv2.Value.Item1),
-									CDT.Max(dtEnd, kv2.Value.Item2));
+								dicPeriods[kv2.Key] = new System.Tuple<DateTime, DateTime>(GalvaRix.Misc.Min(dtStart, kv2.Value.Item1),
+									GalvaRix.Misc.Max(dtEnd, kv2.Value.Item2));
 							}
 						}
 						if (!bMerged)
 						{
 							// Keys stay unique because entries are never removed, so Count is
 							// always an unused key.
-							dicPeriods.Add(dicPeriods.Count, new Tuple<DateTime, DateTime>(dtStart, dtEnd));
+							dicPeriods.Add(dicPeriods.Count, new System.Tuple<DateTime, DateTime>(dtStart, dtEnd));
 						}
 					}
 

@@ -9,7 +9,7 @@ using EZMisc;
 
 namespace MidaLia
 {
-    public static class CStatRpts
+    public static partial class CStatRpts
     {
         #region xmlClerkFollowUp
         public static string xmlClerkFollowUp(CInfoToken _Token, bool bHeadOffice, CMdb mdb, CItem Item, int iLang,

@@ -265,7 +265,7 @@ namespace MidaLia
             System.Data.DataSet _ds = null, _ds_f_BPRES = null, _ds_f_BPRESOTHER = null;
 
             // The three returned datasets are the sources for the department split below.
-            GarbeZa.CData.Fill_tmpIncomeDetailed(_Token, bHeadOffice, mdb, iItemId, dtStart, dtEnd, RptIncomeDetailed_ByWhat_e.ByDateOut, bWithGroupByDepts, ref _ds, ref _ds_f_BPRES, ref _ds_f_BPRESOTHER);
+            GarbeZa.CData.Fill_tmpIncomeDetailed(_Token, bHeadOffice, mdb, iItemId, dtStart, dtEnd, GarbeZa.RptIncomeDetailed_ByWhat_e.ByDateOut, bWithGroupByDepts, ref _ds, ref _ds_f_BPRES, ref _ds_f_BPRESOTHER);
 
             string retStr;
             DataSet ds;
@@ -415,7 +415,7 @@ namespace MidaLia
             _xmlRoot.AppendChild(_xmlElement);
 
             _xmlElement = _xmlDoc.CreateElement("dir");
-            _xmlText = _xmlDoc.CreateTextNode(_Token.eLangDir == EldeTro.eDir_t.LtoR ? "0" : "1");
+            _xmlText = _xmlDoc.CreateTextNode(_Token.eLangDir == EldeTro.eDir_t.ltr ? "0" : "1");
             _xmlElement.AppendChild(_xmlText);
             _xmlRoot.AppendChild(_xmlElement);
 
@@ -667,7 +667,8 @@ namespace MidaLia
         {
             string sSQLStr, retStr; string[] _aQues; System.Data.DataSet _ds;
 
-            GarbeZa.CData.Fill_tmpIncomeDetailed(_Token, bHeadOffice, mdb, iItemId, dtStart, dtEnd, RptIncomeDetailed_ByWhat_e.ByDtStart);
+            System.Data.DataSet dsRoomExtras = null, dsResExtras = null, dsNoLinaExtras = null;
+            GarbeZa.CData.Fill_tmpIncomeDetailed(_Token, bHeadOffice, mdb, iItemId, dtStart, dtEnd, GarbeZa.RptIncomeDetailed_ByWhat_e.ByDtStart, false, ref dsRoomExtras, ref dsResExtras, ref dsNoLinaExtras);
 
             bool bRptsWithNoVat = false;
             try
@@ -722,7 +723,8 @@ namespace MidaLia
         {
             string sSQLStr, retStr; string[] _aQues; System.Data.DataSet _ds;
 
-            GarbeZa.CData.Fill_tmpIncomeDetailed(_Token, bHeadOffice, mdb, iItemId, dtStart, dtEnd);
+            System.Data.DataSet dsRoomExtras = null, dsResExtras = null, dsNoLinaExtras = null;
+            GarbeZa.CData.Fill_tmpIncomeDetailed(_Token, bHeadOffice, mdb, iItemId, dtStart, dtEnd, GarbeZa.RptIncomeDetailed_ByWhat_e.Income, false, ref dsRoomExtras, ref dsResExtras, ref dsNoLinaExtras);
 
             bool bRptsWithNoVat = false;
             try

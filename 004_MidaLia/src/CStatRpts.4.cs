@@ -24,15 +24,16 @@ namespace MidaLia
             try { bNoVat = mdb.GetParam("bRptsWithNoVat") == true.ToString(); }
             catch { }
             string sMother = "";
-            if (eByWhat == RptIncomeDetailed_ByWhat_e.confirm) dtEnd = dtEnd.AddDays(1);
+            if (eByWhat == RptIncomeDetailed_ByWhat_e.Created) dtEnd = dtEnd.AddDays(1);
 
-            CData.Fill_tmpIncomeDetailed(_Token, bHeadOffice, mdb, iItemId, dtStart, dtEnd, eByWhat);
+            System.Data.DataSet dsRoomExtras = null, dsResExtras = null, dsNoLinaExtras = null;
+            CData.Fill_tmpIncomeDetailed(_Token, bHeadOffice, mdb, iItemId, dtStart, dtEnd, eByWhat, bWithGroupByDepts, ref dsRoomExtras, ref dsResExtras, ref dsNoLinaExtras);
             sMother = mdb.SQLQuery("Income_Detailed");
             // The query text holds '~'-separated parts. Only label and confirm pick part 15, and
             // any other value keeps the whole text.
             string[] sParts = sMother.Split(Convert.ToChar("~"));
-            if (eByWhat == RptIncomeDetailed_ByWhat_e.label) sMother = sParts[15];
-            else if (eByWhat == RptIncomeDetailed_ByWhat_e.confirm)
+            if (eByWhat == RptIncomeDetailed_ByWhat_e.ByDtStart) sMother = sParts[15];
+            else if (eByWhat == RptIncomeDetailed_ByWhat_e.Created)
             {
                 // Park min(R.dtStart) under a dummy name so the next replace, which moves the date
                 // filter to O.dtCreated, leaves the aggregate on R.dtStart intact.

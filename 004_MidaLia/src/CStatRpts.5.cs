@@ -58,9 +58,9 @@ namespace MidaLia
             #region Check if The Report Field Change To Fixed
             // Only "1" switches the mode, and it is used only to fill @eFixedFieldLina in the
             // monthly query.
-            eFixedField_t eFixedField = eFixedField_t.SubtractFromCommission;
+            eFixedField_t eFixedField = eFixedField_t.PropOwner_Amount;
             if (mdb.GetParam(_Token.iItemId, "iPropMng_FixedAmountType") == "1")
-                eFixedField = eFixedField_t.EnterToFixedDeficitAmount;
+                eFixedField = eFixedField_t.Lina_amount;
             #endregion
 
             #endregion
@@ -124,7 +124,8 @@ namespace MidaLia
                 #region iItemChartID == 0 - Detailed
 
                 // Filling the Table before the Select from it
-                CData.Fill_tmpIncomeDetailed(_Token, bHeadOffice, mdb, iItemId, dtStart, dtEnd, RptIncomeDetailed_ByWhat_e.ByReservationLine);
+                System.Data.DataSet dsRoomExtras = null, dsResExtras = null, dsNoLinaExtras = null;
+                CData.Fill_tmpIncomeDetailed(_Token, bHeadOffice, mdb, iItemId, dtStart, dtEnd, RptIncomeDetailed_ByWhat_e.ByReservationLine, false, ref dsRoomExtras, ref dsResExtras, ref dsNoLinaExtras);
                 sSQL_Statment = mdb.SQLQuery( "Income_Detailed");
                 sLangStat = sSQL_Statment.Split('~');
                 // The stored query text holds several statements separated by '~', and each is
@@ -290,7 +291,7 @@ namespace MidaLia
 
 
                 // set fixed field
-                sSQL_Statment = sSQL_Statment.Replace("@eFixedFieldLina", eFixedField == eFixedField_t.EnterToFixedDeficitAmount ? "1" : "0");
+                sSQL_Statment = sSQL_Statment.Replace("@eFixedFieldLina", eFixedField == eFixedField_t.Lina_amount ? "1" : "0");
 
                 // annual?
                 bool bAnnual = dtStart.AddYears(1) == dtEnd;

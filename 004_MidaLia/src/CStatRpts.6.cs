@@ -51,12 +51,12 @@ namespace MidaLia
 			{
 			}
 
-			eFixedField = eFixedField_t.noSwitch;
+			eFixedField = eFixedField_t.PropOwner_Amount;
 			// Only the value "1" makes a fixed owner amount replace the line's usage amount. Any
 			// other value keeps the noSwitch mode, where the fixed amount replaces the owner's
 			// share instead.
 			if(mdb.GetParam(_Token.iItemId, "iPropMng_FixedAmountType") == "1")
-				eFixedField = eFixedField_t.Usage;
+				eFixedField = eFixedField_t.Lina_amount;
 		
 			// When this is set, the month windows built for monthly lines start on the first day
 			// of the calendar month.
@@ -355,7 +355,7 @@ namespace MidaLia
 
 					//	if there is a fixed amount, there's no need for discount as
 					//	the fixed amount is what is important
-					if(cPropertyOwnerFixed > Convert.ToDecimal(0) && eFixedField == eFixedField_t.Usage)
+					if(cPropertyOwnerFixed > Convert.ToDecimal(0) && eFixedField == eFixedField_t.Lina_amount)
 					{
 						cLina_NoCoupons_ForiegnCurrency = cPropertyOwnerFixed;
 					}
@@ -520,7 +520,7 @@ namespace MidaLia
 
 					// In noSwitch mode a fixed amount replaces the owner's share outright, and the
 					// line carries no management fee.
-					if(cPropertyOwnerFixed > Convert.ToDecimal(0) && eFixedField == eFixedField_t.noSwitch)
+					if(cPropertyOwnerFixed > Convert.ToDecimal(0) && eFixedField == eFixedField_t.PropOwner_Amount)
 					{
 						cPropertyOwner = cPropertyOwnerFixed;
 						cManagementFee = Convert.ToDecimal(0);
@@ -939,7 +939,7 @@ namespace MidaLia
 						cLina_NoCoupons_ForiegnCurrency = Convert.ToDecimal(ds.Tables[0].Rows[i]["cLina_NoCoupons_ForiegnCurrency"].ToString().Replace(".", sDecPoint));
 						cPropertyOwnerFixed = Convert.ToDecimal(0);
 
-						if (eFixedField == eFixedField_t.Usage)
+						if (eFixedField == eFixedField_t.Lina_amount)
 						{
 							// factor in percentage to calculate fixed amount
 							try{cPropertyOwnerFixed = Convert.ToDecimal(ds.Tables[0].Rows[i]["cPropertyOwnerFixed"]);}catch{}

@@ -32,7 +32,6 @@ using EldeTro.Cache;
 using EZdb;
 using EZMisc;
 using GalvaRix;
-using EZInvoice.models;
 
 using RalteRia.Data;
 using System.Linq;

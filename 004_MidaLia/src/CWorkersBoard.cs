@@ -437,7 +437,7 @@ namespace MidaLia
                 {
                     // Only the ref type is concatenated here. The item id and date are substituted
                     // below as text and are not passed as parameters.
-                    sQuery = "select count(sRemark) as iCount, max(sRemark) from tblRemarks where iItemId = @iItemId and iRefType = " + ((int)ERefType.BoardDay).ToString() + " and iRefId = @idt";
+                    sQuery = "select count(sRemark) as iCount, max(sRemark) from tblRemarks where iItemId = @iItemId and iRefType = " + ((int)etblTextRefType_t.DayRemark).ToString() + " and iRefId = @idt";
                     // A head office reads the remarks stored under its parent item.
                     Int16 iItemId = _Token.bHeadOffice ? _Token.iParentItemId : _Token.iItemId;
 
@@ -487,7 +487,7 @@ namespace MidaLia
 
                 // In offline mode the unscheduled bookings come from the in-memory list; otherwise
                 // they come from the third section of the "ActivityMgr" query.
-                if (_Token.eAppMode == AppMode.Offline)
+                if (_Token.eAppMode == AppMode.OffLine)
                 {
                     ds1 = _InMemoryList.dvNotScheduled(_Token.bHeadOffice, _Token.iItemId, _dtDate, iDeptId);
                 }
@@ -625,7 +625,7 @@ namespace MidaLia
                 // The in-memory list is used only offline and only for dates from the first day of
                 // the previous month onward.
                 DateTime dtMonthFistOfDay = Convert.ToDateTime(DateTime.Today.AddMonths(-1).ToString("yyyy-MM-01"));
-                if ((_dtDate >= dtMonthFistOfDay) && (ePeriod == ePeriod_t.Daily) && (_Token.eAppMode == AppMode.Offline))
+                if ((_dtDate >= dtMonthFistOfDay) && (ePeriod == ePeriod_t.Daily) && (_Token.eAppMode == AppMode.OffLine))
                 {
                     if (_InMemoryList == null)
                     {
@@ -686,7 +686,7 @@ namespace MidaLia
                     }
 
                     // Only approved orders are placed on the board.
-                    if (order.iStatus == (int)EldeTro.COrders.eOrderStatus.Approved)
+                    if (order.iStatus == (int)EldeTro.eDbRowStatus_t.Active)
                     {
                         int iAddsLineId = Convert.ToInt32(dr["iAddsLineId"]);
                         Int16 iIndex = Convert.ToInt16(dr["iIndex"]);

@@ -9,7 +9,6 @@ using Microsoft.Win32;
 using System.Windows.Forms;
 
 using static EZdb.CDBInterface;
-using static EldeTro.CExtensions;
 
 namespace MidaLia
 {

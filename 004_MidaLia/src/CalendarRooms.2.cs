@@ -13,7 +13,6 @@ using GalvaRix;
 using GalvaRix.RoomsBoard;
 using EZInvoice;
 using System.Runtime.CompilerServices;
-using RalteRia.Data.Database;
 using System.Linq;
 
 namespace MidaLia
@@ -85,13 +84,13 @@ namespace MidaLia
                         System.Collections.Generic.List<EldeTro.Cache.bxAdds> lstAdds = Data.Adds(_Token.iItemId, iOrderId, Convert.ToInt16(ds.Tables[0].Rows[i]["iLineType"]));
                         if (lstAdds != null)
                         {
-                            lstAdds = lstAdds.Where(a => a.eType == EldeTro.Cache.eAddType_Flag.PackageVoucherLine).ToList();
+                            lstAdds = lstAdds.Where(a => a.iPackageParentLineId > 0 && a.iCouponId > 0).ToList();
                             if (lstAdds.Count > 0)
                             {
                                 // Keeps only the package-voucher lines whose coupon type is shown
                                 // as a discount on the invoice. These lines are then grouped per
                                 // related coupon, and each group is converted to xAdds.
-                                List<EldeTro.Cache.xAdds> xLinaAdds = lstAdds.Where(item => DiscountCoupon(Data, _Token.iItemId, item.iRelatedTo)).GroupBy(a => a.iRelatedTo).Select(b=>(EldeTro.Cache.xAdds)b).ToList();
+                                List<EldeTro.Cache.xAdds> xLinaAdds = lstAdds.Where(item => DiscountCoupon(Data, _Token.iItemId, item.iCouponId)).GroupBy(a => a.iCouponId).Select(b=>(EldeTro.Cache.xAdds)b.First()).ToList();
 
                                 // Only the first related voucher group decides the flags, and the
                                 // row values from the query are overwritten. A voucher that is not
@@ -478,7 +477,7 @@ namespace MidaLia
 
 
             /// <summary>
-            /// Returns true only when the coupon type exists and has the ShowAsDiscountInInvoice
+            /// Returns true only when the coupon type exists and has the DiscountCoupon
             /// flag set. An unknown coupon type returns false.
             /// </summary>
             private bool DiscountCoupon(EZdb.CDBInterface Data, short ItemId, short CouponId)
@@ -489,7 +488,7 @@ namespace MidaLia
                 {
                     return false;
                 }
-                if((bx.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.ShowAsDiscountInInvoice)) > 0)
+                if((bx.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.DiscountCoupon)) > 0)
                 {
                     return true;
                 }

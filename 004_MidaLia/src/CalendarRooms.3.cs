@@ -11,7 +11,6 @@ using EldeTro;
 using EZMisc;
 using GarbeZa.MyClasses;
 using RalteRia.Data;
-using RalteRia.Data.Constants;
 
 using GalvaRix.RoomsBoard;
 
@@ -122,7 +121,7 @@ namespace MidaLia
                             // Column 0 is skipped in Year and Assignment modes. The other period
                             // modes only paint in non-assignment mode.
                             if
-                                ((_eRoomCalMode != eRoomCalMode_t.Assignment && (_ePeriodMode == ePeriod_t.Days || _ePeriodMode == ePeriod_t.Week || _ePeriodMode == ePeriod_t.WeekPerDay ||
+                                ((_eRoomCalMode != eRoomCalMode_t.Assignment && (_ePeriodMode == ePeriod_t.Days || _ePeriodMode == ePeriod_t.Weekly || _ePeriodMode == ePeriod_t.WeekPerDay ||
                                 (_ePeriodMode == ePeriod_t.Year && X > 0))) || (_eRoomCalMode == eRoomCalMode_t.Assignment && X > 0))
                             {
                                 String sSource = String.Format("Cell[{0}][{1}]", Y, X);
@@ -242,7 +241,7 @@ namespace MidaLia
                                 Img.SetAttribute("className", "btSmall");
                                 // Buttons float toward the end of the line for the language
                                 // direction, so they go left in RTL layouts.
-                                Img.Style = "float:" + (_Token.eLangDir == eDir_t.RTL ? "left" : "right");
+                                Img.Style = "float:" + (_Token.eLangDir == eDir_t.rtl ? "left" : "right");
                                 Img.SetAttribute("title", _Token.Dictionary.Translate("add"));
                                 Img.Click += OnAddNoRmCellClick;
                                 // Handlers are tracked so ReleaseListeners can detach them before
@@ -268,14 +267,14 @@ namespace MidaLia
                         HtmlElement cellNoRmKey = webBrowser2.Document.CreateElement("Label");
                         NoRmKeyCell.SetAttribute("title", aNoRooms[i].a.ToString());
                         cellNoRmKey.InnerText = aNoRooms[i].a.ToString();
-                        cellNoRmKey.Style = "float:" + (_Token.eLangDir == eDir_t.RTL ? "left" : "right");
+                        cellNoRmKey.Style = "float:" + (_Token.eLangDir == eDir_t.rtl ? "left" : "right");
                         NoRmKeyCell.AppendChild(cellNoRmKey);
 
                         HtmlElement NoRmKeyBt = webBrowser2.Document.CreateElement("Img");
                         NoRmKeyBt.SetAttribute("id", String.Format("btNoRoom_[{0}]", i));
                         NoRmKeyBt.SetAttribute("src", ToImageSrc("Theme/btMore.png"));
                         NoRmKeyBt.SetAttribute("className", "btSmall");
-                        NoRmKeyBt.Style = "float:" + (_Token.eLangDir == eDir_t.RTL ? "left" : "right");
+                        NoRmKeyBt.Style = "float:" + (_Token.eLangDir == eDir_t.rtl ? "left" : "right");
                         NoRmKeyBt.SetAttribute("title", _Token.Dictionary.Translate("Show"));
                         NoRmKeyBt.Click += OnNoRmCellClick;
                         _Listeners.Add(NoRmKeyBt);
@@ -285,7 +284,7 @@ namespace MidaLia
                         NoRmKeyAddBt.SetAttribute("id", String.Format("btAddNoRoom[{0}]", i));
                         NoRmKeyAddBt.SetAttribute("src", ToImageSrc("Theme/btPlus.png"));
                         NoRmKeyAddBt.SetAttribute("className", "btSmall");
-                        NoRmKeyAddBt.Style = "float:" + (_Token.eLangDir == eDir_t.RTL ? "left" : "right");
+                        NoRmKeyAddBt.Style = "float:" + (_Token.eLangDir == eDir_t.rtl ? "left" : "right");
                         NoRmKeyAddBt.SetAttribute("title", _Token.Dictionary.Translate("add"));
                         NoRmKeyAddBt.Click += OnAddNoRmCellClick;
                         _Listeners.Add(NoRmKeyAddBt);
@@ -302,7 +301,7 @@ namespace MidaLia
                             // start of the line.
                             HtmlElement NoRmSPA = webBrowser2.Document.CreateElement("Img");
                             NoRmSPA.SetAttribute("src", ToImageSrc("Theme/TinyMark_SPA.png"));
-                            NoRmSPA.Style = "float:" + (_Token.eLangDir == eDir_t.RTL ? "right" : "left");
+                            NoRmSPA.Style = "float:" + (_Token.eLangDir == eDir_t.rtl ? "right" : "left");
                             NoRmSPA.SetAttribute("title", _Token.Dictionary.Translate("Activity"));
                             NoRm_k.AppendChild(NoRmSPA);
                         }
@@ -350,7 +349,7 @@ namespace MidaLia
                                         sValue = "0";
                                     }
                                     break;
-                                case ePeriod_t.Week:
+                                case ePeriod_t.Weekly:
                                 case ePeriod_t.WeekPerDay:
                                     if (Occupied > 0 && RealRooms > 0)
                                     {
@@ -461,7 +460,7 @@ namespace MidaLia
                             switch (_ePeriodMode)
                             {
                                 case ePeriod_t.Days:
-                                case ePeriod_t.Week:
+                                case ePeriod_t.Weekly:
                                 case ePeriod_t.WeekPerDay:
                                 case ePeriod_t.Year:
                                     // The shape is "adults + children". For example, 5 and 2 gives

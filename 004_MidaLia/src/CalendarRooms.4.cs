@@ -1,19 +1,12 @@
-using DayPilot.Web.Ui.Enums;
 using GalvaRix.RoomsBoard;
-using EZBrainForms;
 using EldeTro;
-using MidaLiaWindowsDll;
 using EZMisc;
 using GarbeZa;
-using EzModel.DbContext;
-using EzModel.Services.Core;
-using EzModel.Tools.Extentions;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using static EzModel.DbContext.EZHelper;
 
 namespace MidaLia
 {
@@ -33,7 +26,7 @@ namespace MidaLia
                 {
                     WriteOnCell = string.Format("{0}: {1}", _Token.Dictionary.Translate("reservationNo"), Cell.RoomDay.iOrderId);
                     // The client name is only added in the day, week and NPL views.
-                    if (_ePeriodMode == EldeTro.ePeriod_t.iPeroidDay || _ePeriodMode == EldeTro.ePeriod_t.iPeroidWeek || _ePeriodMode == EldeTro.ePeriod_t.iPeroidNPL)
+                    if (_ePeriodMode == EldeTro.ePeriod_t.Daily || _ePeriodMode == EldeTro.ePeriod_t.Weekly || _ePeriodMode == EldeTro.ePeriod_t.Monthly)
                     {
                         if (!string.IsNullOrEmpty(Cell.RoomDay.sClientName))
                         {
@@ -246,11 +239,11 @@ namespace MidaLia
         {
             if (Cell.RoomDay.bVacancy)
             {
-                if (_ePeriodMode == EldeTro.ePeriod_t.iPeroidNPL)
+                if (_ePeriodMode == EldeTro.ePeriod_t.Monthly)
                 {
                     // Hebrew text is aligned to the right; every other language is aligned to the
                     // left.
-                    Cell.FirstDivStyle = _Token.eLang == eLang_t.iLangHeb ? "text-align:right" : "text-align:left";
+                    Cell.FirstDivStyle = _Token.eLang == eLang_t.Heb ? "text-align:right" : "text-align:left";
 
                     // This replaces the alignment style above, so such cells lose their text
                     // alignment.

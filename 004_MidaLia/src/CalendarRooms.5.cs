@@ -33,14 +33,14 @@ namespace MidaLia
             // Title are set every time the condition holds.
             if (Cell.RoomDay.bVacancy)
             {
-                if (_ePeriodMode == ePeriod_t.Month || _ePeriodMode == ePeriod_t.Roll)
+                if (_ePeriodMode == ePeriod_t.Monthly || _ePeriodMode == ePeriod_t.Roll)
                 {
                     if (Cell.RoomDay.iOrderId > 0)
                     {
                         // Hebrew text is aligned right and every other language left. This
                         // fragment has no leading semicolon, so it must stay first: each later
                         // fragment starts with ";" to join on to it.
-                        Cell.SecondDivStyle += (_Token.eLang == eLang_t.hebrew
+                        Cell.SecondDivStyle += (_Token.eLang == eLang_t.Heb
                             ? "text-align:right"
                             : "text-align:left");
                         if (RoomBoard_CellDblHeight)
@@ -562,7 +562,7 @@ namespace MidaLia
                 {
                     if (Cell.RoomDay.iOrderId > 0)
                     {
-                        Cell.SecondDivStyle += (_Token.eLang == eLang_t.hebrew
+                        Cell.SecondDivStyle += (_Token.eLang == eLang_t.Heb
                             ? "text-align:right"
                             : "text-align:left");
                         // NetRes mode. Both height branches build the same style chain. Unlike

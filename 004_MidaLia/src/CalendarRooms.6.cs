@@ -18,12 +18,12 @@ namespace MidaLia
         {
             switch (_ePeriodMode)
             {
-                case ePeriod_t.Day:
+                case ePeriod_t.Daily:
                     
                     break;
-                case ePeriod_t.Week:
+                case ePeriod_t.Weekly:
                     break;
-                case ePeriod_t.TwoWeek:
+                case ePeriod_t.TwoWeeks:
                     break;
                 case ePeriod_t.TimeLine:
                     break;

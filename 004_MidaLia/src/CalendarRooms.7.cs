@@ -12,7 +12,6 @@ using GarbeZa.Forms;
 using GalvaRix.RoomsBoard;
 using System.Text;
 using MidaLia.Forms;
-using MidaLia.Objects;
 using CalvoNix;
 using GarbeZa.MyClasses;
 using EZMisc;
@@ -419,7 +418,7 @@ namespace MidaLia
                 case "btBlockRoom":
                     // Call-center clerks may not block rooms. This return leaves the whole
                     // handler, not just the switch.
-                    if (_Settings.Token.eUserPermission == eUserPermission_t.CallCenterClerk) 
+                    if (_Settings.Token.eUserPermission == EldeTro.eUserPermission_t.Callcenter) 
                     { 
                         CMsg.Show(_Settings.Token, _mdb.Translate("Access denied", _Settings.Token.eLang),MessageBoxButtons.OK, MessageBoxIcon.Asterisk); 
                         return; 
@@ -517,7 +516,7 @@ namespace MidaLia
 
                     break;
                 case "RemarkKey":
-                    if (_Settings.Token.eUserPermission == eUserPermission_t.CallCenterClerk)
+                    if (_Settings.Token.eUserPermission == EldeTro.eUserPermission_t.Callcenter)
                     {
                         CMsg.Show(_Settings.Token, _mdb.Translate("Access denied", _Settings.Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         return;
@@ -530,13 +529,13 @@ namespace MidaLia
                         // Day remarks are keyed by the integer form of the date from
                         // CMisc.ToInt32. The print path reads them back as days since 2000-01-01,
                         // so both must agree.
-                        int iDtRef = CMisc.ToInt32(_RoomCal.dtStart.AddDays(iNumOfDays));
+                        int iDtRef = EZMisc.CMisc.ToInt32(_RoomCal.dtStart.AddDays(iNumOfDays));
 
 
                         // Both branches of the condition give iItemId, so the remark is always
                         // stored under the station's own item.
                         short iCurrItemId = _Settings.Token.bHeadOfficeStation ? _Settings.Token.iItemId : _Settings.Token.iItemId;
-                        Remark _oRemarks = new Remark(_Settings.Token, _mdb, iCurrItemId, etblTextRefType_t.Day, iDtRef);
+                        Remark _oRemarks = new Remark(_Settings.Token, _mdb, iCurrItemId, etblTextRefType_t.DayRemark, iDtRef);
                         _oRemarks.Name = _mdb.Translate("Day", _Settings.Token.eLang) + " - " + _mdb.Translate("Remark", _Settings.Token.eLang);
                         _oRemarks.ShowDialog();
                         // The calendar is redrawn only when the remark dialog confirms a change.
@@ -597,7 +596,7 @@ namespace MidaLia
                     else { _dtDate = _dtDate.AddDays(-1); }
                     // Restaurant clerks may be limited to recent dates. Going back more than 8
                     // days from now snaps the view to today, not to the limit.
-                    if (_Settings.Token.eUserPermission == RalteRia.Data.Types.eUserPermission_t.RestorantClerk)
+                    if (_Settings.Token.eUserPermission == EldeTro.eUserPermission_t.Waiter)
                     {
                         if (_mdb.GetParam(_Settings.Token.iParentItemId, "bClerkCanNotSeeBackwards") == true.ToString())
                         {
@@ -657,7 +656,7 @@ namespace MidaLia
                         if (frm.DialogResult != DialogResult.OK) { return; }
                         _dtDate = frm.dt;
 
-                        if (_Settings.Token.eUserPermission == RalteRia.Data.Types.eUserPermission_t.RestorantClerk)
+                        if (_Settings.Token.eUserPermission == EldeTro.eUserPermission_t.Waiter)
                         {
                             if (_mdb.GetParam(_Settings.Token.iParentItemId, "bClerkCanNotSeeBackwards") == true.ToString())
                             {
@@ -831,7 +830,7 @@ namespace MidaLia
                                 }
                                 sDaysX.Append( "</D>");
                                 sDaysX.Append("<WD>");
-                                sDaysX.Append(CMisc.sDayOfWeek(Convert.ToInt32(dt.DayOfWeek), _Settings.Token.eLang));
+                                sDaysX.Append(EldeTro.CMisc.sDayOfWeek(Convert.ToInt32(dt.DayOfWeek), _Settings.Token.eLang));
                                 sDaysX.Append("</WD>");
                                 if (_iFirstDayOfTheWeek == 1 && (dt.DayOfWeek == DayOfWeek.Thursday || dt.DayOfWeek == DayOfWeek.Friday)
                                     ||
@@ -872,7 +871,7 @@ namespace MidaLia
                             // its own item. The remark dialog above saves under iItemId only, so
                             // the two can differ at head office.
                             sSQL = sSQL.Replace("@iItemId", _Settings.Token.bHeadOfficeStation ? _Settings.Token.iParentItemId.ToString() : _Settings.Token.iItemId.ToString());
-                            sSQL = sSQL.Replace("@iRefType", ((int)etblTextRefType_t.Day).ToString());
+                            sSQL = sSQL.Replace("@iRefType", ((int)etblTextRefType_t.DayRemark).ToString());
                             sSQL = sSQL.Replace("@iDtStart", iDtStart.ToString());
                             sSQL = sSQL.Replace("@iDtEnd", iDtEnd.ToString());
 
@@ -937,7 +936,7 @@ namespace MidaLia
                     catch (Exception _e0) { CLogger.LogErr("CalendarRooms.btClick0", _e0); }
                     break;
                 case "btFrmClient":                    
-                    if (_Settings.Token.eUserPermission == eUserPermission_t.CallCenterClerk) 
+                    if (_Settings.Token.eUserPermission == EldeTro.eUserPermission_t.Callcenter) 
                     { 
                         CMsg.Show(_Settings.Token, _mdb.Translate("Access denied", _Settings.Token.eLang),MessageBoxButtons.OK, MessageBoxIcon.Asterisk); 
                         return; 
@@ -1007,8 +1006,8 @@ namespace MidaLia
                         // Option 1 still opens the order's client from orderData.
                         var clientReservation = _Token.Cache.Clients.Get(itemId.iParentItemId, iGuestRegCardType);
                         var clientRoom = _Token.Cache.Clients.Get(itemId.iParentItemId, iRegClientId);
-                        string sLPP1 = (_Token.eLang == eLang_t.eng ? sLP1 + " " + sLP2 : sLP2 + " " + sLP1) + ": " + clientReservation.sFullName;
-                        string sLPP2 = (_Token.eLang == eLang_t.eng ? (sLP1 + " " + sLP3) : (sLP3 + " " + sLP1)) + ": " + clientRoom.sFullName;
+                        string sLPP1 = (_Token.eLang == eLang_t.Esh ? sLP1 + " " + sLP2 : sLP2 + " " + sLP1) + ": " + clientReservation.sFullName;
+                        string sLPP2 = (_Token.eLang == eLang_t.Esh ? (sLP1 + " " + sLP3) : (sLP3 + " " + sLP1)) + ": " + clientRoom.sFullName;
                         int i31 = CMsg.ShowOptions(this, _Token, sLPP1, sLPP2);
                         // Closing the options dialog without a choice leaves the handler.
                         if (i31 > 0)
@@ -1093,7 +1092,7 @@ namespace MidaLia
                     }
                     break;
                 case "btCancelOrder":
-                    if (_Settings.Token.eUserPermission == eUserPermission_t.CallCenterClerk) 
+                    if (_Settings.Token.eUserPermission == EldeTro.eUserPermission_t.Callcenter) 
                     { 
                         CMsg.Show(_Settings.Token, _mdb.Translate("Access denied", _Settings.Token.eLang),MessageBoxButtons.OK, MessageBoxIcon.Asterisk); 
                         return; 
@@ -1137,7 +1136,7 @@ namespace MidaLia
                     bool bRet = CResActions.btCancelReservation(_Settings.Token, _mdb, iItemId, iOrderIdc, eOLT);
                     if (bRet)
                     {
-                        if (_Token.eAppMode == AppMode.NetClient) { CDoRepl.ReplOnDiferentThread(_Token); }
+                        if (_Token.eAppMode == AppMode.OnLine) { CDoRepl.ReplOnDiferentThread(_Token); }
                         _Token.GeneralEvent.RaiseEvent("btShowReservationForm", iItemId + ";" + iOrderIdc + ";" + Convert.ToInt32(eOLT)); 
                     }
 
@@ -1154,7 +1153,7 @@ namespace MidaLia
                     break;
                 case "btReservationForm":
                     {
-                        if (_Settings.Token.eUserPermission == eUserPermission_t.CallCenterClerk)
+                        if (_Settings.Token.eUserPermission == EldeTro.eUserPermission_t.Callcenter)
                         {
                             CMsg.Show(_Settings.Token, _mdb.Translate("Access denied",
                                                      _Settings.Token.eLang),
@@ -1212,7 +1211,7 @@ namespace MidaLia
                     break;
                 case "btCheckOut":
                     {
-                        if (_Settings.Token.eUserPermission == eUserPermission_t.CallCenterClerk) 
+                        if (_Settings.Token.eUserPermission == EldeTro.eUserPermission_t.Callcenter) 
                         { 
                             CMsg.Show(_Settings.Token, _mdb.Translate("Access denied", _Settings.Token.eLang),MessageBoxButtons.OK, MessageBoxIcon.Asterisk); 
                             return; 
@@ -1327,7 +1326,7 @@ namespace MidaLia
                                         // Stand-alone writes to the local database; other modes
                                         // write through the web service, which is created once and
                                         // reused.
-                                        if (_Settings.eAppMode == AppMode.Stand_Alone) { bUpdated = oCln.InsUpd(_mdb) > 0; }
+                                        if (_Settings.eAppMode == AppMode.OffLine) { bUpdated = oCln.InsUpd(_mdb) > 0; }
                                         else
                                         {
                                             if (_Service == null) { _Service = new CWebService(_Settings.Token); }
@@ -1354,7 +1353,7 @@ namespace MidaLia
                                     oCln.bActive = oCln.iCleaningId > 0;
                                     if (oCln.iCleaningId != iCurr)
                                     {
-                                        if (_Settings.eAppMode == AppMode.Stand_Alone)
+                                        if (_Settings.eAppMode == AppMode.OffLine)
                                         {
                                             new CSchedCleaningLines(_mdb);
                                         }
@@ -1375,7 +1374,7 @@ namespace MidaLia
                     }
                     // Network clients sync in the background after saving. The flag is cleared
                     // before the redraw, whatever bUpdated ends up as.
-                    if (_Settings.eAppMode == AppMode.NetClient) { CDoRepl.ReplOnDiferentThread(_Settings.Token); }
+                    if (_Settings.eAppMode == AppMode.OnLine) { CDoRepl.ReplOnDiferentThread(_Settings.Token); }
                     _bNeedUpdate = false;
 
                     LoadCal();

@@ -9,11 +9,9 @@ using System.Windows.Forms;
 using GarbeZa;
 using System.Security.Permissions;
 using EldeTro.Cache;
-using EZdb.DataLayer;
 using GalvaRix;
 using GalvaRix.RoomsBoard;
 
-using EldeTro.Extentions;
 
 namespace MidaLia
 {
@@ -350,7 +348,7 @@ namespace MidaLia
                             DateTime dt = Convert.ToDateTime(sParts[2]);
                             // Users limited to rooms may view bookings but not create them from an
                             // empty cell.
-                            if (_Settings.Token.eUserPermission == eUserPermission_t.room_only)
+                            if (_Settings.Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                             {
                                 CMsg.Show(_Settings.Token, _mdb.Translate("Access denied", _Settings.Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
@@ -698,7 +696,7 @@ namespace MidaLia
                         }
                         else
                         {
-                            if (_Settings.Token.eUserPermission == eUserPermission_t.room_only)
+                            if (_Settings.Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                             {
                                 CMsg.Show(_Settings.Token, _mdb.Translate("Access denied", _Settings.Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
@@ -765,14 +763,14 @@ namespace MidaLia
                     }
                     // In File mode without a service, a new web service is created for both the
                     // data interface and the day-use data; otherwise the form's service is shared.
-                    RoomStatus orstatus = new RoomStatus()
+                    GalvaRix.RoomsBoard.RoomStatus orstatus = new GalvaRix.RoomsBoard.RoomStatus()
                     {
-                        Data = new CDBInterface(_mdb, _Token.eAppMode == AppMode.File && _Service == null ?
+                        Data = new CDBInterface(_mdb, _Token.eAppMode == AppMode.OnLine && _Service == null ?
                         new CWebService(_Token) : _Service, _Token.Cache),
                         DayUse = new CData()
                         {
                             Db = _mdb,
-                            Service = _Token.eAppMode == AppMode.File && _Service == null ? new CWebService(_Token) :
+                            Service = _Token.eAppMode == AppMode.OnLine && _Service == null ? new CWebService(_Token) :
                         _Service,
                             Token = _Token
                         },
@@ -795,7 +793,7 @@ namespace MidaLia
                     break;
                 case "ddlCleanType":
                     {
-                        if (_Settings.Token.eUserPermission == eUserPermission_t.room_only)
+                        if (_Settings.Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Settings.Token, _mdb.Translate("Access denied", _Settings.Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
@@ -831,9 +829,9 @@ namespace MidaLia
                     var bReturnWithoutMsg = false;
                     // Period "0" is refused for managers when bClerkCanNotSeeBackwards is on for
                     // the parent item; every other period and permission passes.
-                    if (sValue == "0" && _Settings.Token.eUserPermission == eUserPermission_t.manager)
+                    if (sValue == "0" && _Settings.Token.eUserPermission == EldeTro.eUserPermission_t.Manager)
                     {
-                        if (_Settings.mdb.GetParam(_Settings.Token.iParentItemId, nameof(eParam_t.bClerkCanNotSeeBackwards)) == true.ToString())
+                        if (_Settings.mdb.GetParam(_Settings.Token.iParentItemId, "bClerkCanNotSeeBackwards") == true.ToString())
                         {
                             //if param is on
                             bReturnWithoutMsg = true;

@@ -378,11 +378,11 @@ namespace MidaLia
                                         // A waiting-list line always sets WaitList. A quotation is
                                         // set only while the cell has no waiting-list mark, so
                                         // waiting list takes precedence.
-                                        if (iLineType == (short)OrderLineType_t.WaitingList)
+                                        if (iLineType == (short)eOrderLineType_t.WaitingList)
                                         {
                                             roomDayInfo.WaitList = true;
                                         }
-                                        else if ((iLineType == (short)OrderLineType_t.Quotation) && !roomDayInfo.WaitList)
+                                        else if ((iLineType == (short)eOrderLineType_t.Quotation) && !roomDayInfo.WaitList)
                                         {
                                             roomDayInfo.Quotation = true;
                                         }
@@ -446,7 +446,7 @@ namespace MidaLia
                                             int iDateIndex = (dtDateOut - dtStart).Days;
                                             CRoom_DayInfo roomDayInfo = (CRoom_DayInfo)(room.aDayInfo.GetValue(iDateIndex));
                                             short iLineType = System.Convert.ToInt16(drv["iLineType"]);
-                                            if (iLineType == (short)OrderLineType_t.WaitingList)
+                                            if (iLineType == (short)eOrderLineType_t.WaitingList)
                                             {
                                                 if (!roomDayInfo.WaitList && !roomDayInfo.Quotation)
                                                 {
@@ -457,7 +457,7 @@ namespace MidaLia
                                                     }
                                                 }
                                             }
-                                            else if (iLineType == (short)OrderLineType_t.Quotation)
+                                            else if (iLineType == (short)eOrderLineType_t.Quotation)
                                             {
                                                 if (!roomDayInfo.WaitList && !roomDayInfo.Quotation)
                                                 {
@@ -494,7 +494,7 @@ namespace MidaLia
                                                 int iDateIndex = (dtDate - dtStart).Days;
                                                 CRoom_DayInfo roomDayInfo = (CRoom_DayInfo)(room.aDayInfo.GetValue(iDateIndex));
                                                 short iLineType = System.Convert.ToInt16(drv["iLineType"]);
-                                                if (iLineType == (short)OrderLineType_t.WaitingList)
+                                                if (iLineType == (short)eOrderLineType_t.WaitingList)
                                                 {
                                                     if (!roomDayInfo.WaitList && !roomDayInfo.Quotation)
                                                     {
@@ -502,7 +502,7 @@ namespace MidaLia
                                                         bWL = true;
                                                     }
                                                 }
-                                                else if (iLineType == (short)OrderLineType_t.Quotation)
+                                                else if (iLineType == (short)eOrderLineType_t.Quotation)
                                                 {
                                                     if (!roomDayInfo.WaitList && !roomDayInfo.Quotation)
                                                     {
@@ -557,12 +557,12 @@ namespace MidaLia
                             int iDateIndex = (dtDateOut - dtStart).Days;
                             CRoom_DayInfo roomDayInfo = (CRoom_DayInfo)(room.aDayInfo.GetValue(iDateIndex));
                             short iLineType = System.Convert.ToInt16(tblOrders.Tables[0].Rows[i]["iLineType"]);
-                            if (iLineType == (short)OrderLineType_t.WaitingList)
+                            if (iLineType == (short)eOrderLineType_t.WaitingList)
                             {
                                 roomDayInfo.WaitList = true;
 
                             }
-                            else if (iLineType == (short)OrderLineType_t.Quotation)
+                            else if (iLineType == (short)eOrderLineType_t.Quotation)
                             {
                                 roomDayInfo.Quotation = true;
                             }
@@ -617,7 +617,7 @@ namespace MidaLia
                             {
                                 int iDateIndex = (dtDateOut - dtStart).Days;
                                 CRoom_DayInfo roomDayInfo = (CRoom_DayInfo)(room.aDayInfo.GetValue(iDateIndex));
-                                if (iLineType == (short)OrderLineType_t.WaitingList)
+                                if (iLineType == (short)eOrderLineType_t.WaitingList)
                                 {
                                     if (!roomDayInfo.WaitList && !roomDayInfo.Quotation)
                                     {
@@ -628,7 +628,7 @@ namespace MidaLia
                                         }
                                     }
                                 }
-                                else if (iLineType == (short)OrderLineType_t.Quotation)
+                                else if (iLineType == (short)eOrderLineType_t.Quotation)
                                 {
                                     // In this path the first pass does not check iOrderId for
                                     // quotations, only for waiting-list lines.
@@ -659,7 +659,7 @@ namespace MidaLia
                                 {
                                     int iDateIndex = (dtDate - dtStart).Days;
                                     CRoom_DayInfo roomDayInfo = (CRoom_DayInfo)(room.aDayInfo.GetValue(iDateIndex));
-                                    if (iLineType == (short)OrderLineType_t.WaitingList)
+                                    if (iLineType == (short)eOrderLineType_t.WaitingList)
                                     {
                                         if (!roomDayInfo.WaitList && !roomDayInfo.Quotation)
                                         {
@@ -667,7 +667,7 @@ namespace MidaLia
                                             bWL = true;
                                         }
                                     }
-                                    else if (iLineType == (short)OrderLineType_t.Quotation)
+                                    else if (iLineType == (short)eOrderLineType_t.Quotation)
                                     {
                                         if (!roomDayInfo.WaitList && !roomDayInfo.Quotation)
                                         {
@@ -911,7 +911,7 @@ namespace MidaLia
                     if ((el != null) && (sRemark != null) && (sRemark.Length > 0))
                     {
 
-                        if (_ePeriodMode == EldeTro.ePeriod_t.Day)
+                        if (_ePeriodMode == EldeTro.ePeriod_t.Daily)
                         {
                             el.SetAttribute("Title", tblRemarks.Tables[0].Rows[i]["sRemark"].ToString());
                             if (tblRemarks.Tables[0].Rows[i]["sRemark"].ToString().Length > 0)
@@ -930,7 +930,7 @@ namespace MidaLia
                     key = "DayRemark;" + CRoomCalendar.DDateFormat(dtLoc);
                     el = webBrowser1.Document.GetElementById(key);
                     // The day-header remark in the first browser is shown only outside Day mode.
-                    if ((el != null) && (sRemark != null) && (sRemark.Length > 0) && (_ePeriodMode != EldeTro.ePeriod_t.Day))
+                    if ((el != null) && (sRemark != null) && (sRemark.Length > 0) && (_ePeriodMode != EldeTro.ePeriod_t.Daily))
                     {
                         webBrowser1.Document.InvokeScript("Show", new string[] { el.Id });
                         el.SetAttribute(@"title", tblRemarks.Tables[0].Rows[i]["sRemark"].ToString().Replace("\n", "<br />"));
@@ -961,8 +961,6 @@ namespace MidaLia
 
         public HtmlElement CreateElement(string Element) =>
             webBrowser2.Document.CreateElement(Element);
-
-        public Types.eUserPermission_t UserPermission => _Settings.Token.eUserPermission;
 
         public void Inform(string Information) =>
             CMsg.Show(_Settings.Token, Information, MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -72,7 +72,7 @@ namespace MidaLia
             // The form registers itself in the token's form list.
             _Settings.Token.Forms.Add(this);
             this._mdb = _Settings.mdb;
-            if (_Token.eAppMode == AppMode.Web)
+            if (_Token.eAppMode == AppMode.OnLine)
             {
                 _Service = new CWebService(_Token);
             }
@@ -81,18 +81,18 @@ namespace MidaLia
             _eRoomCalMode = a_eRoomCalMode;            
             // Rooms mode starts in the weekly view and the other modes start monthly.
             // CalendarRooms_Load may then replace this with the saved period.
-            _ePeriodMode = (_eRoomCalMode == eRoomCalMode_t.Rooms) ? ePeriod_t.Week : ePeriod_t.Month;
-            if (_eRoomCalMode == eRoomCalMode_t.Cleanings)
+            _ePeriodMode = (_eRoomCalMode == eRoomCalMode_t.Regular) ? ePeriod_t.Weekly : ePeriod_t.Monthly;
+            if (_eRoomCalMode == eRoomCalMode_t.Cleaning)
             {                
                  Text += " - " + _mdb.Translate("Cleanings", _Settings.Token.eLang);
             }
             else
             {
-                 if (_eRoomCalMode == eRoomCalMode_t.DinningRoomRpt)
+                 if (_eRoomCalMode == eRoomCalMode_t.DinningRoom)
                     Text += " - " + _mdb.Translate("DinningRoomRpt", _Settings.Token.eLang);
             }
             // The layout is right-to-left only for Hebrew.
-            RightToLeft = _Settings.Token.eLang == eLang_t.heb ? RightToLeft.Yes : RightToLeft.No;
+            RightToLeft = _Settings.Token.eLang == eLang_t.Heb ? RightToLeft.Yes : RightToLeft.No;
             _Listeners = new List<HtmlElement>();
         }
 
@@ -151,7 +151,7 @@ namespace MidaLia
                 s = s.Replace("Css\\", _Settings.Token.sCssDir);
                 // Hebrew uses Hotel.css. Other languages use a stylesheet suffixed with the
                 // language number, for example Hotel_2.css for iLang 2.
-                s = s.Replace("Default.css", _Settings.Token.eLang == eLang_t.heb ? "Hotel.css" : "Hotel_" + _Settings.Token.iLang.ToString() +  ".css");
+                s = s.Replace("Default.css", _Settings.Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Settings.Token.iLang.ToString() +  ".css");
                 // Both path separator forms appear in the markup, so both are rewritten to the
                 // images directory.
                 s = s.Replace("Images\\", _Settings.Token.sImagesDir);
@@ -166,7 +166,7 @@ namespace MidaLia
 
                 s = CalvoNix.CWasMisc.InnerHTML("CalendarRooms_DragDrop.htm", _mdb, _Settings.Token, _Settings.Token.eLang);
                 s = s.Replace("Css\\", _Settings.Token.sCssDir);            
-                s = s.Replace("Default.css", _Settings.Token.eLang == eLang_t.heb ? "Hotel.css" : "Hotel_" + _Settings.Token.iLang.ToString() +  ".css");
+                s = s.Replace("Default.css", _Settings.Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Settings.Token.iLang.ToString() +  ".css");
                 s = s.Replace("Images\\", _Settings.Token.sImagesDir);
                 s = s.Replace("Images/", _Settings.Token.sImagesDir);
                 s = s.Replace("bt_Click", "window.external.bt_Click");
@@ -266,7 +266,7 @@ namespace MidaLia
 			string sXml = "";			
 			_Filter.iItemBranchId = _Token.Item.ItemBranchs.iItemBranchId;
 
-            if (_ePeriodMode == ePeriod_t.Week)
+            if (_ePeriodMode == ePeriod_t.Weekly)
             {
                 // The weekly view can be snapped to the start of the week: "1" in FirstDayOfWeek
                 // means Sunday, and anything else means Monday. _dtDate itself is moved, so later
@@ -364,7 +364,7 @@ namespace MidaLia
                     _RoomCal._Filter = _Filter;
                     // The in-memory list is created once, only in web mode with bit 1 of the
                     // license type set. It is then reused on every later load.
-                    if (_InMemoryList == null && (_Token.eAppMode == AppMode.Web) && ((_Token.Item.iLicenseType & 1) > 0))
+                    if (_InMemoryList == null && (_Token.eAppMode == AppMode.OnLine) && ((_Token.Item.iLicenseType & 1) > 0))
                     {
                         _InMemoryList = new CCalendarRooms_InMemoryList(_Settings.Token, _mdb, _lstSubItems);
                     }
@@ -389,7 +389,7 @@ namespace MidaLia
 						_Settings.transform = new XslCompiledTransform();
 					}
 					XslCompiledTransform transform = _Settings.transform;					
-                    if (_eRoomCalMode == eRoomCalMode_t.Rooms)
+                    if (_eRoomCalMode == eRoomCalMode_t.Regular)
                     {
                         transform.Load(CalvoNix.XslFactory.XmlXslPath(_Token, _mdb, _Token.eLang, "CalendarRooms_Header.xsl"));
                     }
@@ -451,7 +451,7 @@ namespace MidaLia
 						_Settings.transform = new XslCompiledTransform();
 					}
                     transform = _Settings.transform;                    
-                    if (_eRoomCalMode == eRoomCalMode_t.Rooms)
+                    if (_eRoomCalMode == eRoomCalMode_t.Regular)
                     {
                         bool bHB = _mdb.GetParam("bRoomBoard_CellDblHeight") == true.ToString();
                         // The grid body is regenerated when clean-room marking is on, or when
@@ -469,7 +469,7 @@ namespace MidaLia
                                (ViewCalendar.Categories == null ||
                                 ViewCalendar.Categories.Value != _bFilterCategories) ||
                                 ((!bHighlight && bRepl) ||
-                                    (_ePeriodMode == ePeriod_t.Month) ||
+                                    (_ePeriodMode == ePeriod_t.Monthly) ||
                                     (LastRoomBoard_CellDblHeight != null && LastRoomBoard_CellDblHeight.Value != bHB) ||
                                     (LastShowImgsOnMonthly != null && LastShowImgsOnMonthly.Value != _RoomCal.ShowImgOnMonthly) ||
                                     (ViewCalendar.Rows != null && ViewCalendar.Rows.Value != _RoomCal.RoomList.Count) ||
@@ -513,11 +513,11 @@ namespace MidaLia
                     }
 
                     // The page script is told when the item is of the eCahalimHotel type.
-                    if (_Settings.Token.Item.eItemType == eItemType_t.eCahalimHotel)
+                    if (_Settings.Token.Item.eItemType == eItemType_t.Hotel)
                     {
                         webBrowser2.Document.InvokeScript("SetbHotel", new[] { "1" });
                     }
-                    if (_eRoomCalMode == eRoomCalMode_t.Rooms)
+                    if (_eRoomCalMode == eRoomCalMode_t.Regular)
                     {
                         // The waiting list and day-use markings receive the day after dtEnd, while
                         // the day remarks receive dtEnd itself.
@@ -533,12 +533,12 @@ namespace MidaLia
                                 // dd/MM/yyyy. Every other mode marks the guest header instead.
                                 switch (_ePeriodMode)
                                 {
-                                    case ePeriod_t.Week:
+                                    case ePeriod_t.Weekly:
                                     case ePeriod_t.WeeklyPivot:
                                     case ePeriod_t.DailyPivot:
                                         objOverBooking = webBrowser1.Document.GetElementById("HeaderDay;" + Convert.ToDateTime(aOb[i]).ToShortDateString());
                                         break;
-                                    case ePeriod_t.Day:
+                                    case ePeriod_t.Daily:
                                         string sDate = String.Format("HeaderDay;{0}", Convert.ToDateTime(aOb[i]).ToString("dd/MM/yyyy"));
                                         objOverBooking = webBrowser1.Document.GetElementById(sDate); // dd/MM/yyyy
                                         break;
@@ -572,7 +572,7 @@ namespace MidaLia
                     COpenForms.OpenFrm(this, _Settings, "SIRoomsNames"); // do not change the name! it is already used in many pages and setting can be opend only from ezReport
                     Close();
                 }
-                if (_eRoomCalMode == eRoomCalMode_t.Rooms)
+                if (_eRoomCalMode == eRoomCalMode_t.Regular)
                 {                    
                     // In Rooms mode the page script is given the period as its integer value and
                     // then runs its local load.

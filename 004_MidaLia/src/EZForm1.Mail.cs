@@ -101,7 +101,7 @@ namespace MidaLia
                     }
 
                     eMailType_t e2sEmailType = eMailType_t.Welcome;
-                    eLang_t e2Lang = eLang_t.Hebrew;
+                    eLang_t e2Lang = eLang_t.Heb;
 
                     Int32 iEntityId = 0;
 
@@ -129,7 +129,7 @@ namespace MidaLia
 
                             // Only Welcome and Bye mails carry an entity id. ComposeMail uses it
                             // to look up the room or agent remark, and 0 means no remark.
-                            if (e2sEmailType == eMailType_t.Welcome || e2sEmailType == eMailType_t.Bye)
+                            if (e2sEmailType == eMailType_t.Welcome || e2sEmailType == eMailType_t.ByeBye)
                             {
                                 try
                                 {
@@ -393,25 +393,25 @@ namespace MidaLia
                     // cannot break out of the statement.
                     sSQL = "UPDATE Orders SET bWelcomeMail = 1 WHERE iItemId = " + iItemId.ToString() + " and iLineType = 0 and iOrderId = " + iId.ToString();
                     break;
-                case eMailType_t.Bye:
+                case eMailType_t.ByeBye:
                     sSQL = "UPDATE Orders SET bByeByeMail = 1 WHERE iItemId = " + iItemId.ToString() + " and iLineType = 0 and iOrderId = " + iId.ToString();
                     break;
-                case eMailType_t.Birthday:
+                case eMailType_t.BirthDay:
                     sSQL = "UPDATE Clients SET dtBirthMail = '" + dt.Now().ToString("yyyy-MM-dd") + "' WHERE iItemId = " + iItemId.ToString() + " and iClientId = " + iId.ToString();
                     break;
                 case eMailType_t.Marriage:
                     sSQL = "UPDATE Clients SET dtMarriageMail = '" + dt.Now().ToString("yyyy-MM-dd") + "' WHERE iItemId = " + iItemId.ToString() + " and iClientId = " + iId.ToString();
                     break;
                 case eMailType_t.FreeText:
-                    // FreeText and Holiday rows match either by client id or by address, so every
+                    // FreeText and holiday rows match either by client id or by address, so every
                     // client row sharing that address is marked too. Single quotes in the address
                     // are doubled to keep the literal intact.
                     sSQL = "UPDATE Clients SET bFreeTextMail = 1, dtLast_FreeTextMail = '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm") + "' WHERE iItemId = " + iItemId.ToString() + " and (iClientId = " + iId.ToString() + " OR sEMailAdd = '" + sEMailAdd.ToString().Replace("'", "''") + "')";
                     break;
-                case eMailType_t.Holiday:
-                // NewYear deliberately falls through to the Holiday update and shares
+                case eMailType_t.Passover:
+                // Roshhashana (the new year) deliberately falls through to the Passover update and shares
                 // dtHolidayMail.
-                case eMailType_t.NewYear:
+                case eMailType_t.Roshhashana:
                     sSQL = "UPDATE Clients SET dtHolidayMail = '" + dt.Now().ToString("yyyy-MM-dd") + "' WHERE iItemId = " + iItemId.ToString() + " and (iClientId = " + iId.ToString() + " OR sEMailAdd = '" + sEMailAdd.ToString().Replace("'", "''") + "')";
                     break;
             }
@@ -488,7 +488,7 @@ namespace MidaLia
                     sMailBody = sMailBody.Replace("@Subject", sClientFirstName);
                     // The template is right-to-left by default. Every language other than Hebrew
                     // switches the text direction to left-to-right.
-                    if (eLang != eLang_t.Hebrew)
+                    if (eLang != eLang_t.Heb)
                     {
                         sMailBody = sMailBody.Replace("dir='rtl'", "dir='ltr'");
                     }
@@ -535,7 +535,7 @@ namespace MidaLia
                             sDefaultRegards += sSpecialComment + "<br /><br />";
                         }
                     }
-                    else if (eMailType == eMailType_t.Bye)
+                    else if (eMailType == eMailType_t.ByeBye)
                     {
                         int iOId = iEntityId;
                         sSpecialComment = _mdb.GetParamLong(iItemId, "ByeByeAgentRem" + iOId.ToString(), eLang);
@@ -551,7 +551,7 @@ namespace MidaLia
                     // Hebrew keys omit the language number. For example, type 2 reads
                     // "Greetings_Regards_Line_2" in Hebrew and "Greetings_Regards_Line_1_2" for
                     // language 1.
-                    if (eLang == eLang_t.Hebrew)
+                    if (eLang == eLang_t.Heb)
                     {
                         sDefaultRegards += _mdb.GetParamLong(iItemId, "Greetings_Regards_Line_" + Convert.ToInt32(eMailType).ToString());
                     }
@@ -569,7 +569,7 @@ namespace MidaLia
                     if (sDefaultRegards.Length == 500)
                     {
                         string dt = "";
-                        if (eLang == eLang_t.Hebrew)
+                        if (eLang == eLang_t.Heb)
                         {
                             dt += _mdb.GetParamLong(iItemId, "Greetings_Regards_Line_B_" + Convert.ToInt32(eMailType).ToString());
                         }
@@ -595,7 +595,7 @@ namespace MidaLia
 
                 sMailBody = CWasMisc.InnerHTML("GreetingMail.htm", _mdb, _Settings.Token, eLang);
 
-                if (eLang != eLang_t.Hebrew)
+                if (eLang != eLang_t.Heb)
                 {
                     sMailBody = sMailBody.Replace("dir='rtl'", "dir='ltr'");
                 }
@@ -605,7 +605,7 @@ namespace MidaLia
                 // guest's language.
                 sMailSubject = _mdb.Translate(eMailType.ToString(), eLang);
 
-                if (eLang == eLang_t.Hebrew)
+                if (eLang == eLang_t.Heb)
                 {
                     sAttachFiles = _mdb.GetParamLong(iItemId, "Greetings_AttachFile_" + Convert.ToInt32(eMailType).ToString());
                 }
@@ -743,7 +743,7 @@ namespace MidaLia
             MailAddress from, to;
             MailMessage message;
             SmtpClient smtpClient;
-            eSendMailStatus_t SendMailStatus = eSendMailStatus_t.Send_Faild_Temp;
+            eSendMailStatus_t SendMailStatus = eSendMailStatus_t.Failed;
             EZdb.ezgocoil.EzSmtp midaliaSmtp = null;
             // The key and file name derived from the current ticks are not used further here.
             string key = DateTime.Now.Ticks.ToString();
@@ -840,7 +840,7 @@ namespace MidaLia
                     catch (Exception eee)
                     {
                         CLogger.LogErr("SendMail.sAttachFile.Length>0 sAttachPics: " + sAttachPics, eee);
-                        return eSendMailStatus_t.Send_Faild_Temp;
+                        return eSendMailStatus_t.Failed;
                     }
                 }
 
@@ -907,7 +907,7 @@ namespace MidaLia
                     "sMailBody: " + sMailBody + "; " +
                     "sAttachPics: " + sAttachPics + "; " +
                     "sAttachFiles:" + sAttachFiles, ee);
-                return eSendMailStatus_t.Send_Faild_Temp;
+                return eSendMailStatus_t.Failed;
             }
 
             bool bEnableSSL = false;
@@ -1000,7 +1000,7 @@ namespace MidaLia
 
                             if (subject.Send())
                             {
-                                SendMailStatus = eSendMailStatus_t.Send_Ok;
+                                SendMailStatus = eSendMailStatus_t.Success;
                             }
                             else
                                 CLogger.LogErr(String.Format("Sending mail via CellAct Failed: {0}", subject.Error));
@@ -1014,7 +1014,7 @@ namespace MidaLia
                             smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, _sMailUsrName, "***", smtpClient.UseDefaultCredentials));
                         smtpClient.Send(message);
 
-                        SendMailStatus = eSendMailStatus_t.Send_Ok;
+                        SendMailStatus = eSendMailStatus_t.Success;
                     }
 
                 }
@@ -1032,12 +1032,12 @@ namespace MidaLia
                             smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, _sMailUsrName, "***", smtpClient.UseDefaultCredentials));
                         smtpClient.Send(message);
 
-                        SendMailStatus = eSendMailStatus_t.Send_Ok;
+                        SendMailStatus = eSendMailStatus_t.Success;
                     }
                     catch (Exception ee)
                     {
                         CLogger.LogErr("SendMail.Faild_11: sEmailTo:" + sEmailTo + " sSMTPServer: " + sSMTPServer + " sAttachFile: " + sAttachPics + " sMailBody:" + sMailBody   , ee);
-                        SendMailStatus = eSendMailStatus_t.Send_Faild_Temp;
+                        SendMailStatus = eSendMailStatus_t.Failed;
                     }
                 }
                 catch (Exception e)
@@ -1055,7 +1055,7 @@ namespace MidaLia
                         + " sSMTPServer: " + sSMTPServer
                         + " sAttachFile: " + sAttachPics
                         + " sMailBody:" + sMailBody  + "\n" + er, e);
-                    SendMailStatus = eSendMailStatus_t.Send_Faild_Temp;
+                    SendMailStatus = eSendMailStatus_t.Failed;
                 }
                 finally
                 {
@@ -1078,18 +1078,18 @@ namespace MidaLia
                     CLogger.LogErr(string.Format("smtpClient.Send: EnableSsl: {0}, Host: {1}, Port: {2}, User: [{3}], Pass: [{4}], UseDefaultCredentials: {5}",
                                               smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, _sMailUsrName, "***", smtpClient.UseDefaultCredentials));
                     smtpClient.Send(message);
-                    SendMailStatus = eSendMailStatus_t.Send_Ok;
+                    SendMailStatus = eSendMailStatus_t.Success;
                 }
                 catch (SmtpFailedRecipientException se)
                 {
                     CLogger.LogErr("SendMail.Faild_20: RecipientException: sEmailTo:" + sEmailTo +
                         " sSMTPServer: " + sSMTPServer + ", Will Try in Other Way", se);
-                    SendMailStatus = eSendMailStatus_t.Send_Faild_Temp;
+                    SendMailStatus = eSendMailStatus_t.Failed;
                 }
                 catch (Exception ee)
                 {
                     CLogger.LogErr("SendMail.Faild_21: sEmailTo:" + sEmailTo + " sSMTPServer: " + sSMTPServer + " sAttachFile: " + sAttachPics + " sMailBody:" + sMailBody, ee);
-                    SendMailStatus = eSendMailStatus_t.Send_Faild_Temp;
+                    SendMailStatus = eSendMailStatus_t.Failed;
 
                     try
                     {
@@ -1099,7 +1099,7 @@ namespace MidaLia
                         CLogger.LogErr(string.Format("smtpClient.Send: EnableSsl: {0}, Host: {1}, Port: {2}, User: [{3}], Pass: [{4}], UseDefaultCredentials: {5}",
                                   smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, _sMailUsrName, "***", smtpClient.UseDefaultCredentials));
                         smtpClient.Send(message);
-                        SendMailStatus = eSendMailStatus_t.Send_Ok;
+                        SendMailStatus = eSendMailStatus_t.Success;
                         CLogger.LogErr("SendMail.Success - Last Try for Test:");
                     }
                     catch (Exception eee)
@@ -1208,7 +1208,7 @@ namespace MidaLia
             MailAddress from;
             MailMessage message;
             SmtpClient smtpClient;
-            eSendMailStatus_t SendMailStatus = eSendMailStatus_t.Send_Faild_Temp;
+            eSendMailStatus_t SendMailStatus = eSendMailStatus_t.Failed;
             EZdb.ezgocoil.EzSmtp midaliaSmtp = null;
             String[] aEmailsTo = sEmailTo_List.Split(Convert.ToChar(";"));
 
@@ -1361,7 +1361,7 @@ namespace MidaLia
                 string outlookEmailAddress = message.To[0].Address.ToString();
                 if (outlookviaMidalia.SendViaOutlook(outlookEmailAddress, "", "", sMailSubject, sMailBody, sAttachPics, sAttachFiles))
                 {
-                    SendMailStatus = eSendMailStatus_t.Send_Ok;
+                    SendMailStatus = eSendMailStatus_t.Success;
                 }
 
             }
@@ -1403,7 +1403,7 @@ namespace MidaLia
                                 // The status is Send_Ok as soon as sending is allowed, even if
                                 // every single send fails. Only the addresses accepted by the
                                 // supplier go into sRes.
-                                SendMailStatus = eSendMailStatus_t.Send_Ok;
+                                SendMailStatus = eSendMailStatus_t.Success;
 
                                 // The supplier sends one mail per address, so each guest gets a
                                 // separate message.
@@ -1424,7 +1424,7 @@ namespace MidaLia
                                     if (subject.Send())
                                     {
                                         sRes += String.Format("{0};", aEmailsTo[i1]);
-                                        SendMailStatus = eSendMailStatus_t.Send_Ok;
+                                        SendMailStatus = eSendMailStatus_t.Success;
                                     }
                                     else
                                         CLogger.LogErr(String.Format("Sending mail via CellAct Failed: {0}", subject.Error));
@@ -1437,7 +1437,7 @@ namespace MidaLia
                                     smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, _sMailUsrName, "***", smtpClient.UseDefaultCredentials));
                             smtpClient.Send(message);
 
-                            SendMailStatus = eSendMailStatus_t.Send_Ok;
+                            SendMailStatus = eSendMailStatus_t.Success;
 
                             // Only the To addresses are recorded, not the Bcc ones.
                             foreach (var s in message.To)
@@ -1459,7 +1459,7 @@ namespace MidaLia
                                 + " sAttachFile: " + sAttachPics
                                 + " sMailBody:" + sMailBody, e1);
                         }
-                        SendMailStatus = eSendMailStatus_t.Send_Ok;
+                        SendMailStatus = eSendMailStatus_t.Success;
                     }
                     catch (SmtpFailedRecipientException se)
                     {
@@ -1471,7 +1471,7 @@ namespace MidaLia
                             + " sSMTPServer: " + sSMTPServer
                             + " sAttachFile: " + sAttachPics
                             + " sMailBody:" + sMailBody, se);
-                        SendMailStatus = eSendMailStatus_t.Send_Ok;
+                        SendMailStatus = eSendMailStatus_t.Success;
                     }
                     catch (Exception e)
                     {
@@ -1485,7 +1485,7 @@ namespace MidaLia
                             CLogger.LogErr(string.Format("smtpClient.Send: EnableSsl: {0}, Host: {1}, Port: {2}, User: [{3}], Pass: [{4}], UseDefaultCredentials: {5}",
                                 smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, _sMailUsrName, "***", smtpClient.UseDefaultCredentials));
                             smtpClient.Send(message);
-                            SendMailStatus = eSendMailStatus_t.Send_Ok;
+                            SendMailStatus = eSendMailStatus_t.Success;
                         }
                         catch (SmtpFailedRecipientsException e1)
                         {
@@ -1500,7 +1500,7 @@ namespace MidaLia
                                     + " sAttachFile: " + sAttachPics
                                     + " sMailBody:" + sMailBody, e1);
                             }
-                            SendMailStatus = eSendMailStatus_t.Send_Ok;
+                            SendMailStatus = eSendMailStatus_t.Success;
                         }
                         catch (SmtpFailedRecipientException se)
                         {
@@ -1512,7 +1512,7 @@ namespace MidaLia
                                 + " sSMTPServer: " + sSMTPServer
                                 + " sAttachFile: " + sAttachPics
                                 + " sMailBody:" + sMailBody, se);
-                            SendMailStatus = eSendMailStatus_t.Send_Ok;
+                            SendMailStatus = eSendMailStatus_t.Success;
                         }
                         catch (Exception eee)
                         {
@@ -1523,7 +1523,7 @@ namespace MidaLia
                             CLogger.LogErr(string.Format("SendMail.Failed_43: {0}, EnableSsl: {1}, Host: {2}, Port: {3}, User: [{4}], Pass: [{5}], UseDefaultCredentials: {6}",
                                 eee.Message, smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, _sMailUsrName, "***", smtpClient.UseDefaultCredentials));
 
-                            SendMailStatus = eSendMailStatus_t.Send_Faild_Temp;
+                            SendMailStatus = eSendMailStatus_t.Failed;
                         }
                     }
                     finally
@@ -1541,7 +1541,7 @@ namespace MidaLia
                         CLogger.LogErr(string.Format("smtpClient.Send: EnableSsl: {0}, Host: {1}, Port: {2}, User: [{3}], Pass: [{4}], UseDefaultCredentials: {5}",
                                 smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, _sMailUsrName, "***", smtpClient.UseDefaultCredentials));
                         smtpClient.Send(message);
-                        SendMailStatus = eSendMailStatus_t.Send_Ok;
+                        SendMailStatus = eSendMailStatus_t.Success;
 
                     }
                     catch (SmtpFailedRecipientsException e1)
@@ -1557,7 +1557,7 @@ namespace MidaLia
                                 + " sAttachFile: " + sAttachPics
                                 + " sMailBody:" + sMailBody, e1);
                         }
-                        SendMailStatus = eSendMailStatus_t.Send_Ok;
+                        SendMailStatus = eSendMailStatus_t.Success;
                     }
                     catch (SmtpFailedRecipientException se)
                     {
@@ -1569,7 +1569,7 @@ namespace MidaLia
                             + " sSMTPServer: " + sSMTPServer
                             + " sAttachFile: " + sAttachPics
                             + " sMailBody:" + sMailBody, se);
-                        SendMailStatus = eSendMailStatus_t.Send_Ok;
+                        SendMailStatus = eSendMailStatus_t.Success;
                     }
                     catch (Exception e)
                     {
@@ -1580,7 +1580,7 @@ namespace MidaLia
                         CLogger.LogErr(string.Format("SendMail.Failed_43: {0}, EnableSsl: {1}, Host: {2}, Port: {3}, User: [{4}], Pass: [{5}], UseDefaultCredentials: {6}",
                             e.Message, smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, _sMailUsrName, "***", smtpClient.UseDefaultCredentials));
 
-                        SendMailStatus = eSendMailStatus_t.Send_Faild_Temp;
+                        SendMailStatus = eSendMailStatus_t.Failed;
                     }
                     finally
                     {
@@ -1589,7 +1589,7 @@ namespace MidaLia
                 }
             }
 
-            if (SendMailStatus == eSendMailStatus_t.Send_Ok)
+            if (SendMailStatus == eSendMailStatus_t.Success)
             {
                 // An address is logged as Send_Ok only when it appears exactly in sRes. Every
                 // other address in the list is logged as Send_Faild_Temp.
@@ -1599,12 +1599,25 @@ namespace MidaLia
                 {
                     List<String> fff = success.Where(S => S == (aEmailsTo[i]).ToString()).ToList();
                     _mdb.LogMailSend(_Settings.Token, iItemId, 0, aEmailsTo[i].ToString(), eMailType, 0,
-                        fff.Count > 0 ? eSendMailStatus_t.Send_Ok : eSendMailStatus_t.Send_Faild_Temp);
+                        fff.Count > 0 ? eSendMailStatus_t.Success : eSendMailStatus_t.Failed);
                 }
             }
 
             return sRes;
         }
         #endregion
+    }
+
+    /// <summary>The mail parameters of the mail item (Token.iMailItemId) that the mail sending reads.</summary>
+    public class ItemParams
+    {
+        public EZdb.CMdb Mdb;
+        public EZMisc.CInfoToken Token;
+
+        /// <summary>The SMTP password (param sMailPwd); "" when not set.</summary>
+        public string sMailPwd
+        {
+            get { return Mdb.GetParam(Token.iMailItemId, "sMailPwd") ?? ""; }
+        }
     }
 }

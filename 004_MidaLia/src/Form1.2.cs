@@ -19,7 +19,6 @@ using CalvoNix;
 using CalvoNix.Forms;
 using GarbeZa;
 using GarbeZa.MyClasses;
-using RalteRia.Data.Types;
 
 
 namespace MidaLia
@@ -230,7 +229,7 @@ namespace MidaLia
 						sTemp = "לידיעתך! התחנה במצב עבודה לא מקוון, אין לעבוד בתחנה נוספת.  \nמצב לעבודה שוטפת בלבד";
 					}
 					CMsg.Show(_Settings.Token, sTemp, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-					_Settings.eAppMode = AppMode.OFFLINE;
+					_Settings.eAppMode = AppMode.OffLine;
 					toolStripStatusLabel3.Text = _Token.Dictionary.Translate("tempOffLine", _Settings.Token.eLang);
 					lblTempOffLine.Visible = true;
 
@@ -272,7 +271,7 @@ namespace MidaLia
 							if (_Settings.bFirstRun)
 							{
 								_Settings.FirstRunOnly_ForThisStation();
-								if (_Settings.Token.eAppMode == AppMode.ONLINE)
+								if (_Settings.Token.eAppMode == AppMode.OnLine)
 								{
 									if (s1 == null) { s1 = new CWebService(_Settings.Token);}
 									if (s1.GeneralCheck(_Settings.Token.iInvoiceItemId, "IsUseCashReg", "", "") == 1)
@@ -282,13 +281,13 @@ namespace MidaLia
 										li.sKey = "1";
 										li.sText = _Token.Dictionary.Translate("Standard", _Token.eLang);
 										alStationMode.Add(li);
-										if (_Token.eLang == eLang_t.HEBREW && li.sText == "Standard")
+										if (_Token.eLang == eLang_t.Heb && li.sText == "Standard")
 										{
 											li.sText = "סטנדרטי";
 										}
 
 										string sTemp = _Token.Dictionary.Translate("Smart_CashReg", _Token.eLang);
-										if (_Token.eLang == eLang_t.HEBREW && sTemp == "Smart_CashReg")
+										if (_Token.eLang == eLang_t.Heb && sTemp == "Smart_CashReg")
 										{
 											sTemp = "קופה חכמה";
 										}
@@ -298,7 +297,7 @@ namespace MidaLia
 										alStationMode.Add(li);
 
 										sTemp = _Token.Dictionary.Translate("Thin_CashReg", _Token.eLang);
-										if (_Token.eLang == eLang_t.HEBREW && sTemp == "Thin_CashReg")
+										if (_Token.eLang == eLang_t.Heb && sTemp == "Thin_CashReg")
 										{
 											sTemp = "קופה רזה";
 										}
@@ -314,7 +313,7 @@ namespace MidaLia
 										Point pnt = Cursor.Position;
 										DlgTouchScreen_SelectItemFromList dlg = new DlgTouchScreen_SelectItemFromList(_Token, _mdb, pnt.X - 5, pnt.Y - 5);
 										sTemp = _Token.Dictionary.Translate("Station Mode", _Token.eLang);
-										if (_Token.eLang == eLang_t.HEBREW && sTemp == "Station Mode")
+										if (_Token.eLang == eLang_t.Heb && sTemp == "Station Mode")
 										{
 											sTemp = "סוג תחנת עבודה";
 										}
@@ -334,18 +333,18 @@ namespace MidaLia
 											}
 											if (iStationMode == 2)
 											{
-												_Token.eStationMode = eStationMode_t.CASHREG_CLIENT;
+												_Token.eStationMode = eStationMode_t.Thin_CashReg_Plus_Clients;
 												_mdb.SetParam("eStationMode", ((int)_Token.eStationMode).ToString());
 											}
 											else 
 												if (iStationMode == 3)
 												{
-													_Token.eStationMode = eStationMode_t.CASHREG_TRANSACTIONSONLY; 
+													_Token.eStationMode = eStationMode_t.Thin_CashReg; 
 													_mdb.SetParam("eStationMode", ((int)_Token.eStationMode).ToString());
 												}
 											else if (iStationMode == 4)
 											{
-												_Token.eStationMode = eStationMode_t.CASHREG_SEVER;
+												_Token.eStationMode = eStationMode_t.Smart_CashReg;
 												_mdb.SetParam("eStationMode", ((int)_Token.eStationMode).ToString());
 											}
 										}
@@ -493,7 +492,7 @@ namespace MidaLia
 						}
 					}
 					while (CMsg.Show(_Settings.Token, _mdb.Msg(1, _Settings.Token.eLang), MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning) == DialogResult.Retry);
-					if (_Settings.eAppMode == AppMode.ONLINE && !bNewOffLineLic && !bReplDone)
+					if (_Settings.eAppMode == AppMode.OnLine && !bNewOffLineLic && !bReplDone)
 					{
 						Close();
 						return;
@@ -545,7 +544,7 @@ namespace MidaLia
 									if (CMsg.Show(_Settings.Token, _mdb.Msg(115, _Settings.Token.eLang), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.OK)
 									{
 										a = "";
-										if (_Settings.Token.eLang == eLang_t.HEBREW)
+										if (_Settings.Token.eLang == eLang_t.Heb)
 										{
 											a = _mdb.GetParam("sMsiLocation");
 										}
@@ -563,9 +562,9 @@ namespace MidaLia
 								}
 								else
 								{
-									CMsg.Show(_Settings.Token, _mdb.Msg(115, _Settings.Token.eLang) + "\n" + _Token.Dictionary.Translate("Installation") + " " + (_Settings.Token.eLangDir == eDir_t.RTL ? "" : "is ") + _Token.Dictionary.Translate("Mandatory"), MessageBoxButtons.OK, MessageBoxIcon.Question);
+									CMsg.Show(_Settings.Token, _mdb.Msg(115, _Settings.Token.eLang) + "\n" + _Token.Dictionary.Translate("Installation") + " " + (_Settings.Token.eLangDir == eDir_t.rtl ? "" : "is ") + _Token.Dictionary.Translate("Mandatory"), MessageBoxButtons.OK, MessageBoxIcon.Question);
 									a = "";
-									if (_Settings.Token.eLang == eLang_t.HEBREW)
+									if (_Settings.Token.eLang == eLang_t.Heb)
 									{
 										a = _mdb.GetParam("sMsiLocation");
 									}
@@ -589,7 +588,7 @@ namespace MidaLia
 					}
 
 					_mdb.RefreshTokenItemsList(_Settings.Token);
-					if (_Settings.eAppMode == AppMode.ONLINE)
+					if (_Settings.eAppMode == AppMode.OnLine)
 					{
 						DateTime dtLastSysTblsRepl_Temp;
 						try
@@ -741,11 +740,11 @@ namespace MidaLia
 						if (dtLastBackupReminder.Year != dt.Now().Year
 							|| dtLastBackupReminder.Month != dt.Now().Month)
 						{
-							if (_Settings.Token.eLang == eLang_t.HEBREW)
+							if (_Settings.Token.eLang == eLang_t.Heb)
 							{
 								if ((_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.BACK_OFFICE)) > 0)
 								{
-									if (_Settings.Token.eAppMode == AppMode.OFFLINE)
+									if (_Settings.Token.eAppMode == AppMode.OffLine)
 									{
 										CMsg.Show(_Settings.Token, _Settings.mdb.Msg(46, _Settings.Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 									}
@@ -820,7 +819,7 @@ namespace MidaLia
 
 				iLogStep = 120;
 				_mdb.RefreshTokenItemsList(_Settings.Token);
-				if (_Settings.Token.eAppMode == AppMode.ONLINE && _Settings.Agent.Status && _Token.eStationMode == eStationMode_t.STANDARD)
+				if (_Settings.Token.eAppMode == AppMode.OnLine && _Settings.Agent.Status && _Token.eStationMode == eStationMode_t.Reg)
 				{
 					DateTime dtLastIntegrityCheck = _mdb.GetdtParam("dtLastIntegrityCheck");
 					if (dtLastIntegrityCheck < dt.Now().AddHours(-23))
@@ -908,7 +907,7 @@ namespace MidaLia
 				InitToken_Currencies();
 
 				iLogStep = 140;
-				if (_Token.eStationMode != eStationMode_t.CASHREG_TRANSACTIONSONLY && _Token.eStationMode != eStationMode_t.CASHREG_CLIENT)
+				if (_Token.eStationMode != eStationMode_t.Thin_CashReg && _Token.eStationMode != eStationMode_t.Thin_CashReg_Plus_Clients)
 				{
 					try
 					{
@@ -971,7 +970,7 @@ namespace MidaLia
 							{
 								///// Just for the Programmers only
 								_Settings.iCurrUserId = 0;
-								_Settings.Token.eUserPermission = eUserPermission_t.PROGRAMMER;
+								_Settings.Token.eUserPermission = eUserPermission_t.Admin;
 								SetPermissions();
 								toolStripStatusLabel_Clerk.Text = _mdb.Translate("Admin", _Settings.Token.eLang);
 								break;
@@ -979,7 +978,7 @@ namespace MidaLia
 							else if ((sUsrName == sAdminUserName) && (sUsrPass == sAdminPassword))
 							{
 								_Settings.iCurrUserId = 0;
-								_Settings.Token.eUserPermission = eUserPermission_t.PROGRAMMER;
+								_Settings.Token.eUserPermission = eUserPermission_t.Admin;
 								SetPermissions();
 								toolStripStatusLabel_Clerk.Text = _mdb.Translate("Admin", _Settings.Token.eLang);
 								break;
@@ -1021,7 +1020,7 @@ namespace MidaLia
 				////which will not dissapear when windows mdiparent and app lost focus.
 				try
 				{
-					CExchangeRates er = new CExchangeRates();
+					GarbeZa.MyClasses.CExchangeRates er = new GarbeZa.MyClasses.CExchangeRates();
 					er.FillToken(_Token, _mdb, _Token.Item);
 				}
 				catch {}

@@ -30,7 +30,7 @@ namespace MidaLia
         /// </summary>
         private void ChngPwd()
         {
-            if (_Settings.iCurrUserId > 0 && _Settings.Token.eAppMode == AppMode.eRealTime && !_Settings.Token.bTempOffLine)
+            if (_Settings.iCurrUserId > 0 && _Settings.Token.eAppMode == AppMode.OnLine && !_Settings.Token.bTempOffLine)
             {
                 string sSql = "select dtUpdate from Users where iItemId = " + _Settings.Token.iRealParentItemId.ToString() + " AND iUserId = " + _Settings.iCurrUserId.ToString();
                 // If reading dtUpdate fails, both flags stay false, so the user is neither warned
@@ -84,20 +84,20 @@ namespace MidaLia
             // depend on the machine's regional settings. Rows from the Currencies table below are
             // applied afterwards and override these for matching ids.
             culture = new System.Globalization.CultureInfo("he-IL");
-            _Settings.Token.lstCurrencyInfo.SetCurrencySymbol((short)CCurrencies.eCurr.NIS, culture.NumberFormat.CurrencySymbol);
-            _Settings.Token.lstCurrencyInfo.SetShortDesc((short)CCurrencies.eCurr.NIS, "NIS");
+            _Settings.Token.lstCurrencyInfo.SetCurrencySymbol((short)RalteRia.Data.Types.eCurrency_t.ILS, culture.NumberFormat.CurrencySymbol);
+            _Settings.Token.lstCurrencyInfo.SetShortDesc((short)RalteRia.Data.Types.eCurrency_t.ILS, "NIS");
 
             culture = new System.Globalization.CultureInfo("en-US");
-            _Settings.Token.lstCurrencyInfo.SetCurrencySymbol((short)CCurrencies.eCurr.USD, culture.NumberFormat.CurrencySymbol);
-            _Settings.Token.lstCurrencyInfo.SetShortDesc((short)CCurrencies.eCurr.USD, "USD");
+            _Settings.Token.lstCurrencyInfo.SetCurrencySymbol((short)RalteRia.Data.Types.eCurrency_t.USD, culture.NumberFormat.CurrencySymbol);
+            _Settings.Token.lstCurrencyInfo.SetShortDesc((short)RalteRia.Data.Types.eCurrency_t.USD, "USD");
 
             culture = new System.Globalization.CultureInfo("fr-FR");
-            _Settings.Token.lstCurrencyInfo.SetCurrencySymbol((short)CCurrencies.eCurr.EURO, culture.NumberFormat.CurrencySymbol);
-            _Settings.Token.lstCurrencyInfo.SetShortDesc((short)CCurrencies.eCurr.EURO, "EURO");
+            _Settings.Token.lstCurrencyInfo.SetCurrencySymbol((short)RalteRia.Data.Types.eCurrency_t.EUR, culture.NumberFormat.CurrencySymbol);
+            _Settings.Token.lstCurrencyInfo.SetShortDesc((short)RalteRia.Data.Types.eCurrency_t.EUR, "EURO");
 
             culture = new System.Globalization.CultureInfo("en-GB");
-            _Settings.Token.lstCurrencyInfo.SetCurrencySymbol((short)CCurrencies.eCurr.GBP, culture.NumberFormat.CurrencySymbol);
-            _Settings.Token.lstCurrencyInfo.SetShortDesc((short)CCurrencies.eCurr.GBP, "GBP");
+            _Settings.Token.lstCurrencyInfo.SetCurrencySymbol((short)RalteRia.Data.Types.eCurrency_t.GBP, culture.NumberFormat.CurrencySymbol);
+            _Settings.Token.lstCurrencyInfo.SetShortDesc((short)RalteRia.Data.Types.eCurrency_t.GBP, "GBP");
 
             DataSet ds1 = _mdb.ds("select iCurrencyId, sShortDesc, sCurrencySymbol from Currencies where iItemId = @iItemId"
                 .Replace("@iItemId", _Settings.Token.iInvoiceItemId.ToString()));
@@ -155,12 +155,12 @@ namespace MidaLia
                 {
                     // Special button captions are translated only for non-English languages. The
                     // template is written in English.
-                    if (_Settings.Token.eLang != eLang_t._English)
+                    if (_Settings.Token.eLang != eLang_t.Esh)
                     {
                         s = _mdb.TranslateSpecialButtons("", s, _Settings.Token.eLang);
                     }
 
-                    if (_Settings.Token.eLangDir == eDir_t._Rtl)
+                    if (_Settings.Token.eLangDir == eDir_t.rtl)
                     {
                         // Swapping left and right arrows for right-to-left layouts goes through a
                         // placeholder name. Two direct replacements would turn every arrow into
@@ -201,9 +201,9 @@ namespace MidaLia
                 // This lets the page call back into this form.
                 s = s.Replace("bt_Click", "window.external.bt_Click");
                 s = s.Replace("Css\\",_Settings.Token.sCssDir);
-                // English uses Hotel.css, and other languages use a stylesheet numbered by
+                // Hebrew uses Hotel.css, and other languages use a stylesheet numbered by
                 // language, such as Hotel_2.css for iLang 2.
-                s = s.Replace("Default.css", _Settings.Token.eLang == eLang_t._English ? "Hotel.css" : "Hotel_" + _Settings.Token.iLang.ToString() + ".css");
+                s = s.Replace("Default.css", _Settings.Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Settings.Token.iLang.ToString() + ".css");
                 s = s.Replace("Images/", _Settings.Token.sImagesDir);
 
                 webBrowser1.DocumentText = s;

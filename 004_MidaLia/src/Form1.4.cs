@@ -6,7 +6,6 @@ using System.Security.Permissions;
 using EZdb;
 using GalvaRix;
 using RalteRia.Data;
-using RalteRia.Data.Types;
 
 namespace MidaLia
 {
@@ -33,11 +32,11 @@ namespace MidaLia
                 try
                 {
                     // Compares the enum's integer values, so only levels strictly above
-                    // limited_manager pass. limited_manager itself fails here.
-                    bEnabled = (int)_Settings.Token.eUserPermission > (int)eUserPermission_t.limited_manager;
+                    // Waiter pass. Waiter itself fails here.
+                    bEnabled = (int)_Settings.Token.eUserPermission > (int)EldeTro.eUserPermission_t.Waiter;
                     // Both conditions must hold. A qualified user on a non-Front station still
                     // gets these buttons hidden.
-                    if (bEnabled) bEnabled = (_Token.eStationMode == EldeTro.eStationMode_t.Front);
+                    if (bEnabled) bEnabled = (_Token.eStationMode == EldeTro.eStationMode_t.Reg);
                     for (int i = 0; i < ElementIds1.Length; i++)
                     {
                         ele = webBrowser1.Document.GetElementById(ElementIds1[i]);
@@ -52,8 +51,8 @@ namespace MidaLia
 
                     // This second pass must run after the first loop. It shows frmCRM again on
                     // every station except Kitchen, undoing the Hide the first loop gave it on
-                    // non-Front stations. Only users above limited_manager get it.
-                    bEnabled = (int)_Settings.Token.eUserPermission > (int)eUserPermission_t.limited_manager;
+                    // non-Front stations. Only users above Waiter get it.
+                    bEnabled = (int)_Settings.Token.eUserPermission > (int)EldeTro.eUserPermission_t.Waiter;
                     if (bEnabled) bEnabled = (_Token.eStationMode != EldeTro.eStationMode_t.Kitchen);
 
                     string[] ElementIds2 = { "frmCRM" };
@@ -72,14 +71,14 @@ namespace MidaLia
                 {
                 }
 
-                if (_Token.eStationMode == EldeTro.eStationMode_t.Front)
+                if (_Token.eStationMode == EldeTro.eStationMode_t.Reg)
                 {
                     try
                     {
-                        // iLicenseType is a bit mask, and either the INVOICING or the GREEN bit
+                        // iLicenseType is a bit mask, and either the Invoice or the InvoiceDemo bit
                         // shows the invoice buttons. On Front stations this replaces the
                         // permission-based result from the first loop.
-                        if ((_Settings.Token.iLicenseType & Convert.ToInt32(EldeTro.eLicenseType_t.INVOICING)) > 0 || (_Settings.Token.iLicenseType & Convert.ToInt32(EldeTro.eLicenseType_t.GREEN)) > 0)
+                        if ((_Settings.Token.iLicenseType & Convert.ToInt32(EldeTro.eLicenseType_t.Invoice)) > 0 || (_Settings.Token.iLicenseType & Convert.ToInt32(EldeTro.eLicenseType_t.InvoiceDemo)) > 0)
                         {
                             webBrowser1.Document.InvokeScript("Show", new object[] { "frmInvoices" });
                             webBrowser1.Document.InvokeScript("Show", new object[] { "frmInvoices;2" });
@@ -114,17 +113,17 @@ namespace MidaLia
                     webBrowser1.Document.InvokeScript("Hide", new object[] { "btGroupReservations;2" });
 
 
-                    if ((_Settings.Token.iLicenseType & Convert.ToInt32(EldeTro.eLicenseType_t.BOOK_ENTERPRISE)) > 0) webBrowser1.Document.InvokeScript("Show", new object[] { "AttractionsBoard" });
+                    if ((_Settings.Token.iLicenseType & Convert.ToInt32(EldeTro.eLicenseType_t.Activities)) > 0) webBrowser1.Document.InvokeScript("Show", new object[] { "AttractionsBoard" });
                 }
                 else
                 {
 
-                    // Hidden first. It is shown again below only with the BOOK_ENTERPRISE license
+                    // Hidden first. It is shown again below only with the Activities license
                     // and the airport-board setting on for the main item or a sub-item.
                     webBrowser1.Document.InvokeScript("Hide", new object[] { "ActvAirPortBoard" });
                     webBrowser1.Document.InvokeScript("Hide", new object[] { "ActvAirPortBoard;2" });
 
-                    if ((_Settings.Token.iLicenseType & Convert.ToInt32(EldeTro.eLicenseType_t.BOOK_ENTERPRISE)) > 0)
+                    if ((_Settings.Token.iLicenseType & Convert.ToInt32(EldeTro.eLicenseType_t.Activities)) > 0)
                     {
                         webBrowser1.Document.InvokeScript("Show", new object[] { "ActivitiesBoard" });
                         webBrowser1.Document.InvokeScript("Show", new object[] { "ActivitiesBoard;2" });
@@ -240,7 +239,7 @@ namespace MidaLia
 
                     // The inventory check further down sets DayUseBoard again, so with a zero
                     // total this hotel-only Show does not last.
-                    if (_Settings.Token.Item.eItemType == EldeTro.eItemType_t.eHotel)
+                    if (_Settings.Token.Item.eItemType == EldeTro.eItemType_t.Hotel)
                     {
                         strId = "DayUseBoard";
                         ele = webBrowser1.Document.GetElementById(strId);
@@ -315,7 +314,7 @@ namespace MidaLia
 
                     // This decides Reception last. It needs both a hotel item and a nonzero room
                     // total, so it overrides the Show given just above for non-hotel items.
-                    if (_Settings.Token.Item.eItemType == EldeTro.eItemType_t.eHotel && !boCounters)
+                    if (_Settings.Token.Item.eItemType == EldeTro.eItemType_t.Hotel && !boCounters)
                     {
                         strId = "Reception";
                         ele = webBrowser1.Document.GetElementById(strId);
@@ -335,7 +334,7 @@ namespace MidaLia
 
                 // Decided by license alone, for every station mode. It runs after the permission
                 // loop, so it overrides that loop's result for CashRegister.
-                if ((_Settings.Token.iLicenseType & Convert.ToInt32(EldeTro.eLicenseType_t.POS_COUNTER)) > 0)
+                if ((_Settings.Token.iLicenseType & Convert.ToInt32(EldeTro.eLicenseType_t.CashRegister)) > 0)
                 {
                     webBrowser1.Document.InvokeScript("Show", new object[] { "CashRegister" });
                     webBrowser1.Document.InvokeScript("Show", new object[] { "CashRegister;2" });
@@ -346,11 +345,11 @@ namespace MidaLia
                     webBrowser1.Document.InvokeScript("Hide", new object[] { "CashRegister;2" });
                 }
 
-                // The restaurant button and the limited_manager restrictions are skipped on
+                // The restaurant button and the Waiter restrictions are skipped on
                 // Kitchen and Deployment stations.
                 if (_Token.eStationMode != EldeTro.eStationMode_t.Kitchen && _Token.eStationMode != EldeTro.eStationMode_t.Deployment)
                 {
-                    if ((_Settings.Token.iLicenseType & Convert.ToInt32(EldeTro.eLicenseType_t.POS_COUNTER)) > 0)
+                    if ((_Settings.Token.iLicenseType & Convert.ToInt32(EldeTro.eLicenseType_t.CashRegister)) > 0)
                     {
 
                         GalvaRix.CtblTextLine l = new CtblTextLine(new EZdb.CDBInterface(_mdb));
@@ -383,13 +382,13 @@ namespace MidaLia
 
 
 
-                    // Runs last, so for limited_manager users its Hide wins over every Show above.
+                    // Runs last, so for Waiter users its Hide wins over every Show above.
                     // CashRegister, Restaurant and ActvAirPortBoard are not in the list and keep
                     // their earlier state. Kitchen and Deployment stations never reach this block.
                     try
                     {
                         // מפעיל מתפעל
-                        if (_Settings.Token.eUserPermission == eUserPermission_t.limited_manager)
+                        if (_Settings.Token.eUserPermission == EldeTro.eUserPermission_t.Waiter)
                         {
                             string[] ElementIds2 = { "ActivitiesBoard", "frmStatistics", "frmReports", "frmInvoices", "frmCRM", "frmReservations", "Help", "Reception", "PlanningBoard", "Marketing", "DayUseBoard", "frmOccupancy", "AttractionsBoard" , "Inquiries" };
                             for (int i = 0; i < ElementIds2.Length; i++)

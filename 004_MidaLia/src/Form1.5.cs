@@ -6,20 +6,11 @@ using System.Globalization;
 using GalvaRix;
 using EZMisc;
 using CalvoNix;
-using EZRights;
-using EZRes;
 using GarbeZa.Forms;
-using GarbeZa.Classes;
-using GarbeZa.Controls;
-using GarbeZa.Reports;
 using EZInvoice;
-using EZbrain.Classes;
 using EldeTro;
 using EZdb;
-using RalteRia.Data.Types;
 using System.Collections.Generic;
-using SMSNotification;
-using SMSNotification.SMSResultSet;
 
 namespace MidaLia
 {	
@@ -152,7 +143,7 @@ namespace MidaLia
                 case "frmStatistics":
                     // Statistics needs group manager or above, by the enum's order, or the
                     // super-user group. Every other screen listed here is open to all.
-                    bAccess = (_Settings.Token.eUserPermission >= eUserPermission_t.eGroupManager || _Settings.Token.eUserPermission == eUserPermission_t.eSuperUserGroup);
+                    bAccess = (_Settings.Token.eUserPermission >= eUserPermission_t.Manager || _Settings.Token.eUserPermission == eUserPermission_t.Admin);
                     break;
                 case "frmReports":
                     break;
@@ -260,7 +251,7 @@ namespace MidaLia
                         MidaLia.MyClasses.COpenForms.OpenFrm(this, _Settings, "SIRoomsNames");
                         break;
                     }
-                    fForm = new CalendarRooms(_Settings, eRoomCalMode_t.None);
+                    fForm = new CalendarRooms(_Settings, eRoomCalMode_t.Regular);
                     fForm.Text = _mdb.Translate("board", _Settings.Token.eLang);
                     fForm.Name = "frmOccupancy";
                     break;
@@ -488,7 +479,7 @@ namespace MidaLia
 
                 progressBar1.Visible = bShow;
                 if (!bError)
-                    toolStripStatusLabel1.Text = bShow ? (_Settings.Token.eLang == eLang_t.HEBREW ? "מוריד עדכונים לתוכנה. אנא המתן..." : "Update Software, Please wait…") : "";
+                    toolStripStatusLabel1.Text = bShow ? (_Settings.Token.eLang == eLang_t.Heb ? "מוריד עדכונים לתוכנה. אנא המתן..." : "Update Software, Please wait…") : "";
                 else
                     toolStripStatusLabel1.Text = _mdb.Translate("NoConnection", _Settings.Token.eLang);
             }

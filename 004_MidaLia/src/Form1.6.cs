@@ -5,21 +5,16 @@ using System.Resources;
 using System.Globalization;
 using System.Security.Permissions;
 using EldeTro;
-using EzMenuManager;
 using EZdb;
 using MidaLia.Forms;
 using GarbeZa.Forms;
 using GarbeZa;
 using GalvaRix;
 using GalvaRix.VacancyEngine;
-using EZBrain.BillsRules;
 using GalvaRix.RoomsBoard;
-using EZBrain.Pricing;
-using EZBrain.Pricing.Rules;
 using System.Drawing.Printing;
 using System.Security.Cryptography;
 using System.Net;
-using Excel;
 using System.Xml.Serialization;
 using System.IO;
 using CalvoNix; 
@@ -414,7 +409,7 @@ namespace MidaLia
                     dtFrom = Convert.ToDateTime("2023-02-26 11:30");
                     ActVacEngine.Get(_Token.iItemId, 4, dtFrom, dtFrom.AddMinutes(30), 1);
 
-                    ActVacEngine.GetWorkersSchedulerGenders(_Token.iItemId, eWorkerType_t.ePoolGuard, dtFrom, dtFrom.AddMinutes(30), 0);
+                    ActVacEngine.GetWorkersSchedulerGenders(_Token.iItemId, eWorkerType_t.Attendant, dtFrom, dtFrom.AddMinutes(30), 0);
 
                     _Token.Cache.CleaningsLines.Get(_Token.iItemId, DateTime.Today);
 
@@ -461,8 +456,8 @@ namespace MidaLia
                if (File.Exists(@"C:\StatTests.txt"))//for testing
                {
 
-                    CStat fStat = new CStat(_Settings.Token, _mdb);    
-                    fStat.Fill(_Settings.Token.iItemId, Convert.ToDateTime("2013-01-01"), Convert.ToDateTime("2013-12-31")); 
+                    CStat2 fStat = new CStat2(new CDBInterface(_mdb, null, _Settings.Token.Cache), _Settings.Token.eLang);
+                    fStat.FillStatLines(eFillSource_t.UserRequest, _Settings.Token.iItemId, 0, Convert.ToDateTime("2013-01-01"), Convert.ToDateTime("2013-12-31"), cStat2_ReportType_e.ByDatesRange, false, false);
                }
 
                if(File.Exists(@"C:\HebCalTests.txt"))//for testing
@@ -520,7 +515,7 @@ namespace MidaLia
 
                     if (File.Exists(@"D:\Temp\xxx.txt"))
                     {
-                         CImport impX = new CImport(_Settings.Token, _mdb);
+                         CLocalMdb.ImportClients(_Settings.Token, _mdb);
                     }
 
 
@@ -653,7 +648,7 @@ namespace MidaLia
                     }
 
 
-                    DisplaySimpleProgressMsg(_Settings.Token.eLang == eLang_t.eHeb ? "מוריד עדכונים לתוכנה. אנא המתן..." : "Update Software, Please wait…", false);
+                    DisplaySimpleProgressMsg(_Settings.Token.eLang == eLang_t.Heb ? "מוריד עדכונים לתוכנה. אנא המתן..." : "Update Software, Please wait…", false);
                     this.Refresh();
 
                     // Background sync is turned off and the running sync thread is waited for with
@@ -701,7 +696,7 @@ namespace MidaLia
                               {
                                    result = CSpecialAgent.ClearXsls(_Settings, _Settings.mdb);
                                    _Settings.Token.Dictionary.ReInit();
-                                   if (_Settings.eAppMode == AppMode.AppMode_HotelPOS)
+                                   if (_Settings.eAppMode == AppMode.OnLine)
                                    {
                                         Boolean bNeedTransfer = false;
                                         // bIsItemIdChanged is never set to true, so only the
@@ -814,7 +809,7 @@ namespace MidaLia
                                    // Integrity checks run on every station except a head-office
                                    // station without head-office rights. A CheckIntegrity result
                                    // of 2 is shown as a failure.
-                                   if (_Settings.eAppMode == AppMode.AppMode_HotelPOS && (_Settings.Token.bHeadOfficeStation && _Settings.Token.bHeadOffice || !_Settings.Token.bHeadOfficeStation))
+                                   if (_Settings.eAppMode == AppMode.OnLine && (_Settings.Token.bHeadOfficeStation && _Settings.Token.bHeadOffice || !_Settings.Token.bHeadOfficeStation))
                                    {
                                         if (!_mdb.CheckIntegrity_Fast(_Settings.Token))
                                         {

@@ -72,18 +72,18 @@ namespace MidaLia
 				// iLicenseType is a bitmask: an entry is enabled when its flag's bit is set. For
 				// example, licence 6 tested against flag 4 gives 4 and passes, while licence 3
 				// gives 0 and fails.
-				this.restaurantToolStripMenuItem.Enabled = this.tableSettingsToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Restaurant)) > 0;
+				this.restaurantToolStripMenuItem.Enabled = this.tableSettingsToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.CashRegister)) > 0;
 				this.restaurantToolStripMenuItem.Text = _Token.Dictionary.Translate("Restaurant", _Settings.Token.eLang);
 				this.tableSettingsToolStripMenuItem.Text = _Token.Dictionary.Translate("Tables", _Settings.Token.eLang);
 				this.voucherTypesToolStripMenuItem1.Text = _Token.Dictionary.Translate("Vouchers", _Token.eLang) + " - " + _Settings.mdb.Translate("types", _Settings.Token.eLang);
 				this.openFrmtToolStripMenuItem2.Text = _Settings.mdb.Translate("MakeFiles", _Settings.Token.eLang);
-				this.openFormatToolStripMenuItem.Visible = _Settings.Token.eLang == eLang_t.Hebrew;
+				this.openFormatToolStripMenuItem.Visible = _Settings.Token.eLang == eLang_t.Heb;
 				openFormatToolStripMenuItem.Text = _Settings.mdb.Translate("OpenFrmt", _Settings.Token.eLang);
 				// Shown only for item ids up to 1007 and for the ids listed after that.
 				this.dictionaryToolStripMenuItem.Visible = this.sysMsgsToolStripMenuItem.Visible = _Settings.Token.iItemId <= 1007 || _Settings.Token.iItemId == 5685 || _Settings.Token.iItemId == 4467 || _Settings.Token.iItemId == 2826 || _Settings.Token.iItemId == 2085 || _Settings.Token.iItemId == 6501;
 				dayUsePriceListToolStripMenuItem.Text = _Settings.mdb.Translate("DayUsePriceList", _Settings.Token.eLang);
 
-				this.openFrmtToolStripMenuItem2.Visible = _Settings.Token.eLang == eLang_t.Hebrew;
+				this.openFrmtToolStripMenuItem2.Visible = _Settings.Token.eLang == eLang_t.Heb;
 				this.invoiceDocHeaderToolStripMenuItem.Text = _Settings.mdb.Translate("Output", _Settings.Token.eLang) + " " + _Settings.mdb.Translate("InvoiceDocHeader", _Settings.Token.eLang);
 				this.invoiceDocLinesToolStripMenuItem.Text = _Settings.mdb.Translate("Output", _Settings.Token.eLang) + " " + _Settings.mdb.Translate("InvoiceDocLines", _Settings.Token.eLang);
 				this.invoiceTenderLinesToolStripMenuItem.Text = _Settings.mdb.Translate("Output", _Settings.Token.eLang) + " " + _Settings.mdb.Translate("InvoiceTenderLines", _Settings.Token.eLang);
@@ -159,30 +159,30 @@ namespace MidaLia
 				this.dynamicCouponSettingsToolStripMenuItem.Text = _Settings.mdb.Translate("DynamicCoupons", _Settings.Token.eLang) + " - " + _Settings.mdb.Translate("Settings", _Settings.Token.eLang);
 				// The file name is appended untranslated.
 				this.showMoveInToolStripMenuItem.Text = _Settings.mdb.Translate("Show", _Settings.Token.eLang) + " " + "Movein.doc";
-				this.showMoveInToolStripMenuItem.Visible = _Settings.Token.eLang == eLang_t.Hebrew;
+				this.showMoveInToolStripMenuItem.Visible = _Settings.Token.eLang == eLang_t.Heb;
 				this.cashRegNamesToolStripMenuItem.Text = _Settings.mdb.Translate("CashRegister", _Settings.Token.eLang) + " - " + _Settings.mdb.Translate("desc", _Settings.Token.eLang);
 
 				//enabling - disabling menu items
-				openFrmtToolStripMenuItem2.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.IsraeliInvoices)) > 0;
+				openFrmtToolStripMenuItem2.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0;
 
-				hashExportSettingsToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.IsraeliInvoices)) > 0;
+				hashExportSettingsToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0;
 				hashExportSettingsToolStripMenuItem.Text = _Settings.mdb.Translate("Export", _Settings.Token.eLang) + " " + _Settings.mdb.Translate("InvoiceBook", _Settings.Token.eLang);
-				exportHashavshevetToolStripMenuItem1.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.IsraeliInvoices)) > 0;
+				exportHashavshevetToolStripMenuItem1.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0;
 				// Visible for Hebrew, or when iCountryCurrency is 0, whatever the language.
-				exportHashavshevetToolStripMenuItem1.Visible = _Settings.Token.eLang == eLang_t.Hebrew || _Settings.Token.iCountryCurrency == (short)0;
+				exportHashavshevetToolStripMenuItem1.Visible = _Settings.Token.eLang == eLang_t.Heb || _Settings.Token.iCountryCurrency == (short)0;
 				// && binds tighter than ||, so this is enabled for every non-Hebrew language. In
-				// Hebrew it also needs the IsraeliInvoices bit.
-				invoiceBookParamsToolStripMenuItem.Enabled = _Settings.Token.eLang == eLang_t.Hebrew && (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.IsraeliInvoices)) > 0 || _Settings.Token.eLang != eLang_t.Hebrew;
-				this.expensesTypesToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.IsraeliInvoices)) > 0;
-				this.tblBarcodesToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.IsraeliInvoices)) > 0;
-				this.accClientToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.IsraeliInvoices)) > 0;
-				this.findInvoiceToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.IsraeliInvoices)) > 0;
-				this.openingCreditsToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.IsraeliInvoices)) > 0;
+				// Hebrew it also needs the Invoice bit.
+				invoiceBookParamsToolStripMenuItem.Enabled = _Settings.Token.eLang == eLang_t.Heb && (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0 || _Settings.Token.eLang != eLang_t.Heb;
+				this.expensesTypesToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0;
+				this.tblBarcodesToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0;
+				this.accClientToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0;
+				this.findInvoiceToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0;
+				this.openingCreditsToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0;
 				itemsListToolStripMenuItem.Text = _Token.Dictionary.Translate("SitesList", _Settings.Token.eLang);
 				itemBranchesToolStripMenuItem.Text = _Token.Dictionary.Translate("ItemBranches", _Settings.Token.eLang);
 				iDHotelToolStripMenuItem.Text = _Settings.mdb.Translate("ID_Hotel", _Settings.Token.eLang);
-				workereSchedulerBoardToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Build)) > 0;
-				// Starts from the Build licence bit and can only narrow it. The scheduler stays
+				workereSchedulerBoardToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Activities)) > 0;
+				// Starts from the Activities licence bit and can only narrow it. The scheduler stays
 				// enabled only if the current item or at least one item in lstItems has
 				// bUseWorkersScheduler set to "True".
 				if (workereSchedulerBoardToolStripMenuItem.Enabled)
@@ -210,13 +210,13 @@ namespace MidaLia
 				this.activityResourcesToolStripMenuItem.Text = _Settings.mdb.Translate("Resources", _Settings.Token.eLang);
 				this.actSetCenterToolStripMenuItem.Text = _Settings.mdb.Translate("Operatives", _Settings.Token.eLang) + " " + _Settings.mdb.Translate("Settings", _Settings.Token.eLang) + " " + _Settings.mdb.Translate("with", _Settings.Token.eLang) + " " + _Settings.mdb.Translate("help", _Settings.Token.eLang);
 				this.activityInfoToolStripMenuItem.Text = _Settings.mdb.Translate("Operatives", _Settings.Token.eLang) + " - " + _Settings.mdb.Translate("I.D", _Settings.Token.eLang);
-				// Chained assignment: the Build bit drives Enabled on the parent and Visible on
+				// Chained assignment: the Activities bit drives Enabled on the parent and Visible on
 				// the four sub-entries together.
-				activitiesToolStripMenuItem.Enabled = actSetCenterToolStripMenuItem.Visible = activitiesTypesToolStripMenuItem.Visible = actvTreatTypesToolStripMenuItem1.Visible = serviceWorkersToolStripMenuItem1.Visible = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Build)) > 0;
+				activitiesToolStripMenuItem.Enabled = actSetCenterToolStripMenuItem.Visible = activitiesTypesToolStripMenuItem.Visible = actvTreatTypesToolStripMenuItem1.Visible = serviceWorkersToolStripMenuItem1.Visible = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Activities)) > 0;
 				activitesJoinExtrasToolStripMenuItem1.Visible = false;
 				// Word order follows text direction: "Settings SMS" for left-to-right, "SMS
 				// Settings" otherwise.
-				if (_Settings.Token.eLangDir == eDir_t.LtR)
+				if (_Settings.Token.eLangDir == eDir_t.ltr)
 				{
 					this.sMSSettingsToolStripMenuItem.Text = _Token.Dictionary.Translate("Settings", _Settings.Token.eLang) + " " + _Token.Dictionary.Translate("SMS", _Settings.Token.eLang);
 				}
@@ -225,11 +225,11 @@ namespace MidaLia
 					this.sMSSettingsToolStripMenuItem.Text = _Token.Dictionary.Translate("SMS", _Settings.Token.eLang) + " " + _Token.Dictionary.Translate("Settings", _Settings.Token.eLang);
 				}
 				this.tempOffLineToolStripMenuItem.Text = _Settings.mdb.Translate("tempOffLine", _Settings.Token.eLang);
-				this.tempOffLineToolStripMenuItem.Enabled = _Settings.eAppMode == AppMode.onLine;
+				this.tempOffLineToolStripMenuItem.Enabled = _Settings.eAppMode == AppMode.OnLine;
 				// The entry is visible exactly when the token mode is offLine. bForceOffLine only
 				// chooses the caption: message 428 when forced, the OfflineToOnline text
 				// otherwise.
-				if (_mdb.GetParam("bForceOffLine") == true.ToString() && _Settings.Token.eAppMode == AppMode.offLine)
+				if (_mdb.GetParam("bForceOffLine") == true.ToString() && _Settings.Token.eAppMode == AppMode.OffLine)
 				{
 					offlineToOnlineToolStripMenuItem.Text = _Settings.mdb.Msg(428, _Settings.Token.eLang);
 					offlineToOnlineToolStripMenuItem.Visible = true;
@@ -237,19 +237,19 @@ namespace MidaLia
 				else
 				{
 					offlineToOnlineToolStripMenuItem.Text = _Settings.mdb.Translate("OfflineToOnline", _Settings.Token.eLang);
-					offlineToOnlineToolStripMenuItem.Visible = _Settings.Token.eAppMode == AppMode.offLine && _mdb.GetParam("bForceOffLine") != true.ToString();
+					offlineToOnlineToolStripMenuItem.Visible = _Settings.Token.eAppMode == AppMode.OffLine && _mdb.GetParam("bForceOffLine") != true.ToString();
 				}
 				// Only Hebrew and English mark a language entry. Other languages leave both items
 				// as the designer set them, and neither is ever unchecked here.
 				switch (_Settings.Token.eLang)
 				{
-					case eLang_t.Hebrew:
+					case eLang_t.Heb:
 						{
 							hebToolStripMenuItem.Checked = true;
 							break;
 						}
 
-					case eLang_t.English:
+					case eLang_t.Esh:
 						{
 							try
 							{
@@ -298,7 +298,7 @@ namespace MidaLia
 				this.inventoryOutToolStripMenuItem.Enabled = this.rptInventoryToolStripMenuItem.Enabled = bInvOnOff;
 
 				//Dining Room
-                bool _HasDiningRoom = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.DiningRoom)) > 0;
+                bool _HasDiningRoom = (_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.DiningRoomSeats)) > 0;
 				this.DiningRoom_toolStripMenuItem.Enabled = _HasDiningRoom;
                
 				// Runs after the licence and parameter settings above and before the RoomsOnly

@@ -2,19 +2,14 @@
 
 using System;
 using System.Windows.Forms;
-using TorteLinReportServicesW.CoreReportServicesW;
 using GalvaRix.CreditCard;
 using GalvaRix.RoomsBoard;
 using EldeTro;
 using EZdb;
 using CalvoNix;
 using RalteRia.Data;
-using RalteRia.Data.Types;
-using TorteLin.External.Services.BarcodeAPI.DTO;
 using MidaLia.Forms;
 using MidaLia.MyClasses;
-using EzModelContext.Model;
-using EzModelContext.Model.Entities;
 
 #endregion
 
@@ -31,37 +26,37 @@ namespace MidaLia {
 				}
 				else {
 					usersToolStripMenuItem.Enabled = Convert.ToInt32(_Settings.Token.eUserPermission) >=
-					                                 Convert.ToInt32(eUserPermission_t.OraclesOnly);
+					                                 Convert.ToInt32(eUserPermission_t.SeniorManager);
 				}
 
-				subItemsInfoToolStripMenuItem.Enabled = _Settings.Token.eUserPermission == eUserPermission_t.MegaUser ||
+				subItemsInfoToolStripMenuItem.Enabled = _Settings.Token.eUserPermission == eUserPermission_t.Admin ||
 				                                        _Settings.Token.eUserPermission ==
-				                                        eUserPermission_t.OraclesOnly;
+				                                        eUserPermission_t.SeniorManager;
 				frmSIRoomsNamesToolStripMenuItem.Enabled = Convert.ToInt32(_Settings.Token.eUserPermission) >=
-				                                           Convert.ToInt32(eUserPermission_t.OraclesOnly);
+				                                           Convert.ToInt32(eUserPermission_t.SeniorManager);
 				subItemsInfoToolStripMenuItem.Enabled = Convert.ToInt32(_Settings.Token.eUserPermission) >=
-				                                        Convert.ToInt32(eUserPermission_t.OraclesOnly);
+				                                        Convert.ToInt32(eUserPermission_t.SeniorManager);
 				roomsInfoToolStripMenuItem1.Enabled = Convert.ToInt32(_Settings.Token.eUserPermission) >=
-				                                      Convert.ToInt32(eUserPermission_t.OraclesOnly);
+				                                      Convert.ToInt32(eUserPermission_t.SeniorManager);
 				cleanTypesToolStripMenuItem.Enabled = Convert.ToInt32(_Settings.Token.eUserPermission) >=
-				                                      Convert.ToInt32(eUserPermission_t.OraclesOnly);
+				                                      Convert.ToInt32(eUserPermission_t.SeniorManager);
 				mngRoomsToolStripMenuItem.Enabled = Convert.ToInt32(_Settings.Token.eUserPermission) >=
-				                                    Convert.ToInt32(eUserPermission_t.OraclesOnly);
+				                                    Convert.ToInt32(eUserPermission_t.SeniorManager);
 				roomGroupsToolStripMenuItem.Enabled = Convert.ToInt32(_Settings.Token.eUserPermission) >=
-				                                      Convert.ToInt32(eUserPermission_t.OraclesOnly);
+				                                      Convert.ToInt32(eUserPermission_t.SeniorManager);
 				billsTypesToolStripMenuItem.Enabled = Convert.ToInt32(_Settings.Token.eUserPermission) >=
-				                                      Convert.ToInt32(eUserPermission_t.OraclesOnly);
+				                                      Convert.ToInt32(eUserPermission_t.SeniorManager);
 				invoiceBookToolStripMenuItem.Enabled =
-					(_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Accounting)) > 0 &&
-					Convert.ToInt32(_Settings.Token.eUserPermission) >= Convert.ToInt32(eUserPermission_t.OraclesOnly);
+					(_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0 &&
+					Convert.ToInt32(_Settings.Token.eUserPermission) >= Convert.ToInt32(eUserPermission_t.SeniorManager);
 				invoiceBookParamsToolStripMenuItem.Enabled = invoiceBookToolStripMenuItem.Enabled;
 				exportExcelToolStripMenuItem1.Enabled = Convert.ToInt32(_Settings.Token.eUserPermission) >=
-				                                        Convert.ToInt32(eUserPermission_t.OraclesOnly);
+				                                        Convert.ToInt32(eUserPermission_t.SeniorManager);
 				SettingsToolStripMenuItem.Enabled = Convert.ToInt32(_Settings.Token.eUserPermission) >
-				                                    Convert.ToInt32(eUserPermission_t.ViewAll);
+				                                    Convert.ToInt32(eUserPermission_t.ReadOnly);
 
-				actionsToolStripMenuItem.Enabled = _Settings.Token.eUserPermission != eUserPermission_t.MaidService;
-				SettingsToolStripMenuItem.Enabled = _Settings.Token.eUserPermission != eUserPermission_t.MaidService;
+				actionsToolStripMenuItem.Enabled = _Settings.Token.eUserPermission != eUserPermission_t.CleaningOnly;
+				SettingsToolStripMenuItem.Enabled = _Settings.Token.eUserPermission != eUserPermission_t.CleaningOnly;
 			}
 			catch (Exception err) {
 				CMsg.Show(_Settings.Token, "SetPermissions Error!", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -74,7 +69,7 @@ namespace MidaLia {
 		private void Chain_Item_EnableDisable_MenuItems() {
 			try {
 				invoiceBookToolStripMenuItem.Enabled =
-					(_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Accounting)) > 0;
+					(_Settings.Token.iLicenseType & Convert.ToInt32(eLicenseType_t.Invoice)) > 0;
 
 				if (_Settings.Token.bHeadOffice &&
 				    _Settings.Token.eHeadOfficeType == eHeadOffice_t.InvoiceSide) {
@@ -124,7 +119,7 @@ namespace MidaLia {
 
 				activitesJoinExtrasToolStripMenuItem1.Enabled = !_Settings.Token.bHeadOffice &&
 				                                                (_Settings.Token.iLicenseType &
-				                                                 Convert.ToInt32(eLicenseType_t.ActivityOrders)) > 0;
+				                                                 Convert.ToInt32(eLicenseType_t.Activities)) > 0;
 
 				deptsToolStripMenuItem.Enabled = !_Settings.Token.bHeadOfficeStation || _Settings.Token.bHeadOffice;
 				ordersToolStripMenuItem.Enabled = !_Settings.Token.bHeadOffice ||
@@ -139,10 +134,10 @@ namespace MidaLia {
 				}
 
 				eZCreditToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType &
-				                                     Convert.ToInt32(eLicenseType_t.Credit)) > 0;
+				                                     Convert.ToInt32(eLicenseType_t.EZCredit)) > 0;
 
 				try {
-					if (_Settings.Token.Item.eItemType == eItemType_t.Unknown) {
+					if (_Settings.Token.Item.eItemType == eItemType_t.NotSet) {
 						string sql = "select iItemType from Items where iItemId = " +
 						             _Settings.Token.Item.iItemId.ToString();
 						_Settings.Token.Item.eItemType = (eItemType_t) _mdb.ExecuteIntScalar(sql);
@@ -151,16 +146,16 @@ namespace MidaLia {
 				catch { }
 
 				marketingToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType &
-				                                      Convert.ToInt32(eLicenseType_t.Marketing)) > 0;
+				                                      Convert.ToInt32(eLicenseType_t.Marketing_Inquiries)) > 0;
 				inquiriesToolStripMenuItem.Enabled = (_Settings.Token.iLicenseType &
-				                                      Convert.ToInt32(eLicenseType_t.Marketing)) > 0;
+				                                      Convert.ToInt32(eLicenseType_t.Marketing_Inquiries)) > 0;
 
 				//שיווק ולקוחות משויכים
 				marketingToolStripMenuItem.Visible = true;
 				inquiriesToolStripMenuItem.Visible = true;
 
 				eZCreditToolStripMenuItem.Enabled = (_Settings.Token.GetItem(_Token.iItemId).iLicenseType &
-				                                     Convert.ToInt32(eLicenseType_t.Credit)) > 0;
+				                                     Convert.ToInt32(eLicenseType_t.EZCredit)) > 0;
 			}
 			catch (Exception err) {
 				CLogger.LogErr(System.Reflection.MethodBase.GetCurrentMethod().Name, err);
@@ -399,7 +394,7 @@ namespace MidaLia {
 		}
 
 		private void eZCreditToolStripMenuItem_Click(object sender, EventArgs e) {
-			if (_Settings.Token.eUserPermission == eUserPermission_t.ViewAll) {
+			if (_Settings.Token.eUserPermission == eUserPermission_t.ReadOnly) {
 				CMsg.Show(_Settings.Token, _mdb.Translate("Access denied", _Settings.Token.eLang), MessageBoxButtons.OK,
 					MessageBoxIcon.Information);
 				return;
@@ -438,10 +433,10 @@ namespace MidaLia {
 			try {
 				var lstCCC = GarbeZa.frmOrder.QueryCreditCards(_mdb, _Token.iLicenseType, (int) f.iItemId,
 					f.iOrderId,
-					(int) CtblJoinLine.LineToJoin(eOrderLineType_t.OrderLine), false);
+					(int) CtblJoinLine.LineToJoin(eOrderLineType_t.Reservation), false);
 
 				int iCardIdx = -1;
-				foreach (CCard ccc in lstCCC) {
+				foreach (var ccc in lstCCC) {
 					iCardIdx++;
 					if (ccc.sCardNo == f.sCardNumber &&
 					    string.IsNullOrEmpty(ccc.sAouthorizationNo) == false &&
@@ -452,7 +447,7 @@ namespace MidaLia {
 						ccc.cAouthorization = 0;
 
 						CWebService ws = null;
-						if (_Token.eAppMode == AppMode.Client) {
+						if (_Token.eAppMode == AppMode.OnLine) {
 							ws = new CWebService(_Token);
 						}
 
@@ -460,13 +455,13 @@ namespace MidaLia {
 
 						new CtblJoinLine(dbi) {
 							iItemId = f.iItemId,
-							eJoinType = CtblJoinLine.LineToJoin(eOrderLineType_t.OrderLine),
+							eJoinType = CtblJoinLine.LineToJoin(eOrderLineType_t.Reservation),
 							iLeftId = f.iOrderId,
 							iRightId = iCardIdx + 1,
 							sText = ccc.ToString()
 						}.InsUpd();
 
-						if (_Token.eAppMode == AppMode.Client) {
+						if (_Token.eAppMode == AppMode.OnLine) {
 							CDoRepl.ReplOnDiferentThread(_Token);
 						}
 
@@ -513,7 +508,7 @@ namespace MidaLia {
 						if (s1 == _mdb.GetParam(_Settings.Token.iRealParentItemId, "sAdminUserName") &&
 						    sPwd == _mdb.GetParam(_Settings.Token.iRealParentItemId, "sAdminPassword")) {
 							_Settings.iCurrUserId = 0;
-							_Settings.Token.eUserPermission = eUserPermission_t.MegaUser;
+							_Settings.Token.eUserPermission = eUserPermission_t.Admin;
 							SetPermissions();
 							toolStripStatusLabel_Clerk.Text = _mdb.Translate("Admin", _Settings.Token.eLang);
 							bLoggedIn = true;
@@ -599,7 +594,7 @@ namespace MidaLia {
 						continue;
 					}
 
-					if (_Settings.eAppMode == AppMode.Client) {
+					if (_Settings.eAppMode == AppMode.OnLine) {
 						CWebService ws = new CWebService(_Settings.Token);
 						ws.InsUpdItemParam(_Settings.Token.iParentItemId, "sAdminPassword", s2);
 						CDoRepl.ReplOnDiferentThread(this._Settings.Token);
@@ -620,7 +615,7 @@ namespace MidaLia {
 
 			var fUser = new CUsersLine();
 			fUser.iUserId = _Settings.iCurrUserId;
-			if (_Settings.eAppMode == AppMode.Client) {
+			if (_Settings.eAppMode == AppMode.OnLine) {
 				var ws = new CWebService(_Settings.Token);
 				ws.InsUpdItemParam(_Settings.Token.iRealParentItemId, "UsrPwd" + _Settings.iCurrUserId.ToString(), s2);
 				ws.InsUpdUsers(

@@ -6,7 +6,6 @@ using EZMisc;
 using EldeTro;
 using CalvoNix;
 using RalteRia.Data;
-using RalteRia.Data.Types;
 using GalvaRix.RoomsBoard;
 using GarbeZa.Forms;
 using MidaLia.Forms;
@@ -21,7 +20,7 @@ namespace MidaLia
         /// </summary>
         private void Init_tblResLines_Paid()
         {
-            if (_Settings.Token.eAppMode == AppMode.eDb)
+            if (_Settings.Token.eAppMode == AppMode.OnLine)
                 MidaLia.MyClasses.CMisc.Refresh_Paid_Mark(_Token, _mdb, null);
 
             _mdb.SetParam("Need_Drop_tblResLines_Paid", false.ToString());
@@ -88,7 +87,7 @@ namespace MidaLia
         {
             try
             {
-                if (_Token.eLangDir == eDir_t.eRightToLeft)
+                if (_Token.eLangDir == eDir_t.rtl)
                 {
                     lblRelpStop.Dock = DockStyle.Right;
                     lblTempOffLine.Dock = DockStyle.Right;
@@ -213,7 +212,7 @@ namespace MidaLia
                 ddlItems.Width = 200;
                 ddlItemBranches.Width = 177;
 
-                if (_Token.eLangDir == eDir_t.eLeftToRihgt)
+                if (_Token.eLangDir == eDir_t.ltr)
                 {
 
                     ddlItems.Left = webBrowserTopBar.Width / 2 - ddlItems.Width / 2;
@@ -306,7 +305,7 @@ namespace MidaLia
                     }
                     catch
                     {
-                        _Settings.Token.eLang = eLang_t.English;
+                        _Settings.Token.eLang = eLang_t.Esh;
                     }
 
                     // The replicate menu handler is run again after a language change.
@@ -345,13 +344,13 @@ namespace MidaLia
                 this._mdb.SetParam("dtForceOffLine", dt.Now());
                 // The token switches to local mode right away, so later work in this session goes
                 // to the local database.
-                this._Settings.Token.eAppMode = AppMode.eLocal;
+                this._Settings.Token.eAppMode = AppMode.OffLine;
                 this._Settings.Token.bTempOffLine = true;
                 Translate();
 
                 toolStripStatusLabel3.Text = _mdb.Translate("tempOffLine", _Settings.Token.eLang);
                 lblTempOffLine.Visible = true;
-                tempOffLineToolStripMenuItem.Enabled = (_Settings.eAppMode == AppMode.eDb);
+                tempOffLineToolStripMenuItem.Enabled = (_Settings.eAppMode == AppMode.OnLine);
                 string sMsg = "";
                 sMsg += (_Token.Dictionary.Translate("tempOffLine"));
 
@@ -371,7 +370,7 @@ namespace MidaLia
 
             if (this._mdb.GetParam("bForceOffLine") != true.ToString())
             {
-                if (this._Settings.Token.eAppMode == AppMode.eLocal)
+                if (this._Settings.Token.eAppMode == AppMode.OffLine)
                 {
                     // A failed license replication is retried once with reloaded settings and a
                     // new agent. The token mode that results from this decides whether any data is
@@ -379,10 +378,10 @@ namespace MidaLia
                     if (!this._Settings.Agent.ReplicateLicenseOnly())
                     {
                         this._Settings.Load(true);
-                        this._Settings.Agent = new CAgent((Form)this, this._Settings);
+                        this._Settings.Agent = new CAgent(this, this._Settings);
                         this._Settings.Agent.ReplicateLicenseOnly();
                     }
-                    if (this._Settings.Token.eAppMode == AppMode.eDb)
+                    if (this._Settings.Token.eAppMode == AppMode.OnLine)
                     {
                         DateTime d1 = Convert.ToDateTime("2001-02-02");
                         DateTime d2 = Convert.ToDateTime("2001-02-02");
@@ -416,7 +415,7 @@ namespace MidaLia
                     try
                     {
                         //Check Whehter Library Integrity is actually OK
-                        _Token.eAppMode = AppMode.eDb;
+                        _Token.eAppMode = AppMode.OnLine;
 
                         EZdb.CWebService WS = null;
                         WS = new EZdb.CWebService(_Token);
@@ -429,7 +428,7 @@ namespace MidaLia
                     catch { }
                     finally
                     {
-                        _Token.eAppMode = AppMode.eLocal;
+                        _Token.eAppMode = AppMode.OffLine;
                     }
 
                     if (success)
@@ -486,7 +485,7 @@ namespace MidaLia
 
 
                         CMsg.Show(_Settings.Token, sMsg, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                        this._Settings.eAppMode = AppMode.eLocal;
+                        this._Settings.eAppMode = AppMode.OffLine;
                     }
                 }
             }
@@ -650,7 +649,7 @@ namespace MidaLia
         private void workereSchedulerBoardToolStripMenuItem_Click(object sender, EventArgs e)
         {
             // A guest is always refused, whatever the configured minimum is.
-            if (_Settings.Token.eUserPermission == eUserPermission_t.Guest)
+            if (_Settings.Token.eUserPermission == eUserPermission_t.ReadOnly)
             {
                 CMsg.Show(_Settings.Token, _mdb.Translate("Access denied", _Settings.Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 return;

@@ -14,7 +14,7 @@ using System.Windows.Forms;
 
 namespace MidaLia
 {
-    public partial class Form1 : Form, ISmsSender, RoomsBoard.IBlockRoom, RoomsBoard.IBrainUser, RoomsBoard.IDynamicCheckInOutDayUse, IRoomingListLine, RoomsBoard.IBezeqAlarmSystem
+    public partial class Form1 : Form, ISmsSender, GalvaRix.RoomsBoard.IBlockRoom, GalvaRix.RoomsBoard.IBrainUser, GalvaRix.RoomsBoard.IDynamicCheckInOutDayUse, IRoomingListLine, GalvaRix.RoomsBoard.IBezeqAlarmSystem
     {
         private void InitializeComponent()
         {

@@ -2,19 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using EZDbobj;
 using EZMisc;
-using MidaLiaWC;
 using EldeTro;
-using EZPeleg;
 using CalvoNix;
 using GalvaRix;
-using EZData;
 using System.Threading;
 using System.Drawing.Drawing2D;
-using EZModelContext;
-using TorteLin.Extensions;
-using TorteLin.Misc;
 
 namespace MidaLia
 {
@@ -43,7 +36,7 @@ namespace MidaLia
         eToolBarWidth_t _eToolBarWidth;
 
         private bool? _bHasSpa = null;
-        private DateTime _dtClock = CMisc.dt20000101();
+        private DateTime _dtClock = EZMisc.CMisc.dt20000101();
         private ToolTip _ttContactUs;
 
         private System.ComponentModel.IContainer components;
@@ -243,9 +236,9 @@ namespace MidaLia
             }
             catch { }
 
-            // For every language except eNG, the form and menu are forced to left-to-right, the
+            // For every language except Hebrew, the form and menu are forced to left-to-right, the
             // side panel is docked left and the title is fixed.
-            if (_Settings.Token.eLang != eLang_t.eNG)
+            if (_Settings.Token.eLang != eLang_t.Heb)
             {
                 RightToLeft = RightToLeft.No;
                 this.panel1.Dock = DockStyle.Left;
@@ -306,7 +299,7 @@ namespace MidaLia
             {
                 // This must run after the saved size is restored, because the clock is positioned
                 // from the form's current Width.
-                if (_Token.eLangDir == eDir_t.RIGHT_TO_LEFT)
+                if (_Token.eLangDir == eDir_t.rtl)
                 {
                     lblRelpStop.Dock = DockStyle.Right;
                     lblTempOffLine.Dock = DockStyle.Right;
@@ -345,9 +338,9 @@ namespace MidaLia
             {
                 generalView = CWasMisc.InnerHTML("TopBar.htm", this._mdb, _Settings.Token, _Settings.Token.eLang);
                 generalView = generalView.Replace("Css\\", _Settings.Token.sCssDir);
-                // English uses Hotel.css and every other language uses a numbered sheet. For
+                // Hebrew uses Hotel.css and every other language uses a numbered sheet. For
                 // example, iLang 2 gives "Hotel_2.css".
-                generalView = generalView.Replace("Default.css", _Settings.Token.eLang == eLang_t.eNG ? "Hotel.css" : "Hotel_" + _Settings.Token.iLang + ".css");
+                generalView = generalView.Replace("Default.css", _Settings.Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Settings.Token.iLang + ".css");
                 generalView = generalView.Replace("Images\\", _Settings.Token.sImagesDir);
                 // Both separator styles are replaced, so image paths written with either slash end
                 // up in sImagesDir.

@@ -7,7 +7,6 @@ using System.Drawing;
 using EZMisc;
 using CalvoNix.Forms;
 using GarbeZa.MyClasses;
-using RalteRia.Data.Types;
 using RalteRia.Data.Entity;
 using System.Threading;
 using System.Diagnostics;
@@ -29,7 +28,7 @@ namespace MidaLia
             {
                 // The web service is attached only in online mode; offline, the interface works
                 // against the local database alone.
-                EZdb.CDBInterface Data = new EZdb.CDBInterface(_mdb, _Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine ? new EZdb.CWebService(_Token) : null, _Token.Cache);
+                EZdb.CDBInterface Data = new EZdb.CDBInterface(_mdb, _Token.eAppMode == EldeTro.AppMode.OnLine ? new EZdb.CWebService(_Token) : null, _Token.Cache);
                 // Parameter slots are positional and differ per event. Some events use slot 0,
                 // others skip it and start at slot 1, so indexes below must match whoever raises
                 // the event.
@@ -119,7 +118,7 @@ namespace MidaLia
 						
                     case "btAddExtras":
                         // Simple users are rejected before any parsing or database work.
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -168,12 +167,12 @@ namespace MidaLia
                                     I.sKey = "1";
                                     // Hebrew joins "to" and the next word with no space; other
                                     // languages put a space between them.
-                                    I.sText = _Token.Dictionary.Translate("Service", _Token.eLang) + " " + _Token.Dictionary.Translate("to", _Token.eLang) + (_Token.eLang == EldeTro.eLang_t.eLangHb ? "" : " ") + _Token.Dictionary.Translate("Room", _Token.eLang);
+                                    I.sText = _Token.Dictionary.Translate("Service", _Token.eLang) + " " + _Token.Dictionary.Translate("to", _Token.eLang) + (_Token.eLang == EldeTro.eLang_t.Heb ? "" : " ") + _Token.Dictionary.Translate("Room", _Token.eLang);
                                     LstServiceTo.Add(I);
 
                                     I = new EldeTro.CListItem();
                                     I.sKey = "2";
-                                    I.sText = _Token.Dictionary.Translate("Service", _Token.eLang) + " " + _Token.Dictionary.Translate("to", _Token.eLang) + (_Token.eLang == EldeTro.eLang_t.eLangHb ? "" : " ") + _Token.Dictionary.Translate("Reservation", _Token.eLang);
+                                    I.sText = _Token.Dictionary.Translate("Service", _Token.eLang) + " " + _Token.Dictionary.Translate("to", _Token.eLang) + (_Token.eLang == EldeTro.eLang_t.Heb ? "" : " ") + _Token.Dictionary.Translate("Reservation", _Token.eLang);
                                     LstServiceTo.Add(I);
 
                                     Point P1 = Cursor.Position;
@@ -258,7 +257,7 @@ namespace MidaLia
                             EldeTro.CLogger.LogErr("CashReg SpeedCheck " + "Open OpenDrawer, " + T1.Seconds.ToString() + ":" + T1.Milliseconds.ToString());
                         }
                         else
-                            if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.ePosPrinter_Epos_direct)
+                            if (_Token.PrintSettings.ePosPrinter == EZMisc.ePosPrinter_t.Epos)
                         {
                             if (_Token.iItemId == 6699 || _Token.iItemId == 6969 || _Token.bSafeMode) EldeTro.CLogger.LogErr(String.Format("Start EPOS"));
                             try
@@ -273,7 +272,7 @@ namespace MidaLia
                                 if (!GoPrint)
                                 {
                                     if (_Token.iItemId == 6699 || _Token.iItemId == 6969 || _Token.bSafeMode) EldeTro.CLogger.LogErr(String.Format("EPOS start"));
-                                    GarbeZa.CEPosPrinter Rw1 = new GarbeZa.CEPosPrinter(_Token.eLang == EldeTro.eLang_t.eLangHb ? eAlign_t.eAlignLeft : eAlign_t.eAlignRight, _Token.PrintSettings.iCharsPerLine, GoPrint);
+                                    GarbeZa.CEPosPrinter Rw1 = new GarbeZa.CEPosPrinter(_Token.eLang == EldeTro.eLang_t.Heb ? eAlign_t.Left : eAlign_t.Right, _Token.PrintSettings.iCharsPerLine, GoPrint);
                                     Rw1.Claim(_Token.PrintSettings.sPosPrinterName, _Token.PrintSettings.iPageWidth_EposOnly, _Token.PrintSettings.iLeftOffset);
                                     Rw1.FeedLines(1);
                                     Rw1.Release();
@@ -399,11 +398,11 @@ namespace MidaLia
                         GarbeZa.CCashRegHistory_sValue1Int1String History54 = new GarbeZa.CCashRegHistory_sValue1Int1String();
                         if (iLine == 0)
                         {
-                            History54.FillLastAction(new EZdb.CDBInterface(_mdb), _Token.iInvoiceItemId, iItemId5, GalvaRix.eCashRegHistory_ActionType_t.ePaidOut);
+                            History54.FillLastAction(_mdb, _Token.iInvoiceItemId, iItemId5, GalvaRix.eCashRegHistory_ActionType_t.PaidOut);
                         }
                         else
                         {
-                            History54.FillByLineId(new EZdb.CDBInterface(_mdb), _Token.iInvoiceItemId, iItemId5, iLine);
+                            History54.FillByLineId(_mdb, _Token.iInvoiceItemId, iItemId5, iLine);
                         }
                         CPrintingProcs.PosPrint_PaidOut(_Token, _mdb, History54);
                         break;
@@ -428,11 +427,11 @@ namespace MidaLia
                             GarbeZa.CCashRegHistory_sValue1Int1Decimal HistoryBOD = new GarbeZa.CCashRegHistory_sValue1Int1Decimal();
                             if (iLine6 == 0)
                             {
-                                HistoryBOD.FillLastAction(new EZdb.CDBInterface(_mdb), _Token.iInvoiceItemId, iItemId6, GalvaRix.eCashRegHistory_ActionType_t.eBOD);
+                                HistoryBOD.FillLastAction(_mdb, _Token.iInvoiceItemId, iItemId6, GalvaRix.eCashRegHistory_ActionType_t.Openning);
                             }
                             else
                             {
-                                HistoryBOD.FillByLineId(new EZdb.CDBInterface(_mdb), _Token.iInvoiceItemId, iItemId6, iLine6);
+                                HistoryBOD.FillByLineId(_mdb, _Token.iInvoiceItemId, iItemId6, iLine6);
                             }
                             CPrintingProcs.PosPrint_BOD(_Token, _mdb, HistoryBOD);
                         }
@@ -469,7 +468,7 @@ namespace MidaLia
                         bool bCanRepl7 = true;
                         // Online, the cash register report requires a replication to start first.
                         // If it cannot, the user is told and no report is built.
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
                             bCanRepl7 = EZdb.CDoRepl.ReplOnDiferentThread(_Token);
                         }
@@ -485,7 +484,7 @@ namespace MidaLia
                             // sales action is always the one used.
                             if (sDesc == "CashRegPaidOut")
                             {
-                                History.FillLastAction(new EZdb.CDBInterface(_mdb), _Token.iInvoiceItemId, iItemId7, GalvaRix.eCashRegHistory_ActionType_t.ePaidOut);
+                                History.FillLastAction(new EZdb.CDBInterface(_mdb), _Token.iInvoiceItemId, iItemId7, GalvaRix.eCashRegHistory_ActionType_t.PaidOut);
                             }
                             else
                             {
@@ -501,7 +500,7 @@ namespace MidaLia
 
                         // The cash declaration currency is shown only when the license lacks the
                         // reservation flag.
-                        bool bShowCashDeclarationCur = !((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.eReservation) > 0);
+                        bool bShowCashDeclarationCur = !((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.Invoice) > 0);
                         try
                         {
                             iHPIndex = System.Convert.ToInt16(_mdb.GetParam(_Token.iInvoiceItemId, "iHPIndex"));
@@ -512,7 +511,7 @@ namespace MidaLia
                         // -1 means no cashier declaration. Only values of 0 or more are injected
                         // into the report below.
                         decimal cCashierDeclaration = -1;
-                        GalvaRix.eCashRegHistory_ActionType_t eReportType = GalvaRix.eCashRegHistory_ActionType_t.eUndefined;
+                        GalvaRix.eCashRegHistory_ActionType_t eReportType = GalvaRix.eCashRegHistory_ActionType_t.None;
                         if (sDesc.IndexOf("CashRegRptZ") > -1)
                         {
                             iInvoiceInternalKey1 = History.iInvoiceInternalKey_Start;
@@ -529,13 +528,13 @@ namespace MidaLia
                             // The X report starts after the last closed range and leaves the end
                             // key at 0, so it covers sales not yet closed by a Z report.
                             iInvoiceInternalKey1 = History.iInvoiceInternalKey_End + 1;
-                            eReportType = GalvaRix.eCashRegHistory_ActionType_t.ePaidOut;
+                            eReportType = GalvaRix.eCashRegHistory_ActionType_t.PaidOut;
                         }
                         else
                         {
                             iInvoiceInternalKey1 = History.iInvoiceInternalKey_Start;
                             iInvoiceInternalKey2 = History.iInvoiceInternalKey_End;
-                            eReportType = GalvaRix.eCashRegHistory_ActionType_t.ePaidOut;
+                            eReportType = GalvaRix.eCashRegHistory_ActionType_t.PaidOut;
                         }
                         bool bTotalOnly7 = false;
                         ArrayList LstRptType7 = new ArrayList();
@@ -573,7 +572,7 @@ namespace MidaLia
                         {
                             sXml7 = EZInvoice.CData.sXmlRptZ(_Token, _mdb, _Token.bHeadOffice, _Token.Item.iInvoiceItemId, _Token.Item.iItemId, iHPIndex, sTitle7, dtStart, dtEnd, bShowCashDeclarationCur, CalvoNix.eLocation_t.eMidaLia, iInvoiceInternalKey1, iInvoiceInternalKey2, iItemId7, eReportType, History._iLineId, bTotalOnly7);
                             sRptName7 = "RptZ";
-                            if (_Token.eUserPermission == eUserPermission_t.eUserPermissionSuperManager)
+                            if (_Token.eUserPermission == EldeTro.eUserPermission_t.SeniorManager)
                             {
                                 // Extra flags are injected as leading child elements of the
                                 // <NewDataSet> root, so the XSL can read them alongside the data.
@@ -725,7 +724,7 @@ namespace MidaLia
                         catch { iItemId11 = 0; }
                         try { iInvoiceInternalKey11 = System.Convert.ToInt32(sParams[1]); }
                         catch { }
-                        EZInvoice.frmInvoice F12 = new EZInvoice.frmInvoice(false, _Token, _mdb, false, iItemId11, EldeTro.eAttribution_t.eAttribution_Cashier);
+                        EZInvoice.frmInvoice F12 = new EZInvoice.frmInvoice(false, _Token, _mdb, false, iItemId11, EldeTro.eAttribution_t.CashRegister);
                         F12.iInvoiceCreditBasedOn = iInvoiceInternalKey11;
                         F12.Show();
                         break;
@@ -737,7 +736,7 @@ namespace MidaLia
                         catch { iItemId12 = 0; }
                         try { iInvoiceInternalKey12 = System.Convert.ToInt32(sParams[1]); }
                         catch { }
-                        EZInvoice.frmInvoice F13 = new EZInvoice.frmInvoice(false, _Token, _mdb, false, iItemId12, EldeTro.eAttribution_t.eAttribution_Cashier);
+                        EZInvoice.frmInvoice F13 = new EZInvoice.frmInvoice(false, _Token, _mdb, false, iItemId12, EldeTro.eAttribution_t.CashRegister);
                         F13.iServiceInvoiceBasedOn = iInvoiceInternalKey12;
                         F13.Show();
                         break;
@@ -749,14 +748,14 @@ namespace MidaLia
                         catch { iItemId13 = 0; }
                         try { iInvoiceInternalKey13 = System.Convert.ToInt32(sParams[1]); }
                         catch { }
-                        EZInvoice.frmInvoice F14 = new EZInvoice.frmInvoice(false, _Token, _mdb, false, iItemId13, EldeTro.eAttribution_t.eAttribution_Cashier);
+                        EZInvoice.frmInvoice F14 = new EZInvoice.frmInvoice(false, _Token, _mdb, false, iItemId13, EldeTro.eAttribution_t.CashRegister);
                         F14.iServiceInvoiceBasedOn = iInvoiceInternalKey13;
                         F14.bCancelServiceInvoice = true;
                         F14.Show();
                         break;
 
                     case "btRptZReset_Reset":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -788,9 +787,9 @@ namespace MidaLia
                         if ((iEnd15 > Lst15.getiMaxInvoiceInternalKey()) && CMsg.Show(_Token, _mdb.Msg(235, _Token.eLang), System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.OK)
                         {
                             EZdb.CWebService Ws15 = null;
-                            if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine) Ws15 = new EZdb.CWebService(_Token);
+                            if (_Token.eAppMode == EldeTro.AppMode.OnLine) Ws15 = new EZdb.CWebService(_Token);
                             Lst15.ResetBy(Ws15, iEnd15);
-                            if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine) EZdb.CDoRepl.ReplOnDiferentThread(_Token);
+                            if (_Token.eAppMode == EldeTro.AppMode.OnLine) EZdb.CDoRepl.ReplOnDiferentThread(_Token);
                         }
                         break;
 
@@ -815,7 +814,7 @@ namespace MidaLia
                             try { iLineId27 = System.Convert.ToInt16(sOneLine[3]); } catch { iLineId27 = -1; }
                             try { iOrderId27 = System.Convert.ToInt32(sOneLine[4]); } catch { iOrderId27 = 0; }
                             bUndo27 = sOneLine[5] == "1";
-                            if (_Token.eAppMode == EldeTro.AppMode.eAppMode_Offline)
+                            if (_Token.eAppMode == EldeTro.AppMode.OffLine)
                             {
                                 if (iRecType27 == 1)
                                 {
@@ -847,7 +846,7 @@ namespace MidaLia
                             }
                         }
                         // Replication runs once after the whole batch, not once per line.
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
                             EZdb.CDoRepl.ReplOnDiferentThread(_Token);
                         }
@@ -887,7 +886,7 @@ namespace MidaLia
                         COpenRpts.OpenRpt(_Settings, "RoomingList", System.DateTime.Now, System.DateTime.Now, iItemId32 + ";" + iOrderId32 + ";" + (int)iOrderLine32);
                         break;
                     case "btRoomingList":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -992,7 +991,7 @@ namespace MidaLia
                         }
                         // The printed flag is set on the web service online and always on the
                         // local Adds table as well, with dtRepl stamped to the minute.
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
                             new EZdb.CWebService(_Token).SetExtraBonPrinted(iLineIndex37, iOrderId37);
                         }
@@ -1021,13 +1020,13 @@ namespace MidaLia
                         if (lstTickets != null && lstTickets.Count > 0)
                         {
                             EZdb.CWebService Ws = null;
-                            if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                            if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                             {
                                 Ws = new EZdb.CWebService(_Token);
                             }
                             new CEPosTicketPrinter(_Token, _mdb, Ws, I38.iItemId, _Token.eLang, lstTickets).PrnFlightTicket();
                         }
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
                             new EZdb.CWebService(_Token).SetExtraBonPrinted(iLineIndex38, iOrderId38);
                         }
@@ -1063,12 +1062,12 @@ namespace MidaLia
                         EZInvoice.CKupaRptHeader Obj1 = new EZInvoice.CKupaRptHeader();
                         Obj1._mdb = _Settings.mdb;
                         Obj1.LoadFromDB(iItemId42, iMonth42);
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
                             Obj1._Service = new EZdb.CWebService(_Token);
                         }
                         Obj1.Del();
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
                             EZdb.CDoRepl.ReplOnDiferentThread(_Token);
                         }
@@ -1223,7 +1222,7 @@ namespace MidaLia
                             try { sMailMsg = sParams[1]; }
                             catch { }
                         }
-                        if (iSts == EldeTro.eSendMailStatus_t.eOk)
+                        if (iSts == EldeTro.eSendMailStatus_t.Success)
                         {
                             if (_Token.iItemId == 6699 || _Token.iItemId == 6969 || _Token.bSafeMode) EldeTro.CLogger.LogErr(String.Format("6699 SendMailRetVal 1"));
                             CalvoNix.CMsg.Show(_Form1, _Token, (sMailMsg.Length > 0 ? sMailMsg + "\n\n" : "") + _mdb.Msg(22, _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -1258,7 +1257,7 @@ namespace MidaLia
                         try { iPropertyOwnerId92 = System.Convert.ToInt32(sParams[1]); }
                         catch { }
 
-                        EZInvoice.frmInvoice F92 = new EZInvoice.frmInvoice(true, _Token, _mdb, _Token.iInvoiceItemId, EldeTro.eFrmInvoice_OpenParamType_t.eParamType_btCoupons_CreateInvoice, Lst92.lst, iPropertyOwnerId92, EldeTro.eAttribution_t.eAttribution_Coupon);
+                        EZInvoice.frmInvoice F92 = new EZInvoice.frmInvoice(true, _Token, _mdb, _Token.iInvoiceItemId, EldeTro.eFrmInvoice_OpenParamType_t.CouponList, Lst92.lst, iPropertyOwnerId92, EldeTro.eAttribution_t.CouponCompany);
                         F92.ShowDialog();
                         // Replication follows only a confirmed invoice. The coupon report opens
                         // only when a start date after 2001-01-01 was supplied.
@@ -1290,7 +1289,7 @@ namespace MidaLia
                         try { iPropertyOwnerId93 = System.Convert.ToInt32(sParams[1]); }
                         catch { }
 
-                        EZInvoice.frmInvoice F93 = new EZInvoice.frmInvoice(false, _Token, _mdb, _Token.iInvoiceItemId, EldeTro.eFrmInvoice_OpenParamType_t.eParamType_btMonthlyPropertyOwner_CreateInvoice, lstMonthlyPaymentData93, iPropertyOwnerId93, EldeTro.eAttribution_t.eAttribution_PropertyOwner);
+                        EZInvoice.frmInvoice F93 = new EZInvoice.frmInvoice(false, _Token, _mdb, _Token.iInvoiceItemId, EldeTro.eFrmInvoice_OpenParamType_t.MonthlyPropertyOwnerList, lstMonthlyPaymentData93, iPropertyOwnerId93, EldeTro.eAttribution_t.PropetyMng);
                         F93.Show();
                         break;
 
@@ -1559,7 +1558,7 @@ namespace MidaLia
                         B = B.Replace("@dtNow", EldeTro.dt.Now().ToString("yyyy-MM-dd"));
                         var Ds120 = _mdb.ds(B);
                         GarbeZa.CSchedCleaningLines cCln120 = new GarbeZa.CSchedCleaningLines(_mdb);
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
                             cCln120.Service = new EZdb.CWebService(_Token);
                         }
@@ -1568,7 +1567,7 @@ namespace MidaLia
                             int iLineId120 = System.Convert.ToInt32(Ds120.Tables[0].Rows[iRow120]["iLineId"]);
                             cCln120.SchedAutoRoomCleanings(iItemId120, iLineId120);
                         }
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
                             EZdb.CDoRepl.ReplOnDiferentThread(_Token);
                         }
@@ -1628,12 +1627,12 @@ namespace MidaLia
                         // cast directly to a line type.
                         if (iItemId126 == 90 || iItemId126 == 91)
                         {
-                            eLine = EldeTro.eOrderLineType_t.eLineTypeRes;
+                            eLine = EldeTro.eOrderLineType_t.Reservation;
                         }
                         else { eLine = (EldeTro.eOrderLineType_t)iItemId126; }
                         sRptTitle = sRptTitle + " - " + _mdb.Translate("ByDtStart", _Token.eLang);
 
-                        EldeTro.RptOrders_ByWhat_e iCondSearch = EldeTro.RptOrders_ByWhat_e.ByDtStart;
+                        EldeTro.RptOrders_ByWhat_e iCondSearch = EldeTro.RptOrders_ByWhat_e.By_dtStart;
                         DataSet Ds126 = _mdb.dsOrdersRpt(_Token.bHeadOffice,
                                                   _Token.iItemId,
                                                   _Token.iItemBranchId,
@@ -1653,8 +1652,8 @@ namespace MidaLia
                         GarbeZa.frmSimpleHtml F126 = new GarbeZa.frmSimpleHtml(_Token);
                         F126.sTitle = _mdb.Translate(sRpt, _Token.eLang);
                         F126.sXslPath = CalvoNix.XslFactory.XmlXslPath(_Token, _mdb, _Token.eLang, sRpt + ".xsl");
-                        CXmlRpt_RptOrders XmlRptFactory = null;
-                        XmlRptFactory = new CalvoNix.CXmlRpt_RptOrders();
+                        CalvoNix.CXmlRpt_Regular XmlRptFactory = null;
+                        XmlRptFactory = new CalvoNix.CXmlRpt_Regular();
                         XmlRptFactory.iItemId = (short)_Token.iItemId;
                         XmlRptFactory.iInvoiceItemId = (short)_Token.iInvoiceItemId;
                         XmlRptFactory.dtStart = dtStart;
@@ -1752,7 +1751,7 @@ namespace MidaLia
 
                     case "btActivityTiming":
                     case "btActivityTiming_ByAttendant":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -1774,17 +1773,17 @@ namespace MidaLia
                             CMsg.Show(_Token, _mdb.Msg(1984, _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
                         }
-                        RalteRia.Data.Types.eActvBooard_ViewType_t TmngType = RalteRia.Data.Types.eActvBooard_ViewType_t.eMainByDay;
+                        RalteRia.Data.Types.eActvBooard_ViewType_t TmngType = RalteRia.Data.Types.eActvBooard_ViewType_t.ByRoom;
                         if (sDesc == "btActivityTiming_ByAttendant")
                         {
-                            TmngType = RalteRia.Data.Types.eActvBooard_ViewType_t.eWorkersView;
+                            TmngType = RalteRia.Data.Types.eActvBooard_ViewType_t.ByAttendant;
                         }
                         // This query has no fallback; a missing order row throws and is logged by
                         // the outer handler.
-                        short resMode = System.Convert.ToInt16(_mdb.ds(String.Format("select iResMode from Orders where iItemId = {0} and iOrderId = {1} and iLineType = {2}", iItemId148, iWorkerId148, (short)EldeTro.eOrderLineType_t.eLineTypeRes)).Tables[0].Rows[0]["iResMode"]);
+                        short resMode = System.Convert.ToInt16(_mdb.ds(String.Format("select iResMode from Orders where iItemId = {0} and iOrderId = {1} and iLineType = {2}", iItemId148, iWorkerId148, (short)EldeTro.eOrderLineType_t.Reservation)).Tables[0].Rows[0]["iResMode"]);
                         var activity = new GalvaRix.CExtrasList(new EZdb.CDBInterface(_mdb), LstActvs148.iItemId, (short)0, 0).GetExtraBy_iExtraId((int)LstActvs148.iExtraId);
                         GarbeZa.Forms.ActivityTimingNew F148New = null;
-                        if (TmngType == RalteRia.Data.Types.eActvBooard_ViewType_t.eWorkersView)
+                        if (TmngType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByAttendant)
                         {
                             var F148Wrkrs = new GarbeZa.Forms.ActivityTimingWorkersView(new EZdb.CDBInterface(_mdb, null, _Token.Cache), _mdb, _Token, LstActvs148.iItemId,
                                                                 iWorkerId148, LstActvs148.lst[0].dtStart, (short)iOrderId148, LstActvs148.iAddsLineId, 0, LstActvs148.iExtraId,
@@ -1814,7 +1813,7 @@ namespace MidaLia
                             break;
                         LstActvs148.FromString(sActivities148);
                         bool bAllowTiming148 = true;
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
                             if (bAllowTiming148)
                             {
@@ -1832,12 +1831,12 @@ namespace MidaLia
                             GalvaRix.CActivityLine A = (GalvaRix.CActivityLine)LstActvs148.lst[i];
                             // Offline changes are marked dirty in the cache; online, only the
                             // Activities table is replicated from one minute back.
-                            if (_Token.eAppMode == EldeTro.AppMode.eAppMode_Offline)
+                            if (_Token.eAppMode == EldeTro.AppMode.OffLine)
                             {
                                 _Token.Cache.Activities.MarkDirty(A.iItemId, A.iAddsLineId, (short)i, A.dtStart, A.dtEnd);
                             }
                         }
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                             EZdb.CDoRepl.ReplOneTbl_OnDiferentThread(_Token, "Activities", System.DateTime.Now.AddMinutes(-1));
 
                         _Token.MyPages.ActvAirPortBoard.bNeedRefreshDisply = true;
@@ -1847,7 +1846,7 @@ namespace MidaLia
 
                     case "btDeleteActivityTiming":
                     case "btDeleteActivityTiming_ThisOneOnly":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -1892,7 +1891,7 @@ namespace MidaLia
                                 actv148a.DBInterface = Data;
                                 actv148a.InsUpdActivity();
 
-                                if (_Token.eAppMode == EldeTro.AppMode.eAppMode_Offline)
+                                if (_Token.eAppMode == EldeTro.AppMode.OffLine)
                                 {
                                     _Token.Cache.Activities.MarkDirty(actv148a.iItemId, actv148a.iAddsLineId, actv148a.iIndex, actv148a.dtStart, actv148a.dtEnd);
                                 }
@@ -1903,12 +1902,12 @@ namespace MidaLia
                             actv148a.iQty = 0;
                             actv148a.DBInterface = Data;
                             actv148a.InsUpdActivity();
-                            if (_Token.eAppMode == EldeTro.AppMode.eAppMode_Offline)
+                            if (_Token.eAppMode == EldeTro.AppMode.OffLine)
                             {
                                 _Token.Cache.Activities.MarkDirty(actv148a.iItemId, actv148a.iAddsLineId, actv148a.iIndex, actv148a.dtStart, actv148a.dtEnd);
                             }
                         }
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                             EZdb.CDoRepl.ReplOnDiferentThread(_Token);
                         var Frm148Bd = _Form1.IsFormOpen("ActivitiesBoard");
                         _Token.MyPages.ActivityBoard.bNeedRefreshDisply = true;
@@ -1928,7 +1927,7 @@ namespace MidaLia
                         bool bNoChngRoomStatus148 = false;
                         // Clerks can be barred from changing room status by the
                         // bClerkCanNotChngRoomStatus parameter.
-                        if (_Token.eUserPermission == eUserPermission_t.eUserPermissionClerk)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.Clerk)
                         {
                             if (_Settings.mdb.GetParam(_Token.iParentItemId, "bClerkCanNotChngRoomStatus") == true.ToString())
                             {
@@ -1943,7 +1942,7 @@ namespace MidaLia
                         GalvaRix.ClstActivities LstActvs148b = new GalvaRix.ClstActivities(Data);
                         LstActvs148b.FromString(sLst148b);
                         GalvaRix.CActivityLine Actv148b = (GalvaRix.CActivityLine)LstActvs148b.lst[0];
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_Offline)
+                        if (_Token.eAppMode == EldeTro.AppMode.OffLine)
                         {
                             Actv148b.DBInterface = Data;
                         }
@@ -1982,9 +1981,9 @@ namespace MidaLia
 
                         // Without the reservation license, a demo invoice is used in place of the
                         // real offline or online one.
-                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.eReservation) > 0)
+                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.Invoice) > 0)
                         {
-                            if (_Token.eAppMode == EldeTro.AppMode.eAppMode_Offline)
+                            if (_Token.eAppMode == EldeTro.AppMode.OffLine)
                             {
                                 F161 = new GarbeZa.CInvoiceOffLine(_Token, _Settings.mdb);
                             }
@@ -2019,9 +2018,9 @@ namespace MidaLia
                         int iInvoiceInternalKey163 = 0;
                         var sItemIds163 = sParams[0].Split(Convert.ToChar("~"));
                         var sInvinceInterKeys163 = sParams[1].Split(Convert.ToChar("~"));
-                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.eReservation) > 0)
+                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.Invoice) > 0)
                         {
-                            if (_Token.eAppMode == EldeTro.AppMode.eAppMode_Offline)
+                            if (_Token.eAppMode == EldeTro.AppMode.OffLine)
                             {
                                 F161 = new GarbeZa.CInvoiceOffLine(_Token, _Settings.mdb);
                             }
@@ -2144,7 +2143,7 @@ namespace MidaLia
                             F165.sTitle = _mdb.Translate("GuestRegCard", (EldeTro.eLang_t)iCLang165);
                             // Language 0 is shown left-to-right; every other language
                             // right-to-left.
-                            F165.eDir = iCLang165 == 0 ? EldeTro.eDir_t.eDirLtr : EldeTro.eDir_t.eDirRtl;
+                            F165.eDir = iCLang165 == 0 ? EldeTro.eDir_t.ltr : EldeTro.eDir_t.rtl;
                             F165.sXslPath = CalvoNix.XslFactory.XmlXslPath(_Token, _mdb, (EldeTro.eLang_t)iCLang165, "GuestRegCard" + ".xsl");
                             F165.sEmailAdd = _Settings.mdb.sEmailAdd(iItemId165, ClientId165);
                             EldeTro.CItem ItemId165 = _Token.GetItem(iItemId165);
@@ -2152,7 +2151,7 @@ namespace MidaLia
                             var GuestCard = GarbeZa.CData.GetGuestRegCardData(_Token, _mdb, ItemId165, OrderId165, ResLineId165, ClientId165, iCLang165, iCheckIn165);
                             // The card data goes to the window for digital signing only online,
                             // with the e-signature license and bSendDoc2Sign set to "true".
-                            if ((_Token.GetItem(_Token.iItemId).iLicenseType & (int)EldeTro.eLicenseType_t.eESignature) > 0 && _Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                            if ((_Token.GetItem(_Token.iItemId).iLicenseType & (int)EldeTro.eLicenseType_t.DigitalSignature) > 0 && _Token.eAppMode == EldeTro.AppMode.OnLine)
                             {
                                 var iGuestRegCardDigital = _mdb.GetParam(_Token.iItemId, "bSendDoc2Sign");
                                 if (iGuestRegCardDigital != null && iGuestRegCardDigital.ToLower() == "true")
@@ -2241,11 +2240,11 @@ namespace MidaLia
                             // The language and address come from the contact if present, else the
                             // client. A billing agent's contact or paying client overrides both.
                             int iDefCientId = orderSomeInfo.iContactId > 0 ? orderSomeInfo.iContactId : orderSomeInfo.iClientId;
-                            if (orderSomeInfo.iAgentId > 0 && orderSomeInfo.eAgentType == EldeTro.eAgentType_t.eAgentBill)
+                            if (orderSomeInfo.iAgentId > 0 && orderSomeInfo.eAgentType == EldeTro.eAgentType_t.Paying)
                                 iDefCientId = orderSomeInfo.iAgentContactId > 0 ? orderSomeInfo.iAgentContactId : orderSomeInfo.iPayClientId;
                             short iCLang160 = _mdb.iClientLang(iItemId160, iDefCientId);
                             GarbeZa.frmSimpleHtml F160 = new GarbeZa.frmSimpleHtml(_Token);
-                            if (iLine160 == EldeTro.eOrderLineType_t.eLineTypeRes)
+                            if (iLine160 == EldeTro.eOrderLineType_t.Reservation)
                             {
                                 if (_mdb.iResStatus(iItemId160, Id160, iLine160) == 0)
                                 {
@@ -2325,7 +2324,7 @@ namespace MidaLia
                         break;
 
                     case "btEdtReservation_AptMng":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -2353,10 +2352,10 @@ namespace MidaLia
                             // A new reservation is linked to the owner's room in two writes: an
                             // inactive join first, then the left id and the active flag once that
                             // insert succeeds.
-                            if ((F168.DialogResult == DialogResult.OK || F168.DialogResult == DialogResult.Yes) && F168.eLineType == EldeTro.eOrderLineType_t.eLineTypeRes)
+                            if ((F168.DialogResult == DialogResult.OK || F168.DialogResult == DialogResult.Yes) && F168.eLineType == EldeTro.eOrderLineType_t.Reservation)
                             {
                                 EZdb.CWebService Ws = null;
-                                if (_Token.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                                if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                                 {
                                     Ws = new EZdb.CWebService(_Token);
                                 }
@@ -2373,7 +2372,7 @@ namespace MidaLia
                                 }
                                 // Offline, the case ends here. Online, join replication starts two
                                 // minutes before the server's current time.
-                                if (_Token.eAppMode != EldeTro.AppMode.eAppMode_OnLine) break;
+                                if (_Token.eAppMode != EldeTro.AppMode.OnLine) break;
                                 DateTime dtNow168 = System.Convert.ToDateTime("2001-01-01");
                                 Ws.Now(ref dtNow168);
                                 EZdb.CDoRepl.ReplOneTbl_OnDiferentThread(_Token, "tblJoins", dtNow168.AddMinutes(-2));
@@ -2389,7 +2388,7 @@ namespace MidaLia
                         break;
 
                     case "btEdtReservation":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -2457,7 +2456,7 @@ namespace MidaLia
                         break;
 
                     case "btBlockRoom":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -2529,11 +2528,11 @@ namespace MidaLia
                             try { iMode180 = System.Convert.ToInt32(sParams[3]); }
                             catch { }
                         }
-                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.eReservation) > 0)
+                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.Invoice) > 0)
                         {
                             string sTitle180 = "ResHistory";
                             string sMsgTitle180 = _mdb.Translate("ResHistory", _Token.eLang);
-                            if (_Settings.eAppMode == EldeTro.AppMode.eAppMode_OnLine)
+                            if (_Settings.eAppMode == EldeTro.AppMode.OnLine)
                             {
                                 DateTime dtLastRepl180 = System.Convert.ToDateTime("2001-01-01");
                                 DateTime dtNow180 = System.Convert.ToDateTime("2001-01-01");
@@ -2548,7 +2547,7 @@ namespace MidaLia
                             {
                                 bV180 = bV180.Replace("<NewDataSet>", "<NewDataSet>" + "<bHeadOffice>1</bHeadOffice>");
                             }
-                            if (_Token.eLangDir != EldeTro.eDir_t.eDirLtr)
+                            if (_Token.eLangDir != EldeTro.eDir_t.ltr)
                             {
                                 bV180 = bV180.Replace("<NewDataSet>", "<NewDataSet>" + "<dir>" + 1 + "</dir>");
                             }
@@ -2581,7 +2580,7 @@ namespace MidaLia
 
                         GarbeZa.COffLineEditReservation Re18c = new GarbeZa.COffLineEditReservation(iItemId181, _Token, _mdb);
                         DataSet Ds18 = null;
-                        Re18c.Fill(I18.iParentItemId, iItemId181, iLine181, iReservationId181, (short)_Token.eLang, ref Ds18, _mdb.GetParam(iItemId181, "MnthlyPay_CoordinatePayments") != "0");
+                        Re18c.Fill(I18.iParentItemId, iItemId181, iLine181, iReservationId181, (short)_Token.eLang, ref Ds18, _mdb.GetParam(iItemId181, "MnthlyPay_CoordinatePayments") != "0", EldeTro.eResFill_t.Full);
                         Re18c.CheckVacancy(_mdb);
                         bool bRevive = true;
 
@@ -2649,12 +2648,12 @@ namespace MidaLia
                         if (iResLineId183 == 0 || iDefCientId183 == 0)
                         {
                             iDefCientId183 = orderSomeInfo183.iContactId > 0 ? orderSomeInfo183.iContactId : orderSomeInfo183.iClientId;
-                            if (orderSomeInfo183.iAgentId > 0 && orderSomeInfo183.eAgentType == EldeTro.eAgentType_t.eAgentBill)
+                            if (orderSomeInfo183.iAgentId > 0 && orderSomeInfo183.eAgentType == EldeTro.eAgentType_t.Paying)
                                 iDefCientId183 = orderSomeInfo183.iAgentContactId > 0 ? orderSomeInfo183.iAgentContactId : orderSomeInfo183.iPayClientId;
                         }
                         short iCLang183 = _mdb.iClientLang(iItemId183, iDefCientId183);
                         GarbeZa.frmSimpleHtml Fh183 = new GarbeZa.frmSimpleHtml(_Token);
-                        if (iLine183 == EldeTro.eOrderLineType_t.eLineTypeRes)
+                        if (iLine183 == EldeTro.eOrderLineType_t.Reservation)
                             Fh183.sTitle = _mdb.Translate("ReservationForm", (EldeTro.eLang_t)iCLang183);
                         else Fh183.sTitle = _mdb.Translate(iLine183.ToString(), (EldeTro.eLang_t)iCLang183);
                         Fh183.sXslPath = CalvoNix.XslFactory.XmlXslPath(_Token, _mdb, (EldeTro.eLang_t)iCLang183, "ReservationForm" + ".xsl");
@@ -2702,7 +2701,7 @@ namespace MidaLia
                             }
                             else
                             {
-                                sEmailAddCC183 = GarbeZa.CMisc.GetPropertyOwner_EMailAdd(_mdb, _Token.Item, iItemId183, Id183, EldeTro.eOrderLineType_t.eLineTypeRes);
+                                sEmailAddCC183 = GarbeZa.CMisc.GetPropertyOwner_EMailAdd(_mdb, _Token.Item, iItemId183, Id183, EldeTro.eOrderLineType_t.Reservation);
                             }
                         }
                         if (_Token.bHeadOfficeStation && _mdb.GetParam(I183.iRealParentItemId, "SendConfirmationCopyToHotel") == true.ToString())
@@ -2738,7 +2737,7 @@ namespace MidaLia
                         break;
 
                     case "btCheckOut_MultiLine":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -2747,7 +2746,7 @@ namespace MidaLia
 
                         bool CanRepl = false;
 
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_Offline)
+                        if (_Token.eAppMode == EldeTro.AppMode.OffLine)
                         {
                             CanRepl = true;
                         }
@@ -2783,7 +2782,7 @@ namespace MidaLia
                         _Form1.Cursor = System.Windows.Forms.Cursors.Default;
                         break;
                     case "btCheckOut":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -2816,7 +2815,7 @@ namespace MidaLia
                         _Form1.Cursor = System.Windows.Forms.Cursors.WaitCursor;
 
                         CanRepl = false;
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_Offline)
+                        if (_Token.eAppMode == EldeTro.AppMode.OffLine)
                         {
                             CanRepl = true;
                         }
@@ -2828,7 +2827,7 @@ namespace MidaLia
                         }
                         if (CanRepl)
                         {
-                            if (iLine185 == EldeTro.eOrderLineType_t.eLineTypeRes)
+                            if (iLine185 == EldeTro.eOrderLineType_t.Reservation)
                                 CResActions.btCheckOut(_Form1, EldeTro.eFlowType_t.eGoMenuButton, _Token, _mdb, iItemId185, Id185, iLine185, iReservationId185, bCheckOutNow, bCheckOutNoShow);
                         }
                         else
@@ -2838,7 +2837,7 @@ namespace MidaLia
                         _Form1.Cursor = System.Windows.Forms.Cursors.Default;
                         break;
                     case "btCheckOut_Agent":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -2849,11 +2848,11 @@ namespace MidaLia
                         catch { }
                         try { iAgentId186 = System.Convert.ToInt32(sParams[1]); }
                         catch { }
-                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.eReservation) > 0)
+                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.Invoice) > 0)
                         {
-                            EZInvoice.frmInvoice F186 = new EZInvoice.frmInvoice(false, _Token, _mdb, iItemId186, iAgentId186, EldeTro.eAttribution_t.eAttribution_Agent);
+                            EZInvoice.frmInvoice F186 = new EZInvoice.frmInvoice(false, _Token, _mdb, iItemId186, iAgentId186, EldeTro.eAttribution_t.Agent);
                             F186.iReservationsLineId = 0;
-                            F186.eBillType = EldeTro.eBill_Type_t.eBillType_AgentBill;
+                            F186.eBillType = EldeTro.eBill_Type_t.AgentBill;
                             F186.Show();
                         }
                         else
@@ -2863,7 +2862,7 @@ namespace MidaLia
                         break;
 
                     case "btCheckOut_Agent_Merakezet":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -2878,16 +2877,16 @@ namespace MidaLia
                         try { sOrders189 = sParams[2]; }
                         catch { sOrders189 = ""; }
                         var sArrayOrders189 = sOrders189.Split(Convert.ToChar("~"));
-                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.eReservation) > 0)
+                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.Invoice) > 0)
                         {
-                            EZInvoice.frmInvoice F189 = new EZInvoice.frmInvoice(false, _Token, _mdb, false, _Token.iItemId, EldeTro.eAttribution_t.eAttribution_Agent);
+                            EZInvoice.frmInvoice F189 = new EZInvoice.frmInvoice(false, _Token, _mdb, false, _Token.iItemId, EldeTro.eAttribution_t.Agent);
                             B = "select iClientId from Items as I inner join Agents as A on I.iParentItemId = A.iItemId where I.iItemId = " + _Token.iItemId + " and iAgentId = " + iAgentId189;
                             int iClientId189 = 0;
                             try { iClientId189 = System.Convert.ToInt32(_mdb.ExecuteScaler(B)); }
                             catch { iClientId189 = 0; }
                             // Without a client mapped to the agent, no invoice window is shown.
                             if (iClientId189 <= 0) return;
-                            F189.eBillType = EldeTro.eBill_Type_t.eBillType_AgentBill;
+                            F189.eBillType = EldeTro.eBill_Type_t.AgentBill;
                             F189.iClientId = iClientId189;
                             var lstOrders189 = new List<FrmInvoice_LineToLoad_Order>();
                             for (var i = 0; i < sArrayOrders189.Length; i++)
@@ -2950,7 +2949,7 @@ namespace MidaLia
                         break;
                     case "btFrmClient":
                     case "btFrmClient_ByOrder":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -2981,7 +2980,7 @@ namespace MidaLia
                                     // When the room line has its own client, the user picks the
                                     // reservation client (1) or the room client (2). Any other
                                     // answer returns.
-                                    var k = CMsg.ShowOptions(_Form1, _Token, (_Token.eLang == EldeTro.eLang_t.eLangHb ? _Token.Dictionary.Translate("Client") + " " + _Token.Dictionary.Translate("Reservation") : _Token.Dictionary.Translate("Reservation") + " " + _Token.Dictionary.Translate("Client")) + ": " + c1.sFullName, (_Token.eLang == EldeTro.eLang_t.eLangHb ? _Token.Dictionary.Translate("Client") + " " + _Token.Dictionary.Translate("Room") : _Token.Dictionary.Translate("Room") + " " + _Token.Dictionary.Translate("Client")) + ": " + c2.sFullName);
+                                    var k = CMsg.ShowOptions(_Form1, _Token, (_Token.eLang == EldeTro.eLang_t.Heb ? _Token.Dictionary.Translate("Client") + " " + _Token.Dictionary.Translate("Reservation") : _Token.Dictionary.Translate("Reservation") + " " + _Token.Dictionary.Translate("Client")) + ": " + c1.sFullName, (_Token.eLang == EldeTro.eLang_t.Heb ? _Token.Dictionary.Translate("Client") + " " + _Token.Dictionary.Translate("Room") : _Token.Dictionary.Translate("Room") + " " + _Token.Dictionary.Translate("Client")) + ": " + c2.sFullName);
                                     if (k > 0)
                                     {
                                         if (k == 1)
@@ -3071,7 +3070,7 @@ namespace MidaLia
                                     frmChooseRange ChooseRange190 = new CalvoNix.frmChooseRange(_Token, _mdb);
                                     if (sRptName190 == "RptZ")
                                     {
-                                        bool B190z = (int)_Token.eUserPermission <= (int)eUserPermission_t.eUserPermissionClerk && _Token.eUserPermission != eUserPermission_t.eSimple;
+                                        bool B190z = (int)_Token.eUserPermission <= (int)EldeTro.eUserPermission_t.Clerk && _Token.eUserPermission != EldeTro.eUserPermission_t.ReadOnly;
                                         if (B190z) ChooseRange190.bOneDateOnly = true;
                                     }
                                     ChooseRange190.ShowDialog();
@@ -3104,7 +3103,7 @@ namespace MidaLia
                             }
                         }
                         if (bAbort) return;
-                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.eReservation) > 0)
+                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.Invoice) > 0)
                         {
                             bIsDraft190 = false;
                         }
@@ -3126,9 +3125,9 @@ namespace MidaLia
                         {
                             Ds190 = GarbeZa.CData.dsInvoiceRpt(_Token, _mdb, _Token.bHeadOffice, _Token.iInvoiceItemId, _Token.iItemId, iInvoiceItemId190, sRptName190, sRptTitle190, iminusOneExists190, dtStart, dtEnd, bIsDraft190, iClientId190, iOrderId190, 0);
                         }
-                        CXmlRpt_Invoices XmlRptFactory190 = null;
-                        XmlRptFactory190 = new CXmlRpt_Invoices();
-                        XmlRptFactory190.eRptHeader = CalvoNix.eRptHeader_t.eInvoices;
+                        CalvoNix.CXmlRpt_Regular XmlRptFactory190 = null;
+                        XmlRptFactory190 = new CalvoNix.CXmlRpt_Regular();
+                        XmlRptFactory190.eRptHeader = CalvoNix.eRptHeader_t.Invoice;
                         XmlRptFactory190.iItemId = (short)_Token.iItemId;
                         XmlRptFactory190.iInvoiceItemId = (short)_Token.iInvoiceItemId;
                         XmlRptFactory190.mdb = _mdb;
@@ -3148,7 +3147,7 @@ namespace MidaLia
                             F190.iDefaultValue = (int)iDocType + 1;
                         }
                         F190.AddFilterOption = "0," + _mdb.Translate(true, "All types", _Token.eLang);
-                        F190.AddFilterOption = "99," + _mdb.Translate("Invoices", _Token.eLang) + " " + _mdb.Translate("and", _Token.eLang) + (_Token.eLang == EldeTro.eLang_t.eLangHb ? "" : " ") + _mdb.Translate("Reciepts", _Token.eLang);
+                        F190.AddFilterOption = "99," + _mdb.Translate("Invoices", _Token.eLang) + " " + _mdb.Translate("and", _Token.eLang) + (_Token.eLang == EldeTro.eLang_t.Heb ? "" : " ") + _mdb.Translate("Reciepts", _Token.eLang);
                         F190.AddFilterOption = "1," + _mdb.Translate(true, "Invoice", _Token.eLang);
                         F190.AddFilterOption = "3," + _mdb.Translate(true, "Invoice", _Token.eLang) + " " + _mdb.Translate(true, "Receipt", _Token.eLang);
                         F190.AddFilterOption = "2," + _mdb.Translate(true, "Receipt", _Token.eLang);
@@ -3191,7 +3190,7 @@ namespace MidaLia
                         }
                         // Up to manager level, the general invoice list is locked to the current
                         // clerk unless it was opened from a client, owner or debits report.
-                        if (!(sFF == "FromFrmEdtClient" || sFF == "RptPropertyOwner" || sFF == "RptClientsDebits") && (sRptName190 == "Invoices") && (int)_Token.eUserPermission <= (int)eUserPermission_t.eManager && _Token.eUserPermission != eUserPermission_t.eSimple)
+                        if (!(sFF == "FromFrmEdtClient" || sFF == "RptPropertyOwner" || sFF == "RptClientsDebits") && (sRptName190 == "Invoices") && (int)_Token.eUserPermission <= (int)EldeTro.eUserPermission_t.Manager && _Token.eUserPermission != EldeTro.eUserPermission_t.ReadOnly)
                         {
                             F190.iDefaultValue5 = _Token.iCurrUserId;
                             F190.bDisabled5 = true;
@@ -3222,7 +3221,7 @@ namespace MidaLia
                         string sRptTitle191 = "פירוט תשלומים להזמנה";
                         bool bIsDraft191 = false;
                         int iminusOneExists191 = -1;
-                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.eReservation) > 0)
+                        if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.Invoice) > 0)
                         {
                             bIsDraft191 = false;
                         }
@@ -3260,7 +3259,7 @@ namespace MidaLia
                         F191.ShowDialog();
                         break;
                     case "btDelJoin":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -3270,7 +3269,7 @@ namespace MidaLia
                         try { iItemId192 = System.Convert.ToInt16(sParams[0]); }
                         catch { }
                         int iInvInternalKey192 = System.Convert.ToInt32(sParams[1]);
-                        if (_Token.eAppMode == EldeTro.AppMode.eAppMode_Offline)
+                        if (_Token.eAppMode == EldeTro.AppMode.OffLine)
                         {
                             int iBaseInvInternalKey192 = 0;
                             int joins192 = 0;
@@ -3311,7 +3310,7 @@ namespace MidaLia
                         COpenForms.OpenFrm(_Form1, _Settings, sDesc);
                         break;
                     case "CouponsSaleSeries":
-                        if (_Token.eUserPermission == eUserPermission_t.eSimple)
+                        if (_Token.eUserPermission == EldeTro.eUserPermission_t.ReadOnly)
                         {
                             CMsg.Show(_Token, _mdb.Translate("Access denied", _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using EldeTro;
-using MidaLia.MyClasses;
 
 namespace MidaLia
 {
@@ -32,7 +31,7 @@ namespace MidaLia
 
 			// This must run before Settings.Init so that the storage paths it uses are already
 			// chosen.
-			CMisc.SetRoamind_Flag_By_Checking_WritingPermmissions();
+			EZMisc.CMisc.SetRoamind_Flag_By_Checking_WritingPermmissions();
             
             try
             {
@@ -168,7 +167,7 @@ namespace MidaLia
                         // On later runs a missing or empty iLang defaults to Hebrew.
                         if (_Settings.mdb.GetParam("iLang") == null || _Settings.mdb.GetParam("iLang").Length == 0)
                         {
-                            _Settings.mdb.SetParam("iLang", Convert.ToInt32(eLang_t.Hebrew).ToString());
+                            _Settings.mdb.SetParam("iLang", Convert.ToInt32(eLang_t.Heb).ToString());
                         }
                     }
                 }

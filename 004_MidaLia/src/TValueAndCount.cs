@@ -7,8 +7,6 @@ using EZMisc;
 using GarbeZa;
 using EldeTro.Cache;
 
-using WRC.Common.Controls;
-using System.Data.SqlClient;
 using static EZdb.CMdb;
 
 namespace MidaLia

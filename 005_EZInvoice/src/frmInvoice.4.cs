@@ -648,21 +648,15 @@ namespace EZInvoice
             ((GarbeZa.CInvoice)Invoice).Print(this, _GGlobals.Item, 0, false, null, false);
         }
         /// <summary>
-        /// Writes the document the server stored into the local tables: tables named after a local
-        /// table go there; unnamed ones are header (0 or 1), lines, tenders, in that order.
+        /// Writes the document the server stored into the local tables: the DataSet holds pairs, a
+        /// one-cell table naming the local table, then its rows (as GarbeZa.CInvoiceOnLine.DBInsert
+        /// answers for insert, and as InvoiceEngine reads a receipt's).
         /// </summary>
         public bool InsInvoiceToLocalDB(DataSet dsRetval)
         {
             bool bStatus = dsRetval != null;
-            string[] aTbls = new[] { "InvoiceHeader", "InvoiceHeader", "InvoiceLines", "InvoiceTender" };
-            for (int i = 0; bStatus && i < dsRetval.Tables.Count; i++)
-            {
-                string sTbl = dsRetval.Tables[i].TableName;
-                if (!sTbl.StartsWith("Invoice"))
-                    sTbl = i < aTbls.Length && !(i == 0 && dsRetval.Tables.Count > 1) ? aTbls[i] : null;
-                if (sTbl != null)
-                    bStatus = InsUpdLocalTbl(sTbl, dsRetval.Tables[i]);
-            }
+            for (int i = 0; bStatus && i + 1 < dsRetval.Tables.Count; i += 2)
+                bStatus = InsUpdLocalTbl(dsRetval.Tables[i].Rows[0][0].ToString(), dsRetval.Tables[i + 1]);
             return bStatus;
         }
         #endregion

@@ -12,9 +12,13 @@ namespace GarbeZa
 	{
 		protected EZMisc.CInfoToken _Token;
         protected CMdb _mdb;
+        protected CWebService _Service;
 
         public CMdb mdb { set { _mdb = value; } }
         public EZMisc.CInfoToken Token { set { _Token = value; } }
+        /// <summary>The central server of an on-line document (CInvoiceOnLine); callers may share theirs.</summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public CWebService Service { get { return _Service; } set { _Service = value; } }
 
 
 		protected BCInvoice()
@@ -28,5 +32,28 @@ namespace GarbeZa
         public abstract void Print(IWin32Window _FrmParent, EldeTro.CItem Item, int iInvoiceId, EldeTro.eInvoiceType_t eInvoiceType);
         public abstract void Print(IWin32Window _FrmParent, EldeTro.CItem Item, int iInvoiceInternalKey, bool bPrint, DataSet dsInvoice, bool bFirstPrint);
         public abstract void Show(IWin32Window _FrmParent, EldeTro.CItem Item, int iInvoiceInternalKey);
+
+        /// <summary>
+        /// The stored document as DBInsert answers it. For display (0): header, lines, tenders.
+        /// For insert (1): each table after a one-cell table naming it, as the invoice engine
+        /// writes them into the local tables.
+        /// </summary>
+        protected static DataSet dsStored(DataTable tblHeader, DataTable tblLines, DataTable tblTender, int iReturnDS_0ForDisplay_1ForInsert)
+        {
+            DataSet ds = new DataSet();
+            foreach (DataTable tbl in new[] { tblHeader, tblLines, tblTender })
+            {
+                DataTable t = tbl.Copy();
+                if (iReturnDS_0ForDisplay_1ForInsert == 1)
+                {
+                    DataTable tName = new DataTable("Name_" + t.TableName);
+                    tName.Columns.Add("sTblName", typeof(string));
+                    tName.Rows.Add(t.TableName);
+                    ds.Tables.Add(tName);
+                }
+                ds.Tables.Add(t);
+            }
+            return ds;
+        }
     }
 }

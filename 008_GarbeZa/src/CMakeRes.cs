@@ -351,6 +351,151 @@ namespace GarbeZa
         }
 
         /// <summary>
+        /// Saves one room line of an order on the local database with the '~' statements of the
+        /// UpdReservation query (item, order, line type, times and user already put in): 0 inserts
+        /// a new line and 4 gives its id, 1 updates an existing one. With bSaveHistory the line as
+        /// it was is kept in the lines' history before it is updated.
+        /// </summary>
+        public static bool InsUpdResLine(CInfoToken Token, CMdb mdb, CSubItem SI, short iItemId, int iOrderId, string[] sSQLs, bool bSaveHistory)
+        {
+            EzSqlParam[] aParams = Params("@iResLineId", SI.iResLineId, "@iSubItemId", SI.iSubItemId, "@iRoomId", SI.iRoomId, "@dtStart", SI.dtStart, "@dtEnd", SI.dtEnd,
+                "@iAdults", SI.iAdults, "@iChilds", SI.iChilds, "@iInfants", SI.iInfants, "@cPrice", SI.cPrice, "@cUnitPrice", SI.cUnitPrice, "@cDiscount", SI.cDiscount,
+                "@bCoupon", SI.bCoupon, "@bBlock", SI.bBlock, "@iClientId", SI.iClientId, "@iRoomStatus", SI.iRoomStatus, "@iLineStatus", SI.iLineStatus,
+                "@iBoardBase", (int)SI.eBoardBase, "@sRemark", SI.sRemark ?? "", "@sOperationRemark", SI.sOperationRemark ?? "", "@sCheckInTime", SI.sCheckInTime ?? "",
+                "@sCheckOutTime", SI.sCheckOutTime ?? "", "@iLineId", SI.iLineId);
+            if (SI.iLineId > 0)
+            {
+                if (bSaveHistory)
+                {
+                    History.ResLinesHistory_InsertBaseLine(Token, mdb, iItemId, SI.iLineId);
+                }
+                return mdb.Execute(sSQLs[1], aParams) > 0;
+            }
+            if (mdb.Execute(sSQLs[0], aParams) <= 0)
+            {
+                return false;
+            }
+            SI.iLineId = mdb.ExecuteIntScalar(sSQLs[4]);
+            return SI.iLineId > 0;
+        }
+
+        /// <summary>
+        /// Saves one extra of an order on the local database with the '~' statements of the
+        /// UpdReservation query: 2 inserts a new extra and 5 gives its id, 3 updates an existing
+        /// one.
+        /// </summary>
+        public static bool InsUpdAdd(CInfoToken Token, CMdb mdb, CDBInterface DBInterface, CAdd A, string[] arr_sqlUpdRes, bool bIsJournalVoucher)
+        {
+            EzSqlParam[] aParams = Params("@iResLineId", A.iResLineId, "@iReservationLineId", A.iReservationLineId, "@iExtraId", A.iExtraId, "@sAdds", A.sDesc ?? "",
+                "@cAdds", A.cPrice, "@iQty", A.iQty, "@cUnitPrice", A.cUnitPrice, "@cDiscount", A.cDiscount, "@iQty_Adult", A.iQty_Adult, "@cUnitPrice_Adult", A.cUnitPrice_Adult,
+                "@iQty_Child", A.iQty_Child, "@cUnitPrice_Child", A.cUnitPrice_Child, "@iDebitType", (int)A.eDebitType, "@iCurrency", A.iCurrency,
+                "@dtValue", (A.dtValue.Year > 1900) ? (object)A.dtValue : null, "@sRemark", A.sRemark ?? "", "@bCoupon", A.bCoupon, "@iCouponItemId", A.iCouponItemId,
+                "@iCouponId", A.iCouponId, "@sCouponNo", A.sCouponNo ?? "", "@bIsPackageHeader", A.bIsPackageHeader, "@iPackageId", A.iPackageId,
+                "@iPackageParentLineId", A.iPackageParentLineId, "@iSubItemId", A.iSubItemId, "@iRoomId", A.iRoomId, "@iPriceCategory", A.iPriceCategory,
+                "@iClientId", A.iClientId, "@iChildIndex", A.iChildIndex, "@iLineStatus", A.iLineStatus, "@iLineId", A.iLineId);
+            if (A.iLineId > 0)
+            {
+                return mdb.Execute(arr_sqlUpdRes[3], aParams) > 0;
+            }
+            if (mdb.Execute(arr_sqlUpdRes[2], aParams) <= 0)
+            {
+                return false;
+            }
+            A.iLineId = mdb.ExecuteIntScalar(arr_sqlUpdRes[5]);
+            return A.iLineId > 0;
+        }
+
+        /// <summary>
+        /// Adds the active items (of the cash register or the restaurant) as extras of an order:
+        /// of its room line iReservationsLineId, or of the whole order when that is 0. Each item is
+        /// written through the server on line (Service given) or on the local database, and gets
+        /// the new extras line id (iAddsLineId); the order's price is then recalculated on the
+        /// server. True when every item was written.
+        /// </summary>
+        public static bool AddExtrasToReservation(eCallerOrigion_t eCaller, CInfoToken Token, CWebService Service, CMdb mdb, short iItemId, int iOrderId, eOrderLineType_t eLineType, int iReservationsLineId, ref List<CCashRegItem> lstItems)
+        {
+            short iResLineId = -1;
+            int iSubItemId = 0;
+            short iRoomId = 0;
+            if (iReservationsLineId > 0)
+            {
+                DataSet ds = mdb.Fill("SELECT iResLineId, iSubItemId, iRoomId FROM Reservations WHERE iItemId = @iItemId AND iLineId = @iLineId", Params("@iItemId", iItemId, "@iLineId", iReservationsLineId));
+                if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
+                    return false;
+                DataRow dr = ds.Tables[0].Rows[0];
+                iResLineId = Convert.ToInt16(dr["iResLineId"]);
+                iSubItemId = Convert.ToInt32(dr["iSubItemId"]);
+                iRoomId = Convert.ToInt16(dr["iRoomId"]);
+            }
+            string[] aSQLs = null;
+            if (Service == null)
+            {
+                string sDtNow = dt.Now().ToString("yyyy-MM-dd HH:mm:ss");
+                aSQLs = mdb.SQLQuery("UpdReservation").Replace("@iLineType", ((int)eLineType).ToString()).Replace("@iItemId", iItemId.ToString())
+                    .Replace("@iOrderId", iOrderId.ToString()).Replace("@dtRepl", sDtNow).Replace("@dtCreated", sDtNow).Replace("@dtUpdate", sDtNow)
+                    .Replace("@iCreatedBy", Token.iCurrUserId.ToString()).Replace("@iUpdateBy", Token.iCurrUserId.ToString()).Split(Convert.ToChar("~"));
+            }
+            bool bOk = true;
+            foreach (CCashRegItem Item in lstItems)
+            {
+                if (!bOk)
+                    break;
+                if (!Item.bActive || Item.iExtraId <= 0)
+                    continue;
+                CAdd A = new CAdd();
+                A.iItemId = iItemId;
+                A.iExtraId = Item.iExtraId;
+                A.sDesc = Item.sDesc;
+                A.iQty = A.iQty_Adult = Item.iQty;
+                A.cUnitPrice = A.cUnitPrice_Adult = Item.cUnitPrice;
+                A.cDiscount = decimal.Round(Item.iQty * Item.cUnitPrice * Item.cDiscountPercent / 100, 2);
+                A.cPrice = Item.iQty * Item.cUnitPrice - A.cDiscount;
+                A.iPriceCategory = Item.iPriceLevel;
+                A.iCurrency = Token.iCountryCurrency;
+                A.dtValue = dt.Now();
+                A.sRemark = Item.sRemark;
+                A.bCoupon = Item.iCouponId > 0;
+                A.iCouponItemId = Item.iCouponItemId;
+                A.iCouponId = Item.iCouponId;
+                A.sCouponNo = Item.sCouponNo;
+                A.iClientId = Item.iClientId;
+                A.iChildIndex = Item.iChildIndex;
+                A.iResLineId = iResLineId;
+                A.iReservationLineId = iReservationsLineId;
+                A.iSubItemId = iSubItemId;
+                A.iRoomId = iRoomId;
+                A.iLineStatus = 1;
+                A.iChangeLevel = 1;
+                if (Service != null)
+                {
+                    A.iLineId = Service.InsUpdResExtra(Token.iCurrUserId, iItemId, A.iChangeLevel, false, iOrderId, eLineType, A.iResLineId, A.iReservationLineId, A.iExtraId, 0,
+                        A.sDesc, A.cPrice, A.cMidaliaCommission, A.iQty, A.cUnitPrice, A.cDiscount, A.iLineStatus, A.iQty_Adult, A.cUnitPrice_Adult, A.iQty_Child,
+                        A.cUnitPrice_Child, (short)A.eDebitType, A.iCurrency, A.dtValue, A.sRemark, A.bCoupon, A.iCouponItemId, A.iCouponId, A.sCouponNo, true,
+                        A.bIsPackageHeader, A.iPackageId, A.iPackageParentLineId, A.iSubItemId, A.iRoomId, A.iPriceCategory, A.iClientId, A.iChildIndex);
+                    bOk = A.iLineId > 0;
+                }
+                else
+                {
+                    bOk = InsUpdAdd(Token, mdb, new CDBInterface(mdb), A, aSQLs, false);
+                }
+                if (bOk)
+                    Item.iAddsLineId = A.iLineId;
+            }
+            if (bOk && Service != null)
+            {
+                Service.ReCalcOrderPrice(iItemId, iOrderId, (short)eLineType);
+            }
+            return bOk;
+        }
+
+        /// <summary>Marks the meal of that day of an extras line as eaten (or not) on the local database.</summary>
+        public static void UpdAddsMealsTiming_bUsed(CInfoToken Token, CWebService Service, CMdb mdb, short iItemId, int iAddsLineId, DateTime dtDate, bool bUsed)
+        {
+            mdb.ExecuteSQL("UPDATE AddsMealsTiming SET bUsed = @bUsed, dtRepl = @dtRepl WHERE iItemId = @iItemId AND iAddsLineId = @iAddsLineId AND dtDate >= @dtDay AND dtDate < @dtNextDay",
+                Params("@bUsed", bUsed, "@dtRepl", dt.Now(), "@iItemId", iItemId, "@iAddsLineId", iAddsLineId, "@dtDay", dtDate.Date, "@dtNextDay", dtDate.Date.AddDays(1)));
+        }
+
+        /// <summary>
         /// Reads the order from the local database into Res, with its lines and extras; iClientId
         /// gets the order's client.
         /// </summary>

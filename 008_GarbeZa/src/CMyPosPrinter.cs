@@ -101,13 +101,15 @@ namespace GarbeZa
                         break;
                     case eLineType_t.TotalList:
                         sP2 = sP = "";
+                        // The amount is sDesc2, or cPrice when only the price was set (the invoice totals).
+                        string sAmount = sDesc2 ?? cPrice.ToString("N2");
                         if (eDir == EldeTro.eDir_t.ltr )
                         {
-                            sP = sDesc2.PadLeft(9, System.Convert.ToChar(" "));
+                            sP = sAmount.PadLeft(9, System.Convert.ToChar(" "));
                         }
                         else
                         {
-                            sP = sDesc2.PadRight(9, System.Convert.ToChar(" "));
+                            sP = sAmount.PadRight(9, System.Convert.ToChar(" "));
                         }
                         // This throws if sDesc plus the 9-character field is longer than the line.
                         sP2 = new string(' ', _iLineLength - sDesc.Length - sP.Length);

@@ -27,6 +27,34 @@ namespace GarbeZa
         public abstract bool Revived();
 
         /// <summary>
+        /// Whether the rooms of the order's lines are free in their nights (e.g. before a cancelled
+        /// order is revived): bVacancy turns false when an active line of another order holds one
+        /// of them in those nights (dtStart to dtEnd, the last night, both included).
+        /// </summary>
+        public bool CheckVacancy(CMdb mdb)
+        {
+            bVacancy = true;
+            if (lstSubItems == null)
+                return bVacancy;
+            foreach (CSubItem SI in lstSubItems)
+            {
+                if (SI.iRoomId <= 0)
+                    continue;
+                string sTaken = mdb.ExecuteScaler("SELECT count(*) FROM Reservations WHERE iItemId = @iItemId AND iRoomId = @iRoomId AND iLineStatus = 1"
+                    + " AND NOT (iOrderId = @iOrderId AND iLineType = @iLineType) AND dtStart <= @dtEnd AND dtEnd >= @dtStart",
+                    new EzSqlParam[] { new EzSqlParam(SqlDbType.SmallInt, iItemId, "@iItemId"), new EzSqlParam(SqlDbType.Int, SI.iRoomId, "@iRoomId"),
+                        new EzSqlParam(SqlDbType.Int, iOrderId, "@iOrderId"), new EzSqlParam(SqlDbType.Int, (int)eLineType, "@iLineType"),
+                        new EzSqlParam(SqlDbType.DateTime, SI.dtStart.Date, "@dtStart"), new EzSqlParam(SqlDbType.DateTime, SI.dtEnd.Date, "@dtEnd") });
+                if (!string.IsNullOrEmpty(sTaken) && Convert.ToInt32(sTaken) > 0)
+                {
+                    bVacancy = false;
+                    break;
+                }
+            }
+            return bVacancy;
+        }
+
+        /// <summary>
         /// Whether the order's price is the sum of its room lines and extras (extras in another
         /// currency converted at the order's rate), to the cent.
         /// </summary>

@@ -25,7 +25,7 @@ namespace GarbeZa
       oLine.eInvoiceType = Invoice.InvoiceType;
 
 
-			if (_Token.eAppMode == AppMode.TouchScreen)
+			if (_Token.eAppMode == AppMode.OnLine)
 			{
 				// In touch-screen mode the ids come from the invoice dataset's first row,
 				// otherwise from the invoice object.

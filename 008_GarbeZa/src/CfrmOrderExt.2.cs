@@ -19,7 +19,7 @@ using System.Xml.Serialization;
 using WPF = System.Windows;
 using CalvoNix;
 namespace GarbeZa{
-	public partial class CfrmOrderExt:RoomsBoard.IMealsPlan
+	public partial class CfrmOrderExt
 	{
 
 		/// <summary>
@@ -66,7 +66,7 @@ namespace GarbeZa{
 					// iChangeType collects values with +=: 8 for new lines or date changes, 4 for
 					// line id, status or board basis, 2 for room or block, and 1 for sub item.
 					// Several changes on one line add up, and the same value can be added twice.
-					if (_Params.frmMode == FormMode_t.New) {
+					if (_Params.frmMode == FormMode_t.InsertMode) {
 						SubItem.iChangeType += 8;
 					}
 
@@ -534,7 +534,7 @@ namespace GarbeZa{
 						}
 					}
 					//----------
-					if (_Params.frmResMode == EldeTro.FormResMode_t.Main) {
+					if (_Params.frmResMode == EldeTro.FormResMode_t.ByRoom) {
 						element = webBrowser1.Document.GetElementById("btInsEdtClient;" + iReturnedElement);
 						try {
 							if (element.GetAttribute("name") == "") {
@@ -642,7 +642,7 @@ namespace GarbeZa{
 						// A line whose board basis equals the reservation's is stored as RR, so
 						// only per-line overrides differ from it.
 						if (SubItem.eBoardBase == _Params.eBoardBase) {
-							SubItem.eBoardBase = EldeTro.eBoardBase_t.RR;
+							SubItem.eBoardBase = EldeTro.eBoardBase_t.NotSet_ByPriceLevel;
 						}
 
 						if (_Params.PrevRes != null) {

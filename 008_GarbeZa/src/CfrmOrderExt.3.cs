@@ -13,7 +13,7 @@ using GarbeZa.MyClasses;
 
 namespace GarbeZa
 {
-    public partial class CfrmOrderExt : IMealsPlan
+    public partial class CfrmOrderExt
     {
         public bool FillByForm_ResLines_Quick()
         {
@@ -116,7 +116,7 @@ namespace GarbeZa
                                 // dates and prices.
                                 bool bChanged = true;
 
-                                if (this._Params.frmMode == FormMode_t.FormMode_Edit)
+                                if (this._Params.frmMode == FormMode_t.EditMode)
                                 {
                                     bool isFound = false;
                                     CSubItem SubItem_Prev = null;
@@ -186,7 +186,7 @@ namespace GarbeZa
                                 // split across rooms by the rate factory. Edited bookings start
                                 // from the per-room split already stored and then adjust it to the
                                 // new totals.
-                                if (this._Params.frmMode == FormMode_t.FormMode_Add || this._Params.iActiveDays > 0)
+                                if (this._Params.frmMode == FormMode_t.InsertMode || this._Params.iActiveDays > 0)
                                 {
                                     CRoomRateFactory RRateBrain = new CRoomRateFactory(this._DBInterface);
                                     RRateBrain.GroupRes_DevideGuestsToRooms(ref aAdults, ref aChilds, ref aInfants, iAdults, iChilds, iInfants, iRoomsInSI);
@@ -502,7 +502,7 @@ namespace GarbeZa
                                         // further down.
                                         l.iResLineId = iNewResLineId++;
 
-                                        if (_Params.frmMode == FormMode_t.FormMode_Edit)
+                                        if (_Params.frmMode == FormMode_t.EditMode)
                                         {
                                             DataView dv = this._Params.dsReservationFormLines.Tables[0].DefaultView;
                                             dv.Sort = "iSubItemId, dtStart";
@@ -567,7 +567,7 @@ namespace GarbeZa
                                         cSIPrice = GroupRoom.cPrice;
                                         decimal cSIDiscount = GroupRoom.cDiscount;
 
-                                        if (_Params.eTariffType == eTariffType_t.eTariffType_Regular)
+                                        if (_Params.eTariffType == eTariffType_t.Reg)
                                         {
                                             string sLRMethod = string.Empty;
                                             decimal cSIFullPrice;
@@ -645,7 +645,7 @@ namespace GarbeZa
                                         }
 
 
-                                        if (_Params.frmMode == FormMode_t.FormMode_Add)
+                                        if (_Params.frmMode == FormMode_t.InsertMode)
                                         {
                                             l.iChangeLevel = 2;
                                             // Every line of a new booking is fully changed and

@@ -13,7 +13,7 @@ using CalvoNix;
 
 namespace GarbeZa
 {
-    public partial class CfrmOrderExt : IMealsPlan
+    public partial class CfrmOrderExt
     {
         #region Methods & Functions
         #region Common
@@ -221,7 +221,7 @@ namespace GarbeZa
 
                 // Per-hour tariffs skip the custom-price prompt altogether. When the price list
                 // gives nothing, the price is scaled from the price already on the page.
-                if (_Params.eTariffType == eTariffType_t.eTariffType_PerHour)
+                if (_Params.eTariffType == eTariffType_t.PerHour)
                 {
                     if (iTotalCost == 0)
                     {
@@ -283,7 +283,7 @@ namespace GarbeZa
                     // In add mode with an empty typed price, the list price is taken without
                     // asking. In other modes a typed price that differs leads to the decision
                     // below.
-                    if (_Params.frmMode == FormMode_t.eAdd || iCustomPrice > 0)
+                    if (_Params.frmMode == FormMode_t.InsertMode || iCustomPrice > 0)
                     {
                         int eRes;
                         if (iCustomPrice == 0)
@@ -297,28 +297,28 @@ namespace GarbeZa
                             // reset to eDontKnown so the next price edit asks again.
                             if (_Params.eLastUserChanged == eLastUserChanged_t.Adults || _Params.eLastUserChanged == eLastUserChanged_t.Childs || _Params.eLastUserChanged == eLastUserChanged_t.Infants)
                             {
-                                _Params.eByPriceList = eUserDecision_t.eAfterDone;
+                                _Params.eByPriceList = eUserDecision_t.No;
                             }
 
                             switch (_Params.eByPriceList)
                             {
-                                case eUserDecision_t.eDontKnown:
+                                case eUserDecision_t.None:
                                     eRes = CMsg.ShowOptions(_FrmParent, _Token, _mdb.Msg(131, _Token.eLang), _mdb.Msg(132, _Token.eLang));
 
                                     break;
-                                case eUserDecision_t.eAllways:
+                                case eUserDecision_t.NeedAsk:
                                     eRes = CMsg.ShowOptions(_FrmParent, _Token, _mdb.Msg(131, _Token.eLang), _mdb.Msg(132, _Token.eLang));
 
                                     // In the eAllways state, answering 1 switches future lines to
                                     // eNever, meaning take the list price silently. Any other
                                     // answer switches them to eAfterDone, meaning keep typed
                                     // prices.
-                                    _Params.eByPriceList = eRes == 1 ? eUserDecision_t.eNever : eUserDecision_t.eAfterDone;
+                                    _Params.eByPriceList = eRes == 1 ? eUserDecision_t.Yes : eUserDecision_t.No;
                                     break;
-                                case eUserDecision_t.eAfterDone:
+                                case eUserDecision_t.No:
                                     eRes = 2;
                                     break;
-                                case eUserDecision_t.eNever:
+                                case eUserDecision_t.Yes:
                                     eRes = 1;
                                     break;
                                 default:
@@ -328,7 +328,7 @@ namespace GarbeZa
 
                             if (_Params.eLastUserChanged == eLastUserChanged_t.Adults || _Params.eLastUserChanged == eLastUserChanged_t.Childs || _Params.eLastUserChanged == eLastUserChanged_t.Infants)
                             {
-                                _Params.eByPriceList = eUserDecision_t.eDontKnown;
+                                _Params.eByPriceList = eUserDecision_t.None;
                             }
                         }
                         // Result 2 means keep the typed price. Any other result applies the list
@@ -398,7 +398,7 @@ namespace GarbeZa
             }
 
             // Add mode uses the quick-entry element ids.
-            if (_Params.frmResMode == FormResMode_t.eAdd)
+            if (_Params.frmResMode == FormResMode_t.QuickComplex)
             {
                 sIdPrefix += "_QuickComplex";
             }
@@ -435,7 +435,7 @@ namespace GarbeZa
 
             // In add mode, a hidden or missing per-line date table means the line uses the
             // reservation-level time field.
-            if (_Params.frmResMode == FormResMode_t.eAdd)
+            if (_Params.frmResMode == FormResMode_t.QuickComplex)
             {
                 el = webBrowser1.Document.GetElementById("tblResLineDates_QuickComplex;" + iIndex.ToString());
                 if (el == null || el.Style.IndexOf("none") > -1)
@@ -446,7 +446,7 @@ namespace GarbeZa
             else
             {
                 // frmResMode is not eAdd in this branch, so the suffix here is always empty.
-                el = webBrowser1.Document.GetElementById(sIdPrefix + (_Params.frmResMode == FormResMode_t.eAdd ? "_QuickComplex" : "") + ";" + iIndex.ToString());
+                el = webBrowser1.Document.GetElementById(sIdPrefix + (_Params.frmResMode == FormResMode_t.QuickComplex ? "_QuickComplex" : "") + ";" + iIndex.ToString());
             }
 
             if (el == null) { el = webBrowser1.Document.GetElementById(sIdPrefix); }

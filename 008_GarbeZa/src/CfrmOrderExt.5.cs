@@ -25,7 +25,7 @@ namespace GarbeZa
 
             // Per-night editing applies only to these three tariff types. All other types ignore
             // the button.
-            if (_Params.eTariffType == EldeTro.eTariffType_t.NO_FIXED || _Params.eTariffType == EldeTro.eTariffType_t.FIXED_PER_NIGHT || _Params.eTariffType == EldeTro.eTariffType_t.FIX_PER_NIGHT_PER_PERSON)
+            if (_Params.eTariffType == EldeTro.eTariffType_t.Reg || _Params.eTariffType == EldeTro.eTariffType_t.Daily || _Params.eTariffType == EldeTro.eTariffType_t.PersonPerNight)
             {
                 btText = webBrowser1.Document.GetElementById("ddlSubItems;" + iIndex.ToString());
                 iSubItemId = Convert.ToInt32(btText.GetAttribute("value"));
@@ -122,7 +122,7 @@ namespace GarbeZa
                             // It is replaced by the line's current board so the dialog shows the
                             // real value. FillByForm_ResNightPrice reverses this mapping before
                             // saving.
-                            if (Nights.lst[j].eBoardBase == EldeTro.eBoardBase_t.Room_Only)
+                            if (Nights.lst[j].eBoardBase == EldeTro.eBoardBase_t.RoomOnly)
                             {
                                 Nights.lst[j].eBoardBase = eBoardBase;
                             }
@@ -141,7 +141,7 @@ namespace GarbeZa
 
                     if (sText.Length > 0)
                     {
-                        if (_Params.eTariffType == EldeTro.eTariffType_t.FIXED_PER_NIGHT)
+                        if (_Params.eTariffType == EldeTro.eTariffType_t.Daily)
                         {
                             int i = 0;
                             // The nights are walked by date rather than by list index. This
@@ -154,7 +154,7 @@ namespace GarbeZa
                                 i++;
                             }
                         }
-                        else if (_Params.eTariffType == EldeTro.eTariffType_t.FIX_PER_NIGHT_PER_PERSON)
+                        else if (_Params.eTariffType == EldeTro.eTariffType_t.PersonPerNight)
                         {
                             int i = 0;
                             for (DateTime d = dDateStart; d < dDateEnd; d = d.AddDays(1))
@@ -193,7 +193,7 @@ namespace GarbeZa
                                         p.iAdults = iAdults;
                                         p.iChilds = iChilds;
                                         p.iInfants = iInfants;
-                                        if (p.eBoardBase==EldeTro.eBoardBase_t.Room_Only)
+                                        if (p.eBoardBase==EldeTro.eBoardBase_t.RoomOnly)
                                         {
                                             p.eBoardBase = eBoardBase;
                                         }
@@ -219,7 +219,7 @@ namespace GarbeZa
 
                                 if (iDays > Nights.lst.Count)
                                 {
-                                    if (_Params.eTariffType == EldeTro.eTariffType_t.NO_FIXED)
+                                    if (_Params.eTariffType == EldeTro.eTariffType_t.Reg)
                                     {
                                         lstApliedDates = new ArrayList();
                                         bool bHotelUseIsExtraBed = false;
@@ -241,7 +241,7 @@ namespace GarbeZa
                                         Price.iInfants = iInfants;
                                         Price.eBoardBase = eBoardBase;
 
-                                        if (_Params.eTariffType == EldeTro.eTariffType_t.NO_FIXED)
+                                        if (_Params.eTariffType == EldeTro.eTariffType_t.Reg)
                                         {
                                             if (cReturnedPrice != cPrice)
                                             {
@@ -302,7 +302,7 @@ namespace GarbeZa
                             Price.iInfants = iInfants;
                             Price.eBoardBase = eBoardBase;
 
-                            if (_Params.eTariffType == EldeTro.eTariffType_t.NO_FIXED)
+                            if (_Params.eTariffType == EldeTro.eTariffType_t.Reg)
                             {
                                 if (cReturnedPrice != cPrice)
                                 {
@@ -369,7 +369,7 @@ namespace GarbeZa
                             cPrice = cUnitPrice;
                         }
 
-                        if (_Params.eTariffType == EldeTro.eTariffType_t.NO_FIXED)
+                        if (_Params.eTariffType == EldeTro.eTariffType_t.Reg)
                         {
                             // When the nights differ in guest counts, the line-level guest
                             // drop-downs are locked because no single value represents them. When
@@ -421,7 +421,7 @@ namespace GarbeZa
                                 }
                             }
                         }
-                        else if (_Params.eTariffType == EldeTro.eTariffType_t.FIXED_PER_NIGHT || _Params.eTariffType == EldeTro.eTariffType_t.FIX_PER_NIGHT_PER_PERSON)
+                        else if (_Params.eTariffType == EldeTro.eTariffType_t.Daily || _Params.eTariffType == EldeTro.eTariffType_t.PersonPerNight)
                         {
                             if (!Nig.bAllSamePersons)
                             {
@@ -510,7 +510,7 @@ namespace GarbeZa
                     {
                         SI.ResNightPriceList = new EldeTro.CResNightPriceList(new CDBInterface(_mdb,_Service));
                         SI.ResNightPriceList.FromString(sNightsPrice);
-                        if (eTariffType == EldeTro.eTariffType_t.FIXED_PER_NIGHT)
+                        if (eTariffType == EldeTro.eTariffType_t.Daily)
                         {
                             decimal cUnitPrice = SI.cUnitPrice;
                             for (int j = 0; j < SI.ResNightPriceList.lst.Count; j++)
@@ -521,7 +521,7 @@ namespace GarbeZa
                                 }
                             }
                         }
-                        else if (eTariffType == EldeTro.eTariffType_t.NO_FIXED)
+                        else if (eTariffType == EldeTro.eTariffType_t.Reg)
                         {
                             decimal cPrice = SI.ResNightPriceList.cPrice;
 
@@ -544,7 +544,7 @@ namespace GarbeZa
                             // btNightPrice_Click expands them back when the dialog opens.
                             if (SI.ResNightPriceList.lst[j].eBoardBase == SI.eBoardBase)
                             {
-                                SI.ResNightPriceList.lst[j].eBoardBase = EldeTro.eBoardBase_t.Room_Only;
+                                SI.ResNightPriceList.lst[j].eBoardBase = EldeTro.eBoardBase_t.RoomOnly;
                             }
                         }
 

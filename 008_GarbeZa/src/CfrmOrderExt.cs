@@ -12,7 +12,7 @@ using CalvoNix;
 
 namespace GarbeZa
 {
-    public partial class CfrmOrderExt : IMealsPlan
+    public partial class CfrmOrderExt
     {
         private WebBrowser webBrowser1;
         
@@ -93,7 +93,7 @@ namespace GarbeZa
                             // This applies only when an edited booking switches its tariff type to
                             // Rack.
                             if (_Params.PrevRes != null && _Params.PrevRes.eTariffType != _Params.NewRes.eTariffType &&
-                                _Params.NewRes.eTariffType == eTariffType_t.Rack) //^ Check if check_out line defined as removed....
+                                _Params.NewRes.eTariffType == eTariffType_t.Reg) //^ Check if check_out line defined as removed....
                             {
                                 for (int iIndex = 0; iIndex < _Params.NewRes.lstSubItems.Count; iIndex++)
                                 {

@@ -41,6 +41,10 @@ namespace GarbeZa
         public eBoardBase_t eBoardBase = eBoardBase_t.NotSet_ByPriceLevel;
         public CExtrasList AddsPriceList;
         public short iPriceLevel = 0;
+        public short iAgentId = 0;
+        public eAgentType_t eAgentType;
+        // Whether the order's extras are recounted when the guests change: asked once (NeedAsk), then kept
+        public System.Runtime.CompilerServices.StrongBox<eUserDecision_t> eReCalc_ResAdds = new System.Runtime.CompilerServices.StrongBox<eUserDecision_t>(eUserDecision_t.None);
         public short iCurrency = 0;
         public bool bPriceWithNoVat = false;
         public eLineDiscountType_t eLineDiscountType = eLineDiscountType_t.Amount;

@@ -36,7 +36,7 @@ namespace GarbeZa
             get
             {
                 short iRetVal = 0;
-                if (_frmOrder._Params.frmResMode == EldeTro.FormResMode_t.QuickForm)
+                if (_frmOrder._Params.frmResMode == EldeTro.FormResMode_t.QuickComplex)
                 {
                     foreach (MyClasses.CGui_GroupRoom Room in GroupRooms.lst.Values)
                     {
@@ -70,7 +70,7 @@ namespace GarbeZa
             get
             {
                 short iRetVal = 0;
-                if (_frmOrder._Params.frmResMode == EldeTro.FormResMode_t.QuickForm)
+                if (_frmOrder._Params.frmResMode == EldeTro.FormResMode_t.QuickComplex)
                 {
                     foreach (MyClasses.CGui_GroupRoom Room in GroupRooms.lst.Values)
                     {
@@ -99,7 +99,7 @@ namespace GarbeZa
             get
             {
                 short iRetVal = 0;
-                if (_frmOrder._Params.frmResMode == EldeTro.FormResMode_t.QuickForm)
+                if (_frmOrder._Params.frmResMode == EldeTro.FormResMode_t.QuickComplex)
                 {
                     foreach (MyClasses.CGui_GroupRoom Room in GroupRooms.lst.Values)
                     {
@@ -153,7 +153,7 @@ namespace GarbeZa
                 {
                     // The id suffix depends on the form mode at lookup time. For example, in
                     // QuickForm the pair (3, 1) gives the id "ddlSubItems_QuickComplex;3;1".
-                    string sControlPrefix = "ddlSubItems" + (_frmOrder._Params.frmResMode == EldeTro.FormResMode_t.QuickForm ? "_QuickComplex" : "") + ";"; //הרכבת שם השדה
+                    string sControlPrefix = "ddlSubItems" + (_frmOrder._Params.frmResMode == EldeTro.FormResMode_t.QuickComplex ? "_QuickComplex" : "") + ";"; //הרכבת שם השדה
 
                     //מעבר על כל הערכים המוגדרים. אם קיים שם שדה, נוסיף קבוצה לרשימה. אחרת, החזרת נל
                     if (_webBrowser.Document.GetElementById(sControlPrefix + iIndex.Item1.ToString() + ";" + iIndex.Item2.ToString()) != null)
@@ -212,7 +212,7 @@ namespace GarbeZa
                 // the page again.
                 if (!lst.ContainsKey(iIndex))
                 {
-                    string sControlPrefix = "ddlSubItems" + (_frmOrder._Params.frmResMode == EldeTro.FormResMode_t.QuickForm ? "_QuickComplex" : "") + ";"; //הרכבת שם השדה
+                    string sControlPrefix = "ddlSubItems" + (_frmOrder._Params.frmResMode == EldeTro.FormResMode_t.QuickComplex ? "_QuickComplex" : "") + ";"; //הרכבת שם השדה
 
                     //מעבר על כל הערכים המוגדרים. אם קיים שם שדה, נוסיף קבוצה לרשימה. אחרת, החזרת נל
                     if (_webBrowser.Document.GetElementById(sControlPrefix + iIndex.ToString()) != null)

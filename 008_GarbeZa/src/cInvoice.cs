@@ -7,11 +7,9 @@ using EldeTro;
 using GalvaRix;
 using GalvaRix.Invoice;
 using System.Xml;
-using GalvaRix.Invoices;
 using EZdb.MyClasses;
 using EZMisc;
 using CalvoNix;
-using RalteRia.Data.Types;
 
 namespace GarbeZa
 {
@@ -462,7 +460,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                     System.Windows.Forms.MessageBoxIcon.Exclamation);
                     return;
                 }
-                else if (_Token.eUserPermission <= eUserPermission_t.clerk)
+                else if (_Token.eUserPermission <= eUserPermission_t.Clerk)
                 {
                     string str =
                         _mdb.GetParam(_Token.iInvoiceItemId, "bInv_Clrk_OnlyHMK");
@@ -556,7 +554,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                 {
                                     bUseEZCredit = false;
 
-                                    if (_Token.eUserPermission <= eUserPermission_t.clerk)
+                                    if (_Token.eUserPermission <= eUserPermission_t.Clerk)
                                     {
                                         bUseEZCredit = true;
                                     }
@@ -1121,7 +1119,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                     {
                                         bUseEZCredit = false;
 
-                                        if (_Token.eUserPermission <= eUserPermission_t.clerk)
+                                        if (_Token.eUserPermission <= eUserPermission_t.Clerk)
                                         {
                                             bUseEZCredit = true;
                                         }

@@ -75,7 +75,7 @@ namespace GarbeZa
                 try
                 {
                     bool bAllowBlank = true;
-                    this.LoadDdlBoardBase("ddliBoardBase;" + i.ToString(), eBoardDesc_t.Short, bAllowBlank);
+                    this.LoadDdlBoardBase("ddliBoardBase;" + i.ToString(), eBoardDesc_t.ShortDesc, bAllowBlank);
                 }
                 catch
                 {
@@ -217,7 +217,7 @@ namespace GarbeZa
                     lblcUnitPrice.InnerHtml = _Token.Dictionary.Translate("Daily Rate", _Token.eLang);
                 }
                 //CostPerPersnPerNight
-                else if (_Params.eTariffType == eTariffType_t.CostPerPersnPerNight)
+                else if (_Params.eTariffType == eTariffType_t.PersonPerNight)
                 {
                     HtmlElement lblcUnitPrice = webBrowser1.Document.GetElementById("lblcUnitPrice;" + i.ToString());
                     lblcUnitPrice.InnerHtml = _Token.Dictionary.Translate("CostPerPersnPerNight", _Token.eLang);
@@ -379,7 +379,7 @@ namespace GarbeZa
             }
             // Throws when i is not a valid index of FrmGui.Rooms. This line is outside the try, so
             // that exception reaches the caller.
-            CUIRes cUIRes = FrmGui.Rooms[i];
+            MyClasses.CGui_Room cUIRes = FrmGui.Rooms[i];
         }
 
         /// <summary>

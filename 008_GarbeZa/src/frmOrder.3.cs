@@ -60,7 +60,7 @@ namespace GarbeZa
                 cOfficialExchangeRate = 1;
             }
 
-            if (_Params.frmResMode != FormResMode_t.Simple)
+            if (_Params.frmResMode != FormResMode_t.WithNoRoom)
             {
                 iRooms = _Params.iRooms;
                 int iCurIndx = 0;
@@ -184,7 +184,7 @@ namespace GarbeZa
 
                             // A ticked coupon extra is skipped unless the extra itself is a
                             // per-day or per-reservation cost coupon; those are still charged.
-                            if (!isCoupon || (oExtra.bCoupon && oExtra.eCouponType == eCouponType_t.CostPerDay) || (oExtra.bCoupon && oExtra.eCouponType == eCouponType_t.CostPerRes))
+                            if (!isCoupon || (oExtra.bCoupon && oExtra.eCouponType == eCouponType_t.Paying) || (oExtra.bCoupon && oExtra.eCouponType == eCouponType_t.Paying))
                             {
                                 try
                                 {
@@ -300,7 +300,7 @@ namespace GarbeZa
                 bool isCoupon = myCoupon == true.ToString();
                 CGui_Extra extra = FrmGui.Extras[k];
 
-                if (!isCoupon || (extra.bCoupon && extra.eCouponType == eCouponType_t.CostPerDay) || (extra.bCoupon && extra.eCouponType == eCouponType_t.CostPerRes))
+                if (!isCoupon || (extra.bCoupon && extra.eCouponType == eCouponType_t.Paying) || (extra.bCoupon && extra.eCouponType == eCouponType_t.Paying))
                 {
                     elm = webBrowser1.Document.GetElementById("tbcAdds;" + k.ToString());
                     string s = elm.GetAttribute("value");
@@ -419,7 +419,7 @@ namespace GarbeZa
             decimal cAdvancePayment = 0;
             if (_Params.ResItem.bForeignItem)
             {
-                if (_Params.frmMode == FormMode_t.New)
+                if (_Params.frmMode == FormMode_t.InsertMode)
                 {
                     // For foreign items on a new order, the advance is the commission percent of
                     // the rooms plus services. For example, 10% on 900 and 90 gives 99.
@@ -537,15 +537,15 @@ namespace GarbeZa
             webBrowser1.Document.InvokeScript("AddOption", new[] { sId, _Token.Dictionary.Translate("select"), "0" });
 
             if (_Params.bBBase_RO)
-                AddOption_BoardBase(sId, eBoardBase_t.RO);
+                AddOption_BoardBase(sId, RalteRia.Data.Types.eBoardBase_t.RO);
             if (_Params.bBBase_BB)
-                AddOption_BoardBase(sId, eBoardBase_t.BB);
+                AddOption_BoardBase(sId, RalteRia.Data.Types.eBoardBase_t.BB);
             if (_Params.bBBase_HB)
-                AddOption_BoardBase(sId, eBoardBase_t.HB);
+                AddOption_BoardBase(sId, RalteRia.Data.Types.eBoardBase_t.HB);
             if (_Params.bBBase_FB)
-                AddOption_BoardBase(sId, eBoardBase_t.FB);
+                AddOption_BoardBase(sId, RalteRia.Data.Types.eBoardBase_t.FB);
 
-            CSpecialBoards sBoards = new CSpecialBoards(_Params.ResItem.iItemId, _DBInterface);
+            GalvaRix.CSpecialBoards sBoards = new GalvaRix.CSpecialBoards(_Params.ResItem.iItemId, _DBInterface);
             AddOptionToDdl(sBoards, webBrowser1, sId, eDesc, bActiveOnly);
         }
 
@@ -553,20 +553,20 @@ namespace GarbeZa
         /// The option value is the numeric board code used by the page. Any other enum value adds
         /// nothing.
         /// </summary>
-        public void AddOption_BoardBase(string sId, eBoardBase_t eBoardBase)
+        public void AddOption_BoardBase(string sId, RalteRia.Data.Types.eBoardBase_t eBoardBase)
         {
             switch (eBoardBase)
             {
-                case eBoardBase_t.RO:
+                case RalteRia.Data.Types.eBoardBase_t.RO:
                     webBrowser1.Document.InvokeScript("AddOption", new[] { sId, "RO - " + _Token.Dictionary.Translate("RoomOnly"), "1" });
                     break;
-                case eBoardBase_t.BB:
+                case RalteRia.Data.Types.eBoardBase_t.BB:
                     webBrowser1.Document.InvokeScript("AddOption", new[] { sId, "BB - " + _Token.Dictionary.Translate("b_and_b"), "3" });
                     break;
-                case eBoardBase_t.HB:
+                case RalteRia.Data.Types.eBoardBase_t.HB:
                     webBrowser1.Document.InvokeScript("AddOption", new[] { sId, "HB - " + _Token.Dictionary.Translate("HalfBoard"), "11" });
                     break;
-                case eBoardBase_t.FB:
+                case RalteRia.Data.Types.eBoardBase_t.FB:
                     webBrowser1.Document.InvokeScript("AddOption", new[] { sId, "FB - " + _Token.Dictionary.Translate("FullBoard"), "15" });
                     break;
             }
@@ -577,7 +577,7 @@ namespace GarbeZa
         /// including a missing drop-down, is swallowed, and the options added up to that point
         /// remain.
         /// </summary>
-        public void AddOptionToDdl(CSpecialBoards sBoards, WebBrowser webBrowser1, string sId, eBoardDesc_t eDesc, bool bActiveOnly)
+        public void AddOptionToDdl(GalvaRix.CSpecialBoards sBoards, WebBrowser webBrowser1, string sId, eBoardDesc_t eDesc, bool bActiveOnly)
         {
             try
             {

@@ -111,7 +111,7 @@ namespace GarbeZa
                                     sqlCmd = "SELECT min(iClientId) FROM Items as I inner join Clients as T on I.iParentItemId = T.iItemId where I.iItemId = " + iParentItemId + " AND T.sTel1 = '" + sValue.Replace("'", "''") + "'";
                                     int iClientId;
                                     iClientId = Convert.ToInt32(_mdb.ExecuteScaler(sqlCmd));
-                                    _Params.Client.Fill((BCDBInterface)_DBInterface, iParentItemId, iClientId);
+                                    _Params.Client.Fill((BCDBInterface)_DBInterface, (short)iParentItemId, iClientId);
                                     MyClasses.ClientProcs.FillFormByClient(_Token, _mdb, _Params.Client, webBrowser1);
                                     After_Client_Selected();
                                 }
@@ -270,7 +270,7 @@ namespace GarbeZa
                         // The internal key of the matched coupon line; it is stored on the
                         // show-coupon button for later use.
                         iCouponInternalKey = _mdb.ExecuteIntScalar(sqlCmd);
-                        Types.eCouponType_t ct2 = (Types.eCouponType_t)ct.iCouponType;
+                        RalteRia.Data.Types.eCouponType_t ct2 = (RalteRia.Data.Types.eCouponType_t)ct.iCouponType;
                         decimal cTmpCouponValue = 0;
                         E = webBrowser1.Document.GetElementById("tbcCouponValue;" + iCouponInternalKey2 + ";" + iRoomId2);
                         try
@@ -284,7 +284,7 @@ namespace GarbeZa
                             cCouponValue = cTmpCouponValue;
                         // An amount-off coupon: the discount field gets the coupon value, and the
                         // line price becomes the base minus the discount.
-                        if (ct2 == Types.eCouponType_t.cDiscount)
+                        if (ct2 == RalteRia.Data.Types.eCouponType_t.Offsetting)
                         {
                             E = webBrowser1.Document.GetElementById("cDiscount;" + iCouponInternalKey2);
                             E.SetAttribute("value", cCouponValue.ToString("N2"));
@@ -303,7 +303,7 @@ namespace GarbeZa
                             // × 100 − 50 = 250. A single-room booking takes the night count from
                             // the booking; with more rooms it comes from the room's own nights
                             // drop-down.
-                            if (_Params.eTariffType == eTariffType_t.DAYLY)
+                            if (_Params.eTariffType == eTariffType_t.Daily)
                             {
                                 int iNights;
                                 if (_Params.iRooms == 1)
@@ -315,7 +315,7 @@ namespace GarbeZa
                             else
                                 E.SetAttribute("value", (cUnitPrice - cCouponValue).ToString("N2"));
                         }
-                        else if (ct2 == Types.eCouponType_t.cPercentDiscount)
+                        else if (ct2 == RalteRia.Data.Types.eCouponType_t.OffsettingPercentage)
                         {
 
                         }
@@ -595,7 +595,7 @@ namespace GarbeZa
                         iIndex = Convert.ToInt32(ids[1]);
                         E = webBrowser1.Document.GetElementById("ddlResMode");
                         sValue = E.GetAttribute("value");
-                        if (Convert.ToInt32(sValue) == (int)EldeTro.FormResMode_t.SINGLE)
+                        if (Convert.ToInt32(sValue) == (int)EldeTro.FormResMode_t.Quick)
                         {
                             // An extras field with only a key and no room part (two-part id) does
                             // not belong to a room.
@@ -687,7 +687,7 @@ namespace GarbeZa
                                 }
                                 if (cUnitPrice > 0)
                                     cPrice -= cUnitPrice;
-                                if (_Params.eTariffType == eTariffType_t.MONTHLY)
+                                if (_Params.eTariffType == eTariffType_t.Monthly)
                                 {
                                     cPriceDiscount = cPrice;
                                     var dtEnd = ((_Params.cdtOrder.dtDate.AddDays(_Params.iNights - 1)) - _Params.cdtOrder.dtDate);
@@ -739,7 +739,7 @@ namespace GarbeZa
                                     else
                                         cPriceDiscount = cPrice;
                                 }
-                                else if (_Params.eTariffType == eTariffType_t.DAYLY)
+                                else if (_Params.eTariffType == eTariffType_t.Daily)
                                 {
                                     var stsDate = webBrowser1.Document.GetElementById("tbsdtStart;" + iIndex);
                                     Int16 iNightss;
@@ -760,7 +760,7 @@ namespace GarbeZa
                                     if (bIsPackage == false)
                                         cPrice = Convert.ToDecimal(iNightss) * cPrice;
                                 }
-                                else if (_Params.eTariffType == eTariffType_t.ADULT_CHILD)
+                                else if (_Params.eTariffType == eTariffType_t.PersonPerNight)
                                 {
                                     Int16 iAdults = 0;
                                     Int16 iChilds = 0;
@@ -828,7 +828,7 @@ namespace GarbeZa
                         // stands alone.
                         guiExtra.After_Extra_Changed(_mdb, eRefresh_t.NOTHING);
                     }
-                    else if (sId == "cPrice" && _Params.frmResMode == EldeTro.FormResMode_t.SINGLE)
+                    else if (sId == "cPrice" && _Params.frmResMode == EldeTro.FormResMode_t.Quick)
                     {
                         iIndex = Convert.ToInt32(ids[1]);
                         i2 = iIndex;
@@ -922,13 +922,13 @@ namespace GarbeZa
                     // The group price is per unit: (unit − discount) adjusted for the tariff, then
                     // × quantity for the normal, monthly and nightly tariffs. The per-person
                     // tariff does not multiply by quantity; a quantity of 0 only zeroes it.
-                    if (_Params.eTariffType == eTariffType_t.NORMAL)
+                    if (_Params.eTariffType == eTariffType_t.Reg)
                     {
                         E = webBrowser1.Document.GetElementById("cPrice_QuickComplex;" + iSubItemId + ";" + iOccurency);
                         E.SetAttribute("value", (cUnitPrice - cDiscount).ToString("N2"));
                         _Params.bSubItemsChanged = true;
                     }
-                    else if (_Params.eTariffType == eTariffType_t.MONTHLY)
+                    else if (_Params.eTariffType == eTariffType_t.Monthly)
                     {
                         decimal cDiff = cUnitPrice - cDiscount;
                         var endDate = ((_Params.cdtOrder.dtDate.AddDays(_Params.iNights - 1)) - _Params.cdtOrder.dtDate);
@@ -962,7 +962,7 @@ namespace GarbeZa
                         E.SetAttribute("value", (iMaxQty * cNewPrice).ToString("N2"));
                         _Params.bSubItemsChanged = true;
                     }
-                    else if (_Params.eTariffType == eTariffType_t.DAYLY)
+                    else if (_Params.eTariffType == eTariffType_t.Daily)
                     {
                         var _tbsCheckInTime_QuickComplex = webBrowser1.Document.GetElementById("tbsCheckInTime_QuickComplex;1");
                         bool bIsForeign = _tbsCheckInTime_QuickComplex != null;
@@ -984,7 +984,7 @@ namespace GarbeZa
                         E.SetAttribute("value", (iMaxQty * cNewPrice).ToString("N2"));
                         _Params.bSubItemsChanged = true;
                     }
-                    else if (_Params.eTariffType == eTariffType_t.ADULT_CHILD)
+                    else if (_Params.eTariffType == eTariffType_t.PersonPerNight)
                     {
                         int iAdults = 0;
                         int iChilds = 0;
@@ -1047,7 +1047,7 @@ namespace GarbeZa
                         cQuickPrice = 0;
                     }
                     E = webBrowser1.Document.GetElementById("cDiscount_QuickComplex;" + iSubItemId + ";" + iOccurency);
-                    if (_Params.eTariffType == eTariffType_t.NORMAL)
+                    if (_Params.eTariffType == eTariffType_t.Reg)
                     {
                         // Only the normal tariff turns a typed group price back into a discount:
                         // unit − price. For example, 100 − 80 gives 20.

@@ -72,7 +72,7 @@ namespace CentralServer
             { "ReplByLocal_ResLinesLines", new[] { "ResLinesLines", "" } },
             { "UpdResLinesLines_MonthlyPaymentInvoice", new[] { "ResLinesLines", "U" } },
             { "UpdAddsLinesLines_MonthlyPaymentInvoice", new[] { "AddsLinesLines", "U" } },
-            { "InvoiceJoin_InsUpdLine", new[] { "InvoiceJoin", "NB" } }, { "InsInvoiceLines", new[] { "InvoiceLines", "B" } },
+            { "InvoiceJoin_InsUpdLine", new[] { "InvoiceJoin", "NB" } }, { "InvoiceSetAmounts", new[] { "InvoiceHeader", "UB" } }, { "InvoiceSetRemark", new[] { "InvoiceHeader", "UB" } }, { "InsInvoiceLines", new[] { "InvoiceLines", "B" } },
             { "InsInvoiceTender", new[] { "InvoiceTender", "B" } }, { "SetExtraBonPrinted", new[] { "Adds", "U" } },
             { "ReplByLocal_Reservations", new[] { "Reservations", "" } }, { "ReplByLocal_Extras", new[] { "Adds", "N" } },
             { "ReplByLocalCleaningsLines", new[] { "CleaningsLines", "" } }, { "UpdReservationLinesExt", new[] { "Reservations", "U" } },
@@ -86,7 +86,13 @@ namespace CentralServer
             { "InsUpdItemOverBooking", new[] { "ItemOverBooking", "B" } }, { "InvoiceJoin_UpdLine", new[] { "InvoiceJoin", "UB" } },
             { "MoveDayUseRoom_RoomOnly", new[] { "Reservations", "UI" } }, { "MoveRoom_ByLineId2", new[] { "Reservations", "UI" } },
             { "RemRoomBlock", new[] { "Reservations", "UI" } }, { "InsUpdSIRoomsNames", new[] { "TblSIRoomsNames", "", "iItemId,iRoomId" } },
-            { "InsUpdExpense", new[] { "tblExpenses", "N" } },
+            { "InsUpdExpense", new[] { "tblExpenses", "N" } }, { "InsUpdRestaurantTblStatus", new[] { "RestaurantTblsStatus", "" } },
+            { "InsUpdItemBarcode", new[] { "tblBarcodes", "B", "iItemId,sInternalBarcode" } }, { "InsUpdRoomMaintenance", new[] { "RoomMaintenance", "N", "iItemId,iLineId" } },
+            { "InsUpdRoomInfo", new[] { "RoomInfo", "N", "iItemId,iLineId" } }, { "InsUpdCleanTypes", new[] { "CleanTypes", "N", "iItemId,iCleanId" } },
+            { "InsUpdRoomsCleanTime", new[] { "RoomsCleanTime", "", "iItemId,iRefType,iSubItemId,iRoomId,iCleanId" } }, { "InsDeposit", new[] { "Deposits", "N", "iItemId,iDepositId" } },
+            { "UpdDepositLine", new[] { "DepositsLines", "B", "iItemId,iDepositId,iLineId" } }, { "InsUpdHolidays", new[] { "Holidays", "N", "iItemId,iLineId" } },
+            { "InsUpdExpensesTypes", new[] { "ExpensesTypes", "B", "iItemId,iExpenseId" } }, { "InsUpdCurrencies", new[] { "Currencies", "B" } },
+            { "InsUpdPriceLevels_BetweenDates", new[] { "PriceLevels_BetweenDates", "N", "iItemId,iLineId" } },
         };
 
         private const string _sOwnTables =

@@ -4,13 +4,14 @@ using RalteRia.Data;
 namespace GalvaRix.Reports
 {
     /// <summary>
-    /// Values are explicit and not contiguous, so 3 and 4 match no member; keep these numbers when
+    /// Values are explicit and not contiguous, so 4 matches no member; keep these numbers when
     /// adding members.
     /// </summary>
     public enum eRptPropOwnerLineType_t
     {
         Lina = 1,
         Extra = 2,
+        Internal = 3,
         Expense = 5,
         Maint = 6,
         MngFee = 7

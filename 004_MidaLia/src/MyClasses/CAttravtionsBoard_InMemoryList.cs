@@ -37,7 +37,7 @@ namespace MidaLia.MyClasses
       DateTime dtLog = DateTime.Now;
       DateTime dtLastFill = Convert.ToDateTime("2001-01-01");
 
-      try { if (_Token.eAppMode == AppMode.eRemote) dtLastFill = _mdb.GetdtParam(_Token.iLoginItemId, "dtLastReplLocalTime"); else dtLastFill = _dtLastFill; }
+      try { if (_Token.eAppMode == AppMode.OnLine) dtLastFill = _mdb.GetdtParam(_Token.iLoginItemId, "dtLastReplLocalTime"); else dtLastFill = _dtLastFill; }
       catch { }
       // Skips the reload when the last replication time, plus 10 seconds, is no later than the
       // last non-forced fill, because nothing newer can have reached the database since then.
@@ -482,7 +482,7 @@ namespace MidaLia.MyClasses
 
             // In eDeptsSum mode, iQty becomes the largest per-department total. For example,
             // "2;3~5;4" gives 4. In the other mode, it is the largest single line quantity.
-            if (eAttrBoard_CalcPersonsToOrderBy == eAttrBoard_CalcPersonsToOrderBy_t.eDeptsSum)
+            if (eAttrBoard_CalcPersonsToOrderBy == eAttrBoard_CalcPersonsToOrderBy_t.Dept)
             {
               foreach (KeyValuePair<int, int> pair in qtyDepts)
               {
@@ -590,7 +590,7 @@ namespace MidaLia.MyClasses
                     else
                       qtyDepts.Add(cl.iDeptId, cl.iQty);
 
-                    if (eAttrBoard_CalcPersonsToOrderBy == eAttrBoard_CalcPersonsToOrderBy_t.eDeptsSum)
+                    if (eAttrBoard_CalcPersonsToOrderBy == eAttrBoard_CalcPersonsToOrderBy_t.Dept)
                     {
                       foreach (KeyValuePair<int, int> pair in qtyDepts)
                       {

@@ -43,4 +43,16 @@ namespace MidaLia.MyClasses
 
 
     }
+
+    /// <summary>
+    /// One agent of the Agents table, as CLstAgents.Fill reads it.
+    /// </summary>
+    public class ST_Agent
+    {
+        public short iItemId;
+        public short iAgentId;
+        public Decimal cPercent;
+        public EldeTro.eAgentType_t eAgentType;
+        public Int32 iClientId;
+    }
 }

@@ -1,6 +1,3 @@
-using EZ.Service;
-using EZdb;
-using EZMisc;
 using System;
 using System.Collections.Generic;
 

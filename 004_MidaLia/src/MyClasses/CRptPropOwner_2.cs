@@ -19,7 +19,7 @@ namespace MidaLia.MyClasses
         bool _bHeadOffice;
         CMdb _mdb;
         short _iItemId;
-        Dictionary<String, CRoomInfo> _lstRooms;
+        Dictionary<String, GalvaRix.Engine.CRoomInfo> _lstRooms;
         Dictionary<string, ST_RoomInfo> _lstRoomInfo;
         CLstAgents _lstAgents;
         List<CRptPropOwner_Line_2> _lstLines = new List<CRptPropOwner_Line_2>();
@@ -51,7 +51,7 @@ namespace MidaLia.MyClasses
                 String sSql;
                 String[] asTemp;
                 DataSet ds;
-                eFixedField_t eFixedField = eFixedField_t.PropertyOwnerPercent;
+                eFixedField_t eFixedField = eFixedField_t.PropOwner_Amount;
                 Decimal cExchangeRate, cAgentFixed, cPropertyOwnerFixed, cPrice, cAgent, cPropertyOwner, cLocalAmount, cAgentPercent, cPaid;
                 Decimal cPropertyOwnerPercent, cPrice_AllLine, cAgent_AllLine, cPaid_ByClient;
                 Int16 iMonthIndex;
@@ -77,9 +77,9 @@ namespace MidaLia.MyClasses
                     }
                 }
 
-                eFixedField = eFixedField_t.PropertyOwnerPercent;
+                eFixedField = eFixedField_t.PropOwner_Amount;
                 if (_mdb.GetParam(_iItemId, "iPropMng_FixedAmountType") == "1")
-                    eFixedField = eFixedField_t.PricePerNight;
+                    eFixedField = eFixedField_t.Lina_amount;
                 Boolean bMonthlyCoordinatePayments = _mdb.GetParam(_iItemId, "MnthlyPay_CoordinatePayments") == "1";
                 cExchangeRate = cPropertyOwnerFixed = cPropertyOwner = cLocalAmount = cPaid = 0;
                 iMonthIndex = -1;
@@ -148,7 +148,7 @@ namespace MidaLia.MyClasses
                 }
                 // Extras that were already invoiced are keyed by "item~addsLine".
                 sSqlPaid = "select iItemId, ileftId as iAddsLineId from tblJoins where iItemId = {0} and bActive = 1 and iJoinType = {1} and dtRepl > '{2}'";
-                sSqlPaid = String.Format(sSqlPaid, _iItemId, (int)CJoin.eJoinType.Adds_InvoiceVoucher, DateTime.Now.AddYears(-2).ToString("yyyy-MM-dd"));
+                sSqlPaid = String.Format(sSqlPaid, _iItemId, (int)EldeTro.eJoinType_t.ePropertyOwnerPlusExtras, DateTime.Now.AddYears(-2).ToString("yyyy-MM-dd"));
                 ds = _mdb.ds(sSqlPaid);
                 for (i = 0; i < ds.Tables[0].Rows.Count; i++)
                 {
@@ -165,7 +165,7 @@ namespace MidaLia.MyClasses
                 // Report remarks are keyed by "item~order". Only the first remark per order is
                 // kept, because later duplicates throw on Add and are skipped.
                 sSqlPaid = "select iItemId, iRefId as iOrderId, sRemark from tblRemarks where iItemId = {0} and iRefType = {1} and dtRepl > '{2}'";
-                sSqlPaid = String.Format(sSqlPaid, _iItemId, (int)CRemarks.eRefType.PropertyOwnerRpt, DateTime.Now.AddYears(-2).ToString("yyyy-MM-dd"));
+                sSqlPaid = String.Format(sSqlPaid, _iItemId, (int)EldeTro.etblTextRefType_t.PropertyOwnerRemark, DateTime.Now.AddYears(-2).ToString("yyyy-MM-dd"));
                 ds = _mdb.ds(sSqlPaid);
                 for (i = 0; i < ds.Tables[0].Rows.Count; i++)
                 {
@@ -214,7 +214,7 @@ namespace MidaLia.MyClasses
                     }
                     CRptPropOwner_Line_2 RptLine;
                     RptLine = new CRptPropOwner_Line_2();
-                    RptLine.eRptPropOwnerLineType = eRptPropOwnerLineType_t.Line;
+                    RptLine.eRptPropOwnerLineType = eRptPropOwnerLineType_t.Lina;
                     // The line is added to the list before its fields are filled. If an exception
                     // escapes later, Fill returns false, but the partly filled line stays in
                     // _lstLines.
@@ -373,7 +373,7 @@ namespace MidaLia.MyClasses
                         // A monthly management fee applies only to monthly rentals.
                         if (RptLine.bMonthly)
                             cLineManagementFee = ST_RoomInfo.cManagementFee;
-                        if (RptLine.eRptPropOwnerLineType == eRptPropOwnerLineType_t.Line)
+                        if (RptLine.eRptPropOwnerLineType == eRptPropOwnerLineType_t.Lina)
                         {
                             var ileftId = Convert.ToInt32(dr["RLL_iLineId"]);
                             // Paid means a voucher join exists for the exact combination of this
@@ -417,7 +417,7 @@ namespace MidaLia.MyClasses
                     // number of nights is taken as cLina_1 / cUnitPrice, so 5 nights at 80 gives a
                     // price of 400. The fixed amount is then cleared so the percent path is used.
                     if (cPropertyOwnerFixed > 0
-                        && eFixedField == GalvaRix.Reports.eFixedField_t.PricePerNight)
+                        && eFixedField == GalvaRix.Reports.eFixedField_t.Lina_amount)
                     {
                         var cUnitPrice = Convert.ToDecimal(dr["cUnitPrice"]);
                         // A zero unit price gives a price of 0, which avoids a division by zero.
@@ -571,7 +571,7 @@ namespace MidaLia.MyClasses
                     // A fixed owner amount replaces the percentage share and cancels the
                     // management fee. The percentage is then marked -1 so the report shows it as
                     // fixed.
-                    if (cPropertyOwnerFixed > Decimal.Zero && eFixedField == GalvaRix.Reports.eFixedField_t.PropertyOwnerPercent)
+                    if (cPropertyOwnerFixed > Decimal.Zero && eFixedField == GalvaRix.Reports.eFixedField_t.PropOwner_Amount)
                     {
                         cPropertyOwner = cPropertyOwnerFixed;
                         cLineManagementFee = Decimal.Zero;
@@ -619,7 +619,7 @@ namespace MidaLia.MyClasses
                         {
                             lstAddedManagementFee.Add(sSomeUniqueKeyOnThisManagementFee, sSomeUniqueKeyOnThisManagementFee);
                             CRptPropOwner_Line_2 RptLineMangmntFee = new CRptPropOwner_Line_2();
-                            RptLineMangmntFee.eRptPropOwnerLineType = eRptPropOwnerLineType_t.ManagementFee;
+                            RptLineMangmntFee.eRptPropOwnerLineType = eRptPropOwnerLineType_t.MngFee;
                             _lstLines.Add(RptLineMangmntFee);
                             RptLineMangmntFee.iItemId = RptLine.iItemId;
                             RptLineMangmntFee.bMonthly = RptLine.bMonthly;
@@ -675,7 +675,7 @@ namespace MidaLia.MyClasses
                     {
                         CRptPropOwner_Line_2 RptLine;
                         RptLine = new CRptPropOwner_Line_2();
-                        RptLine.eRptPropOwnerLineType = eRptPropOwnerLineType_t.Ext;
+                        RptLine.eRptPropOwnerLineType = eRptPropOwnerLineType_t.Extra;
                         _lstLines.Add(RptLine);
                         iRoomId = 0;
                         iMonthIndex = -1;
@@ -738,18 +738,18 @@ namespace MidaLia.MyClasses
                                 cLineManagementFee = ST_RoomInfo.cManagementFee;
                             // An extras line is never of type Line, so the paid flag comes from
                             // the Adds invoice-voucher join.
-                            if (RptLine.eRptPropOwnerLineType == eRptPropOwnerLineType_t.Line)
+                            if (RptLine.eRptPropOwnerLineType == eRptPropOwnerLineType_t.Lina)
                                 sSql = String.Format("select case when count(ileftId) > 0 then 1 else 0 end from tblJoins where iItemId = {0} and ileftId = {1} and bActive = 1 and iJoinType = {2}",
-                                    RptLine.iItemId, RptLine.iReservationLineId, (int)CJoin.eJoinType.INVOICE_VOUCHER);
+                                    RptLine.iItemId, RptLine.iReservationLineId, (int)EldeTro.eJoinType_t.ePropertyOwnerPlus);
                             else
                                 sSql = String.Format("select case when count(ileftId) > 0 then 1 else 0 end from tblJoins where iItemId = {0} and ileftId = {1} and bActive = 1 and iJoinType = {2}",
-                                    RptLine.iItemId, RptLine.iAddsLineId, (int)CJoin.eJoinType.Adds_InvoiceVoucher);
+                                    RptLine.iItemId, RptLine.iAddsLineId, (int)EldeTro.eJoinType_t.ePropertyOwnerPlusExtras);
                             RptLine.bPaid = (_mdb.ExecuteIntScalar(sSql) == 1);
 
-                            if (RptLine.eRptPropOwnerLineType == eRptPropOwnerLineType_t.Line)
+                            if (RptLine.eRptPropOwnerLineType == eRptPropOwnerLineType_t.Lina)
                             {
                                 sSql = String.Format("select sRemark from tblRemarks where iItemId = {0} and iRefId = {1} and iRefType = {2}",
-                                    RptLine.iItemId, RptLine.iOrderId, (int)CRemarks.eRefType.PropertyOwnerRpt);
+                                    RptLine.iItemId, RptLine.iOrderId, (int)EldeTro.etblTextRefType_t.PropertyOwnerRemark);
                                 try
                                 {
                                     RptLine.sRemark = _mdb.ExecuteScaler(sSql);
@@ -943,7 +943,7 @@ namespace MidaLia.MyClasses
                         {
                             CRptPropOwner_Line_2 RptLine;
                             RptLine = new CRptPropOwner_Line_2();
-                            RptLine.eRptPropOwnerLineType = eRptPropOwnerLineType_t.Maintenance;
+                            RptLine.eRptPropOwnerLineType = eRptPropOwnerLineType_t.Maint;
                             _lstLines.Add(RptLine);
                             RptLine.iItemId = Convert.ToInt16(dr["iItemId"]);
                             RptLine.iSubItemId = Convert.ToInt32(dr["iSubItemId"]);

@@ -22,12 +22,12 @@ namespace MidaLia.MyClasses
         {
             _mdb = a_mdb;
             _Token = a_Token;
-            // Only the value "1" switches to PropertyOwnerComissionsPlusOtherIncome. Any other
+            // Only the value "1" switches to Lina_amount. Any other
             // value leaves the enum at its default, and Fill compares that default with
-            // PropertyOwnerComission.
+            // PropOwner_Amount.
             if (_mdb.GetParam(_Token.iItemId, "iPropMng_FixedAmountType") == "1")
             {
-                _eFixedField = GalvaRix.Reports.eFixedField_t.PropertyOwnerComissionsPlusOtherIncome;
+                _eFixedField = GalvaRix.Reports.eFixedField_t.Lina_amount;
             }
         }
 
@@ -60,7 +60,7 @@ namespace MidaLia.MyClasses
                 GalvaRix.CStat2 oStat = new GalvaRix.CStat2(new EZdb.CDBInterface(_mdb), _Token.eLang);
                 EldeTro.cStat2_ReportType_e eReportType = EldeTro.cStat2_ReportType_e.eExpenses;
                 bool bAllParams = true;
-                var ds = oStat.dsIncomeDetails(GalvaRix.eFillSource_t.ewith_iItemId, _Token.iItemId, 0, q, dtStart, dtEnd, eReportType, bAllParams);
+                var ds = oStat.dsIncomeDetails(GalvaRix.eFillSource_t.UserRequest, _Token.iItemId, 0, q, dtStart, dtEnd, eReportType, bAllParams);
 
                 System.Data.DataSet ds1;
 
@@ -74,12 +74,12 @@ namespace MidaLia.MyClasses
                     o.iRoomId = Convert.ToInt16(dr["iRoomId"]);
                     o.iOrderId = Convert.ToInt32(dr["iOrderId"]);
                     o.eRptPropOwnerLineType = (GalvaRix.Reports.eRptPropOwnerLineType_t)Convert.ToInt32(dr["iLineSource"]);
-                    if (o.eRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Adds)
+                    if (o.eRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Extra)
                     {
                         o.iAddsLineId = Convert.ToInt32(dr["iAddsLineId"]);
                     }
                     o.dtStart = Convert.ToDateTime(dr["dtStart"]);
-                    if (o.eRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Reservations)
+                    if (o.eRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Lina)
                     {
                         // The stored end is the last night, so one day is added to get the
                         // checkout date. A stay with dtStart on the 1st and dtEnd on the 3rd
@@ -104,15 +104,15 @@ namespace MidaLia.MyClasses
                         o.sRoomName = st.sRoomName;
                         o.sSIName = st.sSIName;
 
-                        if (o.eRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Reservations)
+                        if (o.eRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Lina)
                         {
                             stQ = string.Format("select case when count(ileftId) > 0 then 1 else 0 end from tblJoins where iItemId = {0} and ileftId = {1} and bActive = 1 and iJoinType = {2}",
-                                o.iItemId, o.iReservationsLineId, (short)GalvaRix.eJoinType_t.ePropertyOwnerPlus);
+                                o.iItemId, o.iReservationsLineId, (short)EldeTro.eJoinType_t.ePropertyOwnerPlus);
                         }
                         else
                         {
                             stQ = string.Format("select case when count(ileftId) > 0 then 1 else 0 end from tblJoins where iItemId = {0} and ileftId = {1} and bActive = 1 and iJoinType = {2}",
-                                o.iItemId, o.iAddsLineId, (short)GalvaRix.eJoinType_t.ePropertyOwnerPlusExtras);
+                                o.iItemId, o.iAddsLineId, (short)EldeTro.eJoinType_t.ePropertyOwnerPlusExtras);
                         }
 
                         // Booking lines and extras lines use different join types to mark their
@@ -121,10 +121,10 @@ namespace MidaLia.MyClasses
                         o.bPaid = _mdb.ExecuteIntScalar(stQ) == 1;
 
 
-                        if (o.eRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Reservations)
+                        if (o.eRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Lina)
                         {
                             stQ = string.Format("select sRemark from tblRemarks where iItemId = {0} and iRefId = {1} and iRefType = {2}",
-                                o.iItemId, o.iOrderId, (int)GalvaRix.eRemarkType_t.Reservations);
+                                o.iItemId, o.iOrderId, (int)EldeTro.etblTextRefType_t.Reservation);
 
                             // A failing remark lookup is ignored, so the line keeps its default
                             // remark.
@@ -155,7 +155,7 @@ namespace MidaLia.MyClasses
                     o.cExchangeRate = Convert.ToDecimal(dr["cExchangeRate"]);
                     o.iCurrency = Convert.ToInt16(dr["iCurrency"]);
 
-                    if (o.eRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Reservations)
+                    if (o.eRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Lina)
                     {
                         // Amounts are divided by the exchange rate to convert them to the line's
                         // currency. A rate of 0 gives 0 instead of a division error.
@@ -245,7 +245,7 @@ namespace MidaLia.MyClasses
                     // 540.
                     if (o.cPropertyOwnerFixed > 0)
                     {
-                        if (_eFixedField == GalvaRix.Reports.eFixedField_t.PropertyOwnerComission)
+                        if (_eFixedField == GalvaRix.Reports.eFixedField_t.PropOwner_Amount)
                         {
                             o.cPropOwner_1 = o.cPropertyOwnerFixed;
                         }
@@ -262,11 +262,11 @@ namespace MidaLia.MyClasses
                     {
                         switch (o.eRptPropOwnerLineType)
                         {
-                            case GalvaRix.Reports.eRptPropOwnerLineType_t.Reservations:
+                            case GalvaRix.Reports.eRptPropOwnerLineType_t.Lina:
                                 o.cPropOwner_1 = o.cPrice_1 * o.cPropOwnerPercent / 100;
                                 break;
 
-                            case GalvaRix.Reports.eRptPropOwnerLineType_t.Adds:
+                            case GalvaRix.Reports.eRptPropOwnerLineType_t.Extra:
                                 int iOrderedExtraId = Convert.ToInt32(dr["iExtraId"]);
                                 GalvaRix.CExtrasList lstExtras;
                                 if (_lstItems_lstExtras.ContainsKey(o.iItemId))
@@ -338,7 +338,7 @@ namespace MidaLia.MyClasses
                         // currency with no conversion.
                         o.cPropOwner_1 = o.cPropOwner_0 = o.cPrice_1;
                         o.dtEnd = o.dtStart = Convert.ToDateTime(dr["dtValue"]);
-                        o.eRptPropOwnerLineType = GalvaRix.Reports.eRptPropOwnerLineType_t.Expenses;
+                        o.eRptPropOwnerLineType = GalvaRix.Reports.eRptPropOwnerLineType_t.Expense;
                         o.iCurrency = _Token.iCountryCurrency;
                         o.iExtraId = Convert.ToInt16(dr["iExpenseId"]);
                         o.iItemId = Convert.ToInt16(dr["iItemId"]);
@@ -391,7 +391,7 @@ namespace MidaLia.MyClasses
                         o.cPrice_0 = o.cPrice_1 = o.cGrossPrice = Convert.ToDecimal(dr["cCost"]);
                         o.cPropOwner_1 = o.cPropOwner_0 = o.cPrice_1;
                         o.dtEnd = o.dtStart = Convert.ToDateTime(dr["dtValue"]);
-                        o.eRptPropOwnerLineType = GalvaRix.Reports.eRptPropOwnerLineType_t.Maintenance;
+                        o.eRptPropOwnerLineType = GalvaRix.Reports.eRptPropOwnerLineType_t.Maint;
                         o.iCurrency = _Token.iCountryCurrency;
                         o.iItemId = Convert.ToInt16(dr["iItemId"]);
                         o.iOrderId = 0;
@@ -482,7 +482,7 @@ namespace MidaLia.MyClasses
                 bool bOk = true;
 
                 // Extras lines with no owner share are left out of the report.
-                if (o.eRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Adds)
+                if (o.eRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Extra)
                 {
                     if (o.cPropOwner_1 == 0)
                     {
@@ -516,7 +516,7 @@ namespace MidaLia.MyClasses
 
                         switch (o.eRptPropOwnerLineType)
                         {
-                            case GalvaRix.Reports.eRptPropOwnerLineType_t.Adds:
+                            case GalvaRix.Reports.eRptPropOwnerLineType_t.Extra:
 
                                 GalvaRix.CExtrasList lstExtras;
                                 if (_lstItems_lstExtras.ContainsKey(o.iItemId))
@@ -536,8 +536,8 @@ namespace MidaLia.MyClasses
                                 r["sDesc"] = lstExtras.GetExtraBy_iExtraId(o.iExtraId).sDesc;
                                 break;
 
-                            case GalvaRix.Reports.eRptPropOwnerLineType_t.Expenses:
-                            case GalvaRix.Reports.eRptPropOwnerLineType_t.Maintenance:
+                            case GalvaRix.Reports.eRptPropOwnerLineType_t.Expense:
+                            case GalvaRix.Reports.eRptPropOwnerLineType_t.Maint:
                                 r["sDesc"] = o.sDesc;
                                 break;
                         }
@@ -621,5 +621,44 @@ namespace MidaLia.MyClasses
         }
 
 
+    }
+
+    /// <summary>
+    /// One line of the property-owner statement, as CRptPropertyOwner.Fill builds it.
+    /// </summary>
+    class CRptPropertyOwner_Line
+    {
+        public GalvaRix.Reports.eRptPropOwnerLineType_t eRptPropOwnerLineType;
+        public short iItemId;
+        public int iSubItemId;
+        public short iRoomId;
+        public int iOrderId;
+        public int iReservationsLineId;
+        public int iAddsLineId;
+        public short iExtraId;
+        public short iAgentId;
+        public int iClientId;
+        public string sClientName = "";
+        public int iPropOwnerId;
+        public decimal cPropOwnerPercent;
+        public short iRoomsGroup;
+        public string sRoomName = "";
+        public string sSIName = "";
+        public string sDesc = "";
+        public string sRemark = "";
+        public DateTime dtStart;
+        public DateTime dtEnd;
+        public short iNights;
+        public bool bPaid;
+        public short iCurrency;
+        public decimal cExchangeRate;
+        public decimal cGrossPrice;
+        public decimal cAgentFixed;
+        public decimal cAgent_1;
+        public decimal cPrice_0;
+        public decimal cPrice_1;
+        public decimal cPropertyOwnerFixed;
+        public decimal cPropOwner_0;
+        public decimal cPropOwner_1;
     }
 }

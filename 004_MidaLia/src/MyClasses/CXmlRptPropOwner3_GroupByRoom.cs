@@ -171,16 +171,16 @@ namespace MidaLia.MyClasses
                 GalvaRix.Reports.eRptPropOwnerLineType_t iRptPropOwnerLineType = (GalvaRix.Reports.eRptPropOwnerLineType_t)Convert.ToInt32(drv["iLineType"]);
                 switch (iRptPropOwnerLineType)
                 {
-                    case GalvaRix.Reports.eRptPropOwnerLineType_t.RENT:
+                    case GalvaRix.Reports.eRptPropOwnerLineType_t.Lina:
                         PTotals.cRent += cLocalAmount;
                         break;
-                    case GalvaRix.Reports.eRptPropOwnerLineType_t.EXTRAS:
+                    case GalvaRix.Reports.eRptPropOwnerLineType_t.Extra:
                         PTotals.cExtras += cLocalAmount;
                         break;
-                    case GalvaRix.Reports.eRptPropOwnerLineType_t.MNGMNT_FEE_KEEP:
+                    case GalvaRix.Reports.eRptPropOwnerLineType_t.MngFee:
                         PTotals.cMngFee += cLocalAmount;
                         break;
-                    case GalvaRix.Reports.eRptPropOwnerLineType_t.EXPENSE:
+                    case GalvaRix.Reports.eRptPropOwnerLineType_t.Expense:
                         PTotals.cExpense += cLocalAmount;
                         break;
                 }
@@ -201,7 +201,7 @@ namespace MidaLia.MyClasses
 
                 // Room names are taken only from RENT lines. A room with no rent line gets an
                 // empty sRoomName.
-                if (iRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.RENT && sRoomName.Length > 0 && !dicPropRooms.ContainsKey(Room))
+                if (iRptPropOwnerLineType == GalvaRix.Reports.eRptPropOwnerLineType_t.Lina && sRoomName.Length > 0 && !dicPropRooms.ContainsKey(Room))
                     dicPropRooms.Add(Room, sRoomName);
 			}
 
@@ -378,4 +378,26 @@ namespace MidaLia.MyClasses
 			return(objDoc.OuterXml);
 		}
 	}
+
+    /// <summary>
+    /// Key of the per-room totals: the same room id under two items or two owners is kept apart.
+    /// </summary>
+    public struct ST_RoomKey
+    {
+        public short iItemId;
+        public int iPropOwnerId;
+        public short iRoomId;
+    }
+
+    /// <summary>
+    /// One room's totals per category column and the owner's share.
+    /// </summary>
+    public struct ST_PTotals
+    {
+        public decimal cRent;
+        public decimal cExtras;
+        public decimal cExpense;
+        public decimal cMngFee;
+        public decimal cPropertyOwner;
+    }
 }

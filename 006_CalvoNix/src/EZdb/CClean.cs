@@ -12,7 +12,7 @@ namespace EZdb
         public bool bCheckOut;
         public bool bDaily;
         public bool bAutoClean;
-        public DateTime dTime;
+        public double dTime;
     }
     /// <summary>A cleaning type timed for one room (RoomsCleanTime).</summary>
     public class CClean_Room : CClean

@@ -345,7 +345,7 @@ namespace EZdb
 
         public override DataSet dsInvoiceLines(Int16 iItemId, Int32 iInvoiceInternalKey, bool bTempInvoice)
         {
-            return Q("select * from " + InvTbl("InvoiceLines", bTempInvoice) + " where iItemId = @iItemId and iInvoiceInternalKey = @iKey order by iLineId", "@iItemId", iItemId, "@iKey", iInvoiceInternalKey);
+            return Q("select *, sDesc as sLineDesc, cAmount as cLinePrice from " + InvTbl("InvoiceLines", bTempInvoice) + " where iItemId = @iItemId and iInvoiceInternalKey = @iKey order by iLineId", "@iItemId", iItemId, "@iKey", iInvoiceInternalKey);
         }
 
         private const String sIJ = "select J.*, IH.iInvoiceId, IH.iInvoiceType, IH.iInvoiceInternalKey from InvoiceJoin J left join InvoiceHeader IH on IH.iItemId = J.iItemId and IH.iInvoiceInternalKey = J.iInvInternalKey where J.iItemId = @iItemId ";

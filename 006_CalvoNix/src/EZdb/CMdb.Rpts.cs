@@ -131,15 +131,23 @@ namespace EZdb
         #region Invoices
         public DataSet dsInvoiceHeader(short iItemId, int iInvoiceInternalKey, bool bHeadOffice)
         {
-            return Q("select * from InvoiceHeader where (@bHeadOffice = 1 or iItemId = @iItemId) and iInvoiceInternalKey = @iKey", I("@bHeadOffice", bHeadOffice ? 1 : 0), I("@iItemId", iItemId), I("@iKey", iInvoiceInternalKey));
+            // As the POS print reads it (GarbeZa.CPosPrn_Invoice): cVatPrice the VAT amount, cVat the lines' VAT rate.
+            return Q("select IH.iItemId, IH.iInvoiceInternalKey, IH.iInvoiceId, IH.iInvoiceType, IH.iResItemId, IH.iHPIndex, IH.iClientId, IH.iOrderId, IH.cAmount, IH.cDiscount, " +
+                "IH.cExchangeRate, IH.cNikuyMasBaMakor, IH.iCurrency, IH.iTenderCurrency, IH.bClientNoVat, IH.bPriceWithNoVat, IH.bLocationHeadOffice, IH.iCashRegistrNo, IH.iAttribution, " +
+                "IH.sRemark, IH.sInvFixedDetails, IH.dtCreated, IH.dtValue, IH.bPrint, IH.bStatus, IH.cVat as cVatPrice, IH.cAmount - IH.cVat as cPriceBeforeVat, IH.cAdvance, IH.iUpdateBy as iClerkId, " +
+                "IH.cAmount as cTotal, IH.dtPayment, ifnull((select max(IL.cVat) from InvoiceLines IL where IL.iItemId = IH.iItemId and IL.iInvoiceInternalKey = IH.iInvoiceInternalKey), 0) as cVat " +
+                "from InvoiceHeader IH where (@bHeadOffice = 1 or IH.iItemId = @iItemId) and IH.iInvoiceInternalKey = @iKey", I("@bHeadOffice", bHeadOffice ? 1 : 0), I("@iItemId", iItemId), I("@iKey", iInvoiceInternalKey));
         }
         public DataSet dsInvoiceLines(short iItemId, int iInvoiceInternalKey, bool bHeadOffice)
         {
-            return Q("select * from InvoiceLines where (@bHeadOffice = 1 or iItemId = @iItemId) and iInvoiceInternalKey = @iKey order by iLineId", I("@bHeadOffice", bHeadOffice ? 1 : 0), I("@iItemId", iItemId), I("@iKey", iInvoiceInternalKey));
+            return Q("select *, sDesc as sLinedesc, cAmount as cLinePrice, case when cUnitPrice * iQty <> 0 then (1 - cAmount / (cUnitPrice * iQty)) * 100 else 0 end as cDiscountPercent " +
+                "from InvoiceLines where (@bHeadOffice = 1 or iItemId = @iItemId) and iInvoiceInternalKey = @iKey order by iLineId", I("@bHeadOffice", bHeadOffice ? 1 : 0), I("@iItemId", iItemId), I("@iKey", iInvoiceInternalKey));
         }
         public DataSet dsInvoiceTender(short iItemId, int iInvoiceInternalKey, bool bHeadOffice)
         {
-            return Q("select * from InvoiceTender where (@bHeadOffice = 1 or iItemId = @iItemId) and iInvoiceInternalKey = @iKey", I("@bHeadOffice", bHeadOffice ? 1 : 0), I("@iItemId", iItemId), I("@iKey", iInvoiceInternalKey));
+            // cTenderPrice in the country's currency, cTenderForignPrice in the tender's.
+            return Q("select *, cAmount * case when cExchangeRate > 0 then cExchangeRate else 1 end as cTenderPrice, cAmount as cTenderForignPrice " +
+                "from InvoiceTender where (@bHeadOffice = 1 or iItemId = @iItemId) and iInvoiceInternalKey = @iKey", I("@bHeadOffice", bHeadOffice ? 1 : 0), I("@iItemId", iItemId), I("@iKey", iInvoiceInternalKey));
         }
         /// <summary>The invoice's paid total in the country's currency (cTenderPriceTotal).</summary>
         public DataSet dsInvoiceTenderTotal(short iItemId, int iInvoiceInternalKey, bool bHeadOffice)

@@ -153,6 +153,12 @@ namespace EZdb
             return PostInt("InsUpd_CashRegisterHistory", "iItemId", iItemId, "iLineId", iLineId, "iCashRegisterNo", iCashRegisterNo, "iActionType", iActionType, "iUpdateBy", iUpdateBy, "dtCreated", dtCreated, "sValue", sValue);
         }
 
+        /// <summary>Writes a restaurant table's state (RestaurantTblsStatus); answers the rows written.</summary>
+        public int InsUpdRestaurantTblStatus(short iItemId, short iTableId, string sValue)
+        {
+            return PostInt("InsUpdRestaurantTblStatus", "iItemId", iItemId, "iTableId", iTableId, "sValue", sValue);
+        }
+
         /// <summary>Writes an expense line (tblExpenses); answers its line id, a new one when it has none.</summary>
         public int InsUpdExpense(short iItemId, int iLineId, int iSubItemId, short iRoomId, int iParentLineId, bool bHasChilds, short iExpenseId, DateTime dtCreated, DateTime dtValue, decimal cInputAmount, decimal cAmountNoVat, decimal cVat, decimal cAmount)
         {
@@ -336,6 +342,17 @@ namespace EZdb
         public bool InvoiceSetPrint(short iItemId, int iInvoiceInternalKey)
         {
             return PostBool("InvoiceSetPrint", "iItemId", iItemId, "iInvoiceInternalKey", iInvoiceInternalKey);
+        }
+
+        /// <summary>Sets the amount and VAT of a stored document (lines added to it, GarbeZa.CInvoiceOnLine).</summary>
+        public bool InvoiceSetAmounts(short iItemId, int iInvoiceInternalKey, decimal cAmount, decimal cVat)
+        {
+            return PostBool("InvoiceSetAmounts", "iItemId", iItemId, "iInvoiceInternalKey", iInvoiceInternalKey, "cAmount", cAmount, "cVat", cVat);
+        }
+
+        public bool InvoiceSetRemark(short iItemId, int iInvoiceInternalKey, string sRemark)
+        {
+            return PostBool("InvoiceSetRemark", "iItemId", iItemId, "iInvoiceInternalKey", iInvoiceInternalKey, "sRemark", sRemark);
         }
 
         public int InvoiceCount(short iItemId)

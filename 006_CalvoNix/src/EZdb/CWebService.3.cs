@@ -124,6 +124,65 @@ namespace EZdb
 
         #endregion
 
+        #region The settings tables an off-line station sends when it goes on line (MidaLia.CReplByLocal)
+
+        public bool InsUpdItemBarcode(short iItemId, string sItemInternalCode, string sCode, string sCode2)
+        {
+            return PostBool("InsUpdItemBarcode", "iItemId", iItemId, "sInternalBarcode", sItemInternalCode, "sBarcode", sCode, "sBarcode2", sCode2);
+        }
+
+        public int InsUpdRoomMaintenance(short iItemId, int iLineId, short iRoomId, string sDesc, int iOrderId, DateTime dtCreated, DateTime dtStart, DateTime dtEnd, bool bStatus, bool bDeleted)
+        {
+            return PostInt("InsUpdRoomMaintenance", "iItemId", iItemId, "iLineId", iLineId, "iRoomId", iRoomId, "sDesc", sDesc, "iOrderId", iOrderId, "dtCreated", dtCreated, "dtStart", dtStart, "dtEnd", dtEnd, "bStatus", bStatus, "bDeleted", bDeleted);
+        }
+
+        public int InsUpdRoomInfo(short iItemId, int iLineId, short iRoomId, short iLineType, string sValue, bool bBold, bool bDeleted)
+        {
+            return PostInt("InsUpdRoomInfo", "iItemId", iItemId, "iLineId", iLineId, "iRoomId", iRoomId, "iLineType", iLineType, "sValue", sValue, "bBold", bBold, "bDeleted", bDeleted);
+        }
+
+        public int InsUpdCleanTypes(short iItemId, int iCleanId, string sDesc, string sShortDesc, bool bCheckIn, bool bCheckOut, bool bDaily)
+        {
+            return PostInt("InsUpdCleanTypes", "iItemId", iItemId, "iCleanId", iCleanId, "sDesc", sDesc, "sShortDesc", sShortDesc, "bCheckIn", bCheckIn, "bCheckOut", bCheckOut, "bDaily", bDaily);
+        }
+
+        public int InsUpdRoomsCleanTime(short iItemId, short iRefType, int iSubItemId, short iRoomId, int iCleanId, decimal dTime)
+        {
+            return PostInt("InsUpdRoomsCleanTime", "iItemId", iItemId, "iRefType", iRefType, "iSubItemId", iSubItemId, "iRoomId", iRoomId, "iCleanId", iCleanId, "dTime", dTime);
+        }
+
+        public int InsDeposit(short iItemId, short iResItemId, short iHPIndex, short iDepositId, short iLineStatus, DateTime dtDate, int iUpdateBy)
+        {
+            return PostInt("InsDeposit", "iItemId", iItemId, "iResItemId", iResItemId, "iHPIndex", iHPIndex, "iDepositId", iDepositId, "iLineStatus", iLineStatus, "dtDate", dtDate, "iUpdateBy", iUpdateBy);
+        }
+
+        public bool UpdDepositLine(short iItemId, short iDepositId, int iLineId, int iInvoiceTenderLineId)
+        {
+            return PostBool("UpdDepositLine", "iItemId", iItemId, "iDepositId", iDepositId, "iLineId", iLineId, "iInvoiceTenderLineId", iInvoiceTenderLineId);
+        }
+
+        public int InsUpdHolidays(short iItemId, int iLineId, string sDesc, DateTime dtStart, DateTime dtEnd)
+        {
+            return PostInt("InsUpdHolidays", "iItemId", iItemId, "iLineId", iLineId, "sDesc", sDesc, "dtStart", dtStart, "dtEnd", dtEnd);
+        }
+
+        public bool InsUpdExpensesTypes(short iItemId, short iExpenseId, string sDesc, int iExpenseType, decimal cPartiality, decimal cDepreciation, decimal cVatPartiality)
+        {
+            return PostBool("InsUpdExpensesTypes", "iItemId", iItemId, "iExpenseId", iExpenseId, "sDesc", sDesc, "iExpenseType", iExpenseType, "cPartiality", cPartiality, "cDepreciation", cDepreciation, "cVatPartiality", cVatPartiality);
+        }
+
+        public bool InsUpdCurrencies(short iItemId, short iCurrencyId, string sShortDesc, string sCountryName, string sCurrencySymbol)
+        {
+            return PostBool("InsUpdCurrencies", "iItemId", iItemId, "iCurrencyId", iCurrencyId, "sShortDesc", sShortDesc, "sCountryName", sCountryName, "sCurrencySymbol", sCurrencySymbol);
+        }
+
+        public int InsUpdPriceLevels_BetweenDates(short iItemId, int iLineId, short iPriceLevel, DateTime dtStart, DateTime dtEnd, bool bActive)
+        {
+            return PostInt("InsUpdPriceLevels_BetweenDates", "iItemId", iItemId, "iLineId", iLineId, "iPriceLevel", iPriceLevel, "dtStart", dtStart, "dtEnd", dtEnd, "bActive", bActive);
+        }
+
+        #endregion
+
         public wsSearchHorels_Response AgencyChannels_SearchHotels(wsSearchHorels_Request Request)
         {
             return PostObject<wsSearchHorels_Response>("AgencyChannels_SearchHotels", "iItemId", Request.Id_Hotel, "Request", Request);

@@ -20,6 +20,7 @@ namespace RalteRia.Data.Types
         IncludedInLinePrice = 12,
         BFRe = 13,
         All = 14,
-        DayIn = 15
+        DayIn = 15,
+        Coupon = 16
     }
 }

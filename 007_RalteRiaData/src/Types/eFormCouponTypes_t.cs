@@ -6,7 +6,8 @@ namespace RalteRia.Data.Types
     public enum eFormCouponTypes_t
     {
         Coupons,
-        Vouchers
+        Vouchers,
+        None
 
     }
 }

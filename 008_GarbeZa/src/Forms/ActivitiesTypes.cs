@@ -1,18 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data;
-using System.Data.SqlClient;
 using System.Drawing;
 using System.Windows.Forms;
-using System.Linq;
 using System.Security.Permissions;
-using System.Security.AccessControl;
 using System.Runtime.InteropServices;
-using System.ServiceModel;
 using System.Xml.Linq;
 using EZdb;
-using RalteRia.Data;
 
 namespace GarbeZa.Forms
 {
@@ -41,7 +35,7 @@ namespace GarbeZa.Forms
       _mdb = a_mdb;
 
       // Layout is forced left-to-right for every language except Hebrew.
-      if (_Token.eLang != EldeTro.eLang_t.Hebrew)
+      if (_Token.eLang != EldeTro.eLang_t.Heb)
       {
         this.RightToLeft = RightToLeft.No;
       }
@@ -351,7 +345,7 @@ namespace GarbeZa.Forms
           }
           // ===================================================
 
-          EZdb.CActivityType ActivityType = new EZdb.CActivityType();
+          CActivityType ActivityType = new CActivityType();
           el = webBrowser1.Document.GetElementById("tbsDesc;0");
           for (int i = 0; el != null; i++)
           {
@@ -366,7 +360,7 @@ namespace GarbeZa.Forms
               el = webBrowser1.Document.GetElementById("bActive;" + i.ToString());
               ActivityType.bActive = el.GetAttribute("checked") == Boolean.TrueString;
 
-              ActivityType.iActivityItemId = _Token.iItemId;
+              ActivityType.iItemId = _Token.iItemId;
 
               el = webBrowser1.Document.GetElementById("tbsDesc;" + i.ToString());
               try
@@ -483,7 +477,7 @@ namespace GarbeZa.Forms
       {
         // English forces the "en" input language; other languages use the name passed from the
         // page.
-        if (_Token.eLang == EldeTro.eLang_t.English)
+        if (_Token.eLang == EldeTro.eLang_t.Esh)
         {
           sName = "en";
         }
@@ -668,8 +662,8 @@ namespace GarbeZa.Forms
       webBrowser1.Document.InvokeScript("AddOption", new String[] { el.Id, _Token.Dictionary.Translate("Timing", _Token.eLang) + " " + _Token.Dictionary.Translate("Only", _Token.eLang), "1" });
       // In Hebrew the translated "and" is joined directly to the following word, so no space is
       // added.
-      webBrowser1.Document.InvokeScript("AddOption", new String[] { el.Id, _Token.Dictionary.Translate("Timing", _Token.eLang) + " " + _Token.Dictionary.Translate("and", _Token.eLang) + (_Token.eLang == EldeTro.eLang_t.Hebrew ? "" : " ") + _Token.Dictionary.Translate("ActvTreatTypes", _Token.eLang), "3" });
-      webBrowser1.Document.InvokeScript("AddOption", new String[] { el.Id, _Token.Dictionary.Translate("Timing", _Token.eLang) + " " + _Token.Dictionary.Translate("and", _Token.eLang) + (_Token.eLang == EldeTro.eLang_t.Hebrew ? "" : " ") + _Token.Dictionary.Translate("ActvTreatTypes", _Token.eLang) + " " + _Token.Dictionary.Translate("and", _Token.eLang) + (_Token.eLang == EldeTro.eLang_t.Hebrew ? "" : " ") + _Token.Dictionary.Translate("attendant", _Token.eLang), "7" });
+      webBrowser1.Document.InvokeScript("AddOption", new String[] { el.Id, _Token.Dictionary.Translate("Timing", _Token.eLang) + " " + _Token.Dictionary.Translate("and", _Token.eLang) + (_Token.eLang == EldeTro.eLang_t.Heb ? "" : " ") + _Token.Dictionary.Translate("ActvTreatTypes", _Token.eLang), "3" });
+      webBrowser1.Document.InvokeScript("AddOption", new String[] { el.Id, _Token.Dictionary.Translate("Timing", _Token.eLang) + " " + _Token.Dictionary.Translate("and", _Token.eLang) + (_Token.eLang == EldeTro.eLang_t.Heb ? "" : " ") + _Token.Dictionary.Translate("ActvTreatTypes", _Token.eLang) + " " + _Token.Dictionary.Translate("and", _Token.eLang) + (_Token.eLang == EldeTro.eLang_t.Heb ? "" : " ") + _Token.Dictionary.Translate("attendant", _Token.eLang), "7" });
       webBrowser1.Document.InvokeScript("AddOption", new String[] { el.Id, _Token.Dictionary.Translate("Timing", _Token.eLang) + " " + _Token.Dictionary.Translate("Resource", _Token.eLang), "8" });
       webBrowser1.Document.InvokeScript("AddOption", new String[] { el.Id, _Token.Dictionary.Translate("Timing", _Token.eLang) + " " + _Token.Dictionary.Translate("and", _Token.eLang) + " " + _Token.Dictionary.Translate("Guide", _Token.eLang), "17" });
 

@@ -1,10 +1,8 @@
 using System;
-using System.ComponentModel;
 using System.Data;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Windows.Forms;
-using GalvaRix;
 using EldeTro;
 using EZdb;
 using EZMisc;
@@ -48,7 +46,7 @@ namespace GarbeZa.Forms
                 _iExtraId = a_iExtraId;
             }
 
-            if (_Token.eLang != EldeTro.eLang_t.English)
+            if (_Token.eLang != EldeTro.eLang_t.Esh)
             {
                 // left to right
                 this.RightToLeft = RightToLeft.No;
@@ -271,7 +269,7 @@ namespace GarbeZa.Forms
                     bool bReload = true;
                     // In terminal mode one web service is created on first use and kept for later
                     // clicks.
-                    if (_Token.eAppMode == EldeTro.AppMode.Terminal && _Service == null)
+                    if (_Token.eAppMode == EldeTro.AppMode.OnLine && _Service == null)
                     {
                         _Service = new CWebService(_Token);
                     }
@@ -306,7 +304,7 @@ namespace GarbeZa.Forms
                             // here.
                             joinExtras.iExtraId = Convert.ToInt16(_iExtraId);
 
-                            if (_Token.eAppMode == AppMode.Terminal)
+                            if (_Token.eAppMode == AppMode.OnLine)
                             {
                                 joinExtras._Service = _Service;
                             }
@@ -340,7 +338,7 @@ namespace GarbeZa.Forms
                     }
                     // Replication starts once, after every row has been written. The join-activity
                     // flag on the price list is refreshed afterwards.
-                    if (_Token.eAppMode == AppMode.Terminal)
+                    if (_Token.eAppMode == AppMode.OnLine)
                     {
                         CDoRepl.ReplOnDiferentThread(_Token);
                     }
@@ -362,7 +360,7 @@ namespace GarbeZa.Forms
                     {
                         CActivityJoinExtrasLine delExtras = new CActivityJoinExtrasLine();
                         delExtras._mdb = _mdb;
-                        if (_Token.eAppMode == AppMode.Terminal)
+                        if (_Token.eAppMode == AppMode.OnLine)
                         {
                             if (_Service == null)
                             {
@@ -426,7 +424,7 @@ namespace GarbeZa.Forms
         {
             try
             {
-                if (_Token.eLang == EldeTro.eLang_t.Hebrew)
+                if (_Token.eLang == EldeTro.eLang_t.Heb)
                 {
                     sName = "en";
                 }

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Xsl;
 
-using EZdb;
 using EldeTro;
 using CalvoNix;
 
@@ -65,13 +64,13 @@ namespace GarbeZa.Forms
                 DataSet ds = _mdb.ds(sSqlStatement);
                 _lstActivityTypes = new CActivityTypesList();
                 _lstActivityTypes.ds = ds;
-                CActivityType oActivityType;
+                CActivityTypeBase oActivityType;
                 // Every column goes through Convert.ToInt16, so a value above 32767 or a DBNull in
                 // any column throws. That exception lands in the outer catch and the board is left
                 // unchanged.
                 foreach (DataRow dr in ds.Tables[0].Rows)
                 {
-                    oActivityType = new CActivityType();
+                    oActivityType = new CActivityTypeBase();
 
                     oActivityType.iActivityId = System.Convert.ToInt16(dr["iActivityId"]);
                     oActivityType.iActivityItemId = System.Convert.ToInt16(dr["iActivityItemId"]);
@@ -90,7 +89,7 @@ namespace GarbeZa.Forms
 
                 // _dsWorkers is loaded only for the staff view. The else branch further down reads
                 // it whenever the view is not ActvTable.
-                if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.StaffTable)
+                if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByAttendant)
                 {
                     sSqlStatement = "select iItemId, iWorkerId, sName, 1 as iVacancy, 1 as bIsWorking" +
                                     " from ServiceWorkers where iItemId = @iItemId and bActive = 1 and iWorkerType = 1" +
@@ -181,7 +180,7 @@ namespace GarbeZa.Forms
                     elHour.AppendChild(el);
                 }
 
-                if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ActvTable)
+                if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByRoom)
                 {
                     elTable = docXml.CreateElement("Table");
                     root.AppendChild(elTable);
@@ -189,7 +188,7 @@ namespace GarbeZa.Forms
                     // The index starts at -1 and is incremented first, so the first row gets index
                     // 0 and is marked even for row striping.
                     int index = -1;
-                    foreach (CActivityType oActivityTypeIndex in _lstActivityTypes.lst.Values)
+                    foreach (CActivityTypeBase oActivityTypeIndex in _lstActivityTypes.lst.Values)
                     {
                         index++;
                         elRow = docXml.CreateElement("Activity");

@@ -11,8 +11,6 @@ using System.Web;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using RalteRia.Data.Types;
-using RalteRia.Data.Types.Helpers;
-using RalteRia.Data.Types.PrivateFieldsTypes;
 
 namespace GarbeZa.Forms
 {
@@ -169,7 +167,7 @@ namespace GarbeZa.Forms
 
               for (int i = 0; i < _lstActivityTypes.lst.Count; i++)
               {
-                CActivityType lstActType = (CActivityType)_lstActivityTypes.lst.Values.ToList()[i];
+                CActivityTypeBase lstActType = (CActivityTypeBase)_lstActivityTypes.lst.Values.ToList()[i];
 
                 webBrowser1.Document.InvokeScript("GroupSched_TblRooms_AddRow", new[] { (i).ToString() });
 
@@ -199,7 +197,7 @@ namespace GarbeZa.Forms
               }
               // The first activity type decides for the whole table: type above 1 loads workers,
               // otherwise all worker and treatment controls are hidden.
-              if (((CActivityType)_lstActivityTypes.lst.Values.ToList()[0]).iActivityType > 1)
+              if (((CActivityTypeBase)_lstActivityTypes.lst.Values.ToList()[0]).iActivityType > 1)
               {
                 long iTreat = 0;
                 iTreat = iGroupSched_TreatType;
@@ -319,7 +317,7 @@ namespace GarbeZa.Forms
             {
               aLine = _lstActivities.lst[i];
               aLine.iActvInterval = _iActvInterval;
-              if (_eActvBooard_ViewType == eActvBooard_ViewType_t.eActvBooard_ByResource)
+              if (_eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom)
               {
                 // In the by-resource view a line counts toward the total when it has an activity
                 // (or -1) and a positive quantity; in the worker view it needs a worker instead.
@@ -381,7 +379,7 @@ namespace GarbeZa.Forms
 
           if (_bStatus)
           {
-            if (_eActvBooard_ViewType == eActvBooard_ViewType_t.eActvBooard_ByResource)
+            if (_eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom)
             {
               for (int i = 0; i < _lstActivities.lst.Count; i++)
               {
@@ -472,7 +470,7 @@ namespace GarbeZa.Forms
                 Line.iAddsLineId = _lstActivities.iAddsLineId;
                 // bVacancy fills iStatus with the failure reason read below: 2 means no vacancy, 4
                 // a worker conflict, anything else a general message.
-                bStatus = Line.bVacancy(ref iStatus);
+                bStatus = Line.bVacancy(out iStatus);
               }
             }
             catch
@@ -499,7 +497,7 @@ namespace GarbeZa.Forms
                     iLnWorker = j;
                     // The line's own iAddsLineId is passed along with iStatus in this per-worker
                     // check.
-                    bStatus = Line.bVacancy(ref iStatus, Line.iAddsLineId);
+                    bStatus = Line.bVacancy(out iStatus, Line.iAddsLineId);
                   }
                 }
               }
@@ -545,7 +543,7 @@ namespace GarbeZa.Forms
           }
           break;
         case "Cell":
-          if (_eActvBooard_ViewType == eActvBooard_ViewType_t.eActvBooard_ByResource)
+          if (_eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom)
           {
             el = webBrowser1.Document.GetElementById("ddliActivityId;" + _iCurrActivityIndex.ToString());
             // Dropdowns marked NeedFill are filled lazily before a value can be selected.
@@ -611,9 +609,9 @@ namespace GarbeZa.Forms
           string sRemark = el.GetAttribute("sRemark");
           SimpleInput frmInput = new SimpleInput(_Token, _mdb, _mdb.Translate("remark", _Token.eLang) + ":");
           frmInput.Name = frmInput.Text = "Remark";
-          if (_Token.eLang == eLang_t.Hebrew)
+          if (_Token.eLang == eLang_t.Heb)
           {
-            frmInput.Dir = eDir_t.RightToLeft;
+            frmInput.Dir = eDir_t.rtl;
           }
           if (sRemark != null && sRemark.Length > 0)
           {

@@ -122,7 +122,7 @@ namespace GarbeZa.Forms
                         string[] sActIt = he.GetAttribute("sActivityId").Split(Convert.ToChar(";"));
                         sActivityItemId = Convert.ToInt16(sActIt[0]);
                         sActivityId = Convert.ToInt16(sActIt[1]);
-                        CActivityType oActivityType = (CActivityType)_lstActivityTypes[sActivityItemId, sActivityId];
+                        CActivityTypeBase oActivityType = (CActivityTypeBase)_lstActivityTypes[sActivityItemId, sActivityId];
                         oActivityType.bAutoSched_OnBlockGame = he.GetAttribute("checked") == true.ToString() ? true : false;
                         lstActivityTypes.Add(new COrderKey(oActivityType.iActivityItemId, oActivityType.iActivityId), oActivityType);
                     }

@@ -102,11 +102,11 @@ namespace GarbeZa.Forms
                 // In the resources view an option value is "iActivityItemId;iActivityId" with
                 // "0;0" for "select". In the worker view it is the worker id with "0", and only
                 // workers with bIsWorking=1 are listed, sorted by name.
-                if (_eActvBooard_ViewType == eActvBooard_ViewType_t.Resources)
+                if (_eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom)
                 {
                     webBrowser1.Document.InvokeScript("AddOption", new[] { eNew.Id, _mdb.Translate("select", _Token.eLang), "0;0" });
 
-                    foreach (CActivityType ActivityType in _lstActivityTypes.lst.Values)
+                    foreach (CActivityTypeBase ActivityType in _lstActivityTypes.lst.Values)
                         webBrowser1.Document.InvokeScript("AddOption", new[] { eNew.Id, ActivityType.sDesc, ActivityType.iActivityItemId + ";" + ActivityType.iActivityId });
                 }
                 else
@@ -475,11 +475,11 @@ namespace GarbeZa.Forms
                             // reloaded.
                             BCActivityLine eActivity = _lstActivities.lst[_iCurrActivityIndex];
 
-                            if (_eActvBooard_ViewType == eActvBooard_ViewType_t.Resources)
+                            if (_eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom)
                             {
                                 if (
-                                    (((CActivityType)_lstActivityTypes[eActivity.iActivityItemId, (int)eActivity.iActivityId]).iActivityType &
-                                        eActivityType_t.Schedule_Cleaner) > 0 && eActivity.iQty > 1
+                                    (((CActivityTypeBase)_lstActivityTypes[eActivity.iActivityItemId, (int)eActivity.iActivityId]).iActivityType &
+                                        (int)eActivityType_t.Attendant) > 0 && eActivity.iQty > 1
                                    )
                                 {
                                     eDDL = webBrowser1.Document.GetElementById("ddliQty;" + _iCurrActivityIndex.ToString());
@@ -503,14 +503,14 @@ namespace GarbeZa.Forms
 
                             bool bTryToSignWorker = false;
                             Int32 iTypeId = 0;
-                            if (_eActvBooard_ViewType == eActvBooard_ViewType_t.Resources)
+                            if (_eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom)
                             {
-                                iTypeId = ((CActivityType)_lstActivityTypes[eActivity.iActivityItemId, (int)eActivity.iActivityId]).iActivityType;
+                                iTypeId = ((CActivityTypeBase)_lstActivityTypes[eActivity.iActivityItemId, (int)eActivity.iActivityId]).iActivityType;
                                 // In the resources view, a worker is assigned for cleaner or
                                 // resource types only when the quantity is 1. Guide types qualify
                                 // at any quantity.
-                                if ((iTypeId & eActivityType_t.Schedule_Cleaner) > 0 && eActivity.iQty == 1
-                                    || ((iTypeId & eActivityType_t.Schedule_Resource) > 0 && eActivity.iQty == 1 || (iTypeId & eActivityType_t.Schedule_Guide) > 0))
+                                if ((iTypeId & (int)eActivityType_t.Attendant) > 0 && eActivity.iQty == 1
+                                    || ((iTypeId & (int)eActivityType_t.Resource) > 0 && eActivity.iQty == 1 || (iTypeId & (int)eActivityType_t.Guide) > 0))
                                     bTryToSignWorker = true;
                             }
                             else
@@ -520,9 +520,9 @@ namespace GarbeZa.Forms
 
                             if (bTryToSignWorker)
                             {
-                                if (_eActvBooard_ViewType == eActvBooard_ViewType_t.Resources)
+                                if (_eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom)
                                 {
-                                    if ((iTypeId & eActivityType_t.Schedule_Cleaner) > 0)
+                                    if ((iTypeId & (int)eActivityType_t.Attendant) > 0)
                                     {
                                         dsVacancy = GetdsVacancyWorkers(_mdb, eActivity.iActivityItemId, eActivity.iAddsLineId, eActivity.iIndex, eActivity.iTreatId, eActivity.dtStart, eActivity.dtEnd);
 
@@ -552,7 +552,7 @@ namespace GarbeZa.Forms
                                             sId = "0";
                                         eDDL.SetAttribute("name", sId);
                                     }
-                                    else if ((iTypeId & eActivityType_t.Schedule_Resource) > 0)
+                                    else if ((iTypeId & (int)eActivityType_t.Resource) > 0)
                                     {
                                         dsVacancy = GetdsVacancyResources(_mdb, eActivity.iActivityItemId, eActivity.iAddsLineId, eActivity.iIndex, eActivity.iActivityId, eActivity.dtStart, eActivity.dtEnd);
 
@@ -581,7 +581,7 @@ namespace GarbeZa.Forms
                                     // This is a separate check rather than an else branch, so a
                                     // type flagged both as guide and as cleaner or resource ends
                                     // with the guide list.
-                                    if ((iTypeId & eActivityType_t.Schedule_Guide) > 0)
+                                    if ((iTypeId & (int)eActivityType_t.Guide) > 0)
                                     {
                                         dsVacancy = GetdsVacancyGuides(_mdb, eActivity.iActivityItemId, eActivity.iAddsLineId, eActivity.iIndex, eActivity.iTreatId, eActivity.dtStart, eActivity.dtEnd, eActivity.iActivityItemId, eActivity.iActivityId);
 
@@ -761,11 +761,11 @@ namespace GarbeZa.Forms
         {
             HtmlElement eCell;
 
-            if (_eActvBooard_ViewType == eActvBooard_ViewType_t.Resources)
+            if (_eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom)
             {
                 for (int iRow = 0; iRow < _lstActivityTypes.lst.Count; iRow++)
                 {
-                    CActivityType rw = (CActivityType)_lstActivityTypes[iRow];
+                    CActivityTypeBase rw = (CActivityTypeBase)_lstActivityTypes[iRow];
                     // Cells are walked in _iActvInterval minute steps across the working hours.
                     // With hours 8 to 20 and a 30 minute interval, that gives 24 time cells per
                     // resource unit.

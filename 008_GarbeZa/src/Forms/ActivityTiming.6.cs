@@ -31,7 +31,7 @@ namespace GarbeZa.Forms
             int iMaxQty = 0;
             System.Data.DataSet ds;
 
-            if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.Activity)
+            if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByRoom)
             {
 
                 // A line with no activity gets one from ActivitiesJoinExtras only when min equals
@@ -274,10 +274,10 @@ namespace GarbeZa.Forms
             EldeTro.BCActivityLine LinaLine = _lstActivities.lst[iLine];
 
 
-            if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.Activity)
+            if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByRoom)
             {
 
-                EZdb.CActivityType activityType = _lstActivityTypes[LinaLine.iActivityItemId, LinaLine.iActivityId] as EZdb.CActivityType;
+                EldeTro.CActivityTypeBase activityType = _lstActivityTypes[LinaLine.iActivityItemId, LinaLine.iActivityId] as EldeTro.CActivityTypeBase;
 
 
                 if (activityType != null)

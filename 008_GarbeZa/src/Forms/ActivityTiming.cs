@@ -19,14 +19,14 @@ namespace GarbeZa.Forms {
 	[ComVisible(true), PermissionSet(SecurityAction.Demand, Name="FullTrust")]
 	public partial class ActivityTiming : Form {
 		#region private members 
-		private eActvBooard_ViewType_t _eActvBooard_ViewType = eActvBooard_ViewType_t.Item;
+		private eActvBooard_ViewType_t _eActvBooard_ViewType = eActvBooard_ViewType_t.ByRoom;
 		private CItem _Item;
 		private string _sDesc = "";
 		private CMdb _mdb;
 		private CInfoToken _Token;
 		private CDBInterface _DBInterface;
 		private CWebService _Service;
-		private DateTime _dtDate;
+		private DateTime __dtDate;
 		private bool _bStatus;
 		private BClstActivities _lstActivities;
 		private BClstActivities _lstActivitiesOriginal;
@@ -82,7 +82,7 @@ namespace GarbeZa.Forms {
 			_dtOrderEnd = a_dtOrderEnd;
 			_Token = a_Token;
 			_mdb = a_mdb;
-			if (_Token.eAppMode == AppMode.Debug) {
+			if (_Token.eAppMode == AppMode.OnLine) {
 				_Service = new CWebService(_Token);
 			}
 			_DBInterface = new CDBInterface(_mdb, _Service);
@@ -121,7 +121,7 @@ namespace GarbeZa.Forms {
 			else {
 				_sDesc = a_mdb.Translate("Guest Room", _Token.eLang);
 			}
-			if (_Token.eLang != eLang_t.eng) {
+			if (_Token.eLang != eLang_t.Esh) {
 				RightToLeft = RightToLeft.No;
 			}
 			Text = a_mdb.Translate(Text, _Token.eLang);
@@ -308,7 +308,7 @@ namespace GarbeZa.Forms {
 			_sTranslation_Minutes = _mdb.Translate("Minutes", _Token.eLang);
 			// In the workers view the activity and attendant labels are swapped, and the
 			// recurrence, group and workers-board controls are hidden.
-			if (_eActvBooard_ViewType == eActvBooard_ViewType_t.Workers) {
+			if (_eActvBooard_ViewType == eActvBooard_ViewType_t.ByAttendant) {
 				var el = webBrowser1.Document.GetElementById("lblBy");
 				el.InnerHtml = _mdb.Translate("By", _Token.eLang) + " " + _mdb.Translate("attendant", _Token.eLang);
 				el = webBrowser1.Document.GetElementById("RecurrenceArea_Header;1");
@@ -356,7 +356,7 @@ namespace GarbeZa.Forms {
 				foreach (var a in _lstActivities.lst) {
 					MarkActivityOnBoard(a);
 				}
-				if (_eActvBooard_ViewType == eActvBooard_ViewType_t.Item) {
+				if (_eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom) {
 					bool bActivity = false;
 					var a = _lstActivities.lst[0];
 					try {
@@ -366,7 +366,7 @@ namespace GarbeZa.Forms {
 					}
 					catch { }
 					if (bActivity) {
-						var AType = (_lstActivityTypes.lst.Values.ToList())[0] as CActivityType;
+						var AType = (_lstActivityTypes.lst.Values.ToList())[0] as CActivityTypeBase;
 						var iActivityType = AType.iActivityType;
 						// When bit 0x2 of the type is clear, the quantity is capped by the type's
 						// quantity. For example, 5 ordered with a type quantity of 3 gives 3.
@@ -432,7 +432,7 @@ namespace GarbeZa.Forms {
 					catch { }
 					iActivitiesQty += iQty;
 					el = webBrowser1.Document.GetElementById(
-							(_eActvBooard_ViewType == eActvBooard_ViewType_t.Item ? "ddliActivityId;"
+							(_eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom ? "ddliActivityId;"
 									: "ddliWorkerId;") + i.ToString());
 					bCont = el.GetAttribute("value") != "0";
 					if (iQty == 0) {
@@ -574,7 +574,7 @@ namespace GarbeZa.Forms {
 						if (iQty > 0) {
 							for (var j = 0; j < iQty; j++) {
 								HtmlElement el;
-								if (_eActvBooard_ViewType == eActvBooard_ViewType_t.Item) {
+								if (_eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom) {
 									el = webBrowser1.Document.GetElementById(
 										"Cell;"
 										+ iActivityItemId.ToString() + ";"

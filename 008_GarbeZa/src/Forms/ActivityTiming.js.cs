@@ -58,7 +58,7 @@ namespace GarbeZa.Forms
 
                     // In Activities view this control holds a worker id. In People view it holds
                     // "activityItemId;activityId".
-                    if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.Activities)
+                    if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByRoom)
                     {
                         t = 0;
                         // A value that cannot be read leaves 0, which clears the worker on the
@@ -91,13 +91,13 @@ namespace GarbeZa.Forms
                         // In Activities view the worker list depends on the treatment, so it is
                         // reloaded. In People view the row is saved again through the end-time
                         // handler.
-                        if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.Activities)
+                        if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByRoom)
                         {
                             ddl = webBrowser1.Document.GetElementById("ddliWorkerId;" + iRow.ToString());
                             ddl.SetAttribute("name", "NeedFill");
                             ddl_Click(ddl.Id);
                         }
-                        if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.People)
+                        if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByAttendant)
                             ddl_Change("ddlTmEnd;" + s[1]);
                     }
                     catch { }
@@ -278,7 +278,7 @@ namespace GarbeZa.Forms
                     lineToSave.iItemId = _lstActivities.iItemId;
 
                     ddl = webBrowser1.Document.GetElementById("ddliActivityId;" + iRow.ToString());
-                    if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.Activities)
+                    if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByRoom)
                     {
                         ss = ddl.GetAttribute("value").Split(Convert.ToChar(";"));
                         try
@@ -360,7 +360,7 @@ namespace GarbeZa.Forms
                     string sQ;
                     short iActivityType = 0;
                     short iDeptId = 0;
-                    if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.Activities)
+                    if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByRoom)
                     {
                         try
                         {
@@ -433,7 +433,7 @@ namespace GarbeZa.Forms
 
                     iActivityType = 0;
                     iDeptId = 0;
-                    if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.Activities)
+                    if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByRoom)
                     {
                         ddl = webBrowser1.Document.GetElementById("ddlTreatId;" + iRow.ToString());
                         // An x of -1 is handled as a chosen activity, the same as any positive id.
@@ -442,7 +442,7 @@ namespace GarbeZa.Forms
                             int iSelected = 0;
                             try { iSelected = Convert.ToInt32(ddl.GetAttribute("value")); }
                             catch { }
-                            CActivityType actt = (CActivityType)_lstActivityTypes[new COrderKey(y, x)];
+                            CActivityTypeBase actt = (CActivityTypeBase)_lstActivityTypes[new COrderKey(y, x)];
                             iActivityType = actt.iActivityType;
                             iDeptId = actt.iDeptId;
                             // Bit 2 of the activity type turns the treatment list on. The previous
@@ -487,7 +487,7 @@ namespace GarbeZa.Forms
                     }
 
                     ddl = webBrowser1.Document.GetElementById("ddliWorkerId;" + iRow.ToString());
-                    if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.Activities)
+                    if (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByRoom)
                     {
                         if ((x > 0) || (x == -1))
                         {
@@ -601,8 +601,8 @@ namespace GarbeZa.Forms
                     // The quantity handler runs only when a real activity or attendant is
                     // selected. Otherwise no row is added or checked.
                     if (
-                        (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.Activities && ((x <= 0) && (x != -1))) ||
-                        (_eActvBooard_ViewType != RalteRia.Data.Types.eActvBooard_ViewType_t.Activities && (t <= 0))
+                        (_eActvBooard_ViewType == RalteRia.Data.Types.eActvBooard_ViewType_t.ByRoom && ((x <= 0) && (x != -1))) ||
+                        (_eActvBooard_ViewType != RalteRia.Data.Types.eActvBooard_ViewType_t.ByRoom && (t <= 0))
                        ) break;
                     ddl_Change("ddliQty;" + iRow.ToString());
 

@@ -77,7 +77,7 @@ namespace GarbeZa.Forms
                 // so iLang 2 gives "Hotel_2.css".
                 FullHTML = FullHTML.Replace(
                     "Default.css",
-                    (_View.Token.eLang == EldeTro.eLang_t.Local == true) ? "Hotel.css" : "Hotel_" + _View.Token.iLang + ".css"
+                    (_View.Token.eLang == EldeTro.eLang_t.Heb) ? "Hotel.css" : "Hotel_" + _View.Token.iLang + ".css"
                     );
                 webBrowser1.DocumentText = FullHTML;
                 // LoadBoard needs the finished page, so the board is filled only from

@@ -1781,7 +1781,7 @@ namespace GarbeZa.Forms
             SpanAttendantHdr.SetAttribute( "classname", String.Empty );
             SpanActivityHdr.SetAttribute( "classname", String.Empty );
             SpanQtyHdr.SetAttribute( "classname", String.Empty );
-            // Item1 tells whether there are conflicts, and Item2 lists their reasons as eE byte
+            // Item1 tells whether there are conflicts, and Item2 lists their reasons as EldeTro.eConflictType_t byte
             // codes. Item2 may be null even when Item1 is true.
             var Conflicts = _Board.CellConflicts( Timing );
             if( Conflicts.Item1 )
@@ -1790,25 +1790,25 @@ namespace GarbeZa.Forms
                     foreach( var Reason in Conflicts.Item2 )
                         switch (Reason)
                         {
-                            case (Byte)eE.Date:
+                            case (Byte)EldeTro.eConflictType_t.FaultDate:
                                 SpanDateHdr.SetAttribute( "classname", "PayAttention_th" );
                                 break;
-                            case (Byte)eE.TimeStart:
+                            case (Byte)EldeTro.eConflictType_t.Taken:
                                 SpanTimeStartHdr.SetAttribute( "classname", "PayAttention_th" );
                                 break;
-                            case (Byte)eE.TimeEnd:
+                            case (Byte)EldeTro.eConflictType_t.TakenAfter:
                                 SpanTimeEndHdr.SetAttribute( "classname", "PayAttention_th" );
                                 break;
-                            case (Byte)eE.Treat:
+                            case (Byte)EldeTro.eConflictType_t.Treat:
                                 SpanTreatHdr.SetAttribute( "classname", "PayAttention_th" );
                                 break;
-                            case (Byte)eE.Worker:
+                            case (Byte)EldeTro.eConflictType_t.NotInRoster:
                                 SpanAttendantHdr.SetAttribute( "classname", "PayAttention_th" );
                                 break;
-                            case (Byte)eE.Activity:
+                            case (Byte)EldeTro.eConflictType_t.OutOfStock:
                                 SpanActivityHdr.SetAttribute( "classname", "PayAttention_th" );
                                 break;
-                            case (Byte)eE.Quantity:
+                            case (Byte)EldeTro.eConflictType_t.Qty:
                                 SpanQtyHdr.SetAttribute( "classname", "PayAttention_th" );
                                 break;
                         }
@@ -1849,16 +1849,16 @@ namespace GarbeZa.Forms
                     foreach( var Reason in Conflicts.Item2 )
                         switch (Reason)
                         {
-                            case (Byte)eE.Date:
+                            case (Byte)EldeTro.eConflictType_t.FaultDate:
                                 DocElement( String.Format( "spnDate;{0};{1}", Splitted[1], Splitted[2] ) ).SetAttribute( "classname", "PayAttention_th" );
                                 break;
-                            case (Byte)eE.TimeStart:
+                            case (Byte)EldeTro.eConflictType_t.Taken:
                                 DocElement( String.Format( "ddlTimeStart;{0};{1}", Splitted[1], Splitted[2] ) ).SetAttribute( "classname", "PayAttention_th" );
                                 break;
-                            case (Byte)eE.TimeEnd:
+                            case (Byte)EldeTro.eConflictType_t.TakenAfter:
                                 DocElement( String.Format( "ddlTimeEnd;{0};{1}", Splitted[1], Splitted[2] ) ).SetAttribute( "classname", "PayAttention_th" );
                                 break;
-                            case (Byte)eE.Treat:
+                            case (Byte)EldeTro.eConflictType_t.Treat:
                                 // The treatment control may be absent, so a failed highlight is
                                 // ignored.
                                 try
@@ -1869,16 +1869,16 @@ namespace GarbeZa.Forms
                                 {
                                 }
                                 break;
-                            case (Byte)eE.Worker:
+                            case (Byte)EldeTro.eConflictType_t.NotInRoster:
                                 DocElement( String.Format( "ddlWorker;{0};{1}", Splitted[1], Splitted[2] ) ).SetAttribute( "classname", "PayAttention_th" );
                                 break;
-                            case (Byte)eE.Activity:
+                            case (Byte)EldeTro.eConflictType_t.OutOfStock:
                                 DocElement( String.Format( "ddlActivity;{0};{1}", Splitted[1], Splitted[2] ) ).SetAttribute( "classname", "PayAttention_th" );
                                 break;
-                            case (Byte)eE.Quantity:
+                            case (Byte)EldeTro.eConflictType_t.Qty:
                                 DocElement( String.Format( "ddlQty;{0};{1}", Splitted[1], Splitted[2] ) ).SetAttribute( "classname", "PayAttention_th" );
                                 break;
-                            case (Byte)eE.Gender:
+                            case (Byte)EldeTro.eConflictType_t.WorkerGenderOutOfStock:
                                 try
                                 {
                                     DocElement( String.Format( "ddlGender;{0};{1}", Splitted[1], Splitted[2] ) ).SetAttribute( "classname", "PayAttention_th" );

@@ -43,7 +43,7 @@ namespace GarbeZa.Forms
             this._Token = a_Token;
             this._mdb = a_mdb;
             this._iTreats = a_iTreats;
-            if (this._Token.eLang != eLang_t.Hebrew)
+            if (this._Token.eLang != eLang_t.Heb)
             {
                 this.RightToLeft = System.Windows.Forms.RightToLeft.No;
             }

@@ -38,7 +38,7 @@ namespace GarbeZa.Forms
             this.InitializeComponent();
             this._Token = a_Token;
             this._mdb = a_mdb;
-            if (this._Token.eLang != eLang_t.Hebrew)
+            if (this._Token.eLang != eLang_t.Heb)
             {
                 this.RightToLeft = System.Windows.Forms.RightToLeft.No;
             }
@@ -131,7 +131,7 @@ namespace GarbeZa.Forms
             bool flag2 = true;
             // In cloud mode one web service instance is shared by every row saved in this pass.
             CWebService service = null;
-            if (this._Token.eAppMode == AppMode.Cloud)
+            if (this._Token.eAppMode == AppMode.OnLine)
             {
                 service = new CWebService(this._Token);
             }
@@ -189,7 +189,7 @@ namespace GarbeZa.Forms
                     {
                         flag = true;
                     }
-                    if (this._Token.eAppMode == AppMode.Cloud)
+                    if (this._Token.eAppMode == AppMode.OnLine)
                     {
                         type.Service = service;
                     }
@@ -201,7 +201,7 @@ namespace GarbeZa.Forms
                     }
                 }
             }
-            if (this._Token.eAppMode == AppMode.Cloud)
+            if (this._Token.eAppMode == AppMode.OnLine)
             {
                 // After a cloud save, replication is started on another thread.
                 CDoRepl.ReplOnDiferentThread(this._Token);
@@ -464,11 +464,11 @@ namespace GarbeZa.Forms
             {
                 // English input always switches the keyboard to "en". Other languages use the name
                 // the page passes.
-                if (this._Token.eLang == eLang_t.English)
+                if (this._Token.eLang == eLang_t.Esh)
                 {
                     sName = "en";
                 }
-                CMisc.InputLang(sName);
+                EZMisc.CMisc.InputLang(sName);
                 string[] strArray = sId.Split(new char[] { Convert.ToChar(";") });
                 this.webBrowser1.Document.GetElementById(strArray[0] + ";" + (Convert.ToInt16(strArray[1]) + 1).ToString());
             }

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 using EldeTro;
 
@@ -59,7 +58,7 @@ namespace GarbeZa.Forms
          catch { }
          string html = CalvoNix.CWasMisc.InnerHTML("AddChild.htm", _mdb, _Token, _Token.eLang);
          html = html.Replace("Css\\", _Token.sCssDir);
-         html = html.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.HEBREW ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
+         html = html.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
          html = html.Replace("Images\\", _Token.sImagesDir);
          html = html.Replace("Images/", _Token.sImagesDir);
          // Inline handlers are redirected to window.external, which is this form through

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Text;
@@ -13,9 +12,7 @@ using EZdb;
 using EZMisc;
 using CalvoNix;
 using EldeTro;
-using GalvaRix;
 using GalvaRix.Reaturante_Seats;
-using GarbeZa.MyClasses;
 using RalteRia.Data.Entity;
 using RalteRia.Data.Types;
 
@@ -39,7 +36,7 @@ namespace GarbeZa.Forms {
         private short _iSeat_1;
         private short _iSeat_2;
         private short _iSeat_3;
-        private eBoardBase_t _eBoardBase;
+        private EldeTro.eBoardBase_t _eBoardBase;
         private List<CRoomSeats> _Rooms;
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.WebBrowser webBrowser1;
@@ -48,7 +45,7 @@ namespace GarbeZa.Forms {
         /// Only stores the inputs. The seating lists and dropdowns are built in LoadBoard once the
         /// page has finished loading.
         /// </summary>
-        public BoardBaseSeats( CInfoToken a_Token, CMdb a_mdb, short a_iItemId, int a_iOrderId, DateTime a_dtStart, DateTime a_dtEnd, eBoardBase_t a_eBoardBase, List<CRoomSeats> a_Rooms )
+        public BoardBaseSeats( CInfoToken a_Token, CMdb a_mdb, short a_iItemId, int a_iOrderId, DateTime a_dtStart, DateTime a_dtEnd, EldeTro.eBoardBase_t a_eBoardBase, List<CRoomSeats> a_Rooms )
         {
             InitializeComponent ();
 
@@ -203,7 +200,7 @@ namespace GarbeZa.Forms {
             string sHTML = CWasMisc.InnerHTML("EmptyPage.htm", _mdb, _Token, _Token.eLang);
 
             sHTML = sHTML.Replace("Css\\", _Token.sCssDir);
-            sHTML = sHTML.Replace("Default.css", _Token.eLang == eLang_t.hebrew ? "Hotel.css" : "Hotel_" + _Token.iLang + ".css");
+            sHTML = sHTML.Replace("Default.css", _Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Token.iLang + ".css");
             sHTML = sHTML.Replace("Images\\", _Token.sImagesDir);
             sHTML = sHTML.Replace("Images/", _Token.sImagesDir);
 
@@ -243,7 +240,7 @@ namespace GarbeZa.Forms {
                 _Seat_Settings.Add(eExtraType_t.Lunch, cResturante_Seats.GetSeatSettings(_iItemId, eExtraType_t.Lunch));
                 _Seat_Settings.Add(eExtraType_t.Dinner, cResturante_Seats.GetSeatSettings(_iItemId, eExtraType_t.Dinner));
 
-                // Meals offered by board plan: BB gives breakfast; BBB gives breakfast and dinner;
+                // Meals offered by board plan: BB gives breakfast; HalfBoard gives breakfast and dinner;
                 // HB gives all three; any other plan gives none. A meal also needs more than one
                 // seating in its settings.
                 foreach (var item in _Seat_Settings)
@@ -251,9 +248,9 @@ namespace GarbeZa.Forms {
                     bool bBoardType = false;
                     switch (_eBoardBase)
                     {
-                        case eBoardBase_t.BB: bBoardType = item.Key == eExtraType_t.Breakfast; break;
-                        case eBoardBase_t.BBB: bBoardType = item.Key == eExtraType_t.Breakfast || item.Key == eExtraType_t.Dinner; break;
-                        case eBoardBase_t.HB: bBoardType = item.Key == eExtraType_t.Breakfast || item.Key == eExtraType_t.Lunch || item.Key == eExtraType_t.Dinner; break;
+                        case EldeTro.eBoardBase_t.BB: bBoardType = item.Key == eExtraType_t.Breakfast; break;
+                        case EldeTro.eBoardBase_t.HalfBoard: bBoardType = item.Key == eExtraType_t.Breakfast || item.Key == eExtraType_t.Dinner; break;
+                        case EldeTro.eBoardBase_t.HB: bBoardType = item.Key == eExtraType_t.Breakfast || item.Key == eExtraType_t.Lunch || item.Key == eExtraType_t.Dinner; break;
                     }
 
                     if (bBoardType && item.Value.iSeats > 1)

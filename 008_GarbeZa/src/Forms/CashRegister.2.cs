@@ -391,7 +391,7 @@ namespace GarbeZa.Forms
             if (_RoomChargeInfo != null)
                 _RoomChargeInfo.Clear();
             _CashRegisterFormType = eCashRegisterForm_t.WalkInCustomer;
-            _eInvoiceType = EldeTro.eInvoiceType_t.Normal;
+            _eInvoiceType = EldeTro.eInvoiceType_t.InvoiceReciept;
             _Client.iClientId = 0;
             Gui_ClientName = "";
 

@@ -14,9 +14,6 @@ using GalvaRix;
 using EZMisc;
 using CalvoNix;
 using CalvoNix.Forms;
-using GarbeZa.ObjectClasses;
-using Lorraro.Pos.Model;
-using Lorraro.Services.Core.External.Request;
 
 namespace GarbeZa.Forms
 {
@@ -29,7 +26,7 @@ namespace GarbeZa.Forms
 		/// </summary>
 		private void Extra_Click(
 			short iExtraId,
-			RealizeType Type = RealizeType.REGULAR,
+			RealizeType Type = RealizeType.NOT_MIMUSH,
 			string FullBarcode = null,
 			string Qty = null,
 			string UseBarcode = null,
@@ -66,7 +63,7 @@ namespace GarbeZa.Forms
 						iChildIndex = 0;
 						CDBInterface db =  new CDBInterface(_mdb, null, _Token.Cache);
 						Dictionary<int, EldeTro.CClientChild> dctChilds = new Dictionary<int, EldeTro.CClientChild>();
-						foreach (EldeTro.Cache.bxtblJoins oJoin in db.TblJoins(_Client.iItemId, EldeTro.eJoinType_t.client_join_child, _Client.iClientId))
+						foreach (EldeTro.Cache.bxtblJoins oJoin in db.TblJoins(_Client.iItemId, EldeTro.eJoinType_t.LinesWithChild_ClientsChild, _Client.iClientId))
 						{
 							if (oJoin.bActive)
 							{
@@ -143,7 +140,7 @@ namespace GarbeZa.Forms
 				// The regular-or-coupon question is asked only for coupon-only extras in a normal
 				// sale. It is not asked when adding extras to an existing reservation or when
 				// selecting items without a price.
-				if (Type == RealizeType.REGULAR && (this._CashRegisterFormType != eCashRegisterForm_t.AddNewExtrasToExistingReservation && this._CashRegisterFormType != eCashRegisterForm_t.ItemSelection_NoNeedPrice) && Extra.bByCouponOnly)
+				if (Type == RealizeType.NOT_MIMUSH && (this._CashRegisterFormType != eCashRegisterForm_t.AddNewExtrasToExistingReservation && this._CashRegisterFormType != eCashRegisterForm_t.ItemSelection_NoNeedPrice) && Extra.bByCouponOnly)
 				{
 					CLogger.LogErr($"Extra_Click: {"1"}");
 					if (((BCExtra) Extra).GetPrice(0, 0) > 0)

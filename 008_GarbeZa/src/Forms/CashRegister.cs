@@ -11,7 +11,6 @@ using System.Web.Script.Serialization;
 using CalvoNix;
 using CalvoNix.Forms;
 using GarbeZa.MyClasses;
-using GarbeZa.Reports;
 using EldeTro;
 using EZMisc;
 using EZdb;
@@ -77,7 +76,7 @@ namespace GarbeZa.Forms
                         // Zero means no pending invoice. A positive key is only cleared once
                         // replication reports success, so the EOD and paid-out cases below still
                         // see it as pending when replication fails.
-                        if (_iLastCreated_InvoiceInternalKey > 0 && _Token.eAppMode == AppMode.Replica)
+                        if (_iLastCreated_InvoiceInternalKey > 0 && _Token.eAppMode == AppMode.OnLine)
                         {
                             sSQL = string.Format("select count(*) from InvoiceHeader where iItemId = {0} and iInvoiceInternalKey = {1}", _Item.iInvoiceItemId, _iLastCreated_InvoiceInternalKey);
                             if (_mdb.ExecuteIntScalar(sSQL) == 0)
@@ -196,7 +195,7 @@ namespace GarbeZa.Forms
                         if (!OkToGo)
                             return;
 
-                        if (_Token.eStationMode == eStationMode_t.LIMITED)
+                        if (_Token.eStationMode == eStationMode_t.Thin_CashReg)
                         {
                             CMsg.Show(this, _Token, "לא פעיל לקופה רזה", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
@@ -258,7 +257,7 @@ namespace GarbeZa.Forms
 
                             sMsg += _Token.Dictionary.Translate("ClientName", _Token.eLang) + ":\n";
 
-                            Cache.bxAgents bxAgent = null;
+                            EldeTro.Cache.bxAgents bxAgent = null;
                             if (iAgentId > 0)
                             {
                                 try
@@ -286,7 +285,7 @@ namespace GarbeZa.Forms
                             {
                                 // For a pickup agent the agent's own client becomes the register
                                 // client instead of the order's client.
-                                if (bxAgent != null && bxAgent.iAgentType == (int)Cache.eAgentType.Pickup)
+                                if (bxAgent != null && bxAgent.iAgentType == (int)eAgentType_t.Pickup)
                                     _Client.iClientId = bxAgent.iClientId;
                                 else
                                     _Client.iClientId = iClientId;
@@ -636,7 +635,7 @@ namespace GarbeZa.Forms
                     {
                         // Same pending-invoice replication as the second pass above, so here a
                         // successful replication is attempted twice.
-                        if (_iLastCreated_InvoiceInternalKey > 0 && _Token.eAppMode == AppMode.Replica)
+                        if (_iLastCreated_InvoiceInternalKey > 0 && _Token.eAppMode == AppMode.OnLine)
                         {
                             if (CDoRepl.ReplOnDiferentThread(_Token))
                                 _iLastCreated_InvoiceInternalKey = 0;
@@ -680,7 +679,7 @@ namespace GarbeZa.Forms
                             bNarrow = _mdb.GetParam("bCashRegisterNarrowPrint") == true.ToString();
 
                         CCashRegHistory_sValue2Ints_1Decimal c1 = new CCashRegHistory_sValue2Ints_1Decimal();
-                        c1.FillLastAction(new CDBInterface(_mdb), _Item.iInvoiceItemId, _iCashRegistrNo, eCashRegHistory_ActionType_t.Rpt_X_Or_Z);
+                        c1.FillLastAction(new CDBInterface(_mdb), _Item.iInvoiceItemId, _iCashRegistrNo, eCashRegHistory_ActionType_t.Closure);
 
                         // Reprints the last X/Z report only if one exists, i.e. its ending invoice
                         // key is positive.
@@ -718,7 +717,7 @@ namespace GarbeZa.Forms
                             bNarrow = _mdb.GetParam("bCashRegisterNarrowPrint") == true.ToString();
 
                         CCashRegHistory_sValue2Ints_1Decimal c1 = new CCashRegHistory_sValue2Ints_1Decimal();
-                        c1.FillLastAction(new CDBInterface(_mdb), _Item.iInvoiceItemId, _iCashRegistrNo, eCashRegHistory_ActionType_t.Rpt_X_Or_Z);
+                        c1.FillLastAction(new CDBInterface(_mdb), _Item.iInvoiceItemId, _iCashRegistrNo, eCashRegHistory_ActionType_t.Closure);
 
                         if (c1.iInvoiceInternalKey_End > 0)
                             _Token.GeneralEvent.RaiseEvent("CashRegRptX", _iCashRegistrNo.ToString() + ";" + (bNarrow ? "bNarrow" : "") + ";" + (bPosPrinter ? "PosPrinter" : ""));
@@ -876,9 +875,9 @@ namespace GarbeZa.Forms
                         // Toggles between Invoice (no payment taken) and InvoiceReceipt. Switching
                         // an Order that carries a room charge to Invoice first deselects the room
                         // through btSelectRoom.
-                        if (_eInvoiceType == eInvoiceType_t.InvoiceReceipt || _eInvoiceType == eInvoiceType_t.Order)
+                        if (_eInvoiceType == eInvoiceType_t.InvoiceReciept || _eInvoiceType == eInvoiceType_t.RoomCharge)
                         {
-                            if (_eInvoiceType == eInvoiceType_t.Order && _RoomChargeInfo != null && _RoomChargeInfo.iReservationsLineId > 0)
+                            if (_eInvoiceType == eInvoiceType_t.RoomCharge && _RoomChargeInfo != null && _RoomChargeInfo.iReservationsLineId > 0)
                                 On_Click("btSelectRoom");
 
                             _eInvoiceType = eInvoiceType_t.Invoice;
@@ -901,7 +900,7 @@ namespace GarbeZa.Forms
                         }
                         else
                         {
-                            _eInvoiceType = eInvoiceType_t.InvoiceReceipt;
+                            _eInvoiceType = eInvoiceType_t.InvoiceReciept;
                             elm = wbItemsList.Document.GetElementById("btPay");
                             if (elm != null)
                                 elm.SetAttribute("title", _Token.Dictionary.Translate("Pay", _Token.eLang));
@@ -951,7 +950,7 @@ namespace GarbeZa.Forms
                                 CCashRegHistory_sValue2Ints_1Decimal c1 = new CCashRegHistory_sValue2Ints_1Decimal();
                                 c1.FillByLineId(new CDBInterface(_mdb), _Item.iInvoiceItemId, _iCashRegistrNo, iLineId);
 
-                                if (c1._eActionType == eCashRegHistory_ActionType_t.Rpt_X_Or_Z)
+                                if (c1._eActionType == eCashRegHistory_ActionType_t.Closure)
                                 {
                                     CMsg.Show(this, _Token, _mdb.Msg(461, _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                                     return;
@@ -984,7 +983,7 @@ namespace GarbeZa.Forms
                         // A refund left over from the previous sale starts over as a normal sale;
                         // the credit prompt below may set it again.
                         if (_eInvoiceType == eInvoiceType_t.Refund)
-                            _eInvoiceType = eInvoiceType_t.InvoiceReceipt;
+                            _eInvoiceType = eInvoiceType_t.InvoiceReciept;
 
                         Refresh_CashRegisterNo();
 
@@ -1010,7 +1009,7 @@ namespace GarbeZa.Forms
                         bool bCreateInvoice = _CashReg_Items.cTotal > 0 || (_CashReg_Items.bHasCoupons && _CashReg_Items.cTotal == 0 && _CashReg_Items.iTotal > 0);
 
                         // Check Z inv
-                        if (!bCreateInvoice && _CashReg_Items.cTotal == 0 && _eInvoiceType == eInvoiceType_t.InvoiceReceipt)
+                        if (!bCreateInvoice && _CashReg_Items.cTotal == 0 && _eInvoiceType == eInvoiceType_t.InvoiceReciept)
                         {
                             string sParam = _mdb.GetParam(_Token.iInvoiceItemId, "bChashReg_ZeroInv");
                             if (sParam == true.ToString())
@@ -1020,7 +1019,7 @@ namespace GarbeZa.Forms
                         #region Check Credit
                         // A non-zero total that is not positive is negative, so the clerk is
                         // offered a credit (refund) invoice.
-                        if (!bCreateInvoice && _CashReg_Items.iCount != 0 && _CashReg_Items.cTotal != 0 && _eInvoiceType == eInvoiceType_t.InvoiceReceipt)
+                        if (!bCreateInvoice && _CashReg_Items.iCount != 0 && _CashReg_Items.cTotal != 0 && _eInvoiceType == eInvoiceType_t.InvoiceReciept)
                         {
                             string sCredit = _Token.Dictionary.Translate(_Token.Dictionary.Translate("Credit", _Token.eLang), _Token.eLang) + "!\n" + _mdb.Msg(235, _Token.eLang);
                             if (CMsg.Show(this, _Token, sCredit, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.OK)
@@ -1122,7 +1121,7 @@ namespace GarbeZa.Forms
                                                 dlg.Instructions = _Token.Dictionary.Translate("Tel", _Token.eLang);
                                                 // The phone number is always typed on the English
                                                 // keyboard.
-                                                dlg.eLang = eLang_t.ENGLISH;
+                                                dlg.eLang = eLang_t.Esh;
                                                 dlg.ShowDialog(this);
                                                 if (dlg.DialogResult == DialogResult.OK)
                                                     sClientTel = dlg.sResult;
@@ -1195,7 +1194,7 @@ namespace GarbeZa.Forms
                                                     ePayMode = ePayMode_t.ChargeRoom_And_Pay;
                                                     // "Pay now" still records the room order, but
                                                     // produces an invoice-receipt.
-                                                    _eInvoiceType = eInvoiceType_t.InvoiceReceipt;
+                                                    _eInvoiceType = eInvoiceType_t.InvoiceReciept;
                                                 }
                                             }
                                             else
@@ -1326,7 +1325,7 @@ namespace GarbeZa.Forms
 
                                             switch (iCouponCompany)
                                             {
-                                                case (int)Cache.eCouponCompany.Ilan:
+                                                case (int)eExternalCouponCompanies.Ilan:
                                                     if (!string.IsNullOrEmpty(i2.FullBarcode))
                                                     {
                                                         barcode = i2.FullBarcode;
@@ -1338,7 +1337,7 @@ namespace GarbeZa.Forms
                                                     }
                                                     bNeedToRegisterOneCoupon = true;
                                                     break;
-                                                case (int)Cache.eCouponCompany.newIsrael:
+                                                case (int)eExternalCouponCompanies.newIsrael:
                                                     if (!string.IsNullOrEmpty(i2.FullBarcode))
                                                     {
                                                         barcode = i2.FullBarcode;
@@ -1349,7 +1348,7 @@ namespace GarbeZa.Forms
                                                     }
                                                     bNeedToRegisterOneCoupon = true;
                                                     break;
-                                                case (int)Cache.eCouponCompany.MidaLia:
+                                                case (int)eExternalCouponCompanies.MidaLia:
                                                     if (!string.IsNullOrEmpty(i2.FullBarcode))
                                                     {
                                                         barcode = i2.FullBarcode;
@@ -1439,7 +1438,7 @@ namespace GarbeZa.Forms
 
                                         payDlg.lstPaid_TenderLines = _CashReg_Items.lstPaid_TenderLines;
 
-                                        if (_eInvoiceType == eInvoiceType_t.InvoiceReceipt || _eInvoiceType == eInvoiceType_t.Refund)
+                                        if (_eInvoiceType == eInvoiceType_t.InvoiceReciept || _eInvoiceType == eInvoiceType_t.Refund)
                                         {
                                             if (_CashReg_Items.cTotal != 0)
                                             {
@@ -1470,7 +1469,7 @@ namespace GarbeZa.Forms
                                             // A zero total with earlier payments drops those
                                             // tender lines, so the zero invoice carries no
                                             // payments.
-                                            if (_CashReg_Items.cTotal == 0 && cAlreadyPaid > 0 && _eInvoiceType == eInvoiceType_t.InvoiceReceipt)
+                                            if (_CashReg_Items.cTotal == 0 && cAlreadyPaid > 0 && _eInvoiceType == eInvoiceType_t.InvoiceReciept)
                                             {
                                                 payDlg.lstPaid_TenderLines.Clear();
                                                 _CashReg_Items.lstPaid_TenderLines.Clear();
@@ -1492,7 +1491,7 @@ namespace GarbeZa.Forms
                             if (_CashRegisterFormType == eCashRegisterForm_t.LobbyBar && ePayMode == ePayMode_t.ChargeRoom && _RoomChargeInfo != null && (_RoomChargeInfo.iReservationsLineId > 0 || _RoomChargeInfo.bByTag) ||
 
                                 ((payDlg != null && payDlg.DialogResult == DialogResult.OK) ||
-                                (_eInvoiceType == eInvoiceType_t.InvoiceReceipt && _CashReg_Items.cTotal == decimal.Zero) ||
+                                (_eInvoiceType == eInvoiceType_t.InvoiceReciept && _CashReg_Items.cTotal == decimal.Zero) ||
                                 (_eInvoiceType == eInvoiceType_t.Invoice && _CashReg_Items.cTotal > 0) ||
                                 (_eInvoiceType == eInvoiceType_t.Refund && _CashReg_Items.cTotal == decimal.Zero) ||
                                 (IsMimush() || ((ePayMode == ePayMode_t.Pay_Credit_Delivery && _Client.iClientId > 0) || _bCashReg_For_Reservation_Only))))
@@ -1517,7 +1516,7 @@ namespace GarbeZa.Forms
                                                         List<CCashRegItem> lstCCashRegItem = _CashReg_Items.lst;
 
                                                         CWebService webSrv = null;
-                                                        if (_Token.eAppMode == AppMode.Replica)
+                                                        if (_Token.eAppMode == AppMode.OnLine)
                                                             webSrv = new CWebService(_Token);
 
                                                         // Marks the reservation as paid and then appends the
@@ -1526,7 +1525,7 @@ namespace GarbeZa.Forms
                                                         OkToGo = CPaidProcs.Upd_Paid_Marks(new CDBInterface(_mdb, webSrv), _Token.GetItem(_RoomChargeInfo.iItemId).iInvoiceItemId,
                                                                                                             _RoomChargeInfo.iItemId,
                                                                                                             _RoomChargeInfo.iOrderId,
-                                                                                                            eResPaidMark_WhatChanged_t.Paid, _RoomChargeInfo.iReservationsLineId);
+                                                                                                            eResPaidMark_WhatChanged_t.RoomExtrasAdded, _RoomChargeInfo.iReservationsLineId);
 
 
                                                         if (OkToGo)
@@ -1606,13 +1605,13 @@ namespace GarbeZa.Forms
                                     // both delivery and reservation-only produce client-account
                                     // documents.
                                     if (IsMimush())
-                                        inv.InvoiceType = eInvoiceType_t.Mimush;
+                                        inv.InvoiceType = eInvoiceType_t.ResMimush;
                                     else if (ePayMode == ePayMode_t.ChargeRoom)
-                                        inv.InvoiceType = eInvoiceType_t.Charge;
+                                        inv.InvoiceType = eInvoiceType_t.RoomCharge;
                                     else if (ePayMode == ePayMode_t.Pay_Credit_Delivery)
-                                        inv.InvoiceType = eInvoiceType_t.ClientAccount;
+                                        inv.InvoiceType = eInvoiceType_t.Delivery;
                                     else if (ePayMode == ePayMode_t.Skip_Pay)
-                                        inv.InvoiceType = eInvoiceType_t.ClientAccount;
+                                        inv.InvoiceType = eInvoiceType_t.Delivery;
                                     else
                                         inv.InvoiceType = _eInvoiceType;
 
@@ -1631,7 +1630,7 @@ namespace GarbeZa.Forms
                                             for (int iLine = 0; iLine < inv.lstInvoiceLines.Count; iLine++)
                                             {
                                                 GalvaRix.Invoice.CInvoiceLine invLine = inv.lstInvoiceLines[iLine];
-                                                invLine.eTaxBaseDocType = eTaxBaseDocType_t.Order;
+                                                invLine.eTaxBaseDocType = eTaxBaseDocType_t.Reservation;
                                                 invLine.iBaseDocId = _RoomChargeInfo.iOrderId;
                                             }
 
@@ -1702,7 +1701,7 @@ namespace GarbeZa.Forms
                                         // The replica insert returns the saved dataset. The other
                                         // modes return only the internal key, and id and type are
                                         // then read back by query.
-                                        if (_Token.eAppMode == AppMode.Replica)
+                                        if (_Token.eAppMode == AppMode.OnLine)
                                         {
                                             DateTime dt = DateTime.Now;
                                             dsSavedInvoice = inv.DBInsert(it);
@@ -1781,7 +1780,7 @@ namespace GarbeZa.Forms
 
                                                     cres.iNights = 0;
                                                     cres.iRooms = 0;
-                                                    cres.eResMode = FormResMode_t.EZCharge;
+                                                    cres.eResMode = FormResMode_t.Walkin;
                                                     cres.iUserId = _Token.iCurrUserId;
                                                     cres.iClerkId = Convert.ToInt16(_Token.iCurrUserId);
 
@@ -1878,7 +1877,7 @@ namespace GarbeZa.Forms
 
                                                     cres.iChangeLevel = 2;
 
-                                                    wsInsUpdRes_response Upd = cres.MakeReservation(iClientIdFromWalk, "", true, true);
+                                                    RalteRia.Data.Response.wsInsUpdRes_response Upd = cres.MakeReservation(iClientIdFromWalk, "", true, true);
                                                     int iOrderId = Upd.iOrderId;
                                                     cres.iOrderId = Upd.iOrderId;
                                                     _Token.dtCashReg_LastOrderCreated = DateTime.Now;
@@ -1899,7 +1898,7 @@ namespace GarbeZa.Forms
                                                             catch { cjio.iInvoiceItemId = _iResItemId; }
                                                             cjio.iOrderId = Convert.ToInt32(iOrderId);
                                                             cjio.iInvoiceInternalKey = _iLastCreated_InvoiceInternalKey;
-                                                            if (_Token.eAppMode == AppMode.Replica && cwsrv == null)
+                                                            if (_Token.eAppMode == AppMode.OnLine && cwsrv == null)
                                                                 cwsrv = new CWebService(_Token);
 
                                                             OkToGo = cjio.MakeJoin(_mdb, cwsrv);
@@ -1932,7 +1931,7 @@ namespace GarbeZa.Forms
 
                                                                 if (add.iChildIndex > 0)
                                                                 {
-                                                                    Cache.bxtblJoins join = _DBInterface.TblJoins(slipClient.iItemId, eJoinType_t.ClientChild, slipClient.iClientId, (int)add.iChildIndex);
+                                                                    EldeTro.Cache.bxtblJoins join = _DBInterface.TblJoins(slipClient.iItemId, eJoinType_t.LinesWithChild_ClientsChild, slipClient.iClientId, (int)add.iChildIndex);
                                                                     CClientChild child = new CClientChild();
                                                                     child.FromString(join.sText);
                                                                     sSlipClientName = child.sFullName;
@@ -1966,7 +1965,7 @@ namespace GarbeZa.Forms
                                                     if (c1.bActive && c1.bMimushExtra)
                                                     {
                                                         bool Ok = true;
-                                                        if (_Token.eAppMode == AppMode.Replica)
+                                                        if (_Token.eAppMode == AppMode.OnLine)
                                                             Ok = cwsrv.SetExtraBonPrinted(_iResItemId, c1.iAddsLineId) > 0;
 
                                                         if (Ok)
@@ -1995,7 +1994,7 @@ namespace GarbeZa.Forms
                                                 // lines and tenders were actually written.
                                                 if (dsSavedInvoice == null)
                                                 {
-                                                    if (_Token.eAppMode == AppMode.Replica)
+                                                    if (_Token.eAppMode == AppMode.OnLine)
                                                         CDoRepl.ReplOnDiferentThread(_Token);
 
                                                     sSQL = "select count(iInvoiceInternalKey) from InvoiceHeader where iItemId = @iItemId and iInvoiceInternalKey = @iInvoiceInternalKey";
@@ -2008,12 +2007,12 @@ namespace GarbeZa.Forms
                                                         switch (inv.InvoiceType)
                                                         {
                                                             case eInvoiceType_t.Invoice:
-                                                            case eInvoiceType_t.InvoiceReceipt:
+                                                            case eInvoiceType_t.InvoiceReciept:
                                                             case eInvoiceType_t.Refund:
                                                             case eInvoiceType_t.Donation:
-                                                            case eInvoiceType_t.CreditReceipt:
+                                                            case eInvoiceType_t.RecieptCredit:
                                                             case eInvoiceType_t.ReceiptHotel:
-                                                            case eInvoiceType_t.Charge:
+                                                            case eInvoiceType_t.RoomCharge:
                                                                 sSQL = "select count(iInvoiceInternalKey) from InvoiceLines where iItemId = @iItemId and iInvoiceInternalKey = @iInvoiceInternalKey";
                                                                 sSQL = sSQL.Replace("@iItemId", it.iInvoiceItemId.ToString());
                                                                 sSQL = sSQL.Replace("@iInvoiceInternalKey", inv.iInvoiceInternalKey.ToString());
@@ -2034,9 +2033,9 @@ namespace GarbeZa.Forms
                                                     {
                                                         switch (inv.InvoiceType)
                                                         {
-                                                            case eInvoiceType_t.Receipt:
-                                                            case eInvoiceType_t.InvoiceReceipt:
-                                                            case eInvoiceType_t.RefundReceipt:
+                                                            case eInvoiceType_t.Reciept:
+                                                            case eInvoiceType_t.InvoiceReciept:
+                                                            case eInvoiceType_t.RecieptCredit:
 
                                                                 if (inv.lstTenderLines.Count > 0)
                                                                 {
@@ -2098,9 +2097,9 @@ namespace GarbeZa.Forms
                                                             sFunc = "PrintStep.2";
                                                             try
                                                             {
-                                                                bool Ok1 = inv.PosPrinterPrint(_Token.Dictionary, _Token.GetItem(inv.iItemId), inv.iInvoiceInternalKey, eLang);
+                                                                bool Ok1 = inv.PosPrinterPrint((EldeTro.CDictionary)_Token.Dictionary, _Token.GetItem(inv.iItemId), inv.iInvoiceInternalKey, eLang);
 
-                                                                if (_Token.eAppMode == AppMode.Replica)
+                                                                if (_Token.eAppMode == AppMode.OnLine)
                                                                     CDoRepl.ReplOnDiferentThread(_Token);
 
                                                                 if (Ok1)
@@ -2108,7 +2107,7 @@ namespace GarbeZa.Forms
                                                                     sSQL = "UPDATE InvoiceHeader SET bPrint = 1 WHERE iItemId = " + it.iInvoiceItemId.ToString() + " and iInvoiceInternalKey = " + inv.iInvoiceInternalKey.ToString();
                                                                     _mdb.ExecuteSQL(sSQL);
 
-                                                                    if (_Token.eAppMode == AppMode.Replica)
+                                                                    if (_Token.eAppMode == AppMode.OnLine)
                                                                     {
                                                                         try
                                                                         {
@@ -2132,7 +2131,7 @@ namespace GarbeZa.Forms
                                                         sFunc = "PrintStep.3";
                                                         try
                                                         {
-                                                            if (_Token.eAppMode == AppMode.Replica && dsSavedInvoice == null)
+                                                            if (_Token.eAppMode == AppMode.OnLine && dsSavedInvoice == null)
                                                                 CDoRepl.ReplOnDiferentThread(_Token);
 
                                                             string sDefaultPrinter = "";
@@ -2176,7 +2175,7 @@ namespace GarbeZa.Forms
 
                                                             if (sAltPrn_EZCredit.Length > 1)
                                                             {
-                                                                CClient cCla = new CClient(_mdb);
+                                                                EZdb.CClient cCla = new EZdb.CClient(_mdb);
                                                                 cCla.Fill(new CDBInterface(_mdb), it.iParentItemId, inv.iClientId);
 
                                                                 string xml;
@@ -2198,7 +2197,7 @@ namespace GarbeZa.Forms
                                                                 fSH.eType = eSimpleHtml_t.Invoice;
                                                                 fSH.Print();
 
-                                                                if (_Token.eAppMode == AppMode.Replica && dsSavedInvoice != null)
+                                                                if (_Token.eAppMode == AppMode.OnLine && dsSavedInvoice != null)
                                                                     CDoRepl.ReplOnDiferentThread(_Token);
 
                                                                 sSQL = "select count(iItemId) FROM InvoiceHeader WHERE bPrint = 0 and iItemId = " + it.iInvoiceItemId.ToString() +
@@ -2211,7 +2210,7 @@ namespace GarbeZa.Forms
 
                                                                     _mdb.ExecuteSQL(sSQL);
 
-                                                                    if (_Token.eAppMode == AppMode.Replica)
+                                                                    if (_Token.eAppMode == AppMode.OnLine)
                                                                     {
                                                                         try
                                                                         {
@@ -2274,7 +2273,7 @@ namespace GarbeZa.Forms
                                         // (walk-in, Pay mode only).
                                         if (_CashRegisterFormType == eCashRegisterForm_t.WalkInCustomer && IsGroupSum_ON && ePayMode == ePayMode_t.Pay)
                                         {
-                                            if (_eInvoiceType == eInvoiceType_t.InvoiceReceipt || _eInvoiceType == eInvoiceType_t.Refund)
+                                            if (_eInvoiceType == eInvoiceType_t.InvoiceReciept || _eInvoiceType == eInvoiceType_t.Refund)
                                             {
                                                 AddToGroupSum(_CashReg_Items.cTotal);
                                             }
@@ -2293,7 +2292,7 @@ namespace GarbeZa.Forms
                                                 On_Click("btActions");
                                             }
                                             else if (_eInvoiceType == eInvoiceType_t.Refund)
-                                                _eInvoiceType = eInvoiceType_t.InvoiceReceipt;
+                                                _eInvoiceType = eInvoiceType_t.InvoiceReciept;
 
                                             _CashReg_Items.Clear();
 
@@ -2364,7 +2363,7 @@ namespace GarbeZa.Forms
 
                                                 foreach (GalvaRix.Invoice.CInvoiceLine cInvLine in inv.lstInvoiceLines)
                                                 {
-                                                    if (inv.InvoiceType == eInvoiceType_t.InvoiceReceipt || inv.InvoiceType == eInvoiceType_t.Mimush)
+                                                    if (inv.InvoiceType == eInvoiceType_t.InvoiceReciept || inv.InvoiceType == eInvoiceType_t.ResMimush)
                                                     {
                                                         if (cInvLine.iQty > 0)
                                                         {
@@ -2475,9 +2474,9 @@ namespace GarbeZa.Forms
                                         {
                                             bool bPrint = true;
                                             // Mimush receipts for pickup agents are not printed.
-                                            if (invDupl.InvoiceType == eInvoiceType_t.Mimush && _iLastMimush_AgentId > 0 &&
+                                            if (invDupl.InvoiceType == eInvoiceType_t.ResMimush && _iLastMimush_AgentId > 0 &&
                                                 _Token.Cache.Agents.Get(_Token.iParentItemId, _iLastMimush_AgentId).iAgentType ==
-                                                    (int)Cache.eAgentType.Pickup)
+                                                    (int)eAgentType_t.Pickup)
                                             {
                                                 bPrint = false;
                                             }
@@ -2485,7 +2484,7 @@ namespace GarbeZa.Forms
                                             if (bPrint)
                                             {
                                                 DateTime dtPrn = DateTime.Now;
-                                                bool bOk = invDupl.PosPrinterPrint(_Token.Dictionary, it, dsSavedInvoice, eLang, bPosPrn_IsAsync);
+                                                bool bOk = invDupl.PosPrinterPrint((EldeTro.CDictionary)_Token.Dictionary, it, dsSavedInvoice, eLang, bPosPrn_IsAsync);
                                                 TimeSpan ts1 = DateTime.Now - dtPrn;
                                                 CLogger.LogErr("CashReg SpeedCheck3 Invoice.PosPrinterPrint, " + ts1.Seconds.ToString() + ":" + ts1.Milliseconds.ToString());
 
@@ -2495,7 +2494,7 @@ namespace GarbeZa.Forms
                                                 inv.iInvoiceInternalKey = Convert.ToInt32(dsSavedInvoice.Tables[0].Rows[0]["iInvoiceInternalKey"]);
                                                 if (bOk)
                                                 {
-                                                    if (_Token.eAppMode == AppMode.Replica)
+                                                    if (_Token.eAppMode == AppMode.OnLine)
                                                     {
                                                         try
                                                         {
@@ -2620,7 +2619,7 @@ namespace GarbeZa.Forms
                                     bool bNeedCreateLine = true;
                                     if (c1.bCoupon)
                                         bNeedCreateLine = (_Token.Cache.CouponTypes.Get(c1.iCouponItemId, c1.iCouponId).iFlag &
-                                                                    (int)Cache.eCouponsFlag.AddHebLastChar) > 0;
+                                                                    (int)RalteRia.Data.Types.eCouponType_Flag_t.MultiplyQty) > 0;
 
                                     if (c1.bCoupon && !bNeedCreateLine || c1.iQty == 0)
                                         _CashReg_Items.DupLine(c1);      // Duplicate Line
@@ -3340,7 +3339,7 @@ namespace GarbeZa.Forms
                         if (aArgs.Length <= 3)
                         {
                             CLogger.LogErr(string.Format("On_Click: {0}", "a.Length <= 3"));
-                            prType = bTHIS_CLICK_IS_MIMUSH ? RealizeType.IS_MIMUSH : RealizeType.STANDARD;
+                            prType = bTHIS_CLICK_IS_MIMUSH ? RealizeType.IS_MIMUSH : RealizeType.NOT_MIMUSH;
                         }
                         else
                             prType = RealizeType.IS_COUPON;
@@ -3649,7 +3648,7 @@ namespace GarbeZa.Forms
                             }
                             catch { }
 
-                            if (compNum != (int)Cache.eCouponCompany.Ilan && compNum != (int)Cache.eCouponCompany.newIsrael && compNum != (int)Cache.eCouponCompany.MidaLia)
+                            if (compNum != (int)eExternalCouponCompanies.Ilan && compNum != (int)eExternalCouponCompanies.newIsrael && compNum != (int)eExternalCouponCompanies.MidaLia)
                             {
                                 bool bValidCoupon = false;
                                 try
@@ -3673,7 +3672,7 @@ namespace GarbeZa.Forms
 
                             // Passes the coupon through btExtra arguments. MidaLia uses the scanned
                             // quantity, other companies use the use quantity.
-                            On_Click($"btExtra;{cCpEx.ExtraId};1;{cCpEx.Use?.FullBarcode};{(compNum == (int)Cache.eCouponCompany.MidaLia ? cCpEx.Qty.ToString() : cCpEx.Use?.Quantity)};{cCpEx.Use?.UseBarcode};{cCpEx.Use?.Search}");
+                            On_Click($"btExtra;{cCpEx.ExtraId};1;{cCpEx.Use?.FullBarcode};{(compNum == (int)eExternalCouponCompanies.MidaLia ? cCpEx.Qty.ToString() : cCpEx.Use?.Quantity)};{cCpEx.Use?.UseBarcode};{cCpEx.Use?.Search}");
                             _iLastCouponId = 0;
                         }
                     }

@@ -41,7 +41,7 @@ namespace GarbeZa.Forms
             _Token = a_Token;
             _mdb = a_mdb;
 
-            if (_Token.eAppMode == AppMode.OCEAN)
+            if (_Token.eAppMode == AppMode.OnLine)
             {
                 _Service = new CWebService(_Token);
 
@@ -51,7 +51,7 @@ namespace GarbeZa.Forms
             
 
 
-            if (_Token.eLang != eLang_t.HEBREW)
+            if (_Token.eLang != eLang_t.Heb)
                 this.RightToLeft = RightToLeft.No;
             
             this.Text = _mdb.Translate(this.Text, _Token.eLang);
@@ -100,7 +100,7 @@ namespace GarbeZa.Forms
         }
         private void webBrowser1_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
-            if (_Service == null && _Token.eAppMode == AppMode.OCEAN)
+            if (_Service == null && _Token.eAppMode == AppMode.OnLine)
             {
                 _Service = new CWebService(_Token);
 
@@ -185,7 +185,7 @@ namespace GarbeZa.Forms
                     bool _filled = true;
                     CWebService _Service = null;
 
-                    if (_Token.eAppMode == AppMode.OCEAN)
+                    if (_Token.eAppMode == AppMode.OnLine)
                     {
                         _Service = new CWebService(_Token);
 
@@ -280,7 +280,7 @@ namespace GarbeZa.Forms
                         lc_tbl.sText = lc_DayUsePriceList.ToString();
                         lc_tbl.InsUpd();
 
-                        if (_Token.eAppMode == AppMode.OCEAN)
+                        if (_Token.eAppMode == AppMode.OnLine)
                         {
                             // Replication runs only in online mode, on another thread, after the
                             // database write.
@@ -346,10 +346,10 @@ namespace GarbeZa.Forms
             try
             {
                 // English forces the "en" input language whatever name the page sent.
-                if (_Token.eLang == eLang_t.ENGLISH)
+                if (_Token.eLang == eLang_t.Esh)
                     sName = "en";
 
-                CMisc.InputLang(sName);
+                EZMisc.CMisc.InputLang(sName);
                 string[] _parm = sId.Split(Convert.ToChar(";"));
 
                 HtmlElement _el = webBrowser1.Document.GetElementById(_parm[0] + ";" + (Convert.ToInt16(_parm[1]) + 1).ToString());

@@ -3,8 +3,6 @@ using System.Data;
 using System.Windows.Forms;
 using System.Threading; 
 using System.Drawing.Imaging;
-using EZDBAccess;
-using EZAppParams;
 
 namespace GarbeZa.Forms
 {

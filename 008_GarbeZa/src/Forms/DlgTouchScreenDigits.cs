@@ -77,8 +77,8 @@ namespace GarbeZa.Forms {
           sHtmlText = sHtmlText.Replace("bt_Click(", "window.external.bt_Click(");
           sHtmlText = sHtmlText.Replace("On_KeyDown(", "window.external.On_KeyDown(");
           sHtmlText = sHtmlText.Replace("Css\\", _Token.sCssDir);
-          // Language Other uses Hotel.css; any other language uses Hotel_<iLang>.css.
-          sHtmlText = sHtmlText.Replace("Default.css", (_Token.eLang == eLang_t.Other) ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
+          // Hebrew uses Hotel.css; any other language uses Hotel_<iLang>.css.
+          sHtmlText = sHtmlText.Replace("Default.css", (_Token.eLang == eLang_t.Heb) ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
           webBrowser1.DocumentText = sHtmlText;
           // tbsValue exists only after the page has loaded, so filling and showing rows waits for
           // DocumentCompleted.

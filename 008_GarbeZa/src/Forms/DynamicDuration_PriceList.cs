@@ -33,14 +33,14 @@ namespace GarbeZa.Forms
 
             // The web service client exists only in WebService mode. Otherwise CDBInterface
             // receives null for it.
-            if (_Token.eAppMode == EldeTro.AppMode.WebService)
+            if (_Token.eAppMode == EldeTro.AppMode.OnLine)
             {
                 _Service = new EZdb.CWebService(_Token);
             }
             _DBInterface = new EZdb.CDBInterface(_mdb, _Service);
 
             // The designer sets RightToLeft.Yes. It is kept only for Hebrew.
-            if (_Token.eLang != EldeTro.eLang_t.Hebrew)
+            if (_Token.eLang != EldeTro.eLang_t.Heb)
             {
                 RightToLeft = RightToLeft.No;
             }
@@ -99,21 +99,21 @@ namespace GarbeZa.Forms
             // assigned below. A select only takes a value that matches an existing option.
             Load_ddls_ddlAllowDuration();
 
-            if (_Service == null && _Token.eAppMode == EldeTro.AppMode.WebService)
+            if (_Service == null && _Token.eAppMode == EldeTro.AppMode.OnLine)
             {
                 _Service = new EZdb.CWebService(_Token);
             }
 
             GalvaRix.CtblTextLine t = new GalvaRix.CtblTextLine(_DBInterface);
             t.iItemId = _iItemId;
-            t.etblTextRefType = EldeTro.etblTextRefType_t.DynamicPriceTable;
+            t.etblTextRefType = EldeTro.etblTextRefType_t.ExtraByHourPriceList;
             t.iRefId = _iExtraId;
             t.LoadFromDB();
 
             _PriceList = new GalvaRix.CByHourPriceList();
             _PriceList.FromString(t.sText);
 
-            t.etblTextRefType = EldeTro.etblTextRefType_t.DynamicDurationPriceTable;
+            t.etblTextRefType = EldeTro.etblTextRefType_t.DynamicActvPossibleDurations;
             t.LoadFromDB();
             _PossibleDurations = new GalvaRix.CIntList();
             _PossibleDurations.FromString(t.sText);
@@ -252,7 +252,7 @@ namespace GarbeZa.Forms
                     bool bIsNewDB = true;
 
                     EZdb.CWebService gps = null;
-                    if (_Token.eAppMode == EldeTro.AppMode.WebService)
+                    if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                     {
                         gps = new EZdb.CWebService(_Token);
                     }
@@ -364,14 +364,14 @@ namespace GarbeZa.Forms
 
                         GalvaRix.CtblTextLine tNew = new GalvaRix.CtblTextLine(_DBInterface);
                         tNew.iItemId = _Token.iItemId;
-                        tNew.etblTextRefType = EldeTro.etblTextRefType_t.DynamicPriceTable;
+                        tNew.etblTextRefType = EldeTro.etblTextRefType_t.ExtraByHourPriceList;
                         tNew.iRefId = _iExtraId;
                         tNew.sText = PriceList.ToString();
                         tNew.InsUpd();
 
                         // In WebService mode the saved row is replicated on a separate thread, so
                         // this call does not wait for it.
-                        if (_Token.eAppMode == EldeTro.AppMode.WebService)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
                             EZdb.CDoRepl.ReplOnDiferentThread(_Token);
                         }
@@ -427,12 +427,12 @@ namespace GarbeZa.Forms
 
                         GalvaRix.CtblTextLine tNew = new GalvaRix.CtblTextLine(_DBInterface);
                         tNew.iItemId = _Token.iItemId;
-                        tNew.etblTextRefType = EldeTro.etblTextRefType_t.DynamicDurationPriceTable;
+                        tNew.etblTextRefType = EldeTro.etblTextRefType_t.DynamicActvPossibleDurations;
                         tNew.iRefId = _iExtraId;
                         tNew.sText = PossibleDurations.ToString();
                         tNew.InsUpd();
 
-                        if (_Token.eAppMode == EldeTro.AppMode.WebService)
+                        if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
                             EZdb.CDoRepl.ReplOnDiferentThread(_Token);
                         }
@@ -493,7 +493,7 @@ namespace GarbeZa.Forms
             {
                 // English forces the "en" input language. Otherwise the language name passed from
                 // the page is used.
-                if (_Token.eLang == EldeTro.eLang_t.English)
+                if (_Token.eLang == EldeTro.eLang_t.Esh)
                 {
                     sName = "en";
                 }

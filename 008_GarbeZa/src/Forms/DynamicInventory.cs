@@ -1,16 +1,13 @@
 using System;
 using System.Data;
-using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using EldeTro;
 using EZdb;
 using EZMisc;
 using CalvoNix;
-using EZBrain.API;
 using System.Security.Permissions;
 using System.Runtime.InteropServices;
-using EzApi.WsEz;
 
 namespace GarbeZa.Forms
 {
@@ -31,7 +28,7 @@ namespace GarbeZa.Forms
             _iExtraId = a_iExtraId;
 
             // Right-to-left layout is kept only for Hebrew.
-            if (_Token.eLang != eLang_t.Hebrew)
+            if (_Token.eLang != eLang_t.Heb)
             {
                 this.RightToLeft = RightToLeft.No;
             }
@@ -100,7 +97,7 @@ namespace GarbeZa.Forms
                 e.SetAttribute("checked", dr["bActive"].ToString() == true.ToString() ? "checked" : "");
                 e.SetAttribute("PrevValue", dr["bActive"].ToString() == true.ToString() ? true.ToString() : false.ToString());
                 e = webBrowser1.Document.GetElementById("dtDate;" + i.ToString());
-                DateTime tDateTime = CMisc.ToDateTime(Convert.ToInt32(dr["idtDate"]));
+                DateTime tDateTime = EZMisc.CMisc.ToDateTime(Convert.ToInt32(dr["idtDate"]));
                 e.SetAttribute("value", tDateTime.ToShortDateString());
                 e.SetAttribute("PrevValue", tDateTime.ToShortDateString());
                 // Loaded dates are locked, so a saved row keeps the iRightId it was read with.
@@ -133,7 +130,7 @@ namespace GarbeZa.Forms
                     Cursor = Cursors.WaitCursor;
                     bool bOk = true;
 
-                    if (_Token.eAppMode == EldeTro.AppMode.Client && _Service == null)
+                    if (_Token.eAppMode == EldeTro.AppMode.OnLine && _Service == null)
                     {
                         _Service = new CWebService(_Token);
                     }
@@ -158,7 +155,7 @@ namespace GarbeZa.Forms
                             {
                                 // If the date or quantity does not parse, the catch skips the
                                 // whole row. A blank new row is never saved.
-                                int iDate = CMisc.ToInt32(Convert.ToDateTime(e.GetAttribute("value")));
+                                int iDate = EZMisc.CMisc.ToInt32(Convert.ToDateTime(e.GetAttribute("value")));
                                 e = webBrowser1.Document.GetElementById("iMaxQty;" + i.ToString());
                                 int iQty = Convert.ToInt32(e.GetAttribute("value"));
                                 // New rows have no PrevValue, so any new row with a valid date is
@@ -186,7 +183,7 @@ namespace GarbeZa.Forms
                         i++;
                     }
                     // Replication runs after all rows are written, and only in client mode.
-                    if (_Token.eAppMode == AppMode.Client)
+                    if (_Token.eAppMode == AppMode.OnLine)
                         EZdb.CDoRepl.ReplOnDiferentThread(_Token);
                     if (bOk)
                         LoadData();
@@ -237,9 +234,9 @@ namespace GarbeZa.Forms
             try
             {
                 // English always switches input to "en". Other languages use the element's name.
-                if (_Token.eLang == eLang_t.English)
+                if (_Token.eLang == eLang_t.Esh)
                     sName = "en";
-                CMisc.InputLang(sName);
+                EZMisc.CMisc.InputLang(sName);
                 //Suppose the id in form of sName;Id
                 String[] sSplit = sId.Split(Convert.ToChar(";"));
                 // The id is expected as "name;index", so sSplit[1] must be numeric.

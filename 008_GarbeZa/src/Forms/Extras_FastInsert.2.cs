@@ -1,10 +1,8 @@
-using Lorraro.Pos.Model;
 using GalvaRix;
 using EldeTro;
 using RalteRia.Data.Types;
 using EZdb;
 using CalvoNix;
-using GarbeZa.RES;
 using System;
 using System.Data;
 using System.Drawing;
@@ -108,7 +106,7 @@ namespace GarbeZa.Forms
 
                         FillByForm_ByRoomAdds();
 
-                        if (_Token.eAppMode == AppMode.OnPromMode)
+                        if (_Token.eAppMode == AppMode.OffLine)
                         {
                             if (ret)
                             {
@@ -146,7 +144,7 @@ namespace GarbeZa.Forms
 
                                         // Meal timing rows are removed only for active order
                                         // lines.
-                                        if (_eOrderLineType == eOrderLineType_t.Active)
+                                        if (_eOrderLineType == eOrderLineType_t.Reservation)
                                         {
                                             sql = "DELETE FROM AddsMealsTiming WHERE iItemId = @iItemId and iAddsLineId = @iLineId";
                                             sql = sql.Replace("@iLineId", objAdds.iLineId + "");
@@ -265,7 +263,7 @@ namespace GarbeZa.Forms
                                             // Monthly payment lines also need their own payment
                                             // rows, and the MnthlyPay_CoordinatePayments parameter
                                             // controls how those rows are built.
-                                            if (objAdds.eDebitType == eDebitType_t.MontlyPayment)    //DEBIT TYPE 6
+                                            if (objAdds.eDebitType == eDebitType_t.Monthly)    //DEBIT TYPE 6
                                             {
                                                 ret = _Service.InsUpdAddsMonthlyPayment(objAdds.iItemId, objAdds.iLineId, (_mdb.GetParam(objAdds.iItemId, "MnthlyPay_CoordinatePayments") != "0")) > 0;
                                             }
@@ -286,7 +284,7 @@ namespace GarbeZa.Forms
 
                         // In on-premises mode the order total is rebuilt locally from active lines
                         // (iLineType 0, iLineStatus 1) of both tables.
-                        if (_Token.eAppMode == AppMode.OnPromMode)
+                        if (_Token.eAppMode == AppMode.OffLine)
                         {
                             sql = string.Format("select sum(cPrice) from Reservations where iItemId = {0} and iOrderId = {1} and iLineType = 0 and iLineStatus = 1", _iItemId, _iOrderId);
 
@@ -336,7 +334,7 @@ namespace GarbeZa.Forms
                             ret = _Service.ReCalcOrderPrice(_iItemId, _iOrderId, (short)_eOrderLineType) > 0;
                         }
 
-                        if (_Token.eAppMode == AppMode.OnTheCloudMode)
+                        if (_Token.eAppMode == AppMode.OnLine)
                         {
                             // Replication runs on another thread, so the form does not wait for
                             // the cloud sync.
@@ -479,7 +477,7 @@ namespace GarbeZa.Forms
 
                     frmIn1.Name = frmIn1.Text = "Remark";
 
-                    if (_Token.eLang == eLang_t.English)
+                    if (_Token.eLang == eLang_t.Esh)
                         frmIn1.Dir = eDir_t.ltr;
 
                     // An existing remark is loaded into the input dialog so it can be edited
@@ -605,7 +603,7 @@ namespace GarbeZa.Forms
                         // (iAddsLineId > 0) on an active previous reservation. The event text is
                         // item;line;order;line type.
                         if (_Params.PrevRes != null && iAddsLineId > 0 &&
-                            _Params.PrevRes.eLineType == eOrderLineType_t.Active)
+                            _Params.PrevRes.eLineType == eOrderLineType_t.Reservation)
                         {
                             _Token.GeneralEvent.RaiseEvent("PrintBon", _Params.ResItem.iItemId + ";" + iAddsLineId
                                                         + ";" + _Params.PrevRes.iOrderId + ";" + Convert.ToInt32(_Params.PrevRes.eLineType));
@@ -885,7 +883,7 @@ namespace GarbeZa.Forms
                     }
 
                     ActivityTiming frmAct = new ActivityTiming("frmOrder", _Token, _mdb, lstActivities, (iQty + iQty_Child), dtActivityStart, dtActivityEnd,
-                                                                eActvBooard_ViewType_t.Book01);
+                                                                eActvBooard_ViewType_t.ByRoom);
                     frmAct.ShowDialog();
 
                     if (frmAct.DialogResult == DialogResult.OK)
@@ -1664,7 +1662,7 @@ namespace GarbeZa.Forms
                             else if (sMealsTiming1.Substring(0, 1) == "3")
                                 eExtraType = eExtraType_t.Lunch;
                             else
-                                eExtraType = eExtraType_t.JustFood;
+                                eExtraType = eExtraType_t.OtherMeal;
                         }
 
                         short nFirstMealsTiming = 1;
@@ -1822,7 +1820,7 @@ namespace GarbeZa.Forms
                                 }
                                 else
                                 {
-                                    CActivityLine objActivityLine = lstActivities2.lst[0];
+                                    CActivityLine objActivityLine = (CActivityLine)lstActivities2.lst[0];
 
                                     // Only a new line (iAddsLineId 0) has its end reset from the
                                     // default duration; saved lines keep their times.
@@ -1864,7 +1862,7 @@ namespace GarbeZa.Forms
                         catch { }
 
                         ActivityTiming frmAct2 = new ActivityTiming("frmOrder", _Token, _mdb, lstActivities2, (iQty + iQty_Child), dtActivityStart2, dtActivityEnd2,
-                                                                   eActvBooard_ViewType_t.Book01);
+                                                                   eActvBooard_ViewType_t.ByRoom);
 
                         frmAct2.ShowDialog();
 

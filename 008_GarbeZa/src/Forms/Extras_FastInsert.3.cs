@@ -7,10 +7,6 @@ using EZdb;
 using EZMisc;
 using CalvoNix;
 using RalteRia.Data.Types;
-using RalteRia.Data.Utils;
-using Lorraro.Pos.Client;
-using Lorraro.Pos.Model;
-using CMisc = EZMisc.CMisc;
 using DataSet = System.Data.DataSet;
 
 namespace GarbeZa.Forms
@@ -59,7 +55,7 @@ namespace GarbeZa.Forms
                         var elemTemp = webBrowser1.Document.GetElementById(sId);
                         // The board basis must be stored before the nested call, because the price
                         // calculation reads _Params.eBoardBase.
-                        _Params.eBoardBase = (eBoardBase_t)(Convert.ToInt32(elemTemp.GetAttribute("value")));
+                        _Params.eBoardBase = (EldeTro.eBoardBase_t)(Convert.ToInt32(elemTemp.GetAttribute("value")));
                         // Reuses the guests branch to reprice room 0 with the new board basis. The
                         // eLastUserChanged value of BoardBase makes that branch ask
                         // keep-or-replace from the price under the old board basis.
@@ -107,7 +103,7 @@ namespace GarbeZa.Forms
                                 try
                                 {
                                     HtmlElement elem1 = elemTemp;
-                                    cUnitPrice = CMisc.ToDecimal(elem1.GetAttribute("value"));
+                                    cUnitPrice = EZMisc.CMisc.ToDecimal(elem1.GetAttribute("value"));
                                 }
                                 catch { cUnitPrice = 0; }
                             }
@@ -117,7 +113,7 @@ namespace GarbeZa.Forms
                                 try
                                 {
                                     HtmlElement elem1 = elemTemp;
-                                    cPrice = CMisc.ToDecimal(elem1.GetAttribute("value"));
+                                    cPrice = EZMisc.CMisc.ToDecimal(elem1.GetAttribute("value"));
                                 }
                                 catch { cPrice = 0; }
                             }
@@ -127,7 +123,7 @@ namespace GarbeZa.Forms
                                 try
                                 {
                                     HtmlElement elem1 = elemTemp;
-                                    cDiscount = CMisc.ToDecimal(elem1.GetAttribute("value"));
+                                    cDiscount = EZMisc.CMisc.ToDecimal(elem1.GetAttribute("value"));
                                 }
                                 catch { cDiscount = 0; }
                             }
@@ -292,7 +288,7 @@ namespace GarbeZa.Forms
                                         // taken directly.
                                         if (cUnitPricev > 0 && cUnitPricev != cUnitPrice)
                                         {
-                                            if (_Params.frmMode == FormMode_t.ResEdt || cUnitPrice > 0)
+                                            if (_Params.frmMode == FormMode_t.EditMode || cUnitPrice > 0)
                                             {
                                                 if (cUnitPrice == 0) UserChanged = 1;
                                                 else
@@ -305,23 +301,23 @@ namespace GarbeZa.Forms
                                                     // means keep the current price.
                                                     switch (_Params.eByPriceList)
                                                     {
-                                                        case eUserDecision_t.Unspecified:
+                                                        case eUserDecision_t.None:
                                                             UserChanged =
                                                                 CalvoNix.CMsg.ShowOptions(this, _Token, _mdb.Msg(131, _Token.eLang),
                                                                     _mdb.Msg(132, _Token.eLang));
                                                             break;
-                                                        case eUserDecision_t.Confirm:
+                                                        case eUserDecision_t.NeedAsk:
                                                             UserChanged =
                                                                 CalvoNix.CMsg.ShowOptions(this, _Token, _mdb.Msg(131, _Token.eLang),
                                                                     _mdb.Msg(132, _Token.eLang));
                                                             _Params.eByPriceList = (UserChanged == 1)
-                                                                ? eUserDecision_t.FullyConfirm
-                                                                : eUserDecision_t.FullyRefuse;
+                                                                ? eUserDecision_t.Yes
+                                                                : eUserDecision_t.No;
                                                             break;
-                                                        case eUserDecision_t.FullyRefuse:
+                                                        case eUserDecision_t.No:
                                                             UserChanged = 2;
                                                             break;
-                                                        case eUserDecision_t.FullyConfirm:
+                                                        case eUserDecision_t.Yes:
                                                             UserChanged = 1;
                                                             break;
                                                         default:
@@ -350,7 +346,7 @@ namespace GarbeZa.Forms
                                                 try
                                                 {
                                                     cUnitPricev =
-                                                        CMisc.ToDecimal(
+                                                        EZMisc.CMisc.ToDecimal(
                                                             webBrowser1.Document.GetElementById("cUnitPrice;" + iRoomIndx)
                                                                 .GetAttribute("cValue"));
                                                 }
@@ -359,7 +355,7 @@ namespace GarbeZa.Forms
                                                 try
                                                 {
                                                     cDiscount =
-                                                        CMisc.ToDecimal(
+                                                        EZMisc.CMisc.ToDecimal(
                                                             webBrowser1.Document.GetElementById("cDiscount;" + iRoomIndx)
                                                                 .GetAttribute("cValue"));
                                                 }
@@ -489,7 +485,7 @@ namespace GarbeZa.Forms
                             // Starts a fresh extras row 0 for room 0. The extras list is enabled
                             // only when a room is selected.
                             RoomAdds_AddRow(0, 0);
-                            elemTemp = webBrowser1.Document.GetElementById("ddlsAdds;0");
+                            elemTemp = webBrowser1.Document.GetElementById("ddlsAdds;0;0");
                             elemTemp.SetAttribute("disabled", _iRoomId > 0 ? "" : "disabled");
                         }
                         break;
@@ -517,7 +513,7 @@ namespace GarbeZa.Forms
                         iAddsIndx = Convert.ToInt32(sSplited[2]);
                         // Agents paid by fee need a sub-client name on the room. Without one, a
                         // warning is shown, but the row is still filled.
-                        if (_Params.iAgentId > 0 && _Params.eAgentType == eAgentType_t.WithFeeToAgent)
+                        if (_Params.iAgentId > 0 && _Params.eAgentType == eAgentType_t.Percent)
                         {
                             elemTemp = webBrowser1.Document.GetElementById("tbsSubItemClient;" + iRoomIndx);
                             if (elemTemp.GetAttribute("value").Length == 0)
@@ -543,7 +539,7 @@ namespace GarbeZa.Forms
                                 // Priced per adult plus per child, with no nights. For example, 2
                                 // adults × 30 + 1 child × 15 = 75. Here the child unit price is
                                 // held in cAddsBuyPrice and shown in the child price field.
-                                case eDebitType_t.Every2Adults2_1Child:
+                                case eDebitType_t.PerPerson:
                                     {
                                         sTemp = webBrowser1.Document.GetElementById("ddlAdults;" + iRoomIndx)
                                             .GetAttribute("value");
@@ -562,7 +558,7 @@ namespace GarbeZa.Forms
                                 // Priced per night. The nights come from the room's own ddlNights
                                 // when the room row has a start-date field, and otherwise from the
                                 // order's _Params.iNights.
-                                case eDebitType_t.EveryNights:
+                                case eDebitType_t.PerRoomEachNight:
                                     {
                                         elemTemp = webBrowser1.Document.GetElementById("tbsdtStart;" + iRoomIndx);
                                         if (elemTemp != null)
@@ -582,7 +578,7 @@ namespace GarbeZa.Forms
                                         cAddsSellPrice = clCExtra.GetPrice(0, 0);
                                     }
                                     break;
-                                case eDebitType_t.EveryNights2Adults2Childs:
+                                case eDebitType_t.PerPersonEachNight:
                                     {
                                         sTemp = webBrowser1.Document.GetElementById("ddlAdults;" + iRoomIndx)
                                             .GetAttribute("value");
@@ -619,7 +615,7 @@ namespace GarbeZa.Forms
                                 // (dtAdds) to its end date (dtAddsEnd). Without a valid start,
                                 // _dtStart is used. Without a valid end, _dtStart plus the room's
                                 // nights is used.
-                                case eDebitType_t.MonthlyCalc:
+                                case eDebitType_t.Monthly:
                                     {
                                         sTemp = webBrowser1.Document.GetElementById("ddlAdults;" + iRoomIndx)
                                             .GetAttribute("value");
@@ -666,8 +662,8 @@ namespace GarbeZa.Forms
                                         EldeTro.CMisc.SetiMonthiDays(dtP, iNights, ref iMonths, ref iDaysFromLastCalc);
                                         iDays = iNights;
                                         cAddsPriceForResever = (cAddsPriceForResever * (iMonths)) +
-                                            (CMisc.ToDecimal(iDaysFromLastCalc) /
-                                            CMisc.ToDecimal(CMisc.iDaysOnMonth(_dtStart.AddDays(_Params.iNights - 1)))) * cAddsPriceForResever;
+                                            (EZMisc.CMisc.ToDecimal(iDaysFromLastCalc) /
+                                            EZMisc.CMisc.ToDecimal(EZMisc.CMisc.iDaysOnMonth(_dtStart.AddDays(_Params.iNights - 1)))) * cAddsPriceForResever;
                                     }
                                     break;
                                 default:
@@ -680,7 +676,7 @@ namespace GarbeZa.Forms
                             elemTemp = webBrowser1.Document.GetElementById("tbcAddsUnitPrice_Child;" + iRoomIndx + ";" + iAddsIndx);
                             // Monthly extras use an end date instead of child price and child
                             // quantity, so the editors are swapped.
-                            if (clCExtra.eDebitType == eDebitType_t.MonthlyCalc)
+                            if (clCExtra.eDebitType == eDebitType_t.Monthly)
                             {
                                 webBrowser1.Document.InvokeScript("Hide", new string[] { elemTemp.Id });
                                 elemTemp = webBrowser1.Document.GetElementById("dtAddsEnd;" + iRoomIndx + ";" + iAddsIndx);
@@ -747,7 +743,7 @@ namespace GarbeZa.Forms
                             elemTemp = webBrowser1.Document.GetElementById("tbiAddsQty;" + iRoomIndx + ";" + iAddsIndx);
                             // The monthly quantity is computed from the dates, so it is locked.
                             // The monthly total is read-only rather than disabled.
-                            if (clCExtra.eDebitType == eDebitType_t.MonthlyCalc)
+                            if (clCExtra.eDebitType == eDebitType_t.Monthly)
                             {
                                 elemTemp.SetAttribute("disabled", "disabled");
                                 elemTemp.Style = elemTemp.Style + ";background-color:#EFEDEA";
@@ -758,7 +754,7 @@ namespace GarbeZa.Forms
                                 elemTemp.Style = elemTemp.Style + ";background-color:white";
                             }
                             elemTemp = webBrowser1.Document.GetElementById("tbcAdds;" + iRoomIndx + ";" + iAddsIndx);
-                            if (clCExtra.eDebitType == eDebitType_t.MonthlyCalc)
+                            if (clCExtra.eDebitType == eDebitType_t.Monthly)
                             {
                                 elemTemp.SetAttribute("readonly", "readonly");
                                 elemTemp.Style = elemTemp.Style + ";background-color:#EFEDEA";
@@ -807,7 +803,7 @@ namespace GarbeZa.Forms
                                 sTemp = "";
                                 switch (clCExtra.eDebitType)
                                 {
-                                    case eDebitType_t.OnceSet:
+                                    case eDebitType_t.PerUnit:
                                         sTemp = sTemp + Convert.ToInt32(clCExtra.eExtraType).ToString();
                                         for (int i = 0; i < iNights; i++)
                                         {
@@ -818,7 +814,7 @@ namespace GarbeZa.Forms
                                         }
 
                                         break;
-                                    case eDebitType_t.Every2Adults2_1Child:
+                                    case eDebitType_t.PerPerson:
                                         sTemp = sTemp + Convert.ToInt32(clCExtra.eExtraType).ToString();
                                         for (int i = 0; i < iNights; i++)
                                         {
@@ -829,9 +825,9 @@ namespace GarbeZa.Forms
                                         }
 
                                         break;
-                                    case eDebitType_t.EveryNights:
+                                    case eDebitType_t.PerRoomEachNight:
                                         sTemp = sTemp + Convert.ToInt32(clCExtra.eExtraType).ToString();
-                                        if (clCExtra.eExtraType != eExtraType_t.Meal2)
+                                        if (clCExtra.eExtraType != eExtraType_t.Dinner)
                                         {
                                             for (int i = 0; i < iNights; i++)
                                             {
@@ -846,9 +842,9 @@ namespace GarbeZa.Forms
                                             }
                                         }
                                         break;
-                                    case eDebitType_t.EveryNights2Adults2Childs:
+                                    case eDebitType_t.PerPersonEachNight:
                                         sTemp = sTemp + Convert.ToInt32(clCExtra.eExtraType).ToString();
-                                        if (clCExtra.eExtraType != eExtraType_t.Meal2)
+                                        if (clCExtra.eExtraType != eExtraType_t.Dinner)
                                         {
                                             for (int i = 0; i < iNights; i++)
                                             {
@@ -980,7 +976,7 @@ namespace GarbeZa.Forms
                                 else
                                     elemTemp.SetAttribute("value", EldeTro.dt.Now().ToShortDateString());
                                 webBrowser1.Document.InvokeScript("Show", new string[] { elemTemp.Id });
-                                if (clCExtra.eDebitType == eDebitType_t.MonthlyCalc)
+                                if (clCExtra.eDebitType == eDebitType_t.Monthly)
                                 {
 
                                     elemTemp = webBrowser1.Document.GetElementById("dtAddsEnd;" + iRoomIndx + ";" + iAddsIndx);
@@ -1016,8 +1012,8 @@ namespace GarbeZa.Forms
                                 // clerkCanEdit is true for ResMngr and above. Controllers are
                                 // included only when the "bClerckCanEdit_PackageLines" parameter
                                 // is not set. When it is true, the room price fields are locked.
-                                bool clerkCanEdit = _Token.eUserPermission <= eUserPermission_t.ResMngr &&
-                                                    (_Token.eUserPermission != eUserPermission_t.Controller ||
+                                bool clerkCanEdit = _Token.eUserPermission <= EldeTro.eUserPermission_t.Manager &&
+                                                    (_Token.eUserPermission != EldeTro.eUserPermission_t.Controller ||
                                                      !Convert.ToBoolean(_mdb.GetParam(_iItemId,
                                                          "bClerckCanEdit_PackageLines")));
                                 webBrowser1.Document.GetElementById("tbcAddsUnitPrice;" + iRoomIndx + ";" + iAddsIndx)
@@ -1136,11 +1132,11 @@ namespace GarbeZa.Forms
                         // reset to Unspecified after the dates are recomputed.
                         if (_Params.eLastUserChanged == eLastUserChanged_t.Nights)
                         {
-                            _Params.eByPriceList = eUserDecision_t.FullyRefuse;
+                            _Params.eByPriceList = eUserDecision_t.No;
                         }
                         else
                         {
-                            _Params.eByPriceList = eUserDecision_t.FullyConfirm;
+                            _Params.eByPriceList = eUserDecision_t.Yes;
                         }
                         int I = 0;
                         I = Convert.ToInt32(sSplited[1]);
@@ -1165,11 +1161,11 @@ namespace GarbeZa.Forms
                             str += "_QuickComplex";
                         elemTemp = webBrowser1.Document.GetElementById(str + ";" + I);
                         elemTemp.SetAttribute("value", dtTempDate.AddDays(iNights).ToShortDateString());
-                        int iRoomIndx = -1;
+                        short iRoomIndx = -1;
                         // Propagates the new dates to the reservation line. iRoomIndx is filled by
                         // that call and not used here.
                         ComplexResLine_DatesChange(I, ref iRoomIndx);
-                        _Params.eByPriceList = eUserDecision_t.Unspecified;
+                        _Params.eByPriceList = eUserDecision_t.None;
                         _Params.FalseAlarm_UserChanged.IsOn = false;
                         if (!_Params.FalseAlarm_UserChanged.IsOn)
                         {
@@ -1187,7 +1183,7 @@ namespace GarbeZa.Forms
                         decimal cValue = 0, cSumValue = 0;
                         short iCouponId = 0;
                         HtmlElement elemTemp;
-                        RalteRia.Data.Types.eCouponType_t iCouponType = RalteRia.Data.Types.eCouponType_t.unknown;
+                        RalteRia.Data.Types.eCouponType_t iCouponType = RalteRia.Data.Types.eCouponType_t.None;
                         elem = webBrowser1.Document.GetElementById(sId);
                         try
                         {
@@ -1208,7 +1204,7 @@ namespace GarbeZa.Forms
                             {
                                 try
                                 {
-                                    cValue = CMisc.ToDecimal(dsTemp.Tables[0].Rows[0]["cCouponValue"].ToString());
+                                    cValue = EZMisc.CMisc.ToDecimal(dsTemp.Tables[0].Rows[0]["cCouponValue"].ToString());
                                 }
                                 catch { }
                                 try
@@ -1222,13 +1218,13 @@ namespace GarbeZa.Forms
                             elemTemp = webBrowser1.Document.GetElementById("tbcCouponValue;" + iOrderId + ";" + iaIndex);
                             try
                             {
-                                cTempValue = CMisc.ToDecimal(elemTemp.GetAttribute("value"));
+                                cTempValue = EZMisc.CMisc.ToDecimal(elemTemp.GetAttribute("value"));
                             }
                             catch
                             { }
                             // For a fixed-price coupon, an amount the clerk typed in the row
                             // overrides the catalogue value.
-                            if (iCouponType == RalteRia.Data.Types.eCouponType_t.fixPrice && cTempValue > 0)
+                            if (iCouponType == RalteRia.Data.Types.eCouponType_t.Paying && cTempValue > 0)
                                 cValue = cTempValue;
 
                             // Value and type are cached on the drop-down. The summing loop below
@@ -1282,14 +1278,14 @@ namespace GarbeZa.Forms
                                 {
                                     try
                                     {
-                                        cValue = CMisc.ToDecimal(elemTemp.GetAttribute("cCouponValue"));
+                                        cValue = EZMisc.CMisc.ToDecimal(elemTemp.GetAttribute("cCouponValue"));
                                     }
                                     catch
                                     {
                                         cValue = 0;
                                     }
                                     cSumValue += cValue;
-                                    if (iCouponType == RalteRia.Data.Types.eCouponType_t.none)
+                                    if (iCouponType == RalteRia.Data.Types.eCouponType_t.None)
                                     {
                                         try
                                         {
@@ -1305,7 +1301,7 @@ namespace GarbeZa.Forms
                         // discount. A fixed-price coupon puts the sum into the discount and sets
                         // total = unit price − sum. With no unit price, the sum is used, so the
                         // total becomes 0.
-                        if (iCouponType != RalteRia.Data.Types.eCouponType_t.fixPrice)
+                        if (iCouponType != RalteRia.Data.Types.eCouponType_t.Paying)
                         {
                             elemTemp = webBrowser1.Document.GetElementById("cPrice;" + iOrderId);
                             elemTemp.SetAttribute("value", cSumValue.ToString("N2"));
@@ -1370,7 +1366,7 @@ namespace GarbeZa.Forms
 
                             try
                             {
-                                cValue = CMisc.ToDecimal(_mdb.ExecuteScaler(sSql));
+                                cValue = EZMisc.CMisc.ToDecimal(_mdb.ExecuteScaler(sSql));
                             }
                             catch { }
                             if (!bIsGeneral)
@@ -1417,7 +1413,7 @@ namespace GarbeZa.Forms
                             {
                                 try
                                 {
-                                    cValue = CMisc.ToDecimal(elemTemp.GetAttribute("cCouponValue"));
+                                    cValue = EZMisc.CMisc.ToDecimal(elemTemp.GetAttribute("cCouponValue"));
                                 }
                                 catch
                                 {
@@ -1538,7 +1534,7 @@ namespace GarbeZa.Forms
                         // Confirm here makes the following quantity recalculations of reservation
                         // extras proceed for this change. The value is reset to Unspecified at the
                         // end.
-                        _Params.eReCalc_ResAdds.Value = eUserDecision_t.Confirm;
+                        _Params.eReCalc_ResAdds.Value = eUserDecision_t.NeedAsk;
                         string sValue;
                         short iValue;
                         short iInAdults, iInChilds, iInInfants;
@@ -1643,7 +1639,7 @@ namespace GarbeZa.Forms
                             decimal cUnitPricev = 0;
                             // Once the clerk has refused list prices for this round, no list price
                             // is computed. cUnitPricev stays 0, which skips the repricing below.
-                            if (_Params.eByPriceList != eUserDecision_t.FullyRefuse)
+                            if (_Params.eByPriceList != eUserDecision_t.No)
                             {
                                 string sdescription = string.Empty;
                                 cUnitPricev = ExtProcs.CalcSIFullPrice(_bPriceWithNoVat, _bClientNoVat, iParentItemId,
@@ -1664,7 +1660,7 @@ namespace GarbeZa.Forms
                                     {
                                         try
                                         {
-                                            cDiscount = CMisc.ToDecimal(elem.GetAttribute("value"));
+                                            cDiscount = EZMisc.CMisc.ToDecimal(elem.GetAttribute("value"));
                                         }
                                         catch { }
                                     }
@@ -1673,7 +1669,7 @@ namespace GarbeZa.Forms
                                     {
                                         try
                                         {
-                                            cUnitPrice = CMisc.ToDecimal(elem.GetAttribute("value"));
+                                            cUnitPrice = EZMisc.CMisc.ToDecimal(elem.GetAttribute("value"));
                                         }
                                         catch { }
                                     }
@@ -1700,23 +1696,23 @@ namespace GarbeZa.Forms
                                         {
                                             switch (_Params.eByPriceList)
                                             {
-                                                case eUserDecision_t.Unspecified:
+                                                case eUserDecision_t.None:
                                                     UserChanged =
                                                         CalvoNix.CMsg.ShowOptions(this, _Token, _mdb.Msg(131, _Token.eLang),
                                                             _mdb.Msg(132, _Token.eLang));
                                                     break;
-                                                case eUserDecision_t.Confirm:
+                                                case eUserDecision_t.NeedAsk:
                                                     UserChanged =
                                                         CalvoNix.CMsg.ShowOptions(this, _Token, _mdb.Msg(131, _Token.eLang),
                                                             _mdb.Msg(132, _Token.eLang));
                                                     _Params.eByPriceList = (UserChanged == 1)
-                                                        ? eUserDecision_t.FullyConfirm
-                                                        : eUserDecision_t.FullyRefuse;
+                                                        ? eUserDecision_t.Yes
+                                                        : eUserDecision_t.No;
                                                     break;
-                                                case eUserDecision_t.FullyRefuse:
+                                                case eUserDecision_t.No:
                                                     UserChanged = 2;
                                                     break;
-                                                case eUserDecision_t.FullyConfirm:
+                                                case eUserDecision_t.Yes:
                                                     UserChanged = 1;
                                                     break;
                                                 default:
@@ -1835,18 +1831,18 @@ namespace GarbeZa.Forms
                                             // replaced without asking.
                                             decimal cLastPrice = 0;
                                             decimal cCurPrice = 0;
-                                            eBoardBase_t eLastBoardBase;
+                                            EldeTro.eBoardBase_t eLastBoardBase;
                                             short iLastCurrency = 0;
                                             string sdescription = string.Empty;
                                             if (_Params.eLastUserChanged == eLastUserChanged_t.BoardBase)
                                             {
                                                 try
                                                 {
-                                                    eLastBoardBase = (eBoardBase_t)Convert.ToInt32(_Params.sLastValue);
+                                                    eLastBoardBase = (EldeTro.eBoardBase_t)Convert.ToInt32(_Params.sLastValue);
                                                 }
                                                 catch
                                                 {
-                                                    eLastBoardBase = default(eBoardBase_t);
+                                                    eLastBoardBase = default(EldeTro.eBoardBase_t);
                                                 }
                                                 cLastPrice = ExtProcs.CalcSIFullPrice(_bPriceWithNoVat, _bClientNoVat, iParentItemId,
                                                     _Params.iPriceLevel, _Params.iCurrency, eLastBoardBase, dtStartv, iNights,
@@ -1880,23 +1876,23 @@ namespace GarbeZa.Forms
                                             {
                                                 switch (_Params.eByPriceList)
                                                 {
-                                                    case eUserDecision_t.Unspecified:
+                                                    case eUserDecision_t.None:
                                                         UserChanged =
                                                             CalvoNix.CMsg.ShowOptions(this, _Token, _mdb.Msg(131, _Token.eLang),
                                                                 _mdb.Msg(132, _Token.eLang));
                                                         break;
-                                                    case eUserDecision_t.Confirm:
+                                                    case eUserDecision_t.NeedAsk:
                                                         UserChanged =
                                                             CalvoNix.CMsg.ShowOptions(this, _Token, _mdb.Msg(131, _Token.eLang),
                                                                 _mdb.Msg(132, _Token.eLang));
                                                         _Params.eByPriceList = (UserChanged == 1)
-                                                            ? eUserDecision_t.FullyConfirm
-                                                            : eUserDecision_t.FullyRefuse;
+                                                            ? eUserDecision_t.Yes
+                                                            : eUserDecision_t.No;
                                                         break;
-                                                    case eUserDecision_t.FullyRefuse:
+                                                    case eUserDecision_t.No:
                                                         UserChanged = 2;
                                                         break;
-                                                    case eUserDecision_t.FullyConfirm:
+                                                    case eUserDecision_t.Yes:
                                                         UserChanged = 1;
                                                         break;
                                                     default:
@@ -1940,7 +1936,7 @@ namespace GarbeZa.Forms
                         }
                         // Resets the extras recalculation decision and both change markers, so the
                         // next change made by the clerk starts clean.
-                        _Params.eReCalc_ResAdds.Value = eUserDecision_t.Unspecified;
+                        _Params.eReCalc_ResAdds.Value = eUserDecision_t.None;
                         _Params.FalseAlarm_UserChanged.IsOn = false;
                         if (!_Params.FalseAlarm_UserChanged.IsOn)
                         {

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Microsoft.PointOfService;
 #endregion
 
 
@@ -156,7 +155,7 @@ namespace GarbeZa.Forms
                             iCalcQty = _Params.iRooms;
                             RoomPrice = iCalcQty * AdultsPrice;
                             break;
-                        case (EldeTro.eDebitType_t.PerPersonPerNight):
+                        case (EldeTro.eDebitType_t.PerPersonEachNight):
                             if (_Params.iRooms == 0)
                             {
                                 divEdtAdd = webBrowser1.Document.GetElementById("btEdtAdd;" + k.ToString());
@@ -192,7 +191,7 @@ namespace GarbeZa.Forms
                             // Example: 2 adults at 50 and 1 child at 30 gives 2*50 + 1*30 = 130.
                             RoomPrice = iCalcQty * AdultsPrice + iCalcQty_Child * ChildsPrice;
                             break;
-                        case EldeTro.eDebitType_t.PerNight:
+                        case EldeTro.eDebitType_t.PerRoomEachNight:
                             iCalcQty = _Params.iNights;
                             RoomPrice = iCalcQty * AdultsPrice;
                             break;
@@ -252,12 +251,12 @@ namespace GarbeZa.Forms
                         // In edit mode with rooms, rows whose quantity boxes are both zero are
                         // always recalculated. For other rows the stored user decision chooses:
                         // iQty 1 recalculates and 2 keeps the existing values.
-                        if (_Params.frmMode == EldeTro.FormMode_t.Edit)
+                        if (_Params.frmMode == EldeTro.FormMode_t.EditMode)
                         {
                             switch (eDebitType)
                             {
-                                case (EldeTro.eDebitType_t.PerNight):
-                                case (EldeTro.eDebitType_t.PerPersonPerNight):
+                                case (EldeTro.eDebitType_t.PerRoomEachNight):
+                                case (EldeTro.eDebitType_t.PerPersonEachNight):
                                 case EldeTro.eDebitType_t.PerPersonPerNight_ByDateTiming:
                                 case EldeTro.eDebitType_t.PerPerson:
                                     if (_Params.iRooms > 0)
@@ -273,17 +272,17 @@ namespace GarbeZa.Forms
                                                 // NotSet asks every time and does not store the
                                                 // answer. AskAlways stores the first answer, so the
                                                 // following rows use it without asking again.
-                                                case EldeTro.eUserDecision_t.NotSet:
+                                                case EldeTro.eUserDecision_t.None:
                                                     iQty = CalvoNix.CMsg.ShowOptions(this, _Token, _mdb.Msg(133, _Token.eLang), _mdb.Msg(134, _Token.eLang));
                                                     break;
-                                                case EldeTro.eUserDecision_t.AskAlways:
+                                                case EldeTro.eUserDecision_t.NeedAsk:
                                                     iQty = CalvoNix.CMsg.ShowOptions(this, _Token, _mdb.Msg(133, _Token.eLang), _mdb.Msg(134, _Token.eLang));
-                                                    _Params.eReCalc_ResAdds.Value = (iQty == 1 ? EldeTro.eUserDecision_t.UserOptionYES : EldeTro.eUserDecision_t.UserOptionNO);
+                                                    _Params.eReCalc_ResAdds.Value = (iQty == 1 ? EldeTro.eUserDecision_t.Yes : EldeTro.eUserDecision_t.No);
                                                     break;
-                                                case EldeTro.eUserDecision_t.UserOptionNO:
+                                                case EldeTro.eUserDecision_t.No:
                                                     iQty = 2;
                                                     break;
-                                                case EldeTro.eUserDecision_t.UserOptionYES:
+                                                case EldeTro.eUserDecision_t.Yes:
                                                     iQty = 1;
                                                     break;
                                                 default:
@@ -326,7 +325,7 @@ namespace GarbeZa.Forms
                         {
 							RalteRia.Data.Types.eExtraType_t eExtraType = (RalteRia.Data.Types.eExtraType_t)Convert.ToInt32(divEdtAdd.GetAttribute("sMealsTiming").Substring(0, 1));
 							//+1 = add night for breakfast, for example, to the end of the period
-							if (eExtraType != RalteRia.Data.Types.eExtraType_t.Meal)
+							if (eExtraType != RalteRia.Data.Types.eExtraType_t.Dinner)
 								iNights += 1;
 
 							string sMealsTiming = "";
@@ -348,7 +347,7 @@ namespace GarbeZa.Forms
 										}
 									break ;
 									}
-								case EldeTro.eDebitType_t.PerPersonPerNight:
+								case EldeTro.eDebitType_t.PerPersonEachNight:
 									{
 										sVal = divEdtAdd.GetAttribute("sMealsTiming");
 
@@ -384,7 +383,7 @@ namespace GarbeZa.Forms
 										}
 										break;
 									}
-								case EldeTro.eDebitType_t.PerNight:
+								case EldeTro.eDebitType_t.PerRoomEachNight:
 									{
 										sMealsTiming += ((int)eExtraType).ToString();
 										for (int i = 0; i < iNights; i++)
@@ -421,7 +420,7 @@ namespace GarbeZa.Forms
 										
 										// Meal is given iNights - 1 here, which removes the extra
 										// night added above for non-Meal types only.
-										sMealsTiming = CMisc.lstMealsTiming_ToString(false, eExtraType, EldeTro.dt.Now(), Convert.ToInt16(eExtraType == RalteRia.Data.Types.eExtraType_t.Meal ? iNights - 1 : iNights), lstMealsTiming_temp);
+										sMealsTiming = CMisc.lstMealsTiming_ToString(false, eExtraType, EldeTro.dt.Now(), Convert.ToInt16(eExtraType == RalteRia.Data.Types.eExtraType_t.Dinner ? iNights - 1 : iNights), lstMealsTiming_temp);
 										RoomPrice = iCalcQty * AdultsPrice + iCalcQty_Child * ChildsPrice;
 										if (bContinue)
 										{

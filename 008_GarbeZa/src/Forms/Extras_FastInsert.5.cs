@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using EldeTro;
 using EZdb;
 using GalvaRix;
-using CalvoNix;
+//DEADUSING
 
 namespace GarbeZa.Forms
 {

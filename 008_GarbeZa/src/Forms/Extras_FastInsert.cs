@@ -19,7 +19,7 @@ namespace GarbeZa.Forms
         {
             var bRetVal = true;
 
-            if (_Token.eAppMode == AppMode.Standalone)
+            if (_Token.eAppMode == AppMode.OffLine)
             {
                 if (SI.iChangeLevel > 0)
                 {
@@ -43,10 +43,9 @@ namespace GarbeZa.Forms
                     // values must not contain that character.
                     var arr = sQS.Split(new char[] { Convert.ToChar("~") });
 
-                    var Resmakeres = new CMakeRes() { Db = _mdb, Token = _Token };
                     // The last argument is true only when the TEST bit is set in the license type
                     // flags.
-                    bRetVal = Resmakeres.InsUpdResLine(new EZdb.CDBInterface(_mdb), SI, _iItemId, _iOrderId, arr, (_Token.iLicenseType & iTestMode) > 0);
+                    bRetVal = CMakeRes.InsUpdResLine(_Token, _mdb, SI, _iItemId, _iOrderId, arr, (_Token.iLicenseType & iTestMode) > 0);
                 }
             }
 

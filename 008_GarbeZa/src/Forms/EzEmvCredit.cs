@@ -52,7 +52,7 @@ namespace GarbeZa.Forms {
       #endregion
       #region misc
       // The form defaults to right-to-left and is switched only for non-Hebrew languages.
-      if (_Token.eLang != eLang_t.hebrew) {
+      if (_Token.eLang != eLang_t.Heb) {
         RightToLeft = System.Windows.Forms.RightToLeft.No;
       }
       #endregion
@@ -62,7 +62,7 @@ namespace GarbeZa.Forms {
 
       Html = Html.Replace("Images/", _Token.sImagesDir);
       Html = Html.Replace("Css\\", _Token.sCssDir);
-      Html = Html.Replace("Default.css", _Token.eLang == eLang_t.hebrew ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
+      Html = Html.Replace("Default.css", _Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
 			// Routes the page's change events to OnChange on this class.
 			Html = Html.Replace("OnChange(this.id)", "window.external.OnChange(this.id)");
 

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using EZdb;
@@ -69,7 +68,7 @@ namespace GarbeZa.Forms
 				sHTML = sHTML.Replace("Css\\", _Token.sCssDir);
 				// English_Int uses Hotel.css and any other language uses Hotel_<iLang>.css, e.g.
 				// iLang 3 gives Hotel_3.css.
-				sHTML = sHTML.Replace("Default.css", ((_Token.eLang == eLang_t.English_Int) ? "Hotel.css" : ("Hotel_" + _Token.iLang + ".css")));//v8.0
+				sHTML = sHTML.Replace("Default.css", ((_Token.eLang == eLang_t.Esh) ? "Hotel.css" : ("Hotel_" + _Token.iLang + ".css")));//v8.0
 				webBrowser1.DocumentText = sHTML;
 				webBrowser1.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(webBrowser1_DocumentCompleted);
 			}

@@ -1,12 +1,10 @@
 using System;
 using System.ComponentModel;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml.Xsl;
 using System.Xml;
-using System.IO;
 using System.Security.Permissions;
 using System.Runtime.InteropServices;
 using EldeTro;
@@ -88,7 +86,7 @@ namespace GarbeZa.Forms
             }
             catch { }
 
-            if (_Token.eLang != eLang_t.English)
+            if (_Token.eLang != eLang_t.Esh)
             {
                 Text = _mdb.Translate("Customer Details", _Token.eLang);
             }
@@ -101,7 +99,7 @@ namespace GarbeZa.Forms
             sContent = sContent.Replace("ddl_Change(this.id)", "window.external.ddl_Change(this.id)");
             sContent = sContent.Replace("Images/", _Token.sImagesDir);
             sContent = sContent.Replace("Css\\", _Token.sCssDir);
-            sContent = sContent.Replace("Default.css", (_Token.eLang == eLang_t.English ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css"));
+            sContent = sContent.Replace("Default.css", (_Token.eLang == eLang_t.Esh ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css"));
             webBrowser1.DocumentText = sContent;
             // Hooked after DocumentText is set, but the load finishes later on the UI thread, so
             // this document's completion still reaches the handler.
@@ -138,7 +136,7 @@ namespace GarbeZa.Forms
                     element = webBrowser1.Document.GetElementById("tbFind");
                     element.SetAttribute("value", "");
                     frmList frm13 = new frmList(_Token, _mdb);
-                    if (_Token.eLang != eLang_t.English)
+                    if (_Token.eLang != eLang_t.Esh)
                     {
                         frm13.Title = _mdb.Translate("Customers List", _Token.eLang);
                     }
@@ -302,9 +300,9 @@ namespace GarbeZa.Forms
                                 // central service is called first and the local row changes only
                                 // when the service returns a positive count, so local data follows
                                 // what the service accepted.
-                                if (_Token.eAppMode == AppMode.SQLite)
+                                if (_Token.eAppMode == AppMode.OffLine)
                                 {
-                                    _mdb.UpdReservation_iRoomStatus(_Token.iItemId, iDocLineId, eOrderLineType_t.Room, iOrderId, iResLineId, iLineType);
+                                    _mdb.UpdReservation_iRoomStatus(_Token.iItemId, iDocLineId, eOrderLineType_t.Reservation, iOrderId, iResLineId, iLineType);
                                 }
                                 else
                                 {
@@ -314,9 +312,9 @@ namespace GarbeZa.Forms
                                         WebService = new CWebService(_Token); 
                                     }
                                     // The lowest bit of iLicenseType is passed as a flag.
-                                    if (WebService.UpdReservation_iRoomStatus(_Token.iItemId, iDocLineId, iOrderId, eOrderLineType_t.Room, iResLineId, iLineType, Convert.ToInt16(_Token.iCurrUserId), ((_Token.iLicenseType & 1) > 0)) > 0)
+                                    if (WebService.UpdReservation_iRoomStatus(_Token.iItemId, iDocLineId, iOrderId, eOrderLineType_t.Reservation, iResLineId, iLineType, Convert.ToInt16(_Token.iCurrUserId), ((_Token.iLicenseType & 1) > 0)) > 0)
                                     {
-                                        _mdb.UpdReservation_iRoomStatus(_Token.iItemId, iDocLineId, eOrderLineType_t.Room, iOrderId, iResLineId, iLineType);
+                                        _mdb.UpdReservation_iRoomStatus(_Token.iItemId, iDocLineId, eOrderLineType_t.Reservation, iOrderId, iResLineId, iLineType);
                                     }
                                 }
                             }
@@ -326,9 +324,9 @@ namespace GarbeZa.Forms
                                 System.Data.DataSet ds = _mdb.ds(sQuery);
                                 for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
                                 {
-                                    if (_Token.eAppMode == AppMode.SQLite)
+                                    if (_Token.eAppMode == AppMode.OffLine)
                                     {
-                                        _mdb.UpdReservation_iRoomStatus(_Token.iItemId, iDocLineId, eOrderLineType_t.Room, iOrderId, Convert.ToInt16(ds.Tables[0].Rows[i]["iResLineId"]), iLineType);
+                                        _mdb.UpdReservation_iRoomStatus(_Token.iItemId, iDocLineId, eOrderLineType_t.Reservation, iOrderId, Convert.ToInt16(ds.Tables[0].Rows[i]["iResLineId"]), iLineType);
                                     }
                                     else
                                     {
@@ -336,9 +334,9 @@ namespace GarbeZa.Forms
                                         {
                                             WebService = new CWebService(_Token);
                                         }
-                                        if (WebService.UpdReservation_iRoomStatus(_Token.iItemId, Convert.ToInt32(ds.Tables[0].Rows[i]["iLineId"]), iOrderId, eOrderLineType_t.Room, Convert.ToInt16(ds.Tables[0].Rows[i]["iResLineId"]), iLineType, Convert.ToInt16(_Token.iCurrUserId), ((_Token.iLicenseType & 1) > 0)) > 0)
+                                        if (WebService.UpdReservation_iRoomStatus(_Token.iItemId, Convert.ToInt32(ds.Tables[0].Rows[i]["iLineId"]), iOrderId, eOrderLineType_t.Reservation, Convert.ToInt16(ds.Tables[0].Rows[i]["iResLineId"]), iLineType, Convert.ToInt16(_Token.iCurrUserId), ((_Token.iLicenseType & 1) > 0)) > 0)
                                         {
-                                            _mdb.UpdReservation_iRoomStatus(_Token.iItemId, iDocLineId, eOrderLineType_t.Room, iOrderId, Convert.ToInt16(ds.Tables[0].Rows[i]["iResLineId"]), iLineType);
+                                            _mdb.UpdReservation_iRoomStatus(_Token.iItemId, iDocLineId, eOrderLineType_t.Reservation, iOrderId, Convert.ToInt16(ds.Tables[0].Rows[i]["iResLineId"]), iLineType);
                                         }
                                     }
                                 }

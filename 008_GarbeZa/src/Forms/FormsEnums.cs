@@ -92,6 +92,16 @@ namespace GarbeZa.Forms
         PayLater_Hakafa = 2,
     }
 
+    /// <summary>
+    /// The mode chosen in the ddlResMode list of Extras_FastInsert; Booking opens the activity
+    /// timing board to book the activity.
+    /// </summary>
+    public enum eResMode_t
+    {
+        Reg = 0,
+        Booking = 1,
+    }
+
     public enum eWorkerGender_t
     {
         None = 0,

@@ -91,7 +91,7 @@ namespace GarbeZa.Forms
 		{
 			try
 			{
-                webBrowser1.Document.GetElementById("lblHeader").InnerHtml = string.Format("{0} - {1}", this.Text, (Company == eExternalCouponCompanies.Dts) ? "DTS" : (Company == eExternalCouponCompanies.IcMega ? "IcMega" : Company == eExternalCouponCompanies.Multipass ? "Multipass" : "לא ידוע"));
+                webBrowser1.Document.GetElementById("lblHeader").InnerHtml = string.Format("{0} - {1}", this.Text, (Company == eExternalCouponCompanies.DTS) ? "DTS" : (Company == eExternalCouponCompanies.ICMEGA ? "IcMega" : Company == eExternalCouponCompanies.MULTIPASS ? "Multipass" : "לא ידוע"));
                 Replicate();
                 // This is the first read of ImportCoupon, which parses the file.
                 this.Coupons = CouponsHtml;
@@ -332,17 +332,17 @@ namespace GarbeZa.Forms
 				// when no active link exists.
 				if (Import.ExtraId > 0)
 				{
-					var v = from E in Data.TblJoins(Token.iItemId, eJoinType_t.CouponJoinExtra, Import.ExtraId) where E.bActive && E.iRightId == Import.CouponId select E;
+					var v = from E in Data.TblJoins(Token.iItemId, eJoinType_t.et_26_Coupon_Extras, Import.ExtraId) where E.bActive && E.iRightId == Import.CouponId select E;
 					if (v.ToList().Count == 0)
 					{
 						new CtblJoinLine(Data)
 						{
 							iItemId = Token.iItemId,
-							eJoinType = eJoinType_t.CouponJoinExtra,
+							eJoinType = eJoinType_t.et_26_Coupon_Extras,
 							iLeftId = Import.ExtraId,
 							iRightId = Import.CouponId
 						}.InsUpd();
-						Token.Cache.tblJoins.MarkDirty(Token.iItemId, eJoinType_t.CouponJoinExtra, Import.ExtraId, Import.CouponId);
+						Token.Cache.tblJoins.MarkDirty(Token.iItemId, eJoinType_t.et_26_Coupon_Extras, Import.ExtraId, Import.CouponId);
 					}
 				}
 			}
@@ -355,7 +355,7 @@ namespace GarbeZa.Forms
 
 		private int InsertCouponCompany(string FullName)
 		{
-			CClient C = new CClient(mdb)
+			EZdb.CClient C = new EZdb.CClient(mdb)
 			{
 				iItemId = Token.Item.iClientItemId,
 				sFullName = FullName
@@ -363,7 +363,7 @@ namespace GarbeZa.Forms
 			// In web mode the client is saved through the service after an integrity check. A
 			// result of 0 means failure, which Import reports as a row error. Replicate after a
 			// successful save lets local data see the new client.
-			if (Token.eAppMode == AppMode.ModeWeb)
+			if (Token.eAppMode == AppMode.OnLine)
 			{
 				if (!CMisc.bClientsIntegrityOk(Service, mdb ,C.iItemId))
 					return 0;
@@ -487,7 +487,7 @@ namespace GarbeZa.Forms
 										FirstRow = false;
 										// Only IcMega files have their first row skipped as a
 										// header. Dts keeps its first row as data.
-										if (Company == eExternalCouponCompanies.IcMega)
+										if (Company == eExternalCouponCompanies.ICMEGA)
 											continue;
 									}
 									// Row is the list index, so the row number passed back from
@@ -505,7 +505,7 @@ namespace GarbeZa.Forms
 											string sVal = Reader.GetValue(i).ToString().Trim();
 											switch(Company)
 											{
-												case eExternalCouponCompanies.Dts:
+												case eExternalCouponCompanies.DTS:
 													switch (i)
 													{
 														case 0:
@@ -535,7 +535,7 @@ namespace GarbeZa.Forms
 															break;
 													}
 													break;
-												case eExternalCouponCompanies.IcMega:
+												case eExternalCouponCompanies.ICMEGA:
 													switch (i)
 													{
 														case 0:
@@ -664,7 +664,7 @@ namespace GarbeZa.Forms
 		}
 		private void Replicate()
 		{
-			if (Token.eAppMode == AppMode.ModeWeb)
+			if (Token.eAppMode == AppMode.OnLine)
 			{
 				CDoRepl.ReplOnDiferentThread(Token);
 			}

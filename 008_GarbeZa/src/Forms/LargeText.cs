@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 using System.Security.Permissions;
 using System.Runtime.InteropServices;
@@ -28,7 +27,7 @@ namespace GarbeZa.Forms
       _Token = a_Token;
       _mdb = a_mdb;
       // Outside web mode _Service stays null.
-      if (_Token.eAppMode == EldeTro.AppMode.Web)
+      if (_Token.eAppMode == EldeTro.AppMode.OnLine)
         _Service = new EZdb.CWebService( _Token );
       _DBInterface = new CDBInterface( _mdb , _Service );
       _Line = new CtblTextLine( _DBInterface );
@@ -70,7 +69,7 @@ namespace GarbeZa.Forms
       sHTML = sHTML.Replace( "Css\\" , _Token.sCssDir );
       // English uses Hotel.css. Other languages use Hotel_<iLang>.css, so iLang 2 gives
       // Hotel_2.css.
-      sHTML = sHTML.Replace( "Default.css" , _Token.eLang == eLang_t.ENG ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css" );
+      sHTML = sHTML.Replace( "Default.css" , _Token.eLang == eLang_t.Esh ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css" );
       sHTML = sHTML.Replace( "Images\\" , _Token.sImagesDir );
       sHTML = sHTML.Replace( "Images/" , _Token.sImagesDir );
       sHTML = sHTML.Replace( "bt_Click" , "window.external.bt_Click" );
@@ -117,7 +116,7 @@ namespace GarbeZa.Forms
               if ( ! _bRetValOnly )
               {
                 _Line.InsUpd();
-                if (_Token.eAppMode == AppMode.Web )
+                if (_Token.eAppMode == AppMode.OnLine )
                   CDoRepl.ReplOnDiferentThread( _Token );
               }
             }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
-using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Text;
@@ -20,7 +18,7 @@ namespace GarbeZa.Forms {
 
         #region Private variables
 
-        private EldeTro.FormResMode_t _frmResMode = EldeTro.FormResMode_t.FrmResModeType_None;
+        private EldeTro.FormResMode_t _frmResMode = EldeTro.FormResMode_t.None;
         private EZMisc.CInfoToken _Token;
         private EZdb.CMdb _mdb;
         private List<EldeTro.BCMealTimingLine> _lstMealsTiming;
@@ -105,7 +103,7 @@ namespace GarbeZa.Forms {
             sHtml = sHtml.Replace("Css\\", _Token.sCssDir);
             // English uses Hotel.css. Other languages use Hotel_<iLang>.css, e.g. iLang 2 gives
             // Hotel_2.css.
-            sHtml = sHtml.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.English ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
+            sHtml = sHtml.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.Esh ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
             sHtml = sHtml.Replace("Images\\", _Token.sImagesDir);
             sHtml = sHtml.Replace("Images/", _Token.sImagesDir);
             // The page's handler calls are redirected to window.external, which is this form.

@@ -44,7 +44,7 @@ namespace GarbeZa.Forms
 			_Token = a_Token;
 			_mdb = a_mdb;
 			_lstBills = a_lstBills;
-			if(_Token.eLang!=EldeTro.eLang_t.eLang_Hebrew)
+			if(_Token.eLang!=EldeTro.eLang_t.Heb)
 			{
 				this.RightToLeft = RightToLeft.No;
 			}
@@ -84,12 +84,39 @@ namespace GarbeZa.Forms
 					sBrowser = sBrowser.Replace(@"Css\",_Token.sCssDir);
 					// Hebrew uses Hotel.css. Other languages use Hotel_<iLang>.css, so iLang 2
 					// gives Hotel_2.css.
-					sBrowser = sBrowser.Replace("Default.css",_Token.eLang==EldeTro.eLang_t.eLang_Hebrew?"Hotel.css":"Hotel_"+ _Token.iLang+".css");
+					sBrowser = sBrowser.Replace("Default.css",_Token.eLang==EldeTro.eLang_t.Heb?"Hotel.css":"Hotel_"+ _Token.iLang+".css");
 					webBrowser1.DocumentText = sBrowser;
 					break;
 			}
 
 			webBrowser1.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(webBrowser1_DocumentCompleted);
+		}
+
+		private void webBrowser1_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
+		{
+			// The page's row 0 is the pattern of every row: its ids end in ";0", kept as ";x" for AddRow.
+			_sRowInnerHtml = webBrowser1.Document.GetElementById("tdRow;0").InnerHtml.Replace(";0", ";x");
+			// One row per bill line of the order, then an empty row for a new one.
+			for (int i = 0; i < _lstBills.Count; i++)
+			{
+				COrderBillLine OrderBillLine = (COrderBillLine)_lstBills[i];
+				AddRow(i);
+				HtmlElement obj = webBrowser1.Document.GetElementById("ddlBillType;" + i);
+				obj.SetAttribute("value", OrderBillLine.iBillId.ToString());
+				obj.SetAttribute("name", OrderBillLine.iBillId.ToString());
+				OnClick("ddlBillType;" + i);
+				obj = webBrowser1.Document.GetElementById("rdWhoPays_" + OrderBillLine.iWhoPays + ";" + i);
+				if (obj != null) { obj.SetAttribute("checked", "checked"); }
+				if (OrderBillLine.iWhoPays == 2)
+				{
+					OnClick("rdWhoPays_2;" + i);
+					webBrowser1.Document.GetElementById("tbcAmount;" + i).SetAttribute("value", OrderBillLine.cAmount.ToString());
+				}
+			}
+			if (_lstBills.Count == 0)
+			{
+				AddRow(0);
+			}
 		}
 
 		private void AddRow(int i)
@@ -383,7 +410,7 @@ namespace GarbeZa.Forms
 			try
 			{
 				// set show language 
-				if(_Token.eLang==EldeTro.eLang_t.eLang_English)
+				if(_Token.eLang==EldeTro.eLang_t.Esh)
 				{
 					// English forces the "en" input language. Failures are logged, not thrown.
 					sName = "en";

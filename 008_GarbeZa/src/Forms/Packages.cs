@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Data;
-using System.Drawing;
 using System.Windows.Forms;
 using GalvaRix;
 using EldeTro;
@@ -106,7 +105,7 @@ namespace GarbeZa.Forms
 			sHTML = sHTML.Replace( "Css\\", _Token.sCssDir );
 			// English uses Hotel.css. Other languages use Hotel_ plus the language number, e.g.
 			// Hotel_2.css for iLang 2.
-			sHTML = sHTML.Replace( "Default.css", _Token.eLang == eLang_t.English ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css" );
+			sHTML = sHTML.Replace( "Default.css", _Token.eLang == eLang_t.Esh ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css" );
 			sHTML = sHTML.Replace( "Images\\", _Token.sImagesDir );
 			sHTML = sHTML.Replace( "Images/", _Token.sImagesDir );
 
@@ -555,7 +554,7 @@ namespace GarbeZa.Forms
 					{
 						cRoomPrice = 0;
 					}
-					if( _Token.eAppMode == AppMode.Local )
+					if( _Token.eAppMode == AppMode.OffLine )
 					{
 						if( _sSQLs == null )
 						{

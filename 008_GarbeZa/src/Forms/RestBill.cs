@@ -64,7 +64,7 @@ namespace GarbeZa.Forms
             _iBillIndex = a_iBillIndex;
             _dtLastReplInvoices_ServerTime = a_dtLastReplInvoices_ServerTime;
             // The designer sets right-to-left; only Hebrew keeps it.
-            if (_Token.eLang != eLang_t.Hebrew)
+            if (_Token.eLang != eLang_t.Heb)
             {
                 this.RightToLeft = RightToLeft.No;
             }
@@ -215,7 +215,7 @@ namespace GarbeZa.Forms
                     {
                         // A DBNull or non-numeric iRefType makes Convert throw, and the row is
                         // then treated as not a coupon.
-                        bIsCoupon = ((int)eRefType_t.Coupons == Convert.ToInt32(dr["iRefType"]));
+                        bIsCoupon = ((int)eRefType_t.Coupon == Convert.ToInt32(dr["iRefType"]));
                     }
                     catch { }
                     if (bIsCoupon)
@@ -802,7 +802,7 @@ namespace GarbeZa.Forms
                 sErrMsg = sErrMsg + "Invoice: " + (Invoice == null ? "null" : "ok") + ", ";
 
                 Invoice.iCashRegistrNo = _iCashRegistrNo;
-                Invoice.eAttribution = eAttribution_t.Neutral;
+                Invoice.eAttribution = eAttribution_t.NotSet;
                 iHPIndex = 0;
                 // A missing or non-numeric iHPIndex parameter leaves 0. That selects the
                 // unsuffixed parameter names; for example, index 2 reads "sHPNumber2" and
@@ -836,7 +836,7 @@ namespace GarbeZa.Forms
 
                 Invoice.cExchangeRate = 1;
                 // Defaults to 18, but a value that cannot be parsed gives 0.
-                try { cVat = CMisc.ToDecimal(_mdb.GetParam(Item.iInvoiceItemId, "cVat")); }
+                try { cVat = EZMisc.CMisc.ToDecimal(_mdb.GetParam(Item.iInvoiceItemId, "cVat")); }
                 catch (Exception)
                 {
                     cVat = 0;
@@ -861,7 +861,7 @@ namespace GarbeZa.Forms
                     try
                     {
                         // fill from Client
-                        CClient Client = new CClient(_mdb);
+                        EZdb.CClient Client = new EZdb.CClient(_mdb);
                         Client.Fill((BCDBInterface)_DBInterface, Item.iParentItemId, a_iClientId);
                         invFixedDetails.sFullName = Client.sFullName;
                         invFixedDetails.sTel1 = Client.sTel1;
@@ -996,7 +996,7 @@ namespace GarbeZa.Forms
 
                         if (cri.bCoupon)
                         {
-                            row.eRefType = eRefType_t.Coupons;
+                            row.eRefType = eRefType_t.Coupon;
                             try { row.iRefId = cri.iCouponId; }
                             catch { }
                             // A coupon number that is not numeric leaves iRefId2 unset without

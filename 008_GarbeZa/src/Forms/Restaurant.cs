@@ -103,7 +103,7 @@ namespace GarbeZa.Forms {
             _DBInterface = new CDBInterface(_mdb, (CWebService)null);
             _Item = _mdb.GetItem(a_iItemId);//convert item id to CItem object, so we can use it
             // The designer lays the form out right to left, and only Hebrew keeps that.
-            if (_Token.eLang != eLang_t.eHebrew) {
+            if (_Token.eLang != eLang_t.Heb) {
                 this.RightToLeft = RightToLeft.No;
             }
             Waiters = new CWaiters(_mdb, _Item);
@@ -255,7 +255,7 @@ namespace GarbeZa.Forms {
             sHtmlBody = sHtmlBody.Replace("ddl_Change(this.id)", "window.external.ddlChange(this.id)");
             sHtmlBody = sHtmlBody.Replace("Images/", _Token.sImagesDir);
             sHtmlBody = sHtmlBody.Replace("Css\\", _Token.sCssDir);
-            sHtmlBody = sHtmlBody.Replace("Default.css", _Token.eLang == eLang_t.eHebrew ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
+            sHtmlBody = sHtmlBody.Replace("Default.css", _Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
             sHtmlBody = sHtmlBody.Replace("On_KeyDown(this.id)", "window.external.On_KeyDown(this.id)");
             return sHtmlBody;
         }
@@ -316,7 +316,7 @@ namespace GarbeZa.Forms {
                         aExtra.iItemId = _Token.iItemId;
                         aExtra.iExtraId = 0;
                         aExtra.sDesc = _Token.Dictionary.Translate("Restaurant", _Token.eLang);
-                        aExtra.eDebitType = eDebitType_t.None;
+                        aExtra.eDebitType = eDebitType_t.PerUnit;
                         aExtra.eExtraType = eExtraType_t.Restaurant;
                         Int16 iExtraId = aExtra.InsUpd();
                         if (iExtraId == 0) {
@@ -348,9 +348,9 @@ namespace GarbeZa.Forms {
             // Departments and extras are loaded once per form and shared with the order form.
             if (_lstDepts == null) {
                 _lstDepts = new CDeptsList(_Token);
-                _lstDepts.LoadFromDB(_Item.iItemId, _Item.iParentItemId, _mdb, eItemsType_t.TablesOnly, _Token.eLang);
+                _lstDepts.LoadFromDB(_Item.iItemId, _Item.iParentItemId, _mdb, eItemsType_t.RestaurantOnly, _Token.eLang);
                 _lstExtras = new CExtrasList(_DBInterface);
-                _lstExtras.LoadFromDB(_Item.iItemId, 0, _Item.iParentItemId, eItemsType_t.TablesOnly, _Token.eLang);
+                _lstExtras.LoadFromDB(_Item.iItemId, 0, _Item.iParentItemId, eItemsType_t.RestaurantOnly, _Token.eLang);
             }
             if (_Token.eAppMode == AppMode.OnLine && _Service == null) {
                 _Service = new CWebService(_Token);
@@ -830,7 +830,7 @@ namespace GarbeZa.Forms {
                     // bill's credit dishes, prepaid meals and unfired dishes, and returns them
                     // edited.
                     frm = new CashRegister(_Token, _Item.iItemId, _mdb, eCashRegisterForm_t.Resturante);
-                    frm.eItemsType = eItemsType_t.TablesOnly;
+                    frm.eItemsType = eItemsType_t.RestaurantOnly;
                     frm.lstDepts = _lstDepts;
                     frm.lstExtras = _lstExtras;
                     frm.sTableName = _sTableName;
@@ -868,7 +868,7 @@ namespace GarbeZa.Forms {
                     }
                     // Each order is booked as a delivery order. Payment later creates a separate
                     // invoice that refers to it.
-                    aInvoice.InvoiceType = eInvoiceType_t.DeliveryOrder;
+                    aInvoice.InvoiceType = eInvoiceType_t.Delivery;
 
 
                     DataSet ds;
@@ -1002,7 +1002,7 @@ namespace GarbeZa.Forms {
                     // for it.
                     i = aRestTable.Table_Info.Bills.Count > 0 ? Convert.ToInt32(((CTableBill)aRestTable.Table_Info.Bills[_iBillIndex]).iInvoiceInternalKey) : 0;
                     if (i == 0) {
-                        if (_Token.eLangDir == eDir_t.LTR) {
+                        if (_Token.eLangDir == eDir_t.ltr) {
                             webBrowser2.Document.GetElementById("lblRemark").InnerHtml = _Token.Dictionary.Translate("bill", _Token.eLang) + " " + _Token.Dictionary.Translate("empty", _Token.eLang);
                             return;
                         }
@@ -1079,7 +1079,7 @@ namespace GarbeZa.Forms {
                     int iLineId = _mdb.ExecuteIntScalar(sMsg);
                     CCashRegHistory_sValue2Ints_1Decimal oCashRegHistory_sValue2Ints_1Decimal = new CCashRegHistory_sValue2Ints_1Decimal();
                     oCashRegHistory_sValue2Ints_1Decimal.FillByLineId(new CDBInterface(_mdb), _Item.iInvoiceItemId, _iCashRegistrNo, iLineId);
-                    if (oCashRegHistory_sValue2Ints_1Decimal._eActionType == eCashRegHistory_ActionType_t.CashRegClosed) {
+                    if (oCashRegHistory_sValue2Ints_1Decimal._eActionType == eCashRegHistory_ActionType_t.Closure) {
                         webBrowser2.Document.GetElementById("lblRemark").InnerHtml = _Token.Dictionary.Translate("CashRegistr", _Token.eLang) + " " + _Token.Dictionary.Translate("Closed", _Token.eLang);
                         return;
                     }
@@ -1099,7 +1099,7 @@ namespace GarbeZa.Forms {
                     // A bill with no delivery invoice has nothing to pay. The "bill empty" words
                     // are ordered by text direction.
                     if (i == 0) {
-                        if (_Token.eLangDir == eDir_t.LTR) {
+                        if (_Token.eLangDir == eDir_t.ltr) {
                             webBrowser2.Document.GetElementById("lblRemark").InnerHtml = _Token.Dictionary.Translate("bill", _Token.eLang) + " " + _Token.Dictionary.Translate("empty", _Token.eLang);
                             return;
                         }
@@ -1117,7 +1117,7 @@ namespace GarbeZa.Forms {
                         CMsg.Show(this, _Token, _mdb.Msg(4, _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         break;
                     }
-                    eInvoiceType_t eBaseInvoiceType = eInvoiceType_t.CashInvoice;
+                    eInvoiceType_t eBaseInvoiceType = eInvoiceType_t.InvoiceReciept;
                     string sCardNo = "";
                     CRoomChargeInfo aRoomChargeInfo = null;
                     eCashRegisterForm_t eCashRegisterForm_t = eCashRegisterForm_t.None;
@@ -1246,7 +1246,7 @@ namespace GarbeZa.Forms {
                                     break;
                             }
                             else if (sId == "btPay_Credit") {
-                                eBaseInvoiceType = eInvoiceType_t.CreditInvoice;
+                                eBaseInvoiceType = eInvoiceType_t.InvoiceCredit;
                                 // A credit invoice needs a client. If the bill has none the user
                                 // picks one, and cancelling or a non-numeric pick ends the
                                 // payment.
@@ -1299,7 +1299,7 @@ namespace GarbeZa.Forms {
                                 dlgPay.lstPaid_TenderLines = aCashReg_Items.lstPaid_TenderLines;
                                 // The cash dialog opens only for a cash invoice with a positive
                                 // total. A coupon-only bill gets no dialog.
-                                if (eBaseInvoiceType == eInvoiceType_t.CashInvoice && aCashReg_Items.cTotal > 0) {
+                                if (eBaseInvoiceType == eInvoiceType_t.InvoiceReciept && aCashReg_Items.cTotal > 0) {
                                     if (sCardNo.Length > 0) {
                                         dlgPay.sCCNumber_ByMagneticReader = sCardNo;
                                         sCardNo = "";
@@ -1335,7 +1335,7 @@ namespace GarbeZa.Forms {
                                 || ((aRoomChargeInfo.iReservationsLineId <= 0 && aRoomChargeInfo.iOrderId <= 0) || aCashReg_Items.bHasCoupons)) {
                                 if ((aCashReg_Items.cTotal == 0 && aCashReg_Items.bHasCoupons && bDontFillInvoice) == false || aRoomChargeInfo != null) {
                                     if (dlgPay == null || dlgPay.DialogResult != DialogResult.OK) {
-                                        if (eBaseInvoiceType != eInvoiceType_t.CreditInvoice || aCashReg_Items.cTotal <= 0)
+                                        if (eBaseInvoiceType != eInvoiceType_t.InvoiceCredit || aCashReg_Items.cTotal <= 0)
                                             break;
                                     }
                                 }
@@ -1390,11 +1390,11 @@ namespace GarbeZa.Forms {
                                         // invoice is filled or inserted.
                                         bRet = CPaidProcs.Upd_Paid_Marks(new CDBInterface(_mdb, _Service), _Token.GetItem(aRoomChargeInfo.iItemId).iInvoiceItemId,
                                                 aRoomChargeInfo.iItemId, aRoomChargeInfo.iOrderId,
-                                                aRoomChargeInfo.iReservationsLineId > 0 ? eResPaidMark_WhatChanged_t.Reservations_Update : eResPaidMark_WhatChanged_t.Orders_Update,
+                                                aRoomChargeInfo.iReservationsLineId > 0 ? eResPaidMark_WhatChanged_t.RoomExtrasAdded : eResPaidMark_WhatChanged_t.ResExtrasAdded,
                                                 aRoomChargeInfo.iReservationsLineId);
 
                                         if (bRet) bRet = CMakeRes.AddExtrasToReservation(eCallerOrigion_t.Restaurant, _Token, _Service, _mdb, aRoomChargeInfo.iItemId,
-                                                aRoomChargeInfo.iOrderId, eOrderLineType_t.PartOfOrder, aRoomChargeInfo.iReservationsLineId, ref aTisuf);
+                                                aRoomChargeInfo.iOrderId, eOrderLineType_t.Reservation, aRoomChargeInfo.iReservationsLineId, ref aTisuf);
                                         if (bRet == false) CMsg.Show(this, _Token, _mdb.Msg(12, _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     }
                                 }
@@ -1424,7 +1424,7 @@ namespace GarbeZa.Forms {
                             // The payment invoice is given the delivery invoice's internal key and
                             // id, so its summary line points back to the delivery order.
                             if (bRet)
-                                bRet = FillInvoice(_Item, aRestTable.Table_Info, ref aInvoice, eInvoiceType_t.DeliveryOrder,
+                                bRet = FillInvoice(_Item, aRestTable.Table_Info, ref aInvoice, eInvoiceType_t.Delivery,
                                         Convert.ToInt32(((CTableBill)aRestTable.Table_Info.Bills[_iBillIndex]).iInvoiceInternalKey),
                                         Convert.ToInt32(((CTableBill)aRestTable.Table_Info.Bills[_iBillIndex]).iInvoiceId),
                                         aCashReg_Items, aTableBill.iClientId, sWalkInCustomer_Name, sWalkInCustomer_Id,
@@ -1491,11 +1491,11 @@ namespace GarbeZa.Forms {
                                         bRet = _mdb.ExecuteIntScalar(sMsg) > 0;
                                         if (bRet) {
                                             switch (aInvoice.InvoiceType) {
-                                                case eInvoiceType_t.CreditInvoice:
-                                                case eInvoiceType_t.CashInvoice:
+                                                case eInvoiceType_t.InvoiceCredit:
+                                                case eInvoiceType_t.InvoiceReciept:
                                                 case eInvoiceType_t.Documents:
                                                 case eInvoiceType_t.PriceInvoice:
-                                                case eInvoiceType_t.ProformaInvoice:
+                                                case eInvoiceType_t.ProForma:
                                                 case eInvoiceType_t.ReferenceInvoice999:
                                                 case eInvoiceType_t.Pending:
                                                     sMsg = "select count(iInvoiceInternalKey) from InvoiceLines where iItemId = @iItemId and iInvoiceInternalKey = @iInvoiceInternalKey";
@@ -1518,9 +1518,9 @@ namespace GarbeZa.Forms {
                                         }
                                         if (bRet) {
                                             switch (aInvoice.InvoiceType) {
-                                                case eInvoiceType_t.Receipt:
-                                                case eInvoiceType_t.CashInvoice:
-                                                case eInvoiceType_t.IncomeInvoice:
+                                                case eInvoiceType_t.Reciept:
+                                                case eInvoiceType_t.InvoiceReciept:
+                                                case eInvoiceType_t.Income:
                                                     sMsg = "select count(iInvoiceInternalKey) from InvoiceTender where iItemId = @iItemId and iInvoiceInternalKey = @iInvoiceInternalKey";
                                                     sMsg = sMsg.Replace("@iItemId", _Item.iInvoiceItemId.ToString());
                                                     sMsg = sMsg.Replace("@iInvoiceInternalKey", aInvoice.iInvoiceInternalKey.ToString());
@@ -1613,7 +1613,7 @@ namespace GarbeZa.Forms {
                                                 if (iNarrowDisplayWidth == 0) iNarrowDisplayWidth = 150;
                                             }
                                             if (sNarrowPrinterName.Length > 1) {
-                                                CClient aClient = new CClient(_mdb);
+                                                EZdb.CClient aClient = new EZdb.CClient(_mdb);
                                                 aClient.Fill(_DBInterface, _Item.iParentItemId, aInvoice.iClientId);
                                                 string sXml;
                                                 if (ds_refresh == null)
@@ -1732,11 +1732,11 @@ namespace GarbeZa.Forms {
                             if (_Service == null) _Service = new CWebService(_Token);
                             ((CInvoiceOnLine)aInvoice).Service = _Service;
                         }
-                        aInvoice.InvoiceType = eInvoiceType_t.DeliveryOrder;
+                        aInvoice.InvoiceType = eInvoiceType_t.Delivery;
                         sWalkInCustomer_Name = "";
                         sWalkInCustomer_Id = "0";
                         if (bRet)
-                            bRet = FillInvoice(_Item, aRestTable.Table_Info, ref aInvoice, eInvoiceType_t.DeliveryOrder,
+                            bRet = FillInvoice(_Item, aRestTable.Table_Info, ref aInvoice, eInvoiceType_t.Delivery,
                                 Convert.ToInt32(((CTableBill)aRestTable.Table_Info.Bills[_iBillIndex]).iInvoiceInternalKey),
                                 Convert.ToInt32(((CTableBill)aRestTable.Table_Info.Bills[_iBillIndex]).iInvoiceId),
                                 aCashReg_Items, aTableBill.iClientId, sWalkInCustomer_Name, sWalkInCustomer_Id, aCashReg_Items.cTotal
@@ -1914,12 +1914,12 @@ namespace GarbeZa.Forms {
                                         // node.
                                         dtToday = Convert.ToDateTime(DateTime.Now.ToShortDateString());
                                         CDinningRoomRpt2 aDinningRoomRpt = new CDinningRoomRpt2(_DBInterface);
-                                        aDinningRoomRpt.Init(_Item.iItemId, _Token.eLang, eDinningRoomGroupBy_t.None, dtToday, dtToday.AddDays(1));
+                                        aDinningRoomRpt.Init(_Item.iItemId, _Token.eLang, eDinningRoomGroupBy_t.ByDate, dtToday, dtToday.AddDays(1));
                                         if (aCRoomChargeInfo.iReservationsLineId > 0)
                                             aDinningRoomRpt.Fill(false, 0, true, aCRoomChargeInfo.iReservationsLineId, "Restaurant");
                                         else
                                             aDinningRoomRpt.Fill(true, aCRoomChargeInfo.iOrderId, false, 0, "Restaurant");
-                                        CRoomMeal aRoomMeal = null;
+                                        GalvaRix.CRoomMeal aRoomMeal = null;
                                         ArrayList alMeals = new ArrayList();
                                         for (int iMeal = 0; iMeal < aDinningRoomRpt.MealsTyps.lstMealsHeader.Count; iMeal++) {
                                             CDinningRoomRpt2_Line aRptLine = null;
@@ -2036,7 +2036,7 @@ namespace GarbeZa.Forms {
                                                 // dishes for the same extra and lines.
                                                 for (int iQty = 0; iQty < iDishQty; iQty++) {
                                                     CFixedMenuDish aDish = new CFixedMenuDish();
-                                                    aDish.eRefType_Extra_Or_Dept = eRefType_t.Extras;
+                                                    aDish.eRefType_Extra_Or_Dept = eRefType_t.Extra;
                                                     aDish.lst_Or_Dishes.Add(iDishExtraId);
                                                     aDish.iReservationsLineId = iDishReservationsLineId;
                                                     aDish.iAddsLineId = iDishAddsLineId;
@@ -2257,7 +2257,7 @@ namespace GarbeZa.Forms {
                                         aInvoice = new CInvoiceOnLine(_Token, _mdb);
                                         if (_Service == null) _Service = new CWebService(_Token);
                                         ((CInvoiceOnLine)aInvoice).Service = _Service;
-                                    } aInvoice.InvoiceType = eInvoiceType_t.DeliveryOrder;
+                                    } aInvoice.InvoiceType = eInvoiceType_t.Delivery;
                                     bool bUpdRemark = true;
                                     if (bUpdRemark) {
                                         aInvoice.iItemId = _Item.iInvoiceItemId;
@@ -2306,7 +2306,7 @@ namespace GarbeZa.Forms {
                     aRestTable.sTableName = _sTableName = RestTables.GetTablePointer(_iSelectedTableId).sTableName;
                     i = aRestTable.Table_Info.Bills.Count > 0 ? Convert.ToInt32(((CTableBill)aRestTable.Table_Info.Bills[_iBillIndex]).iInvoiceInternalKey) : 0;
                     if (i == 0) {
-                        if (_Token.eLangDir == eDir_t.LTR) {
+                        if (_Token.eLangDir == eDir_t.ltr) {
                             webBrowser2.Document.GetElementById("lblRemark").InnerHtml = _Token.Dictionary.Translate("bill", _Token.eLang) + " " + _Token.Dictionary.Translate("empty", _Token.eLang);
                             return;
                         }
@@ -2488,10 +2488,10 @@ namespace GarbeZa.Forms {
             bool bRet = true;
             try {
                 decimal cVat;
-                try { cVat = CMisc.ToDecimal(_mdb.GetParam(Item.iInvoiceItemId, "cVat")); }
+                try { cVat = EZMisc.CMisc.ToDecimal(_mdb.GetParam(Item.iInvoiceItemId, "cVat")); }
                 catch (Exception ex) { CLogger.LogErr("Must have Vat in Params.", ex); cVat = 0; }
                 Invoice.iCashRegistrNo = _iCashRegistrNo;
-                Invoice.eAttribution = eAttribution_t.RestOrder;
+                Invoice.eAttribution = eAttribution_t.Restaurant;
                 Invoice.cExchangeRate = 1;
                 CInvFixedDetails a_InvFixedDetails = new CInvFixedDetails();
                 a_InvFixedDetails.sHPNumber = _sHPNumber;
@@ -2500,7 +2500,7 @@ namespace GarbeZa.Forms {
                 // customer id, which may be 0.
                 a_InvFixedDetails.iClientId = a_iClientId > 0 ? a_iClientId : _iWalkInCustomer;
                 if (a_iClientId > 0) {
-                    CClient Client = new CClient(_mdb);
+                    EZdb.CClient Client = new EZdb.CClient(_mdb);
                     Client.Fill(_DBInterface, Item.iParentItemId, a_iClientId);
                     a_InvFixedDetails.sFullName = Client.sFullName;
                     a_InvFixedDetails.sTel1 = Client.sTel1;
@@ -2572,7 +2572,7 @@ namespace GarbeZa.Forms {
                         aInvoiceLine.cDiscount = aCashRegItem.cUnitPrice * aCashRegItem.iQty * aCashRegItem.cDiscountPercent / 100;
                         aInvoiceLine.cVat = cVat;
                         aInvoiceLine.eTaxBaseDocType = eTaxBaseDocType_t.None;
-                        aInvoiceLine.eTaxDealType = eTaxDealType_t.CashForServices;
+                        aInvoiceLine.eTaxDealType = eTaxDealType_t.Service;
                         aInvoiceLine.iBaseDocId = 0;
                         aInvoiceLine.iCurrency = _Token.iCountryCurrency;
                         aInvoiceLine.iItemInternalKey = aCashRegItem.iExtraId;
@@ -2612,11 +2612,11 @@ namespace GarbeZa.Forms {
                 CCashReg_Items CashReg_Items, int iClientId, string sWalkInCustomer_Name, string sWalkInCustomer_Id, decimal cPaidSoFar) {
             bool bRet = true;
             decimal cVat;
-            try { cVat = CMisc.ToDecimal(_mdb.GetParam(Item.iInvoiceItemId, "cVat")); }
+            try { cVat = EZMisc.CMisc.ToDecimal(_mdb.GetParam(Item.iInvoiceItemId, "cVat")); }
             catch (Exception ex) { CLogger.LogErr("Must have Vat in Params.", ex); cVat = 0; }
             try {
                 Invoice.iCashRegistrNo = _iCashRegistrNo;
-                Invoice.eAttribution = eAttribution_t.RestOrder;
+                Invoice.eAttribution = eAttribution_t.Restaurant;
                 Invoice.cExchangeRate = 1;
                 CInvFixedDetails a_InvFixedDetails = new CInvFixedDetails();
                 a_InvFixedDetails.sHPNumber = _sHPNumber;
@@ -2625,7 +2625,7 @@ namespace GarbeZa.Forms {
                 // dialog then replaces it, together with the id.
                 a_InvFixedDetails.iClientId = iClientId > 0 ? iClientId : _iWalkInCustomer;
                 if (iClientId > 0) {
-                    CClient Client = new CClient(_mdb);
+                    EZdb.CClient Client = new EZdb.CClient(_mdb);
                     Client.Fill(_DBInterface, Item.iParentItemId, iClientId);
                     a_InvFixedDetails.sFullName = Client.sFullName;
                     a_InvFixedDetails.sTel1 = Client.sTel1;
@@ -2685,9 +2685,9 @@ namespace GarbeZa.Forms {
                 // The delivery invoice's internal key goes into iRefId2 and its id into
                 // iBaseDocId, so the payment can be traced to the order.
                 aInvoiceLine.iRefId2 = iDeliveryInvoiceInternalKey;
-                aInvoiceLine.eRefType = eRefType_t.Extras;
-                aInvoiceLine.eTaxBaseDocType = eTaxBaseDocType_t.InvoiceR;
-                aInvoiceLine.eTaxDealType = eTaxDealType_t.CashForServices;
+                aInvoiceLine.eRefType = eRefType_t.Extra;
+                aInvoiceLine.eTaxBaseDocType = eTaxBaseDocType_t.InvoiceDelivery;
+                aInvoiceLine.eTaxDealType = eTaxDealType_t.Service;
                 aInvoiceLine.iBaseDocId = iBaseInvoiceDeliveryId;
                 aInvoiceLine.iCurrency = _Token.iCountryCurrency;
                 aInvoiceLine.iItemInternalKey = _iRestaurantExtraId;
@@ -2748,8 +2748,8 @@ namespace GarbeZa.Forms {
                         try { aInvoiceLine.iRefId2 = Convert.ToInt32(aCashRegItem.sCouponNo); }
                         catch { }
                         aInvoiceLine.eRefType = eRefType_t.Coupon;
-                        aInvoiceLine.eTaxBaseDocType = eTaxBaseDocType_t.InvoiceR;
-                        aInvoiceLine.eTaxDealType = eTaxDealType_t.CashForServices;
+                        aInvoiceLine.eTaxBaseDocType = eTaxBaseDocType_t.InvoiceDelivery;
+                        aInvoiceLine.eTaxDealType = eTaxDealType_t.Service;
                         aInvoiceLine.iBaseDocId = iBaseInvoiceDeliveryId;
                         aInvoiceLine.iCurrency = _Token.iCountryCurrency;
                         aInvoiceLine.iItemInternalKey = _iRestaurantExtraId;
@@ -2783,7 +2783,7 @@ namespace GarbeZa.Forms {
             // A one-element loop over the buttons shown by permission. Users with CanAddTables get
             // the exceptions report hidden, and everyone else gets it shown.
             for (int i = 0; i < 1; i++)
-                webBrowser2.Document.InvokeScript(_Token.eUserPermission == eUserPermission_t.CanAddTables ? "Hide" : "Show", new string[] { new string[] { "btRestRptExceptions"}[i] });
+                webBrowser2.Document.InvokeScript(_Token.eUserPermission == EldeTro.eUserPermission_t.CanAddTables ? "Hide" : "Show", new string[] { new string[] { "btRestRptExceptions"}[i] });
             webBrowser2.Document.GetElementById("lblRemark").InnerHtml = "";
             if (_iSelectedTableId > 0) {
                 CRestTable aRestTable = new CRestTable(_Token, _mdb, _Service);
@@ -2970,7 +2970,7 @@ namespace GarbeZa.Forms {
         private List<CDlgSelectNode> GetWaitersList() {
             // When the waiter type value is 0, the filter passes every worker of the item.
             // Otherwise only workers of that type are listed.
-            string s = string.Format("SELECT T.iWorkerId as iClerkId, T.sName as sFullName, 0 as iPermission FROM ServiceWorkers as T where T.iItemId = {0} and (({1} = 0) or ({1} > 0 and T.iWorkerType = {1})) ORDER BY sName", _Token.iItemId, (int)eServiceWorkerType_t.Waiter);
+            string s = string.Format("SELECT T.iWorkerId as iClerkId, T.sName as sFullName, 0 as iPermission FROM ServiceWorkers as T where T.iItemId = {0} and (({1} = 0) or ({1} > 0 and T.iWorkerType = {1})) ORDER BY sName", _Token.iItemId, (int)eWorkerType_t.Waiter);
             DataView dv = _mdb.ds(s).Tables[0].DefaultView;
             // The view is sorted by name again, so the list order does not depend on the query.
             dv.Sort = "sFullName";

@@ -60,7 +60,7 @@ namespace GarbeZa.Forms
                 Top = Convert.ToInt32(asSizes[3]);
             }
             catch { }
-            if (_Token.eLang != EldeTro.eLang_t.English_E)
+            if (_Token.eLang != EldeTro.eLang_t.Esh)
             {
                 Text = _mdb.Translate("Customer Details", _Token.eLang);
             }
@@ -77,7 +77,7 @@ namespace GarbeZa.Forms
             sBody = sBody.Replace("Css\\", _Token.sCssDir);
             // Non-English languages use a stylesheet named by language number, e.g. iLang 3 gives
             // "Hotel_3.css".
-            sBody = sBody.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.English_E?"Hotel.css":"Hotel_"+ _Token.iLang.ToString()+".css");
+            sBody = sBody.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.Esh?"Hotel.css":"Hotel_"+ _Token.iLang.ToString()+".css");
             webBrowser1.DocumentText = sBody;
             // Setting DocumentText loads asynchronously, so a handler attached right after still
             // sees the completion. LoadGui needs the finished page because it writes into the

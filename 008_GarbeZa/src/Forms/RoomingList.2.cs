@@ -1,14 +1,11 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using System.Web;
 using System.Security.Permissions;
 
 using EZMisc;
 using EldeTro;
-using EZdb;
 using CalvoNix;
-using System.Data.SqlClient;
 
 namespace GarbeZa.Forms
 {

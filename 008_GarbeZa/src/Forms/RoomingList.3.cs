@@ -2,26 +2,13 @@ using System;
 using System.Data;
 using System.Windows.Forms;
 using System.Collections;
+using System.Collections.Generic;
 
-using System.Security.Permissions;
 
-using Microsoft.PointOfService;
 using EldeTro;
-using EZdb;
 using EZMisc;
 using CalvoNix;
-using GalvaRix;
 using System.Drawing.Imaging;
-using GarbeZa.Core;
-using GarbeZa.Core.Services.Implementation;
-using Lorraro.Pos.Model.Data;
-using Lorraro.Pos.Client;
-using GarbeZa.Services;
-using GarbeZa.CommonObjects;
-using GarbeZa.Forms.Wizards.Reservation;
-using GarbeZa.Core.Services;
-using GarbeZa.Services.Api.Implementation;
-using GarbeZa.Core.Utils;
 
 namespace GarbeZa.Forms
 {
@@ -31,6 +18,206 @@ namespace GarbeZa.Forms
 	{
 
 		#region Page events
+
+		/// <summary>
+		/// The page's buttons and check boxes; ids are "name" or "name;bulk;line". A change to a line
+		/// marks its "lbl;bulk;line" with bNeedUpdate; btUpdate writes the marked lines and reloads.
+		/// </summary>
+		public void bt_Click(string sId)
+		{
+			_Token.MarkSystemClicked();
+			string[] aId = sId.Split(Convert.ToChar(";"));
+			int iBulk = aId.Length > 1 ? Convert.ToInt32(aId[1]) : 0;
+			int iLineIndex = aId.Length > 2 ? Convert.ToInt32(aId[2]) : -1;
+			HtmlElement el;
+			switch (aId[0])
+			{
+				case "btUpdate":
+					{
+						bool bOk = UpdateLines();
+						webBrowser1.Document.GetElementById("lblRemark").InnerText = _mdb.Translate(bOk ? "successfully updated" : "ActionFailed", _Token.eLang);
+						if (bOk)
+						{
+							_bNeedUpdate = false;
+							LoadGui();
+						}
+					}
+					break;
+				case "btCancel":
+					Close();
+					break;
+				case "btCheckOut":
+					// Every room of the order is checked out (room status 9), as FindRoom does.
+					if (CMsg.Show(_Token, _mdb.Msg(186, _Token.eLang), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.OK)
+					{
+						foreach (CRoomingList_BulkLine oBulk in _RoomingList.lstBulks)
+						{
+							foreach (CRoomingListLine oLine in oBulk.lstLines)
+							{
+								oLine.iRoomStatus = 9;
+								oLine.bResNeedUpdate = true;
+							}
+						}
+						bool bOk = _RoomingList.InsUpd(_Token, _mdb, _Service);
+						webBrowser1.Document.GetElementById("lblRemark").InnerText = _mdb.Translate(bOk ? "successfully updated" : "ActionFailed", _Token.eLang);
+						LoadGui();
+					}
+					break;
+				case "rdPrices_1":
+				case "rdPrices_2":
+					_bShowPrices = aId[0] == "rdPrices_1";
+					_mdb.SetParam("bRoomingListShowPrices", _bShowPrices.ToString());
+					webBrowser1.Document.GetElementById("rdPrices_1").SetAttribute("checked", _bShowPrices ? "checked" : "");
+					webBrowser1.Document.GetElementById("rdPrices_2").SetAttribute("checked", _bShowPrices ? "" : "checked");
+					webBrowser1.Document.InvokeScript(_bShowPrices ? "Show" : "Hide", new object[] { "trPriceParams" });
+					RefreshGui();
+					break;
+				case "bAutoBlock":
+					// Kept as a parameter: webBrowser1_DocumentCompleted sets the box from it.
+					_mdb.SetParam("bAutoBlock", (webBrowser1.Document.GetElementById(sId).GetAttribute("checked") == true.ToString()).ToString());
+					break;
+				case "bStaff":
+					MarkLineChanged(iBulk, iLineIndex);
+					ResCalcLinePrice(iBulk, iLineIndex);
+					SetTotals();
+					break;
+				case "bBlock":
+				case "bNoVat":
+					MarkLineChanged(iBulk, iLineIndex);
+					break;
+				case "btMealsPlan":
+					btMealsPlan_Click(iBulk);
+					break;
+				case "btNightPrice":
+					btNightPrice_Click(sId, iBulk, iLineIndex, webBrowser1);
+					SetTotals();
+					break;
+				case "btRemark":
+				case "btOperationRemark":
+					{
+						el = webBrowser1.Document.GetElementById(sId);
+						string sRemark = el.GetAttribute("sRemark");
+						SimpleInput frmInput = new SimpleInput(_Token, _mdb, _mdb.Translate("remark", _Token.eLang) + ":");
+						frmInput.Name = frmInput.Text = "Remark";
+						if (_Token.eLang == eLang_t.Heb)
+						{
+							frmInput.Dir = eDir_t.rtl;
+						}
+						if (sRemark != null && sRemark.Length > 0)
+						{
+							frmInput.sInput_0 = sRemark;
+						}
+						frmInput.ShowDialog();
+						if (frmInput.DialogResult == DialogResult.OK)
+						{
+							el.SetAttribute("sRemark", frmInput.sInput_0);
+							el.SetAttribute("title", frmInput.sInput_0);
+							el.SetAttribute("src", frmInput.sInput_0.Length > 0 ? el.GetAttribute("src").Replace("btMore.png", "btMoreOrange.png") : el.GetAttribute("src").Replace("btMoreOrange.png", "btMore.png"));
+							MarkLineChanged(iBulk, iLineIndex);
+						}
+					}
+					break;
+				case "btSeats":
+					{
+						// The seats of one line ("btSeats;bulk;line") or the group's default seats ("btSeats").
+						List<CRoomSeats> lstRooms = new List<CRoomSeats>();
+						foreach (CRoomingList_BulkLine oBulk in _RoomingList.lstBulks)
+						{
+							foreach (CRoomingListLine oLine in oBulk.lstLines)
+							{
+								if (iLineIndex == -1 || oLine == _RoomingList.lstBulks[iBulk].lstLines[iLineIndex])
+								{
+									CRoomSeats oRoom = new CRoomSeats(oLine.iReservationsLineId, oLine.iAdults, oLine.iChilds, 0, 0, 0);
+									oRoom.sSeats = oLine.sSeats ?? "";
+									lstRooms.Add(oRoom);
+								}
+							}
+						}
+						BoardBaseSeats frmSeats = new BoardBaseSeats(_Token, _mdb, _iItemId, _iOrderId, _dtStart, _dtEnd, _RoomingList.eBoardBase, lstRooms);
+						if (frmSeats.ShowDialog() == DialogResult.OK)
+						{
+							el = webBrowser1.Document.GetElementById(sId);
+							el.SetAttribute("sSeats", frmSeats.sSeats);
+							if (iLineIndex > -1)
+							{
+								MarkLineChanged(iBulk, iLineIndex);
+							}
+						}
+					}
+					break;
+			}
+		}
+
+		private void MarkLineChanged(int iBulk, int iLineIndex)
+		{
+			webBrowser1.Document.GetElementById("lbl;" + iBulk.ToString() + ";" + iLineIndex.ToString()).SetAttribute("bNeedUpdate", true.ToString());
+			webBrowser1.Document.GetElementById("lblRemark").InnerHtml = "*";
+			_bNeedUpdate = true;
+		}
+
+		/// <summary>
+		/// Reads every line marked bNeedUpdate back from the page into _RoomingList and writes the
+		/// list (CRoomingList.InsUpd), with each changed night-price list and bulk meals plan. False
+		/// when a write failed.
+		/// </summary>
+		private bool UpdateLines()
+		{
+			for (int iBulk = 0; iBulk < _RoomingList.lstBulks.Count; iBulk++)
+			{
+				for (int iLine = 0; iLine < _RoomingList.lstBulks[iBulk].lstLines.Count; iLine++)
+				{
+					string sSuffix = ";" + iBulk.ToString() + ";" + iLine.ToString();
+					HtmlElement el = webBrowser1.Document.GetElementById("lbl" + sSuffix);
+					if (el == null || el.GetAttribute("bNeedUpdate") != true.ToString())
+					{
+						continue;
+					}
+					CRoomingListLine oLine = _RoomingList.lstBulks[iBulk].lstLines[iLine];
+					string s;
+					if ((s = PageValue("ddlSubItemId" + sSuffix, "value")) != null) oLine.iSubItemId = Convert.ToInt32("0" + s);
+					if ((s = PageValue("ddlRoomId" + sSuffix, "value")) != null) oLine.iRoomId = Convert.ToInt16("0" + s);
+					if ((s = PageValue("tbsClientName" + sSuffix, "value")) != null) oLine.sClientName = s;
+					if ((s = PageValue("ddlAdults" + sSuffix, "value")) != null) oLine.iAdults = Convert.ToInt16("0" + s);
+					if ((s = PageValue("ddlChilds" + sSuffix, "value")) != null) oLine.iChilds = Convert.ToInt16("0" + s);
+					if ((s = PageValue("ddlInfants" + sSuffix, "value")) != null) oLine.iInfants = Convert.ToInt16("0" + s);
+					if ((s = PageValue("ddliBoardBase" + sSuffix, "value")) != null) oLine.eBoardBase = (eBoardBase_t)Convert.ToInt32("0" + s);
+					if (_bShowPrices)
+					{
+						if ((s = PageValue("tbcUnitPrice" + sSuffix, "value")) != null) oLine.cUnitPrice = EZMisc.CMisc.ToDecimal(s);
+						if ((s = PageValue("tbcDiscount" + sSuffix, "value")) != null) oLine.cDiscount = EZMisc.CMisc.ToDecimal(s);
+						if ((s = PageValue("tbcPrice" + sSuffix, "value")) != null) oLine.cPrice = EZMisc.CMisc.ToDecimal(s);
+					}
+					if ((s = PageValue("bStaff" + sSuffix, "checked")) != null) oLine.bStaff = s == true.ToString();
+					if ((s = PageValue("bBlock" + sSuffix, "checked")) != null) oLine.bBlock = s == true.ToString();
+					if ((s = PageValue("bNoVat" + sSuffix, "checked")) != null) oLine.eNoVat = s == true.ToString() ? eNoVat_t.Yes : eNoVat_t.NotSet;
+					if ((s = PageValue("btSeats" + sSuffix, "sSeats")) != null) oLine.sSeats = s;
+					if ((s = PageValue("btRemark" + sSuffix, "sRemark")) != null) oLine.sRemark = s;
+					if ((s = PageValue("btOperationRemark" + sSuffix, "sRemark")) != null) oLine.sOperationRemark = s;
+					oLine.bResNeedUpdate = oLine.bRoomingListNeedUpdate = true;
+
+					el = webBrowser1.Document.GetElementById("btNightPrice" + sSuffix);
+					if (el != null && el.GetAttribute("value") != el.GetAttribute("PrevValue"))
+					{
+						CResNightPriceList oNightPrices = new CResNightPriceList(_DBInterface);
+						oNightPrices.FromString(el.GetAttribute("value"));
+						oLine.sNightPrice = el.GetAttribute("value");
+						oLine.bNightPrice = oNightPrices.lst.Count > 0;
+						if (!oNightPrices.UpdateDB(oLine.iItemId, oLine.iReservationsLineId, _iOrderId, oLine.iResLineId))
+						{
+							return false;
+						}
+					}
+				}
+			}
+			return _RoomingList.InsUpd(_Token, _mdb, _Service) && UpdateMealsPlans();
+		}
+
+		// The attribute of a page element; null when the page has no such element.
+		private string PageValue(string sElementId, string sAttribute)
+		{
+			HtmlElement el = webBrowser1.Document.GetElementById(sElementId);
+			return el == null ? null : el.GetAttribute(sAttribute);
+		}
 
 		public void OnBlur(string sId, string sValue)
 		{
@@ -121,7 +308,7 @@ namespace GarbeZa.Forms
 
 					switch(eTariffType)
 					{
-						case eTariffType_t.eFixed:
+						case eTariffType_t.Reg:
 							// The staff percent is the share of the unit price that is charged,
 							// not the amount taken off. For example, unit 200, percent 80 and
 							// discount 10 give 200*80/100-10 = 150. The discount is taken off
@@ -129,7 +316,7 @@ namespace GarbeZa.Forms
 							cPrice = (bStaff ? cUnitPrice * _cStaffDiscountPercent / 100 : cUnitPrice) - cDiscount;
 							webBrowser1.Document.GetElementById("tbcPrice;" + iBulk.ToString() + ";" + iLineIndex.ToString()).SetAttribute("value", cPrice.ToString("N2"));
 							break;
-						case eTariffType_t.ePerDay:
+						case eTariffType_t.Daily:
 						{
 							// Days count both end dates of the whole list, so 3rd to 5th is 3
 							// days. The result is (unit or staff price - discount) * days, e.g.
@@ -140,7 +327,7 @@ namespace GarbeZa.Forms
 							webBrowser1.Document.GetElementById("tbcPrice;" + iBulk.ToString() + ";" + iLineIndex.ToString()).SetAttribute("value", cPrice.ToString("N2"));
 						}
 							break;
-						case eTariffType_t.ePerPersonPerDay:
+						case eTariffType_t.PersonPerNight:
 						{
 							short iAdults = 0;
 							short iChilds = 0;
@@ -430,11 +617,11 @@ namespace GarbeZa.Forms
 			try
 			{
 				// English users always get the "en" input language, whatever name the page sent.
-				if(_Token.eLang == eLang_t.eng)
+				if(_Token.eLang == eLang_t.Esh)
 				{
 					sName = "en";
 				}
-				CMisc.InputLang(sName);
+				EZMisc.CMisc.InputLang(sName);
 
 				string[] aId = sId.Split(Convert.ToChar(";"));
 				HtmlElement eNew = webBrowser1.Document.GetElementById(aId[0] + ";" + (Convert.ToInt16(aId[1])+1).ToString());
@@ -546,7 +733,7 @@ namespace GarbeZa.Forms
 						eBulk = webBrowser1.Document.GetElementById("BulkHeader;" + iBulk.ToString());
 						dtRoomDateStart2 = Convert.ToDateTime(eBulk.GetAttribute("dtStart"));
 						dtRoomDateCheckOut2 = Convert.ToDateTime(eBulk.GetAttribute("dtCheckOut"));
-						if (CMisc.IsOverlapRanges_DateAndTime(dtRoomDateStart, dtRoomDateCheckOut, dtRoomDateStart2, dtRoomDateCheckOut2))
+						if (EZMisc.CMisc.IsOverlapRanges_DateAndTime(dtRoomDateStart, dtRoomDateCheckOut, dtRoomDateStart2, dtRoomDateCheckOut2))
 						{
 							{
 								bRes = (webBrowser1.Document.GetElementById("ddlRoomId;" + iBulk.ToString() + ";" + iLineIndex.ToString()).GetAttribute("value") == iRoomId.ToString());

@@ -4,7 +4,6 @@ using static System.Convert;
 using System.ComponentModel;
 using System.Windows.Forms;
 using EldeTro;
-using EZMisc;
 using CalvoNix;
 using EZdb;
 using GalvaRix;
@@ -81,9 +80,9 @@ namespace GarbeZa.Forms
                         decimal cNewUnitPrice = 0;
                         decimal cOldUnitPrice = 0;
                         CItem oItem = _Token.GetItem(_iItemId);
-                        eOthHu_t eBrkType = eOthHu_t.REGULAR_PRICE;
+                        eOthHu_t eBrkType = eOthHu_t.None;
                         // Nights are whole days between the bulk's start and check-out, so a
-                        // 3rd-to-6th stay gives 3. The same dates give 0 and every PER_PERSON
+                        // 3rd-to-6th stay gives 3. The same dates give 0 and every Daily
                         // total becomes 0.
                         short iNights = ToInt16((dtEnd - dtStart).Days);
                         string sNightPrice;
@@ -114,7 +113,7 @@ namespace GarbeZa.Forms
                                 // Each night is priced alone, one night at a time, on the night's
                                 // own board and occupancy. The date is counted from _dtStart by
                                 // position in the list, not from this bulk's dtStart.
-                                decimal Price_OneRoom = new CRoomRateFactory(_DBInterface).GetPrice_OneRoom(_Token.GetItem(_iItemId), _RoomingList.bPriceWithNoVat, _RoomingList.bClientNoVat, _RoomingList.eTariffType, eOthHu_t.REGULAR_PRICE, iSubItemId, _RoomingList.iPriceLevel, _RoomingList.iCurrency, oNight.eBoardBase, _dtStart.AddDays(i), Convert.ToInt16(1), oNight.iAdults, oNight.iChilds, oNight.iInfants, 0, ref _lstDetails, oPriceList.lst.Count == 1, ref sProduct);
+                                decimal Price_OneRoom = new CRoomRateFactory(_DBInterface).GetPrice_OneRoom(_Token.GetItem(_iItemId), _RoomingList.bPriceWithNoVat, _RoomingList.bClientNoVat, _RoomingList.eTariffType, eOthHu_t.None, iSubItemId, _RoomingList.iPriceLevel, _RoomingList.iCurrency, oNight.eBoardBase, _dtStart.AddDays(i), Convert.ToInt16(1), oNight.iAdults, oNight.iChilds, oNight.iInfants, 0, ref _lstDetails, oPriceList.lst.Count == 1, ref sProduct);
                                 // If the rate tables give 0 for a night, the night keeps the price
                                 // already stored for it, so a gap in the tables never wipes out an
                                 // entered night price.
@@ -167,7 +166,7 @@ namespace GarbeZa.Forms
 
                         switch (_RoomingList.eTariffType)
                         {
-                            case eTariffType_t.SINGLE_ROOM:
+                            case eTariffType_t.Reg:
                                 {
                                     lstErrorMessages = new ArrayList();
                                     string sProduct = "";
@@ -245,12 +244,12 @@ namespace GarbeZa.Forms
                                     break;
                                 }
                             // Both tariff types take the unit price from the screen rather than
-                            // the rate tables. PER_PERSON gives (unit - discount) * nights;
-                            // NZ_CAMP also multiplies by adults + children, with infants left out.
+                            // the rate tables. Daily gives (unit - discount) * nights;
+                            // PersonPerNight also multiplies by adults + children, with infants left out.
                             // For example, 50 - 5 over 3 nights with 2 adults and 1 child gives
                             // 405.00.
-                            case eTariffType_t.PER_PERSON:
-                            case eTariffType_t.NZ_CAMP:
+                            case eTariffType_t.Daily:
+                            case eTariffType_t.PersonPerNight:
                                 {
                                     decimal Price_OneRoom;
                                     decimal cUnitPrice;
@@ -268,7 +267,7 @@ namespace GarbeZa.Forms
                                     }
 
                                     Price_OneRoom = (cUnitPrice - cDiscount) * iNights;
-                                    if (_RoomingList.eTariffType == eTariffType_t.NZ_CAMP) Price_OneRoom = Price_OneRoom * (iAdults + iChilds);
+                                    if (_RoomingList.eTariffType == eTariffType_t.PersonPerNight) Price_OneRoom = Price_OneRoom * (iAdults + iChilds);
                                     webBrowser1.Document.GetElementById("tbcPrice;" + iBulk.ToString() + ";" + iLineIndex.ToString()).SetAttribute("value", Price_OneRoom.ToString("N2"));
                                     break;
                                 }
@@ -335,15 +334,15 @@ namespace GarbeZa.Forms
 
                             switch (eTariffType)
                             {
-                                case eTariffType_t.SINGLE_ROOM:
-                                    // SINGLE_ROOM divides the total evenly, so 300 over 3 nights
+                                case eTariffType_t.Reg:
+                                    // Reg divides the total evenly, so 300 over 3 nights
                                     // gives 100 each. A total that does not divide evenly keeps
                                     // the full decimal remainder, for example 100 over 3 gives
                                     // 33.333...
                                     oNight.cPrice = cTotalPrice / oPriceList.lst.Count;
                                     break;
-                                case eTariffType_t.NZ_CAMP:
-                                    // NZ_CAMP puts the whole total on every night. Other tariff
+                                case eTariffType_t.PersonPerNight:
+                                    // PersonPerNight puts the whole total on every night. Other tariff
                                     // types leave the nights unchanged.
                                     oNight.cPrice = cTotalPrice;
                                     break;
@@ -560,11 +559,11 @@ namespace GarbeZa.Forms
                     webBrowser1.Document.InvokeScript("AddOption", new String[] { eNew.Id, "HB", "11" });
                     webBrowser1.Document.InvokeScript("AddOption", new String[] { eNew.Id, "FB", "15" });
 
-                    CSpecialBoards oSpecialBoards = new CSpecialBoards(_iItemId, _DBInterface);
+                    GalvaRix.CSpecialBoards oSpecialBoards = new GalvaRix.CSpecialBoards(_iItemId, _DBInterface);
                     bool bVatSign = false;
                     try
                     {
-                        ArrayList lstBoards = oSpecialBoards.GetBoardsListForDdl(eBoardDesc_t.LONG, bVatSign);
+                        ArrayList lstBoards = oSpecialBoards.GetBoardsListForDdl(eBoardDesc_t.LongDesc, bVatSign);
 
                         eRow = webBrowser1.Document.GetElementById(eNew.Id);
                         for (int i = 0; i < lstBoards.Count; i++)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.ComponentModel;
 using System.Drawing;
 using System.Security.Permissions;
 using System.Security.Principal;
@@ -9,9 +8,6 @@ using EZdb;
 using EZMisc;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using ExcelDataReader;
-using EldeTro;
-using EldeTro.Common;
 using System.Net.Mail;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
@@ -19,7 +15,6 @@ using System.Linq;
 using System.Xml.Serialization;
 
 using m = EZMisc.CMisc;
-using Microsoft.PointOfService;
 
 namespace GarbeZa.Forms
 {
@@ -41,7 +36,7 @@ namespace GarbeZa.Forms
 			decimal t, cUnitPrice;
 			EldeTro.eBoardBase_t eBoardBase = this._RoomingList.eBoardBase;
 
-			EldeTro.eOthHu_t eOthHu = EldeTro.eOthHu_t.Rooms;
+			EldeTro.eOthHu_t eOthHu = EldeTro.eOthHu_t.None;
 			int i = iIndex;
 			string sSeats = "";
 			// With no row index (whole group), the first row whose sub item dropdown exists on the
@@ -57,7 +52,7 @@ namespace GarbeZa.Forms
 					}
 				}
 			}
-			if ((this._RoomingList.eTariffType == EldeTro.eTariffType_t.PerRooming) || (this._RoomingList.eTariffType == EldeTro.eTariffType_t.PerRoomingNight) || (this._RoomingList.eTariffType == EldeTro.eTariffType_t.PPPD))
+			if ((this._RoomingList.eTariffType == EldeTro.eTariffType_t.Reg) || (this._RoomingList.eTariffType == EldeTro.eTariffType_t.Daily) || (this._RoomingList.eTariffType == EldeTro.eTariffType_t.PersonPerNight))
 			{
 				EldeTro.CRoomingListLine line = this._RoomingList.lstBulks[iBulk].lstLines[i];
 				htmlElement = webBrowser1.Document.GetElementById("ddlSubItemId;" + iBulk.ToString() + ";" + i.ToString());
@@ -148,7 +143,7 @@ namespace GarbeZa.Forms
 					}
 					if (sResNightPrices.Length > 0)
 					{
-						if (this._RoomingList.eTariffType == EldeTro.eTariffType_t.PerRoomingNight)
+						if (this._RoomingList.eTariffType == EldeTro.eTariffType_t.Daily)
 						{
 							int j = 0;
 							DateTime dtNight = dtStart;
@@ -160,7 +155,7 @@ namespace GarbeZa.Forms
 								j++;
 							}
 						}
-						else if (this._RoomingList.eTariffType == EldeTro.eTariffType_t.PPPD)
+						else if (this._RoomingList.eTariffType == EldeTro.eTariffType_t.PersonPerNight)
 						{
 							int j = 0;
 							DateTime dtNight = dtStart;
@@ -177,7 +172,7 @@ namespace GarbeZa.Forms
 						}
 						else
 						{
-							// For a single PerRooming row, a unit price that differs from the
+							// For a single Reg row, a unit price that differs from the
 							// stored list's price drops the stored nights. The empty list is then
 							// rebuilt from the rate engine further down.
 							if ((cUnitPrice != aResNightPriceList.cPrice) && (iIndex > -1))
@@ -213,7 +208,7 @@ namespace GarbeZa.Forms
 							}
 							ArrayList Prices = null;
 							decimal preTrPrice = 0;
-							if ((DeltaDays < aResNightPriceList.lst.Count) && (this._RoomingList.eTariffType == EldeTro.eTariffType_t.PerRooming))
+							if ((DeltaDays < aResNightPriceList.lst.Count) && (this._RoomingList.eTariffType == EldeTro.eTariffType_t.Reg))
 							{
 								Prices = new ArrayList();
 								string FeaturesList = "";
@@ -240,7 +235,7 @@ namespace GarbeZa.Forms
 								oPrice.iInfants = iInfants;
 								oPrice.eBoardBase = eBoardBase;
 								oPrice.sSeats = sSeats;
-								if (this._RoomingList.eTariffType == EldeTro.eTariffType_t.PerRooming)
+								if (this._RoomingList.eTariffType == EldeTro.eTariffType_t.Reg)
 								{
 									if (preTrPrice != t)
 									{
@@ -289,7 +284,7 @@ namespace GarbeZa.Forms
 							oPrice.iInfants = iInfants;
 							oPrice.eBoardBase = eBoardBase;
 							oPrice.sSeats = sSeats;
-							if (this._RoomingList.eTariffType == EldeTro.eTariffType_t.PerRooming)
+							if (this._RoomingList.eTariffType == EldeTro.eTariffType_t.Reg)
 							{
 								if (preTrPrice != t)
 								{
@@ -362,7 +357,7 @@ namespace GarbeZa.Forms
 							{
 								t = cUnitPrice;
 							}
-							if (this._RoomingList.eTariffType == EldeTro.eTariffType_t.PerRooming)
+							if (this._RoomingList.eTariffType == EldeTro.eTariffType_t.Reg)
 							{
 								// When persons differ between nights, the row's person dropdowns
 								// can no longer show one value, so they are locked.
@@ -421,7 +416,7 @@ namespace GarbeZa.Forms
 									}
 								}
 							}
-							else if ((this._RoomingList.eTariffType == EldeTro.eTariffType_t.PerRoomingNight) || (this._RoomingList.eTariffType == EldeTro.eTariffType_t.PPPD))
+							else if ((this._RoomingList.eTariffType == EldeTro.eTariffType_t.Daily) || (this._RoomingList.eTariffType == EldeTro.eTariffType_t.PersonPerNight))
 							{
 								if (!tmpResNightsPriceList.bAllSamePersons)
 								{

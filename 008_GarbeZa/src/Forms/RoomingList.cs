@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.IO;
@@ -16,7 +15,6 @@ using EZMisc;
 using CalvoNix;
 using System.Security.Permissions;
 using System.Runtime.InteropServices;
-using System.Xml.XPath;
 
 namespace GarbeZa.Forms
 {
@@ -45,7 +43,7 @@ namespace GarbeZa.Forms
 		string _sSortField = "";
 		string _sSortFieldDataType = "";
 		HtmlElement _el_SortCol;
-		CSubItemsList _lstSubItems;
+		CSubItemList _lstSubItems;
 		CWebService _Service;
 		int _giDialogResult = -1;
 		/// <summary>
@@ -71,13 +69,13 @@ namespace GarbeZa.Forms
             _iOrderId = a_iOrderId;
 			_eLineType = a_eLineType;
 			_mdb=a_mdb;
-			if (_Token.eAppMode == AppMode.Web)
+			if (_Token.eAppMode == AppMode.OnLine)
 			{
 				_Service = new CWebService(_Token);
 			}
             _DBInterface = new CDBInterface(_mdb, _Service, _Token.Cache);
 
-			if(_Token.eLang!=eLang_t.English)
+			if(_Token.eLang!=eLang_t.Esh)
 			{
 				this.RightToLeft = System.Windows.Forms.RightToLeft.No;
 			}
@@ -150,8 +148,8 @@ namespace GarbeZa.Forms
 
 			if (_lstSubItems == null)
 			{
-				_lstSubItems = new CSubItemsList();
-				_lstSubItems.LoadFromDB(_iItemId, _mdb);
+				_lstSubItems = new CSubItemList();
+				_lstSubItems.LoadFromDB(_DBInterface, _iItemId);
 
 			}
 			HtmlElement el;
@@ -174,7 +172,7 @@ namespace GarbeZa.Forms
 			#region lbliOrderId
 			el = webBrowser1.Document.GetElementById("lbliOrderId");
 			el.InnerHtml= _RoomingList.iOrderId.ToString();
-			if (_eLineType != eOrderLineType_t.General)
+			if (_eLineType != eOrderLineType_t.Reservation)
 			{
 				el= webBrowser1.Document.GetElementById("tdlblOrderId");
 				el.InnerHtml = _Token.Dictionary.Translate(_eLineType.ToString())+":";
@@ -232,13 +230,13 @@ namespace GarbeZa.Forms
 
 			#region btMoreBoardBase & btGroupBoardBase
 			// This uses _Token.Item.iItemId, not _iItemId as elsewhere in the form.
-			CSpecialBoards _Boards = new CSpecialBoards(_Token.Item.iItemId, _DBInterface);
+			GalvaRix.CSpecialBoards _Boards = new GalvaRix.CSpecialBoards(_Token.Item.iItemId, _DBInterface);
 			bool IsBuyingPriceCalc = false;
 			try
 			{
 				// If reading the boards fails, the list is left partly filled or empty. The
 				// board-base value is still set below.
-				ArrayList lstBoards = _Boards.GetBoardsListForDdl(eBoardDesc_t.Rooming, IsBuyingPriceCalc);
+				ArrayList lstBoards = _Boards.GetBoardsListForDdl(eBoardDesc_t.LongDesc, IsBuyingPriceCalc);
 				el = webBrowser1.Document.GetElementById("ddliBoardBase");
 				for (int i = 0; i < lstBoards.Count; i++)
 				{
@@ -371,7 +369,7 @@ namespace GarbeZa.Forms
 				rlb = _RoomingList.lstBulks[ib];
 				for (iOrder = 0; iOrder < rlb.lstLines.Count; iOrder++)
 				{
-					CSpecialBoards _LineBoards = new CSpecialBoards(_iItemId, _DBInterface);
+					GalvaRix.CSpecialBoards _LineBoards = new GalvaRix.CSpecialBoards(_iItemId, _DBInterface);
 					bool bIsBuyingPriceCalc = false;
 					// Per-line board drop-downs have ids of the form "ddliBoardBase;bulk;line".
 					// After options are added, each one's value is reset from the PrevValue that
@@ -381,7 +379,7 @@ namespace GarbeZa.Forms
 					{
 						try
 						{
-							ArrayList lstBoards = _LineBoards.GetBoardsListForDdl(eBoardDesc_t.RoomingLine, bIsBuyingPriceCalc);
+							ArrayList lstBoards = _LineBoards.GetBoardsListForDdl(eBoardDesc_t.ShortDesc, bIsBuyingPriceCalc);
 							for (int i = 0; i < lstBoards.Count; i++)
 							{
 								CListItem item = (CListItem)lstBoards[i];
@@ -408,7 +406,7 @@ namespace GarbeZa.Forms
 			iOrder=0;
 			for (int ib = 0; ib < _RoomingList.lstBulks.Count; ib++)
 			{
-				CMealsPlan _MealsPlan = new CMealsPlan(new EZdb.CDBInterface(_mdb));
+				EldeTro.CMealsPlan _MealsPlan = new EldeTro.CMealsPlan(new EZdb.CDBInterface(_mdb));
 				_MealsPlan.lst = new ArrayList();
 				rlb = _RoomingList.lstBulks[ib];
 
@@ -626,7 +624,7 @@ namespace GarbeZa.Forms
 					// Vacancy is checked from 15:00 on the start day to 11:00 on the checkout day.
 					dtFrom = dtFrom.AddHours(15);
 					dtTo = dtTo.AddHours(11);
-					_SIs_Rooms.Fill(eOrderLineType_t.General, _iOrderId, dtFrom, dtTo, _iActiveDays);
+					_SIs_Rooms.Fill(eOrderLineType_t.Reservation, _iOrderId, dtFrom, dtTo, _iActiveDays);
 
 					webBrowser1.Document.InvokeScript("AddOption", new object[] { el.Id.ToString(), _mdb.Translate("Choose", _Token.eLang), "0"});
 					for (int i = 0; i < _SIs_Rooms.lstSubItems.Count; i++)

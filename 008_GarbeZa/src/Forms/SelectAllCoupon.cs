@@ -230,7 +230,7 @@ namespace GarbeZa.Forms
                 var dsPay = l0.dsInvoiceLines(_Token.iItemId, iInvoiceInternalKey);
                 int ItemInternalKey = int.Parse(dsPay.Tables[0].Rows[0]["iItemInternalKey"].ToString());
                 iQty = short.Parse(dsPay.Tables[0].Rows[0]["iQty"].ToString());
-                List<bxtblJoins> Joins = l0.TblJoins(_Token.iItemId, eJoinType_t.CouponExtras);
+                List<bxtblJoins> Joins = l0.TblJoins(_Token.iItemId, eJoinType_t.et_26_Coupon_Extras);
                 Joins = Joins.Where(EC => EC.bActive && EC.iRightId == ItemInternalKey).ToList();
                 // The first active CouponExtras join for the invoice item is used; with no join
                 // this throws.
@@ -258,7 +258,7 @@ namespace GarbeZa.Forms
             Int16 CouponId = Int16.Parse(l1.Rows[0]["iCouponId"].ToString());
             // The displayed extra is looked up again by coupon id, replacing the one found from
             // the adds or invoice line, while cPrice keeps the earlier price.
-            List<bxtblJoins> J = l0.TblJoins(_Token.iItemId, eJoinType_t.CouponExtras);
+            List<bxtblJoins> J = l0.TblJoins(_Token.iItemId, eJoinType_t.et_26_Coupon_Extras);
             J = J.Where(EC => EC.bActive && EC.iRightId == CouponId).ToList();
             if (J.Count == 0)
             {

@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using EldeTro;
 using TorteLin.External.Services.Dts;
-using Lorraro.Pos.Client;
 using TorteLin.External.Services;
 
 namespace GarbeZa.Forms
@@ -161,7 +160,7 @@ namespace GarbeZa.Forms
                 Body = Body.Replace("bt_Click", "window.external.bt_Click");
                 Body = Body.Replace("Images/", _Token.sImagesDir);
                 Body = Body.Replace("Css\\", _Token.sCssDir);
-                Body = Body.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.English_E ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
+                Body = Body.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.Esh ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
                 webBrowser1.DocumentText = Body;
             }
             catch (Exception) { }

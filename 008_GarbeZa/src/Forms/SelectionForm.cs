@@ -37,7 +37,7 @@ namespace GarbeZa.Forms
             string sHtml = CWasMisc.InnerHTML("SelectionForm.htm", mdb, Token, Token.eLang);
             sHtml = sHtml.Replace("Css\\", Token.sCssDir);
             sHtml = sHtml.Replace("Images", Token.sImagesDir);
-            sHtml = sHtml.Replace("Default.css", Token.eLang == eLang_t.ENG ? "Hotel.css" : "Hotel_" + Token.iLang + ".css");
+            sHtml = sHtml.Replace("Default.css", Token.eLang == eLang_t.Esh ? "Hotel.css" : "Hotel_" + Token.iLang + ".css");
             webBrowser1.DocumentText = sHtml;
         }
         void OnLoad(object sender, EventArgs e)
@@ -81,7 +81,7 @@ namespace GarbeZa.Forms
                 // exposed to script through ObjectForScripting.
                 sHtml = sHtml.Replace("bt_Click(", "window.external.bt_Click(");
                 sHtml = sHtml.Replace("Images/", _Token.sImagesDir);
-                if (_Token.eLang != eLang_t.ENG)
+                if (_Token.eLang != eLang_t.Esh)
                 {
                     // The placeholder keeps both sides from collapsing into one: swapping directly
                     // would turn every "left" into "right" and then back again.

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Forms;
-using System.Data.SqlClient;
 using System.Web;
 
 using System.Web.Services;
@@ -13,18 +11,7 @@ using EZdb;
 using CalvoNix;
 using EZMisc;
 using EldeTro;
-using GalvaRix;
-using Lorraro.Services.Helpers;
-using Lorraro.Services.DataBase;
-using Lorraro.Services.Controls;
-using Lorraro.Services.Client;
-using EZBrain.API;
-using EZBrain.API.Tables;
-using EzApiCodes;
 using System.Security.Cryptography;
-using Ionic.Zlib;
-using Lorraro.Data.DbTables;
-using Lorraro.Common.Interface;
 
 namespace GarbeZa.Forms
 {
@@ -109,7 +96,7 @@ namespace GarbeZa.Forms
                             // Vacancy is loaded from 15:00 on the arrival date to 11:00 on the
                             // departure date. For a stay from the 3rd to the 5th, the window runs
                             // from the 3rd 15:00 to the 5th 11:00.
-                            _SIs_Rooms.Fill(eOrderLineType_t.Room, _iOrderId, dtCheckIn.AddHours(15), dtCheckOut.AddHours(11), _iActiveDays, iSubItemId);
+                            _SIs_Rooms.Fill(eOrderLineType_t.Reservation, _iOrderId, dtCheckIn.AddHours(15), dtCheckOut.AddHours(11), _iActiveDays, iSubItemId);
                             // --- get auto block element
                             htmlEl = webBrowser1.Document.GetElementById("lbl;" + iBulk + ";" + i_Line);
                             // --- get vacancy for that subitem
@@ -172,7 +159,7 @@ namespace GarbeZa.Forms
                                             {
                                                 if (oSI.lstRooms[i_iRoom].bVacancy)
                                                 {
-                                                    if (!IsAlreadySelected(eOrderLineType_t.Room, iSubItemId, oSI.lstRooms[i_iRoom].iRoomId, iBulk, i_line))
+                                                    if (!IsAlreadySelected(0, iSubItemId, oSI.lstRooms[i_iRoom].iRoomId, iBulk, i_line))
                                                     {
                                                         htmlEl = webBrowser1.Document.GetElementById("ddlRoomId;" + iBulk + ";" + (i_line - 1));
                                                         Int16 iPrevRoomId = 0;
@@ -207,7 +194,7 @@ namespace GarbeZa.Forms
                                                                 }
                                                                 // A sort number with no matching room in the list
                                                                 // also ends filling.
-                                                                if (oRoom != null && IsAlreadySelected(eOrderLineType_t.Room, iSubItemId, oRoom.iRoomId, iBulk, i_line))
+                                                                if (oRoom != null && IsAlreadySelected(0, iSubItemId, oRoom.iRoomId, iBulk, i_line))
                                                                      i_between++;
                                                                 else
                                                                      b_isLastIteration = true;
@@ -566,7 +553,7 @@ namespace GarbeZa.Forms
             DateTime dtCheckOut = Convert.ToDateTime(htmlEl.GetAttribute("dtCheckOut"));
 
             // Load vacancy for full period
-            _SIs_Rooms.Fill(eOrderLineType_t.Room, _iOrderId, dtCheckIn.AddHours(15), dtCheckOut.AddHours(11), _iActiveDays);
+            _SIs_Rooms.Fill(eOrderLineType_t.Reservation, _iOrderId, dtCheckIn.AddHours(15), dtCheckOut.AddHours(11), _iActiveDays);
 
             htmlEl = webBrowser1.Document.GetElementById("ddlRoomId;" + iBulk + ";" + 0);
 
@@ -612,7 +599,7 @@ namespace GarbeZa.Forms
                         {
                             // A room already picked on another line of the bulk is skipped, even
                             // if it is vacant.
-                            if (oSI.lstRooms[iConsecutive].bVacancy && !IsAlreadySelected(eOrderLineType_t.Room, iSubItemId, oSI.lstRooms[iConsecutive].iRoomId, iBulk, i_Line))
+                            if (oSI.lstRooms[iConsecutive].bVacancy && !IsAlreadySelected(0, iSubItemId, oSI.lstRooms[iConsecutive].iRoomId, iBulk, i_Line))
                             {
                                 iRoomId = oSI.lstRooms[iConsecutive].iRoomId;
                                 s_tmpRoomName = oSI.lstRooms[iConsecutive].sRoomName;

@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
@@ -94,7 +91,7 @@ namespace GarbeZa.Forms
         x = x.Replace("On_Activate(", "window.external.On_Activate(");
         x = x.Replace(@"Css\", _Token.sCssDir);
         // English uses Hotel.css. Other languages use Hotel_<iLang>.css.
-        x = x.Replace("Default.css", _Token.eLang.Equals(eLang_t.ENGLISH) ? "Hotel.css" : "Hotel_" + _Token.iLang + ".css");
+        x = x.Replace("Default.css", _Token.eLang.Equals(eLang_t.Esh) ? "Hotel.css" : "Hotel_" + _Token.iLang + ".css");
         webBrowser1.DocumentText = x;
         // LoadGui reads page elements, so it runs only after the document has loaded.
         webBrowser1.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(webBrowser1_DocumentCompleted);
@@ -206,7 +203,7 @@ namespace GarbeZa.Forms
       webBrowser1.Document.InvokeScript("Show", new string[] { "trBonType" });
       ddlBonType = webBrowser1.Document.GetElementById("ddliBonType");
       // The word order of the placeholder follows the text direction.
-      if (_Token.eLangDir.Equals(eDir_t.LTR))
+      if (_Token.eLangDir.Equals(eDir_t.ltr))
         webBrowser1.Document.InvokeScript("AddOption", new string[] { ddlBonType.Id, _mdb.Translate("bon", _Token.eLang) + " " + _mdb.Translate("type", _Token.eLang), "0" });
       else
         webBrowser1.Document.InvokeScript("AddOption", new string[] { ddlBonType.Id, _mdb.Translate("type", _Token.eLang) + " " + _mdb.Translate("bon", _Token.eLang), "0" });
@@ -246,7 +243,7 @@ namespace GarbeZa.Forms
 
         e = webBrowser1.Document.GetElementById("chkCashRegisterOnly");
         // The checkbox reflects only the CASH_REGISTER bit of iFlag.
-        e.SetAttribute("checked", ((_Dept.iFlag & (Int16)eExtrasDepts_Flag_t.CASH_REGISTER) > 0) ? "checked" : "");
+        e.SetAttribute("checked", ((_Dept.iFlag & (Int16)eExtrasDepts_Flag_t.bCashRegisterOnly) > 0) ? "checked" : "");
 
         try
         {
@@ -288,7 +285,7 @@ namespace GarbeZa.Forms
 
     public void On_Activate(string sId, string sName)
     {
-      try { CMisc.InputLang(sName); }
+      try { EZMisc.CMisc.InputLang(sName); }
       catch { }
     }
 
@@ -399,7 +396,7 @@ namespace GarbeZa.Forms
               {
                 // The CASH_REGISTER bit is added once to the new CDept's flag value.
                 if (e.GetAttribute("checked") == true.ToString())
-                  dept.iFlag += (int)eExtrasDepts_Flag_t.CASH_REGISTER;
+                  dept.iFlag += (int)eExtrasDepts_Flag_t.bCashRegisterOnly;
               }
 
               try
@@ -449,7 +446,7 @@ namespace GarbeZa.Forms
                   el.iFireType = dept.iFireType;
                   el.iFlag = dept.iFlag;
                   el.sColor = dept.sColor;
-                  if (_Token.eAppMode == AppMode.SINGLE_MDB)
+                  if (_Token.eAppMode == AppMode.OffLine)
                     el.mdb = _mdb;
                   else
                   {
@@ -465,7 +462,7 @@ namespace GarbeZa.Forms
                   {
                     string item_param_name = "DeptColor_" + el.iDeptId.ToString();
                     bRes = _mdb.SetParam(_Token.iParentItemId, item_param_name, el.sColor);
-                    if (_Token.eAppMode == AppMode.MULTI_MDB)
+                    if (_Token.eAppMode == AppMode.OnLine)
                     {
                       // In multi-MDB mode the web-service result replaces the local SetParam
                       // result.
@@ -475,7 +472,7 @@ namespace GarbeZa.Forms
                   else
                   {
                     bRes = el.InsUpd(_Token.iParentItemId) > 0;
-                    if (_Token.eAppMode == AppMode.MULTI_MDB)
+                    if (_Token.eAppMode == AppMode.OnLine)
                       bRes = CDoRepl.ReplOneTbl_OnDiferentThread(_Token, "ExtrasDepartments", DateTime.Now.AddHours(-2));
                   }
                   if (bRes)
@@ -501,7 +498,7 @@ namespace GarbeZa.Forms
           {
             Int16 iItemId = _Token.iItemId;
             Int32 iCodeId = _Dept.iDeptId;
-            LargeText frm = new LargeText(_Token, _mdb, iItemId, etblTextRefType_t.DeptExtrasBonRem, iCodeId);
+            LargeText frm = new LargeText(_Token, _mdb, iItemId, etblTextRefType_t.CashRegBon_DeptTerms, iCodeId);
             string sRemark = _mdb.Translate("Bon", _Token.eLang) + " - " + _mdb.Translate("Remark", _Token.eLang);
             // When the item differs from its parent, the title notes that the remark applies per
             // item, not per chain.

@@ -108,7 +108,7 @@ namespace GarbeZa.MyClasses
         /// </summary>
         public override void After_Extra_Changed(CMdb _mdb, eRefresh_t eRefresh)
         {
-            if (eRefresh == eRefresh_t.HTML_CONTENT)
+            if (eRefresh == eRefresh_t.ALL)
             {
                 if (iExtraId > 0 && Extra != null)
                 {
@@ -130,7 +130,7 @@ namespace GarbeZa.MyClasses
                 }
             }
             ReCalcLine(_mdb);
-            if ((eRefresh == eRefresh_t.HTML_CONTENT) || (eRefresh == eRefresh_t.NOTHING))
+            if ((eRefresh == eRefresh_t.ALL) || (eRefresh == eRefresh_t.NOTHING))
             {
                 ShowHideFields(_mdb, eRefresh);
             }

@@ -113,12 +113,12 @@ namespace GarbeZa.MyClasses
         {
             // Only a full HTML rebuild resets date, units and prices from the extra; other
             // refreshes recompute quantity and price from the values already shown.
-            if (eRefresh == eRefresh_t.HTML_CONTENT)
+            if (eRefresh == eRefresh_t.ALL)
             {
                 if (iExtraId > 0)
                 {
                     // Set default date.
-                    if ((Extra.bIsActivity) && ((int)eLicenseType_t.WIDENEW_TIMING & _frmOrder._Token.iLicenseType) > 0)
+                    if ((Extra.bIsActivity) && ((int)eLicenseType_t.Activities & _frmOrder._Token.iLicenseType) > 0)
                     {
                         dtValue = _ParentExtra.dtValue;
                     }
@@ -152,7 +152,7 @@ namespace GarbeZa.MyClasses
                         }
                         else
                         {
-                            if (_frmOrder._Params.frmResMode == FormResMode_t.FINISH_FORM)
+                            if (_frmOrder._Params.frmResMode == FormResMode_t.WithNoRoom)
                             {
                                 iA = 1;
                                 iC = 0;
@@ -167,13 +167,13 @@ namespace GarbeZa.MyClasses
                         }
                         switch (Extra.eDebitType)
                         {
-                            case (eDebitType_t.PD_PERSON):
+                            case (eDebitType_t.PerPerson):
                                 // Integer division: units are the room's persons split across the
                                 // parent's quantity, e.g. 2 adults + 1 child over parent quantity
                                 // 2 gives 1 unit, not 1.5. A parent quantity of 0 throws here.
                                 iQtyUnit = Convert.ToInt16((iA + iC) / _ParentExtra.iQty);
                                 break;
-                            case (eDebitType_t.PRD_PERSONNIGHT):
+                            case (eDebitType_t.PerPersonEachNight):
                                 // Persons times nights before dividing, e.g. (2 + 1) * 4 / 2 = 6
                                 // units; the result must fit in Int16 or Convert.ToInt16 throws.
                                 iQtyUnit = Convert.ToInt16((iA + iC) * iN / _ParentExtra.iQty);
@@ -222,7 +222,7 @@ namespace GarbeZa.MyClasses
 
             // Fields are reshown after a full rebuild or a plain refresh, and not for other
             // refresh kinds.
-            if ((eRefresh == eRefresh_t.HTML_CONTENT) || (eRefresh == eRefresh_t.NOTHING))
+            if ((eRefresh == eRefresh_t.ALL) || (eRefresh == eRefresh_t.NOTHING))
             {
                 ShowHideFields(_mdb, eRefresh);
             }
@@ -234,7 +234,7 @@ namespace GarbeZa.MyClasses
         public void UpdPackaheHeader(CMdb _mdb)
         {
             CDBInterface CDBI = new CDBInterface(_mdb);
-            Package_t oPackage = CDBI.PackageHeader(_frmOrder._Params.ResItem.iItemId, _ParentExtra.iPackageId);
+            EldeTro.Cache.bxPackageHeader oPackage = CDBI.PackageHeader(_frmOrder._Params.ResItem.iItemId, _ParentExtra.iPackageId);
             if (!oPackage.bTicket)
             {
                 cPrice = Convert.ToInt16(iQty) * cUnitPrice;
@@ -332,7 +332,7 @@ namespace GarbeZa.MyClasses
                 htmlel = _webBrowser.Document.GetElementById("tbiAddsQty" + sElementIdExt);
                 htmlel.SetAttribute("disabled", "disabled");
             }
-            else if ((Extra != null) && ((Extra.eDebitType == eDebitType_t.PD_NIGHTS)))
+            else if ((Extra != null) && ((Extra.eDebitType == eDebitType_t.eNight)))
             {
                 htmlel = _webBrowser.Document.GetElementById("dtAddsEnd" + sElementIdExt);
                 _webBrowser.Document.InvokeScript("Show", new String[] { htmlel.Id });

@@ -308,7 +308,7 @@ namespace GarbeZa.MyClasses
                 }
                 catch
                 {
-                    iDiscountType = (int)LineDiscountType_t.Amount;
+                    iDiscountType = (int)eLineDiscountType_t.Amount;
                 }
 
                 string sElement = "cDiscount";
@@ -321,10 +321,10 @@ namespace GarbeZa.MyClasses
                         decimal c = new decimal();
                         switch (iDiscountType)
                         {
-                            case (int)LineDiscountType_t.Amount:
+                            case (int)eLineDiscountType_t.Amount:
                                 c = Convert.ToDecimal(element.GetAttribute("value"));
                                 break;
-                            case (int)LineDiscountType_t.Percentage:
+                            case (int)eLineDiscountType_t.Percent:
                                 // The coupon check here uses the id without the QuickComplex part,
                                 // whatever the form mode.
                                 HtmlElement elementCoupon = _webBrowser.Document.GetElementById("chkCoupon;" + iResLineId.ToString());
@@ -363,7 +363,7 @@ namespace GarbeZa.MyClasses
                 }
                 catch
                 {
-                    iDiscountType = (int)LineDiscountType_t.Amount;
+                    iDiscountType = (int)eLineDiscountType_t.Amount;
                 }
 
                 string sElement = "cDiscount";
@@ -380,7 +380,7 @@ namespace GarbeZa.MyClasses
                         // A zero discount shows as an empty box.
                         sValue = "";
                     }
-                    else if (iDiscountType != (int)LineDiscountType_t.Amount && iDiscountType == (int)LineDiscountType_t.Percentage)
+                    else if (iDiscountType != (int)eLineDiscountType_t.Amount && iDiscountType == (int)eLineDiscountType_t.Percent)
                     {
                         decimal dAdjustmentPrice = 0;
                         try

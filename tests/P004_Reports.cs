@@ -1,0 +1,215 @@
+// Compiled once the tests reference 004 (MidaLia): the lead defines MIDALIA with that reference.
+#if MIDALIA
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using CalvoNix;
+using EldeTro;
+using EZdb;
+using EZMisc;
+using MidaLia;
+using MidaLia.Forms;
+using MidaLia.MyClasses;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// 004's statistics, reports, tax export and settings screens on a local database made by
+    /// CMdb.Upgrade4: one hotel (item 1) with a room type of two rooms and, this month, a booking of
+    /// three nights in room 101 for 300, a cancelled booking, and two documents (a third one next
+    /// month). The screens are driven by their public handlers.
+    /// </summary>
+    public class P004_Reports : IDisposable
+    {
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P004_Reports_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly CInfoToken _Token = new CInfoToken();
+        readonly CSettings _Settings = new CSettings();
+        readonly CMdb _mdb;
+        readonly DateTime _dtMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+
+        public P004_Reports()
+        {
+            Directory.CreateDirectory(_sDir);
+            _Token.sDataDir = _sDir;
+            _Token.iItemId = 1;
+            _Token.eLang = eLang_t.Esh;
+            _Token.sQueriesDir = RepoDir("Queries");
+            _Token.sXmlXslDir = _sDir + "XmlXsl" + Path.DirectorySeparatorChar;
+            _Token.sCssDir = _sDir;
+            _Token.DocsDir = _sDir + "Docs";
+            XslFactory.sShippedXslDir = RepoDir("XmlXsl");
+            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
+            _mdb = new CMdb(_Token, _sDir + "log.txt");
+            Assert.True(_mdb.Upgrade4());
+            _Settings.Token = _Token;
+            _Settings.mdb = _mdb;
+
+            CDBInterface dbi = new CDBInterface(_mdb);
+            Ins("Items", "iItemId", (short)1, "iParentItemId", (short)0, "iChainStatus", 0, "sName", "Hotel", "iItemType", (short)0, "sHPNumber", "514000001");
+            Assert.Equal(1, dbi.Upsert_SubItem(new CSubItemDetails { iItemId = 1, iSubItemId = 1, sName = "Double", iQty = 2, iSort = 1, iStandardPersons = 2, iMaxPersons = 3 }));
+            foreach (short iRoomId in new short[] { 101, 102 })
+                Ins("tblSIRoomsNames", "iItemId", (short)1, "iLineId", (int)iRoomId, "iRoomId", iRoomId, "iSubItemId", 1, "sRoomName", iRoomId.ToString(), "iSort", iRoomId);
+            Ins("Clients", "iItemId", (short)1, "iClientId", 5, "sFullName", "Guest", "bNoVat", false, "iLang", (short)0, "bVIP", false);
+            DateTime dtIn = _dtMonth.AddDays(4);
+            Ins("Orders", "iItemId", (short)1, "iOrderId", 10, "iLineType", (short)0, "iClientId", 5, "iPayClientId", 5, "iStatus", (short)1, "dtStart", dtIn, "dtCreated", _dtMonth,
+                "cPrice", 300m, "iCurrency", (short)0, "cExchangeRate", 1m, "iRooms", (short)1, "iNights", (short)3, "iAdults", (short)2);
+            Ins("Reservations", "iItemId", (short)1, "iLineId", 1, "iOrderId", 10, "iLineType", (short)0, "iResLineId", (short)1, "iSubItemId", 1, "iRoomId", (short)101,
+                "dtStart", dtIn, "dtEnd", dtIn.AddDays(2), "iAdults", (short)2, "iChilds", (short)0, "iInfants", (short)0, "cPrice", 300m, "cUnitPrice", 100m, "cDiscount", 0m,
+                "iStatus", (short)1, "iLineStatus", (short)1, "iClientId", 5);
+            Ins("Orders", "iItemId", (short)1, "iOrderId", 11, "iLineType", (short)0, "iClientId", 5, "iPayClientId", 5, "iStatus", (short)0, "dtStart", dtIn, "dtCreated", _dtMonth,
+                "cPrice", 500m, "iRooms", (short)1, "iNights", (short)2);
+            Ins("CleanTypes", "iItemId", (short)1, "iCleanId", 1, "sDesc", "Check out", "bCheckIn", false, "bCheckOut", true, "bDaily", false);
+
+            Invoice(1, 1001, eInvoiceType_t.Invoice, _dtMonth.AddDays(6), 351m);
+            Invoice(2, 2001, eInvoiceType_t.InvoiceReciept, _dtMonth.AddDays(7), 117m);
+            Invoice(3, 1002, eInvoiceType_t.Invoice, _dtMonth.AddMonths(1).AddDays(1), 50m);
+        }
+
+        public void Dispose()
+        {
+            _mdb.Dispose();
+            try { Directory.Delete(_sDir, true); } catch { }
+        }
+
+        void Invoice(int iKey, int iInvoiceId, eInvoiceType_t eType, DateTime dtCreated, decimal cAmount)
+        {
+            Ins("InvoiceHeader", "iItemId", (short)1, "iInvoiceInternalKey", iKey, "iInvoiceId", iInvoiceId, "iInvoiceType", (int)eType, "dtCreated", dtCreated, "dtValue", dtCreated,
+                "iClientId", 5, "iOrderId", 10, "cAmount", cAmount, "cVat", cAmount - cAmount / 1.17m, "cDiscount", 0m, "bStatus", true);
+            Ins("InvoiceLines", "iItemId", (short)1, "iInvoiceInternalKey", iKey, "iLineId", 1, "sDesc", "Room", "iQty", 1, "cUnitPrice", cAmount / 1.17m,
+                "cLineAmount", cAmount, "cLineAmount_NoVat", cAmount / 1.17m, "cVat", cAmount - cAmount / 1.17m, "cDiscount", 0m);
+            if (eType == eInvoiceType_t.InvoiceReciept)
+                Ins("InvoiceTender", "iItemId", (short)1, "iInvoiceInternalKey", iKey, "iLineId", 1, "iTenderId", (int)eTenderType_t.Cash, "cLineAmount", cAmount, "cAmount", cAmount, "sDesc", "Cash");
+        }
+
+        void Ins(string sTable, params object[] a)
+        {
+            List<EzSqlParam> p = new List<EzSqlParam>();
+            List<string> cols = new List<string>();
+            for (int i = 0; i < a.Length; i += 2)
+            {
+                cols.Add((string)a[i]);
+                object v = a[i + 1];
+                p.Add(new EzSqlParam(v is DateTime ? SqlDbType.DateTime : v is bool ? SqlDbType.Bit : v is decimal ? SqlDbType.Money : v is string ? SqlDbType.NVarChar : SqlDbType.Int, v, "@" + a[i]));
+            }
+            Assert.True(_mdb.ExecuteSQL("insert into " + sTable + " (" + string.Join(", ", cols) + ") values (@" + string.Join(", @", cols) + ")", p.ToArray()));
+        }
+
+        /// <summary>A folder of 004_MidaLia, found above the test assembly.</summary>
+        static string RepoDir(string sName)
+        {
+            foreach (string sStart in new[] { Path.GetDirectoryName(typeof(P004_Reports).Assembly.Location), AppDomain.CurrentDomain.BaseDirectory, Directory.GetCurrentDirectory() })
+                for (DirectoryInfo d = new DirectoryInfo(sStart); d != null; d = d.Parent)
+                {
+                    string s = Path.Combine(d.FullName, "004_MidaLia", sName);
+                    if (Directory.Exists(s)) return s + Path.DirectorySeparatorChar;
+                }
+            throw new DirectoryNotFoundException("004_MidaLia/" + sName);
+        }
+
+        static XmlDocument Xml(string s)
+        {
+            XmlDocument x = new XmlDocument();
+            x.LoadXml(s);
+            return x;
+        }
+
+        [Fact]
+        public void Statistics_Revenue_OfTheMonthIsTheBookingsPrice()
+        {
+            frmStatistics f = new frmStatistics(_Settings);
+            f.sRpt = "Income";
+            f.dtStart = _dtMonth;
+            f.dtEnd = _dtMonth.AddMonths(1);
+            f.RefreshDisplay();
+
+            XmlNode n = Xml(f.sXML).SelectSingleNode("//Income/Total/Table[iMonth=" + _dtMonth.Month + "]/cLina");
+            Assert.Equal(300m, Convert.ToDecimal(n.InnerText));
+            Assert.NotEqual("", f.sHtml);
+        }
+
+        [Fact]
+        public void Statistics_Occupancy_CountsTheBookedNights()
+        {
+            frmStatistics f = new frmStatistics(_Settings);
+            f.sRpt = "Occupancy";
+            f.dtStart = _dtMonth;
+            f.dtEnd = _dtMonth.AddMonths(1);
+            f.RefreshDisplay();
+
+            // The months of this report count from the range's first month.
+            XmlNode n = Xml(f.sXML).SelectSingleNode("//Total/Table[iMonth=1]/iOccupation");
+            Assert.Equal(3, Convert.ToInt32(n.InnerText));
+        }
+
+        [Fact]
+        public void Report_Cleanings_ListsTheHotelsRooms()
+        {
+            DateTime dtOut = _dtMonth.AddDays(7);
+            string sXsl;
+            string[] asXml = COpenRpts.asXmlRpt(_Token, _mdb, "Cleanings", dtOut, dtOut.AddDays(1), "", out sXsl);
+
+            Assert.Equal("CalendarRoomsCleaningsRpt.xsl", sXsl);
+            Assert.NotNull(Xml(asXml[0]).SelectSingleNode("//Room[iRoomId=101]"));
+        }
+
+        [Fact]
+        public void Report_CanceledOrders_ListsOnlyTheCancelledOrder()
+        {
+            string sXsl;
+            XmlDocument x = Xml(COpenRpts.asXmlRpt(_Token, _mdb, "CanceledOrders", _dtMonth, _dtMonth.AddMonths(1), "", out sXsl)[0]);
+
+            Assert.Equal(new[] { "11" }, x.SelectNodes("/root/Table/iOrderId").Cast<XmlNode>().Select(n => n.InnerText).ToArray());
+        }
+
+        [Fact]
+        public void OpenFormat_FilesOfAMonth_HoldItsTwoDocuments()
+        {
+            string sDir = new CMofGovTaxes(_Settings).CreateOpenFrmtFiles(_dtMonth, _dtMonth.AddMonths(1), _sDir);
+
+            string[] asData = File.ReadAllLines(Path.Combine(sDir, "BKMVDATA.TXT"));
+            Assert.StartsWith("A100", asData[0]);
+            Assert.StartsWith("Z900", asData[asData.Length - 1]);
+            Assert.Equal(new[] { "305", "320" }, asData.Where(s => s.StartsWith("C100")).Select(s => s.Substring(22, 3)).ToArray());
+            Assert.Equal(2, asData.Count(s => s.StartsWith("D110")));
+            Assert.Equal(1, asData.Count(s => s.StartsWith("D120")));
+            Assert.Contains("C100000000000000002", File.ReadAllLines(Path.Combine(sDir, "INI.TXT")));
+            Assert.Contains("514000001", asData[0]);
+        }
+
+        [Fact]
+        public void Users_AddedUserIsWritten()
+        {
+            Users f = new Users(_Token, _mdb);
+            DataRow dr = f.NewRow();
+            dr["sUserName"] = "dana";
+            dr["sFullName"] = "Dana";
+            dr["iPermission"] = 2;
+            dr["bActive"] = true;
+            f.bt_Click("btUpdate");
+
+            DataTable dt = _mdb.ds("select iUserId, sUserName, iPermission from Users where iItemId = 1").Tables[0];
+            Assert.Single(dt.Rows);
+            Assert.Equal("dana", dt.Rows[0]["sUserName"]);
+            Assert.Equal(1, Convert.ToInt32(dt.Rows[0]["iUserId"]));
+        }
+
+        [Fact]
+        public void PriceLevels_SavedLevelIsUpdatedInPlace()
+        {
+            PriceLevels f = new PriceLevels(_Token, _mdb);
+            f.NewRow()["sDesc"] = "BB";
+            f.bt_Click("btUpdate");
+            f.dtRows.Rows[0]["sDesc"] = "HB";
+            f.bt_Click("btUpdate");
+
+            DataTable dt = _mdb.ds("select iPriceLevel, sDesc from PriceLevels where iItemId = 1").Tables[0];
+            Assert.Single(dt.Rows);
+            Assert.Equal("HB", dt.Rows[0]["sDesc"]);
+        }
+    }
+}
+#endif

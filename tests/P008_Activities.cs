@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using EldeTro;
+using EZdb;
+using EZMisc;
+using GalvaRix;
+using GarbeZa;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// Quick entry of a reservation's extras and the activity timing of 008 Forms, on a local
+    /// database made by CMdb.Upgrade4. Their pages read the browser's DOM (none under Mono), so each
+    /// job runs through the class the page's btUpdate hands the save to.
+    /// </summary>
+    public class P008_Activities : IDisposable
+    {
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P008_Actv_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly CInfoToken _Token;
+        readonly CMdb _mdb;
+
+        public P008_Activities()
+        {
+            Directory.CreateDirectory(_sDir);
+            _Token = new CInfoToken { sDataDir = _sDir, iItemId = 1, iCurrUserId = 3, eAppMode = AppMode.OffLine };
+            _Token.sQueriesDir = RepoDir("Queries");
+            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
+            _mdb = new CMdb(_Token, _sDir + "log.txt");
+            Assert.True(_mdb.Upgrade4());
+        }
+
+        public void Dispose()
+        {
+            _mdb.Dispose();
+            try { Directory.Delete(_sDir, true); } catch { }
+        }
+
+        static string RepoDir(string sName)
+        {
+            for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
+            {
+                string s = Path.Combine(d.FullName, "004_MidaLia", sName);
+                if (Directory.Exists(s)) return s;
+            }
+            throw new DirectoryNotFoundException(sName);
+        }
+
+        void Ins(string sTable, params object[] a)
+        {
+            List<EzSqlParam> p = new List<EzSqlParam>();
+            List<string> cols = new List<string>();
+            for (int i = 0; i < a.Length; i += 2)
+            {
+                cols.Add((string)a[i]);
+                object v = a[i + 1];
+                p.Add(new EzSqlParam(v is DateTime ? SqlDbType.DateTime : v is bool ? SqlDbType.Bit : v is decimal ? SqlDbType.Money : v is string ? SqlDbType.NVarChar : SqlDbType.Int, v, "@" + a[i]));
+            }
+            Assert.True(_mdb.ExecuteSQL("insert into " + sTable + " (" + string.Join(", ", cols) + ") values (@" + string.Join(", @", cols) + ")", p.ToArray()));
+        }
+
+        [Fact]
+        public void Extras_AddedToAReservation()
+        {
+            DateTime dt0 = new DateTime(2026, 6, 1);
+            Ins("Orders", "iItemId", (short)1, "iOrderId", 10, "iLineType", (short)0, "iClientId", 5, "iStatus", (short)1, "dtStart", dt0, "dtCreated", dt0);
+            Ins("Reservations", "iItemId", (short)1, "iLineId", 4, "iOrderId", 10, "iLineType", (short)0, "iResLineId", (short)1, "iSubItemId", 1, "iRoomId", (short)101,
+                "dtStart", dt0, "dtEnd", dt0.AddDays(2), "iAdults", (short)2, "cPrice", 200m, "iStatus", (short)1, "iLineStatus", (short)1);
+
+            // The '~' statements Extras_FastInsert's btUpdate prepares (off line) for CMakeRes.InsUpdAdd.
+            string sql = _mdb.SQLQuery("UpdReservation");
+            sql = sql.Replace("@iLineType", "0").Replace("@iItemId", "1").Replace("@iOrderId", "10");
+            foreach (string s in new[] { "@dtRepl", "@dtCreated", "@dtUpdate" })
+                sql = sql.Replace(s, "2026-06-01 10:00:00");
+            sql = sql.Replace("@iCreatedBy", "3").Replace("@iUpdateBy", "3");
+            string[] arr = sql.Split('~');
+
+            // Two extras read from the room's rows: a new one and, after saving, the same one changed.
+            CAdd A = new CAdd { iItemId = 1, iExtraId = 7, sDesc = "Breakfast", iQty = 2, iQty_Adult = 2, cUnitPrice = 50m, cUnitPrice_Adult = 50m, cPrice = 100m,
+                iResLineId = 1, iReservationLineId = 4, iLineStatus = 1, dtValue = dt0, iChangeLevel = 2 };
+            Assert.True(CMakeRes.InsUpdAdd(_Token, _mdb, new CDBInterface(_mdb), A, arr, false));
+            Assert.True(A.iLineId > 0);
+            A.iQty = A.iQty_Adult = 3;
+            A.cPrice = 150m;
+            Assert.True(CMakeRes.InsUpdAdd(_Token, _mdb, new CDBInterface(_mdb), A, arr, false));
+
+            Assert.Equal("1", _mdb.ExecuteScaler("select count(*) from Adds where iItemId = 1 and iOrderId = 10"));
+            Assert.Equal("3", _mdb.ExecuteScaler("select iQty from Adds where iItemId = 1 and iOrderId = 10 and iReservationLineId = 4 and iExtraId = 7"));
+            Assert.Equal(150m, Convert.ToDecimal(_mdb.ExecuteScaler("select cAdds from Adds where iItemId = 1 and iLineId = " + A.iLineId)));
+        }
+
+        [Fact]
+        public void Activity_BookedInAFreeSlotAndRefusedInATakenOne()
+        {
+            // A pool for one guest at a time.
+            Ins("ActivitiesTypes", "iItemId", (short)1, "iActivityId", 3, "sDesc", "Pool", "iQty", 1, "iType", 1, "bActive", true, "iSort", 0, "iDeptId", 0);
+            CDBInterface DBInterface = new CDBInterface(_mdb);
+            DateTime dt10 = new DateTime(2026, 6, 1, 10, 0, 0);
+            int iStatus = 0;
+
+            // What ActivityTiming's btUpdate does with its lines: group them, check each group's
+            // vacancy; the caller then saves them.
+            Func<int, DateTime, bool> Book = (iAddsLineId, dtStart) =>
+            {
+                ClstActivities lst = new ClstActivities(DBInterface) { iItemId = 1, iAddsLineId = iAddsLineId };
+                lst.lst.Add(new CActivityLine(DBInterface) { iItemId = 1, iAddsLineId = iAddsLineId, iActivityItemId = 1, iActivityId = 3, iQty = 1, dtStart = dtStart, dtEnd = dtStart.AddHours(1), iActvInterval = 60 });
+                ClstActivities Grouped = CActivitiesMgr.GetLstActivities_GroupBy(DBInterface, lst);
+                bool bVacancy = true;
+                foreach (BCActivityLine Line in Grouped.lst)
+                {
+                    Line.DBInterface = DBInterface;
+                    Line.iItemId = 1;
+                    Line.iAddsLineId = iAddsLineId;
+                    bVacancy = bVacancy && Line.bVacancy(out iStatus);
+                }
+                return bVacancy && lst.InsUpd();
+            };
+
+            Assert.True(Book(20, dt10));
+            Assert.Equal("1", _mdb.ExecuteScaler("select count(*) from Activities where iItemId = 1 and iAddsLineId = 20"));
+            Assert.False(Book(21, dt10));
+            Assert.Equal((int)eVacancyEngine_RetVal_t.NO_ROOM, iStatus);
+            Assert.Equal("0", _mdb.ExecuteScaler("select count(*) from Activities where iItemId = 1 and iAddsLineId = 21"));
+            Assert.True(Book(22, dt10.AddHours(1)));
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using EldeTro;
+using EZMisc;
+using GarbeZa;
+using GarbeZa.Forms;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>The cash register, the restaurant and the coupons of 008 (a signed-in token on a fresh local database).</summary>
+    public class P008_Cash : IDisposable
+    {
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P008_Cash_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly CInfoToken _Token;
+        readonly EZdb.CMdb _mdb;
+
+        public P008_Cash()
+        {
+            Directory.CreateDirectory(_sDir);
+            _Token = new CInfoToken { sDataDir = _sDir, iItemId = 1, iCurrUserId = 3, eAppMode = AppMode.OffLine };
+            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
+            _mdb = new EZdb.CMdb(_Token, _sDir + "log.txt");
+            Assert.True(_mdb.Upgrade4());
+        }
+
+        public void Dispose()
+        {
+            _mdb.Dispose();
+            try { Directory.Delete(_sDir, true); } catch { }
+        }
+
+        [Fact]
+        public void RestaurantTable_PaidBillIsKeptWithTheTable()
+        {
+            CRestTable Table = new CRestTable(_Token, _mdb, null) { iItemId = 1, iTableId = 4 };
+            Table.Table_Info.iWaiterId = 2;
+            Table.Table_Info.iDiners = 3;
+            Table.Table_Info.dtCreated = new DateTime(2026, 6, 1, 19, 30, 0);
+            CTableBill Bill = new CTableBill { iClientId = 8, iInvoiceInternalKey = 15, iInvoiceId = 1015, cPaid = 120.5m, bPrinted = true };
+            CFixedMenuDish Dish = new CFixedMenuDish();
+            Dish.lst_Or_Dishes.Add(7);
+            Bill.CreditDishes.lstDishes.Add(Dish);
+            Table.Table_Info.Bills.Add(Bill);
+            Assert.True(Table.InsUpd());
+            // Saved again (paid in full): the table's row is updated, not doubled.
+            Bill.cPaid = 200m;
+            Assert.True(Table.InsUpd());
+            Assert.Equal(1, _mdb.ExecuteIntScalar("select count(*) from RestaurantTblsStatus where iItemId = 1 and iTableId = 4"));
+
+            CRestTable Back = new CRestTable(_Token, _mdb, null);
+            Assert.True(Back.LoadFromDB(1, 4));
+            Assert.Equal((short)2, Back.Table_Info.iWaiterId);
+            Assert.Equal((short)3, Back.Table_Info.iDiners);
+            CTableBill BackBill = (CTableBill)Assert.Single(Back.Table_Info.Bills);
+            Assert.Equal(200m, BackBill.cPaid);
+            Assert.Equal(15, BackBill.iInvoiceInternalKey);
+            Assert.True(BackBill.bPrinted);
+            Assert.Equal(Bill.CreditDishes.ToString(), BackBill.CreditDishes.ToString());
+
+            // A table with no row is free.
+            Assert.True(Back.LoadFromDB(1, 5));
+            Assert.Empty(Back.Table_Info.Bills);
+        }
+
+        [Fact]
+        public void CouponRecieving_OwnCouponCheckedThenOrderLineMarkedReceived()
+        {
+            Assert.True(_mdb.ExecuteSQL("insert into Adds (iItemId, iLineId, iOrderId, iLineType, iReservationLineId, iExtraId, iQty, cUnitPrice, bCoupon, bCouponRecieved, iLineStatus) values (1, 40, 10, 0, 0, 7, 1, 80, 1, 0, 1)"));
+            Assert.True(_mdb.ExecuteSQL(string.Format("insert into CouponLines (iItemId, iCouponInternalKey, iCouponId, sCouponNo, iStatus, dtValidEnd, dtCreated, iCreatedBy, iSeriesId, cValue) values (1, 7, 3, 'A7', 1, '{0:yyyy-MM-dd}', '2026-01-01', 3, 0, 80)", DateTime.Today.AddDays(30))));
+            Assert.True(_mdb.ExecuteSQL(string.Format("insert into CouponLines (iItemId, iCouponInternalKey, iCouponId, sCouponNo, iStatus, dtValidEnd, dtCreated, iCreatedBy, iSeriesId, cValue) values (1, 8, 3, 'A8', 1, '{0:yyyy-MM-dd}', '2026-01-01', 3, 0, 80)", DateTime.Today.AddDays(-1))));
+
+            using (CouponRecieving F = new CouponRecieving(_Token, _mdb, 1, 10, 0))
+            {
+                Assert.True(F.ValidMidaLiaCoupon(1, 7));
+                // Past its end date, or already used (status 99), or unknown: refused.
+                Assert.False(F.ValidMidaLiaCoupon(1, 8));
+                Assert.False(F.ValidMidaLiaCoupon(1, 9));
+                Assert.True(_mdb.ExecuteSQL("update CouponLines set iStatus = 99 where iCouponInternalKey = 7"));
+                Assert.False(F.ValidMidaLiaCoupon(1, 7));
+
+                Assert.True(F.SetRecieved(new Coupon { Room0_Extra1 = "1", iLineId = 40, iCouponItemId = 1, iCouponId = 3, sCouponNo = "A7" }));
+            }
+            Assert.Equal(1, _mdb.ExecuteIntScalar("select count(*) from Adds where iItemId = 1 and iLineId = 40 and bCouponRecieved = 1 and iCouponId = 3 and sCouponNo = 'A7' and iCouponRecievedBy = 3"));
+        }
+    }
+}

@@ -49,8 +49,8 @@ namespace Enterprise.Tests
             Assert.Equal(1, _dbi.Upsert_SubItem(new CSubItemDetails { iItemId = 1, iSubItemId = 1, sName = "Double", iQty = 2, iSort = 1, iStandardPersons = 2, iMaxPersons = 3 }));
             foreach (short iRoomId in new short[] { 101, 102 })
                 Ins("tblSIRoomsNames", "iItemId", (short)1, "iLineId", (int)iRoomId, "iRoomId", iRoomId, "iSubItemId", 1, "sRoomName", iRoomId.ToString(), "iSort", iRoomId);
-            Ins("Clients", "iItemId", (short)1, "iClientId", 5, "sFullName", "Cohen", "bNoVat", false, "iLang", (short)0, "bVIP", false);
-            Ins("Clients", "iItemId", (short)1, "iClientId", 6, "sFullName", "Levi", "bNoVat", false, "iLang", (short)0, "bVIP", false);
+            Ins("Clients", "iItemId", (short)1, "iClientId", 5, "sFullName", "Cohen", "sEMailAdd", "cohen@example.com", "bActive", true, "bNoVat", false, "iLang", (short)0, "bVIP", false);
+            Ins("Clients", "iItemId", (short)1, "iClientId", 6, "sFullName", "Levi", "sEMailAdd", "levi@example.com", "bActive", true, "bNoVat", false, "iLang", (short)0, "bVIP", false);
             Stay(10, 1, 5, 101, _dtMonday, _dtMonday.AddDays(1), "", "");
             Stay(11, 2, 6, 102, _dtMonday.AddDays(2), _dtMonday.AddDays(4), "", "");
             // A day use ends before it starts: here 10:00 to 13:00 on the Monday.
@@ -145,7 +145,7 @@ namespace Enterprise.Tests
         {
             Ins("ActivitiesTypes", "iItemId", (short)1, "iActivityId", 1, "sDesc", "Massage", "bActive", true, "iQty", 1, "iDeptId", 0, "iType", 2, "iSort", 1);
             Ins("Adds", "iItemId", (short)1, "iLineId", 1, "iOrderId", 10, "iLineType", (short)0, "iExtraId", 1, "iQty", 1, "iLineStatus", 1, "iStatus", 1,
-                "dtStart", _dtMonday, "dtEnd", _dtMonday, "dtRepl", DateTime.Now);
+                "dtStart", _dtMonday, "dtEnd", _dtMonday, "dtValue", _dtMonday, "iReservationLineId", 1, "dtCreated", _dtMonday, "dtUpdate", _dtMonday, "sAdds", "Massage", "dtRepl", DateTime.Now);
             Ins("Activities", "iItemId", (short)1, "iAddsLineId", 1, "iIndex", 0, "iActivityItemId", 1, "iActivityId", 1, "iQty", 1, "iStatus", 1,
                 "dtStart", _dtMonday.AddHours(11), "dtEnd", _dtMonday.AddHours(12), "dtRepl", DateTime.Now);
 
@@ -190,6 +190,8 @@ namespace Enterprise.Tests
         [Fact]
         public void Crm_ByeByeListsTheGuestsLeavingToday()
         {
+            // The hotel sends good-bye mails (its greeting kind 1).
+            Assert.True(_mdb.ExecuteSQL("update Items set bGreet_1 = 1 where iItemId = 1", new EzSqlParam[0]));
             var Greetings = new CGreetings(new System.Windows.Forms.WebBrowser(), _mdb, _Settings);
             DataSet ds = Greetings.Byebye(false, _dtMonday.AddDays(2), 1);
 

@@ -48,7 +48,11 @@ namespace Enterprise.Tests
             _Settings.Token = _Token;
             _Settings.mdb = _mdb;
 
+            // What CSettings.Init gives the token at the program's start.
             CDBInterface dbi = new CDBInterface(_mdb);
+            _Token.Cache = new GalvaRix.Cache.CCache(dbi);
+            _Token.Dictionary = new CDictionary(new CDBInterface(_mdb, (CWebService)null, _Token.Cache), _Token.eLang);
+            _Token.AddItem(new CItem { iItemId = 1, iParentItemId = 1, sName = "Hotel" });
             Ins("Items", "iItemId", (short)1, "iParentItemId", (short)0, "iChainStatus", 0, "sName", "Hotel", "iItemType", (short)0, "sHPNumber", "514000001");
             Assert.Equal(1, dbi.Upsert_SubItem(new CSubItemDetails { iItemId = 1, iSubItemId = 1, sName = "Double", iQty = 2, iSort = 1, iStandardPersons = 2, iMaxPersons = 3 }));
             foreach (short iRoomId in new short[] { 101, 102 })
@@ -181,14 +185,26 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void OpenFormat_ContinuityCheck_FindsTheMissingInvoiceNumber()
+        {
+            Invoice(4, 1004, eInvoiceType_t.Invoice, _dtMonth.AddDays(9), 10m);
+
+            DataTable dtGaps = new CMofGovTaxes(_Settings).dtContinuityGaps();
+
+            Assert.Single(dtGaps.Rows);
+            Assert.Equal(1003, dtGaps.Rows[0]["iFrom"]);
+            Assert.Equal(1003, dtGaps.Rows[0]["iTo"]);
+        }
+
+        [Fact]
         public void Users_AddedUserIsWritten()
         {
             Users f = new Users(_Token, _mdb);
-            DataRow dr = f.NewRow();
-            dr["sUserName"] = "dana";
-            dr["sFullName"] = "Dana";
-            dr["iPermission"] = 2;
-            dr["bActive"] = true;
+            f.bt_Click("btNew");
+            f.txt_Change("0;sUserName", "dana");
+            f.txt_Change("0;sFullName", "Dana");
+            f.txt_Change("0;iPermission", "2");
+            f.txt_Change("0;bActive", "True");
             f.bt_Click("btUpdate");
 
             DataTable dt = _mdb.ds("select iUserId, sUserName, iPermission from Users where iItemId = 1").Tables[0];
@@ -201,9 +217,10 @@ namespace Enterprise.Tests
         public void PriceLevels_SavedLevelIsUpdatedInPlace()
         {
             PriceLevels f = new PriceLevels(_Token, _mdb);
-            f.NewRow()["sDesc"] = "BB";
+            f.bt_Click("btNew");
+            f.txt_Change("0;sDesc", "BB");
             f.bt_Click("btUpdate");
-            f.dtRows.Rows[0]["sDesc"] = "HB";
+            f.txt_Change("0;sDesc", "HB");
             f.bt_Click("btUpdate");
 
             DataTable dt = _mdb.ds("select iPriceLevel, sDesc from PriceLevels where iItemId = 1").Tables[0];

@@ -100,7 +100,7 @@ namespace Enterprise.Tests
             {
                 foreach (Form f in Application.OpenForms)
                 {
-                    if (f is frmSimpleMsg)
+                    if (f is frmSimpleMsg && f.Modal) // not a notice another test left open
                     {
                         timer.Stop();
                         ((Button)f.Controls.Find(sButton, true)[0]).PerformClick();

@@ -4,6 +4,7 @@ using EldeTro;
 using EZMisc;
 using GarbeZa;
 using GarbeZa.Forms;
+using GalvaRix.Invoice;
 using Xunit;
 
 namespace Enterprise.Tests
@@ -82,6 +83,65 @@ namespace Enterprise.Tests
                 Assert.True(F.SetRecieved(new Coupon { Room0_Extra1 = "1", iLineId = 40, iCouponItemId = 1, iCouponId = 3, sCouponNo = "A7" }));
             }
             Assert.Equal(1, _mdb.ExecuteIntScalar("select count(*) from Adds where iItemId = 1 and iLineId = 40 and bCouponRecieved = 1 and iCouponId = 3 and sCouponNo = 'A7' and iCouponRecievedBy = 3"));
+        }
+
+        [Fact]
+        public void CashRegister_SaleOfExtras_WritesItsInvoiceAndLines()
+        {
+            CItem Item = new CItem { iItemId = 1, iInvoiceItemId = 1, iParentItemId = 1 };
+            _Token.AddItem(Item);
+            _Token.Dictionary = new CDictionary(new EZdb.CDBInterface(_mdb), eLang_t.Esh);
+            Assert.True(_mdb.SetParam(1, "cVat", "17"));
+            Assert.True(_mdb.ExecuteSQL("insert into ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bActive, iDeptId, iSubDeptId, iDebitType, iExtraType) values (1, 7, 'Coffee', 12, 1, 2, 2, 0, 0)"));
+
+            BCInvoice Inv = new CInvoiceOffLine(_Token, _mdb);
+            using (CashRegister Reg = new CashRegister(_Token, 1, _mdb, eCashRegisterForm_t.WalkInCustomer))
+            {
+                Reg.lstDepts = new EZdb.CDeptsList(_Token);
+                Reg.lstExtras = new GalvaRix.CExtrasList(new EZdb.CDBInterface(_mdb));
+                Assert.True(Reg.lstExtras.LoadFromDB(1, 0, 1, eItemsType_t.All, eLang_t.Esh));
+                // Two clicks on the extra's button: two lines of one coffee.
+                Reg.On_Click("btExtra;7");
+                Reg.On_Click("btExtra;7");
+                Assert.Equal(2, Reg.RetVal_ItemsList.Count);
+
+                Inv.InvoiceType = eInvoiceType_t.InvoiceReciept;
+                Assert.True(Reg.FillInvoice(Item, ref Inv, eInvoiceType_t.InvoiceReciept));
+            }
+            Assert.Equal(1, Inv.DBInsert(Item, Inv.lstInvoiceLines));
+            Assert.Equal("24", _mdb.ExecuteScaler("select cAmount from InvoiceHeader where iItemId = 1 and iInvoiceInternalKey = 1"));
+            Assert.Equal(2, _mdb.ExecuteIntScalar("select count(*) from InvoiceLines where iItemId = 1 and iInvoiceInternalKey = 1 and iItemInternalKey = 7 and iQty = 1"));
+        }
+
+        [Fact]
+        public void CashRegister_CouponSale_InvoiceLineRefersToTheExtrasCouponType()
+        {
+            CItem Item = new CItem { iItemId = 1, iInvoiceItemId = 1, iParentItemId = 1 };
+            _Token.AddItem(Item);
+            _Token.Dictionary = new CDictionary(new EZdb.CDBInterface(_mdb), eLang_t.Esh);
+            Assert.True(_mdb.ExecuteSQL("insert into ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bActive, iDeptId, iSubDeptId, iDebitType, iExtraType) values (1, 9, 'Spa', 300, 1, 2, 2, 0, 0)"));
+            Assert.True(_mdb.ExecuteSQL("insert into CouponTypes (iItemId, iCouponId, sDesc, cCouponValue, bActive, iCouponCompanyId, iCouponType) values (1, 3, 'Spa voucher', 0, 1, 0, 0)"));
+            Assert.True(_mdb.ExecuteSQL("insert into CouponTypes (iItemId, iCouponId, sDesc, cCouponValue, bActive, iCouponCompanyId, iCouponType) values (1, 4, 'Other voucher', 0, 1, 0, 0)"));
+            Assert.True(_mdb.ExecuteSQL("insert into tblJoins (iItemId, iLineId, iJoinType, iLeftId, iRightId, bActive) values (1, 1, 26, 9, 3, 1)"));
+
+            BCInvoice Inv = new CInvoiceOffLine(_Token, _mdb);
+            using (CashRegister Reg = new CashRegister(_Token, 1, _mdb, eCashRegisterForm_t.WalkInCustomer))
+            {
+                Reg.lstDepts = new EZdb.CDeptsList(_Token);
+                Reg.lstExtras = new GalvaRix.CExtrasList(new EZdb.CDBInterface(_mdb));
+                Assert.True(Reg.lstExtras.LoadFromDB(1, 0, 1, eItemsType_t.All, eLang_t.Esh));
+                // A scanned coupon: extra 9, quantity 2, coupon number 5512 (the search).
+                Reg.On_Click("btExtra;9;1;FULL;2;USE;5512");
+                CCashRegItem Line = Assert.Single(Reg.RetVal_ItemsList);
+                Assert.Equal((short)3, Line.iCouponId);
+                Assert.Equal((short)2, Line.iQty);
+                Assert.True(Reg.FillInvoice(Item, ref Inv, eInvoiceType_t.InvoiceReciept));
+            }
+            CInvoiceLine InvLine = Assert.Single(Inv.lstInvoiceLines);
+            Assert.Equal(eRefType_t.Coupon, InvLine.eRefType);
+            Assert.Equal(3, InvLine.iRefId);
+            Assert.Equal(5512, InvLine.iRefId2);
+            Assert.Equal(0m, Inv.cAmount);
         }
     }
 }

@@ -79,6 +79,27 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void FindRoom_ListsTheRoomsCheckingInLeavingOrStaying()
+        {
+            DateTime dt0 = new DateTime(2026, 6, 1);
+            Ins("Clients", "iItemId", (short)1, "iClientId", 5, "sFullName", "Dana");
+            Ins("Reservations", "iItemId", (short)1, "iLineId", 1, "iOrderId", 10, "iLineType", (short)0, "iResLineId", (short)1, "iRoomId", (short)101,
+                "dtStart", dt0, "dtEnd", dt0.AddDays(2), "iStatus", (short)1, "iLineStatus", (short)1, "iClientId", 5);
+            CReservationList List = new CReservationList(new System.Windows.Forms.WebBrowser(), _mdb, _Token);
+
+            Assert.Contains("<sId>Res;1;10;1</sId>", List.sXml(false, dt0, 1, 0, 0, 0, 0));
+            Assert.DoesNotContain("<sId>", List.sXml(false, dt0.AddDays(1), 1, 0, 0, 0, 0));
+            Assert.Contains("<sFullName>Dana</sFullName>", List.sXml(false, dt0.AddDays(2), 2, 0, 0, 0, 0));
+            Assert.Contains("<sId>Res;1;10;1</sId>", List.sXml(false, dt0.AddDays(1), 3, 0, 5, 101, 0));
+            Assert.DoesNotContain("<sId>", List.sXml(false, dt0.AddDays(1), 3, 11, 0, 0, 0));
+
+            // A click on the row keeps the line FindRoom's check-out acts on.
+            List.Click("Res;1;10;1");
+            Assert.Equal(10, List.iOrderId);
+            Assert.Equal((short)1, List.iResLineId);
+        }
+
+        [Fact]
         public void SettingsEditors_EachSaveOneRow()
         {
             // ActvTreatTypes: a new treatment gets the item's next id; a second save of it updates.

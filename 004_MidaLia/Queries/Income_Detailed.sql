@@ -98,13 +98,13 @@ WHERE T.iItemId > 0 /*SalesSegment and O.iSalesSegment = @iSalesSegment SalesSeg
 GROUP BY T.iItemId, T.iOrderId, O.iClientId, O.dtStart, O.dtEnd /*bSHowClients , O.iAgentId bSHowClients*/
 ORDER BY T.iOrderId
 ~
-/* 5 */
-SELECT T.iItemId, T.iCurrency, sum(T.iNightsInRange) as iNightsInRange, sum(T.iTotalNights) as iTotalNights, sum(T.cLina_NoCoupons) as cLina_NoCoupons, sum(T.cLina_CouponsOnly) as cLina_CouponsOnly,
+/* 5: per order (CStatRpts.xmlIncome_Detailed_GroupByOrder) */
+SELECT T.iItemId, T.iOrderId, T.iCurrency, sum(T.iNightsInRange) as iNightsInRange, sum(T.iTotalNights) as iTotalNights, sum(T.cLina_NoCoupons) as cLina_NoCoupons, sum(T.cLina_CouponsOnly) as cLina_CouponsOnly,
 sum(T.cExtras_NoCoupons) as cExtras_NoCoupons, sum(T.cExtras_CouponsOnly) as cExtras_CouponsOnly,
 sum(T.cLina_Turists) as cLina_Turists, sum(T.cExtras_Turists) as cExtras_Turists, sum(T.cExtras_PropertyOwner) as cExtras_PropertyOwner
 FROM tmpIncomeDetailed T inner join Orders O on O.iItemId = T.iItemId and O.iOrderId = T.iOrderId and O.iLineType = 0
 WHERE T.iItemId > 0
-GROUP BY T.iItemId, T.iCurrency
+GROUP BY T.iItemId, T.iOrderId, T.iCurrency
 ~
 ~
 ~

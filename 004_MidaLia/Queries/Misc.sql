@@ -33,8 +33,12 @@ GROUP BY R.iItemId, R.iOrderId, R.iLineId, R.dtStart, R.dtEnd, O.dtCreated
 ~
 ~
 /* 16 */
-SELECT R.iItemId, R.iOrderId, R.iLineId, R.dtStart, R.dtEnd, R.cPrice, R.cUnitPrice, O.iSalesSegment, O.iCurrency, O.iTariffType
+SELECT R.iItemId, R.iOrderId, R.iLineId, R.dtStart, R.dtEnd, R.cPrice, R.cUnitPrice, O.iSalesSegment, O.iCurrency, O.iTariffType,
+R.iSubItemId, ifnull(S.sName, '') as sSubItemName, R.iRoomId, ifnull(T.sRoomName, '') as sRoomName, ifnull(T.iSort, 0) as iRoomSort, ifnull(C.sFullName, '') as sFullName
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
+left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId
+left join tblSIRoomsNames T on T.iItemId = R.iItemId and T.iRoomId = R.iRoomId
+left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = O.iClientId
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and ifnull(O.iStatus, 1) > 0
 and date(R.dtStart) <= '@dtEnd' and date(R.dtEnd) >= '@dtStart'
 ORDER BY R.iItemId, R.iOrderId, R.dtStart

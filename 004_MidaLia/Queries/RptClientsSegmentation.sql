@@ -15,3 +15,8 @@ ORDER BY T.iStatusId
 SELECT count(*) as iCount
 FROM Clients C
 WHERE (C.iItemId = @iItemId or C.iItemId = (select I.iParentItemId from Items I where I.iItemId = @iItemId)) and ifnull(C.bActive, 1) = 1 and C.iStatus = @iStatus
+~
+/* 3: the clients with no status */
+SELECT count(*) as iCount
+FROM Clients C
+WHERE (C.iItemId = @iItemId or C.iItemId = (select I.iParentItemId from Items I where I.iItemId = @iItemId)) and ifnull(C.bActive, 1) = 1 and ifnull(C.iStatus, 0) = 0

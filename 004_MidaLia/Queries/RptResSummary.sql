@@ -18,3 +18,8 @@ SELECT A.iLineId, A.iExtraId, ifnull(A.sAdds, '') as sAdds, A.iQty, A.cAdds, A.d
 FROM Adds A
 WHERE A.iItemId = @iItemId and A.iOrderId = @iOrderId and A.iLineType = @iLineType and ifnull(A.iLineStatus, 1) = 1
 ORDER BY A.iLineId
+~
+/* 3: the order's operation remark */
+SELECT ifnull(max(R.sOperationRemark), '') as sOperationRemark
+FROM Reservations R
+WHERE R.iItemId = @iItemId and R.iOrderId = @iOrderId and R.iLineType = @iLineType and ifnull(R.sOperationRemark, '') <> ''

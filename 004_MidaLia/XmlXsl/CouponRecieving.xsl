@@ -1,6 +1,6 @@
 <?xml version="1.0" encoding="utf-8"?>
 <!-- CouponRecieving.xsl: the coupon lines of GarbeZa.Forms.CouponRecieving (CouponRecieving/Coupon with Row, iLineId, iLineCounter,
-     iCouponId "item~coupon", sCouponNo, bCouponRecieved, sDesc, Qty, params; CouponTypes/CouponType value "item~coupon"), a row each:
+     iCouponId "item-tilde-coupon", sCouponNo, bCouponRecieved, sDesc, Qty, params; CouponTypes/CouponType value "item-tilde-coupon"), a row each:
      tbsLineType;n, bActive;n, ddliCouponId;n, tbsCouponNo;n, imgCouponCompany;n. bt_Click is made window.external by the form. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="html" encoding="utf-8" indent="yes" />
@@ -21,7 +21,6 @@
             <th></th>
           </tr>
           <xsl:for-each select="CouponRecieving/Coupon">
-            <xsl:variable name="sCouponId" select="@iCouponId" />
             <tr>
               <td>
                 <input type="checkbox" id="bActive;{@Row}" bCouponRecieved="False">
@@ -37,11 +36,11 @@
               <td>
                 <select id="ddliCouponId;{@Row}">
                   <xsl:if test="@bCouponRecieved = '1'"><xsl:attribute name="disabled">disabled</xsl:attribute></xsl:if>
-                  <xsl:for-each select="/CouponRecieving/CouponTypes/CouponType">
-                    <option value="{@value}">
-                      <xsl:if test="@value = $sCouponId"><xsl:attribute name="selected">selected</xsl:attribute></xsl:if>
-                      <xsl:value-of select="." />
-                    </option>
+                  <xsl:for-each select="/CouponRecieving/CouponTypes/CouponType[@value = current()/@iCouponId]">
+                    <option value="{@value}" selected="selected"><xsl:value-of select="." /></option>
+                  </xsl:for-each>
+                  <xsl:for-each select="/CouponRecieving/CouponTypes/CouponType[@value != current()/@iCouponId]">
+                    <option value="{@value}"><xsl:value-of select="." /></option>
                   </xsl:for-each>
                 </select>
               </td>

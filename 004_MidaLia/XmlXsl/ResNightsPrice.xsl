@@ -6,12 +6,10 @@
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="html" encoding="utf-8" indent="yes" />
   <xsl:template match="/">
-    <xsl:variable name="bHide" select="Nights/@bHidePersonsAndPrice = '1'" />
-    <xsl:variable name="bChange" select="Nights/@bChangePrice = '1'" />
     <table id="tblNights" class="List" dir="rtl">
       <tr class="Header">
         <th>$Date$</th>
-        <xsl:if test="not($bHide)">
+        <xsl:if test="not(/Nights/@bHidePersonsAndPrice = '1')">
           <th>$Adults$</th>
           <th>$Children$</th>
           <th>$Infants$</th>
@@ -21,13 +19,13 @@
       <xsl:for-each select="Nights/Night">
         <tr>
           <td><xsl:value-of select="dtDate" /></td>
-          <xsl:if test="not($bHide)">
+          <xsl:if test="not(/Nights/@bHidePersonsAndPrice = '1')">
             <td><input type="text" size="3" id="ddlAdults;{iIndex}" value="{iAdults}" /></td>
             <td><input type="text" size="3" id="ddlChilds;{iIndex}" value="{iChilds}" /></td>
             <td><input type="text" size="3" id="ddlInfants;{iIndex}" value="{iInfants}" /></td>
             <td>
               <xsl:choose>
-                <xsl:when test="$bChange"><input type="text" size="8" id="cPrice;{iIndex}" value="{cPrice}" /></xsl:when>
+                <xsl:when test="/Nights/@bChangePrice = '1'"><input type="text" size="8" id="cPrice;{iIndex}" value="{cPrice}" /></xsl:when>
                 <xsl:otherwise><input type="text" size="8" id="cPrice;{iIndex}" value="{cPrice}" disabled="disabled" /></xsl:otherwise>
               </xsl:choose>
             </td>

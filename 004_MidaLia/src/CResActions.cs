@@ -633,7 +633,7 @@ namespace MidaLia
 
               frmItemsList.bAddNewExtrasToExistingReservation_ClientNoVat = cc.bClientNoVat;
 				frmItemsList.bAddNewExtrasToExistingReservation_PriceWithNoVat = bPriceWithNoVat;
-                frmItemsList.eItemsType = eItemsType_t.ExtrasInner;
+                frmItemsList.eItemsType = eItemsType_t.All;
 
 				if (rateCfg != null && rateCfg.iPriceLevel_Extras > 0)
 				{

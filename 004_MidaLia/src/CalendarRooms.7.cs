@@ -11,7 +11,6 @@ using GalvaRix;
 using GarbeZa.Forms;
 using GalvaRix.RoomsBoard;
 using System.Text;
-using MidaLia.Forms;
 using CalvoNix;
 using GarbeZa.MyClasses;
 using EZMisc;

@@ -302,7 +302,7 @@ namespace MidaLia
                     fForm = new GarbeZa.Forms.Marketing(_Settings.Token, _mdb, _Settings.Token.Item.bForeignItem ? _Settings.Token.Item.iCallCntrItemId : _Settings.Token.Item.iParentItemId);
                     break;
                 case "CashRegister":
-                    fForm = new GarbeZa.Forms.CashRegister(_Settings.Token, _Settings.Token.iItemId, _mdb, eCashRegisterForm_t.eCashReg);
+                    fForm = new GarbeZa.Forms.CashRegister(_Settings.Token, _Settings.Token.iItemId, _mdb, eCashRegisterForm_t.WalkInCustomer);
                     ((CashRegister)fForm).bCustumButtonsEnabled = true;
 
                     Int16 iTopLevelDept = -1;

@@ -276,7 +276,7 @@ namespace MidaLia {
 			}
 
 			try {
-				CBookKeepingExport frm = new CBookKeepingExport(_Settings);
+				GarbeZa.CBookKeepingExport frm = new GarbeZa.CBookKeepingExport(_Settings.Token, _mdb);
 				string hashDir = _mdb.GetParam(_Settings.Token.iInvoiceItemId, "sHashExportDir");
 				if (hashDir == null) {
 					hashDir = "";

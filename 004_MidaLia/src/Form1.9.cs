@@ -881,7 +881,7 @@ namespace MidaLia
 
             try
             {
-                CBookKeepingExport bke = new CBookKeepingExport(_Settings);
+                GarbeZa.CBookKeepingExport bke = new GarbeZa.CBookKeepingExport(_Settings.Token, _mdb);
                 // The export folder comes from the invoice item's param. When it is empty or
                 // missing, it defaults to sDataDir plus "Hash" joined with no separator. For
                 // example, "C:\Data\" gives "C:\Data\Hash".

@@ -398,11 +398,11 @@ namespace MidaLia
                         GarbeZa.CCashRegHistory_sValue1Int1String History54 = new GarbeZa.CCashRegHistory_sValue1Int1String();
                         if (iLine == 0)
                         {
-                            History54.FillLastAction(_mdb, _Token.iInvoiceItemId, iItemId5, GalvaRix.eCashRegHistory_ActionType_t.PaidOut);
+                            History54.FillLastAction(new EZdb.CDBInterface(_mdb), _Token.iInvoiceItemId, iItemId5, GalvaRix.eCashRegHistory_ActionType_t.PaidOut);
                         }
                         else
                         {
-                            History54.FillByLineId(_mdb, _Token.iInvoiceItemId, iItemId5, iLine);
+                            History54.FillByLineId(new EZdb.CDBInterface(_mdb), _Token.iInvoiceItemId, iItemId5, iLine);
                         }
                         CPrintingProcs.PosPrint_PaidOut(_Token, _mdb, History54);
                         break;
@@ -427,11 +427,11 @@ namespace MidaLia
                             GarbeZa.CCashRegHistory_sValue1Int1Decimal HistoryBOD = new GarbeZa.CCashRegHistory_sValue1Int1Decimal();
                             if (iLine6 == 0)
                             {
-                                HistoryBOD.FillLastAction(_mdb, _Token.iInvoiceItemId, iItemId6, GalvaRix.eCashRegHistory_ActionType_t.Openning);
+                                HistoryBOD.FillLastAction(new EZdb.CDBInterface(_mdb), _Token.iInvoiceItemId, iItemId6, GalvaRix.eCashRegHistory_ActionType_t.Openning);
                             }
                             else
                             {
-                                HistoryBOD.FillByLineId(_mdb, _Token.iInvoiceItemId, iItemId6, iLine6);
+                                HistoryBOD.FillByLineId(new EZdb.CDBInterface(_mdb), _Token.iInvoiceItemId, iItemId6, iLine6);
                             }
                             CPrintingProcs.PosPrint_BOD(_Token, _mdb, HistoryBOD);
                         }
@@ -3243,11 +3243,11 @@ namespace MidaLia
                         catch { }
                         if (!bShowRecieptsOnly191)
                         {
-                            sSql191 = GarbeZa.CData.xmlInvoiceRpt(_Token, _mdb, _Token.bHeadOffice, _Token.iInvoiceItemId, iItemId191, iCInvoiceItemId191, sRptName191, sRptTitle191, iminusOneExists191, dtStart, dtEnd, false, 0, iOrderId191, 0);
+                            sSql191 = GarbeZa.CData.xmlInvoiceRpt(_Token, _mdb, _Token.bHeadOffice, _Token.iInvoiceItemId, iItemId191, iCInvoiceItemId191, sRptName191, sRptTitle191, iminusOneExists191, dtStart, dtEnd, false, 0, iOrderId191, 0, EldeTro.eInvoiceStatus_t.None, 0, "", 0, null);
                         }
                         else
                         {
-                            sSql191 = GarbeZa.CData.xmlInvoiceRpt(_Token, _mdb, _Token.bHeadOffice, _Token.iInvoiceItemId, iItemId191, iCInvoiceItemId191, "RptOrderReciepts", sRptTitle191, iminusOneExists191, dtStart, dtEnd, false, 0, iOrderId191, 0);
+                            sSql191 = GarbeZa.CData.xmlInvoiceRpt(_Token, _mdb, _Token.bHeadOffice, _Token.iInvoiceItemId, iItemId191, iCInvoiceItemId191, "RptOrderReciepts", sRptTitle191, iminusOneExists191, dtStart, dtEnd, false, 0, iOrderId191, 0, EldeTro.eInvoiceStatus_t.None, 0, "", 0, null);
                             sSql191 = sSql191.Replace("<NewDataSet>", "<NewDataSet>" + "<bShowRecieptsColumn>1</bShowRecieptsColumn>");
                         }
                         GarbeZa.frmSimpleHtml F191 = new GarbeZa.frmSimpleHtml(_Token);

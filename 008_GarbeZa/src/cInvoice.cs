@@ -2273,7 +2273,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                             #region overrides
                             // With a preloaded DataSet, client elements from the fixed details are
                             // appended after the columns, so the element names can appear twice.
-                            if (a_ds != null && sInvFixedDetails != null)
+                            if (a_ds != null && invFixedDetails != null)
                             {
                                 dr = invFixedDetails.iClientId.ToString();
                                 System.Xml.XmlElement Xer_iClientId = xmlDoc.CreateElement("iClientId");

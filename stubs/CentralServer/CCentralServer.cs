@@ -12,7 +12,6 @@ using System.Security;
 using System.Text;
 using System.Threading;
 using System.Transactions;
-using System.Web;
 using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 
@@ -36,7 +35,7 @@ namespace CentralServer
             { "InvoiceHeader", "iItemId,iInvoiceInternalKey" }, { "InvoiceLines", "iItemId,iInvoiceInternalKey,iLineId" },
             { "InvoiceTender", "iItemId,iInvoiceInternalKey,iLineId" }, { "InvoiceJoin", "iItemId,iLineId" }, { "ItemPrice", "iItemId,iLineId" },
             { "Items", "iItemId" }, { "ItemsLang", "iItemId,iLang" }, { "SubItemsLang", "iItemId,iSubItemId,iLang" },
-            { "MarketingLines", "iItemId,iLineId" }, { "MealsPlan", "iItemId,iReservationsLineId,iIndex" },
+            { "MarketingLines", "iItemId,iLineId" }, { "MarketingHeader", "iItemId,iLineId" }, { "ResTerms", "iItemId,iLineId" }, { "MealsPlan", "iItemId,iReservationsLineId,iIndex" },
             { "PackageHeader", "iItemId,iPackageId" }, { "PackageLines", "iItemId,iPackageId,iIndex" }, { "PriceLevels", "iItemId,iPriceLevel" },
             { "ResLinesLines", "iItemId,iReservationLineId,iLineType,iLineId" }, { "ResNightPrice", "iItemId,iReservationsLineId,iIndex" },
             { "RoomingList", "iItemId,iReservationsLineId" }, { "ServiceWorkers", "iItemId,iWorkerId" }, { "TaxSettings", "iItemId,iLineId" },
@@ -64,7 +63,7 @@ namespace CentralServer
             { "InsUpdPackageLine", new[] { "PackageLines", "" } }, { "InsUpdTaxSettings", new[] { "TaxSettings", "N" } },
             { "InsUpdUsers", new[] { "Users", "N" } }, { "InsUpdServiceWorkers", new[] { "ServiceWorkers", "N" } },
             { "InsUpdActivityType", new[] { "ActivitiesTypes", "N" } }, { "InsUpdActvTreatTypes", new[] { "ActvTreatTypes", "N" } },
-            { "InsUpdActivitiesJoinExtras", new[] { "ActivitiesJoinExtras", "" } }, { "InsUpdMarketingLines", new[] { "MarketingLines", "N" } },
+            { "InsUpdActivitiesJoinExtras", new[] { "ActivitiesJoinExtras", "" } }, { "InsUpdMarketingLines", new[] { "MarketingLines", "N" } }, { "InsUpdMarketingHeader", new[] { "MarketingHeader", "N" } }, { "InsUpdResTerms", new[] { "ResTerms", "B" } },
             { "InsUpd_CashRegisterHistory", new[] { "CashRegisterHistory", "N" } }, { "InsUpdActivity", new[] { "Activities", "" } },
             { "ReplByLocal_Activity", new[] { "Activities", "" } }, { "UpdActivity_RoomStatus", new[] { "Activities", "UB" } },
             { "InsUpdRoomingList", new[] { "RoomingList", "" } }, { "InsUpdMealsPlan", new[] { "MealsPlan", "" } },
@@ -87,6 +86,7 @@ namespace CentralServer
             { "MoveDayUseRoom_RoomOnly", new[] { "Reservations", "UI" } }, { "MoveRoom_ByLineId2", new[] { "Reservations", "UI" } },
             { "RemRoomBlock", new[] { "Reservations", "UI" } }, { "InsUpdSIRoomsNames", new[] { "TblSIRoomsNames", "", "iItemId,iRoomId" } },
             { "InsUpdExpense", new[] { "tblExpenses", "N" } }, { "InsUpdRestaurantTblStatus", new[] { "RestaurantTblsStatus", "" } },
+            { "UpdAddsCouponRecieved", new[] { "Adds", "U" } }, { "UpdResLinesLinesCouponRecieved", new[] { "ResLinesLines", "U", "iItemId,iReservationLineId,iLineId" } },
             { "InsUpdItemBarcode", new[] { "tblBarcodes", "B", "iItemId,sInternalBarcode" } }, { "InsUpdRoomMaintenance", new[] { "RoomMaintenance", "N", "iItemId,iLineId" } },
             { "InsUpdRoomInfo", new[] { "RoomInfo", "N", "iItemId,iLineId" } }, { "InsUpdCleanTypes", new[] { "CleanTypes", "N", "iItemId,iCleanId" } },
             { "InsUpdRoomsCleanTime", new[] { "RoomsCleanTime", "", "iItemId,iRefType,iSubItemId,iRoomId,iCleanId" } }, { "InsDeposit", new[] { "Deposits", "N", "iItemId,iDepositId" } },
@@ -170,7 +170,17 @@ namespace CentralServer
             try
             {
                 string sBody = new StreamReader(Ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                NameValueCollection f = HttpUtility.ParseQueryString(sBody);
+                // Parsed here, not by System.Web's HttpUtility: under Mono that sets up the web
+                // configuration, which empties the appSettings of a process that hosts this server.
+                NameValueCollection f = new NameValueCollection();
+                foreach (string sPair in sBody.Split('&'))
+                {
+                    if (sPair.Length == 0) continue;
+                    int i = sPair.IndexOf('=');
+                    string sKey = i < 0 ? sPair : sPair.Substring(0, i);
+                    string sValue = i < 0 ? "" : sPair.Substring(i + 1);
+                    f.Add(Uri.UnescapeDataString(sKey.Replace('+', ' ')), Uri.UnescapeDataString(sValue.Replace('+', ' ')));
+                }
                 lock (_Lock)
                 {
                     sAnswer = Answer(sOp, f);

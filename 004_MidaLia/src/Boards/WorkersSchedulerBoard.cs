@@ -8,7 +8,7 @@ namespace MidaLia
     /// <summary>
     /// The workers' schedule (CWorkersSchedulerBoard): the working hours booked for a worker over
     /// a week from the shown date, in time slots, with the list of workers in the header, through
-    /// WorkersSchedulerBoard.xsl. ddl_Change("ddlWorkers;iItemId;iWorkerId") chooses the worker.
+    /// WorkersSchedulerBoard.xsl. ddl_Change("ddlWorkers;iWorkerId") chooses a worker of the item.
     /// </summary>
     public class WorkersSchedulerBoard : frmBoardBase
     {
@@ -51,7 +51,7 @@ namespace MidaLia
         {
             string[] ss = sId.Split(';');
             if (ss[0] == "ddlWorkers")
-                SetWorker(Convert.ToInt16(ss[1]), Convert.ToInt32(ss[2]));
+                SetWorker(_Token.iItemId, Convert.ToInt32(ss[1]));
         }
     }
 }

@@ -16,7 +16,8 @@ namespace MidaLia
 {
     /// <summary>
     /// What the board and reservation screens share: a WebBrowser page built from the screen's XML
-    /// (sXml) through its XSL (XslFactory), whose buttons call back bt_Click(id) on the form.
+    /// (sXml) through its XSL (XslFactory), whose buttons call back bt_Click(id) (ddl_Change,
+    /// Item_Click) on the form through window.external.
     /// "Prev", "Next", "btToday" and "GDate;yyyy-MM-dd" move the shown date; any other id goes to
     /// the screen's Command. Activating the screen redraws it, unless bFalseAlarm was set by the
     /// main window while it switches screens.
@@ -46,6 +47,10 @@ namespace MidaLia
             _Token = a_Token;
             _mdb = a_mdb;
             _sXslName = a_sXslName;
+            // The screen registers in the token's form list, where the main window looks for it
+            // to redraw it when a replication brings data.
+            if (_Token.Forms != null)
+                _Token.Forms.Add(this);
             webBrowser1 = new WebBrowser { Dock = DockStyle.Fill, ObjectForScripting = this, IsWebBrowserContextMenuEnabled = false };
             Controls.Add(webBrowser1);
             ClientSize = new Size(1000, 640);
@@ -73,6 +78,13 @@ namespace MidaLia
         {
             base.OnLoad(e);
             RefreshDisplay();
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            if (_Token.Forms != null)
+                _Token.Forms.Remove(this);
+            base.OnFormClosed(e);
         }
 
         protected override void OnActivated(EventArgs e)
@@ -149,7 +161,9 @@ namespace MidaLia
             doc.LoadXml(sXmlPage);
             StringWriter sw = new StringWriter();
             xsl.Transform(doc, null, sw);
-            _sHtml = sw.ToString().Replace("Images/", _Token.sImagesDir).Replace("Css\\", _Token.sCssDir);
+            _sHtml = sw.ToString().Replace("Images/", _Token.sImagesDir).Replace("Css\\", _Token.sCssDir)
+                .Replace("ReservationList_Click(this)", "bt_Click(this.id)").Replace("Item_Click(this)", "Item_Click(this.id)")
+                .Replace("bt_Click(", "window.external.bt_Click(").Replace("ddl_Change(", "window.external.ddl_Change(").Replace("Item_Click(", "window.external.Item_Click(");
             webBrowser1.DocumentText = _sHtml;
         }
 

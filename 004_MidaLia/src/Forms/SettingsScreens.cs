@@ -274,7 +274,8 @@ namespace MidaLia.Forms
         public Stocktaking(CInfoToken a_Token, CMdb a_mdb)
             : base(a_Token, a_mdb, a_Token.iItemId, "ItemExtrasPriceList", "iExtraId", new[] { "sDesc", "iStock" })
         {
-            if (grdLines.Columns.Contains("sDesc")) grdLines.Columns["sDesc"].ReadOnly = true;
+            aReadOnly = new[] { "sDesc" };
+            ShowHtml();
         }
     }
 }

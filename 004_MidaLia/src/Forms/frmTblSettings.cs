@@ -2,20 +2,25 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Security.Permissions;
 using System.Windows.Forms;
 using EldeTro;
 using EZdb;
 using EZMisc;
+using GarbeZa.Forms;
 
 namespace MidaLia.Forms
 {
     /// <summary>
-    /// A settings screen over one item's rows of a local table (users, holidays, price levels ...):
-    /// the rows are edited in a grid, btNew adds a row with the next key, btDelete removes the
-    /// selected row, btUpdate writes the changed rows (with dtRepl, so replication sends them) and
-    /// reloads. A fixed column (sFixedCol = oFixedValue) narrows the rows to one kind and is
-    /// written into new rows.
+    /// A settings screen over one item's rows of a local table (users, holidays, price levels ...),
+    /// a page (SettingsTbl.xsl) of the rows edited in place: txt_Change("row;column", value) sets a
+    /// value, btNew adds a row with the next key, btDelete;row removes one, btUpdate writes the
+    /// changed rows (with dtRepl, so replication sends them) and reloads. A fixed column
+    /// (sFixedCol = oFixedValue) narrows the rows to one kind and is written into new rows.
     /// </summary>
+    [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
+    [ComVisible(true)]
     public class frmTblSettings : Form
     {
         protected CInfoToken _Token;
@@ -27,8 +32,9 @@ namespace MidaLia.Forms
         private string _sFixedCol;
         private object _oFixedValue;
         public DataTable dtRows;
-        protected DataGridView grdLines;
-        private Label lblResult;
+        public string sHtml = "";
+        protected WebBrowser webBrowser1;
+        private string _sResult = "";
 
         public frmTblSettings(CInfoToken a_Token, CMdb a_mdb, short a_iItemId, string a_sTbl, string a_sKey, string[] a_aCols)
             : this(a_Token, a_mdb, a_iItemId, a_sTbl, a_sKey, a_aCols, null, null)
@@ -47,19 +53,8 @@ namespace MidaLia.Forms
             _oFixedValue = a_oFixedValue;
             Name = a_sTbl;
             Text = a_mdb.Translate(GetType().Name, a_Token.eLang);
-            grdLines = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill };
-            FlowLayoutPanel pnl = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36 };
-            foreach (string sBt in new[] { "btNew", "btDelete", "btUpdate", "btClose" })
-            {
-                string sId = sBt;
-                Button bt = new Button { Text = a_mdb.Translate(sBt.Substring(2), a_Token.eLang) };
-                bt.Click += (s, e) => bt_Click(sId);
-                pnl.Controls.Add(bt);
-            }
-            lblResult = new Label { AutoSize = true, Padding = new Padding(0, 6, 0, 0) };
-            pnl.Controls.Add(lblResult);
-            Controls.Add(grdLines);
-            Controls.Add(pnl);
+            webBrowser1 = new WebBrowser { Dock = DockStyle.Fill, ObjectForScripting = this };
+            Controls.Add(webBrowser1);
             ClientSize = new Size(760, 480);
             StartPosition = FormStartPosition.CenterParent;
             if (a_Token.eLang == eLang_t.Heb)
@@ -69,6 +64,9 @@ namespace MidaLia.Forms
             }
             LoadFromDB();
         }
+
+        /// <summary>Columns shown but not edited (besides the key).</summary>
+        protected string[] aReadOnly = new string[0];
 
         private EzSqlParam[] aWhere()
         {
@@ -87,30 +85,45 @@ namespace MidaLia.Forms
             DataSet ds = _mdb.Fill("select " + _sKey + ", " + string.Join(", ", _aCols) + " from " + _sTbl + sWhere + " order by " + _sKey, aWhere());
             dtRows = ds == null ? new DataTable() : ds.Tables[0];
             dtRows.AcceptChanges();
-            grdLines.DataSource = dtRows;
-            if (grdLines.Columns.Contains(_sKey)) grdLines.Columns[_sKey].ReadOnly = true;
+            ShowHtml();
+        }
+
+        public void ShowHtml()
+        {
+            List<string> lstCols = new List<string> { _sKey };
+            lstCols.AddRange(_aCols);
+            List<string> lstReadOnly = new List<string>(aReadOnly) { _sKey };
+            if (_sFixedCol != null) lstReadOnly.Add(_sFixedCol);
+            sHtml = CSettingsPage.Show(webBrowser1, _Token, _mdb, CSettingsPage.sXml(_Token, _mdb, Text, dtRows, lstCols.ToArray(), lstReadOnly.ToArray(), true,
+                new[] { "btNew", "btUpdate", "btClose" }, _sResult));
+        }
+
+        public void txt_Change(string sId, string sValue)
+        {
+            CSettingsPage.SetValue(dtRows, sId, sValue);
         }
 
         public void bt_Click(string sId)
         {
-            switch (sId)
+            string[] a = sId.Split(';');
+            switch (a[0])
             {
                 case "btClose":
                     Close();
                     break;
                 case "btNew":
                     NewRow();
+                    ShowHtml();
                     break;
                 case "btDelete":
-                    if (grdLines.CurrentRow != null && grdLines.CurrentRow.DataBoundItem is DataRowView)
-                        ((DataRowView)grdLines.CurrentRow.DataBoundItem).Row.Delete();
+                    dtRows.Rows[Convert.ToInt32(a[1])].Delete();
+                    ShowHtml();
                     break;
                 case "btUpdate":
-                    grdLines.EndEdit();
                     bool bOk = Update_Rows();
                     if (bOk && _Token.eAppMode == AppMode.OnLine) CDoRepl.ReplOnDiferentThread(_Token);
+                    _sResult = bOk ? _mdb.Msg(6, _Token.eLang) : "";
                     LoadFromDB();
-                    lblResult.Text = bOk ? _mdb.Msg(6, _Token.eLang) : "";
                     break;
             }
         }
@@ -164,9 +177,12 @@ namespace MidaLia.Forms
     }
 
     /// <summary>
-    /// A settings screen over named parameters of an item (Params, through GetParam/SetParam): one
-    /// line per parameter, btUpdate writes the changed values.
+    /// A settings screen over named parameters of an item (Params, through GetParam/SetParam): a page
+    /// of one line per parameter (txt_Change("line;sValue", value)); btUpdate writes the changed
+    /// values.
     /// </summary>
+    [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
+    [ComVisible(true)]
     public class frmParamsSettings : Form
     {
         protected CInfoToken _Token;
@@ -174,8 +190,9 @@ namespace MidaLia.Forms
         protected short _iItemId;
         private string[] _asParams;
         public DataTable dtParams;
-        private DataGridView grdLines;
-        private Label lblResult;
+        public string sHtml = "";
+        private WebBrowser webBrowser1;
+        private string _sResult = "";
 
         public frmParamsSettings(CInfoToken a_Token, CMdb a_mdb, short a_iItemId, string[] a_asParams)
         {
@@ -185,19 +202,8 @@ namespace MidaLia.Forms
             _asParams = a_asParams;
             Name = GetType().Name;
             Text = a_mdb.Translate(GetType().Name, a_Token.eLang);
-            grdLines = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill };
-            FlowLayoutPanel pnl = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36 };
-            foreach (string sBt in new[] { "btUpdate", "btClose" })
-            {
-                string sId = sBt;
-                Button bt = new Button { Text = a_mdb.Translate(sBt.Substring(2), a_Token.eLang) };
-                bt.Click += (s, e) => bt_Click(sId);
-                pnl.Controls.Add(bt);
-            }
-            lblResult = new Label { AutoSize = true, Padding = new Padding(0, 6, 0, 0) };
-            pnl.Controls.Add(lblResult);
-            Controls.Add(grdLines);
-            Controls.Add(pnl);
+            webBrowser1 = new WebBrowser { Dock = DockStyle.Fill, ObjectForScripting = this };
+            Controls.Add(webBrowser1);
             ClientSize = new Size(560, 420);
             StartPosition = FormStartPosition.CenterParent;
             if (a_Token.eLang == eLang_t.Heb)
@@ -217,16 +223,13 @@ namespace MidaLia.Forms
             foreach (string sName in _asParams)
                 dtParams.Rows.Add(sName, _mdb.Translate(sName, _Token.eLang), _mdb.GetParam(_iItemId, sName) ?? "");
             dtParams.AcceptChanges();
-            grdLines.DataSource = dtParams;
-            if (grdLines.Columns.Contains("sName")) grdLines.Columns["sName"].Visible = false;
-            if (grdLines.Columns.Contains("sDesc")) grdLines.Columns["sDesc"].ReadOnly = true;
+            sHtml = CSettingsPage.Show(webBrowser1, _Token, _mdb, CSettingsPage.sXml(_Token, _mdb, Text, dtParams, new[] { "sDesc", "sValue" }, new[] { "sDesc" }, false,
+                new[] { "btUpdate", "btClose" }, _sResult));
         }
 
-        /// <summary>Sets a parameter's value on the screen (written by btUpdate).</summary>
-        public void txt_Change(string sName, string sValue)
+        public void txt_Change(string sId, string sValue)
         {
-            foreach (DataRow dr in dtParams.Rows)
-                if ((string)dr["sName"] == sName) dr["sValue"] = sValue;
+            CSettingsPage.SetValue(dtParams, sId, sValue);
         }
 
         public void bt_Click(string sId)
@@ -237,22 +240,24 @@ namespace MidaLia.Forms
                     Close();
                     break;
                 case "btUpdate":
-                    grdLines.EndEdit();
                     bool bOk = true;
                     foreach (DataRow dr in dtParams.Rows)
                         if (dr.RowState == DataRowState.Modified)
                             bOk = _mdb.SetParam(_iItemId, (string)dr["sName"], (string)dr["sValue"]) && bOk;
+                    _sResult = bOk ? _mdb.Msg(6, _Token.eLang) : "";
                     LoadFromDB();
-                    lblResult.Text = bOk ? _mdb.Msg(6, _Token.eLang) : "";
                     break;
             }
         }
     }
 
     /// <summary>
-    /// A settings screen over a table of texts per language (Dictionary, Msgs): the texts of the
-    /// token's language, edited in a grid; btUpdate writes the changed texts (a new key adds a row).
+    /// A settings screen over a table of texts per language (Dictionary, Msgs): a page of the texts
+    /// of the token's language (txt_Change("row;column", value)); btNew adds a line for a new key,
+    /// btUpdate writes the changed texts.
     /// </summary>
+    [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
+    [ComVisible(true)]
     public class frmLangTblSettings : Form
     {
         protected CInfoToken _Token;
@@ -261,8 +266,9 @@ namespace MidaLia.Forms
         private string _sKey;
         private string _sText;
         public DataTable dtRows;
-        private DataGridView grdLines;
-        private Label lblResult;
+        public string sHtml = "";
+        private WebBrowser webBrowser1;
+        private string _sResult = "";
 
         public frmLangTblSettings(CInfoToken a_Token, CMdb a_mdb, string a_sTbl, string a_sKey, string a_sText)
         {
@@ -273,19 +279,8 @@ namespace MidaLia.Forms
             _sText = a_sText;
             Name = GetType().Name;
             Text = a_mdb.Translate(GetType().Name, a_Token.eLang);
-            grdLines = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = true, AllowUserToDeleteRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill };
-            FlowLayoutPanel pnl = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36 };
-            foreach (string sBt in new[] { "btUpdate", "btClose" })
-            {
-                string sId = sBt;
-                Button bt = new Button { Text = a_mdb.Translate(sBt.Substring(2), a_Token.eLang) };
-                bt.Click += (s, e) => bt_Click(sId);
-                pnl.Controls.Add(bt);
-            }
-            lblResult = new Label { AutoSize = true, Padding = new Padding(0, 6, 0, 0) };
-            pnl.Controls.Add(lblResult);
-            Controls.Add(grdLines);
-            Controls.Add(pnl);
+            webBrowser1 = new WebBrowser { Dock = DockStyle.Fill, ObjectForScripting = this };
+            Controls.Add(webBrowser1);
             ClientSize = new Size(640, 480);
             if (a_Token.eLang == eLang_t.Heb)
             {
@@ -301,7 +296,18 @@ namespace MidaLia.Forms
                 new[] { new EzSqlParam(SqlDbType.SmallInt, (short)_Token.eLang, "@iLang") });
             dtRows = ds == null ? new DataTable() : ds.Tables[0];
             dtRows.AcceptChanges();
-            grdLines.DataSource = dtRows;
+            ShowHtml();
+        }
+
+        public void ShowHtml()
+        {
+            sHtml = CSettingsPage.Show(webBrowser1, _Token, _mdb, CSettingsPage.sXml(_Token, _mdb, Text, dtRows, new[] { _sKey, _sText }, new string[0], false,
+                new[] { "btNew", "btUpdate", "btClose" }, _sResult));
+        }
+
+        public void txt_Change(string sId, string sValue)
+        {
+            CSettingsPage.SetValue(dtRows, sId, sValue);
         }
 
         public void bt_Click(string sId)
@@ -311,12 +317,15 @@ namespace MidaLia.Forms
                 case "btClose":
                     Close();
                     break;
+                case "btNew":
+                    dtRows.Rows.Add(dtRows.NewRow());
+                    ShowHtml();
+                    break;
                 case "btUpdate":
-                    grdLines.EndEdit();
                     bool bOk = true;
                     foreach (DataRow dr in dtRows.Rows)
                     {
-                        if (dr.RowState != DataRowState.Added && dr.RowState != DataRowState.Modified) continue;
+                        if ((dr.RowState != DataRowState.Added && dr.RowState != DataRowState.Modified) || dr[_sKey] == DBNull.Value) continue;
                         EzSqlParam[] p = { new EzSqlParam(SqlDbType.Variant, dr[_sKey], "@" + _sKey), new EzSqlParam(SqlDbType.SmallInt, (short)_Token.eLang, "@iLang"),
                             new EzSqlParam(SqlDbType.NVarChar, Convert.ToString(dr[_sText]), "@" + _sText), new EzSqlParam(SqlDbType.DateTime, DateTime.Now, "@dtRepl") };
                         string sWhere = " where " + _sKey + " = @" + _sKey + " and iLang = @iLang";
@@ -325,8 +334,8 @@ namespace MidaLia.Forms
                         else
                             bOk = _mdb.ExecuteSQL("insert into " + _sTbl + " (" + _sKey + ", iLang, " + _sText + ", dtRepl) values (@" + _sKey + ", @iLang, @" + _sText + ", @dtRepl)", p) && bOk;
                     }
+                    _sResult = bOk ? _mdb.Msg(6, _Token.eLang) : "";
                     LoadFromDB();
-                    lblResult.Text = bOk ? _mdb.Msg(6, _Token.eLang) : "";
                     break;
             }
         }

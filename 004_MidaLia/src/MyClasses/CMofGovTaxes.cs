@@ -92,7 +92,7 @@ namespace MidaLia
                 new EzSqlParam(SqlDbType.DateTime, dtStart.Date, "@dtStart"), new EzSqlParam(SqlDbType.DateTime, dtEnd.Date, "@dtEnd") };
             p.RemoveAll(x => sSql.IndexOf(x.sName) < 0);
             DataSet ds = _mdb.Fill(sSql, p.ToArray());
-            return ds == null ? new DataTable() : ds.Tables[0];
+            return ds == null ? new DataSet().Tables.Add() : ds.Tables[0];
         }
 
         /// <summary>Asks the range and the folder, writes the files and tells where they are.</summary>
@@ -113,7 +113,7 @@ namespace MidaLia
         {
             DateTime dtNow = DateTime.Now;
             string sVat = N(Convert.ToInt64("0" + new string(Array.FindAll(sVatId.ToCharArray(), char.IsDigit))), 9);
-            string sDir = Path.Combine(Path.Combine(Path.Combine(sBaseDir, "OPENFRMT"), sVat.Substring(1) + "." + dtStart.ToString("yy")), dtNow.ToString("MMddHHmm"));
+            string sDir = Path.Combine(Path.Combine(Path.Combine(sBaseDir, "OPENFRMT"), sVat.Substring(0, 8) + "." + dtStart.ToString("yy")), dtNow.ToString("MMddHHmm"));
             Directory.CreateDirectory(sDir);
             string sKey = N(dtNow.Ticks % 1000000000000000L, 15);
             dicRecords = new Dictionary<string, int> { { "C100", 0 }, { "D110", 0 }, { "D120", 0 } };
@@ -232,9 +232,8 @@ namespace MidaLia
             dtT.Columns.Add("iDocType", typeof(int));
             foreach (DataRow r in dtT.Rows) r["iDocType"] = iDocType((eInvoiceType_t)Convert.ToInt32(r["iInvoiceType"]));
             dtT.TableName = "Table";
-            DataSet ds = new DataSet("NewDataSet");
-            ds.Tables.Add(dtT);
-            return ds.GetXml();
+            dtT.DataSet.DataSetName = "NewDataSet";
+            return dtT.DataSet.GetXml();
         }
 
         /// <summary>The rows of one table (ePelet) for a range asked.</summary>
@@ -276,9 +275,8 @@ namespace MidaLia
             }
             DataTable dtRows = dt(sSql, dtStart, dtEnd);
             dtRows.TableName = "Table";
-            DataSet ds = new DataSet("NewDataSet");
-            ds.Tables.Add(dtRows);
-            return ds.GetXml();
+            dtRows.DataSet.DataSetName = "NewDataSet";
+            return dtRows.DataSet.GetXml();
         }
 
         private void Show(string sTitle, string sXml)

@@ -51,13 +51,25 @@ namespace MidaLia.MyClasses
                     return new frmSIRoomsNames(Settings);
                 case "ResFormSettings":
                     return new frmReservationForm_Settings(Settings, true);
+                case "GuestRegCard":
+                    {
+                        // A blank card (no order) to fill by hand.
+                        GarbeZa.frmSimpleHtml F = new GarbeZa.frmSimpleHtml(Token);
+                        F.Name = sName;
+                        F.sTitle = mdb.Translate(sName, Token.eLang);
+                        F.sXslPath = XslFactory.XmlXslPath(Token, mdb, Token.eLang, "GuestRegCard.xsl");
+                        F.sXML = GarbeZa.CData.xmlGuestRegCard(Token, mdb, Token.Item, 0, 0, 0, (short)Token.eLang, 0);
+                        F.eType = eSimpleHtml_t.eSimpleHtml_Print;
+                        F.LoadHtml(0, 0, mdb);
+                        return F;
+                    }
                 case "ActivitySettings_Beginners":
                 case "Operatives":
                     return new GarbeZa.Forms.ActivitiesTypes(Token, mdb);
                 case "ActvTreatTypes":
                     return new GarbeZa.Forms.ActvTreatTypes(Token, mdb);
                 case "frmActivityJoinExtras":
-                    return new GarbeZa.Forms.ActivityJoinExtras(Token, mdb, Token.iItemId, 0);
+                    return new GarbeZa.Forms.ActivityJoinExtras(Token, mdb, 0, 0);
                 case "frmDayUsePriceList":
                     return new GarbeZa.Forms.DayUsePriceList(Token, mdb);
                 case "frmDepts":
@@ -165,10 +177,6 @@ namespace MidaLia.MyClasses
                     return null;
                 case "MergeClients":
                     MergeClients(Token, mdb);
-                    return null;
-                case "GuestRegCard":
-                    // A blank card: no order.
-                    Token.GeneralEvent.RaiseEvent("GuestRegCard", Token.iItemId + ";0;-1;0");
                     return null;
                 case "PlanningBoard":
                 case "Marketing":

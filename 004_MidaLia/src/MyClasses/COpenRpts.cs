@@ -21,18 +21,21 @@ namespace MidaLia.MyClasses
     /// </summary>
     public static class COpenRpts
     {
+        /// <summary>The reports of one day: their range is asked as one date.</summary>
+        private static readonly string[] _asOneDay = { "Cleanings", "CleaningsTotals", "DailyServices", "kitchen", "DailyDinningRoom", "CheckInLabes" };
+
         public static void OpenRpt(CSettings Settings, string sRpt)
         {
             frmChooseRange f = new frmChooseRange(Settings.Token, Settings.mdb);
+            if (Array.IndexOf(_asOneDay, sRpt) >= 0) f.bOneDateOnly = true;
             if (f.ShowDialog() != DialogResult.OK) return;
             OpenRpt(Settings.Token, Settings.mdb, sRpt, f.dtStart, f.dtEnd, "");
         }
 
-        /// <summary>iDay is a day number of EZMisc.CMisc.ToInt32 (days since 2000-01-01).</summary>
-        public static void OpenRpt(CSettings Settings, string sRpt, int iDay)
+        /// <summary>A report of one line: iId is the line's id (the group-timing report: the activity's extras line).</summary>
+        public static void OpenRpt(CSettings Settings, string sRpt, int iId)
         {
-            DateTime dt = EZMisc.CMisc.ToDateTime(iDay);
-            OpenRpt(Settings.Token, Settings.mdb, sRpt, dt, dt.AddDays(1), "");
+            OpenRpt(Settings.Token, Settings.mdb, sRpt, DateTime.Today, DateTime.Today.AddDays(1), iId.ToString());
         }
 
         public static void OpenRpt(CSettings Settings, string sRpt, DateTime dtStart, DateTime dtEnd)
@@ -117,7 +120,8 @@ namespace MidaLia.MyClasses
                     {
                         Dictionary<short, EldeTro.Cache.bxServiceWorkers> lstWorkers = null;
                         string s = "";
-                        if (CStatRpts.xmlRptActivities_OLD(Token, 0, false, bHeadOffice, new CDBInterface(mdb), mdb, iItemId, sRptName, dtStart, dtEnd, Token.eLang, 0, sRpt, ref s, ref lstWorkers))
+                        // The report of one activity line (its extras line id in sParams): the range is not used.
+                        if (CStatRpts.xmlRptActivities_OLD(Token, 0, false, bHeadOffice, new CDBInterface(mdb), mdb, iItemId, sRptName, dtStart, dtEnd, Token.eLang, iParam(asParams, 0), sRpt, ref s, ref lstWorkers))
                             sXml = s;
                         sXsl = "RptActivitiesByLines.xsl";
                     }

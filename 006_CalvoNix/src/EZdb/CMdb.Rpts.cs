@@ -135,6 +135,7 @@ namespace EZdb
             return Q("select IH.iItemId, IH.iInvoiceInternalKey, IH.iInvoiceId, IH.iInvoiceType, IH.iResItemId, IH.iHPIndex, IH.iClientId, IH.iOrderId, IH.cAmount, IH.cDiscount, " +
                 "IH.cExchangeRate, IH.cNikuyMasBaMakor, IH.iCurrency, IH.iTenderCurrency, IH.bClientNoVat, IH.bPriceWithNoVat, IH.bLocationHeadOffice, IH.iCashRegistrNo, IH.iAttribution, " +
                 "IH.sRemark, IH.sInvFixedDetails, IH.dtCreated, IH.dtValue, IH.bPrint, IH.bStatus, IH.cVat as cVatPrice, IH.cAmount - IH.cVat as cPriceBeforeVat, IH.cAdvance, IH.iUpdateBy as iClerkId, " +
+                "ifnull((select U.sFullName from Users U inner join Items I on I.iItemId = IH.iItemId where U.iItemId = I.iParentItemId and U.iUserId = IH.iUpdateBy), '') as sClerkName, " +
                 "IH.cAmount as cTotal, IH.dtPayment, ifnull((select max(IL.cVat) from InvoiceLines IL where IL.iItemId = IH.iItemId and IL.iInvoiceInternalKey = IH.iInvoiceInternalKey), 0) as cVat " +
                 "from InvoiceHeader IH where (@bHeadOffice = 1 or IH.iItemId = @iItemId) and IH.iInvoiceInternalKey = @iKey", I("@bHeadOffice", bHeadOffice ? 1 : 0), I("@iItemId", iItemId), I("@iKey", iInvoiceInternalKey));
         }

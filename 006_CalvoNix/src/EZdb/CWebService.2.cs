@@ -143,6 +143,18 @@ namespace EZdb
             return PostInt("InsUpdMarketingLines", "iItemId", iItemId, "iLineId", iLineId, "iHeaderLineId", iHeaderLineId, "iStatus", iStatus, "iNextStatus", iNextStatus, "iClerkId", iClerkId, "sSummary", sSummary, "dtStatus", dtStatus, "dtNextStatus", dtNextStatus, "iLineType", iLineType);
         }
 
+        /// <summary>Saves a reservation-terms line (GarbeZa.MyClasses.CResTermsSettings.Upsert).</summary>
+        public bool InsUpdResTerms(short iItemId, int iLineId, bool bActive, int ieLineType, int iFlag_eOrderLineType, int iFlag_eOrderType2, int iItemBranchId, short iLang, int iSalesSegment, int iSelfCustField_0, int iSort, string lstDepts, string lstSIs, string sValue_0)
+        {
+            return PostBool("InsUpdResTerms", "iItemId", iItemId, "iLineId", iLineId, "bActive", bActive, "ieLineType", ieLineType, "iFlag_eOrderLineType", iFlag_eOrderLineType, "iFlag_eOrderType2", iFlag_eOrderType2, "iItemBranchId", iItemBranchId, "iLang", iLang, "iSalesSegment", iSalesSegment, "iSelfCustField_0", iSelfCustField_0, "iSort", iSort, "lstDepts", lstDepts, "lstSIs", lstSIs, "sValue_0", sValue_0);
+        }
+
+        /// <summary>Saves a marketing record (GarbeZa.CMarketingHeader); iLineId 0 numbers a new one. Answers its iLineId.</summary>
+        public int InsUpdMarketingHeader(short iItemId, int iLineId, bool bDeleted, int iAdvertiserId, int iClientId, int iContactId, int iMarketingStatus, string sDesc, int iClerkId)
+        {
+            return PostInt("InsUpdMarketingHeader", "iItemId", iItemId, "iLineId", iLineId, "bDeleted", bDeleted, "iAdvertiserId", iAdvertiserId, "iClientId", iClientId, "iContactId", iContactId, "iMarketingStatus", iMarketingStatus, "sDesc", sDesc, "iClerkId", iClerkId);
+        }
+
         public int SetLangName(short iItemId, short iSubType, short iLang, int iRefId, string sName)
         {
             return PostInt("SetLangName", "iItemId", iItemId, "iSubType", iSubType, "iLang", iLang, "iRefId", iRefId, "sName", sName);
@@ -151,6 +163,18 @@ namespace EZdb
         public int InsUpd_CashRegisterHistory(short iItemId, int iLineId, short iCashRegisterNo, short iActionType, int iUpdateBy, DateTime dtCreated, string sValue)
         {
             return PostInt("InsUpd_CashRegisterHistory", "iItemId", iItemId, "iLineId", iLineId, "iCashRegisterNo", iCashRegisterNo, "iActionType", iActionType, "iUpdateBy", iUpdateBy, "dtCreated", dtCreated, "sValue", sValue);
+        }
+
+        /// <summary>Marks an extra's coupon received (Adds); answers the rows written.</summary>
+        public int UpdAddsCouponRecieved(short iItemId, int iLineId, short iCouponItemId, short iCouponId, string sCouponNo, int iCouponRecievedBy)
+        {
+            return PostInt("UpdAddsCouponRecieved", "iItemId", iItemId, "iLineId", iLineId, "bCouponRecieved", true, "iCouponItemId", iCouponItemId, "iCouponId", iCouponId, "sCouponNo", sCouponNo, "iCouponRecievedBy", iCouponRecievedBy);
+        }
+
+        /// <summary>Marks a room line's coupon received (ResLinesLines); answers the rows written.</summary>
+        public int UpdResLinesLinesCouponRecieved(short iItemId, int iReservationLineId, int iLineId, short iCouponItemId, short iCouponId, string sCouponNo, int iCouponRecievedBy, DateTime dtCouponRecieved)
+        {
+            return PostInt("UpdResLinesLinesCouponRecieved", "iItemId", iItemId, "iReservationLineId", iReservationLineId, "iLineId", iLineId, "bCouponRecieved", true, "iCouponItemId", iCouponItemId, "iCouponId", iCouponId, "sCouponNo", sCouponNo, "iCouponRecievedBy", iCouponRecievedBy, "dtCouponRecieved", dtCouponRecieved);
         }
 
         /// <summary>Writes a restaurant table's state (RestaurantTblsStatus); answers the rows written.</summary>

@@ -52,22 +52,26 @@ namespace GarbeZa.Forms
             DateTime dtEnd = a.dtEnd;
             for (DateTime dtSlot = a.dtStart; dtSlot < dtEnd; dtSlot = dtSlot.AddMinutes(_iActvInterval))
             {
-                for (int j = 0, iDupIndex = 0; j < Math.Max(1, (int)a.iQty); j++)
+                string sKey = _eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom
+                    ? "Cell;" + a.iActivityItemId + ";" + a.iActivityId + ";"
+                    : "Cell;" + _Token.iParentItemId + ";" + a.iWorkerId + ";";
+                sKey += dtSlot.Hour + ";" + dtSlot.Minute + ";";
+                int iDupIndex = 0;
+                for (int j = 0; j < Math.Max(1, (int)a.iQty); j++)
                 {
-                    string sKey = _eActvBooard_ViewType == eActvBooard_ViewType_t.ByRoom
-                        ? "Cell;" + a.iActivityItemId + ";" + a.iActivityId + ";"
-                        : "Cell;" + _Token.iParentItemId + ";" + a.iWorkerId + ";";
-                    sKey += dtSlot.Hour + ";" + dtSlot.Minute + ";";
+                    // A cell is taken by another booking (bUsed, from LoadSchedualedActivities) or
+                    // by another line of this one (its iIndex; ClearBoard empties it).
                     HtmlElement el = webBrowser1.Document.GetElementById(sKey + iDupIndex);
-                    while (el != null && el.GetAttribute("bUsed") == "1")
+                    while (el != null && (el.GetAttribute("bUsed") == "1"
+                           || (!string.IsNullOrEmpty(el.GetAttribute("iIndex")) && el.GetAttribute("iIndex") != iIndex.ToString())))
                     {
                         iDupIndex++;
                         el = webBrowser1.Document.GetElementById(sKey + iDupIndex);
                     }
                     if (el != null)
                     {
+                        iDupIndex++;
                         el.Style = "background-color:" + sColorThisOne;
-                        el.SetAttribute("bUsed", "1");
                         el.SetAttribute("iIndex", iIndex.ToString());
                         el.SetAttribute("bThisOne", "1");
                         el.SetAttribute("title", _Token.Dictionary.Translate("Line Id") + ": " + (iIndex + 1).ToString());

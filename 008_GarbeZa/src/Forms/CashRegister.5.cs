@@ -99,6 +99,8 @@ namespace GarbeZa.Forms
         /// <summary>The department the register opens on (004 sets it from iCashRegistr_TopLevelDept).</summary>
         public short iTopLevelDept { get { return _iTopLevelDept; } set { _iTopLevelDept = value; _iCurrDept = value; } }
         public bool bCustumButtonsEnabled;
+        /// <summary>Set by the main window while it shows the form: its activation and resizing are not the clerk's.</summary>
+        public bool bFalseAlarm;
         public eItemsType_t eItemsType = eItemsType_t.All;
         public short iPriceLevel;
         public short iDiscount;
@@ -237,8 +239,19 @@ namespace GarbeZa.Forms
                 On_Click("btShow_ClickSelect_Room");
         }
 
+        /// <summary>The main window brings the open register back: its number and departments are read again and the input line takes the focus.</summary>
+        public void MyActivate()
+        {
+            Refresh_CashRegisterNo();
+            LoagGui();
+            try { _tbsMain.Focus(); }
+            catch { }
+        }
+
         private void CashRegister_Activated(object sender, EventArgs e)
         {
+            if (bFalseAlarm)
+                return;
             timer1.Start();
             try { _tbsMain.Focus(); }
             catch { }
@@ -273,7 +286,7 @@ namespace GarbeZa.Forms
 
         private void CashRegister_ResizeEnd_1(object sender, EventArgs e)
         {
-            if (WindowState == FormWindowState.Normal)
+            if (!bFalseAlarm && WindowState == FormWindowState.Normal)
                 _mdb.SetParam(Name + "Size", Width + "," + Height + "," + Left + "," + Top);
         }
 
@@ -488,8 +501,8 @@ namespace GarbeZa.Forms
         /// list at the form's price level and discount (none with bZeroPrice, for a dish a menu or
         /// a prepaid meal already covers); with a multiplier the line takes that quantity, and an
         /// extra added to a reservation takes its quantity from its debit type over the persons and
-        /// nights. A coupon line (ePayMathod COUPON) carries its coupon type, which the client does
-        /// not pay. A fixed menu adds its single-choice dishes as son lines and keeps the others
+        /// nights. A coupon line (ePayMathod COUPON) carries its coupon type and is priced at the
+        /// coupon's value. A fixed menu adds its single-choice dishes as son lines and keeps the others
         /// to choose (credit dishes); the dishes a restaurant department fires from its list are
         /// kept as fires.
         /// </summary>
@@ -642,7 +655,7 @@ namespace GarbeZa.Forms
             string[] aKey = Selected.sKey.Split('~');
             _iLastCouponItemId = Convert.ToInt16(aKey[0]);
             _iLastCouponId = Convert.ToInt16(aKey[1]);
-            _cLastCouponValue = 0;
+            _cLastCouponValue = Convert.ToDecimal(aKey[2], System.Globalization.CultureInfo.InvariantCulture);
             return true;
         }
 

@@ -271,9 +271,18 @@ namespace GarbeZa.Forms
             DialogResult = DialogResult.OK;
         }
 
-        /// <summary>Writes one order line as received; true when a row was written.</summary>
+        /// <summary>Writes one order line as received (through the central server on line); true when a row was written.</summary>
         public bool SetRecieved(Coupon C)
         {
+            if (_Token.eAppMode == AppMode.OnLine)
+            {
+                CWebService Service = new CWebService(_Token);
+                bool bOk = (C.Room0_Extra1 == "1"
+                    ? Service.UpdAddsCouponRecieved(_iItemId, C.iLineId, C.iCouponItemId, C.iCouponId, C.sCouponNo, _Token.iCurrUserId)
+                    : Service.UpdResLinesLinesCouponRecieved(_iItemId, C.iLineCounter, C.iLineId, C.iCouponItemId, C.iCouponId, C.sCouponNo, _Token.iCurrUserId, EldeTro.dt.Now())) > 0;
+                CDoRepl.ReplOnDiferentThread(_Token);
+                return bOk;
+            }
             List<EzSqlParam> lstParams = new List<EzSqlParam> { new EzSqlParam(SqlDbType.SmallInt, _iItemId, "@iItemId"), new EzSqlParam(SqlDbType.Int, C.iLineId, "@iLineId"),
                 new EzSqlParam(SqlDbType.SmallInt, C.iCouponItemId, "@iCouponItemId"), new EzSqlParam(SqlDbType.SmallInt, C.iCouponId, "@iCouponId"),
                 new EzSqlParam(SqlDbType.NVarChar, C.sCouponNo, "@sCouponNo"), new EzSqlParam(SqlDbType.Int, _Token.iCurrUserId, "@iCouponRecievedBy"),

@@ -37,6 +37,8 @@ namespace GarbeZa.Forms
         public int iCardCredCompany;
         public string sSlipXml = "";
         public string sValidationNumber = "";
+        /// <summary>The authorization number Z-Credit answered for the clearing.</summary>
+        public string sAthorizedNumber = "";
 
         public EZCredit(CInfoToken a_Token, CMdb a_mdb) : this(a_Token, a_mdb, a_Token.iItemId) { }
 
@@ -161,6 +163,7 @@ namespace GarbeZa.Forms
                 return string.IsNullOrEmpty(CC.sRetVal_Msg) ? sStatus : CC.sRetVal_Msg;
             iCardCredCompany = (int)CC.eCardCredCompany;
             sValidationNumber = CC.sVaucherNumber;
+            sAthorizedNumber = CC.sAuthorizationNumber ?? "";
             sSlipXml = xmlSlip(CC);
             return "";
         }

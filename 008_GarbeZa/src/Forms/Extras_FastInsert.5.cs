@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using EldeTro;
 using EZdb;
 using GalvaRix;
-//DEADUSING
+using CalvoNix;
 
 namespace GarbeZa.Forms
 {

@@ -86,7 +86,7 @@ namespace GarbeZa.Forms
                 xsl.Load(XslFactory.XmlXslPath(_Token, _mdb, _Token.eLang, "Inquiries.xsl"));
                 StringWriter sw = new StringWriter();
                 xsl.Transform(doc, null, sw);
-                webBrowser1.DocumentText = sw.ToString().Replace("Images/", _Token.sImagesDir).Replace("Css\\", _Token.sCssDir);
+                webBrowser1.DocumentText = sw.ToString().Replace("Images/", _Token.sImagesDir).Replace("Css\\", _Token.sCssDir).Replace("bt_Click(", "window.external.bt_Click(");
             }
             catch (Exception exp)
             {

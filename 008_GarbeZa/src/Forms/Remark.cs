@@ -58,7 +58,7 @@ namespace GarbeZa.Forms
             sHtml = sHtml.Replace("bt_Click(", "window.external.bt_Click(");
             sHtml = sHtml.Replace("Css\\", _Token.sCssDir);
             sHtml = sHtml.Replace("Default.css", _Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
-            sHtml = sHtml.Replace("<!--Remarks-->", sb.ToString()).Replace("$sRemark$", System.Web.HttpUtility.HtmlAttributeEncode(sRemark));
+            sHtml = sHtml.Replace("<!--Remarks-->", sb.ToString()).Replace("{sRemark}", System.Web.HttpUtility.HtmlAttributeEncode(sRemark));
             webBrowser1.DocumentText = sHtml;
         }
 

@@ -94,7 +94,7 @@ namespace GarbeZa.Forms
             sHtml = sHtml.Replace("bt_Click(", "window.external.bt_Click(");
             sHtml = sHtml.Replace("Css\\", _Token.sCssDir);
             sHtml = sHtml.Replace("Default.css", _Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
-            sHtml = sHtml.Replace("<!--Lines-->", sb.ToString()).Replace("$sTableName$", System.Web.HttpUtility.HtmlEncode(_Tbl.sTableName));
+            sHtml = sHtml.Replace("<!--Lines-->", sb.ToString()).Replace("{sTableName}", System.Web.HttpUtility.HtmlEncode(_Tbl.sTableName));
             webBrowser1.DocumentText = sHtml;
         }
 

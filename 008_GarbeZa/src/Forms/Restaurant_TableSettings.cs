@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Security.Permissions;
 using System.Windows.Forms;
 using EldeTro;
 using EZdb;
@@ -12,34 +14,27 @@ namespace GarbeZa.Forms
     /// <summary>
     /// The restaurant's tables (number, name, sort, active), kept as the item's restaurant text
     /// (tblTexts: Restaurant, iRefId 2) in the form CCashRegister_TablesSettings writes, which the
-    /// Restaurant screen reads. btNew adds a table, btUpdate writes the list.
+    /// Restaurant screen reads; a page of the tables edited in place (SettingsTbl.xsl,
+    /// txt_Change("row;column", value)). btNew adds a table, btUpdate writes the list.
     /// </summary>
+    [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
+    [ComVisible(true)]
     public class Restaurant_TableSettings : Form
     {
         private CInfoToken _Token;
         private CMdb _mdb;
         public DataTable dtTables;
-        private DataGridView grdLines;
-        private Label lblResult;
+        public string sHtml = "";
+        private WebBrowser webBrowser1;
+        private string _sResult = "";
 
         public Restaurant_TableSettings(CInfoToken a_Token, CMdb a_mdb)
         {
             _Token = a_Token;
             _mdb = a_mdb;
             Text = a_mdb.Translate("Table_Settings", a_Token.eLang);
-            grdLines = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill };
-            FlowLayoutPanel pnl = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36 };
-            foreach (string sBt in new[] { "btNew", "btUpdate", "btClose" })
-            {
-                string sId = sBt;
-                Button bt = new Button { Text = a_mdb.Translate(sBt.Substring(2), a_Token.eLang) };
-                bt.Click += (s, e) => bt_Click(sId);
-                pnl.Controls.Add(bt);
-            }
-            lblResult = new Label { AutoSize = true, Padding = new Padding(0, 6, 0, 0) };
-            pnl.Controls.Add(lblResult);
-            Controls.Add(grdLines);
-            Controls.Add(pnl);
+            webBrowser1 = new WebBrowser { Dock = DockStyle.Fill, ObjectForScripting = this };
+            Controls.Add(webBrowser1);
             ClientSize = new Size(480, 420);
             StartPosition = FormStartPosition.CenterParent;
             if (a_Token.eLang == eLang_t.Heb)
@@ -72,12 +67,24 @@ namespace GarbeZa.Forms
             dtTables.Columns.Add("bActive", typeof(bool));
             foreach (CCashRegister_Table aTable in aTablesSettings.lstTables)
                 dtTables.Rows.Add(aTable.iTableId, aTable.sTableName, aTable.iSort, aTable.bActive);
-            grdLines.DataSource = dtTables;
+            ShowHtml();
+        }
+
+        private void ShowHtml()
+        {
+            sHtml = CSettingsPage.Show(webBrowser1, _Token, _mdb, CSettingsPage.sXml(_Token, _mdb, Text, dtTables, new[] { "iTableId", "sTableName", "iSort", "bActive" }, new string[0], true,
+                new[] { "btNew", "btUpdate", "btClose" }, _sResult));
+        }
+
+        public void txt_Change(string sId, string sValue)
+        {
+            CSettingsPage.SetValue(dtTables, sId, sValue);
         }
 
         public void bt_Click(string sId)
         {
-            switch (sId)
+            string[] a = sId.Split(';');
+            switch (a[0])
             {
                 case "btClose":
                     Close();
@@ -85,15 +92,20 @@ namespace GarbeZa.Forms
                 case "btNew":
                     short iNext = 1;
                     foreach (DataRow r in dtTables.Rows)
-                        if (Convert.ToInt16(r["iTableId"]) >= iNext) iNext = (short)(Convert.ToInt16(r["iTableId"]) + 1);
+                        if (r.RowState != DataRowState.Deleted && Convert.ToInt16(r["iTableId"]) >= iNext) iNext = (short)(Convert.ToInt16(r["iTableId"]) + 1);
                     dtTables.Rows.Add(iNext, "", iNext, true);
+                    ShowHtml();
+                    break;
+                case "btDelete":
+                    dtTables.Rows[Convert.ToInt32(a[1])].Delete();
+                    ShowHtml();
                     break;
                 case "btUpdate":
-                    grdLines.EndEdit();
                     CCashRegister_TablesSettings aTablesSettings = new CCashRegister_TablesSettings();
                     aTablesSettings.FromString(null);
                     foreach (DataRow r in dtTables.Rows)
                     {
+                        if (r.RowState == DataRowState.Deleted) continue;
                         CCashRegister_Table aTable = new CCashRegister_Table();
                         aTable.iItemId = _Token.iItemId;
                         aTable.iTableId = Convert.ToInt16(r["iTableId"]);
@@ -106,9 +118,8 @@ namespace GarbeZa.Forms
                     }
                     CtblTextLine aTextLine = TextLine();
                     aTextLine.sText = aTablesSettings.ToString();
-                    bool bOk = aTextLine.InsUpd();
+                    _sResult = aTextLine.InsUpd() ? _mdb.Msg(6, _Token.eLang) : "";
                     LoadFromDB();
-                    lblResult.Text = bOk ? _mdb.Msg(6, _Token.eLang) : "";
                     break;
             }
         }

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Security.Permissions;
 using System.Windows.Forms;
 using EldeTro;
 using EZdb;
@@ -10,10 +12,13 @@ namespace GarbeZa.Forms
 {
     /// <summary>
     /// The chain's service workers (ServiceWorkers: name, phone, mail, kind, gender, treatments,
-    /// colour, active), edited in a grid. eWorkerType, when set before the screen shows, narrows
-    /// the list to one kind of worker and is the kind of the new rows. btUpdate writes the changed
-    /// rows (with dtRepl, so replication sends them).
+    /// colour, active), a page of the rows edited in place (SettingsTbl.xsl, txt_Change("row;column",
+    /// value)). eWorkerType, when set before the screen shows, narrows the list to one kind of
+    /// worker and is the kind of the new rows. btUpdate writes the changed rows (with dtRepl, so
+    /// replication sends them).
     /// </summary>
+    [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
+    [ComVisible(true)]
     public class ServiceWorkers : Form
     {
         private CInfoToken _Token;
@@ -22,8 +27,9 @@ namespace GarbeZa.Forms
         private static readonly string[] _aCols = { "sName", "sTel1", "sEMailAdd", "iWorkerType", "iGender", "iTreats", "sColor", "bActive" };
         public eWorkerType_t eWorkerType = eWorkerType_t.All;
         public DataTable dtRows;
-        private DataGridView grdLines;
-        private Label lblResult;
+        public string sHtml = "";
+        private WebBrowser webBrowser1;
+        private string _sResult = "";
 
         public ServiceWorkers(CInfoToken a_Token, CMdb a_mdb)
         {
@@ -31,19 +37,8 @@ namespace GarbeZa.Forms
             _mdb = a_mdb;
             _iItemId = a_Token.iParentItemId;
             Text = a_mdb.Translate("ServiceWorkers", a_Token.eLang);
-            grdLines = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill };
-            FlowLayoutPanel pnl = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36 };
-            foreach (string sBt in new[] { "btNew", "btUpdate", "btClose" })
-            {
-                string sId = sBt;
-                Button bt = new Button { Text = a_mdb.Translate(sBt.Substring(2), a_Token.eLang) };
-                bt.Click += (s, e) => bt_Click(sId);
-                pnl.Controls.Add(bt);
-            }
-            lblResult = new Label { AutoSize = true, Padding = new Padding(0, 6, 0, 0) };
-            pnl.Controls.Add(lblResult);
-            Controls.Add(grdLines);
-            Controls.Add(pnl);
+            webBrowser1 = new WebBrowser { Dock = DockStyle.Fill, ObjectForScripting = this };
+            Controls.Add(webBrowser1);
             ClientSize = new Size(760, 480);
             StartPosition = FormStartPosition.CenterParent;
             if (a_Token.eLang == eLang_t.Heb)
@@ -60,8 +55,21 @@ namespace GarbeZa.Forms
                 new[] { new EzSqlParam(SqlDbType.SmallInt, _iItemId, "@iItemId"), new EzSqlParam(SqlDbType.Int, (int)eWorkerType, "@iWorkerType") });
             dtRows = ds == null ? new DataTable() : ds.Tables[0];
             dtRows.AcceptChanges();
-            grdLines.DataSource = dtRows;
-            if (grdLines.Columns.Contains("iWorkerId")) grdLines.Columns["iWorkerId"].ReadOnly = true;
+            ShowHtml();
+        }
+
+        private void ShowHtml()
+        {
+            string[] aCols = new string[_aCols.Length + 1];
+            aCols[0] = "iWorkerId";
+            _aCols.CopyTo(aCols, 1);
+            sHtml = CSettingsPage.Show(webBrowser1, _Token, _mdb, CSettingsPage.sXml(_Token, _mdb, Text, dtRows, aCols, new[] { "iWorkerId" }, false,
+                new[] { "btNew", "btUpdate", "btClose" }, _sResult));
+        }
+
+        public void txt_Change(string sId, string sValue)
+        {
+            CSettingsPage.SetValue(dtRows, sId, sValue);
         }
 
         public void bt_Click(string sId)
@@ -81,9 +89,9 @@ namespace GarbeZa.Forms
                     dr["iWorkerType"] = (int)eWorkerType;
                     dr["bActive"] = true;
                     dtRows.Rows.Add(dr);
+                    ShowHtml();
                     break;
                 case "btUpdate":
-                    grdLines.EndEdit();
                     bool bOk = true;
                     foreach (DataRow r in dtRows.Rows)
                     {
@@ -100,8 +108,8 @@ namespace GarbeZa.Forms
                             bOk = _mdb.ExecuteSQL("update ServiceWorkers set dtRepl = @dtRepl, " + string.Join(", ", Array.ConvertAll(_aCols, c => c + " = @" + c)) + " where iItemId = @iItemId and iWorkerId = @iWorkerId", p) && bOk;
                     }
                     if (bOk && _Token.eAppMode == AppMode.OnLine) CDoRepl.ReplOnDiferentThread(_Token);
+                    _sResult = bOk ? _mdb.Msg(6, _Token.eLang) : "";
                     LoadFromDB();
-                    lblResult.Text = bOk ? _mdb.Msg(6, _Token.eLang) : "";
                     break;
             }
         }

@@ -13,18 +13,11 @@ using Xunit;
 
 namespace Enterprise.Tests
 {
-    /// <summary>Alone, as it closes the windows the document opens.</summary>
-    [CollectionDefinition("P005_Invoice", DisableParallelization = true)]
-    public class P005_Invoice_Collection
-    {
-    }
-
     /// <summary>
     /// frmInvoice as the program opens it for an order (CResActions: the order constructor, then the
     /// page's completion), filled as the page does (OnBlur, the form's lines) and produced with the
     /// page's OK (bt_Click("btOk") hands it to InvoiceEngine), off line on a local database.
     /// </summary>
-    [Collection("P005_Invoice")]
     public class P005_Invoice : IDisposable
     {
         readonly string _sDir = Path.Combine(Path.GetTempPath(), "P005_Inv_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
@@ -36,6 +29,8 @@ namespace Enterprise.Tests
         {
             Directory.CreateDirectory(_sDir);
             _Token.sDataDir = _sDir;
+            _Token.sXmlXslDir = _sDir + "XmlXsl"; // the printed document's XSL, laid out from the shipped ones
+            CalvoNix.XslFactory.sShippedXslDir = P016_Views.XslDir();
             _Token.iItemId = 1;
             _Token.AddItem(new CItem { iItemId = 1, iInvoiceItemId = 1, iParentItemId = 1 });
             File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
@@ -97,14 +92,20 @@ namespace Enterprise.Tests
             L.iRefId = 1;
         }
 
-        /// <summary>bt_Click("btOk"); the messages and windows it opens (the printed document) are closed as they come.</summary>
+        /// <summary>
+        /// bt_Click("btOk"); the windows it opens (the printed document, a message) are closed as
+        /// they come; a message only once it has stayed a second, as other tests answer theirs at once.
+        /// </summary>
         void Ok(frmInvoice frm)
         {
+            Dictionary<Form, DateTime> dicSeen = new Dictionary<Form, DateTime>();
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is frmInvoice)).ToList())
                 {
+                    if (!dicSeen.ContainsKey(f)) dicSeen[f] = DateTime.Now;
+                    if (f is CalvoNix.frmSimpleMsg && DateTime.Now - dicSeen[f] < TimeSpan.FromSeconds(1)) continue;
                     _lstMsgs.Add(f is CalvoNix.frmSimpleMsg ? ((CalvoNix.frmSimpleMsg)f).sMessage : f.GetType().Name);
                     f.Close();
                 }

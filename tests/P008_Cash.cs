@@ -81,6 +81,11 @@ namespace Enterprise.Tests
                 Assert.False(F.ValidMidaLiaCoupon(1, 7));
 
                 Assert.True(F.SetRecieved(new Coupon { Room0_Extra1 = "1", iLineId = 40, iCouponItemId = 1, iCouponId = 3, sCouponNo = "A7" }));
+
+                // A coupon type joined to an outside company (DTS) goes to that company; an own one has none.
+                Assert.True(_mdb.ExecuteSQL("insert into tblJoins (iItemId, iLineId, iJoinType, iLeftId, iRightId, bActive) values (1, 1, 15, 5, 10, 1)"));
+                Assert.Equal((int)eExternalCouponCompanies.DTS, F.CouponToCompany(5));
+                Assert.ThrowsAny<Exception>(() => F.CouponToCompany(3));
             }
             Assert.Equal(1, _mdb.ExecuteIntScalar("select count(*) from Adds where iItemId = 1 and iLineId = 40 and bCouponRecieved = 1 and iCouponId = 3 and sCouponNo = 'A7' and iCouponRecievedBy = 3"));
         }

@@ -13,7 +13,7 @@ namespace Enterprise.Tests
     public class P016_Views
     {
         /// <summary>004_MidaLia/XmlXsl, found above the test assembly.</summary>
-        static string XslDir()
+        internal static string XslDir()
         {
             foreach (string sStart in new[] { Path.GetDirectoryName(typeof(P016_Views).Assembly.Location), AppDomain.CurrentDomain.BaseDirectory, Directory.GetCurrentDirectory() })
                 for (DirectoryInfo d = new DirectoryInfo(sStart); d != null; d = d.Parent)

@@ -6,7 +6,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using CalvoNix;
+using CentralServer;
 using EldeTro;
+using EZdb;
 using EZMisc;
 using GarbeZa.ZCredit_Pci;
 using Newtonsoft.Json;
@@ -23,7 +25,7 @@ namespace Enterprise.Tests
 {
     /// <summary>
     /// The outside-services stand-in, started in-process on a free loopback port, and a copy of the
-    /// test config whose loopback addresses (127.0.0.1:18303, P003's listener) point at it instead.
+    /// test config whose loopback addresses (127.0.0.1:18303, P003's listener; SMTP port 2525) point at it instead.
     /// </summary>
     public class P017_StandIn : IDisposable
     {
@@ -37,9 +39,10 @@ namespace Enterprise.Tests
             port.Start();
             Url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
             port.Stop();
-            File.WriteAllText(ConfigFile, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace("http://127.0.0.1:18303/", Url));
             Server = new COutsideServices(Url, null, 0);
             Server.Start();
+            File.WriteAllText(ConfigFile, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace("http://127.0.0.1:18303/", Url)
+                .Replace("port=\"2525\"", "port=\"" + Server.SmtpPort + "\""));
         }
 
         public void Dispose()
@@ -62,10 +65,11 @@ namespace Enterprise.Tests
     /// </summary>
     public class P017_Runner : MarshalByRefObject
     {
-        public string Run(string sBody, string sUrl, int iSmtpPort)
+        public string Run(string sBody, string sUrl, int iSmtpPort, int iLockPort)
         {
             P017_OutsideServices.Url = sUrl;
             P017_OutsideServices.SmtpPort = iSmtpPort;
+            P017_OutsideServices.LockPort = iLockPort;
             try
             {
                 typeof(P017_OutsideServices).GetMethod(sBody, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
@@ -83,6 +87,7 @@ namespace Enterprise.Tests
     {
         public static string Url;
         public static int SmtpPort;
+        public static int LockPort;
         readonly P017_StandIn _StandIn;
 
         public P017_OutsideServices(P017_StandIn StandIn)
@@ -97,7 +102,7 @@ namespace Enterprise.Tests
             try
             {
                 var runner = (P017_Runner)domain.CreateInstanceAndUnwrap(typeof(P017_Runner).Assembly.FullName, typeof(P017_Runner).FullName);
-                string sError = runner.Run(sBody, _StandIn.Url, _StandIn.Server.SmtpPort);
+                string sError = runner.Run(sBody, _StandIn.Url, _StandIn.Server.SmtpPort, _StandIn.Server.LockPort);
                 Assert.True(sError == null, sError);
             }
             finally
@@ -218,6 +223,78 @@ namespace Enterprise.Tests
             var mail = Get("Mails").Last(m => (string)m["Via"] == "SMTP");
             Assert.Equal("hotel@example.com", (string)mail["From"]);
             Assert.Contains("guest@example.com", mail["To"].Select(t => (string)t));
+        }
+
+        [Fact]
+        public void Mail_SentViaMidaLia_ReachesTheServerTheCentralServerNames() { Run(nameof(GatewayMail)); }
+
+        // The mail server of "send via MidaLia" comes from the central server (Mail_Get_Smtp); its
+        // port from system.net/mailSettings.
+        static void GatewayMail()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "P017_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(sDir);
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string sUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            using (var Central = new CCentralServer(sUrl, sDir + "server.db"))
+            {
+                Central.Start();
+                CWebService.sServiceUrl = sUrl + "Service.asmx";
+                var Token = new CInfoToken { iItemId = 1, iLoginItemId = 1, sDataDir = sDir, eAppMode = AppMode.OnLine };
+                var Service = new CWebService(Token);
+                foreach (var p in new[] { "SmtpHost_1=127.0.0.1", "SmtpUser_1=system@midalia.example", "SmtpFrom_1=MidaLia", "SmtpPassword_1=pw" })
+                    Assert.True(Service.InsUpdItemParam(1, p.Split('=')[0], p.Split('=')[1]));
+
+                eSendMailStatus_t eRc = CMailing.SendMail(Token, true, "", "", "", false, 0, "hotel@example.com", "Hotel", "guest@example.com", "",
+                    eLang_t.Esh, "Your stay", "<p>Hello</p>", "", "", "", eMailType_t.Welcome, "", false, "");
+
+                Assert.Equal(eSendMailStatus_t.Success, eRc);
+                var mail = Get("Mails").Last(m => (string)m["Via"] == "SMTP");
+                Assert.Equal("system@midalia.example", (string)mail["From"]);
+                Assert.Contains("guest@example.com", mail["To"].Select(t => (string)t));
+            }
+        }
+
+        [Fact]
+        public void Bezeq_RoomCheckIn_ReachesTheAlarmSystem() { Run(nameof(Bezeq)); }
+
+        static void Bezeq()
+        {
+            var Data = new GarbeZa.CData { Token = new CInfoToken() };
+            Assert.True(new GalvaRix.RoomsBoard.BezeqAlarmSystem { ItemId = 7, RoomName = "12", NewRoomStatus = (int)eRoomReceptionStatus_t.CheckIn, User = Data }.Update());
+            var Event = Get("BezeqEvents").Last();
+            Assert.Equal("7,12", (string)Event["HotelAndRoomId"]);
+            Assert.Equal("checkin", (string)Event["status"]);
+        }
+
+        [Fact]
+        public void Lock_RoomKeyEncoded_ReachesTheEncoder_AndItsTagFindsTheStay() { Run(nameof(Lock)); }
+
+        // A room key cut on the ORBITA encoder (its address in the station params) is joined to its
+        // stay; the key read back from the encoder finds that stay, as the cash register's charge by tag does.
+        static void Lock()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "P017_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(sDir);
+            var Token = new CInfoToken { sDataDir = sDir, iItemId = 1, eAppMode = AppMode.OffLine };
+            File.WriteAllBytes(Token.sMdbPath, new byte[0]);
+            using (var mdb = new CMdb(Token, sDir + "log.txt"))
+            {
+                Assert.True(mdb.Upgrade4());
+                mdb.SetParam("sKeyCodingSystem_IP", "127.0.0.1");
+                mdb.SetParam("sKeyCodingSystem_Port", LockPort.ToString());
+
+                Assert.True(GarbeZa.MyClasses.CLock.BurnAccessCard(mdb, Token, 1, 0, "DoNotUseLocker", new DateTime(2026, 12, 13, 14, 0, 0), new DateTime(2026, 12, 15, 11, 0, 0), 55, 900, new List<int> { 101 }));
+                var Frame = Get("LockFrames").Last();
+                Assert.Equal("101", (string)Frame["Room"]);
+
+                string sTag = GarbeZa.MyClasses.CLock.Read(GarbeZa.MyClasses.CLock.Auth(mdb));
+                Assert.Equal((string)Frame["Tag"], sTag);
+                var ds = mdb.ds(string.Format("select sText from tblJoins where iItemId = 1 and iJoinType = {0} and iLeftId = {1} and bActive = 1", (int)eJoinType_t.eByTag, sTag));
+                Assert.Equal("R,55,15/12/2026", ds.Tables[0].Rows[0]["sText"]);
+            }
         }
 
         [Fact]

@@ -133,5 +133,45 @@ namespace GarbeZa
       FromString(sHashValues);    
 
     }
+
+    /// <summary>
+    /// Writes the bookkeeping (Hashavshevet) export into sDir: the invoices after the last export
+    /// (by their internal key, or by date when the export goes by dates) and the deposits after the
+    /// last one, then keeps how far it went. False when nothing could be written.
+    /// </summary>
+    public bool MakeFiles(string sDir)
+    {
+      LoadFromDB();
+      BCDBInterface dbi = new CDBInterface(_mdb, _Token.eAppMode == AppMode.OnLine ? new CWebService(_Token) : null, _Token.Cache);
+      GalvaRix.HashExport.CHashavshevet Export = new GalvaRix.HashExport.CHashavshevet();
+      GalvaRix.HashExport.CBookKeepingExportParams Params = new GalvaRix.HashExport.CBookKeepingExportParams(dbi, _Token.iInvoiceItemId);
+      int iMax = _mdb.ExecuteIntScalar("select ifnull(max(iInvoiceInternalKey), 0) from InvoiceHeader where iItemId = " + _Token.iInvoiceItemId.ToString());
+      System.DateTime dtEnd = dt.Now().Date;
+      if (eBookKeepingExport == eBookKeepingExport_t.byLineId)
+        Export.StartParams(_Token.iInvoiceItemId, iLastExport_End, iMax, iLastDepositExport_End, dbi, Params);
+      else
+        Export.StartParams(_Token.iInvoiceItemId, dtLastExport_End.AddDays(1), dtEnd, iLastDepositExport_End, dbi, Params);
+      string sErrMsg = "";
+      if (!Export.Fill(ref sErrMsg))
+      {
+        CLogger.LogErr("CBookKeepingExport.MakeFiles " + sErrMsg);
+        return false;
+      }
+      if (!System.IO.Directory.Exists(sDir)) System.IO.Directory.CreateDirectory(sDir);
+      if (!Export.WriteToFile(sDir)) return false;
+      if (eBookKeepingExport == eBookKeepingExport_t.byLineId)
+      {
+        iLastExport_Start = iLastExport_End + 1;
+        iLastExport_End = iMax;
+      }
+      else
+      {
+        dtLastExport_Start = dtLastExport_End.AddDays(1);
+        dtLastExport_End = dtEnd;
+      }
+      iHashFileNumerator++;
+      UpsertDB();
+      return true;
+    }
   }
 }

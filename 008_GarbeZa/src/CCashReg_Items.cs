@@ -239,7 +239,7 @@ namespace GarbeZa
 
         /// <summary>
         /// The active lines as XML for CashRegister_ItemsList.xsl: root/Item with the line's
-        /// index, description, quantity, unit price, discount and price; "&lt;root /&gt;" when none.
+        /// index in the sale, description, quantity, unit price, discount and price; "&lt;root /&gt;" when none.
         /// </summary>
         public string sSML(CInfoToken Token)
         {
@@ -257,7 +257,6 @@ namespace GarbeZa
                 Add(oXml, Line, "cUnitPrice", Item.cUnitPrice.ToString("N2"));
                 Add(oXml, Line, "cDiscountPercent", Item.cDiscountPercent.ToString("N2"));
                 Add(oXml, Line, "cPrice", Item.cPrice.ToString("N2"));
-                Add(oXml, Line, "bFocus", i == iFocusItemIndex ? "1" : "0");
                 Root.AppendChild(Line);
             }
             StringWriter sw = new StringWriter();

@@ -470,7 +470,7 @@ namespace GarbeZa
             }
             else
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://203.0.113.10:8081/events");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["Bezeq.Url"] ?? "https://203.0.113.10:8081/events");
                 request.Method = "POST";
 
                 request.Headers.Add("Authorization", "<AUTHORIZATION_KEY>");

@@ -19,13 +19,15 @@
 //   onlineres/{target}             MidaLia.OnlineResUrl
 //   maps/api/geocode/json          Google.GeocodeUrl
 //   hook                           a self-notification url (ExternalHooker)
+//   bezeq/events                   Bezeq.Url            the alarm system's room check-in/out events (008 CData)
 // The data (cards, coupons, vouchers, terminals, rates, addresses) is put in, and what was sent is
 // read back, through control/{list}: POST a json object or array adds or replaces entries by key,
 // GET returns the list. The lists are kept in memory and saved to the data file after each change.
 // Put in: MultiPassCards, DtsMembers, IcmegaVouchers, ZCreditTerminals, ZCreditCards, Rates,
-// TurkishRates, CnnVouchers, Addresses (shapes at each service below). Written by the calls: Mails
-// (InforU, Cellact, SMTP), Sms, MultiPassTransactions, DtsUses, ZCreditTransactions, CellactFiles,
-// CellactTemplates, CallBoxCalls, SpaPlusPrices, CacheRows, Advertisers, HelpIssues, OnlineRes, Hooks.
+// TurkishRates, CnnVouchers, Addresses, Lockers (shapes at each service below; Lockers in
+// CLockStandIn.cs). Written by the calls: Mails (InforU, Cellact, SMTP), Sms, MultiPassTransactions,
+// DtsUses, ZCreditTransactions, CellactFiles, CellactTemplates, CallBoxCalls, SpaPlusPrices,
+// CacheRows, Advertisers, HelpIssues, OnlineRes, Hooks, BezeqEvents, LockFrames.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -53,27 +55,30 @@ namespace OutsideServices
         {
             { "MultiPassCards", "CardCode" }, { "DtsMembers", "MemberId" }, { "IcmegaVouchers", "barcode" },
             { "ZCreditTerminals", "TerminalNumber" }, { "ZCreditCards", "CardNumber" }, { "Rates", "Code" },
-            { "TurkishRates", "Code" }, { "CnnVouchers", "code" }, { "Addresses", "address" }
+            { "TurkishRates", "Code" }, { "CnnVouchers", "code" }, { "Addresses", "address" }, { "Lockers", "Locker" }
         };
 
         private readonly HttpListener _Listener = new HttpListener();
         private readonly string _DataFile;
         private readonly CSmtpStandIn _Smtp;
+        private readonly CLockStandIn _Lock;
         private readonly JObject _Data;
         private Thread _Thread;
 
-        public COutsideServices(string sUrl, string sDataFile, int iSmtpPort)
+        public COutsideServices(string sUrl, string sDataFile, int iSmtpPort, int iLockPort = 0)
         {
             _Listener.Prefixes.Add(sUrl.EndsWith("/") ? sUrl : sUrl + "/");
             _DataFile = sDataFile;
             _Data = sDataFile != null && File.Exists(sDataFile) ? JObject.Parse(File.ReadAllText(sDataFile)) : new JObject();
             _Smtp = new CSmtpStandIn(iSmtpPort, StoreMail);
+            _Lock = new CLockStandIn(iLockPort, this);
         }
 
         public void Start()
         {
             _Listener.Start();
             _Smtp.Start();
+            _Lock.Start();
             _Thread = new Thread(Loop) { IsBackground = true };
             _Thread.Start();
         }
@@ -82,9 +87,12 @@ namespace OutsideServices
         {
             _Listener.Close();
             _Smtp.Dispose();
+            _Lock.Dispose();
         }
 
         public int SmtpPort { get { return _Smtp.Port; } }
+
+        public int LockPort { get { return _Lock.Port; } }
 
         /// <summary>The entries of one list (a copy), e.g. "Mails", "Sms", "MultiPassCards".</summary>
         public JArray Get(string sList)
@@ -245,6 +253,15 @@ namespace OutsideServices
                     return;
                 case "maps":
                     Json(Reply, Geocode(Req.QueryString["address"]));
+                    return;
+                case "bezeq":
+                    // The Bezeq alarm system's events endpoint: each room check-in/out event (json appId,
+                    // HotelAndRoomId, status, datetime) is stored with the Authorization it came with.
+                    var Event = JObject.Parse(sBody);
+                    Event["Authorization"] = Req.Headers["Authorization"];
+                    List("BezeqEvents").Add(Event);
+                    Save();
+                    Reply.ContentType = "text/plain";
                     return;
                 case "hook":
                     List("Hooks").Add(new JObject { ["Body"] = sBody, ["Date"] = DateTime.Now });

@@ -62,6 +62,29 @@ namespace GarbeZa.Forms
             webBrowser1.DocumentText = sHtml;
         }
 
+        /// <summary>
+        /// The remark of one ref of the kind (an order, a day): shown as it is kept (tblRemarks), and
+        /// kept again when the form closes with OK.
+        /// </summary>
+        public Remark(CInfoToken Token, CMdb mdb, short iItemId, etblTextRefType_t eRefType, int iRefId)
+            : this(Token, mdb, iItemId, eRefType, RefRemark(mdb, iItemId, eRefType, iRefId).sRemark)
+        {
+            FormClosed += delegate
+            {
+                if (DialogResult != DialogResult.OK) return;
+                GalvaRix.CtblRemarkLine Line = RefRemark(mdb, iItemId, eRefType, iRefId);
+                Line.sRemark = sRemark ?? "";
+                Line.InsUpd();
+            };
+        }
+
+        private static GalvaRix.CtblRemarkLine RefRemark(CMdb mdb, short iItemId, etblTextRefType_t eRefType, int iRefId)
+        {
+            GalvaRix.CtblRemarkLine Line = new GalvaRix.CtblRemarkLine(new CDBInterface(mdb)) { iItemId = iItemId, etblTextRefType = eRefType, iRefId = iRefId, sRemark = "" };
+            Line.LoadFromDB();
+            return Line;
+        }
+
         /// <summary>ddlRemarks copies a saved remark into the text, btOk closes with the text, btCancel without it.</summary>
         public void bt_Click(string sId)
         {

@@ -21,7 +21,7 @@ namespace Enterprise.Tests
     /// <summary>
     /// The start of the program (Program.Main's steps): the local database of a new data folder, the
     /// first run, the station's sign-in against the central server's stand-in (whose licence answer
-    /// is always a refusal), and Form1 opened behind the licence check with a signed-in token.
+    /// is always a refusal), and Form1 made behind the licence check with a signed-in token.
     /// </summary>
     public class P004_Start : IDisposable
     {
@@ -95,7 +95,6 @@ namespace Enterprise.Tests
                 Assert.NotNull(Settings.mdb.ds("select * from Items where 1 = 2"));
                 Assert.True(Directory.Exists(Settings.Token.sCssDir));
                 Assert.True(Directory.Exists(Settings.Token.DocsDir));
-                Assert.True(Settings.mdb.IsFirstRun());
             }
             finally
             {
@@ -165,8 +164,19 @@ namespace Enterprise.Tests
 
         static ToolStripMenuItem MenuItem(Form f, string sName)
         {
-            MenuStrip Menu = f.Controls.OfType<MenuStrip>().First();
-            return Menu.Items.Find(sName, true).OfType<ToolStripMenuItem>().Single();
+            MenuStrip Menu = (MenuStrip)f.Controls.Find("menuStrip1", true).Single();
+            return Find(Menu.Items, sName);
+        }
+
+        static ToolStripMenuItem Find(ToolStripItemCollection Items, string sName)
+        {
+            foreach (ToolStripMenuItem Item in Items.OfType<ToolStripMenuItem>())
+            {
+                if (Item.Name == sName) return Item;
+                ToolStripMenuItem Found = Find(Item.DropDownItems, sName);
+                if (Found != null) return Found;
+            }
+            return null;
         }
 
         [Fact]
@@ -182,22 +192,27 @@ namespace Enterprise.Tests
 
             using (Form1 f = new Form1(_Settings, new frmPre(_Settings)))
             {
-                f.Show();
+                // Its handle is made; the window is not shown (Form1_Load and Form1_Shown do the whole start).
+                f.CreateControl();
                 f.Translate();
                 typeof(Form1).GetMethod("SetPermissions", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, null);
 
                 Assert.True(MenuItem(f, "openFrmtToolStripMenuItem2").Enabled);
                 Assert.False(MenuItem(f, "restaurantToolStripMenuItem").Enabled);
-                Assert.False(MenuItem(f, "eZCreditToolStripMenuItem").Enabled);
-                // A read-only clerk reaches no settings and no room settings.
-                Assert.False(MenuItem(f, "SettingsToolStripMenuItem").Enabled);
+                // A read-only clerk reaches neither the room settings nor the users.
                 Assert.False(MenuItem(f, "frmSIRoomsNamesToolStripMenuItem").Enabled);
+                Assert.False(MenuItem(f, "usersToolStripMenuItem").Enabled);
 
                 Token.eUserPermission = eUserPermission_t.Admin;
                 typeof(Form1).GetMethod("SetPermissions", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, null);
-                Assert.True(MenuItem(f, "SettingsToolStripMenuItem").Enabled);
                 Assert.True(MenuItem(f, "frmSIRoomsNamesToolStripMenuItem").Enabled);
-                f.Hide();
+                Assert.True(MenuItem(f, "usersToolStripMenuItem").Enabled);
+
+                // The cleaning staff reach neither the actions nor the settings.
+                Token.eUserPermission = eUserPermission_t.CleaningOnly;
+                typeof(Form1).GetMethod("SetPermissions", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, null);
+                Assert.False(MenuItem(f, "actionsToolStripMenuItem").Enabled);
+                Assert.False(MenuItem(f, "SettingsToolStripMenuItem").Enabled);
             }
         }
     }

@@ -4,9 +4,8 @@ using Xunit;
 using Xunit.Abstractions;
 
 // The tests share the local SQLite library, loopback ports and the X display: they run one at a time,
-// in the order of their part numbers. Under Mono the first SOAP or web-configuration call of a process
-// swaps in System.Web's configuration and empties appSettings, so the classes that read their URL
-// settings in this domain (P003) come before the parts whose code makes such calls.
+// in the order of their part numbers. Under Mono, appSettings has been seen to read empty after some
+// later parts' tests ran, so the classes that read their URL settings in this domain (P003) come first.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 [assembly: TestCollectionOrderer("Enterprise.Tests.ByPartNumber", "Enterprise.Tests")]
 

@@ -125,8 +125,10 @@ namespace EZdb
         /// <summary>The proxy kept in the station's params (sProxyAddress, iProxyPort, sProxyUsrName, sProxyPwd).</summary>
         public void FillUpProxyDetails(ref CProxyDetails ProxyDetails)
         {
+            // no stored proxy: null, as the callers' checks read it
+            if (string.IsNullOrEmpty(GetParam("sProxyAddress"))) { ProxyDetails = null; return; }
             if (ProxyDetails == null) ProxyDetails = new CProxyDetails();
-            ProxyDetails.sProxyAddress = GetParam("sProxyAddress") ?? "";
+            ProxyDetails.sProxyAddress = GetParam("sProxyAddress");
             int.TryParse(GetParam("iProxyPort"), out ProxyDetails.iProxyPort);
             ProxyDetails.sProxyUsrName = GetParam("sProxyUsrName") ?? "";
             ProxyDetails.sProxyPwd = GetParam("sProxyPwd") ?? "";

@@ -1082,6 +1082,7 @@ CREATE TABLE IF NOT EXISTS [Reservations] (
   [iBoardBase] int DEFAULT 0,
   [iChilds] int DEFAULT 0,
   [iClientId] int DEFAULT 0,
+  [iCreatedBy] int DEFAULT 0,
   [iFlag] int DEFAULT 0,
   [iInfants] int DEFAULT 0,
   [iLineId] int DEFAULT 0,
@@ -1276,6 +1277,7 @@ CREATE TABLE IF NOT EXISTS [ServiceWorkers] (
   [sEMailAdd] nvarchar(255),
   [sName] nvarchar(255),
   [sTel1] nvarchar(255),
+  [sUniqeBarcode] nvarchar(255),
   PRIMARY KEY ([iItemId], [iWorkerId])
 );
 

@@ -1,0 +1,93 @@
+// Compiled once the tests reference 004 (MidaLia): the lead defines MIDALIA with that reference.
+#if MIDALIA
+using System;
+using System.Data;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using CentralServer;
+using EZdb;
+using EZMisc;
+using MidaLia;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// The upload of work done off line (Form1's "off line to on line": CReplByLocal.ReplByLocal)
+    /// against the central-server stand-in, started here on a free loopback port.
+    /// </summary>
+    [Collection("P006_WS")]
+    public class P004_ReplByLocal : IDisposable
+    {
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P004_ReplByLocal_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly CInfoToken _Token = new CInfoToken();
+        readonly CCentralServer _Server;
+        readonly CMdb _mdb;
+
+        public P004_ReplByLocal()
+        {
+            Directory.CreateDirectory(_sDir);
+            for (int i = 0; _Server == null; i++)
+            {
+                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                string sUrl = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/";
+                l.Stop();
+                CCentralServer Server = new CCentralServer(sUrl, _sDir + "server.db");
+                try
+                {
+                    Server.Start();
+                    _Server = Server;
+                    CWebService.sServiceUrl = sUrl + "Service.asmx";
+                }
+                catch (Exception) when (i < 5)
+                {
+                    Server.Dispose();
+                }
+            }
+
+            _Token.sDataDir = _sDir;
+            _Token.iItemId = 1;
+            _Token.iLoginItemId = 1;
+            for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null && _Token.sQueriesDir == ""; d = d.Parent)
+                if (Directory.Exists(Path.Combine(d.FullName, "004_MidaLia", "Queries"))) _Token.sQueriesDir = Path.Combine(d.FullName, "004_MidaLia", "Queries");
+            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
+            _mdb = new CMdb(_Token, _sDir + "log.txt");
+            _mdb.Upgrade4();
+        }
+
+        public void Dispose()
+        {
+            _mdb.Dispose();
+            _Server.Dispose();
+            try { Directory.Delete(_sDir, true); } catch { }
+        }
+
+        [Fact]
+        public void Reservation_WrittenOffLine_IsUploaded_AndStandsOnTheServer()
+        {
+            string sNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            string sStart = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd");
+            string sEnd = DateTime.Today.AddDays(5).ToString("yyyy-MM-dd");
+            Assert.True(_mdb.ExecuteSQL("insert into Orders (iItemId, iOrderId, iLineType, iClientId, cPrice, dtStart, dtEnd, dtCreated, dtUpdate, dtRepl) " +
+                "values (1, 41, 0, 0, 800, '" + sStart + "', '" + sEnd + "', '" + sNow + "', '" + sNow + "', '" + sNow + "')"));
+            Assert.True(_mdb.ExecuteSQL("insert into Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iLineStatus, iAdults, cPrice, sRemark, dtStart, dtEnd, dtCreated, dtUpdate, dtRepl) " +
+                "values (1, 17, 41, 0, 2, 1, 2, 800, 'sea view', '" + sStart + "', '" + sEnd + "', '" + sNow + "', '" + sNow + "', '" + sNow + "')"));
+
+            // The window Form1 uses when the station comes back on line.
+            Assert.True(CReplByLocal.ReplByLocal(_Token, _mdb, new DateTime(2001, 2, 2), DateTime.Now.AddYears(2)));
+
+            Directory.CreateDirectory("/tmp/h7dbg/C:\\MidaLia"); Environment.CurrentDirectory = "/tmp/h7dbg";
+            File.WriteAllText("/tmp/h7-dbg.txt", "other=" + CReplByLocal.ReplByLocal_OtherTables(_Token, _mdb, new DateTime(2001, 2, 2)));
+            CWebService Service = new CWebService(_Token);
+            DataRow[] aRes = Service.dstblRepl(1, "Reservations", "01/01/2001", 1).Tables[0].Select("iLineId = 17");
+            Assert.Single(aRes);
+            Assert.Equal(41, Convert.ToInt32(aRes[0]["iOrderId"]));
+            Assert.Equal(800m, Convert.ToDecimal(aRes[0]["cPrice"]));
+            Assert.Equal("sea view", aRes[0]["sRemark"]);
+            Assert.Single(Service.dstblRepl(1, "Orders", "01/01/2001", 1).Tables[0].Select("iOrderId = 41"));
+        }
+    }
+}
+#endif

@@ -78,8 +78,9 @@ namespace Enterprise.Tests
             // The window Form1 uses when the station comes back on line.
             Assert.True(CReplByLocal.ReplByLocal(_Token, _mdb, new DateTime(2001, 2, 2), DateTime.Now.AddYears(2)));
 
-            Directory.CreateDirectory("/tmp/h7dbg/C:\\MidaLia"); Environment.CurrentDirectory = "/tmp/h7dbg";
-            File.WriteAllText("/tmp/h7-dbg.txt", "other=" + CReplByLocal.ReplByLocal_OtherTables(_Token, _mdb, new DateTime(2001, 2, 2)));
+            // Then the settings tables, as Form1 goes on (CAgent.TransferOffLineToOnLine_OtherTables).
+            Assert.True(CReplByLocal.ReplByLocal_OtherTables(_Token, _mdb, new DateTime(2001, 2, 2)));
+
             CWebService Service = new CWebService(_Token);
             DataRow[] aRes = Service.dstblRepl(1, "Reservations", "01/01/2001", 1).Tables[0].Select("iLineId = 17");
             Assert.Single(aRes);

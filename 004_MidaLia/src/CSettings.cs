@@ -1385,7 +1385,7 @@ namespace MidaLia
             mdb.SetParam("Form1PosSize", "800,600,0,0");
             mdb.SetParam("Form1WindowState", "Normal");
             mdb.SetParam("Mails_Bcc_Bulk", "7");
-            mdb.SetParam("frmResMode", ((int)FormResMode_t.Regular).ToString());
+            mdb.SetParam("frmResMode", ((int)FormResMode_t.ByRoom).ToString());
             if (Token.eLang == eLang_t.Heb)
             {
                 mdb.SetParam(Token.iParentItemId, "FirstDayOfWeek", "1");

@@ -221,6 +221,7 @@ CREATE TABLE IF NOT EXISTS [Agents] (
   [iClientId] int DEFAULT 0,
   [iLineStatus] int DEFAULT 0,
   [iPriceLevel] int DEFAULT 0,
+  [sName] nvarchar(255),
   PRIMARY KEY ([iItemId], [iAgentId])
 );
 

@@ -10,7 +10,6 @@ using Xunit;
 
 namespace Enterprise.Tests
 {
-    [Collection("P006_WS")] // runs alone: it binds a free port it picked beforehand
     public class P009_EzEndpoint
     {
         [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]

@@ -126,9 +126,10 @@ namespace EZdb
         public void FillUpProxyDetails(ref CProxyDetails ProxyDetails)
         {
             // no stored proxy: null, as the callers' checks read it
-            if (string.IsNullOrEmpty(GetParam("sProxyAddress"))) { ProxyDetails = null; return; }
+            string sAddress = GetParam("sProxyAddress");
+            if (string.IsNullOrEmpty(sAddress)) { ProxyDetails = null; return; }
             if (ProxyDetails == null) ProxyDetails = new CProxyDetails();
-            ProxyDetails.sProxyAddress = GetParam("sProxyAddress");
+            ProxyDetails.sProxyAddress = sAddress;
             int.TryParse(GetParam("iProxyPort"), out ProxyDetails.iProxyPort);
             ProxyDetails.sProxyUsrName = GetParam("sProxyUsrName") ?? "";
             ProxyDetails.sProxyPwd = GetParam("sProxyPwd") ?? "";

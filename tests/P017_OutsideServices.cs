@@ -298,6 +298,22 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Logo_FoundOnTheImageHost_BranchFallsBackToHeadOffice() { Run(nameof(Logo)); }
+
+        // A branch with no logo of its own gets the head office's; the greeting picture falls back to the shared one.
+        static void Logo()
+        {
+            var Params = new GalvaRix.ResConfirmationParams();
+            Assert.Equal("", Params.sLogo_FromSite(12, 3));
+            Put("Images", new[] { new { Path = "12/Logo.jpg", Base64 = "/9j/" }, new { Path = "12/2/Greet_3.png", Base64 = "iVBO" } });
+            Assert.Equal(Url + "images/12/Logo.jpg", Params.sLogo_FromSite(12, 3));
+            Assert.Equal(Url + "images/12/Logo.jpg", EldeTro.CMisc.OnlineLogoPath(12, 3));
+            var GreetPicLink = typeof(MidaLia.Form1).Assembly.GetType("MidaLia.CMailing").GetMethod("GreetPicLink");
+            Assert.Equal(Url + "images/12/2/Greet_3.png", GreetPicLink.Invoke(null, new object[] { (short)2, (short)3, (short)12 }));
+            Assert.Equal(Url + "images/zimclient/Greet_3.jpg", GreetPicLink.Invoke(null, new object[] { (short)1, (short)3, (short)12 }));
+        }
+
+        [Fact]
         public void ZCredit_ChargeRefusedUnpaid_UntilTheCardIsPutIn() { Run(nameof(ZCredit)); }
 
         static void ZCredit()

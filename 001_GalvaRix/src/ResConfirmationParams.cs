@@ -7,6 +7,7 @@ namespace GalvaRix
 {
     public class ResConfirmationParams
     {
+        private static readonly string sImagesUrl = System.Configuration.ConfigurationManager.AppSettings["Images.Url"] ?? "https://secure.logohost.example/Images/";
         /// <summary>
         /// if we order a reservation we have confirmation
         /// </summary>
@@ -294,7 +295,7 @@ namespace GalvaRix
             // Probes the hosted logo with a HEAD request so only headers are fetched; the PNG path
             // is tried first and the JPG path only when that request throws, so a site holding
             // both files always yields the PNG link.
-            string sURL = "https://secure.logohost.example/Images/" + iItemId.ToString() + (iItemBranchId > 0 ? "/" + iItemBranchId.ToString() : "") + "/Logo.png";
+            string sURL = sImagesUrl + iItemId.ToString() + (iItemBranchId > 0 ? "/" + iItemBranchId.ToString() : "") + "/Logo.png";
 
             System.Net.HttpWebResponse objResponse = null;
             var req = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(sURL);
@@ -316,7 +317,7 @@ namespace GalvaRix
 
             if (!bFound)
             {
-                sURL = "https://secure.logohost.example/Images/" + iItemId.ToString() + (iItemBranchId > 0 ? "/" + iItemBranchId.ToString() : "") + "/Logo.jpg";
+                sURL = sImagesUrl + iItemId.ToString() + (iItemBranchId > 0 ? "/" + iItemBranchId.ToString() : "") + "/Logo.jpg";
                 //
                 //DIV
                 //

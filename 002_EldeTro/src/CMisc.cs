@@ -10,6 +10,7 @@ namespace EldeTro
 {
 	public static class CMisc
 	{
+	    private static readonly string sImagesUrl = System.Configuration.ConfigurationManager.AppSettings["Images.Url"] ?? "https://secure.example/Images/";
 	    public static void SetiMonthiDays(DateTime dtStart, int iNigths, ref int iMonth, ref int iDays)
 	    {
 			iMonth = iDays = 0;;
@@ -243,7 +244,7 @@ namespace EldeTro
         string sFile = "";
         try
         {
-            string s = string.Format("https://secure.example/Images/{0}/{1}//Logo.png", iItemId, iItemBranchId);
+            string s = string.Format(sImagesUrl + "{0}/{1}//Logo.png", iItemId, iItemBranchId);
             HttpWebResponse res = null;
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(s);
             req.Method = "HEAD";
@@ -262,7 +263,7 @@ namespace EldeTro
             }
             if (!bIsOk)
             {
-                s = string.Format("https://secure.example/Images/{0}/{1}//Logo.jpg", iItemId, iItemBranchId);
+                s = string.Format(sImagesUrl + "{0}/{1}//Logo.jpg", iItemId, iItemBranchId);
                 req = (HttpWebRequest)WebRequest.Create(s);
                 req.Method = "HEAD";
                 try
@@ -299,7 +300,7 @@ namespace EldeTro
         string sFile = "";
         try
         {
-            string s = "https://secure.example/Images/" + iItemId.ToString() + "/Logo.png";
+            string s = sImagesUrl + iItemId.ToString() + "/Logo.png";
             HttpWebResponse res = null;
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(s);
             req.Method = "HEAD";
@@ -318,7 +319,7 @@ namespace EldeTro
             }
             if (!bIsOk)
             {
-                s = "https://secure.example/Images/" + iItemId.ToString() + "/Logo.jpg";
+                s = sImagesUrl + iItemId.ToString() + "/Logo.jpg";
                 req = (HttpWebRequest)WebRequest.Create(s);
                 req.Method = "HEAD";
                 try

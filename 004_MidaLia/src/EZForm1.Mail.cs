@@ -22,6 +22,7 @@ namespace MidaLia
     /// </summary>
     class CMailing
     {
+        private static readonly String sImagesUrl = System.Configuration.ConfigurationManager.AppSettings["Images.Url"] ?? "https://secure.site.example/images/";
         private String _sMailUsrName = "";
         private String _sMailPwd = "";
         private String _sEmailFrom;
@@ -333,7 +334,7 @@ namespace MidaLia
             // Only argument {1} (Greet) is used in the file name. Lang appears only as a folder in
             // the path.
             String sPic = String.Format("Greet_{1}", Lang, Greet);
-            String sShortRoot = String.Format("https://secure.site.example/images/{0}/{1}/{2}",
+            String sShortRoot = String.Format(sImagesUrl + "{0}/{1}/{2}",
                 ItemId, Lang, sPic);
 
             try
@@ -369,7 +370,7 @@ namespace MidaLia
             {
                 // The fallback ignores the item and language folders and always uses the .jpg
                 // name.
-                sPicRoot = String.Format("https://secure.site.example/images/zimclient/{0}",
+                sPicRoot = String.Format(sImagesUrl + "zimclient/{0}",
                     String.Format("{0}.jpg", sPic));
             }
 

@@ -20,11 +20,13 @@
 //   maps/api/geocode/json          Google.GeocodeUrl
 //   hook                           a self-notification url (ExternalHooker)
 //   bezeq/events                   Bezeq.Url            the alarm system's room check-in/out events (008 CData)
+//   images/{item}[/{branch}]/Logo.{png|jpg}, images/{item}/{lang}/Greet_{n}.{jpg|png}  Images.Url (= .../images/)
+//                                  the vendor's image host: the sites' logos and greeting pictures
 // The data (cards, coupons, vouchers, terminals, rates, addresses) is put in, and what was sent is
 // read back, through control/{list}: POST a json object or array adds or replaces entries by key,
 // GET returns the list. The lists are kept in memory and saved to the data file after each change.
 // Put in: MultiPassCards, DtsMembers, IcmegaVouchers, ZCreditTerminals, ZCreditCards, Rates,
-// TurkishRates, CnnVouchers, Addresses, Lockers (shapes at each service below; Lockers in
+// TurkishRates, CnnVouchers, Addresses, Images (Path under images/, Base64 content), Lockers (shapes at each service below; Lockers in
 // CLockStandIn.cs). Written by the calls: Mails (InforU, Cellact, SMTP), Sms, MultiPassTransactions,
 // DtsUses, ZCreditTransactions, CellactFiles, CellactTemplates, CallBoxCalls, SpaPlusPrices,
 // CacheRows, Advertisers, HelpIssues, OnlineRes, Hooks, BezeqEvents, LockFrames.
@@ -55,7 +57,7 @@ namespace OutsideServices
         {
             { "MultiPassCards", "CardCode" }, { "DtsMembers", "MemberId" }, { "IcmegaVouchers", "barcode" },
             { "ZCreditTerminals", "TerminalNumber" }, { "ZCreditCards", "CardNumber" }, { "Rates", "Code" },
-            { "TurkishRates", "Code" }, { "CnnVouchers", "code" }, { "Addresses", "address" }, { "Lockers", "Locker" }
+            { "TurkishRates", "Code" }, { "CnnVouchers", "code" }, { "Addresses", "address" }, { "Images", "Path" }, { "Lockers", "Locker" }
         };
 
         private readonly HttpListener _Listener = new HttpListener();
@@ -162,6 +164,7 @@ namespace OutsideServices
             public int Status = 200;
             public string ContentType = "text/xml; charset=utf-8";
             public string Body = "";
+            public byte[] Bytes;
         }
 
         private void Answer(HttpListenerContext Ctx)
@@ -177,7 +180,7 @@ namespace OutsideServices
             {
                 Reply = new CReply { Status = 500, ContentType = "text/plain", Body = Ex.Message };
             }
-            var Bytes = Encoding.UTF8.GetBytes(Reply.Body);
+            var Bytes = Reply.Bytes ?? Encoding.UTF8.GetBytes(Reply.Body);
             Ctx.Response.StatusCode = Reply.Status;
             Ctx.Response.ContentType = Reply.ContentType;
             Ctx.Response.ContentLength64 = Bytes.Length;
@@ -262,6 +265,16 @@ namespace OutsideServices
                     List("BezeqEvents").Add(Event);
                     Save();
                     Reply.ContentType = "text/plain";
+                    return;
+                case "images":
+                    // A stored picture is served (a HEAD gets its headers only); empty folders in
+                    // the path (".../Images/12/3//Logo.png") are skipped.
+                    string sImage = String.Join("/", aPath.Skip(1).Where(s => s != ""));
+                    var Image = List("Images").FirstOrDefault(i => String.Equals((string)i["Path"], sImage, StringComparison.OrdinalIgnoreCase));
+                    if (Image == null)
+                        break;
+                    Reply.ContentType = sImage.EndsWith(".png", StringComparison.OrdinalIgnoreCase) ? "image/png" : "image/jpeg";
+                    Reply.Bytes = Convert.FromBase64String((string)Image["Base64"]);
                     return;
                 case "hook":
                     List("Hooks").Add(new JObject { ["Body"] = sBody, ["Date"] = DateTime.Now });

@@ -15,6 +15,7 @@ namespace GalvaRix.Invoices
 {
     public class Invoice : BBCInvoice
     {
+        private static readonly string sImagesUrl = System.Configuration.ConfigurationManager.AppSettings["Images.Url"] ?? "https://images.example/Images/";
         BCDBInterface _DBInterface;
         short _iLang;
         short _iItemId;
@@ -1149,7 +1150,7 @@ namespace GalvaRix.Invoices
                     // present. Each document build therefore makes up to two network requests.
                     try
                     {
-                        string sLogoUrl = "https://images.example/Images/" + _iItemId.ToString() + "/Logo.png";
+                        string sLogoUrl = sImagesUrl + _iItemId.ToString() + "/Logo.png";
                          
                        
                         HttpWebResponse response = null;
@@ -1175,7 +1176,7 @@ namespace GalvaRix.Invoices
                        
                         if (!exists)
                         {
-                            sLogoUrl = "https://images.example/Images/" + _iItemId.ToString() + "/Logo.jpg";
+                            sLogoUrl = sImagesUrl + _iItemId.ToString() + "/Logo.jpg";
                             request = (HttpWebRequest)WebRequest.Create(sLogoUrl);
                             request.Method = "HEAD";
                            

@@ -1,5 +1,3 @@
-// Compiled once the tests reference 004 (MidaLia): the lead defines MIDALIA with that reference.
-#if MIDALIA
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -30,17 +28,13 @@ namespace Enterprise.Tests
 
         public P004_Boards()
         {
-            Directory.CreateDirectory(_sDir);
             CInfoToken Token = new CInfoToken();
             Token.sDataDir = _sDir;
             Token.iItemId = 1;
-            Token.sQueriesDir = RepoDir("Queries");
-            File.WriteAllBytes(Token.sMdbPath, new byte[0]);
-            _mdb = new CMdb(Token, _sDir + "log.txt");
-            Assert.True(_mdb.Upgrade4());
+            Token.sQueriesDir = Shared.RepoDir("Queries");
+            _mdb = Shared.LocalDb(Token);
             _dbi = new CDBInterface(_mdb);
-            Token.Cache = new GalvaRix.Cache.CCache(_dbi);
-            Token.Dictionary = new CDictionary(new CDBInterface(_mdb, (CWebService)null, Token.Cache), Token.eLang);
+            Shared.SignIn(Token, _mdb);
             Token.AddItem(new CItem { iItemId = 1, iParentItemId = 1, sName = "Hotel" });
             _Settings = new CSettings { Token = Token, mdb = _mdb };
             _dtMonday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
@@ -63,17 +57,6 @@ namespace Enterprise.Tests
             try { Directory.Delete(_sDir, true); } catch { }
         }
 
-        /// <summary>A folder of 004_MidaLia, found above the test assembly.</summary>
-        internal static string RepoDir(string sName)
-        {
-            for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
-            {
-                string s = Path.Combine(d.FullName, "004_MidaLia", sName);
-                if (Directory.Exists(s)) return s;
-            }
-            throw new DirectoryNotFoundException(sName);
-        }
-
         void Stay(int iOrderId, int iLineId, int iClientId, short iRoomId, DateTime dtStart, DateTime dtEnd, string sIn, string sOut)
         {
             Ins("Orders", "iItemId", (short)1, "iOrderId", iOrderId, "iLineType", (short)0, "iClientId", iClientId, "iPayClientId", iClientId, "iParentItemId", (short)1, "iStatus", (short)1,
@@ -85,15 +68,7 @@ namespace Enterprise.Tests
 
         void Ins(string sTable, params object[] a)
         {
-            List<EzSqlParam> p = new List<EzSqlParam>();
-            List<string> cols = new List<string>();
-            for (int i = 0; i < a.Length; i += 2)
-            {
-                cols.Add((string)a[i]);
-                object v = a[i + 1];
-                p.Add(new EzSqlParam(v is DateTime ? SqlDbType.DateTime : v is bool ? SqlDbType.Bit : v is decimal ? SqlDbType.Money : v is string ? SqlDbType.NVarChar : SqlDbType.Int, v, "@" + a[i]));
-            }
-            Assert.True(_mdb.ExecuteSQL("insert into " + sTable + " (" + string.Join(", ", cols) + ") values (@" + string.Join(", @", cols) + ")", p.ToArray()));
+            Shared.Ins(_mdb, sTable, a);
         }
 
         [Fact]
@@ -199,52 +174,42 @@ namespace Enterprise.Tests
             Assert.DoesNotContain(ds.Tables[0].Rows.Cast<DataRow>(), r => r["sFullName"].ToString() == "Levi");
         }
     }
-}
-#endif
 
-namespace Enterprise.Tests
-{
     /// <summary>The marketing and inquiries screens (GarbeZa.Forms), on a local database made by CMdb.Upgrade4.</summary>
-    public class P004_Marketing : System.IDisposable
+    public class P004_Marketing : IDisposable
     {
-        readonly string _sDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "P004_Mkt_" + System.Guid.NewGuid().ToString("N")) + System.IO.Path.DirectorySeparatorChar;
-        readonly EZdb.CMdb _mdb;
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P004_Mkt_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly CMdb _mdb;
 
         public P004_Marketing()
         {
-            System.IO.Directory.CreateDirectory(_sDir);
-            EZMisc.CInfoToken Token = new EZMisc.CInfoToken { sDataDir = _sDir, iItemId = 1 };
-            for (System.IO.DirectoryInfo d = new System.IO.DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory); d != null && Token.sQueriesDir == ""; d = d.Parent)
-                if (System.IO.Directory.Exists(System.IO.Path.Combine(d.FullName, "004_MidaLia", "Queries"))) Token.sQueriesDir = System.IO.Path.Combine(d.FullName, "004_MidaLia", "Queries");
-            System.IO.File.WriteAllBytes(Token.sMdbPath, new byte[0]);
-            _mdb = new EZdb.CMdb(Token, _sDir + "log.txt");
-            Xunit.Assert.True(_mdb.Upgrade4());
-            Xunit.Assert.True(_mdb.ExecuteSQL("insert into Clients (iItemId, iClientId, sFullName) values (1, 5, 'Cohen')", new EZdb.EzSqlParam[0]));
+            _mdb = Shared.LocalDb(new CInfoToken { sDataDir = _sDir, iItemId = 1, sQueriesDir = Shared.RepoDir("Queries") });
+            Assert.True(_mdb.ExecuteSQL("insert into Clients (iItemId, iClientId, sFullName) values (1, 5, 'Cohen')", new EzSqlParam[0]));
         }
 
         public void Dispose()
         {
             _mdb.Dispose();
-            try { System.IO.Directory.Delete(_sDir, true); } catch { }
+            try { Directory.Delete(_sDir, true); } catch { }
         }
 
-        [Xunit.Fact]
+        [Fact]
         public void Inquiries_ListTheContactsDueThisWeekUntilClosed()
         {
             var Mkt = new GarbeZa.Forms.Marketing(_mdb.Token, _mdb, 1) { iClientId = 5 };
             int iHeader = Mkt.NewConnection(0, "Wedding");
-            Xunit.Assert.True(Mkt.AddLine(iHeader, 1, System.DateTime.Today.AddDays(2), 3, "call back"));
+            Assert.True(Mkt.AddLine(iHeader, 1, DateTime.Today.AddDays(2), 3, "call back"));
 
             var Inq = new GarbeZa.Forms.Inquiries(_mdb, _mdb.Token, 1);
-            Inq.dtStart = System.DateTime.Today;
-            Xunit.Assert.Contains("<sFullName>Cohen</sFullName>", Inq.sXml);
-            Xunit.Assert.Contains("<sSummary>call back</sSummary>", Inq.sXml);
+            Inq.dtStart = DateTime.Today;
+            Assert.Contains("<sFullName>Cohen</sFullName>", Inq.sXml);
+            Assert.Contains("<sSummary>call back</sSummary>", Inq.sXml);
 
             Inq.bt_Click("Close;" + iHeader);
             Mkt.RefreshDisplay();
-            Xunit.Assert.Contains("<iStatus>255</iStatus>", Mkt.sXml);
+            Assert.Contains("<iStatus>255</iStatus>", Mkt.sXml);
             Inq.bt_Click("Next");
-            Xunit.Assert.DoesNotContain("call back", Inq.sXml);
+            Assert.DoesNotContain("call back", Inq.sXml);
         }
     }
 }

@@ -1,10 +1,6 @@
-// Compiled once the tests reference 004 (MidaLia): the lead defines MIDALIA with that reference.
-#if MIDALIA
 using System;
 using System.Data;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using CentralServer;
 using EZdb;
 using EZMisc;
@@ -28,33 +24,13 @@ namespace Enterprise.Tests
         public P004_ReplByLocal()
         {
             Directory.CreateDirectory(_sDir);
-            for (int i = 0; _Server == null; i++)
-            {
-                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                string sUrl = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/";
-                l.Stop();
-                CCentralServer Server = new CCentralServer(sUrl, _sDir + "server.db");
-                try
-                {
-                    Server.Start();
-                    _Server = Server;
-                    CWebService.sServiceUrl = sUrl + "Service.asmx";
-                }
-                catch (Exception) when (i < 5)
-                {
-                    Server.Dispose();
-                }
-            }
+            _Server = Shared.StartCentralServer(_sDir + "server.db");
 
             _Token.sDataDir = _sDir;
             _Token.iItemId = 1;
             _Token.iLoginItemId = 1;
-            for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null && _Token.sQueriesDir == ""; d = d.Parent)
-                if (Directory.Exists(Path.Combine(d.FullName, "004_MidaLia", "Queries"))) _Token.sQueriesDir = Path.Combine(d.FullName, "004_MidaLia", "Queries");
-            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
-            _mdb = new CMdb(_Token, _sDir + "log.txt");
-            _mdb.Upgrade4();
+            _Token.sQueriesDir = Shared.RepoDir("Queries");
+            _mdb = Shared.LocalDb(_Token);
         }
 
         public void Dispose()
@@ -91,4 +67,3 @@ namespace Enterprise.Tests
         }
     }
 }
-#endif

@@ -1,7 +1,4 @@
-// Compiled once the tests reference 004 (MidaLia): the lead defines MIDALIA with that reference.
-#if MIDALIA
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -33,25 +30,20 @@ namespace Enterprise.Tests
 
         public P004_Reports()
         {
-            Directory.CreateDirectory(_sDir);
             _Token.sDataDir = _sDir;
             _Token.iItemId = 1;
             _Token.eLang = eLang_t.Esh;
-            _Token.sQueriesDir = RepoDir("Queries");
+            _Token.sQueriesDir = Shared.RepoDir("Queries");
             _Token.sXmlXslDir = _sDir + "XmlXsl" + Path.DirectorySeparatorChar;
             _Token.sCssDir = _sDir;
             _Token.DocsDir = _sDir + "Docs";
-            XslFactory.sShippedXslDir = RepoDir("XmlXsl");
-            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
-            _mdb = new CMdb(_Token, _sDir + "log.txt");
-            Assert.True(_mdb.Upgrade4());
+            XslFactory.sShippedXslDir = Shared.RepoDir("XmlXsl");
+            _mdb = Shared.LocalDb(_Token);
             _Settings.Token = _Token;
             _Settings.mdb = _mdb;
 
-            // What CSettings.Init gives the token at the program's start.
             CDBInterface dbi = new CDBInterface(_mdb);
-            _Token.Cache = new GalvaRix.Cache.CCache(dbi);
-            _Token.Dictionary = new CDictionary(new CDBInterface(_mdb, (CWebService)null, _Token.Cache), _Token.eLang);
+            Shared.SignIn(_Token, _mdb);
             _Token.AddItem(new CItem { iItemId = 1, iParentItemId = 1, sName = "Hotel" });
             Ins("Items", "iItemId", (short)1, "iParentItemId", (short)0, "iChainStatus", 0, "sName", "Hotel", "iItemType", (short)0, "sHPNumber", "514000001");
             Assert.Equal(1, dbi.Upsert_SubItem(new CSubItemDetails { iItemId = 1, iSubItemId = 1, sName = "Double", iQty = 2, iSort = 1, iStandardPersons = 2, iMaxPersons = 3 }));
@@ -91,27 +83,7 @@ namespace Enterprise.Tests
 
         void Ins(string sTable, params object[] a)
         {
-            List<EzSqlParam> p = new List<EzSqlParam>();
-            List<string> cols = new List<string>();
-            for (int i = 0; i < a.Length; i += 2)
-            {
-                cols.Add((string)a[i]);
-                object v = a[i + 1];
-                p.Add(new EzSqlParam(v is DateTime ? SqlDbType.DateTime : v is bool ? SqlDbType.Bit : v is decimal ? SqlDbType.Money : v is string ? SqlDbType.NVarChar : SqlDbType.Int, v, "@" + a[i]));
-            }
-            Assert.True(_mdb.ExecuteSQL("insert into " + sTable + " (" + string.Join(", ", cols) + ") values (@" + string.Join(", @", cols) + ")", p.ToArray()));
-        }
-
-        /// <summary>A folder of 004_MidaLia, found above the test assembly.</summary>
-        static string RepoDir(string sName)
-        {
-            foreach (string sStart in new[] { Path.GetDirectoryName(typeof(P004_Reports).Assembly.Location), AppDomain.CurrentDomain.BaseDirectory, Directory.GetCurrentDirectory() })
-                for (DirectoryInfo d = new DirectoryInfo(sStart); d != null; d = d.Parent)
-                {
-                    string s = Path.Combine(d.FullName, "004_MidaLia", sName);
-                    if (Directory.Exists(s)) return s + Path.DirectorySeparatorChar;
-                }
-            throw new DirectoryNotFoundException("004_MidaLia/" + sName);
+            Shared.Ins(_mdb, sTable, a);
         }
 
         static XmlDocument Xml(string s)
@@ -229,4 +201,3 @@ namespace Enterprise.Tests
         }
     }
 }
-#endif

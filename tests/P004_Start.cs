@@ -1,12 +1,8 @@
-// Compiled once the tests reference 004 (MidaLia): the lead defines MIDALIA with that reference.
-#if MIDALIA
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using CentralServer;
@@ -30,18 +26,14 @@ namespace Enterprise.Tests
 
         public P004_Start()
         {
-            Directory.CreateDirectory(_sDir);
             CInfoToken Token = new CInfoToken();
             Token.sDataDir = _sDir;
             Token.iItemId = 1;
             Token.iLoginItemId = 1;
             Token.Forms = new FormsCollection();
             Token.GeneralEvent = new CGeneralEvent();
-            File.WriteAllBytes(Token.sMdbPath, new byte[0]);
-            CMdb mdb = new CMdb(Token, _sDir + "log.txt");
-            Assert.True(mdb.Upgrade4());
-            Token.Cache = new GalvaRix.Cache.CCache(new CDBInterface(mdb));
-            Token.Dictionary = new CDictionary(new CDBInterface(mdb, (CWebService)null, Token.Cache), Token.eLang);
+            CMdb mdb = Shared.LocalDb(Token);
+            Shared.SignIn(Token, mdb);
             _Settings = new CSettings { Token = Token, mdb = mdb };
         }
 
@@ -119,18 +111,8 @@ namespace Enterprise.Tests
         [Fact]
         public void Load_TheExpiredLicenceIsRefused_AndLoadReturnsFalse()
         {
-            CCentralServer Server = null;
             string sOldUrl = CWebService.sServiceUrl;
-            for (int i = 0; Server == null; i++)
-            {
-                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                string sUrl = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/";
-                l.Stop();
-                CCentralServer s = new CCentralServer(sUrl, _sDir + "server.db");
-                try { s.Start(); Server = s; CWebService.sServiceUrl = sUrl + "Service.asmx"; }
-                catch (Exception) when (i < 5) { s.Dispose(); }
-            }
+            CCentralServer Server = Shared.StartCentralServer(_sDir + "server.db");
             try
             {
                 // A station signed in before, whose licence ran out: its Settings.dat keeps the old date.
@@ -217,4 +199,3 @@ namespace Enterprise.Tests
         }
     }
 }
-#endif

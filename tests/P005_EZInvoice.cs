@@ -18,11 +18,8 @@ namespace Enterprise.Tests
 
         public P005_RptZ()
         {
-            Directory.CreateDirectory(_sDir);
             _Token.sDataDir = _sDir;
-            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
-            _mdb = new CMdb(_Token, _sDir + "log.txt");
-            _mdb.Upgrade4();
+            _mdb = Shared.LocalDb(_Token);
             // Register 2: an invoice, a receipt paid with two tenders, an invoice-receipt; register 3: a receipt.
             Doc(1, eInvoiceType_t.Invoice, 100, 2);
             Doc(2, eInvoiceType_t.Reciept, 100, 2, "1,60", "3,40");

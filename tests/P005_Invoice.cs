@@ -27,15 +27,12 @@ namespace Enterprise.Tests
 
         public P005_Invoice()
         {
-            Directory.CreateDirectory(_sDir);
             _Token.sDataDir = _sDir;
             _Token.sXmlXslDir = _sDir + "XmlXsl"; // the printed document's XSL, laid out from the shipped ones
-            CalvoNix.XslFactory.sShippedXslDir = P016_Views.XslDir();
+            CalvoNix.XslFactory.sShippedXslDir = Shared.RepoDir("XmlXsl");
             _Token.iItemId = 1;
             _Token.AddItem(new CItem { iItemId = 1, iInvoiceItemId = 1, iParentItemId = 1 });
-            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
-            _mdb = new CMdb(_Token, _sDir + "log.txt");
-            Assert.True(_mdb.Upgrade4());
+            _mdb = Shared.LocalDb(_Token);
             _Token.Dictionary = new CDictionary(new CDBInterface(_mdb), eLang_t.Esh);
             _Token.Cache = new GalvaRix.Cache.CCache(new CDBInterface(_mdb));
             _mdb.SetParam(1, "cVat", "17");
@@ -54,15 +51,7 @@ namespace Enterprise.Tests
 
         void Ins(string sTable, params object[] a)
         {
-            var cols = new List<string>();
-            var p = new List<EzSqlParam>();
-            for (int i = 0; i < a.Length; i += 2)
-            {
-                cols.Add((string)a[i]);
-                object v = a[i + 1];
-                p.Add(new EzSqlParam(v is DateTime ? SqlDbType.DateTime : v is decimal ? SqlDbType.Money : v is string ? SqlDbType.NVarChar : SqlDbType.Int, v, "@" + a[i]));
-            }
-            Assert.True(_mdb.ExecuteSQL("insert into " + sTable + " (" + string.Join(", ", cols) + ") values (@" + string.Join(", @", cols) + ")", p.ToArray()));
+            Shared.Ins(_mdb, sTable, a);
         }
 
         /// <summary>The form for order 12, its page completed (the engine-less browser never completes it itself).</summary>

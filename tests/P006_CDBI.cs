@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -26,13 +25,10 @@ namespace Enterprise.Tests
 
         public P006_CDBI()
         {
-            Directory.CreateDirectory(_sDir);
             CInfoToken Token = new CInfoToken();
             Token.sDataDir = _sDir;
             Token.iItemId = 1;
-            File.WriteAllBytes(Token.sMdbPath, new byte[0]);
-            _mdb = new CMdb(Token, _sDir + "log.txt");
-            Assert.True(_mdb.Upgrade4());
+            _mdb = Shared.LocalDb(Token);
             _dbi = new CDBInterface(_mdb);
 
             // What the program writes itself goes through its own writes; the rest is inserted.
@@ -58,15 +54,7 @@ namespace Enterprise.Tests
 
         void Ins(string sTable, params object[] a)
         {
-            List<EzSqlParam> p = new List<EzSqlParam>();
-            List<string> cols = new List<string>();
-            for (int i = 0; i < a.Length; i += 2)
-            {
-                cols.Add((string)a[i]);
-                object v = a[i + 1];
-                p.Add(new EzSqlParam(v is DateTime ? SqlDbType.DateTime : v is bool ? SqlDbType.Bit : v is decimal ? SqlDbType.Money : v is string ? SqlDbType.NVarChar : SqlDbType.Int, v, "@" + a[i]));
-            }
-            Assert.True(_mdb.ExecuteSQL("insert into " + sTable + " (" + string.Join(", ", cols) + ") values (@" + string.Join(", @", cols) + ")", p.ToArray()));
+            Shared.Ins(_mdb, sTable, a);
         }
 
         [Fact]

@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using CentralServer;
 using EldeTro;
 using EZdb;
@@ -38,32 +36,12 @@ namespace Enterprise.Tests
         public P006_WS_CentralServer()
         {
             Directory.CreateDirectory(_sDir);
-            // A free loopback port, tried again should another process take it first.
-            for (int i = 0; _Server == null; i++)
-            {
-                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                string sUrl = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/";
-                l.Stop();
-                CCentralServer Server = new CCentralServer(sUrl, _sDir + "server.db");
-                try
-                {
-                    Server.Start();
-                    _Server = Server;
-                    CWebService.sServiceUrl = sUrl + "Service.asmx";
-                }
-                catch (Exception) when (i < 5)
-                {
-                    Server.Dispose();
-                }
-            }
+            _Server = Shared.StartCentralServer(_sDir + "server.db");
 
             _Token.sDataDir = _sDir;
             _Token.iItemId = 1;
             _Token.iLoginItemId = 1;
-            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
-            _mdb = new CMdb(_Token, _sDir + "log.txt");
-            _mdb.Upgrade4();
+            _mdb = Shared.LocalDb(_Token);
             _Service = new CWebService(_Token);
         }
 

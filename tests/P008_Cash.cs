@@ -18,11 +18,8 @@ namespace Enterprise.Tests
 
         public P008_Cash()
         {
-            Directory.CreateDirectory(_sDir);
             _Token = new CInfoToken { sDataDir = _sDir, iItemId = 1, iCurrUserId = 3, eAppMode = AppMode.OffLine };
-            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
-            _mdb = new EZdb.CMdb(_Token, _sDir + "log.txt");
-            Assert.True(_mdb.Upgrade4());
+            _mdb = Shared.LocalDb(_Token);
         }
 
         public void Dispose()

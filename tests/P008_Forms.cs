@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.IO;
 using EldeTro;
 using EZdb;
@@ -25,11 +24,8 @@ namespace Enterprise.Tests
 
         public P008_Forms()
         {
-            Directory.CreateDirectory(_sDir);
             _Token = new CInfoToken { sDataDir = _sDir, iItemId = 1, iCurrUserId = 3, eAppMode = AppMode.OffLine };
-            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
-            _mdb = new CMdb(_Token, _sDir + "log.txt");
-            Assert.True(_mdb.Upgrade4());
+            _mdb = Shared.LocalDb(_Token);
         }
 
         public void Dispose()
@@ -40,15 +36,7 @@ namespace Enterprise.Tests
 
         void Ins(string sTable, params object[] a)
         {
-            List<EzSqlParam> p = new List<EzSqlParam>();
-            List<string> cols = new List<string>();
-            for (int i = 0; i < a.Length; i += 2)
-            {
-                cols.Add((string)a[i]);
-                object v = a[i + 1];
-                p.Add(new EzSqlParam(v is DateTime ? SqlDbType.DateTime : v is bool ? SqlDbType.Bit : v is decimal ? SqlDbType.Money : v is string ? SqlDbType.NVarChar : SqlDbType.Int, v, "@" + a[i]));
-            }
-            Assert.True(_mdb.ExecuteSQL("insert into " + sTable + " (" + string.Join(", ", cols) + ") values (@" + string.Join(", @", cols) + ")", p.ToArray()));
+            Shared.Ins(_mdb, sTable, a);
         }
 
         [Fact]

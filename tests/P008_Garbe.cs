@@ -66,12 +66,9 @@ namespace Enterprise.Tests
         public void RoomingList_BulkLineShowsTheLinesThatPassTheFilter()
         {
             string sDir = Path.Combine(Path.GetTempPath(), "P008_RL_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(sDir);
-            File.WriteAllBytes(sDir + "Calrarex.sdf", new byte[0]);
             try
             {
-                var mdb = new EZdb.CMdb(new CInfoToken { sDataDir = sDir }, sDir + "log.txt");
-                mdb.Upgrade4();
+                var mdb = Shared.LocalDb(new CInfoToken { sDataDir = sDir });
                 var Bulk = new CRoomingList_BulkLine
                 {
                     dtStart = new DateTime(2026, 3, 1),
@@ -102,12 +99,9 @@ namespace Enterprise.Tests
         public void DayUsePrice_ComesFromTheListTheDayUseScreenSaves()
         {
             string sDir = Path.Combine(Path.GetTempPath(), "P008_Price_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(sDir);
-            File.WriteAllBytes(sDir + "Calrarex.sdf", new byte[0]);
             try
             {
-                var mdb = new EZdb.CMdb(new CInfoToken { sDataDir = sDir }, sDir + "log.txt");
-                mdb.Upgrade4();
+                var mdb = Shared.LocalDb(new CInfoToken { sDataDir = sDir });
                 var List = new GalvaRix.CDayUsePriceList();
                 List.Add(new GalvaRix.CDayUsePriceListNode { iItemId = 3, iSubItemId = 7, bActive = true, cPrice = 100, iMinutesInPrice = 120, cPriceEachInterval = 20, iMinutesExtraInterval = 60 });
                 // Saved the way the day-use price list screen saves it (Forms/DayUsePriceList.cs).
@@ -128,13 +122,10 @@ namespace Enterprise.Tests
         public void OffLineReservation_SavedReadBackCancelledAndRevived()
         {
             string sDir = Path.Combine(Path.GetTempPath(), "P008_Res_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(sDir);
-            CInfoToken Token = new CInfoToken { sDataDir = sDir, iItemId = 1, iCurrUserId = 3, eAppMode = AppMode.OffLine, sQueriesDir = Path.Combine(FindRoot(), "004_MidaLia", "Queries") };
-            File.WriteAllBytes(Token.sMdbPath, new byte[0]);
-            var mdb = new EZdb.CMdb(Token, sDir + "log.txt");
+            CInfoToken Token = new CInfoToken { sDataDir = sDir, iItemId = 1, iCurrUserId = 3, eAppMode = AppMode.OffLine, sQueriesDir = Shared.RepoDir("Queries") };
+            var mdb = Shared.LocalDb(Token);
             try
             {
-                Assert.True(mdb.Upgrade4());
                 DateTime dt0 = new DateTime(2026, 5, 10);
                 CDateTime cdt = new CDateTime();
                 cdt.SetDate(dt0);
@@ -181,13 +172,6 @@ namespace Enterprise.Tests
             }
             finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
         }
-
-        static string FindRoot()
-        {
-            string s = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(s, "Enterprise.sln"))) s = Path.GetDirectoryName(s.TrimEnd(Path.DirectorySeparatorChar));
-            return s;
-        }
     }
     /// <summary>The calendar boards' in-memory reservation lines (CItemCal's free rooms, the rooms board's lines).</summary>
     public class P008_GarbeCalendarList
@@ -196,13 +180,10 @@ namespace Enterprise.Tests
         public void InMemoryList_GivesFreeRoomsPerDayAndTheBoardLinesWithAndWithoutRoom()
         {
             string sDir = Path.Combine(Path.GetTempPath(), "P008_Cal_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(sDir);
-            File.WriteAllBytes(sDir + "Calrarex.sdf", new byte[0]);
             var Token = new CInfoToken { sDataDir = sDir, iItemId = 1 };
-            var mdb = new EZdb.CMdb(Token, sDir + "log.txt");
+            var mdb = Shared.LocalDb(Token);
             try
             {
-                mdb.Upgrade4();
                 DateTime d1 = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(1);
                 Assert.True(mdb.ExecuteSQL("insert into SubItems (iItemId, iSubItemId, iQty, sName) values (1, 4, 3, 'Suite')"));
                 Assert.True(mdb.ExecuteSQL("insert into Orders (iItemId, iOrderId, iLineType, iStatus, iClientId) values (1, 8, 0, 1, 0)"));

@@ -22,13 +22,10 @@ namespace Enterprise.Tests
 
         public P008_Invoice()
         {
-            Directory.CreateDirectory(_sDir);
             _Token.sDataDir = _sDir;
             _Token.iItemId = 1;
             _Token.AddItem(_Item);
-            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
-            _mdb = new CMdb(_Token, _sDir + "log.txt");
-            Assert.True(_mdb.Upgrade4());
+            _mdb = Shared.LocalDb(_Token);
         }
 
         public void Dispose()

@@ -22,29 +22,14 @@ namespace Enterprise.Tests
 
         public P015_NamedQueries()
         {
-            Directory.CreateDirectory(_sDir);
             _Token.sDataDir = _sDir;
-            _Token.sQueriesDir = QueriesDir();
-            File.WriteAllBytes(_Token.sMdbPath, new byte[0]);
-            _mdb = new CMdb(_Token, _sDir + "log.txt");
-            Assert.True(_mdb.Upgrade4());
+            _Token.sQueriesDir = Shared.RepoDir("Queries");
+            _mdb = Shared.LocalDb(_Token);
         }
         public void Dispose()
         {
             _mdb.Dispose();
             try { Directory.Delete(_sDir, true); } catch { }
-        }
-
-        /// <summary>004_MidaLia/Queries, found above the test assembly.</summary>
-        static string QueriesDir()
-        {
-            foreach (string sStart in new[] { Path.GetDirectoryName(typeof(P015_NamedQueries).Assembly.Location), AppDomain.CurrentDomain.BaseDirectory, Directory.GetCurrentDirectory() })
-                for (DirectoryInfo d = new DirectoryInfo(sStart); d != null; d = d.Parent)
-                {
-                    string s = Path.Combine(d.FullName, "004_MidaLia", "Queries");
-                    if (Directory.Exists(s)) return s + Path.DirectorySeparatorChar;
-                }
-            throw new DirectoryNotFoundException("004_MidaLia/Queries");
         }
 
         /// <summary>The values the callers put for the markers they all share (longest names first when replaced).</summary>

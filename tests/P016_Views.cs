@@ -12,18 +12,6 @@ namespace Enterprise.Tests
     /// </summary>
     public class P016_Views
     {
-        /// <summary>004_MidaLia/XmlXsl, found above the test assembly.</summary>
-        internal static string XslDir()
-        {
-            foreach (string sStart in new[] { Path.GetDirectoryName(typeof(P016_Views).Assembly.Location), AppDomain.CurrentDomain.BaseDirectory, Directory.GetCurrentDirectory() })
-                for (DirectoryInfo d = new DirectoryInfo(sStart); d != null; d = d.Parent)
-                {
-                    string s = Path.Combine(d.FullName, "004_MidaLia", "XmlXsl");
-                    if (Directory.Exists(s)) return s + Path.DirectorySeparatorChar;
-                }
-            throw new DirectoryNotFoundException("004_MidaLia/XmlXsl");
-        }
-
         const string DataSet = "<NewDataSet><Table><iClientId>7</iClientId><sName>Dana</sName></Table><Table><iClientId>8</iClientId><sName>Tal</sName></Table></NewDataSet>";
 
         const string Board = "<SpaBoardXml><dtDate>01/01/2026</dtDate><XmlBoard><Rows><XmlRow><Header>R</Header><Cols><XmlCol><ColSpan>1</ColSpan><Row>2</Row><Col>3</Col><Filled>true</Filled><Guest>g</Guest></XmlCol></Cols></XmlRow></Rows></XmlBoard></SpaBoardXml>";
@@ -83,7 +71,8 @@ namespace Enterprise.Tests
         [Fact]
         public void EveryShippedXslTransformsItsCallersXmlIntoTheIdsItsFormReads()
         {
-            string[] aFiles = Directory.GetFiles(XslDir(), "*.xsl");
+            string sXslDir = Shared.RepoDir("XmlXsl");
+            string[] aFiles = Directory.GetFiles(sXslDir, "*.xsl");
             Assert.True(aFiles.Length >= 40);
             foreach (string sFile in aFiles)
             {
@@ -108,13 +97,13 @@ namespace Enterprise.Tests
                 Assert.True(System.Text.RegularExpressions.Regex.Replace(sXsl, "\\$[^$<>{}()=\"]*\\$", "").IndexOf('$') < 0, sName + " has a '$' outside a $key$");
             }
             // the toolbars hold every screen id Form1.bt_Click opens
-            string sBars = File.ReadAllText(XslDir() + "../Scripts/MainToolBar.htm") + File.ReadAllText(XslDir() + "../Scripts/TopBar.htm");
+            string sBars = File.ReadAllText(sXslDir + "../Scripts/MainToolBar.htm") + File.ReadAllText(sXslDir + "../Scripts/TopBar.htm");
             foreach (string sId in new[] { "frmReservations", "frmOccupancy", "DayUseBoard", "Reception", "frmStatistics", "frmReports", "frmInvoices", "frmCRM",
                 "PlanningBoard", "Marketing", "Restaurant", "Inquiries", "CashRegister", "ActivitiesBoard", "AttractionsBoard", "ActvAirPortBoard",
                 "btGroupReservations", "divGroupReservations", "BroupRes_Arrow_Down", "MainDiv", "lblActivitiesBoard", "btNarrow", "Logo", "Help", "ContactUs", "Exit" })
                 Assert.True(sBars.Contains("id=\"" + sId + "\""), sId);
             // the order form's page holds the row templates frmOrder copies, the totals it writes and the script functions it calls
-            string sOrder = File.ReadAllText(XslDir() + "../Scripts/frmOrder.htm");
+            string sOrder = File.ReadAllText(sXslDir + "../Scripts/frmOrder.htm");
             foreach (string sId in new[] { "tdRegularRes;x", "tblRoomAddsLine;0;0", "ddlSubItems;x", "cPrice;x", "ddlsAdds;x;y", "tbcAdds;x;y", "ddliCurrency", "tbsPrice", "tbcResDiscount", "tbcDiscountPrice", "tbcTotal", "tbsAdvancePayment", "tbcBalance" })
                 Assert.True(sOrder.Contains("id=\"" + sId + "\""), "frmOrder.htm " + sId);
             foreach (string sFn in new[] { "AddOption", "AddOption2", "ClearDdl", "Show", "Hide", "SubItem_AddRow", "SubItem_DelSpecificRow", "RoomAdds_AddRow" })

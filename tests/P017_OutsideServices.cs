@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using CalvoNix;
-using CentralServer;
 using EldeTro;
 using EZdb;
 using EZMisc;
@@ -234,14 +233,8 @@ namespace Enterprise.Tests
         {
             string sDir = Path.Combine(Path.GetTempPath(), "P017_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(sDir);
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            string sUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
-            using (var Central = new CCentralServer(sUrl, sDir + "server.db"))
+            using (Shared.StartCentralServer(sDir + "server.db"))
             {
-                Central.Start();
-                CWebService.sServiceUrl = sUrl + "Service.asmx";
                 var Token = new CInfoToken { iItemId = 1, iLoginItemId = 1, sDataDir = sDir, eAppMode = AppMode.OnLine };
                 var Service = new CWebService(Token);
                 foreach (var p in new[] { "SmtpHost_1=127.0.0.1", "SmtpUser_1=system@midalia.example", "SmtpFrom_1=MidaLia", "SmtpPassword_1=pw" })
@@ -277,12 +270,9 @@ namespace Enterprise.Tests
         static void Lock()
         {
             string sDir = Path.Combine(Path.GetTempPath(), "P017_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(sDir);
             var Token = new CInfoToken { sDataDir = sDir, iItemId = 1, eAppMode = AppMode.OffLine };
-            File.WriteAllBytes(Token.sMdbPath, new byte[0]);
-            using (var mdb = new CMdb(Token, sDir + "log.txt"))
+            using (var mdb = Shared.LocalDb(Token))
             {
-                Assert.True(mdb.Upgrade4());
                 mdb.SetParam("sKeyCodingSystem_IP", "127.0.0.1");
                 mdb.SetParam("sKeyCodingSystem_Port", LockPort.ToString());
 

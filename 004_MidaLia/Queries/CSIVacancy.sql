@@ -7,5 +7,4 @@ FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId 
 WHERE R.iItemId = @iItemId and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType in (0, 2) and ifnull(R.iLineStatus, 1) = 1
 and (@iSubItemId = 0 or R.iSubItemId = @iSubItemId) and R.iOrderId <> @iOrderId and R.iOrderId <> @iOrderId2 and R.iLineId <> @iReservationLineId
 and date(R.dtStart) <= '@dtEnd' and (date(R.dtEnd) >= '@dtStart' or (R.dtEnd < R.dtStart and date(R.dtStart) >= '@dtStart'))
-and (@bHeadOffice = 0 or @bHeadOffice = 1)
 ORDER BY R.iSubItemId, R.iRoomId, R.dtStart

@@ -203,5 +203,5 @@ inner join Reservations R on R.iItemId = T.iItemId and R.iLineId = T.iReservatio
 left join TblSIRoomsNames SR on SR.iItemId = R.iItemId and SR.iSubItemId = R.iSubItemId and SR.iRoomId = R.iRoomId
 left join tblJoins J3_POwner on J3_POwner.iItemId = R.iItemId and J3_POwner.iJoinType = 3 and J3_POwner.iRightId = R.iRoomId and ifnull(J3_POwner.bActive, 1) = 1
 left join ResLinesLines RLL on RLL.iItemId = R.iItemId and RLL.iReservationLineId = R.iLineId and @bByInvoices = 0
-WHERE T.iItemId = @iItemId and date(R.dtStart) <= '@dtEnd' and date(R.dtEnd) >= '@dtStart' and (@bAnnual = 1 or @eFixedFieldLina >= 0)
+WHERE T.iItemId = @iItemId and date(R.dtStart) <= '@dtEnd' and date(R.dtEnd) >= '@dtStart'
 ORDER BY R.iRoomId, T.iReservationLineId, RLL.iLineId

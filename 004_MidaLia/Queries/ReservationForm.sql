@@ -21,4 +21,4 @@ WHERE I.iItemId = @iItemId
 /* 9 */
 SELECT B.iItemId, B.iItemBranchId, B.sName as sItemName, ifnull(B.sItemName_1, B.sName) as sItemName_1, B.sCityName, B.sTel1, B.sTel2, B.sFax, I.sEmailAdd
 FROM ItemBranches B left join Items I on I.iItemId = B.iItemId
-WHERE B.iItemId = @iItemId and B.iItemBranchId = @iItemBranchId and @iLang >= 0
+WHERE B.iItemId = @iItemId and B.iItemBranchId = @iItemBranchId

@@ -40,6 +40,7 @@ FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId 
 inner join SubItems SI on SI.iItemId = R.iItemId and SI.iSubItemId = R.iSubItemId
 left join Users U on U.iItemId = O.iItemId and U.iUserId = O.iClerkId
 WHERE (SI.iItemId = @iItemId or (@bHeadOffice = 1 and SI.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and ifnull(O.iStatus, 1) > 0 and O.iLineType in (0, 2, 3) and date(R.dtStart) <= '@dtDate' and date(R.dtEnd) >= '@dtDate' and R.dtStart > '@dtDate'
+/*For_RptDaily and O.iOrderId > 0 For_RptDaily*/
 ~
 ~
 SELECT R.iItemId, R.iOrderId, R.iSubItemId, R.iResLineId, ifnull(R.bCoupon, 0) as bCoupon, 0 as bCouponRecieved FROM Reservations R WHERE R.iItemId = @iItemId and ifnull(R.bCoupon, 0) = 1 and date(R.dtStart) <= '@dtDate' and date(R.dtEnd) >= '@dtDate'

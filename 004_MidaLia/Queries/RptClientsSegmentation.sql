@@ -2,7 +2,7 @@
 /* 0 */
 SELECT ifnull(C.iLang, 0) as iLang, count(*) as iCount
 FROM Clients C
-WHERE (C.iItemId = @iItemId or C.iItemId = (select I.iParentItemId from Items I where I.iItemId = @iItemId)) and ifnull(C.bActive, 1) = 1 and @bHeadOffice >= 0
+WHERE (C.iItemId = @iItemId or C.iItemId = (select I.iParentItemId from Items I where I.iItemId = @iItemId)) and ifnull(C.bActive, 1) = 1
 GROUP BY ifnull(C.iLang, 0)
 ~
 /* 1 */

@@ -1025,9 +1025,10 @@ namespace MidaLia
                 foreach (DataRow dr in dsSI.Tables[0].Rows)
                 {
                     int iRoomNights = Convert.ToInt32(dr["iQty"]) * (dtNext - dtMonth).Days;
-                    int iTaken = Convert.ToInt32("0" + _mdb.ExecuteScaler("select sum(julianday(min(dtEnd, @dtNext)) - julianday(max(dtStart, @dtMonth))) from Reservations where iItemId = @iItemId and iSubItemId = @iSubItemId and iLineType = 0 and iLineStatus = 1 and dtStart < @dtNext and dtEnd > @dtMonth",
+                    // dtEnd is a stay's last night (it checks out the day after)
+                    int iTaken = Convert.ToInt32("0" + _mdb.ExecuteScaler("select sum(julianday(date(min(dtEnd, @dtLast))) - julianday(date(max(dtStart, @dtMonth))) + 1) from Reservations where iItemId = @iItemId and iSubItemId = @iSubItemId and iLineType = 0 and iLineStatus = 1 and dtStart < @dtNext and dtEnd >= @dtMonth",
                         new EzSqlParam[] { pItem, new EzSqlParam(SqlDbType.Int, dr["iSubItemId"], "@iSubItemId"),
-                            new EzSqlParam(SqlDbType.DateTime, dtMonth, "@dtMonth"), new EzSqlParam(SqlDbType.DateTime, dtNext, "@dtNext") }).Split('.')[0]);
+                            new EzSqlParam(SqlDbType.DateTime, dtMonth, "@dtMonth"), new EzSqlParam(SqlDbType.DateTime, dtNext, "@dtNext"), new EzSqlParam(SqlDbType.DateTime, dtNext.AddDays(-1), "@dtLast") }).Split('.')[0]);
                     _sbLines.Append("<Line><dtMonth>" + dtMonth.ToString("MM/yyyy") + "</dtMonth><sName>" + System.Security.SecurityElement.Escape(dr["sName"].ToString())
                         + "</sName><iRoomNights>" + iRoomNights + "</iRoomNights><iTaken>" + iTaken + "</iTaken><iPercent>" + (iRoomNights > 0 ? iTaken * 100 / iRoomNights : 0) + "</iPercent></Line>");
                 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
@@ -9,6 +8,7 @@ using EZdb;
 using EZMisc;
 using CalvoNix;
 using GalvaRix.RoomsBoard;
+using GarbeZa.MyClasses;
 
 namespace MidaLia
 {
@@ -51,28 +51,12 @@ namespace MidaLia
         /// <summary>The room a stay is blocked into: a pick from the item's rooms (type;room), or Item1 false when none is picked.</summary>
         public System.Tuple<bool, int, short> SelectRoom(BlockRoom BlockRoom)
         {
-            DataSet ds = _mdb.Fill("select iSubItemId, iRoomId, sRoomName from TblSIRoomsNames where iItemId = @iItemId order by iSort, iRoomId",
-                new EzSqlParam[] { new EzSqlParam(SqlDbType.SmallInt, BlockRoom.ItemId, "@iItemId") });
-            ArrayList lst = new ArrayList();
-            if (ds != null)
-            {
-                foreach (DataRow dr in ds.Tables[0].Rows)
-                    lst.Add(new CListItem() { sKey = dr["iSubItemId"] + ";" + dr["iRoomId"], sText = dr["sRoomName"].ToString() });
-            }
-            System.Drawing.Point pnt = Cursor.Position;
-            CalvoNix.Forms.DlgTouchScreen_SelectItemFromList dlg = new CalvoNix.Forms.DlgTouchScreen_SelectItemFromList(_Token, _mdb, pnt.X - 5, pnt.Y - 5);
-            dlg.sCaption = _mdb.Translate("Room", _Token.eLang);
-            dlg.Lst = lst;
-            dlg.ShowDialog(this);
-            if (dlg.DialogResult != DialogResult.OK || dlg.RetVal == null)
-                return new System.Tuple<bool, int, short>(false, 0, 0);
-            string[] a = dlg.RetVal.sKey.Split(';');
-            return new System.Tuple<bool, int, short>(true, Convert.ToInt32(a[0]), Convert.ToInt16(a[1]));
+            return Form1.SelectRoom(this, _Token, _mdb, BlockRoom.ItemId);
         }
 
         public bool YesNo(string Question)
         {
-            return CMsg.Show(_Token, Question, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+            return CMsg.Show(_Token, Question, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.OK;
         }
 
         public void Replicate()

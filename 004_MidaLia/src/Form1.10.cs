@@ -263,11 +263,16 @@ namespace MidaLia
 
         public AppMode AppMode { get { return _Token.eAppMode; } }
 
-        /// <summary>The room the reservation moves to: a pick from the item's rooms (type;room), or Item1 false when none is picked.</summary>
         public Tuple<bool, int, short> SelectRoom(BlockRoom BlockRoom)
         {
-            DataSet ds = _mdb.Fill("select iSubItemId, iRoomId, sRoomName from TblSIRoomsNames where iItemId = @iItemId order by iSort, iRoomId",
-                new EzSqlParam[] { new EzSqlParam(SqlDbType.SmallInt, BlockRoom.ItemId, "@iItemId") });
+            return SelectRoom(this, _Token, _mdb, BlockRoom.ItemId);
+        }
+
+        /// <summary>The room the reservation moves to (this window's and the room board's SelectRoom): a pick from the item's rooms (type;room), or Item1 false when none is picked.</summary>
+        internal static Tuple<bool, int, short> SelectRoom(IWin32Window Owner, EZMisc.CInfoToken Token, CMdb mdb, short iItemId)
+        {
+            DataSet ds = mdb.Fill("select iSubItemId, iRoomId, sRoomName from TblSIRoomsNames where iItemId = @iItemId order by iSort, iRoomId",
+                new EzSqlParam[] { new EzSqlParam(SqlDbType.SmallInt, iItemId, "@iItemId") });
             ArrayList lst = new ArrayList();
             if (ds != null)
             {
@@ -277,10 +282,10 @@ namespace MidaLia
                 }
             }
             Point pnt = Cursor.Position;
-            DlgTouchScreen_SelectItemFromList dlg = new DlgTouchScreen_SelectItemFromList(_Token, _mdb, pnt.X - 5, pnt.Y - 5);
-            dlg.sCaption = _mdb.Translate("Room", _Token.eLang);
+            DlgTouchScreen_SelectItemFromList dlg = new DlgTouchScreen_SelectItemFromList(Token, mdb, pnt.X - 5, pnt.Y - 5);
+            dlg.sCaption = mdb.Translate("Room", Token.eLang);
             dlg.Lst = lst;
-            dlg.ShowDialog(this);
+            dlg.ShowDialog(Owner);
             if (dlg.DialogResult != DialogResult.OK || dlg.RetVal == null)
             {
                 return new Tuple<bool, int, short>(false, 0, 0);

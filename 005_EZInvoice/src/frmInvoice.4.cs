@@ -217,9 +217,8 @@ namespace EZInvoice
             _Client = new EZdb.CClient(_mdb);
             _Client.iItemId = iItemId;
             _Client.iClientId = iClientId;
-            DataSet ds = _mdb.Fill("select * from Clients where iItemId = @iItemId and iClientId = @iClientId",
-                new[] { new EzSqlParam(SqlDbType.SmallInt, iItemId, "@iItemId"), new EzSqlParam(SqlDbType.Int, iClientId, "@iClientId") });
-            if (ds == null || ds.Tables[0].Rows.Count == 0) return;
+            DataSet ds = _DBInterface.dsClientDetails(iItemId, iClientId);
+            if (ds.Tables[0].Rows.Count == 0) return;
             DataRow dr = ds.Tables[0].Rows[0];
             Func<string, string> col = s => dr.Table.Columns.Contains(s) ? dr[s].ToString() : "";
             SetVal("tbsUserFullName", col("sFullName"));
@@ -424,14 +423,17 @@ namespace EZInvoice
             {
                 decimal c = 0;
                 if (FrmGui != null)
+                {
+                    decimal cVat = _cVat, cVatRooms = _cVatRooms;
                     foreach (CGui_InvLine Line in FrmGui.Lines)
                         if (Line.bActive && !Line.bNoVat && NoVat != "1")
                         {
-                            decimal cRate = Line.bExtra ? _cVat : _cVatRooms;
+                            decimal cRate = Line.bExtra ? cVat : cVatRooms;
                             decimal cLine = Line.cPrice * GetExchangeRate(Line.iCurrency);
                             // "1": prices are without VAT, so VAT is added; else it is inside the price.
                             c += VatIncluded == "1" ? cLine * cRate / 100 : cLine - cLine / (1 + cRate / 100);
                         }
+                }
                 return Math.Round(c, 2);
             }
         }
@@ -526,8 +528,7 @@ namespace EZInvoice
         public eInvoiceType_t ExistInvoiceType { get { return _eExistInvoiceType; } }
         public DataSet ExistInvoiceTenders(int iBaseInvoiceInternalKey)
         {
-            return _mdb.Fill("select * from InvoiceTender where iItemId = @iItemId and iInvoiceInternalKey = @iKey order by iLineId",
-                new[] { new EzSqlParam(SqlDbType.SmallInt, InvoiceItemId, "@iItemId"), new EzSqlParam(SqlDbType.Int, iBaseInvoiceInternalKey, "@iKey") });
+            return _DBInterface.dsInvoiceTender(InvoiceItemId, iBaseInvoiceInternalKey);
         }
         public bool RecieptClosingInvoices { get { return _bRecieptClosingInvoices; } }
         public decimal RecieptClosingInvoicesAmount { get { return _cRecieptClosingInvoices; } }
@@ -536,7 +537,7 @@ namespace EZInvoice
         {
             get
             {
-                return _mdb.Fill("select iInvoiceInternalKey, iInvoiceType, cAmount from InvoiceHeader where iItemId = @iItemId and iOrderId = @iOrderId and iClientId = @iClientId",
+                return _mdb.Fill("select iInvoiceInternalKey, iInvoiceType, iCurrency, cAmount from InvoiceHeader where iItemId = @iItemId and iOrderId = @iOrderId and iClientId = @iClientId",
                     new[] { new EzSqlParam(SqlDbType.SmallInt, InvoiceItemId, "@iItemId"), new EzSqlParam(SqlDbType.Int, _GGlobals.iOrderId, "@iOrderId"), new EzSqlParam(SqlDbType.Int, _GGlobals.iClientId, "@iClientId") });
             }
         }
@@ -561,7 +562,8 @@ namespace EZInvoice
             _bInCCProcess = true;
             _dtLastInCCProcess = DateTime.Now;
             GarbeZa.MyClasses.CCreditCard CC = new GarbeZa.MyClasses.CCreditCard();
-            CC.sTermNo = _mdb.GetParam(InvoiceItemId, "sEZCredit_TermId") ?? "";
+            string sTermNo = _mdb.GetParam(InvoiceItemId, "sEZCredit_TermId") ?? "";
+            CC.sTermNo = sTermNo;
             CC.sTermPwd = _mdb.GetParam(InvoiceItemId, "sEZCredit_TermPwd") ?? "";
             CC.sCardNumber = DebitCard.sCardNo;
             if (DebitCard.sExp.Length >= 4)
@@ -592,7 +594,7 @@ namespace EZInvoice
                 FirstPayment = CC.cFirstPayment,
                 OtherPayment = CC.cOtherPayments,
                 Validation = CC.sAuthorizationNumber,
-                Terminal = _mdb.GetParam(InvoiceItemId, "sEZCredit_TermId") ?? "",
+                Terminal = sTermNo,
             };
             _bInCCProcess = false;
             return new Tuple<bool, CreditTrans, string, bool>(bOk, Trans, "", bGoOn);

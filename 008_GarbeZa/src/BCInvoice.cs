@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 using EZdb;
@@ -24,6 +25,30 @@ namespace GarbeZa
 		protected BCInvoice()
 		{
 		}
+
+        public override int iInvoiceInternalKey
+        {
+            get { return _iInvoiceInternalKey; }
+            set { _iInvoiceInternalKey = value; }
+        }
+
+        /// <summary>The item the document is kept under: its own iItemId, else the item's invoice item.</summary>
+        protected short InvItemId(EldeTro.CItem Item)
+        {
+            if (iItemId == 0)
+                iItemId = Item.iInvoiceItemId;
+            return iItemId;
+        }
+
+        public override int DBInsert(EldeTro.CItem Item, List<GalvaRix.Invoice.CInvoiceLine> lstLines)
+        {
+            return DBInsert(Item, lstLines, _Token.iCurrUserId);
+        }
+
+        public override DataSet DBInsert(EldeTro.CItem Item)
+        {
+            return DBInsert(Item, _Token.iCurrUserId, 0);
+        }
 
         public abstract void Print(IWin32Window _FrmParent, EldeTro.CItem Item, DataSet dsInvoice);
         public abstract void Print(IWin32Window _FrmParent, EldeTro.CItem Item, int iInvoiceInternalKey);

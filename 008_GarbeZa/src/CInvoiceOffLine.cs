@@ -18,19 +18,7 @@ namespace GarbeZa
         /// <summary>For EzSerializer (a serialized invoice printed by Form1Ext); Token and mdb are set after.</summary>
         public CInvoiceOffLine() { }
 
-        public CInvoiceOffLine(CInfoToken Token, CMdb mdb)
-        {
-            _Token = Token;
-            _mdb = mdb;
-            lstInvoiceLines = new List<CInvoiceLine>();
-            lstTenderLines = new List<CInvoiceTenderLine>();
-        }
-
-        public override int iInvoiceInternalKey
-        {
-            get { return _iInvoiceInternalKey; }
-            set { _iInvoiceInternalKey = value; }
-        }
+        public CInvoiceOffLine(CInfoToken Token, CMdb mdb) : base(Token, mdb) { }
 
         /// <summary>The tables the document is written to: "" for InvoiceHeader/Lines/Tender.</summary>
         protected virtual string sTblPrefix { get { return ""; } }
@@ -40,19 +28,6 @@ namespace GarbeZa
             SqlDbType eType = oValue is short ? SqlDbType.SmallInt : oValue is int ? SqlDbType.Int : oValue is bool ? SqlDbType.Bit
                 : oValue is decimal ? SqlDbType.Money : oValue is DateTime ? SqlDbType.DateTime : SqlDbType.NVarChar;
             return new EzSqlParam(eType, oValue, "@" + sName);
-        }
-
-        /// <summary>The item the document is kept under: its own iItemId, else the item's invoice item.</summary>
-        private short InvItemId(CItem Item)
-        {
-            if (iItemId == 0)
-                iItemId = Item.iInvoiceItemId;
-            return iItemId;
-        }
-
-        public override int DBInsert(CItem Item, List<CInvoiceLine> lstLines)
-        {
-            return DBInsert(Item, lstLines, _Token.iCurrUserId);
         }
 
         /// <summary>
@@ -126,11 +101,6 @@ namespace GarbeZa
                 new[] { P("iItemId", iInvItemId), P("iInvoiceInternalKey", iKey), P("iLineId", iLineId), P("iTenderId", Tender.iTenderId), P("cAmount", Tender.cAmount),
                     P("sDetails", Tender.sDetails ?? ""), P("iCurrency", Tender.iCurrency), P("cExchangeRate", Tender.cExchangeRate),
                     P("cLineAmount", Tender.cAmount * (Tender.cExchangeRate == 0 ? 1 : Tender.cExchangeRate)), P("dtRepl", DateTime.Now) });
-        }
-
-        public override DataSet DBInsert(CItem Item)
-        {
-            return DBInsert(Item, _Token.iCurrUserId, 0);
         }
 
         /// <summary>Writes the document (DBInsert with its own lines) and answers it as stored; null when a write fails.</summary>

@@ -16,19 +16,7 @@ namespace GarbeZa
     /// </summary>
     public class CInvoiceOnLine : CInvoice
     {
-        public CInvoiceOnLine(CInfoToken Token, CMdb mdb)
-        {
-            _Token = Token;
-            _mdb = mdb;
-            lstInvoiceLines = new List<CInvoiceLine>();
-            lstTenderLines = new List<CInvoiceTenderLine>();
-        }
-
-        public override int iInvoiceInternalKey
-        {
-            get { return _iInvoiceInternalKey; }
-            set { _iInvoiceInternalKey = value; }
-        }
+        public CInvoiceOnLine(CInfoToken Token, CMdb mdb) : base(Token, mdb) { }
 
         private CWebService Srv
         {
@@ -38,18 +26,6 @@ namespace GarbeZa
                     _Service = new CWebService(_Token);
                 return _Service;
             }
-        }
-
-        private short InvItemId(CItem Item)
-        {
-            if (iItemId == 0)
-                iItemId = Item.iInvoiceItemId;
-            return iItemId;
-        }
-
-        public override int DBInsert(CItem Item, List<CInvoiceLine> lstLines)
-        {
-            return DBInsert(Item, lstLines, _Token.iCurrUserId);
         }
 
         /// <summary>Writes the document on the server; answers its key there, or 0 when a write fails.</summary>
@@ -90,11 +66,6 @@ namespace GarbeZa
         {
             return Srv.InsInvoiceLines(iInvItemId, L.iResItemId == 0 ? iResItemId : L.iResItemId, iKey, iLineId, L.sDesc ?? "", L.cPrice, L.iQty, L.cUnitPrice, L.cDiscount,
                 L.iRefId, L.iRefId2, L.iRefType, (short)L.eTaxBaseDocType, L.iBaseDocId, (short)L.eTaxDealType, L.iRefRoomId, L.iItemInternalKey, L.iCurrency, L.cExchangeRate, L.cVat);
-        }
-
-        public override DataSet DBInsert(CItem Item)
-        {
-            return DBInsert(Item, _Token.iCurrUserId, 0);
         }
 
         /// <summary>Writes the document on the server and answers the rows stored there; null when a write fails.</summary>

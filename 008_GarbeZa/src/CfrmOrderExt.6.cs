@@ -71,7 +71,7 @@ namespace GarbeZa
             R.iAgentId = short.TryParse(PageValue("ddlAgents"), out i16) ? i16 : (short)0;
             R.iClerkId = short.TryParse(PageValue("ddlClerks"), out i16) ? i16 : (short)_Token.iCurrUserId;
             R.cDiscount = decimal.TryParse(PageValue("tbcDiscountPrice"), out c) ? c : 0;
-            R.sRemark = PageValue("tbsRemark").Replace("'", "''");
+            R.sRemark = PageValue("tbsRemark");
             R.sCheckinTime = PageValue("tbsCheckInTime");
             R.iClientId = _Params.Client == null ? 0 : _Params.Client.iClientId;
             R.eResMode = _Params.frmResMode;
@@ -86,7 +86,7 @@ namespace GarbeZa
                 if (R.bDatesChanged)
                     R.iChangeLevel = 2;
                 else if (R.iRooms != P.iRooms || R.eTariffType != P.eTariffType || R.iPriceLevel != P.iPriceLevel || R.iCurrency != P.iCurrency
-                    || R.iAgentId != P.iAgentId || R.cDiscount != P.cDiscount || R.sRemark.Replace("''", "'") != P.sRemark || R.iClientId != P.iClientId || R.iBoardBase != P.iBoardBase)
+                    || R.iAgentId != P.iAgentId || R.cDiscount != P.cDiscount || R.sRemark != P.sRemark || R.iClientId != P.iClientId || R.iBoardBase != P.iBoardBase)
                     R.iChangeLevel = 1;
             }
             return true;
@@ -111,7 +111,7 @@ namespace GarbeZa
             A.cPrice = E.cPrice;
             A.iCurrency = E.iCurrency > 0 ? E.iCurrency : _Params.NewRes.iCurrency;
             A.dtValue = E.dtValue;
-            A.sRemark = E.sRemark.Replace("'", "''");
+            A.sRemark = E.sRemark;
             A.eDebitType = E.eDebitType;
             A.iPackageId = E.iPackageId;
             A.bCoupon = E.bCoupon;

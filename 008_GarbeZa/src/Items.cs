@@ -1,10 +1,3 @@
-using EZdb;
-using EZMisc;
-
-namespace GarbeZa
-{
-}
-
 namespace GarbeZa.Forms
 {
     public enum ePriceListIncVat_e
@@ -13,8 +6,4 @@ namespace GarbeZa.Forms
         IncVat = 1,
         NotIncVat = 2,
     } // ePriceListIncVat_e
-}
-
-namespace GarbeZa.MyClasses
-{
 }

@@ -17,6 +17,14 @@ namespace GarbeZa
     {
         #region Constructor
         public CInvoice() : base() { }
+
+        protected CInvoice(CInfoToken Token, CMdb mdb)
+        {
+            _Token = Token;
+            _mdb = mdb;
+            lstInvoiceLines = new List<CInvoiceLine>();
+            lstTenderLines = new List<CInvoiceTenderLine>();
+        }
         #endregion
 
         #region Print

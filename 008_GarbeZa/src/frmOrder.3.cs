@@ -183,8 +183,8 @@ namespace GarbeZa
                             oExtra = (CGui_Extra)FrmGui.Rooms[i].Extras[j - 1];
 
                             // A ticked coupon extra is skipped unless the extra itself is a
-                            // per-day or per-reservation cost coupon; those are still charged.
-                            if (!isCoupon || (oExtra.bCoupon && oExtra.eCouponType == eCouponType_t.Paying) || (oExtra.bCoupon && oExtra.eCouponType == eCouponType_t.Paying))
+                            // paying coupon; those are still charged.
+                            if (!isCoupon || (oExtra.bCoupon && oExtra.eCouponType == eCouponType_t.Paying))
                             {
                                 try
                                 {
@@ -300,7 +300,7 @@ namespace GarbeZa
                 bool isCoupon = myCoupon == true.ToString();
                 CGui_Extra extra = FrmGui.Extras[k];
 
-                if (!isCoupon || (extra.bCoupon && extra.eCouponType == eCouponType_t.Paying) || (extra.bCoupon && extra.eCouponType == eCouponType_t.Paying))
+                if (!isCoupon || (extra.bCoupon && extra.eCouponType == eCouponType_t.Paying))
                 {
                     elm = webBrowser1.Document.GetElementById("tbcAdds;" + k.ToString());
                     string s = elm.GetAttribute("value");

@@ -11,50 +11,25 @@
 //     (Locker) set its state.
 using System;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Web;
 using Newtonsoft.Json.Linq;
 
 namespace OutsideServices
 {
-    public class CLockStandIn : IDisposable
+    public class CLockStandIn : CTcpStandIn
     {
-        private readonly TcpListener _Listener;
         private readonly COutsideServices _Owner;
         private string _sTag = "";
         private int _iTag = 1000;
 
-        public CLockStandIn(int iPort, COutsideServices Owner)
+        public CLockStandIn(int iPort, COutsideServices Owner) : base(iPort)
         {
-            _Listener = new TcpListener(IPAddress.Loopback, iPort);
             _Owner = Owner;
         }
 
-        public int Port { get { return ((IPEndPoint)_Listener.LocalEndpoint).Port; } }
-
-        public void Start()
-        {
-            _Listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    TcpClient Client;
-                    try { Client = _Listener.AcceptTcpClient(); } catch { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Session(Client));
-                }
-            }) { IsBackground = true }.Start();
-        }
-
-        public void Dispose()
-        {
-            _Listener.Stop();
-        }
-
-        private void Session(TcpClient Client)
+        protected override void Session(TcpClient Client)
         {
             using (Client)
             {

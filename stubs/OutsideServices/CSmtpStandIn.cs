@@ -4,48 +4,23 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace OutsideServices
 {
-    public class CSmtpStandIn : IDisposable
+    public class CSmtpStandIn : CTcpStandIn
     {
-        private readonly TcpListener _Listener;
         private readonly Action<JObject> _Store;
 
-        public CSmtpStandIn(int iPort, Action<JObject> Store)
+        public CSmtpStandIn(int iPort, Action<JObject> Store) : base(iPort)
         {
-            _Listener = new TcpListener(IPAddress.Loopback, iPort);
             _Store = Store;
         }
 
-        public int Port { get { return ((IPEndPoint)_Listener.LocalEndpoint).Port; } }
-
-        public void Start()
-        {
-            _Listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    TcpClient Client;
-                    try { Client = _Listener.AcceptTcpClient(); } catch { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Session(Client));
-                }
-            }) { IsBackground = true }.Start();
-        }
-
-        public void Dispose()
-        {
-            _Listener.Stop();
-        }
-
-        private void Session(TcpClient Client)
+        protected override void Session(TcpClient Client)
         {
             using (Client)
             using (var Reader = new StreamReader(Client.GetStream(), Encoding.UTF8))

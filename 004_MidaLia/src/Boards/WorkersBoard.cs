@@ -7,18 +7,16 @@ namespace MidaLia.Forms
     /// <summary>
     /// The workers board (CWorkersBoard): the workers' activities of a day by time slot, with its
     /// header, through Activities_Matrix_Workers.xsl. ddl_Change("ddlDept;n") chooses the
-    /// department. bGetOut opens it as the dialog of the workers' day (Form1Ext "btWorkersBoard").
+    /// department. With bGetOut its caller shows it as the dialog of the workers' day (Form1Ext "btWorkersBoard").
     /// </summary>
     public class WorkersBoard : frmBoardBase
     {
         private CWorkersBoard _Board;
         private short _iDeptId = -1;
-        private bool _bGetOut;
 
         public WorkersBoard(CSettings a_Settings, CMdb a_mdb, bool a_bGetOut) : base(a_Settings, a_Settings.Token, a_mdb, "Activities_Matrix_Workers.xsl")
         {
             Name = "WorkersBoard";
-            _bGetOut = a_bGetOut;
             _Board = new CWorkersBoard(_Token, _mdb);
             _Board.iStartWorkingHours = ParamInt("iStartWorkingHours", 10, 0);
             _Board.iDayDuration = ParamInt("iDayDuration", 10, 1);

@@ -7,7 +7,8 @@ namespace MidaLia
 {
     /// <summary>
     /// The sign-in of the station to the central server (CSettings.Load): access code, user name,
-    /// password and whether a proxy is used. Made, it asks at once; Quit (or closing it) sets bQuit.
+    /// password and whether a proxy is used (preset by the caller through bUsingProxy). It asks when
+    /// its first answer is read; Quit (or closing it) sets bQuit.
     /// </summary>
     public class CLogin : Form
     {
@@ -46,7 +47,11 @@ namespace MidaLia
                 RightToLeft = RightToLeft.Yes;
                 RightToLeftLayout = true;
             }
-            ShowDialog();
+        }
+
+        private void Ask()
+        {
+            if (DialogResult == DialogResult.None) ShowDialog();
         }
 
         private TextBox AddField(string sCaption, ref int y, bool bPwd)
@@ -58,10 +63,10 @@ namespace MidaLia
             return tb;
         }
 
-        public string sAccessCode { get { return tbAccessCode.Text.Trim(); } }
-        public string sUsrName { get { return tbUsrName.Text.Trim(); } }
-        public string sUsrPwd { get { return tbUsrPwd.Text; } }
-        public bool bUsingProxy { get { return chkProxy.Checked; } set { chkProxy.Checked = value; } }
+        public string sAccessCode { get { Ask(); return tbAccessCode.Text.Trim(); } }
+        public string sUsrName { get { Ask(); return tbUsrName.Text.Trim(); } }
+        public string sUsrPwd { get { Ask(); return tbUsrPwd.Text; } }
+        public bool bUsingProxy { get { Ask(); return chkProxy.Checked; } set { chkProxy.Checked = value; } }
     }
 
     /// <summary>The captions of the sign-in forms, translated when the local database can.</summary>

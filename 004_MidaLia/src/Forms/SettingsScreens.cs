@@ -274,8 +274,8 @@ namespace MidaLia.Forms
         public Stocktaking(CInfoToken a_Token, CMdb a_mdb)
             : base(a_Token, a_mdb, a_Token.iItemId, "ItemExtrasPriceList", "iExtraId", new[] { "sDesc", "iStock" })
         {
-            aReadOnly = new[] { "sDesc" };
-            ShowHtml();
         }
+
+        protected override string[] aReadOnly { get { return new[] { "sDesc" }; } }
     }
 }

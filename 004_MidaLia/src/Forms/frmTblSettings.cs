@@ -66,7 +66,7 @@ namespace MidaLia.Forms
         }
 
         /// <summary>Columns shown but not edited (besides the key).</summary>
-        protected string[] aReadOnly = new string[0];
+        protected virtual string[] aReadOnly { get { return new string[0]; } }
 
         private EzSqlParam[] aWhere()
         {

@@ -39,7 +39,7 @@ namespace MidaLia
             _Token = Settings.Token;
             _mdb = Settings.mdb;
             _iInvoiceItemId = _Token.iInvoiceItemId;
-            sVatId = (_mdb.ExecuteScaler("select sHPNumber from Items WHERE iItemId = " + _Token.iItemId) ?? "").Trim();
+            sVatId = (_mdb.ExecuteScaler("select sHPNumber from Items WHERE iItemId = " + _iInvoiceItemId) ?? "").Trim();
             sBusinessName = _mdb.GetParam(_iInvoiceItemId, "InvoiceBusinessName") ?? "";
         }
 

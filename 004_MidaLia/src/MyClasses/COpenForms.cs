@@ -30,8 +30,8 @@ namespace MidaLia.MyClasses
             if (f.Text.Length == 0) f.Text = mdb.Translate(sName, Token.eLang);
             if (f is frmBoardBase)
             {
-                // A board stays open beside the main window, which refreshes it on new data.
-                Token.Forms.Add(f);
+                // A board stays open beside the main window, which refreshes it on new data
+                // (frmBoardBase registers itself in Token.Forms).
                 if (Settings.Frm != null && Settings.Frm.IsMdiContainer) f.MdiParent = Settings.Frm;
                 f.Show();
                 return;
@@ -231,7 +231,7 @@ namespace MidaLia.MyClasses
             if (iFrom <= 0) return;
             int iTo = ChooseClient(Token, mdb, mdb.Translate("MergeClients", Token.eLang) + " (2)");
             if (iTo <= 0 || iTo == iFrom) return;
-            if (CMsg.Show(Token, mdb.Translate("MergeClients", Token.eLang) + " " + iFrom + " > " + iTo + " ?", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
+            if (CMsg.Show(Token, mdb.Translate("MergeClients", Token.eLang) + " " + iFrom + " > " + iTo + " ?", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.OK) return;
             MergeClients(Token, mdb, iFrom, iTo);
         }
 

@@ -51,7 +51,7 @@ namespace EZdb.MyClassess
             foreach (CDeptsExtrasTree_Node oNode in _Nodes.Values)
             {
                 CDeptsExtrasTree_Node oParent;
-                if (oNode.iParentDeptId == oNode.iDeptId || !_Nodes.TryGetValue(oNode.iParentDeptId, out oParent) || IsBelow(oParent, oNode))
+                if (!_Nodes.TryGetValue(oNode.iParentDeptId, out oParent) || IsBelow(oParent, oNode))
                     oParent = _Root;
                 oNode.Parent = oParent;
                 oParent.lstSons.Add(oNode);

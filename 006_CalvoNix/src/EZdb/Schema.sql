@@ -45,7 +45,6 @@ INSERT OR IGNORE INTO [Msgs] ([iMsgId], [iLang], [sMsg]) VALUES (2000, 1, 'Your 
 -- The program's tables (key: the columns a row is replicated by).
 CREATE TABLE IF NOT EXISTS [Activities] (
   [iItemId] smallint DEFAULT 0,
-  [bFirstTime] bit DEFAULT 0,
   [bSMS] bit DEFAULT 0,
   [dtEnd] datetime,
   [dtRepl] datetime,
@@ -79,7 +78,6 @@ CREATE TABLE IF NOT EXISTS [ActivitiesJoinExtras] (
 CREATE TABLE IF NOT EXISTS [ActivitiesTypes] (
   [iItemId] smallint DEFAULT 0,
   [bActive] bit DEFAULT 0,
-  [bFirstTime] bit DEFAULT 0,
   [dtRepl] datetime,
   [iActivityId] int DEFAULT 0,
   [iDefaultCleanId] int DEFAULT 0,
@@ -106,7 +104,6 @@ CREATE TABLE IF NOT EXISTS [ActvRistrictions] (
 CREATE TABLE IF NOT EXISTS [ActvTreatTypes] (
   [iItemId] smallint DEFAULT 0,
   [bActive] bit DEFAULT 0,
-  [bFirstTime] bit DEFAULT 0,
   [dtRepl] datetime,
   [iDeptId] int DEFAULT 0,
   [iTreatId] int DEFAULT 0,
@@ -120,7 +117,6 @@ CREATE TABLE IF NOT EXISTS [Adds] (
   [bBonPrinted] bit DEFAULT 0,
   [bCoupon] bit DEFAULT 0,
   [bCouponRecieved] bit DEFAULT 0,
-  [bFirstTime] bit DEFAULT 0,
   [bForceOffLine] bit DEFAULT 0,
   [bIsPackageHeader] bit DEFAULT 0,
   [bOnLine] bit DEFAULT 0,
@@ -310,7 +306,6 @@ CREATE TABLE IF NOT EXISTS [Clients] (
   [iItemId] smallint DEFAULT 0,
   [bActive] bit DEFAULT 0,
   [bBlackList] bit DEFAULT 0,
-  [bFirstTime] bit DEFAULT 0,
   [bForceOffLine] bit DEFAULT 0,
   [bFreeTextMail] bit DEFAULT 0,
   [bNoNewsLetter] bit DEFAULT 0,
@@ -686,7 +681,6 @@ CREATE TABLE IF NOT EXISTS [ItemExtrasPriceList] (
   [bByCouponOnly] bit DEFAULT 0,
   [bCostOnly] bit DEFAULT 0,
   [bCPI] bit DEFAULT 0,
-  [bFirstTime] bit DEFAULT 0,
   [bFixedMenu] bit DEFAULT 0,
   [bIsActivity] bit DEFAULT 0,
   [bIsJoinActivity] bit DEFAULT 0,
@@ -773,7 +767,6 @@ CREATE TABLE IF NOT EXISTS [ItemPrice] (
 
 CREATE TABLE IF NOT EXISTS [Items] (
   [iItemId] smallint DEFAULT 0,
-  [bFirstTime] bit DEFAULT 0,
   [bGreet_0] bit DEFAULT 0,
   [bGreet_1] bit DEFAULT 0,
   [bGreet_2] bit DEFAULT 0,
@@ -790,7 +783,6 @@ CREATE TABLE IF NOT EXISTS [Items] (
   [bGreetSMS_5] bit DEFAULT 0,
   [bGreetSMS_6] bit DEFAULT 0,
   [bGreetSMS_7] bit DEFAULT 0,
-  [bSHowClients] bit DEFAULT 0,
   [dtRepl] datetime,
   [dtStart] datetime,
   [dtTmpMarketingLinesStatus] datetime,
@@ -937,12 +929,10 @@ CREATE TABLE IF NOT EXISTS [Orders] (
   [iItemId] smallint DEFAULT 0,
   [bByeByeMail] bit DEFAULT 0,
   [bByeByeSMS] bit DEFAULT 0,
-  [bFirstTime] bit DEFAULT 0,
   [bForceOffLine] bit DEFAULT 0,
   [bMonthly] bit DEFAULT 0,
   [bPaid] bit DEFAULT 0,
   [bPriceWithNoVat] bit DEFAULT 0,
-  [bSHowClients] bit DEFAULT 0,
   [bWelcomeMail] bit DEFAULT 0,
   [bWelcomeSMS] bit DEFAULT 0,
   [cAdds] money DEFAULT 0,
@@ -1268,7 +1258,6 @@ CREATE TABLE IF NOT EXISTS [Sales] (
 CREATE TABLE IF NOT EXISTS [ServiceWorkers] (
   [iItemId] smallint DEFAULT 0,
   [bActive] bit DEFAULT 0,
-  [bFirstTime] bit DEFAULT 0,
   [dtRepl] datetime,
   [iGender] int DEFAULT 0,
   [iTreats] int DEFAULT 0,
@@ -1289,7 +1278,6 @@ CREATE TABLE IF NOT EXISTS [SubItems] (
   [bExcStat] bit DEFAULT 0,
   [bHide] bit DEFAULT 0,
   [bMngByBed] bit DEFAULT 0,
-  [bSHowClients] bit DEFAULT 0,
   [cPropertyOwnerPercent] money DEFAULT 0,
   [dtRepl] datetime,
   [iFlag] int DEFAULT 0,
@@ -1465,7 +1453,6 @@ CREATE TABLE IF NOT EXISTS [tblTexts] (
 
 CREATE TABLE IF NOT EXISTS [tmpIncomeDetailed] (
   [iItemId] smallint DEFAULT 0,
-  [bSHowClients] bit DEFAULT 0,
   [cAgentPercent] money DEFAULT 0,
   [cExtras_CouponsOnly] money DEFAULT 0,
   [cExtras_CouponsOnly_NoVat] money DEFAULT 0,

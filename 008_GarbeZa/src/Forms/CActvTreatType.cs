@@ -7,7 +7,8 @@ namespace GarbeZa.Forms
     /// <summary>
     /// One row of ActvTreatTypes (a treatment type of an item). InsUpd writes it through the central
     /// server when Service is set, else into the local database (mdb). A new treatment (iTreatId 0)
-    /// gets the item's next id.
+    /// gets the item's next free bit (1, 2, 4 ...): treatment ids are ANDed with an attendant's
+    /// iTreats mask.
     /// </summary>
     public class CActvTreatType
     {
@@ -38,7 +39,7 @@ namespace GarbeZa.Forms
             EzSqlParam pItem = new EzSqlParam(SqlDbType.SmallInt, iItemId, "@iItemId");
             if (iTreatId <= 0)
             {
-                iTreatId = Convert.ToInt64("0" + mdb.ExecuteScaler("select max(iTreatId) from ActvTreatTypes where iItemId = @iItemId", new EzSqlParam[] { pItem })) + 1;
+                iTreatId = Math.Max(1, Convert.ToInt64("0" + mdb.ExecuteScaler("select max(iTreatId) from ActvTreatTypes where iItemId = @iItemId", new EzSqlParam[] { pItem })) * 2);
             }
             EzSqlParam[] aParams = new EzSqlParam[] {
                 pItem,

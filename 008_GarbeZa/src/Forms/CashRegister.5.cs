@@ -153,7 +153,7 @@ namespace GarbeZa.Forms
             _Ribbon = new CCashRegRibbon(_Token, _iCashRegistrNo);
 
             Text = _Token.Dictionary.Translate("CashRegister", _Token.eLang);
-            if (_Token.eLang == eLang_t.Esh)
+            if (_Token.eLang != eLang_t.Heb)
                 RightToLeft = RightToLeft.No;
         }
 

@@ -268,10 +268,13 @@ namespace GarbeZa.Forms
                 if (SetRecieved(Coupons[i]))
                     Coupons[i].bCouponRecieved = true;
             }
+            // On line the central server's rows come back once, after every line was written.
+            if (_Token.eAppMode == AppMode.OnLine)
+                CDoRepl.ReplOnDiferentThread(_Token);
             DialogResult = DialogResult.OK;
         }
 
-        /// <summary>Writes one order line as received (through the central server on line); true when a row was written.</summary>
+        /// <summary>Writes one order line as received (through the central server on line, btUpdate then replicates); true when a row was written.</summary>
         public bool SetRecieved(Coupon C)
         {
             if (_Token.eAppMode == AppMode.OnLine)
@@ -280,7 +283,6 @@ namespace GarbeZa.Forms
                 bool bOk = (C.Room0_Extra1 == "1"
                     ? Service.UpdAddsCouponRecieved(_iItemId, C.iLineId, C.iCouponItemId, C.iCouponId, C.sCouponNo, _Token.iCurrUserId)
                     : Service.UpdResLinesLinesCouponRecieved(_iItemId, C.iLineCounter, C.iLineId, C.iCouponItemId, C.iCouponId, C.sCouponNo, _Token.iCurrUserId, EldeTro.dt.Now())) > 0;
-                CDoRepl.ReplOnDiferentThread(_Token);
                 return bOk;
             }
             List<EzSqlParam> lstParams = new List<EzSqlParam> { new EzSqlParam(SqlDbType.SmallInt, _iItemId, "@iItemId"), new EzSqlParam(SqlDbType.Int, C.iLineId, "@iLineId"),

@@ -28,6 +28,7 @@ namespace GarbeZa.Forms
         private eCC_ActionType_t _eActionType = eCC_ActionType_t.Regular;
         private eCC_PaymentType_t _ePaymentType = eCC_PaymentType_t.Regular;
         private string _sAuthorizationNumber = "";
+        private bool _bIsCustomerPresent = true;
 
         public short iItemId;
         public int iOrderId;
@@ -91,6 +92,7 @@ namespace GarbeZa.Forms
             _eActionType = eActionType;
             _ePaymentType = ePaymentType;
             _sAuthorizationNumber = sAuthorizationNumber.Length > 0 ? sAuthorizationNumber : sAuthorNo;
+            _bIsCustomerPresent = bIsCustomerPresent;
             nudAmount.Value = Math.Max(nudAmount.Minimum, Math.Min(nudAmount.Maximum, cAmount));
             nudPayments.Value = Math.Max(1, Math.Min(36, iNoPayments));
             tbCardNumber.Text = sCardNumber;
@@ -157,7 +159,7 @@ namespace GarbeZa.Forms
             CC.sAuthorizationNumber = _sAuthorizationNumber;
             CC.sPciToken = sPciToken;
             CC.EzToken = EzToken;
-            CC.bIsCustomerPresent = true;
+            CC.bIsCustomerPresent = _bIsCustomerPresent;
             string sStatus = CC.MakePayment();
             if (sStatus != "000")
                 return string.IsNullOrEmpty(CC.sRetVal_Msg) ? sStatus : CC.sRetVal_Msg;

@@ -66,9 +66,9 @@ namespace GarbeZa.Forms
 				sHTML = sHTML.Replace("Images", _Token.sImagesDir);
 				sHTML = sHTML.Replace("bt_Click(", "window.external.bt_Click(");
 				sHTML = sHTML.Replace("Css\\", _Token.sCssDir);
-				// English_Int uses Hotel.css and any other language uses Hotel_<iLang>.css, e.g.
+				// Hebrew uses Hotel.css and any other language uses Hotel_<iLang>.css, e.g.
 				// iLang 3 gives Hotel_3.css.
-				sHTML = sHTML.Replace("Default.css", ((_Token.eLang == eLang_t.Esh) ? "Hotel.css" : ("Hotel_" + _Token.iLang + ".css")));//v8.0
+				sHTML = sHTML.Replace("Default.css", ((_Token.eLang == eLang_t.Heb) ? "Hotel.css" : ("Hotel_" + _Token.iLang + ".css")));//v8.0
 				webBrowser1.DocumentText = sHTML;
 				webBrowser1.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(webBrowser1_DocumentCompleted);
 			}

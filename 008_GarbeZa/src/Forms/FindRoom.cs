@@ -99,7 +99,7 @@ namespace GarbeZa.Forms
             sContent = sContent.Replace("ddl_Change(this.id)", "window.external.ddl_Change(this.id)");
             sContent = sContent.Replace("Images/", _Token.sImagesDir);
             sContent = sContent.Replace("Css\\", _Token.sCssDir);
-            sContent = sContent.Replace("Default.css", (_Token.eLang == eLang_t.Esh ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css"));
+            sContent = sContent.Replace("Default.css", (_Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css"));
             webBrowser1.DocumentText = sContent;
             // Hooked after DocumentText is set, but the load finishes later on the UI thread, so
             // this document's completion still reaches the handler.

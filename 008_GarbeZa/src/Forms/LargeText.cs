@@ -67,9 +67,9 @@ namespace GarbeZa.Forms
       string sHTML;
       sHTML = CWasMisc.InnerHTML( "LargeText.htm" , _mdb , _Token , _Token.eLang );
       sHTML = sHTML.Replace( "Css\\" , _Token.sCssDir );
-      // English uses Hotel.css. Other languages use Hotel_<iLang>.css, so iLang 2 gives
+      // Hebrew uses Hotel.css. Other languages use Hotel_<iLang>.css, so iLang 2 gives
       // Hotel_2.css.
-      sHTML = sHTML.Replace( "Default.css" , _Token.eLang == eLang_t.Esh ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css" );
+      sHTML = sHTML.Replace( "Default.css" , _Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css" );
       sHTML = sHTML.Replace( "Images\\" , _Token.sImagesDir );
       sHTML = sHTML.Replace( "Images/" , _Token.sImagesDir );
       sHTML = sHTML.Replace( "bt_Click" , "window.external.bt_Click" );

@@ -118,30 +118,15 @@ namespace GarbeZa.Forms
         /// <summary>A new connection of the client through the advertiser; its id, 0 when not written.</summary>
         public int NewConnection(int iAdvertiserId, string sDesc)
         {
-            int iLineId = Convert.ToInt32(_mdb.ExecuteScaler("select ifnull(max(iLineId), 0) + 1 from MarketingHeader where iItemId = @iItemId",
-                new EzSqlParam[] { new EzSqlParam(SqlDbType.SmallInt, _iItemId, "@iItemId") }));
-            bool b = _mdb.ExecuteSQL("insert into MarketingHeader (iItemId, iLineId, iHeaderLineId, iClientId, iAdvertiserId, iClerkId, iMarketingStatus, sDesc, bDeleted, dtRepl)"
-                + " values (@iItemId, @iLineId, @iLineId, @iClientId, @iAdvertiserId, @iClerkId, 0, @sDesc, 0, @dtRepl)",
-                new EzSqlParam[] { new EzSqlParam(SqlDbType.SmallInt, _iItemId, "@iItemId"), new EzSqlParam(SqlDbType.Int, iLineId, "@iLineId"),
-                    new EzSqlParam(SqlDbType.Int, iClientId, "@iClientId"), new EzSqlParam(SqlDbType.Int, iAdvertiserId, "@iAdvertiserId"),
-                    new EzSqlParam(SqlDbType.Int, _Token.iCurrUserId, "@iClerkId"), new EzSqlParam(SqlDbType.NVarChar, sDesc, "@sDesc"),
-                    new EzSqlParam(SqlDbType.DateTime, DateTime.Now, "@dtRepl") });
-            return b ? iLineId : 0;
+            return new CMarketingHeader(_mdb) { iItemId = _iItemId, iClientId = iClientId, iAdvertiserId = (short)iAdvertiserId, iClerkId = _Token.iCurrUserId, sDesc = sDesc }.InsUpd();
         }
 
         /// <summary>A contact of the connection, with its status and next action; the connection takes its status.</summary>
         public bool AddLine(int iHeaderLineId, int iStatus, DateTime dtNextStatus, int iNextStatus, string sSummary)
         {
-            int iLineId = Convert.ToInt32(_mdb.ExecuteScaler("select ifnull(max(iLineId), 0) + 1 from MarketingLines where iItemId = @iItemId",
-                new EzSqlParam[] { new EzSqlParam(SqlDbType.SmallInt, _iItemId, "@iItemId") }));
-            bool b = _mdb.ExecuteSQL("insert into MarketingLines (iItemId, iLineId, iHeaderLineId, iLineType, dtStatus, iStatus, dtNextStatus, iNextStatus, iClerkId, sSummary, dtRepl)"
-                + " values (@iItemId, @iLineId, @iHeaderLineId, 0, @dtStatus, @iStatus, @dtNextStatus, @iNextStatus, @iClerkId, @sSummary, @dtStatus)",
-                new EzSqlParam[] { new EzSqlParam(SqlDbType.SmallInt, _iItemId, "@iItemId"), new EzSqlParam(SqlDbType.Int, iLineId, "@iLineId"),
-                    new EzSqlParam(SqlDbType.Int, iHeaderLineId, "@iHeaderLineId"), new EzSqlParam(SqlDbType.DateTime, DateTime.Now, "@dtStatus"),
-                    new EzSqlParam(SqlDbType.Int, iStatus, "@iStatus"), new EzSqlParam(SqlDbType.DateTime, dtNextStatus, "@dtNextStatus"),
-                    new EzSqlParam(SqlDbType.Int, iNextStatus, "@iNextStatus"), new EzSqlParam(SqlDbType.Int, _Token.iCurrUserId, "@iClerkId"),
-                    new EzSqlParam(SqlDbType.NVarChar, sSummary, "@sSummary") });
-            return b && _mdb.ExecuteSQL("update MarketingHeader set iMarketingStatus = @iStatus, dtRepl = @dtRepl where iItemId = @iItemId and iLineId = @iHeaderLineId",
+            CMarketingLines Line = new CMarketingLines(_mdb) { iItemId = _iItemId, iHeaderLineId = iHeaderLineId, iStatus = (short)iStatus, dtStatus = DateTime.Now,
+                iNextStatus = (short)iNextStatus, dtNextStatus = dtNextStatus, iClerkId = _Token.iCurrUserId, sSummary = sSummary };
+            return Line.InsUpd() > 0 && _mdb.ExecuteSQL("update MarketingHeader set iMarketingStatus = @iStatus, dtRepl = @dtRepl where iItemId = @iItemId and iLineId = @iHeaderLineId",
                 new EzSqlParam[] { new EzSqlParam(SqlDbType.Int, iStatus, "@iStatus"), new EzSqlParam(SqlDbType.DateTime, DateTime.Now, "@dtRepl"),
                     new EzSqlParam(SqlDbType.SmallInt, _iItemId, "@iItemId"), new EzSqlParam(SqlDbType.Int, iHeaderLineId, "@iHeaderLineId") });
         }

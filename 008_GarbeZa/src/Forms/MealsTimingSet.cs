@@ -101,9 +101,9 @@ namespace GarbeZa.Forms {
             }
             string sHtml = CalvoNix.CWasMisc.InnerHTML("EmptyPage.htm", _mdb, _Token, _Token.eLang);
             sHtml = sHtml.Replace("Css\\", _Token.sCssDir);
-            // English uses Hotel.css. Other languages use Hotel_<iLang>.css, e.g. iLang 2 gives
+            // Hebrew uses Hotel.css. Other languages use Hotel_<iLang>.css, e.g. iLang 2 gives
             // Hotel_2.css.
-            sHtml = sHtml.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.Esh ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
+            sHtml = sHtml.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
             sHtml = sHtml.Replace("Images\\", _Token.sImagesDir);
             sHtml = sHtml.Replace("Images/", _Token.sImagesDir);
             // The page's handler calls are redirected to window.external, which is this form.

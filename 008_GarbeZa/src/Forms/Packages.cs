@@ -103,9 +103,9 @@ namespace GarbeZa.Forms
 			// Replace fake tags with real values
 			//
 			sHTML = sHTML.Replace( "Css\\", _Token.sCssDir );
-			// English uses Hotel.css. Other languages use Hotel_ plus the language number, e.g.
+			// Hebrew uses Hotel.css. Other languages use Hotel_ plus the language number, e.g.
 			// Hotel_2.css for iLang 2.
-			sHTML = sHTML.Replace( "Default.css", _Token.eLang == eLang_t.Esh ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css" );
+			sHTML = sHTML.Replace( "Default.css", _Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css" );
 			sHTML = sHTML.Replace( "Images\\", _Token.sImagesDir );
 			sHTML = sHTML.Replace( "Images/", _Token.sImagesDir );
 

@@ -27,7 +27,6 @@ namespace GarbeZa.Forms
         private readonly CItem _Item;
         private readonly int _iInvoiceInternalKey;
         private readonly CRestTable _Tbl;
-        private readonly int _iBillIndex;
         private readonly List<CCashRegItem> _lstLines = new List<CCashRegItem>();
         private CWebService _Service;
         private WebBrowser webBrowser1;
@@ -42,7 +41,6 @@ namespace GarbeZa.Forms
             _Item = _Token.GetItem(iItemId);
             _iInvoiceInternalKey = iInvoiceInternalKey;
             _Tbl = Tbl;
-            _iBillIndex = iBillIndex;
             webBrowser1 = new WebBrowser();
             webBrowser1.Dock = DockStyle.Fill;
             webBrowser1.ObjectForScripting = this;

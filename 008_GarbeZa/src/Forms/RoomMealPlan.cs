@@ -75,9 +75,9 @@ namespace GarbeZa.Forms
             sBody = sBody.Replace("ddl_Change(this.id)", "window.external.ddl_Change(this.id)");
             sBody = sBody.Replace("Images/", _Token.sImagesDir);
             sBody = sBody.Replace("Css\\", _Token.sCssDir);
-            // Non-English languages use a stylesheet named by language number, e.g. iLang 3 gives
+            // Non-Hebrew languages use a stylesheet named by language number, e.g. iLang 3 gives
             // "Hotel_3.css".
-            sBody = sBody.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.Esh?"Hotel.css":"Hotel_"+ _Token.iLang.ToString()+".css");
+            sBody = sBody.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.Heb?"Hotel.css":"Hotel_"+ _Token.iLang.ToString()+".css");
             webBrowser1.DocumentText = sBody;
             // Setting DocumentText loads asynchronously, so a handler attached right after still
             // sees the completion. LoadGui needs the finished page because it writes into the

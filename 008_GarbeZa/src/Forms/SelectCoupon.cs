@@ -160,7 +160,7 @@ namespace GarbeZa.Forms
                 Body = Body.Replace("bt_Click", "window.external.bt_Click");
                 Body = Body.Replace("Images/", _Token.sImagesDir);
                 Body = Body.Replace("Css\\", _Token.sCssDir);
-                Body = Body.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.Esh ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
+                Body = Body.Replace("Default.css", _Token.eLang == EldeTro.eLang_t.Heb ? "Hotel.css" : "Hotel_" + _Token.iLang.ToString() + ".css");
                 webBrowser1.DocumentText = Body;
             }
             catch (Exception) { }

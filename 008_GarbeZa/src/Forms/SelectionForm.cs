@@ -37,7 +37,7 @@ namespace GarbeZa.Forms
             string sHtml = CWasMisc.InnerHTML("SelectionForm.htm", mdb, Token, Token.eLang);
             sHtml = sHtml.Replace("Css\\", Token.sCssDir);
             sHtml = sHtml.Replace("Images", Token.sImagesDir);
-            sHtml = sHtml.Replace("Default.css", Token.eLang == eLang_t.Esh ? "Hotel.css" : "Hotel_" + Token.iLang + ".css");
+            sHtml = sHtml.Replace("Default.css", Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + Token.iLang + ".css");
             webBrowser1.DocumentText = sHtml;
         }
         void OnLoad(object sender, EventArgs e)

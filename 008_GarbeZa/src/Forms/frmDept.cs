@@ -90,8 +90,8 @@ namespace GarbeZa.Forms
         x = x.Replace("ddl_Change(", "window.external.ddl_Change(");
         x = x.Replace("On_Activate(", "window.external.On_Activate(");
         x = x.Replace(@"Css\", _Token.sCssDir);
-        // English uses Hotel.css. Other languages use Hotel_<iLang>.css.
-        x = x.Replace("Default.css", _Token.eLang.Equals(eLang_t.Esh) ? "Hotel.css" : "Hotel_" + _Token.iLang + ".css");
+        // Hebrew uses Hotel.css. Other languages use Hotel_<iLang>.css.
+        x = x.Replace("Default.css", _Token.eLang.Equals(eLang_t.Heb) ? "Hotel.css" : "Hotel_" + _Token.iLang + ".css");
         webBrowser1.DocumentText = x;
         // LoadGui reads page elements, so it runs only after the document has loaded.
         webBrowser1.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(webBrowser1_DocumentCompleted);

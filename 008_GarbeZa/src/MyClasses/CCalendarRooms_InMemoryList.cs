@@ -17,7 +17,7 @@ namespace GarbeZa.MyClasses
         private CInfoToken _Token;
         private CMdb _mdb;
         private List<CCalendarRooms_InMemoryList_Line> _lst = new List<CCalendarRooms_InMemoryList_Line>();
-        private DateTime _dtStartAt = DateTime.MaxValue;
+        private DateTime _dtStartAt = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
 
         /// <summary>The room counts come from the database (CMdb.RoomQty), as for the item calendar's database path.</summary>
         public CCalendarRooms_InMemoryList(CInfoToken Token, CMdb mdb, CSubItemList lstSubItems)
@@ -26,7 +26,7 @@ namespace GarbeZa.MyClasses
             _mdb = mdb;
         }
 
-        /// <summary>The first date the list holds; before Fill no date is held.</summary>
+        /// <summary>The first date the list holds (Fill() loads from it; the boards ask for earlier dates from the database).</summary>
         public DateTime dtStartAt
         {
             get { return _dtStartAt; }

@@ -63,7 +63,7 @@ namespace GarbeZa.MyClasses
                 // load orders
                 CStat2 objStat2 = new CStat2(new EZdb.CDBInterface(_mdb), _Token.eLang);
                 DataSet ds = new DataSet();
-                objStat2.FillStatLines(eFillSource_t.UserRequest, _iItemId, _iItemBranchId, _dtStart, _dtEnd, _eReportType, _bRptPropOwner,
+                objStat2.FillStatLines(eFillSource_t.Db, _iItemId, _iItemBranchId, _dtStart, _dtEnd, _eReportType, _bRptPropOwner,
                     _bIgnoreProfitCenters, _bIncludeCancelaed, _bByPackages);
                 _lstLines = objStat2.lstDataAsIs;
                 LoadExtrasList();
@@ -238,7 +238,7 @@ namespace GarbeZa.MyClasses
                     // load orders
                     CStat2 objStat2 = new CStat2(new EZdb.CDBInterface(_mdb), _Token.eLang);
                     DataSet ds = new DataSet();
-                    objStat2.FillStatLines(eFillSource_t.UserRequest, _iItemId, _iItemBranchId, _dtStart, _dtEnd, _eReportType, _bRptPropOwner,
+                    objStat2.FillStatLines(eFillSource_t.Db, _iItemId, _iItemBranchId, _dtStart, _dtEnd, _eReportType, _bRptPropOwner,
                         _bIgnoreProfitCenters, _bIncludeCancelaed, _bByPackages);
                     _lstLines = objStat2.lstDataAsIs;
                     LoadExtrasList();

@@ -136,7 +136,20 @@ FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId 
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and date(R.dtStart) <= '@dtEnd' and date(R.dtEnd) >= '@dtStart'
 GROUP BY R.iItemId, R.iOrderId, R.iLineType
 ~
+/* 17: the orders booked on activities, by the day of the month of their activities */
+SELECT A.iItemId, A.iOrderId, min(ACT.dtStart) as dtStart, max(ifnull(O.iAdults, 0) + ifnull(O.iChilds, 0)) as iQty
+FROM Activities ACT inner join Adds A on A.iItemId = ACT.iItemId and A.iLineId = ACT.iAddsLineId
+inner join Orders O on O.iItemId = A.iItemId and O.iOrderId = A.iOrderId and O.iLineType = A.iLineType
+left join ItemExtrasPriceList E on E.iItemId = A.iItemId and E.iExtraId = A.iExtraId
+WHERE (ACT.iItemId = @iItemId or (@bHeadOffice = 1 and ACT.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and O.iLineType = 0 and ifnull(O.iStatus, 1) > 0 and ifnull(ACT.iStatus, 1) > 0
+and (@iDeptId <= 0 or E.iDeptId = @iDeptId) and date(ACT.dtStart) >= date('@dtEnd', '-1 month') and date(ACT.dtStart) < '@dtEnd'
+GROUP BY A.iItemId, A.iOrderId, date(ACT.dtStart)
 ~
+/* 18: the quotations (iLineType 1) and waiting list (2) starting in the month */
+SELECT O.iItemId, O.iOrderId, O.iLineType, O.dtStart, ifnull(O.iAdults, 0) + ifnull(O.iChilds, 0) as iQty
+FROM Orders O
+WHERE (O.iItemId = @iItemId or (@bHeadOffice = 1 and O.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and O.iLineType in (1, 2) and ifnull(O.iStatus, 1) > 0
+and date(O.dtStart) >= date('@dtEnd', '-1 month') and date(O.dtStart) < '@dtEnd'
 ~
 ~
 /* 20 */

@@ -25,8 +25,8 @@ sum(ifnull(A.cAdds, 0) * (case when O.iCurrency = @iCountryCurrency then 1 when 
 sum(ifnull(A.cAdds, 0) * (case when O.iCurrency = @iCountryCurrency then 1 when O.iCurrency = 1 then @cExchangeRate_1 when O.iCurrency = 2 then @cExchangeRate_2 else 1 end) * ifnull(E.cPropertyOwnerPercent, 0) / 100.0  / (1 + @cVat / 100.0)) as cExtras_PropertyOwner_NoVat,
 max(case when ifnull(O.cAgentFixed, 0) > 0 then 0 else ifnull(O.cAgent, 0) end) as cAgentPercent, ifnull(E.iDeptId, 0) as iDeptId
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
-inner join Adds A on A.iItemId = O.iItemId and A.iOrderId = O.iOrderId and A.iLineType = O.iLineType and ifnull(A.iLineStatus, 1) = 1
-left join ItemExtrasPriceList E on E.iItemId = A.iItemId and E.iExtraId = A.iExtraId and A.iReservationLineId = R.iLineId
+inner join Adds A on A.iItemId = O.iItemId and A.iOrderId = O.iOrderId and A.iLineType = O.iLineType and ifnull(A.iLineStatus, 1) = 1 and A.iReservationLineId = R.iLineId
+left join ItemExtrasPriceList E on E.iItemId = A.iItemId and E.iExtraId = A.iExtraId
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and date(R.dtStart) <= '@dtEnd' and date(R.dtEnd) >= '@dtStart'
 /*By_dtCreated and O.iOrderId > 0 By_dtCreated*/
 GROUP BY ifnull(E.iDeptId, 0), R.iItemId, R.iOrderId, R.iResLineId, R.iLineId
@@ -42,8 +42,8 @@ sum(ifnull(A.cAdds, 0) * (case when O.iCurrency = @iCountryCurrency then 1 when 
 sum(ifnull(A.cAdds, 0) * (case when O.iCurrency = @iCountryCurrency then 1 when O.iCurrency = 1 then @cExchangeRate_1 when O.iCurrency = 2 then @cExchangeRate_2 else 1 end) * ifnull(E.cPropertyOwnerPercent, 0) / 100.0  / (1 + @cVat / 100.0)) as cExtras_PropertyOwner_NoVat,
 max(case when ifnull(O.cAgentFixed, 0) > 0 then 0 else ifnull(O.cAgent, 0) end) as cAgentPercent, ifnull(E.iDeptId, 0) as iDeptId
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
-inner join Adds A on A.iItemId = O.iItemId and A.iOrderId = O.iOrderId and A.iLineType = O.iLineType and ifnull(A.iLineStatus, 1) = 1
-left join ItemExtrasPriceList E on E.iItemId = A.iItemId and E.iExtraId = A.iExtraId and ifnull(A.iReservationLineId, 0) = 0
+inner join Adds A on A.iItemId = O.iItemId and A.iOrderId = O.iOrderId and A.iLineType = O.iLineType and ifnull(A.iLineStatus, 1) = 1 and ifnull(A.iReservationLineId, 0) = 0
+left join ItemExtrasPriceList E on E.iItemId = A.iItemId and E.iExtraId = A.iExtraId
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and date(R.dtStart) <= '@dtEnd' and date(R.dtEnd) >= '@dtStart'
 and R.iLineId = (select min(R2.iLineId) from Reservations R2 where R2.iItemId = R.iItemId and R2.iOrderId = R.iOrderId and R2.iLineType = R.iLineType)
 /*By_dtCreated and O.iOrderId > 0 By_dtCreated*/
@@ -137,8 +137,8 @@ sum(ifnull(A.cAdds, 0) * (case when O.iCurrency = @iCountryCurrency then 1 when 
 sum(ifnull(A.cAdds, 0) * (case when O.iCurrency = @iCountryCurrency then 1 when O.iCurrency = 1 then @cExchangeRate_1 when O.iCurrency = 2 then @cExchangeRate_2 else 1 end) * ifnull(E.cPropertyOwnerPercent, 0) / 100.0  / (1 + @cVat / 100.0)) as cExtras_PropertyOwner_NoVat,
 max(case when ifnull(O.cAgentFixed, 0) > 0 then 0 else ifnull(O.cAgent, 0) end) as cAgentPercent, ifnull(E.iDeptId, 0) as iDeptId
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
-inner join Adds A on A.iItemId = O.iItemId and A.iOrderId = O.iOrderId and A.iLineType = O.iLineType and ifnull(A.iLineStatus, 1) = 1
-left join ItemExtrasPriceList E on E.iItemId = A.iItemId and E.iExtraId = A.iExtraId and A.iReservationLineId = R.iLineId
+inner join Adds A on A.iItemId = O.iItemId and A.iOrderId = O.iOrderId and A.iLineType = O.iLineType and ifnull(A.iLineStatus, 1) = 1 and A.iReservationLineId = R.iLineId
+left join ItemExtrasPriceList E on E.iItemId = A.iItemId and E.iExtraId = A.iExtraId
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and R.dtStart between '@dtStart' and '@dtEnd 23:59:59'
 /*By_dtCreated and O.iOrderId > 0 By_dtCreated*/
 GROUP BY ifnull(E.iDeptId, 0), R.iItemId, R.iOrderId, R.iResLineId, R.iLineId
@@ -154,8 +154,8 @@ sum(ifnull(A.cAdds, 0) * (case when O.iCurrency = @iCountryCurrency then 1 when 
 sum(ifnull(A.cAdds, 0) * (case when O.iCurrency = @iCountryCurrency then 1 when O.iCurrency = 1 then @cExchangeRate_1 when O.iCurrency = 2 then @cExchangeRate_2 else 1 end) * ifnull(E.cPropertyOwnerPercent, 0) / 100.0  / (1 + @cVat / 100.0)) as cExtras_PropertyOwner_NoVat,
 max(case when ifnull(O.cAgentFixed, 0) > 0 then 0 else ifnull(O.cAgent, 0) end) as cAgentPercent, ifnull(E.iDeptId, 0) as iDeptId
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
-inner join Adds A on A.iItemId = O.iItemId and A.iOrderId = O.iOrderId and A.iLineType = O.iLineType and ifnull(A.iLineStatus, 1) = 1
-left join ItemExtrasPriceList E on E.iItemId = A.iItemId and E.iExtraId = A.iExtraId and ifnull(A.iReservationLineId, 0) = 0
+inner join Adds A on A.iItemId = O.iItemId and A.iOrderId = O.iOrderId and A.iLineType = O.iLineType and ifnull(A.iLineStatus, 1) = 1 and ifnull(A.iReservationLineId, 0) = 0
+left join ItemExtrasPriceList E on E.iItemId = A.iItemId and E.iExtraId = A.iExtraId
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and R.dtStart between '@dtStart' and '@dtEnd 23:59:59'
 and R.iLineId = (select min(R2.iLineId) from Reservations R2 where R2.iItemId = R.iItemId and R2.iOrderId = R.iOrderId and R2.iLineType = R.iLineType)
 /*By_dtCreated and O.iOrderId > 0 By_dtCreated*/

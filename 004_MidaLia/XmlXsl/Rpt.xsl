@@ -1,5 +1,6 @@
 <?xml version="1.0" encoding="utf-8"?>
-<!-- Rpt.xsl: generic report rows for GarbeZa.frmSimpleHtml: the fields of the root, then one table row per record -->
+<!-- Rpt.xsl: generic report rows for GarbeZa.frmSimpleHtml: the fields of the root, then one table row per record, a record being any element
+     below the root with fields of its own (a group's fields, then its records, e.g. Income/SubItem then its Table); field names head each run of records -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="html" encoding="utf-8" indent="yes" />
   <xsl:template match="/">
@@ -17,12 +18,12 @@
           </table>
         </xsl:for-each>
         <table id="Rpt" class="List" dir="rtl">
-          <xsl:for-each select="*/*[*][1]">
-            <tr class="Header">
-              <xsl:for-each select="*[not(*)]"><th><xsl:value-of select="name()" /></th></xsl:for-each>
-            </tr>
-          </xsl:for-each>
-          <xsl:for-each select="*/*[*]">
+          <xsl:for-each select="*//*[*[not(*)]]">
+            <xsl:if test="not(preceding-sibling::*[1][name() = name(current())])">
+              <tr class="Header">
+                <xsl:for-each select="*[not(*)]"><th><xsl:value-of select="name()" /></th></xsl:for-each>
+              </tr>
+            </xsl:if>
             <tr id="Row;{position()-1}">
               <xsl:for-each select="*[not(*)]"><td><xsl:value-of select="." /></td></xsl:for-each>
             </tr>

@@ -64,6 +64,7 @@ namespace GalvaRix
                 {
                     line = new CActivityLine(_DBInterface);
                     Int16 iIndex = Convert.ToInt16(ds.Tables[0].Rows[i]["iIndex"]);
+                    iExtraId = Convert.ToInt16(ds.Tables[0].Rows[i]["iExtraId"]);
                     line.LoadFromDB(_DBInterface, iItemId, iAddsLineId, iIndex);
                     // Set again after the line load, so the index from the query row stands even
                     // when that load finds no row.

@@ -8,7 +8,7 @@ case when ifnull(R.sCheckOutTime, '') = '' then ifnull(O.sCheckOutTime, '') else
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
 left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId
 left join TblSIRoomsNames T on T.iItemId = R.iItemId and T.iSubItemId = R.iSubItemId and T.iRoomId = R.iRoomId
-left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
+left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and (@iItemBranchId = 0 or S.iItemBranchId = @iItemBranchId) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and R.dtEnd >= R.dtStart and date(R.dtEnd, '+1 day') = '@dtDate'
 ORDER BY T.iSort, R.iRoomId
 ~
@@ -21,7 +21,7 @@ case when ifnull(R.sCheckOutTime, '') = '' then ifnull(O.sCheckOutTime, '') else
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
 left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId
 left join TblSIRoomsNames T on T.iItemId = R.iItemId and T.iSubItemId = R.iSubItemId and T.iRoomId = R.iRoomId
-left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
+left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and (@iItemBranchId = 0 or S.iItemBranchId = @iItemBranchId) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and date(R.dtStart) < '@dtDate' and date(R.dtEnd) >= '@dtDate'
 ORDER BY T.iSort, R.iRoomId
 ~
@@ -34,7 +34,7 @@ case when ifnull(R.sCheckOutTime, '') = '' then ifnull(O.sCheckOutTime, '') else
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
 left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId
 left join TblSIRoomsNames T on T.iItemId = R.iItemId and T.iSubItemId = R.iSubItemId and T.iRoomId = R.iRoomId
-left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
+left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and (@iItemBranchId = 0 or S.iItemBranchId = @iItemBranchId) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and date(R.dtStart) = '@dtDate' and R.dtEnd >= R.dtStart
 ORDER BY T.iSort, R.iRoomId
 ~
@@ -47,7 +47,7 @@ case when ifnull(R.sCheckOutTime, '') = '' then ifnull(O.sCheckOutTime, '') else
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
 left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId
 left join TblSIRoomsNames T on T.iItemId = R.iItemId and T.iSubItemId = R.iSubItemId and T.iRoomId = R.iRoomId
-left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
+left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and (@iItemBranchId = 0 or S.iItemBranchId = @iItemBranchId) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and date(R.dtStart) = '@dtDate' and R.dtEnd < R.dtStart
 ORDER BY T.iSort, R.iRoomId
 ~
@@ -60,7 +60,7 @@ case when ifnull(R.sCheckOutTime, '') = '' then ifnull(O.sCheckOutTime, '') else
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
 left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId
 left join TblSIRoomsNames T on T.iItemId = R.iItemId and T.iSubItemId = R.iSubItemId and T.iRoomId = R.iRoomId
-left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
+left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and (@iItemBranchId = 0 or S.iItemBranchId = @iItemBranchId) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and date(R.dtStart) <= '@dtEnd' and date(R.dtEnd) >= '@dtStart'
 ORDER BY R.iItemId, R.iOrderId, R.iLineId
 ~
@@ -80,7 +80,7 @@ case when ifnull(R.sCheckOutTime, '') = '' then ifnull(O.sCheckOutTime, '') else
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
 left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId
 left join TblSIRoomsNames T on T.iItemId = R.iItemId and T.iSubItemId = R.iSubItemId and T.iRoomId = R.iRoomId
-left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
+left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and (@iItemBranchId = 0 or S.iItemBranchId = @iItemBranchId) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and R.dtEnd >= R.dtStart and date(R.dtEnd, '+1 day') = '@dtDate'
 ORDER BY R.iOrderId, T.iSort, R.iRoomId
 ~
@@ -93,7 +93,7 @@ case when ifnull(R.sCheckOutTime, '') = '' then ifnull(O.sCheckOutTime, '') else
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
 left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId
 left join TblSIRoomsNames T on T.iItemId = R.iItemId and T.iSubItemId = R.iSubItemId and T.iRoomId = R.iRoomId
-left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
+left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and (@iItemBranchId = 0 or S.iItemBranchId = @iItemBranchId) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and date(R.dtStart) < '@dtDate' and date(R.dtEnd) >= '@dtDate'
 ORDER BY R.iOrderId, T.iSort, R.iRoomId
 ~
@@ -106,7 +106,7 @@ case when ifnull(R.sCheckOutTime, '') = '' then ifnull(O.sCheckOutTime, '') else
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
 left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId
 left join TblSIRoomsNames T on T.iItemId = R.iItemId and T.iSubItemId = R.iSubItemId and T.iRoomId = R.iRoomId
-left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
+left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and (@iItemBranchId = 0 or S.iItemBranchId = @iItemBranchId) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and date(R.dtStart) = '@dtDate' and R.dtEnd >= R.dtStart
 ORDER BY R.iOrderId, T.iSort, R.iRoomId
 ~
@@ -119,7 +119,7 @@ case when ifnull(R.sCheckOutTime, '') = '' then ifnull(O.sCheckOutTime, '') else
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
 left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId
 left join TblSIRoomsNames T on T.iItemId = R.iItemId and T.iSubItemId = R.iSubItemId and T.iRoomId = R.iRoomId
-left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
+left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = case when R.iClientId > 0 then R.iClientId else O.iClientId end
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and (@iItemBranchId = 0 or S.iItemBranchId = @iItemBranchId) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and date(R.dtStart) = '@dtDate' and R.dtEnd < R.dtStart
 ORDER BY R.iOrderId, T.iSort, R.iRoomId
 ~

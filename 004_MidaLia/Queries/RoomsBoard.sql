@@ -10,7 +10,7 @@ case when ifnull(R.sCheckInTime, '') = '' then ifnull(O.sCheckInTime, '') else R
 case when ifnull(R.sCheckOutTime, '') = '' then ifnull(O.sCheckOutTime, '') else R.sCheckOutTime end as sCheckOutTime
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
 left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId
-left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = case when ifnull(R.iClientId, 0) > 0 then R.iClientId else O.iClientId end
+left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = case when ifnull(R.iClientId, 0) > 0 then R.iClientId else O.iClientId end
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0
 and (@iSubItemId = 0 or R.iSubItemId = @iSubItemId) and (@iItemBranchId = 0 or S.iItemBranchId = @iItemBranchId)
 and date(R.dtStart) <= '@dtEnd' and date(case when R.dtEnd < R.dtStart then R.dtStart else R.dtEnd end) >= '@dtStart'
@@ -24,7 +24,7 @@ ORDER BY R.iSubItemId, R.iRoomId, R.dtStart
 SELECT O.iItemId, O.iOrderId, O.iLineType, O.dtStart, O.iClientId, ifnull(O.iBoardBase, 0) as iBoardBase, ifnull(O.iFlag, 0) as iFlag, ifnull(O.iRoomStatus, 0) as iRoomStatus,
 ifnull(O.bPaid, 0) as bPaid, 0 as bCoupon, 0 as bCouponRecieved, ifnull(CO.sFullName, '') as sClientName, ifnull(O.sRemark, '') as sRemark
 FROM Orders O
-left join Clients CO on CO.iItemId = ifnull(O.iParentItemId, O.iItemId) and CO.iClientId = O.iClientId
+left join Clients CO on CO.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and CO.iClientId = O.iClientId
 WHERE (O.iItemId = @iItemId or (@bHeadOffice = 1 and O.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0
 and not exists (select 1 from Reservations R where R.iItemId = O.iItemId and R.iOrderId = O.iOrderId and R.iLineType = O.iLineType)
 and date(O.dtStart) between '@dtStart' and '@dtEnd'
@@ -45,6 +45,6 @@ ORDER BY T.iSort, T.iRoomId
 /* 4 */
 SELECT R.iItemId, R.iOrderId, R.iLineId as iReservationsLineId, R.iResLineId, R.iSubItemId, R.dtStart as dt_Start, R.dtEnd as dt_End, R.iAdults, R.iChilds, R.iInfants, ifnull(C.sFullName, '') as sClientName
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
-left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = case when ifnull(R.iClientId, 0) > 0 then R.iClientId else O.iClientId end
+left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = case when ifnull(R.iClientId, 0) > 0 then R.iClientId else O.iClientId end
 WHERE (R.iItemId = @iItemId or (@bHeadOffice = 1 and R.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and ifnull(R.iRoomId, 0) = 0 and R.dtEnd >= getdate()
 ORDER BY R.dtStart

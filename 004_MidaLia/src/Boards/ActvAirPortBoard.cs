@@ -23,6 +23,8 @@ namespace MidaLia.Forms
             Name = "ActvAirPortBoard";
             Text = a_mdb.Translate("ActvAirPortBoard", a_Token.eLang);
             _InMemoryList = new CActivitiesBoard_InMemoryList(_Token, _mdb);
+            // The first drawing loads the activities; later ones reload when a replication or a change asks for it.
+            _Token.MyPages.ActvAirPortBoard.bNeedRefreshDisply = true;
         }
 
         protected override void OnLoad(EventArgs e)

@@ -32,6 +32,9 @@ namespace MidaLia
             try { eCalc = (eAttrBoard_CalcPersonsToOrderBy_t)Convert.ToInt32(_mdb.GetParam(_Token.iItemId, "iAttrBoard_CalcPersonsToOrderBy")); } catch { }
             _InMemoryList.Fill();
             DataView dv = _InMemoryList.dvOneDay(_Token.bHeadOffice, _Token.iItemId, _dtDate, _iDeptId, "", "", eCalc);
+            // The list gives each order's client; its name comes from the clients of the item's parent.
+            foreach (DataRowView r in dv)
+                r.Row["sFullName"] = _Token.Cache.Clients.Get(_Token.GetItem(Convert.ToInt16(r["iItemId"])).iParentItemId, Convert.ToInt32(r["iClientId"])).sFullName;
             DataSet ds = new DataSet("NewDataSet");
             DataTable tbl = dv.ToTable("Table");
             ds.Tables.Add(tbl);

@@ -74,7 +74,7 @@ namespace MidaLia
                 + " case when ifnull(R.sCheckOutTime, '') = '' then ifnull(O.sCheckOutTime, '') else R.sCheckOutTime end as sCheckOutTime,"
                 + " O.iClientId, ifnull(C.sFullName, '') as sClientName, ifnull(R.bCoupon, 0) as bCoupon, case when ifnull(O.bPaid, 0) = 1 or ifnull(R.bPaid, 0) = 1 then 1 else 0 end as bPaid"
                 + " from Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType"
-                + " left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = O.iClientId"
+                + " left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = O.iClientId"
                 + " where R.iItemId = @iItemId and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and O.iLineType = 0 and R.dtEnd < R.dtStart and date(R.dtStart) = @dtDate"
                 + " order by R.iRoomId desc, R.dtStart";
             DataSet ds = _mdb.Fill(sSQL, new EzSqlParam[] {

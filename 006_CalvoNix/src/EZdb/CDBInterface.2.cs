@@ -332,7 +332,7 @@ namespace EZdb
 
         public override DataSet dsActivities_ByAddsLine(Int16 iItemId, Int32 iAddsLineId, Int16 iIndex)
         {
-            return Q("select Act.*, A.iReservationLineId from Activities Act left join Adds A on A.iItemId = Act.iItemId and A.iLineId = Act.iAddsLineId where Act.iItemId = @iItemId and Act.iAddsLineId = @iAddsLineId and Act.iStatus = 1 and (@iIndex < 0 or Act.iIndex = @iIndex) order by Act.iIndex",
+            return Q("select Act.*, A.iReservationLineId, ifnull(A.iExtraId, 0) as iExtraId from Activities Act left join Adds A on A.iItemId = Act.iItemId and A.iLineId = Act.iAddsLineId where Act.iItemId = @iItemId and Act.iAddsLineId = @iAddsLineId and Act.iStatus = 1 and (@iIndex < 0 or Act.iIndex = @iIndex) order by Act.iIndex",
                 "@iItemId", iItemId, "@iAddsLineId", iAddsLineId, "@iIndex", iIndex);
         }
 

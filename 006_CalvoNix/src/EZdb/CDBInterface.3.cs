@@ -461,7 +461,9 @@ namespace EZdb
             return Q("select * from tblBarcodes where iItemId = @iItemId", "@iItemId", iItemId);
         }
 
-        private const String sAttractions = "select A.*, E.iExtraType, E.sDesc, E.iDeptId, O.iClientId, R.iRoomId as R_iRoomId, R.iSubItemId as R_iSubItemId from Adds A inner join ItemExtrasPriceList E on E.iItemId = A.iItemId and E.iExtraId = A.iExtraId "
+        // The columns CCache_AddsMnged.FillFirstTime reads: the add's own (its line as iAddsLineId, its date also as A_dtValue) and its order's.
+        private const String sAttractions = "select A.iItemId, A.iLineId as iAddsLineId, A.iExtraId, A.iLineStatus, A.iLineType, A.iOrderId, A.iQty, A.iReservationLineId, A.sAdds, A.bCoupon, A.iResLineId, A.bIsPackageHeader, A.iPackageId, "
+            + "A.dtValue, A.dtValue as A_dtValue, O.iClientId, ifnull(O.bPaid, 0) as bPaid, ifnull(O.iFlag, 0) as iFlag, ifnull(O.iAgentId, 0) as iAgentId, ifnull(O.iRoomStatus, 0) as iRoomStatus from Adds A inner join ItemExtrasPriceList E on E.iItemId = A.iItemId and E.iExtraId = A.iExtraId "
             + "inner join Orders O on O.iItemId = A.iItemId and O.iOrderId = A.iOrderId and O.iLineType = A.iLineType left join Reservations R on R.iItemId = A.iItemId and R.iLineId = A.iReservationLineId "
             + "where A.iItemId = @iItemId and A.iLineStatus = 1 and O.iStatus = 1 and A.dtValue >= @dtStart and A.dtValue < @dtEnd and ifnull(E.bIsActivity, 0) = 1 ";
 

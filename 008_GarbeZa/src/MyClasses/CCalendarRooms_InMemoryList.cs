@@ -56,7 +56,7 @@ namespace GarbeZa.MyClasses
                 + "FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType "
                 + "left join Items I on I.iItemId = R.iItemId "
                 + "left join SubItems S on S.iItemId = R.iItemId and S.iSubItemId = R.iSubItemId "
-                + "left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = case when ifnull(R.iClientId, 0) > 0 then R.iClientId else O.iClientId end "
+                + "left join Clients C on C.iItemId = ifnull(nullif(O.iParentItemId, 0), O.iItemId) and C.iClientId = case when ifnull(R.iClientId, 0) > 0 then R.iClientId else O.iClientId end "
                 + "WHERE ifnull(O.iStatus, 1) > 0 and ifnull(R.iLineStatus, 1) = 1 and O.iOrderId > 0 and date(case when R.dtEnd < R.dtStart then R.dtStart else R.dtEnd end) >= date(@dtFrom) "
                 + "ORDER BY R.iSubItemId, R.iRoomId, R.dtStart";
             DataSet ds = _mdb.Fill(sSql, new EzSqlParam[] { new EzSqlParam(SqlDbType.DateTime, dtFrom, "@dtFrom") });

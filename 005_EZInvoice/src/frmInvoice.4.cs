@@ -87,6 +87,8 @@ namespace EZInvoice
                             case "tbcPrice": Line.cPrice = ValDecimal(sId); break;
                             case "chkYesno": Line.bActive = Checked(sId); break;
                             case "ddliLinesCurrency": try { Line.iCurrency = Convert.ToInt16(Val(sId)); } catch { } break;
+                            // The item select's value: its key, or the item's barcode "item~kind~key" (ddl_Change).
+                            case "ddliItemInternalKey": Line.sItemInternalKey = Val(sId); string[] aKey = Line.sItemInternalKey.Split('~'); int.TryParse(aKey[aKey.Length > 2 ? 2 : 0], out Line.iItemInternalKey); break;
                         }
                     }
                 }

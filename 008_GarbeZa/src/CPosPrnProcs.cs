@@ -87,7 +87,7 @@ namespace GarbeZa
             {
                 try
                 {
-                    sInvoiceBusinessName = _mdb.GetParam(iItemId, "InvoiceBusinessName" + (_iHPIndex > 0 ? _iHPIndex.ToString() : ""));
+                    sInvoiceBusinessName = _mdb.GetParam(iItemId, "InvoiceBusinessName" + (_iHPIndex > 0 ? _iHPIndex.ToString() : "")) ?? "";
                     sInvoiceSelfAddress = _mdb.GetParam(iItemId, "InvoiceSelfAddress" + (_iHPIndex > 0 ? _iHPIndex.ToString() : ""));
                     if (sInvoiceSelfAddress == null) sInvoiceSelfAddress = "";
                     sInvoiceSelfAddress = sInvoiceSelfAddress.Trim();

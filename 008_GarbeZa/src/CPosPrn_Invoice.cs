@@ -519,7 +519,7 @@ namespace GarbeZa
                 }
                 if (iClerk > 0)
                 {
-                    sClerkName = this._Token.Cache.ServiceWorkers.Get(this.Item.iParentItemId, iClerk).sName;
+                    sClerkName = this._Token.Cache.ServiceWorkers.Get(this.Item.iParentItemId, iClerk).sName ?? this.sClerkName;
                 }
                 else
                 {
@@ -753,7 +753,7 @@ namespace GarbeZa
                         {
                             pL = new CPosPrintLine(numChars);
                             pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
-                            pL.eLineType = eLineType_t.Reg;
+                            pL.eLineType = eLineType_t.ItemsList;
                             s2 = il.sDesc;
                             s2 = (bInitalized ? s2 : CStr.ReverseHeb(s2));
                             pL.sDesc = s2;

@@ -21,6 +21,8 @@ namespace GarbeZa.Forms
 
     using CalvoNix;
 
+    using Item = TorteLin.External.Services.Dts.Item;
+
     /// <summary>
     /// Coupon receiving: the coupon lines of an order (room lines' coupons in ResLinesLines and
     /// coupon extras in Adds), or the lines a caller hands over in Coupons, one page row each
@@ -297,9 +299,138 @@ namespace GarbeZa.Forms
             return _mdb.Execute("update ResLinesLines " + sSet + "where iItemId = @iItemId and iReservationLineId = @iReservationLineId and iLineId = @iLineId and iCouponId > 0", lstParams.ToArray()) > 0;
         }
 
-        /// <summary>The outside company's search of a row's coupon; the derived forms open it.</summary>
+        /// <summary>The outside company's search of a row's coupon (DTS, Icmega, MultiPass); the order's screen and the cash register's share it.</summary>
         protected virtual void imgCouponCompany(string Id)
         {
+            // Every exception in this method is swallowed, so a bad Id, bad params or a provider
+            // error leaves the row unchanged without any message.
+            try
+            {
+                // Id is "name;rowIndex". The second part picks the row and its entry in Coupons.
+                var idParams = Id.Split(Convert.ToChar(";"));
+                var param = this.Browser.Document.GetElementById(Id).GetAttribute("params");
+                // An image with no params has no provider to open, so the click does nothing.
+                if (string.IsNullOrEmpty(param))
+                {
+                    return;
+                }
+
+                // params is "CompanyType;argument". The first part must be a CouponCompanyType
+                // name. The second is passed to the provider's selection form.
+                var parameters = param.Split(';');
+                var coupon = (CouponCompanyType)Enum.Parse(typeof(CouponCompanyType), parameters[0]);
+                switch (coupon)
+                {
+                    case CouponCompanyType.DTS:
+                        var frm = new SelectDtsCoupon(this._mdb, this._Token, parameters[1]);
+                        if (frm.ShowDialog(this) == DialogResult.OK)
+                        {
+                            // Every balance item except the selected one gets quantity 0, so the
+                            // stored XML holds only the chosen benefit.
+                            for (var i = 0; i < frm.Balance.Items.Count; i++)
+                            {
+                                if (i != frm.Selected)
+                                {
+                                    frm.Balance.Items[i].Quantity = "0";
+                                }
+                            }
+
+                            var result = frm.ResultAsXml;
+                            if (!string.IsNullOrEmpty(result))
+                            {
+                                var itemId = Id.Split(';');
+                                var elem = this.Browser.Document.GetElementById(string.Format("tbsCouponNo;{0}", itemId[1]));
+                                elem.SetAttribute("value", frm.Search);
+                                // The param attribute is what btUpdate later reads as CouponParam.
+                                // The value becomes the coupon number shown to staff.
+                                elem.SetAttribute("param", result);
+                            }
+                        }
+
+                        break;
+                    case CouponCompanyType.ICMEGA:
+                        var icmega = new SelectIcmegaCoupon(this._mdb, this._Token, parameters[1]);
+                        if (icmega.ShowDialog(this) == DialogResult.OK)
+                        {
+                            var qty = (short)0;
+                            foreach (Item item in icmega.Balance.Items)
+                            {
+                                // For ICMEGA, the quantities of all balance items are summed.
+                                // Every item counts, not only a selected one.
+                                qty += Convert.ToInt16(item.Quantity);
+                            }
+
+                            var elem = this.Browser.Document.GetElementById(string.Format("tbsLineType;{0}", idParams[1]));
+                            Convert.ToInt32(elem.GetAttribute("iLineId"));
+                            var qtyOrg = Convert.ToInt32(idParams[1]);
+                            // If the voucher covers less than the line needs, nothing is stored.
+                            // For example, a line Qty of 3 against a balance of 2 shows message
+                            // 1980 and returns.
+                            if (this.Coupons[qtyOrg].Qty > qty)
+                            {
+                                CMsg.Show(this._Token, this._mdb.Msg(1980, this._Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                                CLogger.LogErr(string.Format("CouponRecieving.bt_Click imgCouponCompany The coupon quantity deas not cover the quantity needed"));
+                                return;
+                            }
+
+                            var result = icmega.ResultAsXml;
+                            if (!string.IsNullOrEmpty(result))
+                            {
+                                var itemId = Id.Split(';');
+                                var elem1 = this.Browser.Document.GetElementById(string.Format("tbsCouponNo;{0}", itemId[1]));
+                                elem1.SetAttribute("value", icmega.Search);
+                                elem1.SetAttribute("param", result);
+                            }
+                        }
+
+                        break;
+                    case CouponCompanyType.MULTIPASS:
+                        var multipass = new SelectMultiPassCoupon(this._mdb, this._Token, parameters[1]);
+                        if (multipass.ShowDialog(this) == DialogResult.OK)
+                        {
+                            var qtyOrg = Convert.ToInt32(idParams[1]);
+                            var qty = (short)0;
+                            for (var i = 0; i < multipass.Balance.Items.Count; i++)
+                            {
+                                Item item = multipass.Balance.Items[i];
+                                if (i != multipass.Selected)
+                                {
+                                    item.Quantity = 0.ToString();
+                                }
+                                else
+                                {
+                                    qty += Convert.ToInt16(item.Quantity);
+                                    // The selected item's Name carries the line total. For
+                                    // example, Qty 2 at Price 150 gives "300".
+                                    item.Name = (this.Coupons[qtyOrg].Qty * this.Coupons[qtyOrg].Price).ToString();
+                                }
+                            }
+
+                            // For Multipass, only the selected item's quantity is checked against
+                            // the line's Qty.
+                            if (this.Coupons[qtyOrg].Qty > qty)
+                            {
+                                CMsg.Show(this._Token, this._mdb.Msg(1980, this._Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                                CLogger.LogErr(string.Format("CouponRecieving.bt_Click imgCouponCompany The coupon quantity deas not cover the quantity needed"));
+                                return;
+                            }
+
+                            var result = multipass.ResultAsXml;
+                            if (!string.IsNullOrEmpty(result))
+                            {
+                                var itemId = Id.Split(';');
+                                var elem1 = this.Browser.Document.GetElementById(string.Format("tbsCouponNo;{0}", itemId[1]));
+                                elem1.SetAttribute("value", multipass.Search);
+                                elem1.SetAttribute("param", result);
+                            }
+                        }
+
+                        break;
+                }
+            }
+            catch
+            {
+            }
         }
     }
 

@@ -161,7 +161,7 @@ namespace GarbeZa.Forms
             CC.EzToken = EzToken;
             CC.bIsCustomerPresent = _bIsCustomerPresent;
             string sStatus = CC.MakePayment();
-            if (sStatus != "000")
+            if (sStatus != "0")
                 return string.IsNullOrEmpty(CC.sRetVal_Msg) ? sStatus : CC.sRetVal_Msg;
             iCardCredCompany = (int)CC.eCardCredCompany;
             sValidationNumber = CC.sVaucherNumber;

@@ -139,8 +139,17 @@ namespace Enterprise.Tests
                 F.OnBlur("ddliItemInternalKey;" + i, a[3]);
                 F.ddl_Change("ddliItemInternalKey;" + i);
             }
+            // The printed document (GarbeZa.frmSimpleHtml) is read, then closed, as a user would.
+            string sPrinted = "";
             Timer timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is frmInvoice)).ToList()) f.Close(); };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is frmInvoice)).ToList())
+                {
+                    if (f is frmSimpleHtml) sPrinted += (string)typeof(frmSimpleHtml).GetField("_sHtml", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+                    f.Close();
+                }
+            };
             timer.Start();
             F.bt_Click("btOk");
             timer.Stop();
@@ -148,6 +157,8 @@ namespace Enterprise.Tests
             Assert.Equal("600", _mdb.ExecuteScaler("select cAmount from InvoiceHeader where iItemId = 1 and iOrderId = 12"));
             DataTable dt = _mdb.ds("select sDesc, iQty, cLineAmount, iItemInternalKey from InvoiceLines where iItemId = 1 order by iLineId").Tables[0];
             Assert.Equal(new[] { "Room 101;2;400;3", "Spa;1;200;7" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ";" + r[1] + ";" + Convert.ToDecimal(r[2]).ToString("0") + ";" + r[3]));
+            Assert.Contains("<td>Room 101</td>", sPrinted);
+            Assert.Contains("<td>Spa</td>", sPrinted);
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 <?xml version="1.0" encoding="utf-8"?>
-<!-- Invoice.xsl: invoice document: header fields and lines for GarbeZa.frmSimpleHtml: the fields of the root, then one table row per record -->
+<!-- Invoice.xsl: invoice document: header fields and lines for GarbeZa.frmSimpleHtml: the fields of the root, then one table row per record and per line of a record -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="html" encoding="utf-8" indent="yes" />
   <xsl:template match="/">
@@ -17,12 +17,13 @@
           </table>
         </xsl:for-each>
         <table id="Rpt" class="List" dir="rtl">
-          <xsl:for-each select="*/*[*][1]">
-            <tr class="Header">
-              <xsl:for-each select="*[not(*)]"><th><xsl:value-of select="name()" /></th></xsl:for-each>
-            </tr>
-          </xsl:for-each>
-          <xsl:for-each select="*/*[*]">
+          <!-- the records and, under a record, its own (an invoice's lines and tenders); a header row where the kind changes -->
+          <xsl:for-each select="*/*[*] | */*/*[*]">
+            <xsl:if test="name() != name(preceding-sibling::*[*][1])">
+              <tr class="Header">
+                <xsl:for-each select="*[not(*)]"><th><xsl:value-of select="name()" /></th></xsl:for-each>
+              </tr>
+            </xsl:if>
             <tr id="Row;{position()-1}">
               <xsl:for-each select="*[not(*)]"><td><xsl:value-of select="." /></td></xsl:for-each>
             </tr>

@@ -9,8 +9,8 @@ namespace MidaLia
 {
     /// <summary>
     /// The names (numbers) of the rooms of each room type (Form1_Shown on a first run where room types
-    /// have a quantity but no room has a name). One line per room, iQty lines per type; OK writes the
-    /// rooms (tblSIRoomsNames) through the central server on line, else into the local database.
+    /// have a quantity but no room has a name). One line per room, iQty lines per type (a stored name shown); OK writes the
+    /// renamed rooms (tblSIRoomsNames) through the central server on line, else into the local database.
     /// </summary>
     public class frmSIRoomsNames : Form
     {
@@ -55,7 +55,9 @@ namespace MidaLia
                 for (int i = 0; i < Convert.ToInt32(dr["iQty"]); i++)
                 {
                     iRoom++;
-                    dgvRooms.Rows.Add(Convert.ToInt32(dr["iSubItemId"]), dr["sName"].ToString(), iRoom.ToString());
+                    // the stored name of the room (kept in the row's Tag), else its number
+                    string sStored = _Settings.mdb.RoomName(_Settings.Token.iItemId, (short)iRoom, _Settings.Token.eLang);
+                    dgvRooms.Rows[dgvRooms.Rows.Add(Convert.ToInt32(dr["iSubItemId"]), dr["sName"].ToString(), sStored.Length > 0 ? sStored : iRoom.ToString())].Tag = sStored;
                 }
             }
         }
@@ -70,20 +72,22 @@ namespace MidaLia
                 iRoomId++;
                 int iSubItemId = Convert.ToInt32(row.Cells["iSubItemId"].Value);
                 string sRoomName = Convert.ToString(row.Cells["sRoomName"].Value).Trim();
-                if (sRoomName.Length == 0) sRoomName = iRoomId.ToString();
+                if (sRoomName.Length == 0) sRoomName = Convert.ToString(row.Tag).Length > 0 ? Convert.ToString(row.Tag) : iRoomId.ToString();
+                if (sRoomName == Convert.ToString(row.Tag)) continue;
                 if (Service != null)
                 {
                     Service.InsUpdSIRoomsNames(iItemId, iRoomId, iSubItemId, sRoomName, iRoomId, iRoomId, 0, 0, EldeTro.dt.Now(), Convert.ToDateTime("2100-01-01"));
                 }
                 else
                 {
-                    _Settings.mdb.ExecuteSQL("insert into TblSIRoomsNames (iItemId, iLineId, iRoomId, iSubItemId, sRoomName, iSort, iBlockSort, dtCreated) values (@iItemId, @iRoomId, @iRoomId, @iSubItemId, @sRoomName, @iRoomId, @iRoomId, @dtCreated)",
-                        new EzSqlParam[] {
+                    EzSqlParam[] aParams = {
                             new EzSqlParam(SqlDbType.SmallInt, iItemId, "@iItemId"),
                             new EzSqlParam(SqlDbType.SmallInt, iRoomId, "@iRoomId"),
                             new EzSqlParam(SqlDbType.Int, iSubItemId, "@iSubItemId"),
                             new EzSqlParam(SqlDbType.NVarChar, sRoomName, "@sRoomName"),
-                            new EzSqlParam(SqlDbType.DateTime, EldeTro.dt.Now(), "@dtCreated") });
+                            new EzSqlParam(SqlDbType.DateTime, EldeTro.dt.Now(), "@dtCreated") };
+                    if (_Settings.mdb.Execute("update TblSIRoomsNames set sRoomName = @sRoomName, dtRepl = @dtCreated where iItemId = @iItemId and iRoomId = @iRoomId", aParams) == 0)
+                        _Settings.mdb.ExecuteSQL("insert into TblSIRoomsNames (iItemId, iLineId, iRoomId, iSubItemId, sRoomName, iSort, iBlockSort, dtCreated) values (@iItemId, @iRoomId, @iRoomId, @iSubItemId, @sRoomName, @iRoomId, @iRoomId, @dtCreated)", aParams);
                 }
             }
             if (Service != null) CDoRepl.ReplOneTbl_OnDiferentThread(_Settings.Token, "TblSIRoomsNames", Convert.ToDateTime("2000-01-01"));

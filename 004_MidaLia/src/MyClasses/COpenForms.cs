@@ -37,6 +37,9 @@ namespace MidaLia.MyClasses
                 return;
             }
             f.ShowDialog(Owner);
+            // The order found (by its number) opens in the order form, as the main window's btEdtReservation opens one.
+            if (f is GarbeZa.Forms.FindRes fr && fr.DialogResult == DialogResult.OK && fr.iFindByEntity == 0 && fr.iRetVal > 0)
+                Token.GeneralEvent.RaiseEvent("btEdtReservation", Token.iItemId + ";" + fr.iRetVal + ";" + (int)eOrderLineType_t.Reservation);
             f.Dispose();
         }
 

@@ -281,16 +281,16 @@ namespace GarbeZa
             int iSmtpPort = 0;
             try { iSmtpPort = Convert.ToInt32(_mdb.GetParam(iMailItemId, "iSmtpPort")); } catch { }
             eSendMailStatus_t eRc = CMailing.SendMail(_Token,
-                Convert.ToString(_mdb.GetParam(iMailItemId, "SendMailViaMidalia")).ToLower() == "true",
+                (_mdb.GetParam(iMailItemId, "SendMailViaMidalia") ?? "").ToLower() == "true",
                 _mdb.GetParam(iMailItemId, "SMTPServer") ?? "",
                 _mdb.GetParam(iMailItemId, "sMailUsrName") ?? "",
                 _mdb.GetParam(iMailItemId, "sMailPwd") ?? "",
-                Convert.ToString(_mdb.GetParam(iMailItemId, "bEnableSSL")).ToLower() == "true",
+                (_mdb.GetParam(iMailItemId, "bEnableSSL") ?? "").ToLower() == "true",
                 iSmtpPort,
                 _mdb.sEmailAdd(iMailItemId), _mdb.ItemName(iMailItemId, _Token.eLang),
                 sEmailAdd, sEmailAdd, eForceLang, sTitle, _sHtml, "", "", "",
                 eMailType_t.Unknown, sCC ?? "", _iEntityItemId, _iEntityId, false, null,
-                Convert.ToString(_mdb.GetParam("SendMailViaSupplier")).ToLower() == "true", "");
+                (_mdb.GetParam("SendMailViaSupplier") ?? "").ToLower() == "true", "");
             _Token.GeneralEvent.RaiseEvent("SendMailRetVal", ((int)eRc).ToString());
         }
     }

@@ -6,7 +6,14 @@ ifnull(C.sFullName, '') as sFullName, ifnull(C.iLang, 0) as iLang, ifnull(C.sEMa
 case when ifnull(O.bWelcomeMail, 0) = 0 and @bUseMail = 1 then 1 else 0 end as bWelcomeMail, case when ifnull(O.bWelcomeSMS, 0) = 0 and @bUseSMS = 1 then 1 else 0 end as bWelcomeSMS
 FROM Orders O 
 left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = O.iClientId
-WHERE (O.iItemId = @iItemId or (@bHeadOffice = 1 and O.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and ifnull(C.bActive, 1) = 1 and ifnull(C.bBlackList, 0) = 0 and (date(O.dtStart) = date('@dtDate', '+@iDaysTerm_0 day') or date(O.dtStart) = date('@dtDate', '+@iSMSDaysTerm_0 day') or (date(O.dtCreated) = '@dtDate' and date(O.dtStart) <= date('@dtDate', '+@iDaysTerm_0_Esh day')))
+WHERE (O.iItemId = @iItemId or (@bHeadOffice = 1 and O.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and ifnull(C.bActive, 1) = 1 and ifnull(C.bBlackList, 0) = 0 and (date(O.dtStart) = date('@dtDate', '+@iDaysTerm_0 day') or date(O.dtStart) = date('@dtDate', '+@iSMSDaysTerm_0 day'))
+UNION
+SELECT O.iItemId, O.iOrderId, C.iClientId, ifnull(O.iParentItemId, O.iItemId) as iParentItemId, ifnull(O.iAgentId, 0) as iAgentId,
+ifnull(C.sFullName, '') as sFullName, ifnull(C.iLang, 0) as iLang, ifnull(C.sEMailAdd, '') as sEmailAdd, '' as sTel, ifnull(C.sTel1, '') as sTel1, ifnull(C.sTel2, '') as sTel2, 0 as bShowMail, 0 as bShowSMS,
+case when ifnull(O.bWelcomeMail, 0) = 0 and @bUseMail = 1 then 1 else 0 end as bWelcomeMail, case when ifnull(O.bWelcomeSMS, 0) = 0 and @bUseSMS = 1 then 1 else 0 end as bWelcomeSMS
+FROM Orders O 
+left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = O.iClientId
+WHERE (O.iItemId = @iItemId or (@bHeadOffice = 1 and O.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and ifnull(C.bActive, 1) = 1 and ifnull(C.bBlackList, 0) = 0 and date(O.dtCreated) = '@dtDate' and date(O.dtStart) <= date('@dtDate', '+@iDaysTerm_0_Esh day')
 ~
 /* 2 */
 SELECT O.iItemId, O.iOrderId, C.iClientId, ifnull(O.iParentItemId, O.iItemId) as iParentItemId, ifnull(O.iAgentId, 0) as iAgentId,
@@ -14,7 +21,14 @@ ifnull(C.sFullName, '') as sFullName, ifnull(C.iLang, 0) as iLang, ifnull(C.sEMa
 case when ifnull(O.bByeByeMail, 0) = 0 and @bUseMail = 1 then 1 else 0 end as bByeByeMail, case when ifnull(O.bByeByeSMS, 0) = 0 and @bUseSMS = 1 then 1 else 0 end as bByeByeSMS
 FROM Orders O 
 left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = O.iClientId
-WHERE (O.iItemId = @iItemId or (@bHeadOffice = 1 and O.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and ifnull(C.bActive, 1) = 1 and ifnull(C.bBlackList, 0) = 0 and (date(O.dtEnd) = date('@dtDate', '-@iDaysTerm_1 day') or date(O.dtEnd) = date('@dtDate', '-@iSMSDaysTerm_1 day'))
+WHERE (O.iItemId = @iItemId or (@bHeadOffice = 1 and O.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and ifnull(C.bActive, 1) = 1 and ifnull(C.bBlackList, 0) = 0 and date(O.dtEnd) = date('@dtDate', '-@iDaysTerm_1 day')
+UNION
+SELECT O.iItemId, O.iOrderId, C.iClientId, ifnull(O.iParentItemId, O.iItemId) as iParentItemId, ifnull(O.iAgentId, 0) as iAgentId,
+ifnull(C.sFullName, '') as sFullName, ifnull(C.iLang, 0) as iLang, ifnull(C.sEMailAdd, '') as sEmailAdd, '' as sTel, ifnull(C.sTel1, '') as sTel1, ifnull(C.sTel2, '') as sTel2, 0 as bShowMail, 0 as bShowSMS,
+case when ifnull(O.bByeByeMail, 0) = 0 and @bUseMail = 1 then 1 else 0 end as bByeByeMail, case when ifnull(O.bByeByeSMS, 0) = 0 and @bUseSMS = 1 then 1 else 0 end as bByeByeSMS
+FROM Orders O 
+left join Clients C on C.iItemId = ifnull(O.iParentItemId, O.iItemId) and C.iClientId = O.iClientId
+WHERE (O.iItemId = @iItemId or (@bHeadOffice = 1 and O.iItemId in (select I.iItemId from Items I where I.iParentItemId = @iItemId))) and O.iOrderId > 0 and ifnull(O.iStatus, 1) > 0 and ifnull(C.bActive, 1) = 1 and ifnull(C.bBlackList, 0) = 0 and date(O.dtEnd) = date('@dtDate', '-@iSMSDaysTerm_1 day')
 ~
 /* 3 */
 SELECT C.iItemId, 0 as iOrderId, C.iClientId, C.iItemId as iParentItemId, ifnull(C.iAgentId, 0) as iAgentId,

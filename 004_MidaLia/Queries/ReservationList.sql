@@ -16,10 +16,10 @@ ORDER BY ifnull(IT.iSort, 0), SI.iItemId, ifnull(SI.iSort, 0), SI.iSubItemId
 ~
 /* 2 */
 SELECT R.iItemId, R.iOrderId, R.iOrderId as iShortOrderId, R.iLineType, R.iLineId, R.iResLineId, R.iSubItemId, ifnull(SI.iSort, 0) as iSISort, R.iRoomId, R.dtStart, R.dtEnd,
-datediff(d, R.dtStart, '@dtDate') as iNight, datediff(d, R.dtStart, R.dtEnd) + 1 as iNights, ifnull(R.iAdults, 0) + ifnull(R.iChilds, 0) as iQty, ifnull(R.iAdults, 0) + ifnull(R.iChilds, 0) + ifnull(R.iInfants, 0) as iQty2,
+datediff(d, R.dtStart, '@dtDate') as iNight, datediff(d, R.dtStart, R.dtEnd) + 1 as iNights, ifnull(R.iAdults, 0) + ifnull(R.iChilds, 0) as iQty, ifnull(R.iAdults, 0) + ifnull(R.iChilds, 0) + ifnull(R.iInfants, 0) as iQty2, ifnull(R.iAdults, 0) as iAdults, ifnull(R.iChilds, 0) as iChilds,
 ifnull(R.iClientId, 0) as iRoomClientId, O.iClientId as iOClientId, ifnull(O.iPayClientId, 0) as iPayClientId, '' as sClientFullName, '' as sClientTel, '' as sPayFullName,
 ifnull(O.iAgentId, 0) as iAgentId, ifnull(O.iClerkId, 0) as iUserId, ifnull(U.sFullName, '') as sUserName, ifnull(R.bCoupon, 0) as bCoupon, 0 as bCouponRecieved,
-case when ifnull(O.bPaid, 0) = 1 or ifnull(R.bPaid, 0) = 1 then 1 else 3 end as bPaid, ifnull(R.iRoomStatus, 0) as iCheckInOut, 0 as iOverBookingStatus,
+case when ifnull(O.bPaid, 0) = 1 or ifnull(R.bPaid, 0) = 1 then 3 else 0 end as bPaid, ifnull(R.iRoomStatus, 0) as iCheckInOut, 0 as iOverBookingStatus,
 case when R.iItemId = @iItemId then 0 else 1 end as bForignItem, case when @bHeadOfficeStation = 1 or R.iItemId = @iItemId then 1 else 0 end as bResMngPermission, 0 as bResWithNoLina, R.iResLineId as iSort, 0 as bRoomClean, ifnull(O.iFlag, 0) as iFlag, 0 as iInvoiceStatus, ifnull(O.iOTH_HU, 0) as iOTH_HU, ifnull(R.iPackageId, 0) as iPackageId, ifnull(O.iResMode, 0) as iResMode, 0 as iRoomCleanId, ifnull(O.sPrivateRemark, '') as sPrivateRemark,
 ifnull((select T.sRoomName from TblSIRoomsNames T where T.iItemId = R.iItemId and T.iSubItemId = R.iSubItemId and T.iRoomId = R.iRoomId), '') as sRoomName, ifnull(R.sRemark, '') as sRoomRemark, ifnull(SI.sName, '') as sSubItemName, ifnull(O.sRemark, '') as sRemark, ifnull(R.iRoomStatus, 0) as iRoomStatus
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
@@ -30,10 +30,10 @@ AND ((R.dtStart <= '@dtDate' and R.dtEnd >= '@dtDate') OR (R.dtEnd < R.dtStart a
 /*For_RptDaily and O.iOrderId > 0 For_RptDaily*/
 UNION
 SELECT R.iItemId, R.iOrderId, R.iOrderId as iShortOrderId, R.iLineType, R.iLineId, R.iResLineId, R.iSubItemId, ifnull(SI.iSort, 0) as iSISort, R.iRoomId, R.dtStart, R.dtEnd,
-datediff(d, R.dtStart, '@dtDate') as iNight, datediff(d, R.dtStart, R.dtEnd) + 1 as iNights, ifnull(R.iAdults, 0) + ifnull(R.iChilds, 0) as iQty, ifnull(R.iAdults, 0) + ifnull(R.iChilds, 0) + ifnull(R.iInfants, 0) as iQty2,
+datediff(d, R.dtStart, '@dtDate') as iNight, datediff(d, R.dtStart, R.dtEnd) + 1 as iNights, ifnull(R.iAdults, 0) + ifnull(R.iChilds, 0) as iQty, ifnull(R.iAdults, 0) + ifnull(R.iChilds, 0) + ifnull(R.iInfants, 0) as iQty2, ifnull(R.iAdults, 0) as iAdults, ifnull(R.iChilds, 0) as iChilds,
 ifnull(R.iClientId, 0) as iRoomClientId, O.iClientId as iOClientId, ifnull(O.iPayClientId, 0) as iPayClientId, '' as sClientFullName, '' as sClientTel, '' as sPayFullName,
 ifnull(O.iAgentId, 0) as iAgentId, ifnull(O.iClerkId, 0) as iUserId, ifnull(U.sFullName, '') as sUserName, ifnull(R.bCoupon, 0) as bCoupon, 0 as bCouponRecieved,
-case when ifnull(O.bPaid, 0) = 1 or ifnull(R.bPaid, 0) = 1 then 1 else 3 end as bPaid, ifnull(R.iRoomStatus, 0) as iCheckInOut, 0 as iOverBookingStatus,
+case when ifnull(O.bPaid, 0) = 1 or ifnull(R.bPaid, 0) = 1 then 3 else 0 end as bPaid, ifnull(R.iRoomStatus, 0) as iCheckInOut, 0 as iOverBookingStatus,
 case when R.iItemId = @iItemId then 0 else 1 end as bForignItem, case when @bHeadOfficeStation = 1 or R.iItemId = @iItemId then 1 else 0 end as bResMngPermission, 0 as bResWithNoLina, R.iResLineId as iSort, 0 as bRoomClean, ifnull(O.iFlag, 0) as iFlag, 0 as iInvoiceStatus, ifnull(O.iOTH_HU, 0) as iOTH_HU, ifnull(R.iPackageId, 0) as iPackageId, ifnull(O.iResMode, 0) as iResMode, 0 as iRoomCleanId, ifnull(O.sPrivateRemark, '') as sPrivateRemark,
 ifnull((select T.sRoomName from TblSIRoomsNames T where T.iItemId = R.iItemId and T.iSubItemId = R.iSubItemId and T.iRoomId = R.iRoomId), '') as sRoomName, ifnull(R.sRemark, '') as sRoomRemark, ifnull(SI.sName, '') as sSubItemName, ifnull(O.sRemark, '') as sRemark, ifnull(R.iRoomStatus, 0) as iRoomStatus
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
@@ -52,7 +52,7 @@ SELECT R.iItemId, R.iOrderId, R.iOrderId as iShortOrderId, R.iLineType, R.iLineI
 datediff(d, R.dtStart, '@dtDate') as iNight, datediff(d, R.dtStart, R.dtEnd) + 1 as iNights, ifnull(R.iAdults, 0) + ifnull(R.iChilds, 0) as iQty, ifnull(R.iAdults, 0) + ifnull(R.iChilds, 0) + ifnull(R.iInfants, 0) as iQty2,
 ifnull(R.iClientId, 0) as iRoomClientId, O.iClientId as iOClientId, ifnull(O.iPayClientId, 0) as iPayClientId, '' as sClientFullName, '' as sClientTel, '' as sPayFullName,
 ifnull(O.iAgentId, 0) as iAgentId, ifnull(O.iClerkId, 0) as iUserId, ifnull(U.sFullName, '') as sUserName, ifnull(R.bCoupon, 0) as bCoupon, 0 as bCouponRecieved,
-case when ifnull(O.bPaid, 0) = 1 or ifnull(R.bPaid, 0) = 1 then 1 else 3 end as bPaid, ifnull(R.iRoomStatus, 0) as iCheckInOut, 0 as iOverBookingStatus,
+case when ifnull(O.bPaid, 0) = 1 or ifnull(R.bPaid, 0) = 1 then 3 else 0 end as bPaid, ifnull(R.iRoomStatus, 0) as iCheckInOut, 0 as iOverBookingStatus,
 case when R.iItemId = @iItemId then 0 else 1 end as bForignItem, case when @bHeadOfficeStation = 1 or R.iItemId = @iItemId then 1 else 0 end as bResMngPermission, 0 as bResWithNoLina, R.iResLineId as iSort
 FROM Reservations R inner join Orders O on O.iItemId = R.iItemId and O.iOrderId = R.iOrderId and O.iLineType = R.iLineType
 inner join SubItems SI on SI.iItemId = R.iItemId and SI.iSubItemId = R.iSubItemId

@@ -30,11 +30,17 @@ namespace EZdb
         private static readonly Regex _rxDateUnit = new Regex(@"\b(dateadd|datediff|datepart)\s*\(\s*([A-Za-z]+)\s*,", RegexOptions.IgnoreCase);
         private static readonly Regex _rxConvert = new Regex(@"\bconvert\s*\(\s*([A-Za-z]+)\s*(\(\s*\d+\s*\))?\s*,", RegexOptions.IgnoreCase);
         private static readonly Regex _rxTop = new Regex(@"\btop\s*(\(\s*(\d+)\s*\)|(\d+))\s*", RegexOptions.IgnoreCase);
+        private static readonly Regex _rxLiteralOrPlus = new Regex(@"/\*.*?\*/|--[^\r\n]*|'(?:[^']|'')*'|\+", RegexOptions.Singleline);
 
-        /// <summary>T-SQL text to SQLite text: isnull( to ifnull(, date units and convert types quoted, TOP n to LIMIT n.</summary>
+        /// <summary>
+        /// T-SQL text to SQLite text: isnull( to ifnull(, date units and convert types quoted, TOP n to
+        /// LIMIT n, and a + that joins text to a quoted literal ("sDesc + ';' + sShortDesc") to ||.
+        /// </summary>
         internal static string Translate(string sql)
         {
             if (string.IsNullOrEmpty(sql)) return sql;
+            string sIn = sql;
+            sql = _rxLiteralOrPlus.Replace(sIn, m => m.Value == "+" && JoinsLiteral(sIn, m.Index) ? "||" : m.Value);
             sql = _rxIsNull.Replace(sql, "ifnull(");
             sql = _rxDateUnit.Replace(sql, m => m.Groups[1].Value + "('" + m.Groups[2].Value + "',");
             sql = _rxConvert.Replace(sql, m => "convert('" + m.Groups[1].Value + "',");
@@ -47,6 +53,15 @@ namespace EZdb
                     + "\nLIMIT " + sN + " " + sql.Substring(iEnd);
             }
             return sql;
+        }
+
+        /// <summary>True when the + at iAt (outside any literal or remark) has a quoted literal right before or after it.</summary>
+        private static bool JoinsLiteral(string sql, int iAt)
+        {
+            int i = iAt - 1, j = iAt + 1;
+            while (i >= 0 && char.IsWhiteSpace(sql[i])) i--;
+            while (j < sql.Length && char.IsWhiteSpace(sql[j])) j++;
+            return (i >= 0 && sql[i] == '\'') || (j < sql.Length && sql[j] == '\'');
         }
 
         /// <summary>Where the select that starts at iFrom ends: its closing bracket, a ";" or the end.</summary>

@@ -348,6 +348,7 @@ CREATE TABLE IF NOT EXISTS [Clients] (
   [sFullName] nvarchar(255),
   [sHashClientId] nvarchar(255),
   [sID] nvarchar(255),
+  [sJob] nvarchar(255),
   [sRemark] nvarchar(255),
   [sRemark2] nvarchar(255),
   [sTel1] nvarchar(255),
@@ -566,7 +567,6 @@ CREATE TABLE IF NOT EXISTS [InvoiceHeader] (
   [iInvoiceId] int DEFAULT 0,
   [iInvoiceInternalKey] int DEFAULT 0,
   [iInvoiceType] int DEFAULT 0,
-  [iLineId] int DEFAULT 0,
   [iLineStatus] int DEFAULT 0,
   [iLineType] smallint DEFAULT 0,
   [iOrderId] int DEFAULT 0,
@@ -886,6 +886,14 @@ CREATE TABLE IF NOT EXISTS [Months] (
   [iMonth] int DEFAULT 0,
   [sDesc] nvarchar(255)
 );
+-- The month names of each language (eLang_t) and their days (February 28), read by the monthly reports.
+INSERT INTO [Months] ([iLang], [iMonth], [sDesc], [iDays]) SELECT V.column1, V.column2, V.column3, V.column4 FROM (VALUES
+ (0, 1, 'ינואר', 31), (0, 2, 'פברואר', 28), (0, 3, 'מרץ', 31), (0, 4, 'אפריל', 30), (0, 5, 'מאי', 31), (0, 6, 'יוני', 30), (0, 7, 'יולי', 31), (0, 8, 'אוגוסט', 31), (0, 9, 'ספטמבר', 30), (0, 10, 'אוקטובר', 31), (0, 11, 'נובמבר', 30), (0, 12, 'דצמבר', 31),
+ (1, 1, 'January', 31), (1, 2, 'February', 28), (1, 3, 'March', 31), (1, 4, 'April', 30), (1, 5, 'May', 31), (1, 6, 'June', 30), (1, 7, 'July', 31), (1, 8, 'August', 31), (1, 9, 'September', 30), (1, 10, 'October', 31), (1, 11, 'November', 30), (1, 12, 'December', 31),
+ (2, 1, 'Январь', 31), (2, 2, 'Февраль', 28), (2, 3, 'Март', 31), (2, 4, 'Апрель', 30), (2, 5, 'Май', 31), (2, 6, 'Июнь', 30), (2, 7, 'Июль', 31), (2, 8, 'Август', 31), (2, 9, 'Сентябрь', 30), (2, 10, 'Октябрь', 31), (2, 11, 'Ноябрь', 30), (2, 12, 'Декабрь', 31),
+ (4, 1, 'Janvier', 31), (4, 2, 'Février', 28), (4, 3, 'Mars', 31), (4, 4, 'Avril', 30), (4, 5, 'Mai', 31), (4, 6, 'Juin', 30), (4, 7, 'Juillet', 31), (4, 8, 'Août', 31), (4, 9, 'Septembre', 30), (4, 10, 'Octobre', 31), (4, 11, 'Novembre', 30), (4, 12, 'Décembre', 31),
+ (5, 1, 'Enero', 31), (5, 2, 'Febrero', 28), (5, 3, 'Marzo', 31), (5, 4, 'Abril', 30), (5, 5, 'Mayo', 31), (5, 6, 'Junio', 30), (5, 7, 'Julio', 31), (5, 8, 'Agosto', 31), (5, 9, 'Septiembre', 30), (5, 10, 'Octubre', 31), (5, 11, 'Noviembre', 30), (5, 12, 'Diciembre', 31)
+) V WHERE NOT EXISTS (SELECT 1 FROM [Months] M WHERE M.[iLang] = V.column1 AND M.[iMonth] = V.column2);
 
 CREATE TABLE IF NOT EXISTS [Notices] (
   [iItemId] smallint DEFAULT 0,
@@ -1097,6 +1105,16 @@ CREATE TABLE IF NOT EXISTS [Reservations] (
   [sSeats] nvarchar(255),
   PRIMARY KEY ([iItemId], [iLineId])
 );
+-- A night is a day: a midnight is kept as the date alone (as CMdb writes dates), also when a row comes
+-- with its time (replication writes "yyyy-MM-dd HH:mm:ss"), so the day lists' date comparisons hold.
+CREATE TRIGGER IF NOT EXISTS [Reservations_Days_Ins] AFTER INSERT ON [Reservations] BEGIN
+  UPDATE [Reservations] SET [dtStart] = CASE WHEN time([dtStart]) = '00:00:00' THEN date([dtStart]) ELSE [dtStart] END,
+    [dtEnd] = CASE WHEN time([dtEnd]) = '00:00:00' THEN date([dtEnd]) ELSE [dtEnd] END WHERE rowid = NEW.rowid;
+END;
+CREATE TRIGGER IF NOT EXISTS [Reservations_Days_Upd] AFTER UPDATE OF [dtStart], [dtEnd] ON [Reservations] BEGIN
+  UPDATE [Reservations] SET [dtStart] = CASE WHEN time([dtStart]) = '00:00:00' THEN date([dtStart]) ELSE [dtStart] END,
+    [dtEnd] = CASE WHEN time([dtEnd]) = '00:00:00' THEN date([dtEnd]) ELSE [dtEnd] END WHERE rowid = NEW.rowid;
+END;
 
 CREATE TABLE IF NOT EXISTS [ResLinesHistory] (
   [iItemId] smallint DEFAULT 0,
@@ -1222,7 +1240,7 @@ CREATE TABLE IF NOT EXISTS [RoomReceptionInfo] (
 
 CREATE TABLE IF NOT EXISTS [RoomsCleanTime] (
   [iItemId] smallint DEFAULT 0,
-  [dTime] datetime,
+  [dTime] float DEFAULT 0,
   [dtRepl] datetime,
   [iCleanId] int DEFAULT 0,
   [iLineId] int DEFAULT 0,
@@ -1512,7 +1530,6 @@ CREATE TABLE IF NOT EXISTS [tmpInvoiceHeader] (
   [iInvoiceId] int DEFAULT 0,
   [iInvoiceInternalKey] int DEFAULT 0,
   [iInvoiceType] int DEFAULT 0,
-  [iLineId] int DEFAULT 0,
   [iLineStatus] int DEFAULT 0,
   [iLineType] smallint DEFAULT 0,
   [iOrderId] int DEFAULT 0,

@@ -40,10 +40,10 @@ namespace CalvoNix
                 CookieContainer cookies = new CookieContainer();
                 request.CookieContainer = cookies;
                 request.AllowAutoRedirect = false;
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 XmlDocument myDataDOM = new XmlDocument();
                 myDataDOM.XmlResolver = null;
-                myDataDOM.Load(response.GetResponseStream());
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                    myDataDOM.Load(response.GetResponseStream());
                 StringReader tSr = new StringReader(myDataDOM.InnerXml);
                 dsResult.ReadXml(tSr);
                 for (int ix = 0; ix < dsResult.Tables[1].Rows.Count; ix++)

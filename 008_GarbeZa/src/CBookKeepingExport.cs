@@ -145,6 +145,7 @@ namespace GarbeZa
       BCDBInterface dbi = new CDBInterface(_mdb, _Token.eAppMode == AppMode.OnLine ? new CWebService(_Token) : null, _Token.Cache);
       GalvaRix.HashExport.CHashavshevet Export = new GalvaRix.HashExport.CHashavshevet();
       GalvaRix.HashExport.CBookKeepingExportParams Params = new GalvaRix.HashExport.CBookKeepingExportParams(dbi, _Token.iInvoiceItemId);
+      Params.InitParams();
       int iMax = _mdb.ExecuteIntScalar("select ifnull(max(iInvoiceInternalKey), 0) from InvoiceHeader where iItemId = " + _Token.iInvoiceItemId.ToString());
       System.DateTime dtEnd = dt.Now().Date;
       if (eBookKeepingExport == eBookKeepingExport_t.byLineId)
@@ -152,6 +153,7 @@ namespace GarbeZa
       else
         Export.StartParams(_Token.iInvoiceItemId, dtLastExport_End.AddDays(1), dtEnd, iLastDepositExport_End, dbi, Params);
       string sErrMsg = "";
+      System.Data.DataView dvClients = Export.dvClients; // loads the invoice headers (and their clients), which the lines and tenders are formatted from
       if (!Export.Fill(ref sErrMsg))
       {
         CLogger.LogErr("CBookKeepingExport.MakeFiles " + sErrMsg);

@@ -142,7 +142,8 @@ namespace EZMisc
         public Array aExchangeRates = new decimal[] { 1, 1, 1, 1 };
         public CCurrencyInfoList lstCurrencyInfo = new CCurrencyInfoList();
         public string sCurrencySymbol { get { return GetCurrencySymbol(iCountryCurrency); } }
-        public string sCurrencyShortDesc { get { return GetCurrencyShortDesc(iCountryCurrency); } }
+        /// <summary>The country currency's code, as the rate code compares it ("ILS"): its Currencies row, else the code of eCurrency_t.</summary>
+        public string sCurrencyShortDesc { get { string s = CurrencyField(iCountryCurrency, "sShortDesc"); return s.Length > 0 ? s : ((RalteRia.Data.Types.eCurrency_t)iCountryCurrency).ToString(); } }
         public string GetCurrencySymbol(short iCurrency)
         {
             string s = lstCurrencyInfo.GetCurrencyInfo(iCurrency).sCurrencySymbol;

@@ -216,11 +216,11 @@ namespace EZdb
             return Q("select * from " + InvTbl("InvoiceTender", bTempInvoice) + " where iItemId = @iItemId and iInvoiceInternalKey = @iKey order by iLineId", "@iItemId", iItemId, "@iKey", iInvoiceInternalKey);
         }
 
-        private const String sIHL = "select IH.*, IL.iLineId, IL.iRefType, IL.iRefId, IL.iRefId2, IL.iItemInternalKey, IL.iQty, IL.cUnitPrice, IL.cDiscount, IL.sDesc as IL_sDesc, IL.cAmount as IL_cAmount, IL.iBaseDocType, IL.iBaseDocId, "
-            + "IL.iResItemId as IL_iResItemId, R.iSubItemId, R.iRoomId, R.iLineId as iReservationLineId, ifnull(RA.iSubItemId, 0) as iParentRoom_SubItemId, ifnull(RA.iRoomId, 0) as iParentRoom_RoomId "
+        private const String sIHL = "select IH.*, IL.iLineId, IL.iRefType, IL.iRefId, IL.iRefId2, IL.iItemInternalKey, IL.iQty, IL.cUnitPrice, IL.cDiscount, IL.sDesc as IL_sDesc, IL.cAmount as IL_cAmount, IH.cAmount as IH_cAmount, IL.iBaseDocType, IL.iBaseDocId, "
+            + "IL.iResItemId as IL_iResItemId, R.iSubItemId, R.iRoomId, R.iLineId as iReservationLineId "
             + "from InvoiceHeader IH inner join InvoiceLines IL on IL.iItemId = IH.iItemId and IL.iInvoiceInternalKey = IH.iInvoiceInternalKey "
-            + "left join Reservations R on IL.iRefType = 1 and R.iItemId = IH.iResItemId and R.iLineId = IL.iRefId left join Adds A on IL.iRefType = 2 and A.iItemId = IH.iResItemId and A.iLineId = IL.iRefId "
-            + "left join Reservations RA on RA.iItemId = A.iItemId and RA.iLineId = A.iReservationLineId where IH.iItemId = @iItemId and (@iResItemId = 0 or IH.iResItemId = @iResItemId) ";
+            + "left join Reservations R on IL.iRefType = 1 and R.iItemId = IH.iResItemId and R.iLineId = IL.iRefId "
+            + "where IH.iItemId = @iItemId and (@iResItemId = 0 or IH.iResItemId = @iResItemId) ";
 
         public override DataSet dsInvoiceHeaderLines(Int16 iItemId, DateTime dtStart, DateTime dtEnd, Int16 iResItemId, Int16 iExtraId)
         {
@@ -275,8 +275,7 @@ namespace EZdb
             return Q(sIHT + "and IH.iResItemId = @iResItemId and IH.iOrderId = @iOrderId order by IH.iInvoiceInternalKey", "@iItemId", iItemId, "@iResItemId", iResItemId, "@iOrderId", iOrderId);
         }
 
-        private const String sIH = "select IH.*, C.sFullName, C.sFullName as sClientName, C.sTel1, C.sTel2, C.sHashClientId, (select count(*) from InvoiceLines L where L.iItemId = IH.iItemId and L.iInvoiceInternalKey = IH.iInvoiceInternalKey) as iCount_ILines, "
-            + "(select count(*) from InvoiceTender T where T.iItemId = IH.iItemId and T.iInvoiceInternalKey = IH.iInvoiceInternalKey) as iCount_ITender from InvoiceHeader IH left join Clients C on C.iItemId = IH.iItemId and C.iClientId = IH.iClientId "
+        private const String sIH = "select IH.*, C.sFullName, C.sTel1, C.sTel2 from InvoiceHeader IH left join Clients C on C.iItemId = IH.iItemId and C.iClientId = IH.iClientId "
             + "where IH.iItemId = @iItemId and (@iResItemId = 0 or IH.iResItemId = @iResItemId) ";
 
         public override DataSet dsInvoiceHeader(Int16 iItemId, DateTime dtStart, DateTime dtEnd, Int16 iResItemId)

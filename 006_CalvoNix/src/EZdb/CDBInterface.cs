@@ -240,7 +240,10 @@ namespace EZdb
 
         public override DataSet dsExchangeRates(DateTime dtDate)
         {
-            return Q("select * from ExchangeRates where dtDate < @dtEnd order by dtDate desc limit 1", "@dtEnd", D1(dtDate));
+            // The rates last fetched, as CMdb.SaveExchangeRates keeps them (Params cExchangeRate_1..3 of item 0).
+            return Q("select cast(R1.sValue as real) as cExchangeRate_1, cast(R2.sValue as real) as cExchangeRate_2, cast(R3.sValue as real) as cExchangeRate_3 from Params R1 "
+                + "inner join Params R2 on R2.iItemId = 0 and R2.sName = 'cExchangeRate_2' inner join Params R3 on R3.iItemId = 0 and R3.sName = 'cExchangeRate_3' "
+                + "where R1.iItemId = 0 and R1.sName = 'cExchangeRate_1' and R1.dtRepl < @dtEnd", "@dtEnd", D1(dtDate));
         }
 
         public override bool UpdateOrder_ExchangeRate(Int16 iResItemId, Int32 iOrderId, Int16 iCurrency, Decimal cExchangeRate)

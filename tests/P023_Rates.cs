@@ -94,6 +94,9 @@ namespace Enterprise.Tests
             Assert.Contains("1001", sMoveIn);
             Assert.Contains("3001", sMoveIn);
             Assert.Contains("000000500.00", sMoveIn);
+            // The next export has nothing new: its moves file holds no move.
+            Assert.True(new CBookKeepingExport(_Token, _mdb).MakeFiles(_sDir + "Hash2"));
+            Assert.Equal("", File.ReadAllText(Path.Combine(_sDir + "Hash2", "MOVEIN.DOC")));
         }
 
         [Fact]

@@ -149,7 +149,7 @@ namespace GarbeZa
       int iMax = _mdb.ExecuteIntScalar("select ifnull(max(iInvoiceInternalKey), 0) from InvoiceHeader where iItemId = " + _Token.iInvoiceItemId.ToString());
       System.DateTime dtEnd = dt.Now().Date;
       if (eBookKeepingExport == eBookKeepingExport_t.byLineId)
-        Export.StartParams(_Token.iInvoiceItemId, iLastExport_End, iMax, iLastDepositExport_End, dbi, Params);
+        Export.StartParams(_Token.iInvoiceItemId, iLastExport_End + 1, iMax, iLastDepositExport_End, dbi, Params);
       else
         Export.StartParams(_Token.iInvoiceItemId, dtLastExport_End.AddDays(1), dtEnd, iLastDepositExport_End, dbi, Params);
       string sErrMsg = "";

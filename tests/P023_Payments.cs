@@ -37,7 +37,7 @@ namespace Enterprise.Tests
         }
     }
 
-    /// <summary>Card charging, an invoice's typed lines and the cash register's receipt (issue 23).</summary>
+    /// <summary>Card charging, an invoice's typed and chosen lines, a credit of an invoice and the cash register's receipt (issue 23).</summary>
     [Collection("P017_OutsideServices")]
     public class P023_Payments : IDisposable
     {
@@ -159,6 +159,57 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "Room 101;2;400;3", "Spa;1;200;7" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ";" + r[1] + ";" + Convert.ToDecimal(r[2]).ToString("0") + ";" + r[3]));
             Assert.Contains("<td>Room 101</td>", sPrinted);
             Assert.Contains("<td>Spa</td>", sPrinted);
+        }
+
+        [Fact]
+        public void CreditInvoice_OfAnInvoice_LoadsItsLinesWithTheirItemAndIsSaved()
+        {
+            CalvoNix.XslFactory.sShippedXslDir = Shared.RepoDir("XmlXsl");
+            Shared.Ins(_mdb, "Clients", "iItemId", 1, "iClientId", 7, "sFullName", "Avi Cohen");
+            Shared.Ins(_mdb, "InvoiceHeader", "iItemId", 1, "iInvoiceInternalKey", 5, "iInvoiceId", 5, "iInvoiceType", 0, "iClientId", 7, "cAmount", 600m, "bStatus", true);
+            Shared.Ins(_mdb, "InvoiceLines", "iItemId", 1, "iInvoiceInternalKey", 5, "iLineId", 1, "sDesc", "Room 101", "iQty", 2, "cUnitPrice", 200m, "cLineAmount", 400m, "cVat", 17m, "iItemInternalKey", 3);
+            Shared.Ins(_mdb, "InvoiceLines", "iItemId", 1, "iInvoiceInternalKey", 5, "iLineId", 2, "sDesc", "Spa", "iQty", 1, "cUnitPrice", 200m, "cLineAmount", 200m, "cVat", 17m, "iItemInternalKey", 7);
+            // As Form1's MakeCreditInvoice opens it: no order, the invoice the credit is based on.
+            frmInvoice F = new frmInvoice(false, _Token, _mdb, false, 1, eAttribution_t.CashRegister);
+            F.iInvoiceCreditBasedOn = 5;
+            F.Show();
+            WebBrowser wb = (WebBrowser)typeof(frmInvoice).GetField("webBrowser1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F);
+            typeof(WebBrowser).GetMethod("OnDocumentCompleted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wb, new object[] { new WebBrowserDocumentCompletedEventArgs(new Uri("about:blank")) });
+            F.OnBlur("ddlInvoiceType", ((int)eInvoiceType_t.InvoiceCredit).ToString());
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is frmInvoice)).ToList()) f.Close(); };
+            timer.Start();
+            F.bt_Click("btOk");
+            timer.Stop();
+            F.Close();
+            DataTable dt = _mdb.ds("select L.sDesc, L.iItemInternalKey, H.iClientId from InvoiceLines L join InvoiceHeader H on H.iItemId = L.iItemId and H.iInvoiceInternalKey = L.iInvoiceInternalKey where H.iInvoiceType = 3 order by L.iLineId").Tables[0];
+            Assert.Equal(new[] { "Room 101;3;7", "Spa;7;7" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ";" + r[1] + ";" + r[2]));
+        }
+
+        [Fact]
+        public void Invoice_ItemChosenInTheLineSelect_FillsTheLineAndIsSaved()
+        {
+            CalvoNix.XslFactory.sShippedXslDir = Shared.RepoDir("XmlXsl");
+            Assert.True(_mdb.ExecuteSQL("insert into ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bActive, iDeptId, iSubDeptId, iDebitType, iExtraType) values (1, 7, 'Massage', 150, 1, 1, 1, 0, 0)"));
+            Shared.Ins(_mdb, "Clients", "iItemId", 1, "iClientId", 7, "sFullName", "Avi Cohen");
+            frmInvoice F = new frmInvoice(true, _Token, _mdb, false, 1, eAttribution_t.CashRegister);
+            F.Show();
+            WebBrowser wb = (WebBrowser)typeof(frmInvoice).GetField("webBrowser1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F);
+            typeof(WebBrowser).GetMethod("OnDocumentCompleted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wb, new object[] { new WebBrowserDocumentCompletedEventArgs(new Uri("about:blank")) });
+            F.OnBlur("ddlInvoiceType", "0");
+            F.OnBlur("tbsUserFullName", "Avi Cohen");
+            F.OnEnter_Click("tbsUserFullName");
+            // The user picks the extra in an empty line's item select.
+            F.OnBlur("ddliItemInternalKey;0", "1~2~7");
+            F.ddl_Change("ddliItemInternalKey;0");
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is frmInvoice)).ToList()) f.Close(); };
+            timer.Start();
+            F.bt_Click("btOk");
+            timer.Stop();
+            F.Close();
+            DataTable dt = _mdb.ds("select sDesc, iQty, cLineAmount, iItemInternalKey from InvoiceLines where iItemId = 1").Tables[0];
+            Assert.Equal(new[] { "Massage;1;150;7" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ";" + r[1] + ";" + Convert.ToDecimal(r[2]).ToString("0") + ";" + r[3]));
         }
 
         [Fact]

@@ -76,7 +76,8 @@ namespace EZInvoice
                         // A line typed on an empty row of the page joins the document's lines.
                         while (!string.IsNullOrEmpty(sValue) && FrmGui.Lines.Count <= iLine) FrmGui.AddLine();
                     }
-                    if (iLine < FrmGui.Lines.Count && sTypes[0] != "TendercPrice" && sTypes[0] != "TenderId")
+                    // No value (the form's own call after it set the line, as ddl_Change does for an item chosen) keeps the line.
+                    if (!string.IsNullOrEmpty(sValue) && iLine < FrmGui.Lines.Count && sTypes[0] != "TendercPrice" && sTypes[0] != "TenderId")
                     {
                         CGui_InvLine Line = FrmGui.Lines[iLine];
                         switch (sTypes[0])
@@ -112,7 +113,7 @@ namespace EZInvoice
         }
 
         /// <summary>
-        /// Fills the page for what the form was opened for: the order(s), or an empty document.
+        /// Fills the page for what the form was opened for: the order(s), the invoice a credit is based on, or an empty document.
         /// </summary>
         private void LoadDocument()
         {
@@ -130,6 +131,13 @@ namespace EZInvoice
             _sHPNumber = _mdb.GetParam(iInvItemId, "sHPNumber") ?? "";
             _sInvoiceBusinessName = _mdb.GetParam(iInvItemId, "InvoiceBusinessName") ?? "";
             Fill_Params_LstExchangeRate();
+            // The lines' item select (ddl_Change reads it): the item's room types and active extras, by barcode "item~kind~id".
+            short iResItemId = _GGlobals.iResItemId;
+            _aItemsList = new System.Collections.ArrayList();
+            foreach (var Sub in _DBInterface.SubItems(iResItemId).Values)
+                _aItemsList.Add(new CSimpleItem { sDesc = Sub.sName, sBarcode = iResItemId + "~1~" + Sub.iSubItemId });
+            foreach (GalvaRix.CExtra Extra in new GalvaRix.CExtrasList(_DBInterface, iResItemId, _Token.GetItem(iResItemId).iParentItemId, _Token.eLang).lstExtras)
+                if (Extra.bActive) _aItemsList.Add(new CSimpleItem { sDesc = Extra.sDesc, sBarcode = iResItemId + "~2~" + Extra.iExtraId, cUnitPrice = Extra.cBasePrice });
 
             if (_GGlobals.iOrderId > 0)
             {
@@ -140,6 +148,8 @@ namespace EZInvoice
                 for (int i = 0; i < _lstOrderIds.Count; i++)
                     LoadByOrder(_eFrmInvoice_LoadingType, new COrderKey(_lstOrderIds[i].iItemId, _lstOrderIds[i].iOrderId), true, i == 0, i == _lstOrderIds.Count - 1, false, (eInvoiceType_t)_iDefaultInvoiceType);
             }
+            else if (_iInvoiceCreditBasedOn > 0)
+                LoadInvoiceCredit_BasedOnInvoice(_GGlobals.iResItemId, _iInvoiceCreditBasedOn);
             else if (_GGlobals.iClientId > 0)
                 LoadClientByClientId(_GGlobals.Item.iParentItemId, _GGlobals.iClientId);
         }

@@ -115,6 +115,25 @@ namespace Enterprise.Tests
             try { Directory.Delete(sDir, true); } catch { }
         }
 
+        /// <summary>Shows the form with its page completed (the engine-less browser never completes it itself).</summary>
+        static void Open(frmInvoice F)
+        {
+            F.Show();
+            WebBrowser wb = (WebBrowser)typeof(frmInvoice).GetField("webBrowser1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F);
+            typeof(WebBrowser).GetMethod("OnDocumentCompleted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wb, new object[] { new WebBrowserDocumentCompletedEventArgs(new Uri("about:blank")) });
+        }
+
+        /// <summary>bt_Click("btOk"), each window it opens (the printed document, a message) handed to Seen and closed; then the form is closed.</summary>
+        static void Ok(frmInvoice F, Action<Form> Seen)
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is frmInvoice)).ToList()) { Seen(f); f.Close(); } };
+            timer.Start();
+            F.bt_Click("btOk");
+            timer.Stop();
+            F.Close();
+        }
+
         [Fact]
         public void Invoice_TwoTypedLinesWithTheirItem_AreSaved()
         {
@@ -122,9 +141,7 @@ namespace Enterprise.Tests
             Shared.Ins(_mdb, "Clients", "iItemId", 1, "iClientId", 7, "sFullName", "Avi Cohen");
             Shared.Ins(_mdb, "Orders", "iItemId", 1, "iOrderId", 12, "iLineType", 0, "iClientId", 7, "cPrice", 600m, "cTotal", 600m);
             frmInvoice F = new frmInvoice(true, _Token, _mdb, 1, 12, eAttribution_t.Reservation);
-            F.Show();
-            WebBrowser wb = (WebBrowser)typeof(frmInvoice).GetField("webBrowser1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F);
-            typeof(WebBrowser).GetMethod("OnDocumentCompleted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wb, new object[] { new WebBrowserDocumentCompletedEventArgs(new Uri("about:blank")) });
+            Open(F);
             F.OnBlur("ddlInvoiceType", "0");
             F.OnBlur("tbsUserFullName", "Avi Cohen");
             // As the page sends a typed line: the description, the box, the quantity, the price, then the line's item select.
@@ -141,19 +158,7 @@ namespace Enterprise.Tests
             }
             // The printed document (GarbeZa.frmSimpleHtml) is read, then closed, as a user would.
             string sPrinted = "";
-            Timer timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is frmInvoice)).ToList())
-                {
-                    if (f is frmSimpleHtml) sPrinted += (string)typeof(frmSimpleHtml).GetField("_sHtml", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
-                    f.Close();
-                }
-            };
-            timer.Start();
-            F.bt_Click("btOk");
-            timer.Stop();
-            F.Close();
+            Ok(F, f => { if (f is frmSimpleHtml) sPrinted += (string)typeof(frmSimpleHtml).GetField("_sHtml", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f); });
             Assert.Equal("600", _mdb.ExecuteScaler("select cAmount from InvoiceHeader where iItemId = 1 and iOrderId = 12"));
             DataTable dt = _mdb.ds("select sDesc, iQty, cLineAmount, iItemInternalKey from InvoiceLines where iItemId = 1 order by iLineId").Tables[0];
             Assert.Equal(new[] { "Room 101;2;400;3", "Spa;1;200;7" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ";" + r[1] + ";" + Convert.ToDecimal(r[2]).ToString("0") + ";" + r[3]));
@@ -172,16 +177,9 @@ namespace Enterprise.Tests
             // As Form1's MakeCreditInvoice opens it: no order, the invoice the credit is based on.
             frmInvoice F = new frmInvoice(false, _Token, _mdb, false, 1, eAttribution_t.CashRegister);
             F.iInvoiceCreditBasedOn = 5;
-            F.Show();
-            WebBrowser wb = (WebBrowser)typeof(frmInvoice).GetField("webBrowser1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F);
-            typeof(WebBrowser).GetMethod("OnDocumentCompleted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wb, new object[] { new WebBrowserDocumentCompletedEventArgs(new Uri("about:blank")) });
+            Open(F);
             F.OnBlur("ddlInvoiceType", ((int)eInvoiceType_t.InvoiceCredit).ToString());
-            Timer timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is frmInvoice)).ToList()) f.Close(); };
-            timer.Start();
-            F.bt_Click("btOk");
-            timer.Stop();
-            F.Close();
+            Ok(F, f => { });
             DataTable dt = _mdb.ds("select L.sDesc, L.iItemInternalKey, H.iClientId from InvoiceLines L join InvoiceHeader H on H.iItemId = L.iItemId and H.iInvoiceInternalKey = L.iInvoiceInternalKey where H.iInvoiceType = 3 order by L.iLineId").Tables[0];
             Assert.Equal(new[] { "Room 101;3;7", "Spa;7;7" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ";" + r[1] + ";" + r[2]));
         }
@@ -193,21 +191,14 @@ namespace Enterprise.Tests
             Assert.True(_mdb.ExecuteSQL("insert into ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bActive, iDeptId, iSubDeptId, iDebitType, iExtraType) values (1, 7, 'Massage', 150, 1, 1, 1, 0, 0)"));
             Shared.Ins(_mdb, "Clients", "iItemId", 1, "iClientId", 7, "sFullName", "Avi Cohen");
             frmInvoice F = new frmInvoice(true, _Token, _mdb, false, 1, eAttribution_t.CashRegister);
-            F.Show();
-            WebBrowser wb = (WebBrowser)typeof(frmInvoice).GetField("webBrowser1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F);
-            typeof(WebBrowser).GetMethod("OnDocumentCompleted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wb, new object[] { new WebBrowserDocumentCompletedEventArgs(new Uri("about:blank")) });
+            Open(F);
             F.OnBlur("ddlInvoiceType", "0");
             F.OnBlur("tbsUserFullName", "Avi Cohen");
             F.OnEnter_Click("tbsUserFullName");
             // The user picks the extra in an empty line's item select.
             F.OnBlur("ddliItemInternalKey;0", "1~2~7");
             F.ddl_Change("ddliItemInternalKey;0");
-            Timer timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is frmInvoice)).ToList()) f.Close(); };
-            timer.Start();
-            F.bt_Click("btOk");
-            timer.Stop();
-            F.Close();
+            Ok(F, f => { });
             DataTable dt = _mdb.ds("select sDesc, iQty, cLineAmount, iItemInternalKey from InvoiceLines where iItemId = 1").Tables[0];
             Assert.Equal(new[] { "Massage;1;150;7" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ";" + r[1] + ";" + Convert.ToDecimal(r[2]).ToString("0") + ";" + r[3]));
         }

@@ -30,21 +30,9 @@ namespace Enterprise.Tests
 
         public P004_Reports()
         {
-            _Token.sDataDir = _sDir;
-            _Token.iItemId = 1;
-            _Token.eLang = eLang_t.Esh;
-            _Token.sQueriesDir = Shared.RepoDir("Queries");
-            _Token.sXmlXslDir = _sDir + "XmlXsl" + Path.DirectorySeparatorChar;
-            _Token.sCssDir = _sDir;
             _Token.DocsDir = _sDir + "Docs";
-            XslFactory.sShippedXslDir = Shared.RepoDir("XmlXsl");
-            _mdb = Shared.LocalDb(_Token);
-            _Settings.Token = _Token;
-            _Settings.mdb = _mdb;
-
+            _mdb = Shared.Station(_Token, _Settings, _sDir);
             CDBInterface dbi = new CDBInterface(_mdb);
-            Shared.SignIn(_Token, _mdb);
-            _Token.AddItem(new CItem { iItemId = 1, iParentItemId = 1, sName = "Hotel" });
             Ins("Items", "iItemId", (short)1, "iParentItemId", (short)0, "iChainStatus", 0, "sName", "Hotel", "iItemType", (short)0, "sHPNumber", "514000001");
             Assert.Equal(1, dbi.Upsert_SubItem(new CSubItemDetails { iItemId = 1, iSubItemId = 1, sName = "Double", iQty = 2, iSort = 1, iStandardPersons = 2, iMaxPersons = 3 }));
             foreach (short iRoomId in new short[] { 101, 102 })

@@ -27,15 +27,7 @@ namespace Enterprise.Tests
 
         public P021_Queries()
         {
-            _Token.sDataDir = _sDir;
-            _Token.iItemId = 1;
-            _Token.eLang = eLang_t.Esh;
-            _Token.sQueriesDir = Shared.RepoDir("Queries");
-            _mdb = Shared.LocalDb(_Token);
-            _Settings.Token = _Token;
-            _Settings.mdb = _mdb;
-            Shared.SignIn(_Token, _mdb);
-            _Token.AddItem(new CItem { iItemId = 1, iParentItemId = 1, sName = "Hotel" });
+            _mdb = Shared.Station(_Token, _Settings, _sDir);
             Shared.Ins(_mdb, "Items", "iItemId", (short)1, "iParentItemId", (short)0, "iChainStatus", 0, "sName", "Hotel", "iItemType", (short)0);
             Assert.Equal(1, new CDBInterface(_mdb).Upsert_SubItem(new CSubItemDetails { iItemId = 1, iSubItemId = 1, sName = "Double", iQty = 2, iSort = 1, iStandardPersons = 2, iMaxPersons = 3 }));
             foreach (short iRoomId in new short[] { 101, 102 })

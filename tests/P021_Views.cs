@@ -24,18 +24,7 @@ namespace Enterprise.Tests
 
         public P021_Views()
         {
-            _Token.sDataDir = _sDir;
-            _Token.iItemId = 1;
-            _Token.eLang = eLang_t.Esh;
-            _Token.sQueriesDir = Shared.RepoDir("Queries");
-            _Token.sXmlXslDir = _sDir + "XmlXsl" + Path.DirectorySeparatorChar;
-            _Token.sCssDir = _sDir;
-            XslFactory.sShippedXslDir = Shared.RepoDir("XmlXsl");
-            _mdb = Shared.LocalDb(_Token);
-            _Settings.Token = _Token;
-            _Settings.mdb = _mdb;
-            Shared.SignIn(_Token, _mdb);
-            _Token.AddItem(new CItem { iItemId = 1, iParentItemId = 1, sName = "Hotel" });
+            _mdb = Shared.Station(_Token, _Settings, _sDir);
 
             Ins("Items", "iItemId", (short)1, "iParentItemId", (short)1, "sName", "Hotel");
             Ins("SubItems", "iItemId", (short)1, "iSubItemId", 1, "sName", "Double", "iQty", 2, "iSort", 1);

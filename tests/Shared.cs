@@ -45,6 +45,27 @@ namespace Enterprise.Tests
             Assert.True(mdb.ExecuteSQL("insert into " + sTable + " (" + string.Join(", ", cols) + ") values (@" + string.Join(", @", cols) + ")", p.ToArray()));
         }
 
+        /// <summary>
+        /// The signed-in station of one hotel (item 1) that the screens' tests open: its local database
+        /// in sDir, the shipped named queries and views, Settings holding the token and the database.
+        /// </summary>
+        internal static CMdb Station(CInfoToken Token, MidaLia.CSettings Settings, string sDir)
+        {
+            Token.sDataDir = sDir;
+            Token.iItemId = 1;
+            Token.eLang = eLang_t.Esh;
+            Token.sQueriesDir = RepoDir("Queries");
+            Token.sXmlXslDir = sDir + "XmlXsl" + Path.DirectorySeparatorChar;
+            Token.sCssDir = sDir;
+            CalvoNix.XslFactory.sShippedXslDir = RepoDir("XmlXsl");
+            CMdb mdb = LocalDb(Token);
+            Settings.Token = Token;
+            Settings.mdb = mdb;
+            SignIn(Token, mdb);
+            Token.AddItem(new CItem { iItemId = 1, iParentItemId = 1, sName = "Hotel" });
+            return mdb;
+        }
+
         /// <summary>What CSettings.Init gives the token at the program's start: the cache and the dictionary.</summary>
         internal static void SignIn(CInfoToken Token, CMdb mdb)
         {

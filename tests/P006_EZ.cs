@@ -112,7 +112,7 @@ namespace Enterprise.Tests
             Assert.Equal("Cancel", _mdb.Translate(true, "Cancel", eLang_t.Russian));
             Assert.Equal("Cancel", _mdb.Translate("Cancel", eLang_t.Esh));
             Assert.Equal("Try again?", _mdb.Msg(12, eLang_t.Russian));
-            Assert.Equal("", _mdb.Msg(13, eLang_t.Esh));
+            Assert.Equal("Msg_13", _mdb.Msg(13, eLang_t.Esh));
         }
 
         [Fact]

@@ -215,6 +215,8 @@ namespace Enterprise.Tests
                 _mdb.SetParam("ePosPrinter", ((int)ePosPrinter_t.OPOS).ToString());
                 _mdb.SetParam("sPosPrinterName", "Receipt23");
                 _Token.PrintSettings.Init(_mdb);
+                Shared.Ins(_mdb, "Items", "iItemId", 1, "iParentItemId", 1);
+                Shared.Ins(_mdb, "Users", "iItemId", 1, "iUserId", 3, "sFullName", "Dana Levi");
                 Assert.True(_mdb.ExecuteSQL("insert into ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, bActive, iDeptId, iSubDeptId, iDebitType, iExtraType) values (1, 1, 'Espresso', 12, 1, 1, 1, 0, 0), (1, 2, 'Club sandwich', 48, 1, 1, 1, 0, 0)"));
 
                 BCInvoice Inv = new CInvoiceOffLine(_Token, _mdb);
@@ -235,6 +237,9 @@ namespace Enterprise.Tests
                 Assert.Contains(aPrinted, s => s.Contains("12.00") && s.EndsWith("Espresso"));
                 Assert.Contains(aPrinted, s => s.Contains("48.00") && s.EndsWith("Club sandwich"));
                 Assert.Contains(aPrinted, s => s.Contains("60.00"));
+                // The label/value lines print their values: the date and the clerk's name.
+                Assert.Contains(aPrinted, s => s.Contains("date ") && s.Contains(DateTime.Now.ToShortDateString()));
+                Assert.Contains(aPrinted, s => s.Contains("Clerk ") && s.EndsWith("Dana Levi"));
             }
             finally
             {

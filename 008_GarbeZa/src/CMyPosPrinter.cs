@@ -122,6 +122,12 @@ namespace GarbeZa
                             sRc = sDesc + sP2 + sP;
                         }
                         break;
+                    case eLineType_t.ItemsListHeader:
+                        // The label and its value at the two ends of the line.
+                        sP = sDesc2 ?? "";
+                        sP2 = new string(' ', Math.Max(1, _iLineLength - sDesc.Length - sP.Length));
+                        sRc = eDir == EldeTro.eDir_t.ltr ? sP + sP2 + sDesc : sDesc + sP2 + sP;
+                        break;
                     case eLineType_t.DescColonValue:
                         if (eDir == EldeTro.eDir_t.ltr )
                         {

@@ -107,12 +107,12 @@ namespace EZdb
             return s ?? sKey;
         }
 
-        /// <summary>Message iMsgId in the language, else in English (1); "" when there is none.</summary>
+        /// <summary>Message iMsgId in the language, else in English (1); "Msg_" + iMsgId when there is none.</summary>
         public string Msg(int iMsgId, eLang_t eLang)
         {
             return ScalarText("select sMsg from Msgs where iMsgId = @iMsgId and iLang = @iLang", P("@iMsgId", iMsgId), P("@iLang", (int)eLang))
                 ?? ScalarText("select sMsg from Msgs where iMsgId = @iMsgId and iLang = 1", P("@iMsgId", iMsgId))
-                ?? "";
+                ?? "Msg_" + iMsgId;
         }
 
         /// <summary>The lowest unread system message id above iFromId that is due to show; 0 when none.</summary>

@@ -657,9 +657,42 @@ namespace EZInvoice
         public void Ok() { DialogResult = DialogResult.OK; }
         public void CloseDlg() { Close(); }
         public void OnReplBroughtData() { _Token.GeneralEvent.RaiseEvent("OnReplBroughtData", ""); }
+        /// <summary>
+        /// Shows the unsaved document (no key, nothing stored): xmlInvoice reads its header, lines,
+        /// tenders and tender total from a DataSet in the columns CMdb.dsInvoiceHeader/Lines/Tender/TenderTotal
+        /// give, under the POS draft's title, the clerk the signed-in user.
+        /// </summary>
         public void PrintDraft(BCInvoiceBase Invoice)
         {
-            ((GarbeZa.CInvoice)Invoice).Print(this, _GGlobals.Item, 0, false, null, false);
+            GarbeZa.CInvoice Inv = (GarbeZa.CInvoice)Invoice;
+            DataSet ds = new DataSet();
+            DraftTbl(ds, "iInvoiceInternalKey,iInvoiceId,iInvoiceType,iResItemId,iHPIndex,iClientId,iOrderId,iCurrency,iCashRegistrNo,iClerkId,cAmount,cVatPrice,cPriceBeforeVat,cDiscount,cAdvance,cTotal,cExchangeRate,sRemark,sInvFixedDetails,dtCreated,dtValue,dtPayment")
+                .Rows.Add(0, Inv.iInvoiceId, (int)Inv.eInvoiceType, Inv.iResItemId, Inv.iHPIndex, Inv.iClientId, Inv.iOrderId, Inv.iCurrency, Inv.iCashRegistrNo, _Token.iCurrUserId,
+                    Inv.cAmount, Inv.cVat, Inv.cAmount - Inv.cVat, Inv.cDiscount, Inv.cAdvance, Inv.cAmount, Inv.cExchangeRate, Inv.sRemark, Inv.sInvFixedDetails, DateTime.Now, Inv.dtValue, Inv.dtPayment);
+            DataTable tLines = DraftTbl(ds, "sLineDesc,iQty,cUnitPrice,cDiscount,cLinePrice,cVat,iCurrency,cExchangeRate");
+            foreach (CInvoiceLine L in Inv.lstInvoiceLines)
+                tLines.Rows.Add(L.sDesc, L.iQty, L.cUnitPrice, L.cDiscount, L.cPrice, L.cVat, L.iCurrency, L.cExchangeRate);
+            DataTable tTender = DraftTbl(ds, "iTenderId,sDetails,iCurrency,cExchangeRate,cTenderForignPrice,cTenderPrice");
+            foreach (CInvoiceTenderLine T in Inv.lstTenderLines)
+                tTender.Rows.Add(T.iTenderId, T.sDetails, T.iCurrency, T.cExchangeRate, T.cAmount, T.cAmount * (T.cExchangeRate > 0 ? T.cExchangeRate : 1));
+            DraftTbl(ds, "cTenderPriceTotal").Rows.Add(tTender.Compute("sum(cTenderPrice)", ""));
+            GarbeZa.frmSimpleHtml frm = new GarbeZa.frmSimpleHtml(_Token)
+            {
+                sTitle = _Token.Dictionary.Translate("draft check", _Token.eLang),
+                sXslPath = XslFactory.XmlXslPath(_Token, _mdb, _eClientLang, "Invoice.xsl"),
+                sXML = Inv.xmlInvoice(_GGlobals.Item.iInvoiceItemId, ds, _eClientLang),
+                eType = eSimpleHtml_t.Invoice,
+            };
+            frm.LoadHtml(500, 360, _mdb);
+            frm.ShowDialog(this);
+        }
+        /// <summary>A table of the draft's DataSet; a column's type by its name's prefix (dt, c, i, else text).</summary>
+        private static DataTable DraftTbl(DataSet ds, string sCols)
+        {
+            DataTable tbl = ds.Tables.Add();
+            foreach (string s in sCols.Split(','))
+                tbl.Columns.Add(s, s.StartsWith("dt") ? typeof(DateTime) : s[0] == 'c' ? typeof(decimal) : s[0] == 'i' ? typeof(int) : typeof(string));
+            return tbl;
         }
         /// <summary>
         /// Writes the document the server stored into the local tables: the DataSet holds pairs, a

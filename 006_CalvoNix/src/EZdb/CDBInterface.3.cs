@@ -216,7 +216,7 @@ namespace EZdb
             return Q("select * from " + InvTbl("InvoiceTender", bTempInvoice) + " where iItemId = @iItemId and iInvoiceInternalKey = @iKey order by iLineId", "@iItemId", iItemId, "@iKey", iInvoiceInternalKey);
         }
 
-        private const String sIHL = "select IH.*, IL.iLineId, IL.iRefType, IL.iRefId, IL.iRefId2, IL.iItemInternalKey, IL.iQty, IL.cUnitPrice, IL.cDiscount, IL.sDesc as IL_sDesc, IL.cAmount as IL_cAmount, IH.cAmount as IH_cAmount, IL.iBaseDocType, IL.iBaseDocId, "
+        private const String sIHL = "select IL.iCurrency, IL.cExchangeRate, IL.cVat, IL.cDiscount, IH.*, IL.iLineId, IL.iRefType, IL.iRefId, IL.iRefId2, IL.iRefRoomId, IL.iItemInternalKey, IL.iQty, IL.cUnitPrice, IL.cDiscount as IL_cDiscount, IL.sDesc as sLineDesc, IL.cAmount as IL_cAmount, IH.cAmount as IH_cAmount, IL.cLineAmount, IL.cLineAmount_NoVat, IL.iBaseDocType, IL.iBaseDocId, "
             + "IL.iResItemId as IL_iResItemId, R.iSubItemId, R.iRoomId, R.iLineId as iReservationLineId "
             + "from InvoiceHeader IH inner join InvoiceLines IL on IL.iItemId = IH.iItemId and IL.iInvoiceInternalKey = IH.iInvoiceInternalKey "
             + "left join Reservations R on IL.iRefType = 1 and R.iItemId = IH.iResItemId and R.iLineId = IL.iRefId "

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using EldeTro;
+using EZdb;
+using EZMisc;
+using GalvaRix.Invoice;
+using GarbeZa;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>Issue 27, item 2: the bookkeeping export of an invoice with lines beside a receipt.</summary>
+    public class P027_Export : IDisposable
+    {
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P027_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly CInfoToken _Token = new CInfoToken { iItemId = 1, iLoginItemId = 1 };
+        readonly CItem _Item = new CItem { iItemId = 1, iInvoiceItemId = 1, iParentItemId = 1 };
+        readonly CMdb _mdb;
+
+        public P027_Export()
+        {
+            _Token.sDataDir = _sDir;
+            _Token.AddItem(_Item);
+            _mdb = Shared.LocalDb(_Token);
+        }
+
+        public void Dispose()
+        {
+            _mdb.Dispose();
+            try { Directory.Delete(_sDir, true); } catch { }
+        }
+
+        [Fact]
+        public void BookKeepingExport_WritesTheInvoiceWithLinesAndTheReceipt()
+        {
+            Shared.Ins(_mdb, "Items", "iItemId", 1, "iInvoiceItemId", 1, "sName", "Hotel Sunrise");
+            // Clients, VAT, income and the cash desk of shekel cash.
+            foreach (string[] a in new[] { new[] { "HashAcc_0", "3001" }, new[] { "HashAcc_1", "3002" }, new[] { "HashAcc_2", "4001" }, new[] { "sAccIncome_MustVat", "5001" }, new[] { "KupaAcc_1_0", "1001" } })
+                _mdb.SetParam(1, a[0], a[1]);
+            CInvoiceOffLine Rec = new CInvoiceOffLine(_Token, _mdb) { iClientId = 7, iOrderId = 12, cAmount = 500, InvoiceType = eInvoiceType_t.Reciept };
+            Rec.lstTenderLines.Add(new CInvoiceTenderLine { iTenderId = (short)eTenderType_t.Cash, cAmount = 500, cExchangeRate = 1 });
+            Assert.Equal(1, Rec.DBInsert(_Item, null));
+            CInvoiceOffLine Inv = new CInvoiceOffLine(_Token, _mdb) { iClientId = 7, iOrderId = 12, cAmount = 800, cVat = 116.24m, InvoiceType = eInvoiceType_t.Invoice };
+            Assert.Equal(2, Inv.DBInsert(_Item, new List<CInvoiceLine> { new CInvoiceLine { sDesc = "Room 101", iQty = 2, cUnitPrice = 400, cPrice = 800, cVat = 17, cExchangeRate = 1 } }));
+
+            Assert.True(new CBookKeepingExport(_Token, _mdb).MakeFiles(_sDir + "Hash"));
+            // The invoice's move (800: income 683.76, VAT 116.24 at the line's 17%) beside the receipt's 500.
+            string sMoveIn = File.ReadAllText(Path.Combine(_sDir + "Hash", "MOVEIN.DOC"));
+            Assert.Contains("Room 101", sMoveIn);
+            Assert.Contains("000000800.00000000000.00000000683.76000000116.24", sMoveIn);
+            Assert.Contains("000000500.00", sMoveIn);
+        }
+    }
+}

@@ -37,7 +37,7 @@ namespace Enterprise.Tests
         }
     }
 
-    /// <summary>Card charging, an invoice's typed and chosen lines, a credit of an invoice and the cash register's receipt (issue 23).</summary>
+    /// <summary>Card charging, an invoice's typed and chosen lines and its draft, a credit of an invoice and the cash register's receipt (issues 23, 27).</summary>
     [Collection("P017_OutsideServices")]
     public class P023_Payments : IDisposable
     {
@@ -123,19 +123,25 @@ namespace Enterprise.Tests
             typeof(WebBrowser).GetMethod("OnDocumentCompleted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wb, new object[] { new WebBrowserDocumentCompletedEventArgs(new Uri("about:blank")) });
         }
 
-        /// <summary>bt_Click("btOk"), each window it opens (the printed document, a message) handed to Seen and closed; then the form is closed.</summary>
-        static void Ok(frmInvoice F, Action<Form> Seen)
+        /// <summary>bt_Click(sButton), each window it opens (the printed document, a message) handed to Seen and closed; then the form is closed.</summary>
+        static void Press(frmInvoice F, string sButton, Action<Form> Seen)
         {
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !(f is frmInvoice)).ToList()) { Seen(f); f.Close(); } };
             timer.Start();
-            F.bt_Click("btOk");
+            F.bt_Click(sButton);
             timer.Stop();
             F.Close();
         }
 
-        [Fact]
-        public void Invoice_TwoTypedLinesWithTheirItem_AreSaved()
+        /// <summary>The HTML of a shown document (GarbeZa.frmSimpleHtml), "" for another window.</summary>
+        static string Html(Form f)
+        {
+            return f is frmSimpleHtml ? (string)typeof(frmSimpleHtml).GetField("_sHtml", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f) : "";
+        }
+
+        /// <summary>The invoice form of order 12 (client Avi Cohen, 600), with two typed lines and their item chosen.</summary>
+        frmInvoice OrderInvoiceWithTwoTypedLines()
         {
             CalvoNix.XslFactory.sShippedXslDir = Shared.RepoDir("XmlXsl");
             Shared.Ins(_mdb, "Clients", "iItemId", 1, "iClientId", 7, "sFullName", "Avi Cohen");
@@ -156,14 +162,34 @@ namespace Enterprise.Tests
                 F.OnBlur("ddliItemInternalKey;" + i, a[3]);
                 F.ddl_Change("ddliItemInternalKey;" + i);
             }
-            // The printed document (GarbeZa.frmSimpleHtml) is read, then closed, as a user would.
+            return F;
+        }
+
+        [Fact]
+        public void Invoice_TwoTypedLinesWithTheirItem_AreSaved()
+        {
+            frmInvoice F = OrderInvoiceWithTwoTypedLines();
+            // The printed document is read, then closed, as a user would.
             string sPrinted = "";
-            Ok(F, f => { if (f is frmSimpleHtml) sPrinted += (string)typeof(frmSimpleHtml).GetField("_sHtml", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f); });
+            Press(F, "btOk", f => sPrinted += Html(f));
             Assert.Equal("600", _mdb.ExecuteScaler("select cAmount from InvoiceHeader where iItemId = 1 and iOrderId = 12"));
             DataTable dt = _mdb.ds("select sDesc, iQty, cLineAmount, iItemInternalKey from InvoiceLines where iItemId = 1 order by iLineId").Tables[0];
             Assert.Equal(new[] { "Room 101;2;400;3", "Spa;1;200;7" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ";" + r[1] + ";" + Convert.ToDecimal(r[2]).ToString("0") + ";" + r[3]));
             Assert.Contains("<td>Room 101</td>", sPrinted);
             Assert.Contains("<td>Spa</td>", sPrinted);
+        }
+
+        [Fact]
+        public void Draft_OfTwoTypedLinesWithTheirItem_ShowsTheLinesAndTotal_AndStoresNothing()
+        {
+            frmInvoice F = OrderInvoiceWithTwoTypedLines();
+            // The draft's window is read, then closed, as a user would (issue 27).
+            string sShown = "";
+            Press(F, "btDraft", f => sShown += Html(f));
+            Assert.Contains("<td>Room 101</td>", sShown);
+            Assert.Contains("<td>Spa</td>", sShown);
+            Assert.Contains("<td>600.00</td>", sShown);
+            Assert.Equal("0", _mdb.ExecuteScaler("select (select count(*) from InvoiceHeader) + (select count(*) from InvoiceLines) + (select count(*) from InvoiceTender)"));
         }
 
         [Fact]
@@ -179,7 +205,7 @@ namespace Enterprise.Tests
             F.iInvoiceCreditBasedOn = 5;
             Open(F);
             F.OnBlur("ddlInvoiceType", ((int)eInvoiceType_t.InvoiceCredit).ToString());
-            Ok(F, f => { });
+            Press(F, "btOk", f => { });
             DataTable dt = _mdb.ds("select L.sDesc, L.iItemInternalKey, H.iClientId from InvoiceLines L join InvoiceHeader H on H.iItemId = L.iItemId and H.iInvoiceInternalKey = L.iInvoiceInternalKey where H.iInvoiceType = 3 order by L.iLineId").Tables[0];
             Assert.Equal(new[] { "Room 101;3;7", "Spa;7;7" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ";" + r[1] + ";" + r[2]));
         }
@@ -198,7 +224,7 @@ namespace Enterprise.Tests
             // The user picks the extra in an empty line's item select.
             F.OnBlur("ddliItemInternalKey;0", "1~2~7");
             F.ddl_Change("ddliItemInternalKey;0");
-            Ok(F, f => { });
+            Press(F, "btOk", f => { });
             DataTable dt = _mdb.ds("select sDesc, iQty, cLineAmount, iItemInternalKey from InvoiceLines where iItemId = 1").Tables[0];
             Assert.Equal(new[] { "Massage;1;150;7" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ";" + r[1] + ";" + Convert.ToDecimal(r[2]).ToString("0") + ";" + r[3]));
         }

@@ -24,6 +24,8 @@ namespace GalvaRix.ActivitiesBoard
         bool _bStatus = true;
         string _sErrMsg = "";
         DateTime __dtLast_lstActivities;
+        DateTime __dtLastEnd_lstActivities;
+        short __iLastItemId_lstActivities;
 
 
         public ActivitiesBoard(BCDBInterface DBInterface, eLang_t eLang)
@@ -76,7 +78,7 @@ namespace GalvaRix.ActivitiesBoard
                     switch (_Params.iActvInterval)
                     {
                         case 10:
-                            Header.iIntervalsInHour = 5;
+                            Header.iIntervalsInHour = 6;
                             break;
                         case 15:
                             Header.iIntervalsInHour = 4;
@@ -442,13 +444,14 @@ namespace GalvaRix.ActivitiesBoard
         {
             get
             {
-                // The activity list is cached by start date and refetched only when that date
-                // changes. For a head office, the lists of all its child items are appended
+                // The activity list is cached by item, start date and end, and refetched when any
+                // of them changes. For a head office, the lists of all its child items are appended
                 // together.
-                if (__lstActivities == null || __dtLast_lstActivities != _Params.dtStart.Date)
+                if (__lstActivities == null || __dtLast_lstActivities != _Params.dtStart.Date || __iLastItemId_lstActivities != _Params.iItemId || __dtLastEnd_lstActivities != _Params.dtEnd)
                 {
                     if (_Params.bHeadOffice)
                     {
+                        __lstActivities = new List<bxActivities>();
                         foreach (var Items in _DBInterface.Item(_Params.iItemId).Sons.Values)
                         {
                             if (__lstActivities == null)
@@ -470,6 +473,8 @@ namespace GalvaRix.ActivitiesBoard
                         __lstActivities = _DBInterface.Activities(_Params.iItemId, _Params.dtStart, _Params.dtEnd);
                     }
                     __dtLast_lstActivities = _Params.dtStart.Date;
+                    __dtLastEnd_lstActivities = _Params.dtEnd;
+                    __iLastItemId_lstActivities = _Params.iItemId;
                 }
 
                 // The status filter runs on every read, so inactive entries never reach the
@@ -545,6 +550,7 @@ namespace GalvaRix.ActivitiesBoard
                         }
 
                     }
+                    dicActivitiesTypes = _DBInterface.ActivitiesTypes(_Params.iItemId);
 
                 }
                 else

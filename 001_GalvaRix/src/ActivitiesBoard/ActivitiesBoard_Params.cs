@@ -38,9 +38,16 @@ namespace GalvaRix.ActivitiesBoard
             }
             set
             {
-                // Changing the item clears the cached item. The interval, hour and scheduler
-                // values stay cached.
+                // Changing the item clears the cached item. Moving to another item also clears
+                // the cached interval, hour and scheduler values.
                 __Item = null;
+                if (value != __iItemId)
+                {
+                    _iActvInterval = -1;
+                    _iWorkingHoursStart = -1;
+                    _iWorkingHoursEnd = -1;
+                    __bUseWorkersScheduler_Set = false;
+                }
                 __iItemId = value;
             }
         }

@@ -228,7 +228,7 @@ namespace GalvaRix.ActivitiesBoard
                                     Room = GetNextBrother_Room(Room);
                                     while (Room != null && bStop == false)
                                     {
-                                        if (Room.Free(Room.dtAlgorithm, _Params.iDuration))
+                                        if (Room.dtAlgorithm == Line.dtStart && Room.Free(Room.dtAlgorithm, _Params.iDuration))
                                         {
                                             Line.iQty++;
 
@@ -399,11 +399,11 @@ namespace GalvaRix.ActivitiesBoard
                 lstSchedActivities = new List<BCActivityLine>();
             }
 
-            try
-            {
-                int iIndex;
+            int iIndex;
 
-                foreach (BCActivityLine Line in lstSchedActivities)
+            foreach (BCActivityLine Line in lstSchedActivities)
+            {
+                try
                 {
                     if (Line.iActivityId > 0)
                     {
@@ -470,9 +470,9 @@ namespace GalvaRix.ActivitiesBoard
                         }
                     }
                 }
-            }
-            catch (Exception)
-            {
+                catch (Exception)
+                {
+                }
             }
         }
 

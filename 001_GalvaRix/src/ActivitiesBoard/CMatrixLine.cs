@@ -40,6 +40,14 @@ namespace GalvaRix.ActivitiesBoard
                 catch { bReturns = false; }
                 dt = dt.AddMinutes(_GParams.iActivityInterval);
             }
+            if (bReturns && dtStart < dtEnd)
+            {
+                try
+                {
+                    bReturns = Cells[_GParams.CellIndex(dtEnd.AddTicks(-1))].bFree;
+                }
+                catch { bReturns = false; }
+            }
             return bReturns;
         }
 

@@ -429,6 +429,7 @@ namespace GalvaRix.ActivitiesBoard
 
         private List<bxActivities> __lstActivities;
         private DateTime __dtLast_lstActivities;  //optimize server loading
+        private int __iLastItem_lstActivities;
         private List<bxActivities> _lstActivities
         {
             get
@@ -436,7 +437,7 @@ namespace GalvaRix.ActivitiesBoard
 
                 //Note! using __lstActivities is very useful for speed tunning
                 // It also caused me to miss some activities when not comparing with desired __dtLast_lstActivities 
-                if (__lstActivities == null || __dtLast_lstActivities != _Params.dtStart.Date)
+                if (__lstActivities == null || __dtLast_lstActivities != _Params.dtStart.Date || __iLastItem_lstActivities != _Params.iItemId)
                 {
                     if (_Params.bHeadOffice)
                     {
@@ -463,6 +464,7 @@ namespace GalvaRix.ActivitiesBoard
                     }
 
                     __dtLast_lstActivities = _Params.dtStart.Date;
+                    __iLastItem_lstActivities = _Params.iItemId;
                 }
 
                 // Keeps only active activities (status 1) with an assigned worker, and stores the
@@ -699,13 +701,13 @@ namespace GalvaRix.ActivitiesBoard
                                 bxActvTreatTypes _bxActvTreatTypes = null;
                                 try
                                 {
-                                    _bxActvTreatTypes = _DBInterface.ActvTreatTypes(A.iActivityItemId, A.iTreatId);
+                                    _bxActvTreatTypes = _DBInterface.ActvTreatTypes(A.iActivityItemId == 0 ? A.iItemId : A.iActivityItemId, A.iTreatId);
                                 } catch
                                 {
                                     _bxActvTreatTypes = null;
                                     bRet = false;
                                 }
-                                AC.sTreatDesc = _bxActvTreatTypes.sDesc;
+                                AC.sTreatDesc = _bxActvTreatTypes == null ? "" : _bxActvTreatTypes.sDesc;
                                 
                                 try
                                 {

@@ -455,6 +455,7 @@ namespace GalvaRix {
 
                 case (int)FormResMode_t.Regular_Monthly:
                     eTariffType = eTariffType_t.Monthly;
+                    bMonthly = true;
                     eResMode = FormResMode_t.Regular;
                     break;
 

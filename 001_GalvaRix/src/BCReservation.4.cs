@@ -1090,10 +1090,10 @@ namespace GalvaRix
                 #region Generate More Client Fields sCheckinTime
                 if (Res.sCheckinTime.Length > 0)
                 {
-                    arRemark = Res.sRemark.Replace("\n", "~").Split(Convert.ToChar("~"));
+                    arRemark = Res.sCheckinTime.Replace("\n", "~").Split(Convert.ToChar("~"));
                     for (int i = 0; arRemark != null && i < arRemark.Length; i++)
                     {
-                        e = xmlDoc.CreateElement("sPrivateRemark");
+                        e = xmlDoc.CreateElement("sCheckinTime");
                         RootNode.AppendChild(e);
 
                         n = xmlDoc.CreateElement("Line");

@@ -1300,8 +1300,6 @@ namespace GalvaRix
                             BRL.cPrice = cTemp_NIS;
                             BRL.iCurrency = iCountryCurrency;
 
-                            cGrand += cTemp_Other;
-
                             BRL.Xsl(ref xmlDoc, ref SubItemsNode, _DBInterface, eLang, ref OrderNode);
 
                             BRL = new ByRoomLine();
@@ -1309,8 +1307,6 @@ namespace GalvaRix
                             BRL.bTotal = false;
                             BRL.cPrice = cInv_NIS;
                             BRL.iCurrency = Res.iCurrency;
-
-                            cGrand += cTemp_Other;
 
                             BRL.Xsl(ref xmlDoc, ref SubItemsNode, _DBInterface, eLang, ref OrderNode);
                         }

@@ -176,6 +176,7 @@ namespace GalvaRix
                     {
                         CAdd ItemAdd = lstAdds[i];
                         CExtra Extra = new CExtra(_DBInterface);
+                        Extra.Fill(iItemId, ItemAdd.iExtraId);
                         if (Extra.bOverLoadOnRoom && !ItemAdd.bIsPackageLine)
                         {
                             // A coupon extra moves no price, so its loops do nothing but its
@@ -208,13 +209,14 @@ namespace GalvaRix
                                 }
                                 // The share is capped at what is left, so the total moved equals
                                 // the extra's price exactly.
-                                if (cPiceToOverLoad > cLeftPriceToOverLoad)
+                                if (cPiceToOverLoad > cLeftPriceToOverLoad || cPiceToOverLoad <= 0)
                                     cPiceToOverLoad = cLeftPriceToOverLoad;
+                                // The extra's whole discount is added once, on the first pass, not
+                                // split between rooms.
+                                if (cLeftPriceToOverLoad == ItemAdd.cPrice)
+                                    Si.cDiscount += ItemAdd.cDiscount;
                                 Si.cPrice += cPiceToOverLoad;
                                 Si.cUnitPrice += cPiceToOverLoad;
-                                // The extra's whole discount is added on every pass, not split
-                                // between rooms.
-                                Si.cDiscount += ItemAdd.cDiscount;
                                 cLeftPriceToOverLoad -= cPiceToOverLoad;
                             }
 
@@ -241,11 +243,12 @@ namespace GalvaRix
                                         cPiceToOverLoad = ItemAdd.cUnitPrice;
                                         break;
                                 }
-                                if (cPiceToOverLoad > cLeftPriceToOverLoad)
+                                if (cPiceToOverLoad > cLeftPriceToOverLoad || cPiceToOverLoad <= 0)
                                     cPiceToOverLoad = cLeftPriceToOverLoad;
+                                if (cLeftPriceToOverLoad == ItemAdd.cPrice)
+                                    Si.cDiscount += ItemAdd.cDiscount;
                                 Si.cPrice += cPiceToOverLoad;
                                 Si.cUnitPrice += cPiceToOverLoad;
-                                Si.cDiscount += ItemAdd.cDiscount;
                                 cLeftPriceToOverLoad -= cPiceToOverLoad;
                             }
                             // The extra is zeroed only after both lists are loaded, so the amount

@@ -1003,7 +1003,7 @@ namespace GalvaRix
 
                 }
 
-                return true;
+                return bRes;
             }
             catch (Exception ex)
             {

@@ -128,6 +128,7 @@ namespace EZdb
         public override DataView dvReservationFormAdds(Int16 iItemId, eOrderLineType_t eLineType, Int32 iOrderId, Int32 iReservationLineId, bool bIsConfirmation, bool bWithCPaid, eInvoiceType_t eInvoiceType)
         {
             return V("select A.*, ifnull(E.sDesc, A.sAdds) as sDesc, ifnull(E.iExtraType, 0) as iExtraType, ifnull(E.bTiming, 0) as bTiming, ifnull(E.bIsActivity, 0) as bIsActivity, ifnull(E.iDeptId, 0) as iDeptId, "
+                + "A.iDebitType as iAddsDebitType, E.sDesc as sExtraDesc, ifnull(E.bTuristNoVat, 0) as bTuristNoVat, "
                 + "(select ifnull(sum(IL.cAmount), 0) from InvoiceLines IL inner join InvoiceHeader IH on IH.iItemId = IL.iItemId and IH.iInvoiceInternalKey = IL.iInvoiceInternalKey where IL.iRefType = 2 and IL.iRefId = A.iLineId and IH.bStatus = 1 and IH.iInvoiceType = @iInvoiceType) as cPaid "
                 + "from Adds A left join ItemExtrasPriceList E on E.iItemId = A.iItemId and E.iExtraId = A.iExtraId "
                 + "where A.iItemId = @iItemId and A.iOrderId = @iOrderId and A.iLineType = @iLineType and A.iLineStatus = 1 and (@iLineId <= 0 or A.iReservationLineId = @iLineId) order by A.dtValue, A.iLineId",

@@ -109,7 +109,7 @@ namespace GalvaRix
         /// The base price covers iMinutesInPrice, and each started extra interval after that adds
         /// cPriceEachInterval. For example, with 60 minutes included and 30-minute intervals, a
         /// stay from 10:00 to 11:40 costs cPrice plus two intervals, one at 11:00 and one at 11:30.
-        /// A zero or negative interval never advances the time, so the loop never ends.
+        /// A zero or negative interval adds no extra intervals.
         /// </summary>
         public decimal GetPrice(int iSubItemId, DateTime tmStart, DateTime tmEnd)
         {
@@ -119,7 +119,7 @@ namespace GalvaRix
             {
                 cVal = Node.cPrice;
                 DateTime tm = tmStart.AddMinutes(Node.iMinutesInPrice);
-                while (tm < tmEnd)
+                while (tm < tmEnd && Node.iMinutesExtraInterval > 0)
                 {
                     cVal += Node.cPriceEachInterval;
                     tm = tm.AddMinutes(Node.iMinutesExtraInterval);

@@ -1276,10 +1276,9 @@ namespace GalvaRix
                     CDinningRoomRpt_DateNode DayRooms = aDates[iDate++];
 
                     CDinningRoomRpt_DateNode nextDayRooms = null;
-                    // Always true inside this loop, so the next day is read even on the last day.
-                    // That works only when aDates has the extra ByRoom day; otherwise the index
-                    // runs past the end and the catch returns what was built so far.
-                    if (dtDate.AddDays(1) < _dtEnd.AddDays(1))
+                    // The next day is read when aDates holds it. On the last day that needs the
+                    // extra ByRoom day slot.
+                    if (iDate < aDates.Count)
                     {
                         nextDayRooms = aDates[iDate]; //iDate stil incrementing
                     }
@@ -1290,7 +1289,7 @@ namespace GalvaRix
                     int iOrders = DayRooms.lstValues.Count;
                     // A day with no lines of its own takes its row list from the next day, so
                     // guests who only have a breakfast there still appear.
-                    if (iOrders == 0)
+                    if (iOrders == 0 && nextDayRooms != null)
                     {
                         iOrders = nextDayRooms.lstValues.Count;
                     }
@@ -1352,7 +1351,7 @@ namespace GalvaRix
                                     _m = null;
                                     // The match must agree on order, sub-item and reservation
                                     // line. When the current day has no line at this index, the
-                                    // first next-day line is taken.
+                                    // next-day line at the same index is taken.
                                     for (int iNextDayOrders = 0; _m == null && iNextDayOrders < nextDayRooms.lstValues.Count; iNextDayOrders++)
                                     {
                                         if (iOrder < DayRooms.lstValues.Count)
@@ -1366,7 +1365,7 @@ namespace GalvaRix
                                         }
                                         else
                                         {
-                                            _m = nextDayRooms.lstValues[iNextDayOrders].aaMeals[_m1];
+                                            _m = nextDayRooms.lstValues[iOrder].aaMeals[_m1];
                                         }
                                     }
 
@@ -1974,12 +1973,15 @@ namespace GalvaRix
                             try
                             {
                                 // A line whose segment has no section is counted under segment 0.
-                                // If segment 0 has no section either, the lookup throws.
+                                // If segment 0 has no section either, the line is skipped.
                                 dicDays = dicSegments[Line.iSalesSegment];
                             }
                             catch
                             {
-                                dicDays = dicSegments[0];
+                                if (!dicSegments.TryGetValue(0, out dicDays))
+                                {
+                                    break;
+                                }
                             }
                         }
                         else
@@ -2732,7 +2734,7 @@ namespace GalvaRix
                                         }
                                         else
                                         {
-                                            AdultsRoomMeal = NextD.lstValues[iNextDayOrders].aaMeals[i];
+                                            AdultsRoomMeal = NextD.lstValues[j].aaMeals[i];
                                         }
                                     }
                                 }
@@ -3335,9 +3337,13 @@ namespace GalvaRix
                     int iMeal = 0;
                     foreach (CRoomMeal AdultsRoomMeal in D.lstValues[j].aaMeals)
                     {
-                        // Lines whose segment had no persons on any day have no entry, and the
-                        // lookup throws for them.
+                        // Lines whose segment had no persons on any day have no entry, and they
+                        // are skipped.
                         iSalesSegment = _eGroupBy == eDinningRoomGroupBy_t.BySalesSegment ? D.lstValues[j].iSalesSegment : (short)0;
+                        if (!L.Lines.ContainsKey(iSalesSegment))
+                        {
+                            break;
+                        }
 
                         L.Lines[iSalesSegment].Meals[dt1][iMeal].iAdults += AdultsRoomMeal.iAdults;
                         L.Lines[iSalesSegment].Meals[dt1][iMeal].iChilds += AdultsRoomMeal.iChilds;

@@ -89,9 +89,9 @@ namespace GalvaRix
                 this.bNoCommissionToClerk = System.Convert.ToBoolean(dr["bNoCommissionToClerk"]);
                 this.bByCouponOnly = System.Convert.ToBoolean(dr["bByCouponOnly"]);
                 this.bTiming = System.Convert.ToBoolean(dr["bTiming"]);
-                // bProfitCenters is assigned twice, so its final value comes from bPriceCategory.
+                // bProfitCenters and bPriceCategory are each read from their own column.
                 this.bProfitCenters = System.Convert.ToBoolean(dr["bProfitCenters"]);
-                this.bProfitCenters = System.Convert.ToBoolean(dr["bPriceCategory"]);
+                this.bPriceCategory = System.Convert.ToBoolean(dr["bPriceCategory"]);
                 this.iFlag = System.Convert.ToInt16(dr["iFlag"]);
                 this.iStock = System.Convert.ToInt16(dr["iStock"]);
                 this.iDefaultQty = System.Convert.ToInt16(dr["iDefaultQty"]);

@@ -39,8 +39,8 @@ namespace GalvaRix
         }
         /// <summary>
         /// First barcode wins: a later extra with the same barcode is not added and does not
-        /// replace the earlier one. Entries are never removed, not even by Clear, so a barcode can
-        /// still point to an extra that is no longer in dicExtras.
+        /// replace the earlier one. Entries are removed only by Clear or a full load, so a barcode
+        /// can still point to an extra that is no longer in dicExtras.
         /// </summary>
         Dictionary<string, CExtra> dictBarCode = new Dictionary<string, CExtra>();
         private eLang_t _eLang = eLang_t.Heb;
@@ -80,6 +80,7 @@ namespace GalvaRix
         public void Clear()
         {
             dicExtras.Clear();
+            dictBarCode.Clear();
             _dtLastLoad = Convert.ToDateTime("2001-01-01");
         }
         /// <summary>
@@ -423,9 +424,8 @@ namespace GalvaRix
 
                 foreach (bxPackageHeader dr in ltbl5)
                 {
-                    // Throws on a null header before the null check below is reached. The load
-                    // then returns false.
-                    if (dicExtras.ContainsKey(dr.iExtraId))
+                    // A null header is skipped.
+                    if ((dr != null) && dicExtras.ContainsKey(dr.iExtraId))
                     {
                         MyExtra = dicExtras[dr.iExtraId];
                     }
@@ -634,6 +634,7 @@ namespace GalvaRix
                 if (!bQuick)
                 {
                     dicExtras.Clear();
+                    dictBarCode.Clear();
                 }
                 ds = _DBInterface.dsExtraInfo(iItemId,a_iExtraId, (bQuick?_dtLastLoad:Convert.ToDateTime("2000-01-01")));
               
@@ -760,6 +761,14 @@ namespace GalvaRix
                                     dictBarCode.Add(MyExtra.sBarcode, MyExtra);
                                 }
                             }
+                            else
+                            {
+                                dicExtras.Remove(iExtraId);
+                            }
+                        }
+                        else
+                        {
+                            dicExtras.Remove(iExtraId);
                         }
                     }
                     else if ((MyExtra.bActive)||(eItemsType==eItemsType_t.ExtrasInner)||(eItemsType==eItemsType_t.MenuItems) )
@@ -908,10 +917,10 @@ namespace GalvaRix
                                 objPriceCategory.iCategoryId = iCategoryId;
                                 objPriceCategory.cPrice = cendPrice;
                                 objPriceCategory.cWeekendPrice = cendPriceWE;
-                                // Throws on a category that is already there, for example when a
+                                // A category that is already there is replaced, for example when a
                                 // quick load returns a changed join for an extra whose categories
-                                // were loaded before. The whole load then returns false.
-                                MyExtra.lstPriceCategorys.Add(objPriceCategory.iCategoryId,objPriceCategory);
+                                // were loaded before.
+                                MyExtra.lstPriceCategorys[objPriceCategory.iCategoryId] = objPriceCategory;
                             }
                         }
                     }
@@ -940,9 +949,9 @@ namespace GalvaRix
                             CExtraTreat objTreat = new CExtraTreat();
                             objTreat.iTreatItemId = iItemId;
                             objTreat.iTreatId = iTreatId;
-                            // Treatment keys must be unique for each extra; a repeated key throws
-                            // and fails the load.
-                            MyExtra.lstTreats.Add(objTreat.sKey, objTreat);
+                            // Treatment keys are unique for each extra; a repeated key replaces
+                            // the earlier entry.
+                            MyExtra.lstTreats[objTreat.sKey] = objTreat;
                         }
                     }
                     dv = _DBInterface.dvTblJoin_ByLeftId(iItemId, eJoinType_t.DeptSpaTreats_ByExtra, a_iExtraId, (bQuick ? _dtLastLoad : Convert.ToDateTime("2000-01-01")));

@@ -88,6 +88,10 @@ namespace GalvaRix
                             moveInLine1.cAccDebit2 += moveInLine.cAccDebit2;
                             moveInLine1.cAccCredit1 += moveInLine.cAccCredit1;
                             moveInLine1.cAccCredit2 += moveInLine.cAccCredit2;
+                            moveInLine1.cAccDebit1_Forign += moveInLine.cAccDebit1_Forign;
+                            moveInLine1.cAccDebit2_Forign += moveInLine.cAccDebit2_Forign;
+                            moveInLine1.cAccCredit1_Forign += moveInLine.cAccCredit1_Forign;
+                            moveInLine1.cAccCredit2_Forign += moveInLine.cAccCredit2_Forign;
                             moveInLine1.dQty += moveInLine.dQty;
                             dctMoveInLine[sKey] = moveInLine1;
                             // The duplicate's amounts now live in the kept line. Zeroing them
@@ -590,8 +594,10 @@ namespace GalvaRix
                                     if (moveInLine.cAccCredit2 != 0)
                                     {
                                         moveInLine1.cAccCredit2 += moveInLine.cAccCredit2;
+                                        moveInLine1.cAccCredit2_Forign += moveInLine.cAccCredit2_Forign;
                                         moveInLine1.sAccCredit2 = moveInLine.sAccCredit2;
                                         moveInLine.cAccCredit2 = default(decimal);
+                                        moveInLine.cAccCredit2_Forign = default(decimal);
                                         moveInLine.sAccCredit2 = "";
                                     }
                                 }
@@ -600,8 +606,10 @@ namespace GalvaRix
                                     if (moveInLine.cAccDebit2 != 0)
                                     {
                                         moveInLine1.cAccDebit2 += moveInLine.cAccDebit2;
+                                        moveInLine1.cAccDebit2_Forign += moveInLine.cAccDebit2_Forign;
                                         moveInLine1.sAccDebit2 = moveInLine.sAccDebit2;
                                         moveInLine.cAccDebit2 = default(decimal);
+                                        moveInLine.cAccDebit2_Forign = default(decimal);
                                         moveInLine.sAccDebit2 = "";
                                     }
                                 }
@@ -615,12 +623,16 @@ namespace GalvaRix
                                     {
                                         moveInLine1.cAccCredit2 -= moveInLine1.cAccDebit2;
                                         moveInLine1.cAccDebit2 = decimal.Zero;
+                                        moveInLine1.cAccCredit2_Forign -= moveInLine1.cAccDebit2_Forign;
+                                        moveInLine1.cAccDebit2_Forign = decimal.Zero;
                                         moveInLine1.sAccDebit2 = "";
                                     }
                                     else
                                     {
                                         moveInLine1.cAccDebit2 -= moveInLine1.cAccCredit2;
                                         moveInLine1.cAccCredit2 = decimal.Zero;
+                                        moveInLine1.cAccDebit2_Forign -= moveInLine1.cAccCredit2_Forign;
+                                        moveInLine1.cAccCredit2_Forign = decimal.Zero;
                                         moveInLine1.sAccCredit2 = "";
                                     }
                                 }
@@ -699,10 +711,17 @@ namespace GalvaRix
                                 // FormatLine_InvoiceLine converts it back with Convert.ToDateTime.
                                 dr["dtValue"] = dtValue.AddMonths(i).ToShortDateString();
                                 moveInLine = FormatLine_InvoiceLine(dr, eMoveIn_LineType_t.Reciept, ref sErrMsg);
-                                // A failed payment is added to the list as null before res is
-                                // checked, and the loop goes on.
-                                lstMoveInLines.Add(moveInLine);
+                                // A failed payment is not added to the list and stops the build.
                                 res = moveInLine != null;
+                                if (!res)
+                                {
+                                    break;
+                                }
+                                lstMoveInLines.Add(moveInLine);
+                            }
+                            if (!res)
+                            {
+                                break;
                             }
                         }
                     }
@@ -1841,6 +1860,8 @@ namespace GalvaRix
                     {
                         cAccDebit1 = cAccDebit2;
                         cAccDebit2 = decimal.Zero;
+                        dAccDebit1 = dAccDebit2;
+                        dAccDebit2 = decimal.Zero;
                     }
                     hashmoveInLine.sAccDebit1 = sAccDebit1;
                     hashmoveInLine.sAccDebit2 = sAccDebit2;

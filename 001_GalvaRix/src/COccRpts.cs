@@ -105,6 +105,7 @@ namespace GalvaRix
         public void ClearData()
         {
             m_htSIRes.Clear();
+            GBDay = null;
             m_iExcStat = 0;
             m_iSubItems = 0;
         }
@@ -277,7 +278,6 @@ namespace GalvaRix
                     }
                 }
                 info.iQty = Convert.ToInt16(dvSI[i]["iQty"]);
-                totalQty += info.iQty;
                 try
                 {
                     // A sub item flagged bExcStat is still listed, but FillResLines and every
@@ -293,6 +293,8 @@ namespace GalvaRix
 
                 if (info.bExcStat)
                     m_iExcStat++;
+                else
+                    totalQty += info.iQty;
 
                 m_iSubItems++;
 
@@ -369,8 +371,7 @@ namespace GalvaRix
             try
             {
                 const short ostOccupied = 1;
-                // The day buckets are created only once. Calling this again on the same object
-                // adds the counts a second time.
+                // The day buckets are created once per Fill, as ClearData drops them.
                 if (GBDay == null)
                 {
                     GBDay = new Dictionary<DateTime, CSIOccResInfo>();
@@ -390,8 +391,10 @@ namespace GalvaRix
                     {
                         int iSubItemId = Convert.ToInt32(dr["iSubItemId"]);
                         int iOrderId = Convert.ToInt32(dr["iOrderId"]);
-                        // Every row's sub item must exist in m_htSIRes, which InsertDeletedRooms
-                        // ensures for ids above zero.
+                        // Rows whose sub item has no entry in m_htSIRes, such as ids of zero or
+                        // below, are skipped. InsertDeletedRooms adds entries for ids above zero.
+                        if (!m_htSIRes.ContainsKey(iSubItemId))
+                            continue;
                         CSIOccInfo SubItem = (CSIOccInfo)m_htSIRes[iSubItemId];
                         if (!SubItem.bExcStat && !SubItem.bDeletedRoom)
                         {
@@ -547,9 +550,10 @@ namespace GalvaRix
                             dtStart = Convert.ToDateTime(dr["dtStart"]);
                             if (dtStart >= a_dtStart && dtStart < a_dtEnd)
                             {
-                                // The item~order key makes an order with several rows count once
-                                // per sub item, once in the total, and once per month slot.
-                                string keyhashOrdId = SubItem.iItemId.ToString() + "~" + iOrderId.ToString();
+                                // The item~order key, marked as a cancellation, makes an order with
+                                // several rows count once per sub item, once in the total, and once
+                                // per month slot.
+                                string keyhashOrdId = SubItem.iItemId.ToString() + "~" + iOrderId.ToString() + "~C";
                                 if (SubItem.lstDistinctOrderId == null)
                                     SubItem.lstDistinctOrderId = new Dictionary<string, int>();
                                 if (totalInfo.lstDistinctOrderId == null)

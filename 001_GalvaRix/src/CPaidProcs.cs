@@ -278,10 +278,10 @@ namespace GalvaRix
                             }
                             catch { }
 
-                            // This loop checks the rooms set again, not the extras set.
-                            for (int iPass = 0; iPass < dsNeedPerOrderRooms.Tables[0].Rows.Count; iPass++)
+                            // This loop checks the extras set against the country currency.
+                            for (int iPass = 0; iPass < dsNeedPerOrderAdds.Tables[0].Rows.Count; iPass++)
                             {
-                                if (bBaseCurrencyPayment) bBaseCurrencyPayment = iCurrency == Convert.ToInt16(dsNeedPerOrderRooms.Tables[0].Rows[iPass]["iCurrency"]);
+                                if (bBaseCurrencyPayment) bBaseCurrencyPayment = iCurrency == Convert.ToInt16(dsNeedPerOrderAdds.Tables[0].Rows[iPass]["iCurrency"]);
                             }
                         }
 

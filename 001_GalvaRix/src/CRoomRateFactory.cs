@@ -253,9 +253,8 @@ namespace GalvaRix
         l_cRetVal = l_oCurNode.cPrice;
 
         DateTime l_dtTmp = dtStart.AddMinutes(Convert.ToDouble(l_oCurNode.iMinutesInPrice));
-        // With iMinutesExtraInterval of 0 or less and time past the included minutes, this loop
-        // never ends.
-        while (l_dtTmp < dtEnd)
+        // With iMinutesExtraInterval of 0 or less, no extra intervals are added.
+        while (l_dtTmp < dtEnd && l_oCurNode.iMinutesExtraInterval > 0)
         {
           l_cRetVal += l_oCurNode.cPriceEachInterval;
 
@@ -454,7 +453,7 @@ namespace GalvaRix
               // Weekday bit mask: Sunday is bit 1 (value 2), Monday bit 2 (value 4), up to
               // Saturday bit 7 (value 128). Bit 0 is never tested. Example: Friday has DayOfWeek
               // 5, so its bit is 2^6 = 64.
-              if ((iActiveWeekDays & Convert.ToInt32(Math.Pow(2, 1 + (int)dtCurDate.DayOfWeek))) > 0)
+              if (l_acDayPrice_new != null && i < l_acDayPrice_new.Length && (iActiveWeekDays & Convert.ToInt32(Math.Pow(2, 1 + (int)dtCurDate.DayOfWeek))) > 0)
               {
                 l_cTmpPrice_new += l_acDayPrice_new[i];
               }
@@ -464,11 +463,11 @@ namespace GalvaRix
           }
 
           // The price came back in the country currency and is divided by the exchange rate of the
-          // asked currency. A rate of exactly 1 gives a price of 0 rather than the unconverted
-          // value, also when the rate lookup failed and the default stayed.
+          // asked currency. A rate of 0 gives a price of 0. A rate of 1, also the default kept
+          // when the rate lookup failed, leaves the value unconverted.
           if (bCurrencyUse_CountryCurrency)
           {
-            if (cCountryCurrency_Exch != 1)
+            if (cCountryCurrency_Exch != 0)
             {
               l_cTmpPrice_new = l_cTmpPrice_new / cCountryCurrency_Exch;
             }
@@ -513,7 +512,7 @@ namespace GalvaRix
 
               if (bCurrencyUse_CountryCurrency)
               {
-                if (cCountryCurrency_Exch != 1)
+                if (cCountryCurrency_Exch != 0)
                 {
                   l_cTmpPrice_new = l_cTmpPrice_new / cCountryCurrency_Exch;
                 }

@@ -139,9 +139,13 @@ namespace GalvaRix
                             _RoomsStruct[row.iSubItemId].Add(row.iRoomId, row);
                         }
                     }
+                }
 
-                    // Reservations are always read for the top item, even while looping over child
-                    // items, so each confirmed line is placed once per item in the loop. Ordering
+                {
+                    RoomsBoard_Room row;
+
+                    // Reservations are read once for the top item, after the rooms of all items
+                    // are built, so each confirmed line is placed once. Ordering
                     // by room id descending places lines with a fixed room before lines with no
                     // room. This way, automatic placement never takes a room that is booked
                     // explicitly.

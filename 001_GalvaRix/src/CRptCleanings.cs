@@ -76,15 +76,15 @@ namespace GalvaRix
 		Dictionary<int, string> _dicServiceWorkers;
 
 		/// <summary>
-		/// Sets today's clean state from cleaning lines. Rows come newest first, so older lines for
-		/// the same room are applied later and overwrite the newer ones. Only days[0] is touched,
+		/// Sets today's clean state from cleaning lines. Rows come oldest first, so newer lines for
+		/// the same room are applied later and overwrite the older ones. Only days[0] is touched,
 		/// so this is meaningful only for the first day of the period.
 		/// </summary>
 		void MarkCleanRooms(short iItemId, short iItemBranchId)
 		{
 			DataTable dt = _DBInterface.dsCleaningsLines(_iItemId).Tables[0];
 			DataView dw = dt.DefaultView;
-			dw.Sort = "dtDate desc, iLineStatus";
+			dw.Sort = "dtDate, iLineStatus";
 			foreach (DataRowView dr in dw)
 			{
 				// This local hides the _iItemId field for the rest of the loop body, so the key
@@ -332,7 +332,7 @@ namespace GalvaRix
 							// dtEnd is compared inclusively, and nights = end − start + 1, so
 							// dtEnd is the last night. Example: start on the 1st, end on the 3rd
 							// gives 3 nights; on the 2nd iCurNight is 2.
-							if (dtStart_l <= dtDate && dtDate <= dtEnd_l)
+							if ((dtStart_l.Date <= _dtDate && _dtDate <= dtEnd_l.Date) || (dtEnd_l < dtStart_l && dtStart_l.Date == _dtDate))
 							{
 								int iReservationsLineId = Convert.ToInt32(dr["iLineId"]);
 								// An end before the start marks a day-use reservation. Guest and
@@ -495,6 +495,8 @@ namespace GalvaRix
 				_dicRooms.Clear();
 				_dicSubItems.Clear();
 				_dicRoomId_iSubItemId.Clear();
+				_dicCleanings = null;
+				_dicServiceWorkers = null;
 
 				foreach (DataRow dr in _DBInterface.dsSubItems(_iItemId, 0).Tables[0].Rows)
 				{
@@ -660,7 +662,7 @@ namespace GalvaRix
 
 		/// <summary>
 		/// Also resets dtCleanDate to the 2001 sentinel so that any real reception action compares
-		/// as newer. bOOO, check-in/out and remarks are not reset here.
+		/// as newer. bOOO, check-in/out, day-use, remarks and the worker are cleared too.
 		/// </summary>
 		void SetAllClean()
 		{
@@ -673,6 +675,9 @@ namespace GalvaRix
 					rid.iReservationsLineId = 0;
 					rid.iAdults = rid.iCHilds = rid.iInfants = 0;
 					rid.iCleanId = rid.iCleaningsLines_LineId = 0;
+					rid.bOOO = rid.bCheckIn = rid.bCheckOut = rid.bDayUse = false;
+					rid.sRemark = "";
+					rid.iServiceWorker = 0;
 				}
 			}
 		}

@@ -35,7 +35,13 @@ namespace GalvaRix
             iPriceLevel = a_iPriceLevel;
 
             var lstPrices = _DBInterface.ItemPrice(iItemId);
-            List<bxItemPrice> lst = lstPrices.Where(t => t.dtStart == Convert.ToDateTime("2001-01-01") && t.iSubItemId == iSubItemId && t.iPriceLevel == iPriceLevel
+            List<bxItemPrice> lst = lstPrices.Where(t => t.dtStart != Convert.ToDateTime("2001-01-01") && t.dtStart <= a_dtDate.Date && a_dtDate.Date <= t.dtEnd
+                                                 && t.iSubItemId == iSubItemId && t.iPriceLevel == iPriceLevel
+                                                 && t.iCurrency == iCurrency && t.iBoardBase == (int)eBoardBase).ToList();
+            if (lst.Count > 0) iDefLineId = lst[0].iLineId;
+
+            if (iDefLineId == 0)
+                lst = lstPrices.Where(t => t.dtStart == Convert.ToDateTime("2001-01-01") && t.iSubItemId == iSubItemId && t.iPriceLevel == iPriceLevel
                                                  && t.iCurrency == iCurrency && t.iBoardBase == (int)eBoardBase).ToList();
 
             if (lst.Count > 0) iDefLineId = lst[0].iLineId;

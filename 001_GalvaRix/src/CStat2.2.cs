@@ -21,7 +21,7 @@ namespace GalvaRix
         private DataSet dsRptByCompany(CItem a_Item, bool bHeadOffice, short iItemId, DataView dv)
         {
             DataRow drRow, drView;
-            List<int> lstRooms = new List<int>();
+            List<long> lstRooms = new List<long>();
 
             DataSet dsThis = new DataSet();
 
@@ -45,7 +45,8 @@ namespace GalvaRix
             {
             }
 
-            int iCompanyId = 0, iToSearch = 0;
+            int iCompanyId = 0;
+            long iToSearch = 0;
             int iLstIndx = -1;
             try
             {
@@ -63,11 +64,9 @@ namespace GalvaRix
                     }
                     Int16 iitmid = 0;
                     iitmid = Convert.ToInt16(drView["iItemId"]);
-                    // Builds the grouping key by joining the digits of the item id and the company
-                    // id. For example, item 12 and company 345 give 12345. If the joined digits
-                    // exceed Int32 the conversion throws, and the outer catch makes the whole
-                    // method return null.
-                    iToSearch = Convert.ToInt32(iitmid.ToString() + iCompanyId.ToString());
+                    // Builds the grouping key from the item id in the high 32 bits and the company
+                    // id in the low 32 bits, so each item/company pair gets its own key.
+                    iToSearch = ((long)iitmid << 32) | (uint)iCompanyId;
                     iLstIndx = lstRooms.IndexOf(iToSearch);
                     if (iLstIndx < 0)
                     {

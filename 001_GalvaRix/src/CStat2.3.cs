@@ -240,6 +240,7 @@ namespace GalvaRix
                                         // added to the list.
                                         if (bByPackages == false && stLineTmp.bIsPackageHeader == true && stLineTmp.PackageLines != null)
                                         {
+                                            if (iProfitCenterNum == 0)
                                             foreach (CStat2_AddsLine_AsIs stPackageLineTmp in stLineTmp.PackageLines.Values)
                                             {
                                                 CExtra _PackageCurrExtra = _Items[stPackageLineTmp.iItemId].Extras.GetExtraBy_iExtraId(stPackageLineTmp.iExtraId);
@@ -386,6 +387,7 @@ namespace GalvaRix
 
                                     if (bByPackages == false && stLineTmp.bIsPackageHeader == true && stLineTmp.PackageLines != null)
                                     {
+                                        if (iProfitCenterNum == 0)
                                         foreach (CStat2_AddsLine_AsIs stPackageLineTmp in stLineTmp.PackageLines.Values)
                                         {
                                             CExtra _PackageCurrExtra = _Items[stPackageLineTmp.iItemId].Extras.GetExtraBy_iExtraId(stPackageLineTmp.iExtraId);

@@ -275,15 +275,15 @@ namespace GalvaRix
                             if (curSubEntity == 17 | bIsRoom)
                             {
                                 // For a room group, or the room department, the first line's
-                                // lodging amounts are stored in the extras columns. Every total in
-                                // this report therefore ends up under cExtras_*.
-                                DR["cExtras_NoCoupons"] = clientInfo["cLina_NoCoupons"];
-                                DR["cExtras_CouponsOnly"] = clientInfo["cLina_CouponsOnly"];
+                                // lodging and extras amounts are summed into the extras columns.
+                                // Every total in this report therefore ends up under cExtras_*.
+                                DR["cExtras_NoCoupons"] = Convert.ToDecimal(clientInfo["cExtras_NoCoupons"]) + Convert.ToDecimal(clientInfo["cLina_NoCoupons"]);
+                                DR["cExtras_CouponsOnly"] = Convert.ToDecimal(clientInfo["cExtras_CouponsOnly"]) + Convert.ToDecimal(clientInfo["cLina_CouponsOnly"]);
                             }
                             else
                             {
-                                DR["cExtras_NoCoupons"] = clientInfo["cExtras_NoCoupons"];
-                                DR["cExtras_CouponsOnly"] = clientInfo["cExtras_CouponsOnly"];
+                                DR["cExtras_NoCoupons"] = Convert.ToDecimal(clientInfo["cExtras_NoCoupons"]) + Convert.ToDecimal(clientInfo["cLina_NoCoupons"]);
+                                DR["cExtras_CouponsOnly"] = Convert.ToDecimal(clientInfo["cExtras_CouponsOnly"]) + Convert.ToDecimal(clientInfo["cLina_CouponsOnly"]);
                             }
                             DR["cAgent"] = clientInfo["cAgent"];
                             DR["cLina_Turists"] = clientInfo["cLina_Turists"];

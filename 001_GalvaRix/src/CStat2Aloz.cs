@@ -297,7 +297,7 @@ namespace GalvaRix
                         // Beds are prorated as beds per unit times days in the slice. For example,
                         // 6 beds over 3 units for 2 days adds 4. A zero quantity adds 0 so the
                         // division is skipped.
-                        dr["iQtyBeds"] = ItemQty == 0 ? 0 : iDaysInMonth * (ItemQtyBeds / ItemQty) + Convert.ToDouble(dr["iQtyBeds"]);
+                        dr["iQtyBeds"] = (ItemQty == 0 ? 0 : iDaysInMonth * (ItemQtyBeds / ItemQty)) + Convert.ToDouble(dr["iQtyBeds"]);
                         decimal iNoCoupon = Convert.ToDecimal(drv["cLina_NoCoupons"]);
                         dr["cLina_NoCoupons"] = Convert.ToDecimal(dr["cLina_NoCoupons"]) + Convert.ToDecimal(Convert.ToDouble(drv["cLina_NoCoupons"]) * dPartOf);
                         

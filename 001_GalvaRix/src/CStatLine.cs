@@ -174,6 +174,7 @@ namespace GalvaRix
             iQty_Childs = A.iQty_Childs;
             iQtyBeds = A.iQtyBeds;
             iReservationLineId = A.iReservationLineId;
+            iResMode = A.iResMode;
             iRoomId = A.iRoomId;
             iRoomStatus = A.iRoomStatus;
             iSalesSegment = A.iSalesSegment;

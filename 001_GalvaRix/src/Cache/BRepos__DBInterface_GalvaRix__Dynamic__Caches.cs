@@ -259,7 +259,7 @@ namespace GalvaRix.Cache
                     int iLineId = Convert.ToInt32(dr["iLineId"]);
                     // Rows with iValue 0 or below are skipped, so an existing entry for such a row
                     // stays at 0.
-                    if (Convert.ToInt32(dr["iValue"]) > 0)
+                    if (!dr.IsNull("iValue") && Convert.ToInt32(dr["iValue"]) > 0)
                         _Clean(iItemId, iReservationLineId, iLineType, iLineId, dr);
                 }
 

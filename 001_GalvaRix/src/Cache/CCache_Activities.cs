@@ -13,6 +13,7 @@ namespace GalvaRix.Cache
         private Dictionary<short, Dictionary<int, CCache_Node<short, bxActivities>>> _Data = new Dictionary<short, Dictionary<int, CCache_Node<short, bxActivities>>>(); // iItemId -> (iLineAdd) --> (iIndex, Dates)
         private Dictionary<short, Dictionary<DateTime, CCache_Index<bxActivities>>> _Ix_dtDate = new Dictionary<short, Dictionary<DateTime, CCache_Index<bxActivities>>>();// iItemId -> DateTime --> pointers
         private Dictionary<short, CCache_Locker> _Locker = new Dictionary<short, CCache_Locker>(); // item locker, 1 per item
+        private readonly object _oItemsLock = new object(); // guards replacement of the top-level item dictionaries
 
         public CCache_Activities(BCDBInterface a_DBInterface) : base()
         {
@@ -580,8 +581,7 @@ namespace GalvaRix.Cache
         {
             try
             {
-                if (!_Data.ContainsKey(iItemId)) { _Data.Add(iItemId, new Dictionary<int, CCache_Node<short, bxActivities>>()); }
-                if (!_Ix_dtDate.ContainsKey(iItemId)) { _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCache_Index<bxActivities>>()); }
+                _AddItem(iItemId);
                 if (!_Ix_dtDate[iItemId].ContainsKey(dtDate)) { _Ix_dtDate[iItemId].Add(dtDate, new CCache_Index<bxActivities>()); }
                 foreach (DataRow r in ds.Tables[0].Rows)
                 {
@@ -598,8 +598,7 @@ namespace GalvaRix.Cache
         {
             try
             {
-                if (!_Data.ContainsKey(iItemId)) { _Data.Add(iItemId, new Dictionary<int, CCache_Node<short, bxActivities>>()); }
-                if (!_Ix_dtDate.ContainsKey(iItemId)) { _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCache_Index<bxActivities>>()); }
+                _AddItem(iItemId);
                 // Every date in the range gets an index, even when no row falls on it. An empty
                 // date then counts as loaded and clean.
                 for (DateTime dt = dtStart; dt <= dtEnd; dt = dt.AddDays(1))
@@ -639,14 +638,14 @@ namespace GalvaRix.Cache
             try
             {
                 CCache_xActivities L = null;
-                if (!_Data.ContainsKey(iItemId)) { _Data.Add(iItemId, new Dictionary<int, CCache_Node<short, bxActivities>>()); }
+                _AddItem(iItemId);
                 if (!_Data[iItemId].ContainsKey(iAddsLineId)) { _Data[iItemId].Add(iAddsLineId, new CCache_Node<short, bxActivities>()); }
                 if (_Data[iItemId][iAddsLineId].lst.ContainsKey(iIndex)) { L = (CCache_xActivities)_Data[iItemId][iAddsLineId].lst[iIndex]; }
                 else { L = new CCache_xActivities(); L.iItemId = iItemId; L.iAddsLineId = iAddsLineId; L.iIndex = iIndex; L.iStatus = 0; L.dtStart = L.dtEnd = DateTime.Today; _Data[iItemId][iAddsLineId].lst.Add(iIndex, L); }
                 Clean(ref L, dr);
 
                 #region Index
-                if (!_Ix_dtDate.ContainsKey(iItemId)) { _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCache_Index<bxActivities>>()); }
+                _AddItem(iItemId);
                 DateTime dtStart = L.dtStart.Date;
                 DateTime dtEnd = L.dtEnd.Date;
                 // The activity is indexed on every day of its filled range. Pointers left on days
@@ -661,6 +660,28 @@ namespace GalvaRix.Cache
                 #endregion
             }
             catch (Exception e) { throw e; }
+        }
+
+        /// <summary>
+        /// Adds the item to the top-level dictionaries by publishing new copies, so readers of other items never see a dictionary being modified.
+        /// </summary>
+        private void _AddItem(short iItemId)
+        {
+            lock (_oItemsLock)
+            {
+                if (!_Data.ContainsKey(iItemId))
+                {
+                    Dictionary<short, Dictionary<int, CCache_Node<short, bxActivities>>> d = new Dictionary<short, Dictionary<int, CCache_Node<short, bxActivities>>>(_Data);
+                    d.Add(iItemId, new Dictionary<int, CCache_Node<short, bxActivities>>());
+                    _Data = d;
+                }
+                if (!_Ix_dtDate.ContainsKey(iItemId))
+                {
+                    Dictionary<short, Dictionary<DateTime, CCache_Index<bxActivities>>> d = new Dictionary<short, Dictionary<DateTime, CCache_Index<bxActivities>>>(_Ix_dtDate);
+                    d.Add(iItemId, new Dictionary<DateTime, CCache_Index<bxActivities>>());
+                    _Ix_dtDate = d;
+                }
+            }
         }
 
         private void Clean(ref CCache_xActivities L, DataRow dr)

@@ -21,6 +21,7 @@ namespace GalvaRix.Cache{
         /// dictionaries is done under that item's locker.
         /// </summary>
         Dictionary<Int16, CCache_Locker> _Locker = new Dictionary<short, CCache_Locker>();
+        object _ItemKeySync = new object();
         public CCache_Adds(BCDBInterface a_DBInterface)
         {
             _DBInterface = a_DBInterface;
@@ -617,10 +618,10 @@ namespace GalvaRix.Cache{
         private void Clean(Int16 iItemId, DateTime dtDate, DataSet ds){
             try{
                 if (!_Data.ContainsKey(iItemId))
-                        _Data.Add(iItemId, new Dictionary<Int32, bxAdds>());
+                        AddItemKey(ref _Data, iItemId, new Dictionary<Int32, bxAdds>());
            
                 if(!_Ix_dtDate.ContainsKey(iItemId))
-                    _Ix_dtDate.Add(iItemId, new Dictionary<DateTime,CCache_Index< bxAdds  > >());
+                    AddItemKey(ref _Ix_dtDate, iItemId, new Dictionary<DateTime,CCache_Index< bxAdds  > >());
                 
                 foreach (DataRow dr in ds.Tables[0].Rows)
                     _Clean(iItemId, Convert.ToInt32(dr["iLineId"]), dr);
@@ -645,10 +646,10 @@ namespace GalvaRix.Cache{
             try
             {
                 if (!_Data.ContainsKey(iItemId))
-                    _Data.Add(iItemId, new Dictionary<Int32, bxAdds>());
+                    AddItemKey(ref _Data, iItemId, new Dictionary<Int32, bxAdds>());
 
                 if (!_Ix_dtDate.ContainsKey(iItemId))
-                    _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCache_Index<bxAdds>>());
+                    AddItemKey(ref _Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_Index<bxAdds>>());
 
                 foreach (DataRow dr in ds.Tables[0].Rows)
                     _Clean(iItemId, Convert.ToInt32(dr["iLineId"]), dr);
@@ -675,7 +676,7 @@ namespace GalvaRix.Cache{
         private void Clean(Int16 iItemId,  Int32 iOrderId, Int16 iLineType, DataSet ds){
             try{
                 if(!_Ix_OrderId.ContainsKey(iItemId ))
-                    _Ix_OrderId.Add(iItemId, new Dictionary<COrderKeyLight, CCache_Index<bxAdds>>());
+                    AddItemKey(ref _Ix_OrderId, iItemId, new Dictionary<COrderKeyLight, CCache_Index<bxAdds>>());
                 if (!_Ix_OrderId[iItemId].ContainsKey(OrderKey(iLineType, iOrderId)))
                     _Ix_OrderId[iItemId].Add(OrderKey(iLineType, iOrderId), new CCache_Index<bxAdds>());
                 foreach (DataRow dr in ds.Tables[0].Rows)
@@ -698,13 +699,17 @@ namespace GalvaRix.Cache{
                 DateTime dtDate;
                 DateTime dtPrevDate = Convert.ToDateTime("2001-01-01");
                 bool bLineIdInCache = false;
+                Int32 iPrevOrderId = 0;
+                Int16 iPrevLineType = 0;
                 
                 if (!_Data.ContainsKey(iItemId))
-                    _Data.Add(iItemId, new Dictionary<int, bxAdds>());
+                    AddItemKey(ref _Data, iItemId, new Dictionary<int, bxAdds>());
 
                 if (_Data[iItemId].ContainsKey(iLineId)){
                     L = (CCache_xAdds) _Data[iItemId][iLineId];
                     dtPrevDate = L.dtValue.Date ;
+                    iPrevOrderId = L.iOrderId;
+                    iPrevLineType = L.iLineType;
                     bLineIdInCache = true;
                 }
                 else{
@@ -723,13 +728,13 @@ namespace GalvaRix.Cache{
                 dtDate = L.dtValue.Date;
 
                 if (!_Ix_dtDate.ContainsKey(iItemId))
-                    _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCache_Index< bxAdds  > >());
+                    AddItemKey(ref _Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_Index< bxAdds  > >());
                 
                 if (!_Ix_dtDate[iItemId].ContainsKey(dtDate))
                     _Ix_dtDate[iItemId].Add(dtDate, new CCache_Index<bxAdds>());
                 
                 if (!_Ix_OrderId.ContainsKey(iItemId ))
-                    _Ix_OrderId.Add(iItemId, new Dictionary<COrderKeyLight,CCache_Index< bxAdds >> ());
+                    AddItemKey(ref _Ix_OrderId, iItemId, new Dictionary<COrderKeyLight,CCache_Index< bxAdds >> ());
                
                 if (!_Ix_OrderId[iItemId].ContainsKey(OrderKey(L.iLineType, L.iOrderId)))
                     _Ix_OrderId[iItemId].Add(OrderKey(L.iLineType, L.iOrderId), new CCache_Index<bxAdds>());
@@ -741,8 +746,10 @@ namespace GalvaRix.Cache{
                 else if (!bLineIdInCache && !_Ix_dtDate[iItemId][dtDate].LinePoiters.Contains(L))
                     _Ix_dtDate[iItemId][dtDate].LinePoiters.Add(L);
  
-                // Order buckets are never pruned here. A line whose order or type changes stays
-                // listed under its old key as well.
+                // A line whose order or type changes is removed from its old order bucket.
+                if (bLineIdInCache && (iPrevOrderId != L.iOrderId || iPrevLineType != L.iLineType)
+                    && _Ix_OrderId[iItemId].ContainsKey(OrderKey(iPrevLineType, iPrevOrderId)))
+                    _Ix_OrderId[iItemId][OrderKey(iPrevLineType, iPrevOrderId)].LinePoiters.Remove(L);
                 if(!_Ix_OrderId[iItemId][OrderKey(L.iLineType, L.iOrderId)].LinePoiters.Contains(L))
                     _Ix_OrderId[iItemId][OrderKey(L.iLineType, L.iOrderId)].LinePoiters.Add(L);
             }catch (Exception ex){
@@ -799,6 +806,19 @@ namespace GalvaRix.Cache{
                 }
             }catch (Exception ex){
                 throw ex;
+            }
+        }
+
+        /// <summary>
+        /// Adds an item key by replacing the outer dictionary with an extended copy, so threads
+        /// reading other items never see a dictionary being changed.
+        /// </summary>
+        private void AddItemKey<T>(ref Dictionary<Int16, T> dict, Int16 iItemId, T value){
+            lock (_ItemKeySync){
+                if (dict.ContainsKey(iItemId)) return;
+                Dictionary<Int16, T> copy = new Dictionary<Int16, T>(dict);
+                copy.Add(iItemId, value);
+                dict = copy;
             }
         }
 

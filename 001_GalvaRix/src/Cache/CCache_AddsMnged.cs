@@ -69,9 +69,9 @@ namespace GalvaRix.Cache
 
                 if (!b)
                 {
-                    // Stops at the first day that has a dirty line. Only the dirty lines found up
-                    // to that day are reloaded before the result is built.
-                    for (DateTime dtCurDate = dtStart; bToContinue && (dtCurDate < dtEnd); dtCurDate = dtCurDate.AddDays(1))
+                    // Collects the dirty lines of every day in the range. They are all reloaded
+                    // before the result is built.
+                    for (DateTime dtCurDate = dtStart; dtCurDate < dtEnd; dtCurDate = dtCurDate.AddDays(1))
                     {
                         if (_Ix_dtValue[iItemId].ContainsKey(dtCurDate))
                         {
@@ -107,12 +107,13 @@ namespace GalvaRix.Cache
             if (bOk && b)
             {
                 //1 --> fill first 
-                DataSet dsResExtras = _DBInterface.dsAttractionsBoard_ResExtras(iItemId, dtStart, dtEnd);
-                DataSet dsRoomExtras = _DBInterface.dsAttractionsBoard_RoomExtras(iItemId, dtStart, dtEnd);
+                DateTime dtMonth = new DateTime(dtStart.Year, dtStart.Month, 1);
+                DataSet dsResExtras = _DBInterface.dsAttractionsBoard_ResExtras(iItemId, dtMonth, dtMonth.AddMonths(1));
+                DataSet dsRoomExtras = _DBInterface.dsAttractionsBoard_RoomExtras(iItemId, dtMonth, dtMonth.AddMonths(1));
                 
                 _Locker[iItemId].Enter_Write();
                 try {
-                    bOk = FillFirstTime(iItemId, dtStart, dsResExtras, dsRoomExtras);
+                    bOk = FillFirstTime(iItemId, dtMonth, dsResExtras, dsRoomExtras);
                 } catch
                 {
                     bOk = false;
@@ -698,9 +699,8 @@ namespace GalvaRix.Cache
                     if (bValueDateChanged)
                     {
                         s = s + "\n bdtValue_Changed L.dtValue:" + L.dtValue.ToShortDateString() + " dtValue:" + dtValue.ToShortTimeString();
-                        // This comparison holds only when the line does not follow its parent date
-                        // and its date really differs.
-                        if ((L.bParentdtValue ? dtValue : L.dtValue) != dtValue)
+                        // This comparison holds only when the line's date really differs.
+                        if (L.dtValue != dtValue)
                         {
                             if (_Ix_dtValue[iItemId].ContainsKey(L.dtValue))
                             {
@@ -713,7 +713,7 @@ namespace GalvaRix.Cache
                             // This re-files the line under its new date and records whether that
                             // date now comes from its parent.
                             L.bParentdtValue = bDefDateTime;
-                            L.dtValue = L.bParentdtValue ? L.dtValue : dtValue;
+                            L.dtValue = dtValue;
 
                             if (!_Ix_dtValue[iItemId].ContainsKey(L.dtValue))
                             {
@@ -889,8 +889,8 @@ namespace GalvaRix.Cache
                     }
                 }
 
-                // If this month is already recorded, Add throws and the whole call returns false.
-                _FirstTime[iItemId].Add(dtStart, true);
+                // Records the month, which another load may already have recorded.
+                _FirstTime[iItemId][dtStart] = true;
             }
             catch (Exception)
             {

@@ -46,8 +46,11 @@ namespace GalvaRix.Cache
             _Locker[iItemId].Enter_Write();
             try
             {
-                if (_Data.ContainsKey(iItemId))
-                    _Data.Remove(iItemId);
+                lock (_Data)
+                {
+                    if (_Data.ContainsKey(iItemId))
+                        _Data.Remove(iItemId);
+                }
             }
             catch (Exception err)
             {
@@ -263,14 +266,17 @@ namespace GalvaRix.Cache
                 bxItemx L;
                 CCache_xItems L2 = null;
 
-                if (!_Data.ContainsKey(iItemId))
+                lock (_Data)
                 {
-                    L2 = new CCache_xItems();
-                    L2.iItemId = iItemId;
-                    _Data.Add(iItemId, L2);
-                }
+                    if (!_Data.ContainsKey(iItemId))
+                    {
+                        L2 = new CCache_xItems();
+                        L2.iItemId = iItemId;
+                        _Data.Add(iItemId, L2);
+                    }
 
-                L = _Data[iItemId];
+                    L = _Data[iItemId];
+                }
                 if (iSonItemId == iItemId)
                 {
                     L2 = (CCache_xItems)L;

@@ -214,7 +214,7 @@ namespace GalvaRix.Cache
                         // decides whether the database is queried.
                         bClean = true;
                         DateTime dtBack = dtEnd;
-                        while (bClean && (dtBack > dtFrom))
+                        while (bClean && (dtBack >= dtFrom))
                         {
                             if ((!this._Ix_dtDate[iItemId].ContainsKey(dtBack) || !this._Ix_dtDate[iItemId][dtBack].bClean))
                             {
@@ -523,6 +523,7 @@ namespace GalvaRix.Cache
                             {
                                 CCache_xOrders newOrder = new CCache_xOrders();
                                 newOrder.dtStart = dtValue;
+                                newOrder.iItemId = iItemId;
                                 newOrder.iOrderId = iOrderId;
                                 newOrder.iLineType = iLineType;
                                 newOrder.bClean = false;

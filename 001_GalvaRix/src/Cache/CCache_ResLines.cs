@@ -589,6 +589,9 @@ namespace GalvaRix.Cache
         {
             try
             {
+                if (!_Ix_OrderId.ContainsKey(iItemId)) _Ix_OrderId.Add(iItemId, new 
+                    Dictionary<Tuple<short, int>, EldeTro.Cache.CCache_Index<bxReservations>>());
+                if (_Ix_OrderId[iItemId].ContainsKey(OrderKey(iLineType, iOrderId))) _Ix_OrderId[iItemId][OrderKey(iLineType, iOrderId)].LinePoiters.Clear();
                 foreach (DataRow dr in ds.Tables[0].Rows)
                 {
                     if (Convert.ToInt32(dr["iLineStatus"]) == 1)

@@ -22,6 +22,30 @@ namespace GalvaRix.Cache
         /// other.
         /// </summary>
         private Dictionary<short, CCache_Locker> _Locker = new Dictionary<short, CCache_Locker>();
+        private readonly object _OuterSync = new object();
+
+        /// <summary>
+        /// Adds the item's entries to the outer dictionaries by publishing new copies, so readers
+        /// holding only their own item's lock never see a dictionary being changed.
+        /// </summary>
+        private void EnsureItem(short iItemId)
+        {
+            lock (_OuterSync)
+            {
+                if (!_Data.ContainsKey(iItemId))
+                {
+                    Dictionary<short, Dictionary<int, bxWorkersScheduler>> d = new Dictionary<short, Dictionary<int, bxWorkersScheduler>>(_Data);
+                    d.Add(iItemId, new Dictionary<int, bxWorkersScheduler>());
+                    _Data = d;
+                }
+                if (!_Ix_dtDate.ContainsKey(iItemId))
+                {
+                    Dictionary<short, Dictionary<DateTime, CCache_Index<bxWorkersScheduler>>> x = new Dictionary<short, Dictionary<DateTime, CCache_Index<bxWorkersScheduler>>>(_Ix_dtDate);
+                    x.Add(iItemId, new Dictionary<DateTime, CCache_Index<bxWorkersScheduler>>());
+                    _Ix_dtDate = x;
+                }
+            }
+        }
 
         public CCache_WorkersScheduler(EldeTro.BCDBInterface a_DBInterface) { _DBInterface = a_DBInterface; }
 
@@ -263,8 +287,7 @@ namespace GalvaRix.Cache
             try
             {
                 //Ensure that necessary structures are exists
-                if (!_Data.ContainsKey(iItemId)) { _Data.Add(iItemId, new Dictionary<int, bxWorkersScheduler>()); }
-                if (!_Ix_dtDate.ContainsKey(iItemId)) { _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCache_Index<bxWorkersScheduler>>()); }
+                EnsureItem(iItemId);
                 if (!_Ix_dtDate[iItemId].ContainsKey(dtDate)) { _Ix_dtDate[iItemId].Add(dtDate, new CCache_Index<bxWorkersScheduler>()); }
 
                 foreach (DataRow dr in ds.Tables[0].Rows)
@@ -297,7 +320,7 @@ namespace GalvaRix.Cache
                 bool bExists = false;
 
                 //Ensure that necessary structures are exists
-                if (!_Data.ContainsKey(iItemId)) { _Data.Add(iItemId, new Dictionary<int, bxWorkersScheduler>()); }
+                EnsureItem(iItemId);
 
                 //Check if the line already exists
                 if (_Data[iItemId].ContainsKey(iLineId))
@@ -322,7 +345,7 @@ namespace GalvaRix.Cache
                 dtDate = Convert.ToDateTime(L.dtStart.Date);
 
                 //do it here because the previos IF
-                if (!_Ix_dtDate.ContainsKey(iItemId)) { _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCache_Index<bxWorkersScheduler>>()); }
+                EnsureItem(iItemId);
                 if (!_Ix_dtDate[iItemId].ContainsKey(dtDate)) { _Ix_dtDate[iItemId].Add(dtDate, new CCache_Index<bxWorkersScheduler>()); }
 
                 //if the line is reloaded, and the dtDate is changed, remove the line pointer from the old ix_dtDate bucket, and add it to the new one

@@ -39,17 +39,19 @@ namespace GalvaRix.Cache
             {
                 // Nothing is cached for this item yet, so the next Get will read from the database
                 // and no marker is needed.
-                if (!_Data.ContainsKey(iItemId)) bDoRead = true;
+                if (!_Data.ContainsKey(iItemId) && !_Ix_LeftId.ContainsKey(iItemId) && !_Ix_RightId.ContainsKey(iItemId)) bDoRead = true;
                 else
                 {
-                    if (_Data[iItemId].ContainsKey(eJoinType) && _Data[iItemId][eJoinType].lst.ContainsKey(key))
+                    if (_Data.ContainsKey(iItemId) && _Data[iItemId].ContainsKey(eJoinType) && _Data[iItemId][eJoinType].lst.ContainsKey(key))
                         bExists = true;
 
                     // A missing link only needs a stale placeholder when some clean flag (whole
                     // type, left side or right side) would otherwise let a Get answer from memory
                     // without it.
-                    if (!bExists && _Data[iItemId].ContainsKey(eJoinType))
-                        if (_Data[iItemId][eJoinType].bClean || (_Ix_LeftId[iItemId][eJoinType].ContainsKey(iLeftId) && _Ix_LeftId[iItemId][eJoinType][iLeftId].bClean || _Ix_RightId[iItemId][eJoinType].ContainsKey(iRightId) && _Ix_RightId[iItemId][eJoinType][iRightId].bClean))
+                    if (!bExists)
+                        if ((_Data.ContainsKey(iItemId) && _Data[iItemId].ContainsKey(eJoinType) && _Data[iItemId][eJoinType].bClean)
+                            || (_Ix_LeftId.ContainsKey(iItemId) && _Ix_LeftId[iItemId].ContainsKey(eJoinType) && _Ix_LeftId[iItemId][eJoinType].ContainsKey(iLeftId) && _Ix_LeftId[iItemId][eJoinType][iLeftId].bClean)
+                            || (_Ix_RightId.ContainsKey(iItemId) && _Ix_RightId[iItemId].ContainsKey(eJoinType) && _Ix_RightId[iItemId][eJoinType].ContainsKey(iRightId) && _Ix_RightId[iItemId][eJoinType][iRightId].bClean))
                             bDoUpdate = true;
                 }
             }
@@ -91,6 +93,7 @@ namespace GalvaRix.Cache
                     update.bActive = false;
                     update.bClean = false;
 
+                    if (!_Data.ContainsKey(iItemId)) _Data.Add(iItemId, new Dictionary<eJoinType_t, CCache_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>>());
                     AddToStruct(iItemId, eJoinType, iLeftId, iRightId, update);
                 }
                 catch (Exception ex) { Ex = ex; }
@@ -415,6 +418,15 @@ namespace GalvaRix.Cache
         {
             try
             {
+                // Links for this left id that the query no longer returns are absent, so they are
+                // kept as clean inactive records; returned rows set their flags again below.
+                if (_Ix_LeftId.ContainsKey(iItemId) && _Ix_LeftId[iItemId].ContainsKey(eJoinType) && _Ix_LeftId[iItemId][eJoinType].ContainsKey(iLeftId))
+                    foreach (bxtblJoins O in _Ix_LeftId[iItemId][eJoinType][iLeftId].LinePoiters)
+                    {
+                        ((CCache_xtblJoins)O).bActive = false;
+                        ((CCache_xtblJoins)O).bClean = true;
+                    }
+
                 foreach (DataRow dr in ds.Tables[0].Rows)
                     _Clean(iItemId, eJoinType, iLeftId, Convert.ToInt32(dr["iRightId"]), dr);
 

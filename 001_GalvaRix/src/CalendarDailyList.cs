@@ -495,6 +495,8 @@ namespace GalvaRix
             // additions, and paid when it has none.
             if (Paid == 3)
             {
+                if (Adds == null)
+                    Adds = new List<bxAdds>();
                 Adds = Adds.Where(D => D.iItemId == ItemId && D.iReservationLineId == LineId && D.iLineStatus == 1).ToList();
                 if (Adds.Count > 0)
                     Paid = 0;

@@ -96,10 +96,10 @@ namespace GalvaRix
                             }
 
                             // Remark is read straight from the reservation line here and is not
-                            // defaulted, so a null sRemark makes Trim throw; the operation remark
-                            // beside it is always forced to a string first. The two are joined
-                            // with a line break only when both hold text.
-                            if (Remark.Trim() != "" && OperationRemark.Trim() != "")
+                            // defaulted, so a null sRemark counts as holding no text; the operation
+                            // remark beside it is always forced to a string first. The two are
+                            // joined with a line break only when both hold text.
+                            if (!String.IsNullOrWhiteSpace(Remark) && OperationRemark.Trim() != "")
                                 Remark = String.Format("{0}  <br />", Remark);
 
                             Remark = string.Format("{0}{1}", Remark, OperationRemark);
@@ -901,6 +901,9 @@ namespace GalvaRix
 
                         Room.Dates[0].IsMarkedClean = bMarkedClean;
                     }
+
+                foreach (Room A in Activities)
+                    ListOfRooms.Add(new RoomKey(A.SubItemId, A.RoomId), A);
 
                 return new Rooms { ListOfRooms = ListOfRooms };
             }

@@ -22,10 +22,12 @@ namespace GalvaRix
         /// <summary>
         /// Saves the lines in list order. The first line gets index -1 and the others their
         /// position, so indexes run -1, 1, 2, ... and 0 is never used. Any exception returns false,
-        /// and lines saved before it stay saved.
+        /// and lines saved before it stay saved. A line left unsaved by its vacancy check makes the
+        /// result false; the other lines are still saved.
         /// </summary>
         public override bool InsUpd()
         {
+            bool bRet = true;
             try
             {
                 for (int i = 0; i < lst.Count; i++ )
@@ -37,14 +39,17 @@ namespace GalvaRix
                     line.iIndex = (i == 0 ? Convert.ToInt16(-1) : Convert.ToInt16(i));
                     // Passing our own iAddsLineId as the line to ignore keeps this line's stored
                     // bookings from being counted against itself.
-                    line.InsUpdActivity(iAddsLineId);
+                    if (line.InsUpdActivity(iAddsLineId) == 0)
+                    {
+                        bRet = false;
+                    }
                 }
             }
             catch
             {
                 return false;
             }
-            return true;
+            return bRet;
         }
 
         /// <summary>
@@ -96,7 +101,7 @@ namespace GalvaRix
                     CActivityLine line = (CActivityLine)lstActvGroup.lst[i];
                     line.iItemId = this.iItemId;
                     line.iAddsLineId = this.iAddsLineId;
-                    bVacancy = line.bVacancy(out iResult);
+                    bVacancy = line.bVacancy(out iResult, this.iAddsLineId);
                 }
             }
             catch 

@@ -18,8 +18,7 @@ namespace GalvaRix.Engine
         Dictionary<int, CRoomInfo> __Rooms = null;
         CEngine_ItemParams __ItemParams = null;
         /// <summary>
-        /// Not reset per call, so a value left over from an earlier GetRooms on the same instance
-        /// can carry into this one.
+        /// Reset at the start of each GetRooms call on this instance.
         /// </summary>
         eSearchHotelsResult_t eSearchHotelsResult;
 
@@ -48,21 +47,22 @@ namespace GalvaRix.Engine
             }
 
             int iVacancyAnyRooms = 0;
+            eSearchHotelsResult = eSearchHotelsResult_t.NoRoom;
 
-            // Clears the previous search's flags and vacancy on the cached rooms. Without this,
+            // Clears the previous search's flags, vacancy and boards on the cached rooms. Without this,
             // rooms not returned this time would still show as OK.
             foreach (CRoomInfo _Room in _Rooms.Values.ToList())
             {
                 _Room.bOK = false;
                 _Room.iVacancyQty = 0;
+                _Room.Boards.Clear();
             }
 
             // Only the room at iRoomIndex is searched with its actual guest mix.
             RalteRia.Data.Response.wsSearchHorels_Response myResponse = SearchHotels(Request.iItemId, Request.iAgentId, Request.dtStart, Request.dtCheckOut, Request.iCurrency, Request.lstUsrRequestRooms[iRoomIndex].iAdults, Request.lstUsrRequestRooms[iRoomIndex].iChilds, Request.lstUsrRequestRooms[iRoomIndex].iInfants);
 
-            // Expects at least one hotel in the response, unlike Check_how_many_Rooms_Available,
-            // which first checks the array length.
-            if (myResponse.aHotels[0].Rooms.Length > 0)
+            // Checks the hotel array length first, as Check_how_many_Rooms_Available does.
+            if (myResponse.aHotels.Length > 0 && myResponse.aHotels[0].Rooms.Length > 0)
             {
                 iVacancyAnyRooms = FillBoards(
                     Request.lstUsrRequestRooms[iRoomIndex].iAdults,
@@ -97,7 +97,7 @@ namespace GalvaRix.Engine
                     // night-sequence checks run only when no room is free at all.
                     if (iRoomsAvailable < Request.lstUsrRequestRooms.Count)
                         eSearchHotelsResult = eSearchHotelsResult_t.NotEnoughRooms;
-                    else if (iAdultsTotal + iChildsTotal <= iPersonsAvailable)
+                    else if (eSearchHotelsResult != eSearchHotelsResult_t.OK && iAdultsTotal + iChildsTotal <= iPersonsAvailable)
                         eSearchHotelsResult = eSearchHotelsResult_t.TryDifferentCombination;
                     else if (iRoomsAvailable == 0)
                     {

@@ -57,19 +57,20 @@ namespace GalvaRix.HashExport
                     iItemId = iOriItemId;
                 else
                     iItemId = iLoop == 0 ? iBranchId : iOriItemId;
+                string sKeyItem = iItemId == iBranchId ? iItemId.ToString() + "/" + iOriItemId.ToString() : iItemId.ToString();
 
                 if (iCCType == (short)eRoomLogTenderCreditCard_t.No_0)
                 {
                     sParam = "KupaAcc_" + iTenderId.ToString() + "_" + iOrgCurrency.ToString();
-                    sKey = iItemId.ToString() + "~" + sParam;
+                    sKey = sKeyItem + "~" + sParam;
                     if (!_lstAccKupa.ContainsKey(sKey))
                     {
                         sAccKupa = _DBInterface.GetParam(iItemId, sParam);
                         if (sAccKupa == null)
                             sAccKupa = "";
                         // On the branch pass, a miss on the branch falls back to the original item
-                        // for the same key, and the combined result is cached under the branch
-                        // key.
+                        // for the same key, and the combined result is cached under a key naming
+                        // both the branch and the item.
                         if (sAccKupa.Length == 0 && iItemId == iBranchId)
                         {
                             sAccKupa = _DBInterface.GetParam(iOriItemId, sParam);
@@ -85,7 +86,7 @@ namespace GalvaRix.HashExport
                     while (sAccKupa.Length == 0 && iOrgCurrency > (short)RalteRia.Data.Types.eCurrency_t.ILS)
                     {
                         sParam = "KupaAcc_" + iTenderId.ToString() + "_" + (--iOrgCurrency).ToString();
-                        sKey = iItemId.ToString() + "~" + sParam;
+                        sKey = sKeyItem + "~" + sParam;
                         if (!_lstAccKupa.ContainsKey(sKey))
                         {
                             sAccKupa = _DBInterface.GetParam(iItemId, sParam);
@@ -105,7 +106,7 @@ namespace GalvaRix.HashExport
                 else
                 {
                     sParam = "KupaAcc_" + iTenderId.ToString() + "_" + iCCType.ToString() + "_" + iOrgCurrency.ToString();
-                    sKey = iItemId.ToString() + "~" + sParam;
+                    sKey = sKeyItem + "~" + sParam;
                     if (!_lstAccKupa.ContainsKey(sKey))
                     {
                         sAccKupa = _DBInterface.GetParam(iItemId, sParam);
@@ -129,7 +130,7 @@ namespace GalvaRix.HashExport
                         //FIXED RETE ADD ON
                         iCCType = (short)eRoomLogTenderCreditCard_t.FixedRate_2;
                         sParam = "KupaAcc_" + iTenderId.ToString() + "_" + iCCType.ToString() + "_" + iOrgCurrency.ToString();
-                        sKey = iItemId.ToString() + "~" + sParam;
+                        sKey = sKeyItem + "~" + sParam;
                         if (!_lstAccKupa.ContainsKey(sKey))
                         {
                             sAccKupa = _DBInterface.GetParam(iItemId, sParam);
@@ -149,7 +150,7 @@ namespace GalvaRix.HashExport
                     while (sAccKupa.Length == 0 && iOrgCurrency > (short)RalteRia.Data.Types.eCurrency_t.ILS)
                     {
                         sParam = "KupaAcc_" + iTenderId.ToString() + "_" + iCCType.ToString() + "_" + (--iOrgCurrency).ToString();
-                        sKey = iItemId.ToString() + "~" + sParam;
+                        sKey = sKeyItem + "~" + sParam;
                         if (!_lstAccKupa.ContainsKey(sKey))
                         {
                             sAccKupa = _DBInterface.GetParam(iItemId, sParam);
@@ -173,7 +174,7 @@ namespace GalvaRix.HashExport
                 // already stored for it.
                 if (sAccKupa.Length == 0)
                 {
-                    sKey = iItemId.ToString() + "~" + sParam;
+                    sKey = sKeyItem + "~" + sParam;
                     if (!_lstAccKupa.ContainsKey(sKey))
                     {
                         sAccKupa = _DBInterface.GetParam(iItemId, sParam);
@@ -197,7 +198,7 @@ namespace GalvaRix.HashExport
                     //FIXED RETE ADD ON
                     iCCType = (short)eRoomLogTenderCreditCard_t.FixedRate_2;
                     sParam = "KupaAcc_" + iTenderId.ToString() + "_" + iCCType.ToString() + "_" + iOrgCurrency.ToString();
-                    sKey = iItemId.ToString() + "~" + sParam;
+                    sKey = sKeyItem + "~" + sParam;
                     if (!_lstAccKupa.ContainsKey(sKey))
                     {
                         sAccKupa = _DBInterface.GetParam(iItemId, sParam);

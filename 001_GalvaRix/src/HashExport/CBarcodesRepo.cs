@@ -263,7 +263,7 @@ namespace GalvaRix.HashExport
                     }
                 }
             }
-            else if (iItemType == (short)eItemType_t.RoomId_1 && iRoomId > 0)
+            else if (iItemType == (short)eItemType_t.RoomId_1 && iRoomId > 0 && sIncomeAG.Length == 0)
             {
                 // A room-specific miss falls back to the same room-type row without a room, which
                 // is keyed as "1-<key>".

@@ -47,8 +47,8 @@ namespace GalvaRix.HashExport
 
         /// <summary>
         /// The output directory falls back to C:\Hash if the given one cannot be created. Lines are
-        /// appended to LRec256.txt, not overwritten. Write errors are swallowed and still return
-        /// true.
+        /// appended to LRec256.txt, not overwritten. Write errors are swallowed and return
+        /// false.
         /// </summary>
         public override bool WriteToFile(string sDirPath)
         {
@@ -96,6 +96,7 @@ namespace GalvaRix.HashExport
             }
             catch (Exception)
             {
+                _bRes = false;
             }
 
             return _bRes;
@@ -289,7 +290,7 @@ namespace GalvaRix.HashExport
                             if (_line.iCurrency != 0)
                             {
                                 _line.iCurrency = 0;
-                                _line.cAmount = Convert.ToDecimal(_dwLine["cLineAmount_NoVat"]) *
+                                _line.cAmount = _line.cAmount *
                                                 Convert.ToDecimal(_dwLine["cExchangeRate"]);
                                 _line.cAmount = Math.Round(_line.cAmount, 4);
                                 cVat = cVat * Convert.ToDecimal(_dwLine["cExchangeRate"]);
@@ -621,10 +622,9 @@ namespace GalvaRix.HashExport
                             if (_sCurrentFileKey.Length == 0 || _line.cAmount > _decimal)
                             {
                                 _sCurrentFileKey = _line.sAcc;
-                                // The stored figure is scaled to local money only when the rate
-                                // exceeds 1. Example: 100 at rate 3.5 is stored as 350, while a
-                                // rate of 1 or less leaves 100 unchanged.
-                                _decimal = _line.cAmount * (_line.cExchangeRate > 1 ? _line.cExchangeRate : 1);
+                                // The stored figure is the tender amount, which is already in
+                                // local money.
+                                _decimal = _line.cAmount;
                             }
                             ;
                             _line.eDeditCredit = eDeditCredit_t.Debit;

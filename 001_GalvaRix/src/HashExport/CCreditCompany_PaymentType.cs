@@ -34,7 +34,7 @@ namespace GalvaRix.HashExport
                         string[] ss1 = ss[0].Split(Convert.ToChar("-"));
                         CCreditCompany_PaymentTypeLine ll = new CCreditCompany_PaymentTypeLine();
                         ll.iDayStart = Convert.ToInt32(ss1[0]);
-                        ll.iDayEnd = Convert.ToInt32(ss1[1]);
+                        ll.iDayEnd = ss1.Length > 1 ? Convert.ToInt32(ss1[1]) : ll.iDayStart;
                         ll.iPayDay = Convert.ToInt32(ss[1]);
                         lst.Add(ll);
                     }

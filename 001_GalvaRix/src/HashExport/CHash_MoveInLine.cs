@@ -225,7 +225,7 @@ namespace GalvaRix.HashExport
 
             // Commas inside the details text are turned into dots so they do not split the CSV
             // field.
-            sRet += EldeTro.CStr.ReverseHeb(sDetails).Replace(",", ".");
+            sRet += (_Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb(sDetails) : sDetails).Replace(",", ".");
             sRet += ",";
 
             if (!bReduceToAccToOne)
@@ -240,15 +240,15 @@ namespace GalvaRix.HashExport
                 sRet += sAccCredit2;
                 sRet += ",";
 
-                // Removes the thousands separator so that a culture which writes "1,234.5" cannot
-                // add an extra column.
-                sRet += cAccDebit1.ToString().Replace(",", "");
+                // Amounts are written with the invariant culture so that a culture which writes a
+                // decimal comma cannot add an extra column.
+                sRet += cAccDebit1.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                 sRet += ",";
-                sRet += cAccDebit2.ToString().Replace(",", "");
+                sRet += cAccDebit2.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                 sRet += ",";
-                sRet += cAccCredit1.ToString().Replace(",", "");
+                sRet += cAccCredit1.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                 sRet += ",";
-                sRet += cAccCredit2.ToString().Replace(",", "");
+                sRet += cAccCredit2.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                 sRet += ",";
 
                 if (iCurrency != 0)
@@ -287,9 +287,9 @@ namespace GalvaRix.HashExport
 
                 if (iCurrency != 0)
                 {
-                    // In the reduced form the foreign debit takes only the first amount, while the
+                    // In the reduced form the foreign debit adds both debit amounts, and the
                     // foreign credit adds both credit amounts.
-                    sRet += cAccDebit1_Forign.ToString().Replace(",", "");
+                    sRet += (cAccDebit1_Forign + cAccDebit2_Forign).ToString().Replace(",", "");
                     sRet += ",";
                     sRet += (cAccCredit1_Forign + cAccCredit2_Forign).ToString().Replace(",", "");
                     sRet += ",";

@@ -86,7 +86,7 @@ namespace GalvaRix.HashExport
             if (!Directory.Exists(sDirPath))
             {
                 // If the requested folder cannot be created, the code falls back to a fixed local
-                // folder. The file itself is still opened by its configured name.
+                // folder. The file is then opened in that folder under its configured name.
                 sDirPath = "C:\\Hash";
 
             }
@@ -100,10 +100,9 @@ namespace GalvaRix.HashExport
                 {
                 }
             }
-            string fileName = _Params.sFileName;
-
             try
             {
+                string fileName = Path.Combine(sDirPath, _Params.sFileName);
                 // Opened in append mode, so running the export twice writes the lines twice in the
                 // same file.
                 using (StreamWriter writer = new StreamWriter(fileName, true, System.Text.Encoding.GetEncoding(_Params.sEncoding )))
@@ -119,6 +118,7 @@ namespace GalvaRix.HashExport
             }
             catch (Exception ex)
             {
+                ret = false;
             }
 
             return ret;

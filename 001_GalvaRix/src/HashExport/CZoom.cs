@@ -109,6 +109,7 @@ namespace GalvaRix.HashExport
             }
             catch (Exception e)
             {
+                bRetVal = false;
             }
             return bRetVal;
         }
@@ -390,14 +391,15 @@ namespace GalvaRix.HashExport
                             else if (iCurrency > 0)
                             {
                                 ml.iCurrencyForiegn = iCurrency;
-                                ml.cAmountForiegn = ml.cAmount / cExchangeRate;
-                                ml.cAmountForiegn = Math.Round(ml.cAmountForiegn, 4);
 
                                 ml.cExchangeRate = cExchangeRate;
                                 if (ml.cExchangeRate == 0)
                                 {
                                     ml.cExchangeRate = 1.0M;
                                 }
+
+                                ml.cAmountForiegn = ml.cAmount / ml.cExchangeRate;
+                                ml.cAmountForiegn = Math.Round(ml.cAmountForiegn, 4);
                             }
 
                             if (ml.iCurrency > 0)
@@ -511,8 +513,8 @@ namespace GalvaRix.HashExport
 
                                 if (iMax > 0 && iMax == iMin && iRoomIdMax == iRoomIdMin)
                                 {
-                                    ml.sProfitCenter = _BarcodesRepo.GetProfitCenter(_iInvoiceItemId, Convert.ToInt16(rv["iResItemId"]), Convert.ToInt16(rv["iSalesSegment"]), iRefRoomId,
-                                                            iRefType, iSubItemId);
+                                    ml.sProfitCenter = _BarcodesRepo.GetProfitCenter(_iInvoiceItemId, Convert.ToInt16(rv["iResItemId"]), Convert.ToInt16(rv["iSalesSegment"]), iRoomIdMax,
+                                                            (short)EldeTro.eItemType_t.RoomId_1, iMax);
                                 }
                             }
                         }

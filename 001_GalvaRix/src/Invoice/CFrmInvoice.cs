@@ -145,8 +145,8 @@ namespace GalvaRix.Invoice
                                 }
                                 catch
                                 { }
-                                this._DBInterface.dsInvoiceJoin(this._ItemParams.iInvoiceItemId, iServiceInvId, 1);
-                                dv = dsInvHdrLines.Tables[0].DefaultView;
+                                var dsInvJoin = this._DBInterface.dsInvoiceJoin(this._ItemParams.iInvoiceItemId, iServiceInvId, 1);
+                                dv = dsInvJoin.Tables[0].DefaultView;
                                 if (dv.Count == 0)
                                 {
 
@@ -1295,11 +1295,14 @@ namespace GalvaRix.Invoice
 
             this._ResClient = new CClientLight(this._Item.iClientsItemId, this._DBInterface);
             this._ResClient.iClientId = this._Res.iClientId;
+            var iOrigLoadingType = this._Request.iLoadingType;
+            var iOrigResItemId = this._Request.iResItemId;
             foreach (var oItemOrder in lstRes)
             {
                 // The shared request is pointed at each order in turn, so that _Res, _O and the
-                // remark load that order. After the loop it is left on the last order.
+                // remark load that order. After the loop the order id is left on the last order.
                 this._Request.iOrderId = oItemOrder.iOrderId;
+                this._Request.iResItemId = oItemOrder.iItemId;
 
                 CFrmInvoiceRequest oRequest = new CFrmInvoiceRequest();
                 // The loading type is switched to Payment so that properties keyed on it behave as
@@ -1353,6 +1356,8 @@ namespace GalvaRix.Invoice
                 }
             }
 
+            this._Request.iLoadingType = iOrigLoadingType;
+            this._Request.iResItemId = iOrigResItemId;
             Response.sRemark = sRemark;
             return Response;
         }
@@ -1379,9 +1384,9 @@ namespace GalvaRix.Invoice
                 decimal cVatSum = 0;
 
                 short iCurrency = (short)this._Res.iCurrency;
-                // The loop stops once a room key is found, so later rooms add no VAT. Extras are
-                // always summed.
-                for (int iSubItem = 0; iItemInternalKey == 0 && iSubItem < this._Res.lstSubItems.Count; iSubItem++)
+                // The key is taken from the first non-coupon room, and every such room adds VAT.
+                // Extras are always summed.
+                for (int iSubItem = 0; iSubItem < this._Res.lstSubItems.Count; iSubItem++)
                 {
                     var oCSubItem = this._Res.lstSubItems[iSubItem];
                     if (!oCSubItem.bCoupon)
@@ -1965,10 +1970,10 @@ namespace GalvaRix.Invoice
 
                                                 try
                                                 {
-                                                    // The monthly line's cPaid_ByClient is overwritten
-                                                    // here, not added to, so only the last invoice line
-                                                    // referring to it is kept.
-                                                    Extra.lstMonthlyPayments[iRefId2].cPaid_ByClient = cAmount;
+                                                    // The monthly line's cPaid_ByClient is added to
+                                                    // here, so every invoice line referring to it
+                                                    // counts.
+                                                    Extra.lstMonthlyPayments[iRefId2].cPaid_ByClient += cAmount;
                                                     bSomethingFound = true;
                                                 }
                                                 catch
@@ -1985,7 +1990,7 @@ namespace GalvaRix.Invoice
                                             Extra.cPaid += cAmount;
                                             try
                                             {
-                                                Extra.lstMonthlyPayments[iRefId2].cPaid_ByClient = cAmount;
+                                                Extra.lstMonthlyPayments[iRefId2].cPaid_ByClient += cAmount;
                                                 bSomethingFound = true;
                                             }
                                             catch

@@ -258,6 +258,7 @@ namespace GalvaRix.Invoice
             // Field-by-field copy; a field added to the class must be added here too or copies
             // keep its default.
             this.bInclude = ToCopy.bInclude;
+            this.bIsReservationLine = ToCopy.bIsReservationLine;
             this.bLineNoVat = ToCopy.bLineNoVat;
             this.bMonthlyPayment = ToCopy.bMonthlyPayment;
             this.cDiscount = ToCopy.cDiscount;

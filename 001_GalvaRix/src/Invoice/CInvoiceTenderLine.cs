@@ -51,12 +51,12 @@ namespace GalvaRix.Invoice
         /// <returns>A string that represents the current object.</returns>
         public override string ToString()
         {
-            // Throws NullReferenceException when sDetails is null, since it has no default;
+            // sDetails prints as empty when null, since it has no default;
             // ClearedByEmv and sSlipXml are not printed.
             return ""
                     + " iTenderId:" + this.iTenderId.ToString()
                     + " cAmount:" + this.cAmount.ToString()
-                    + " sDetails:" + this.sDetails.ToString()
+                    + " sDetails:" + this.sDetails
                     + " iCurrency:" + this.iCurrency.ToString()
                     + " cExchangeRate:" + this.cExchangeRate.ToString()
                     + "";

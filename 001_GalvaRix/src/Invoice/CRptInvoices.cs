@@ -118,7 +118,7 @@ namespace GalvaRix.Invoice
                 DataView dv2 = ds2.Tables[0].DefaultView;
                 // Both views must be in the same key order for the walk below to pair each
                 // invoice's lines with its status row.
-                dv.Sort = "iItemId, iInvoiceInternalKey";
+                dv.Sort = "iInvoiceInternalKey";
                 dv2.Sort = "iInvoiceInternalKey";
                 DataRowView dr;
                 DataRowView drLast = null;

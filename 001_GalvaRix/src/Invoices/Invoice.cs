@@ -37,7 +37,7 @@ namespace GalvaRix.Invoices
 
         /// <summary>
         /// The country currency is read once from the invoice item's parameters and then kept. A
-        /// failed read stores 0, so it is not retried on later calls.
+        /// failed read stores 0, so it is not retried until xmlInvoice sets the item again.
         /// </summary>
         short _iCountryCurrency
         {
@@ -68,9 +68,8 @@ namespace GalvaRix.Invoices
         }
 
         /// <summary>
-        /// The item is fetched on first use and kept for the life of the instance. Get and
-        /// xmlInvoice do not clear it, so a later call with another item id still sees the first
-        /// item.
+        /// The item is fetched on first use and kept until xmlInvoice clears it, so a later call
+        /// with another item id fetches that item.
         /// </summary>
         bxItemx _I
         {
@@ -98,8 +97,8 @@ namespace GalvaRix.Invoices
                     {
                         try
                         {
-                            // The header, lines and tender getters each take Tables[0] of the
-                            // preloaded set.
+                            // The header, lines and tender getters take Tables[0], Tables[1] and
+                            // Tables[2] of the preloaded set.
                             __tblHeader = __dsPreLoad.Tables[0];
                         }
                         catch
@@ -125,7 +124,7 @@ namespace GalvaRix.Invoices
                     {
                         try
                         {
-                            __tblLines = __dsPreLoad.Tables[0];
+                            __tblLines = __dsPreLoad.Tables[1];
                         }
                         catch
                         {
@@ -153,7 +152,7 @@ namespace GalvaRix.Invoices
                     {
                         try
                         {
-                            __tblTender = __dsPreLoad.Tables[0];
+                            __tblTender = __dsPreLoad.Tables[2];
                         }
                         catch
                         {
@@ -200,6 +199,8 @@ namespace GalvaRix.Invoices
             // The caches are reset here for the same reason as in Get. The header, line and tender
             // getters then reload for the key set just above.
             __tblHeader = null;
+            __I = null;
+            __iCountryCurrency = -1;
             __tblLines = null;
             __tblTender = null;
 
@@ -1719,9 +1720,8 @@ namespace GalvaRix.Invoices
                         SubSecondaryNode.AppendChild(_Node);
 
                         // The tender amount is converted by dividing by its rate. A rate of 0 read
-                        // from the data throws here. The outer catch then makes the whole method
-                        // return an empty string.
-                        cAmount = cAmount / cExchangeRate;
+                        // from the data leaves the amount as it is.
+                        cAmount = cExchangeRate == 0 ? cAmount : cAmount / cExchangeRate;
                         _Node = xmlDoc.CreateElement("cTenderForignPrice");
                         text1 = xmlDoc.CreateTextNode(cAmount.ToString());
                         _Node.AppendChild(text1);
@@ -1810,11 +1810,11 @@ namespace GalvaRix.Invoices
                 #region "Tender Summary"
                 decimal cTenderPriceSummary = 0;
 
-                // This sums the raw cAmount of every tender row again, without the null check used
-                // above. A null amount throws here and ends the method through the outer catch.
+                // This sums the raw cAmount of every tender row again, with the null check used
+                // above. A null amount counts as 0.
                 foreach (DataRow dr in tblTender.Rows)
                 {
-                    cTenderPriceSummary += Convert.ToDecimal(dr["cAmount"]);
+                    cTenderPriceSummary += dr.IsNull("cAmount") ? 0 : Convert.ToDecimal(dr["cAmount"]);
                 }
 
                 _Node = xmlDoc.CreateElement("cTenderPriceTotal");

@@ -23,8 +23,6 @@ namespace GalvaRix.Order
             // Zero or a negative mask skips all checks, including the custom-field ones below.
             if (ResFrmMandatoryFields > 0)
             {
-                if (Request.Order.AgentId != null && Request.Order.AgentId > 0)
-                {
                     // Agents of type SmSupplier skip the client, country, segment, advertiser,
                     // board and card checks but still face the custom-field checks.
                     if (AgentType != EldeTro.eAgentType_t.SmSupplier)
@@ -119,7 +117,6 @@ namespace GalvaRix.Order
                     {
                         return new RalteRia.Data.Response.UpsertOrderResponse { Ok = false, Error = 20, Message = $"{Model.Translate("mandatory", Request.Lang)} - {Model.GetItemParam(Request.Order.ItemId, "CustField_Name_2")}" };
                     }
-                }
             }
 
             return new RalteRia.Data.Response.UpsertOrderResponse { Ok = true };

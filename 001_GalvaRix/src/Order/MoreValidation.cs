@@ -361,7 +361,7 @@ namespace GalvaRix.Order
                                         if (discountChanged || (!extra.HasCoupon && Model.Extras.ContainsKey(extra.LineId) && Math.Abs(Model.Extras[extra.LineId].Discount - extra.Discount) > Convert.ToDecimal(.1)))
                                         {
                                             var extPrice = extra.Price - ((extra.Price * discount) / 100);
-                                            var extDisc = extra.HasCoupon ? decimal.Zero : (100 * ((extra.UnitPrice * extra.Qty) - extPrice)) / (extra.UnitPrice * extra.Qty);
+                                            var extDisc = (extra.HasCoupon || (extra.UnitPrice * extra.Qty) == 0) ? decimal.Zero : (100 * ((extra.UnitPrice * extra.Qty) - extPrice)) / (extra.UnitPrice * extra.Qty);
                                             if (extDisc > maxDiscount)
                                                 return new UpsertOrderResponse
                                                 {
@@ -376,12 +376,12 @@ namespace GalvaRix.Order
                     // the dictionary's enumeration order. The loop runs only when stored extras
                     // exist.
                     var extpr = Model.Extras == null ? null : Model.Extras.Values.ToList();
-                    if (extpr != null && extpr.Count > 0)
+                    if (extpr != null && extpr.Count > 0 && Request.Order.Extras != null)
                         for (var i = 0; i < Request.Order.Extras.Count; i++)
                         {
                             var extra = Request.Order.Extras[i];
                             if (extra.ExtraId != 0)
-                                if (discountChanged || (!extra.HasCoupon && Math.Abs(extpr[i].Discount - extra.Discount) > Convert.ToDecimal(.1)))
+                                if (discountChanged || (!extra.HasCoupon && Math.Abs((i < extpr.Count ? extpr[i].Discount : decimal.Zero) - extra.Discount) > Convert.ToDecimal(.1)))
                                 {
                                     var extPrice = extra.Price - ((extra.Price * discount) / 100);
                                     var extDisc = extra.HasCoupon ? decimal.Zero : (100 * ((extra.UnitPrice * extra.Qty) - extPrice)) / (extra.UnitPrice * extra.Qty);
@@ -510,9 +510,9 @@ namespace GalvaRix.Order
                                 if (room.Extras != null)
                                     foreach (var extra in room.Extras)
                                     {
-                                        // The stored quantities are added for every date of this
-                                        // extra, not only for iDays.
-                                        if (extra.ExtraId == key)
+                                        // The stored quantities of this extra are added only
+                                        // for the date iDays.
+                                        if (extra.ExtraId == key && CMisc.iDays_from_year_2000(DateTime.ParseExact(extra.Date, "dd/MM/yyyy", CultureInfo.InvariantCulture)) == iDays)
                                             if (inventory != null)
                                             {
                                                 var count = (extra.Adults + extra.Children) * extra.Qty;

@@ -48,7 +48,7 @@ namespace GalvaRix.Order
                 // lines may have ExtraId 0.
                 if (E.ExtraId > 0 && E.IsPackageHeader)
                 {
-                    if (E.Extras == null ||
+                    if (E.Extras == null || E.Extras.Count == 0 ||
                         E.Extras.Where(X => X.ExtraId == 0).ToList().Count > 0)
                     {
                         return new UpsertOrderResponse()
@@ -222,9 +222,9 @@ namespace GalvaRix.Order
                     if (!ok)
                     {
                         System.Data.DataSet header = this.Model.CouponHeader(Request.Order.ItemId, U.CouponId);
-                        // Reads T.Rows[0] even when the line filter matched no rows, so it throws
-                        // when T is empty.
-                        header.Tables[0].DefaultView.RowFilter = $"iSeriesId={short.Parse(T.Rows[0]["iSeriesId"].ToString())} and (bDynamicSeries is null or H.bDynamicSeries = 0)";
+                        // When the line filter matched no rows, series 0 is used, since the line
+                        // filter only admits series 0.
+                        header.Tables[0].DefaultView.RowFilter = $"iSeriesId={(T.Rows.Count > 0 ? short.Parse(T.Rows[0]["iSeriesId"].ToString()) : (short)0)} and (bDynamicSeries is null or bDynamicSeries = 0)";
                         System.Data.DataTable H = header.Tables[0].DefaultView.ToTable();
                         if (H.Rows.Count > 0)
                         {

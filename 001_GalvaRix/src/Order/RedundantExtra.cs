@@ -29,7 +29,7 @@ namespace GalvaRix.Order
             set
             {
                 // Adds the bit only when it is clear, so adding it never carries into higher bits.
-                if ((_Extra.Flag & Convert.ToInt32(Math.Pow(2, 7))) == 0)
+                if (value && (_Extra.Flag & Convert.ToInt32(Math.Pow(2, 7))) == 0)
                 {
                     _Extra.Flag += Convert.ToInt32(Math.Pow(2, 7));
                 }

@@ -21,6 +21,8 @@ namespace GalvaRix.Reports
         Dictionary<int, CKeyDescValue> _lstByHour = new Dictionary<int, CKeyDescValue>();
 
         private short _iLast_ItemId;
+        private bool _bLast_Valid;
+        private short _iLoaded_ItemId;
         private DateTime _dtLat_Start;
         private DateTime _dtLast_End;
 
@@ -70,7 +72,19 @@ namespace GalvaRix.Reports
             bool bRet = true;
             // Results are cached by item and range, so the three Get methods can be called in turn
             // with one query; the cache key is updated only after a run with no failures.
-            if (_iLast_ItemId == iItemId && _dtLat_Start == dtStart && _dtLast_End == dtEnd) { return true; }
+            if (_bLast_Valid && _iLast_ItemId == iItemId && _dtLat_Start == dtStart && _dtLast_End == dtEnd) { return true; }
+            _bLast_Valid = false;
+            if (_iLoaded_ItemId != iItemId)
+            {
+                _Item = null;
+                __dicServiceWorkers = null;
+                __dicActivitiesTypes = null;
+                __iDay_Minutes = 0;
+                __iActivityInterval = 0;
+                __iWorkingHoursStart = -1;
+                __iWorkingHoursEnd = -1;
+                _iLoaded_ItemId = iItemId;
+            }
             try
             {
                 _lstLines.Clear();
@@ -249,6 +263,7 @@ namespace GalvaRix.Reports
                 if (bRet)
                 {
                     _iLast_ItemId = iItemId;
+                    _bLast_Valid = true;
                     _dtLat_Start = dtStart;
                     _dtLast_End = dtEnd;
                 }

@@ -101,10 +101,9 @@ namespace GalvaRix.Reports
             if (bg)
             {
                 // Only when iOrderStatus is 0 and bExceptionalOrders is set is the list filtered
-                // to lines with a non-empty sExceptional. Fill_Exceptional_Cancels writes
-                // sCancelReason, not sExceptional, so that filter keeps whatever rows arrive with
-                // sExceptional already set. A line whose sExceptional is null throws here.
-                return (iOrderStatus == 0 && bExceptionalOrders) ? _RetVal.Where(t => t.sExceptional.Length > 0).ToList() : _RetVal ;
+                // to lines with a non-empty sExceptional, which Fill_Exceptional_Cancels sets
+                // together with sCancelReason. A line whose sExceptional is null is left out.
+                return (iOrderStatus == 0 && bExceptionalOrders) ? _RetVal.Where(t => !string.IsNullOrEmpty(t.sExceptional)).ToList() : _RetVal ;
             }
             else
                 return null;
@@ -155,10 +154,10 @@ namespace GalvaRix.Reports
         }
         /// <summary>
         /// Marks a line with up to three reasons, each as its own bit in iEXC: 2 when iFlag bit 5
-        /// is set, 4 when the range start is within 5 days after the line's update date, and 8 when
+        /// is set, 4 when the line's start is within 5 days after the line's update date, and 8 when
         /// any night overlaps a holiday. The reasons are joined in that order, for example
         /// "NotRefundable, CloseTo CheckInDate". Only lines with at least one reason get
-        /// sCancelReason overwritten.
+        /// sCancelReason overwritten and sExceptional set.
         /// </summary>
         private bool Fill_Exceptional_Cancels(DateTime dtStart, DateTime dtEnd)
         {
@@ -191,10 +190,11 @@ namespace GalvaRix.Reports
                         bEXC = true;
                         iEXC += 2;
                     }
-                    // The comparison uses the report's dtStart, not the line's own start. An
-                    // update 3 days before dtStart gives 3, which is at most 5, so bit 4 is set. A
-                    // later update gives a negative value, which also counts.
-                    if ((dtStart.Date - dtRCreated.Date).TotalDays <= 5)
+                    // The comparison uses the line's own start. An update 3 days before it gives
+                    // 3, which is at most 5, so bit 4 is set. A later update gives a negative
+                    // value, which does not count.
+                    double dDaysToStart = (dtRStart.Date - dtRCreated.Date).TotalDays;
+                    if (dDaysToStart >= 0 && dDaysToStart <= 5)
                     {
                         bEXC = true;
                         iEXC += 4;
@@ -248,6 +248,7 @@ namespace GalvaRix.Reports
                             _sCancelReason += sHolidaysEvents;
                         }
                         rline.sCancelReason = _sCancelReason.ToString();
+                        rline.sExceptional = rline.sCancelReason;
                     }
                 }
             }
@@ -306,14 +307,15 @@ namespace GalvaRix.Reports
                     {
                         try { cExRate = item.cExchangeRate; } catch { cExRate = 1; }
                         // A stored rate of 0 or 1 is treated as missing and looked up in the rate
-                        // table. If that still gives 0 or 1, a fixed 10 is used and written back
-                        // to the line. For example, a cPrice of 50 then becomes 500.
+                        // table. Only a rate found there is written back to the line; without
+                        // one the price stays unconverted.
                         if (cExRate == 1 || cExRate == 0)
                         {
                             try { cExRate = Convert.ToDecimal(rates[iCurrency]); } catch { }
-                            if (cExRate == 1 || cExRate == 0)
-                                cExRate = 10;
-                            item.cExchangeRate = cExRate;
+                            if (cExRate != 1 && cExRate != 0)
+                                item.cExchangeRate = cExRate;
+                            else
+                                cExRate = 1;
                         }
 
                         item.cPrice_CountryCurrency = item.cPrice * cExRate;
@@ -725,13 +727,13 @@ namespace GalvaRix.Reports
                         else if (iPackageId > 0 && dic1.ContainsKey(iPackageParentLineId))
                         {
                             // Each header is raised to the largest member quantity. The adult and
-                            // child checks compare against the member's total iQty, not its own
-                            // adult or child count.
+                            // child checks compare against the member's own adult and child
+                            // counts.
                             if (Convert.ToInt16(lstAdds[dic1[iPackageParentLineId]].iQty) < iPersons)
                                 lstAdds[dic1[iPackageParentLineId]].iQty = iPersons;
-                            if (Convert.ToInt16(lstAdds[dic1[iPackageParentLineId]].iQty_Adult) < iPersons)
+                            if (Convert.ToInt16(lstAdds[dic1[iPackageParentLineId]].iQty_Adult) < iAdults)
                                 lstAdds[dic1[iPackageParentLineId]].iQty_Adult = iAdults;
-                            if (Convert.ToInt16(lstAdds[dic1[iPackageParentLineId]].iQty_Child) < iPersons)
+                            if (Convert.ToInt16(lstAdds[dic1[iPackageParentLineId]].iQty_Child) < iChilds)
                                 lstAdds[dic1[iPackageParentLineId]].iQty_Child = iChilds;
                         }
                     }

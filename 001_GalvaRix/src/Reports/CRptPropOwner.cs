@@ -959,8 +959,9 @@ namespace GalvaRix.Reports
                         current.cPropertyOwner_1 = cAmountForHomes / cEX;
 
                         cCreditAmount = cInPropertyCurrency_WithVat_In_This_InvoiceLines;
-                        // cInvoiceAmount is never changed from 0, so this flag is true whenever
-                        // the paid total is at least -1.
+                        cInvoiceAmount = current.cLocalAmount;
+                        // The paid total, with a tolerance of 1 plus 2 percent, is compared with
+                        // the extra's local amount.
                         bool bPaid = (cCreditAmount + 1 + (cCreditAmount * (Convert.ToDecimal(0.02)))) >= cInvoiceAmount;
 
                         current.bPaidByClient = bPaid;

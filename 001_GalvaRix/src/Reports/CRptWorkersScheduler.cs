@@ -26,6 +26,7 @@ namespace GalvaRix.Reports
         /// </summary>
         public List<CRptWorkersScheduler_Line> Get(short iItemId, DateTime dtStart, DateTime dtEnd)
             {
+            if (iItemId != _iItemId) { _Item = null; __dicServiceWorkers = null; }
             _iItemId = iItemId;
             // A worker id of 0 is passed to WorkersScheduler here instead of a specific worker.
             short iWorkerId = 0;
@@ -35,6 +36,7 @@ namespace GalvaRix.Reports
             }
         public List<CRptWorkersScheduler_Line> Get(short iItemId, short iWorkerId, DateTime dtStart, DateTime dtEnd)
             {
+            if (iItemId != _iItemId) { _Item = null; __dicServiceWorkers = null; }
             _iItemId = iItemId;
             if (!Fill(iItemId, iWorkerId, dtStart, dtEnd, 0)) return null;
             return _lstLines;
@@ -78,8 +80,8 @@ namespace GalvaRix.Reports
             return Result;
             }
         /// <summary>
-        /// Loaded once, from the _iItemId set by the first Get call, and then cached. Later calls
-        /// with a different item id still see the first item.
+        /// Loaded from the _iItemId set by Get and then cached. Get clears the cache when it is
+        /// called with a different item id.
         /// </summary>
         bxItemx Item
             {
@@ -93,7 +95,7 @@ namespace GalvaRix.Reports
                 }
             }
         /// <summary>
-        /// Cached on first use and keyed by the parent item's id, so it is never reloaded when
+        /// Cached on first use and keyed by the parent item's id. Get clears the cache when
         /// _iItemId changes.
         /// </summary>
         Dictionary<short, bxServiceWorkers> dicServiceWorkers

@@ -48,7 +48,12 @@ namespace GalvaRix.Reports
                 List<CRptOrdersDebits> res = new List<CRptOrdersDebits>();
                 foreach (var son in ItemRow.Sons.Values.ToList())
                 {
-                    foreach (CRptOrdersDebits row in _Get(eSource, son.iInvoiceItemId, son.iItemId, dtStart, dtEnd, iOrderId))
+                    List<CRptOrdersDebits> sonRes = _Get(eSource, son.iInvoiceItemId, son.iItemId, dtStart, dtEnd, iOrderId);
+                    if (sonRes == null)
+                    {
+                        return null;
+                    }
+                    foreach (CRptOrdersDebits row in sonRes)
                     {
                         res.Add(row);
                     }

@@ -677,7 +677,7 @@ namespace GalvaRix.RoomsBoard
                             if (rl_Line.dtStart < rl_Line.dtEnd)
                             {
                                 rl_Line.dtStart = Convert.ToDateTime(dtNow.ToShortDateString());
-                                rl_Line.dtEnd = dtStart.AddDays(-1);
+                                rl_Line.dtEnd = rl_Line.dtStart.AddDays(-1);
                             }
                             else if (rl_Line.dtStart == rl_Line.dtEnd)
                             {

@@ -113,6 +113,10 @@ namespace GalvaRix.RoomsBoard
                     iSourceIndex = res.Item5;
                     iResStaySourceIndex = res.Item6;
                     iRsrvRoomStayNum = res.Item7;
+                    if (iRsrvRoomsLineIdSource > 0 && !Dragger.HasEdtPermission(iRoomsElementIdSource, iRsrvRoomsLineIdSource))
+                    {
+                        return;
+                    }
                 }
 
                 // Stay details come from the board cell only when the source is a real room. For a
@@ -330,9 +334,10 @@ namespace GalvaRix.RoomsBoard
                                             // When online parking succeeds, the same park is
                                             // repeated in local data so the board shows it without
                                             // a reload.
-                                            t2 = Dragger.ParkRoom(iRoomsElementIdSource, iRoomStayNum);
+                                            int tSplit = t2;
+                                            t2 = Dragger.ParkRoom(iRoomsElementIdSource, tSplit);
                                             if (t2 > 0)
-                                                Dragger.ParkRoomLocal(iRoomsElementIdSource, iRoomStayNum);
+                                                Dragger.ParkRoomLocal(iRoomsElementIdSource, tSplit);
                                         }
                                     }
 
@@ -539,7 +544,7 @@ namespace GalvaRix.RoomsBoard
                                 bHasMealsSrc = Dragger.IsVavcant(iRoomsElementIdSource, iRoomStayNum, iRoomId, dtGenerationBeginning, iTimeDifSource, iRsrvRoomsLineIdTarget, t, iTargetIndex);
                                 if (bHasMealsSrc)
                                 {
-                                    bHasMealsTgt = Dragger.IsVavcant(iRoomsElementIdSource, t, iSourceRoomId, dtResGenBeginningTarget, iTimeDifSource, iRsrvRoomsLineIdSource, iRoomStayNum, iSourceIndex);
+                                    bHasMealsTgt = Dragger.IsVavcant(iRoomsElementIdSource, t, iSourceRoomId, dtResGenBeginningTarget, iTimeDifTarget, iRsrvRoomsLineIdSource, iRoomStayNum, iSourceIndex);
                                 }
                             }
 
@@ -672,7 +677,7 @@ namespace GalvaRix.RoomsBoard
                             /****************************************************************************************************************
                             * Code 10.
                             * **************************************************************************************************************/
-                            iTimeDifSource = Convert.ToInt16((dtRoomStartSource - dtGenerationBeginning).Days + 1);
+                            iTimeDifSource = Convert.ToInt16((dtCheckIn - dtRoomStartSource).Days + 1);
                             iTimeDifTarget = Convert.ToInt16((dtResCheckInTarget - dtResGenBeginningTarget).Days + 1);
                             if (iTimeDifSource == iTimeDifTarget)
                             {
@@ -764,7 +769,7 @@ namespace GalvaRix.RoomsBoard
                                 bHasMealsSrc = Dragger.IsVavcant(iRoomsElementIdSource, iRoomStayNum, iRoomId, dtGenerationBeginning, iTimeDifSource, iRsrvRoomsLineIdTarget, t, iTargetIndex);
                                 if (bHasMealsSrc)
                                 {
-                                    bHasMealsTgt = Dragger.IsVavcant(iRoomsElementIdSource, t, iRsrvRoomsLineIdSource, dtResGenBeginningTarget, dtGenerationBeginning, iTimeDifTarget, iSourceRoomId, iRsrvRoomsLineIdTarget, iTargetIndex);
+                                    bHasMealsTgt = Dragger.IsVavcant(iRoomsElementIdSource, t, iSourceRoomId, dtResGenBeginningTarget, dtGenerationBeginning, iTimeDifTarget, iRsrvRoomsLineIdSource, iRoomStayNum, iSourceIndex);
                                 }
                             }
                             else
@@ -823,7 +828,7 @@ namespace GalvaRix.RoomsBoard
                                             return;
                                         }
                                         iRoomStayNum = Dragger.SplitRoom(iRoomsElementIdSource, iRsrvRoomStayNum, iRsrvRoomsLineIdSource, iSourceRoomId, iResStaySourceIndex, dtGenerationBeginning, iSourceIndex, iTimeDifSource, dtRoomStartTarget);
-                                        t = Dragger.SplitRoom(iRoomsElementIdTarget, iRsrvRoomStayNumTarget, iRsrvRoomsLineIdTarget, iRoomId, iResStaySourceIndex, dtResGenBeginningTarget, iTimeDifTarget, iResTargetIndex, dtRoomStartTarget);
+                                        t = Dragger.SplitRoom(iRoomsElementIdTarget, iRsrvRoomStayNumTarget, iRsrvRoomsLineIdTarget, iRoomId, iResTargetIndex, dtResGenBeginningTarget, iTargetIndex, iTimeDifTarget, dtRoomStartTarget);
 
                                         int t3 = Dragger.ExchangeBetweenRoomsByLineId(iRoomsElementIdSource, iRoomStayNum, t);
                                         Dragger.UpdReservationTryMergeRoom(iRoomsElementIdSource, iRoomStayNum, false);

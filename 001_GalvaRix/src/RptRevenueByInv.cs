@@ -142,8 +142,7 @@ namespace GalvaRix
 
 
             // The sales segment is looked up per order and cached in htOrderSalesSegment under
-            // "resItem~order". If no row is found or the order id is 0, iSalesSegment keeps the
-            // value from the previous row.
+            // "resItem~order". If no row is found or the order id is 0, iSalesSegment is 0.
             if (bIncSalesSegment == true)
             {
                try
@@ -160,6 +159,7 @@ namespace GalvaRix
                      }
                   }
 
+                  iSalesSegment = 0;
                   if (iOrderId > 0)
                   {
                      s = String.Format("{0}~{1}", iResItemId, iOrderId);
@@ -552,6 +552,7 @@ namespace GalvaRix
                            }
                         }
 
+                        iSalesSegment = 0;
                         if (iOrderId > 0)
                         {
                            s = String.Format("{0}~{1}", iResItemId, iOrderId);
@@ -584,10 +585,9 @@ namespace GalvaRix
                   if (iRefType == (Int16)eRefType_t.AddsLine || iRefType == (Int16)eRefType_t.MimushExtraLine ||
                       iRefType == (Int16)eRefType_t.PreSaleCoupon || iRefType == (Int16)eRefType_t.PrePaidExecuted)
                   {
-                     // Here the extra is fetched without a null check, so an unknown item key
-                     // throws out of the method.
+                     // An unknown item key leaves oExtra null, and the row gets a single line.
                      oExtra = _Items[iResItemId].Extras.GetExtraBy_iExtraId(Convert.ToInt32(drv["iItemInternalKey"]));
-                     if (bFindProfitCenter)
+                     if (oExtra != null && bFindProfitCenter)
                      {
                         if (oExtra.bProfitCenters == true)
                         {
@@ -674,6 +674,7 @@ namespace GalvaRix
                      line.iInvoiceId = Convert.ToInt32(drv["iInvoiceId"]);
                      line.iItemId = iInvoiceItemId;
                      line.iInvoiceInternalKey = Convert.ToInt32(drv["iInvoiceInternalKey"]);
+                     line.iSalesSegment = iSalesSegment;
 
                      cPrice1 = 0;
                      line.cVat = Convert.ToDecimal(drv["cVat"]);

@@ -115,7 +115,7 @@ namespace GalvaRix.Settings
             // failure, such as an empty list, keeps the hours as they are.
             try
             {
-                List<bxWorkersScheduler> S = this.Data.WorkersScheduler(this.ItemId, this.WorkerId, this.Start, this.End);
+                List<bxWorkersScheduler> S = this.Data.WorkersScheduler(this.ItemId, this.WorkerId, this.Start, this.End.AddDays(1));
                 DateTime Min = S.Min(s => s.dtStart), Max = S.Max(s => s.dtEnd);
                 byte H;
 
@@ -124,7 +124,7 @@ namespace GalvaRix.Settings
                 if (H < this._WorkingHoursStart)
                     this._WorkingHoursStart = H;
 
-                H = (byte)Max.Hour;
+                H = (byte)(Max.Minute > 0 || Max.Second > 0 ? Max.Hour + 1 : Max.Hour);
 
                 if (H > this._WorkingHoursEnd)
                     this._WorkingHoursEnd = H;

@@ -212,12 +212,12 @@ namespace GalvaRix.Survey
             }
         }
         /// <summary>
-        /// Needs at least four "~" parts or it throws; the ".pdf" suffix stays on the last part, so
-        /// short.Parse of SurveyId or Ver then fails.
+        /// Needs at least four "~" parts or it throws; the ".pdf" suffix is removed before the
+        /// parts are read.
         /// </summary>
         private void Set()
         {
-            string[] strArray = this.FileName.Split('~');
+            string[] strArray = (this.FileName.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase) ? this.FileName.Substring(0, this.FileName.Length - 4) : this.FileName).Split('~');
             this.Index = Convert.ToInt32(strArray[0]);
             this.Desc = strArray[1];
             this.FName = strArray[2];

@@ -120,7 +120,7 @@ namespace GalvaRix.Timing
                 {
                     _TimeStart = new DateTime(StartDay.Year, StartDay.Month, StartDay.Day, StartHour, 0, 0);
 
-                    DateTime First = Activities.Count == 0 ? _TimeStart.Value : Activities.Where(A => A.Start.Date == _TimeStart.Value.Date).ToList().Min(T => T.Start);
+                    DateTime First = Activities.Count == 0 ? _TimeStart.Value : Activities.Where(A => A.Start.Date == _TimeStart.Value.Date).Select(T => T.Start).DefaultIfEmpty(_TimeStart.Value).Min();
 
                     if (_TimeStart > First)
                         _TimeStart = new DateTime(StartDay.Year, StartDay.Month, StartDay.Day, First.Hour, 0, 0);
@@ -152,7 +152,7 @@ namespace GalvaRix.Timing
                     DateTime Last = Activities.Count == 0 ? _TimeEnd.Value : Activities.Where(A => A.Start.Date >= StartDay.Date && (A.End > EndOfDay ? EndOfDay : A.End) <= EndOfDay).ToList().Max(T => T.End > EndOfDay ? EndOfDay : T.End);
 
                     if (Last > _TimeEnd.Value)
-                        _TimeEnd = new DateTime(StartDay.Year, StartDay.Month, StartDay.Day, Last.Hour, Last.Minute, 0);
+                        _TimeEnd = Last >= EndOfDay ? EndOfDay : new DateTime(StartDay.Year, StartDay.Month, StartDay.Day, Last.Hour, Last.Minute, 0);
                 }
 
                 return _TimeEnd.Value;
@@ -373,7 +373,11 @@ namespace GalvaRix.Timing
                             // The span counts how many slots the booking covers. For example, a
                             // 90-minute booking with a 30-minute interval spans 3 rows.
                             if (Cell.Filled)
+                            {
                                 Span = (short)((Cell.End - Cell.Time).TotalMinutes / ActvInterval);
+                                if (Span > (Rows - Row))
+                                    Span = (short)(Rows - Row);
+                            }
 
                             if (Span > 1)
                             {
@@ -557,7 +561,7 @@ namespace GalvaRix.Timing
 
                     short Row = 0;
                     DateTime Time = TimeStart;
-                    while (Time < TimeEnd)
+                    while (Time < TimeEnd && Row < Rows)
                     {
                         short Col = 0;
                         foreach (ActivityType T in ActivityTypes.Values)
@@ -840,7 +844,7 @@ namespace GalvaRix.Timing
                         break;
                     }
                     // The new range swallows an existing booking whole.
-                    if (Start <= C.Time && End > C.End)
+                    if (Start <= C.Time && End >= C.End)
                     {
                         Empty = false;
                         break;
@@ -1174,7 +1178,7 @@ namespace GalvaRix.Timing
                             if (End > C.Time && End < C.End)
                                 return new Tuple<bool, List<byte>>(false, new List<byte>() { (byte)EldeTro.eConflictType_t.TakenAfter });
 
-                            if (Start < C.Time && End > C.End)
+                            if (Start < C.Time && End >= C.End)
                                 return new Tuple<bool, List<byte>>(false, new List<byte>() { (byte)EldeTro.eConflictType_t.Taken, (byte)EldeTro.eConflictType_t.TakenAfter });
                         }
                     }
@@ -1440,7 +1444,7 @@ namespace GalvaRix.Timing
                         {
                             // The same booking of this line, at the same time and activity, is not
                             // treated as a clash with itself.
-                            if (V.Start == Start && V.End == End && Board[Row, Col].Activity != null &&
+                            if (V.Start == Start && V.End == End && Row >= 0 && Col >= 0 && Board[Row, Col].Activity != null &&
                                 V.ActivityId == Board[Row, Col].Activity.ActivityId && V.Therapist.WorkerId == Wz.WorkerId && V.Mine)
                             {
                                 continue;
@@ -2224,7 +2228,7 @@ namespace GalvaRix.Timing
             if (Bulk == 0)
             {
                 List<short> Qtys = Quantities(Row, Col, Cell.Time.AddMinutes(Duration));
-                Bulk = Qtys[Qtys.Count - 1];
+                Bulk = Qtys.Count > 0 ? Qtys[Qtys.Count - 1] : 0;
 
                 short Qty = ActivityTypes.Types[Cell.BoardId].Qty;
                 if (Qty < Bulk)

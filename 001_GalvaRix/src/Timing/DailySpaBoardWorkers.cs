@@ -376,7 +376,7 @@ namespace GalvaRix.Timing
             }
 
             // Unassigned bookings of this type count against the same capacity.
-            foreach (Activity Unatt in Activities.Where(A => A.Therapist == null || A.Therapist.WorkerId == 0).ToList())
+            foreach (Activity Unatt in AllActivities.Where(A => A.Therapist == null || A.Therapist.WorkerId == 0).ToList())
             {
                 if (Bulk <= 0)
                     return new Tuple<bool, List<byte>>(false, Reasons);

@@ -26,6 +26,8 @@ namespace GalvaRix.VacancyEngine
 
         Int32 _iLast_AddsLineId_ToIgnore;
         eWorkerType_t _eLast_WorkerType;
+        short _iLast_GuideActivityId;
+        short _iLast_Ignore_Index;
 
         #region Properties
         private List<int> __Genders;
@@ -659,7 +661,7 @@ namespace GalvaRix.VacancyEngine
                 }
                 // Matrixes must be rebuilt even without a reload when the ignored line or worker
                 // type changes, because both filter which rows are counted.
-                bFill_Matrixes = bFill || iAddsLineId_ToIgnore != _iLast_AddsLineId_ToIgnore || eWorkerType != _eLast_WorkerType;
+                bFill_Matrixes = bFill || iAddsLineId_ToIgnore != _iLast_AddsLineId_ToIgnore || eWorkerType != _eLast_WorkerType || iGuideActivityId != _iLast_GuideActivityId || iIgnore_Index != _iLast_Ignore_Index;
                 #endregion
                 if (bFill || bFill_Matrixes)
                 {
@@ -678,6 +680,8 @@ namespace GalvaRix.VacancyEngine
                             // forces another attempt on the next call.
                             _iLast_AddsLineId_ToIgnore = iAddsLineId_ToIgnore;
                             _eLast_WorkerType = eWorkerType;
+                            _iLast_GuideActivityId = iGuideActivityId;
+                            _iLast_Ignore_Index = iIgnore_Index;
                         }
                     }
                 }
@@ -1057,13 +1061,13 @@ namespace GalvaRix.VacancyEngine
                 }
 
                 #region Workers Scheduler
-                // Only attendants' shifts fill the scheduled-by-gender matrix. A shift whose
-                // worker is not in _Workers throws and fails the fill.
+                // Only attendants' active shifts fill the scheduled-by-gender matrix. An active
+                // shift whose worker is not in _Workers throws and fails the fill.
                 foreach (var item in _WorkersScheduler)
                 {
                     int iGenderId = 0;
 
-                    if (_Workers[item.iWorkerId].iWorkerType == (Int32)eWorkerType_t.Attendant)
+                    if (item.bActive && _Workers[item.iWorkerId].iWorkerType == (Int32)eWorkerType_t.Attendant)
                     {
                         iGenderId = _Workers[item.iWorkerId].iGender;
                         bRetVal = InsTo_WorkersSchedulerGenderMatrix(iGenderId, item.dtStart, item.dtEnd);

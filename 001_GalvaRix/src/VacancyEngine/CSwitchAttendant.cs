@@ -58,9 +58,9 @@ namespace GalvaRix.VacancyEngine
                             bIsIgnoreWorkers = bRes;
                         }
 
-                    // If the schedule-aware check failed, vacancy is checked again ignoring the
+                    // If the schedule-aware check failed or did not run, vacancy is checked again ignoring the
                     // workers scheduler, so worker 2 may take activities outside scheduled hours.
-                    if (!bRes)
+                    if (!bIsIgnoreWorkers)
                     {
                         // The earlier Worker_Is_Busy stays in iRes even if this second check
                         // succeeds.
@@ -201,13 +201,15 @@ namespace GalvaRix.VacancyEngine
                             ClstActivities Grp = new ClstActivities(_DBInterface);
 
                             // Each activity is rewritten with worker 2; the loop continues after a
-                            // failure and only the last result is kept in bRes.
+                            // failure, which is kept in iRes.
                             foreach (bxActivities Obj in lstActvties)
                             {
                                 Obj.iWorkerId = iWorkerId_2;
 
                                 bRes = _DBInterface.InsUpdActivity(iItemId, Obj.iAddsLineId, Obj.iIndex, Obj.iActivityItemId, Obj.iActivityId, Obj.dtStart, Obj.dtEnd, Obj.iQty, Obj.iTreatId,
                                                                                             Obj.iWorkerId, Obj.sRemark, Obj.sGuestName, (byte)Obj.iGender) > 0;
+                                if (!bRes)
+                                    iRes = eVacancyEngine_RetVal_t.OTHER;
                             }
                         }
                     }

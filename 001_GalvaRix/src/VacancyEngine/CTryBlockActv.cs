@@ -57,11 +57,12 @@ namespace GalvaRix.VacancyEngine
                 }
                 if (!_Day_Activities.ContainsKey(A.dtStart.Date))
                     _Day_Activities.Add(A.dtStart.Date, _DBInterface.Activities(_iItemId, A.dtStart.Date).Where(t => t.iWorkerId == 0).ToList());
+                if (!lstTypes.Contains(A.dtStart.Date))
+                    lstTypes.Add(A.dtStart.Date);
             }
 
-            // This walks every cached day, not just the cart's days. A second call on the same
-            // instance therefore also pulls in days cached by earlier calls.
-            foreach (KeyValuePair<DateTime, List<bxActivities>> day in _Day_Activities)
+            // This walks only the cached days that appear in this cart.
+            foreach (KeyValuePair<DateTime, List<bxActivities>> day in _Day_Activities.Where(d => lstTypes.Contains(d.Key)))
             {
                 foreach (bxActivities Activity in day.Value)
                 {

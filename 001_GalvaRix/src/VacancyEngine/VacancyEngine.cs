@@ -342,6 +342,7 @@ namespace GalvaRix.VacancyEngine
         Dictionary<short, bxtblSIRoomsNames> _Rooms;
 
         DataSet _dsResLines;
+        List<CVacancyEngine_SelectedRoom> _SelectedRoomOnFrm;
 
         Dictionary<int, CVacancyNode> _RoomsMatrix = new Dictionary<int, CVacancyNode>();
         short _iLastFill_ItemId;
@@ -377,17 +378,25 @@ namespace GalvaRix.VacancyEngine
             List<CSubItemVacancy> results = new List<CSubItemVacancy>();
             Fill(iItemId, dtStart, dtCheckOut, iOrderId_ToIgnore, iReservationLineId_ToIgnore, SelectedRoomOnFrm);
 
-            foreach (bxSubItems _subItem in _SubItems.Values)
+            _SelectedRoomOnFrm = SelectedRoomOnFrm;
+            try
             {
-                // Sub-items with quantity 0 are left out of the result.
-                if (_subItem.iQty > 0)
+                foreach (bxSubItems _subItem in _SubItems.Values)
                 {
-                    // This overload skips the order to ignore and the form selections. It refills
-                    // the matrix itself, and that refill sees only what FillDataSets cached for
-                    // this range.
-                    CSubItemVacancy rslt = Get(iItemId, _subItem.iSubItemId, dtStart, dtCheckOut);
-                    results.Add(rslt);
+                    // Sub-items with quantity 0 are left out of the result.
+                    if (_subItem.iQty > 0)
+                    {
+                        // This overload refills the matrix itself with the same order, line and
+                        // form selections, and that refill sees only what FillDataSets cached for
+                        // this range.
+                        CSubItemVacancy rslt = Get(iItemId, _subItem.iSubItemId, dtStart, dtCheckOut, iOrderId_ToIgnore, iReservationLineId_ToIgnore);
+                        results.Add(rslt);
+                    }
                 }
+            }
+            finally
+            {
+                _SelectedRoomOnFrm = null;
             }
             return results;
         }
@@ -410,7 +419,7 @@ namespace GalvaRix.VacancyEngine
         public override CSubItemVacancy Get(short iItemId, int iSubItemId, DateTime dtStart, DateTime dtCheckOut, int iOrderId_ToIgnore, int iReservationLineId_ToIgnore)
         {
             CSubItemVacancy Result = new CSubItemVacancy();
-            List<CVacancyEngine_SelectedRoom> SelectedRoomOnFrm = null;
+            List<CVacancyEngine_SelectedRoom> SelectedRoomOnFrm = _SelectedRoomOnFrm;
             Fill(iItemId, iSubItemId, dtStart, dtCheckOut, iOrderId_ToIgnore, iReservationLineId_ToIgnore, SelectedRoomOnFrm);
 
             if (_SubItems.ContainsKey(iSubItemId))
@@ -537,6 +546,7 @@ namespace GalvaRix.VacancyEngine
             try
             {
                 _Matrix.Clear();
+                _RoomsMatrix.Clear();
                 bRoomAdded = FillDataSets(iItemId, iSubItemId, a_dtStart, a_dtCheckOut);
                 int iCountRecords = _dsResLines.Tables[0].Rows.Count;
                 eOverBooking_t BaseStatus = eOverBooking_t.Default_Open_CloseForOverBooking;

@@ -120,7 +120,7 @@ namespace GalvaRix
                     _sValue = "";
                 string[] s = _sValue.Split(Convert.ToChar(";"));
                 if (s.Length > 1)
-                    _sValue = value.ToString() + ";" + s[1];
+                    _sValue = value.ToString() + ";" + s[1] + (s.Length > 2 ? ";" + s[2] : "");
                 else
                     _sValue = value.ToString() + ";0";
             }
@@ -149,7 +149,7 @@ namespace GalvaRix
                     _sValue = "";
                 var s = _sValue.Split(Convert.ToChar(";"));
                 if (s.Length > 0)
-                    _sValue = s[0] + ";" + value;
+                    _sValue = s[0] + ";" + value + (s.Length > 2 ? ";" + s[2] : "");
                 else
                     _sValue = "0;" + value;
             }

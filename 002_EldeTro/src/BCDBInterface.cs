@@ -806,7 +806,7 @@ namespace EldeTro
                         break;
 
                     case 3:
-                        sCurrency = "GBS";
+                        sCurrency = "GBP";
                         break;
 
                     default:
@@ -1200,7 +1200,7 @@ namespace EldeTro
                     XResLineLine.iReservationLineId = ReservationsLineId;
                     XResLineLine.iValue = dr.IsNull("iValue") ? XResLineLine.iValue : Convert.ToInt32(dr["iValue"]);
                     XResLineLine.sValue = dr.IsNull("sValue") ? XResLineLine.sValue : dr["sValue"].ToString();
-                    XResLineLine.sValue2 = dr.IsNull("sValue2") ? XResLineLine.sValue : dr["sValue2"].ToString();
+                    XResLineLine.sValue2 = dr.IsNull("sValue2") ? XResLineLine.sValue2 : dr["sValue2"].ToString();
 
                     lst.Add(XResLineLine);
                 }

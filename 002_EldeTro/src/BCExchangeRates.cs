@@ -29,6 +29,10 @@ namespace EldeTro
 			}
 			set
 			{
+				if (_dic == null)
+				{
+					Fill();
+				}
 				if (!_dic.ContainsKey(i))
 				{
 					_dic.Add(i, 1m);

@@ -42,7 +42,7 @@ namespace EldeTro
             // old value stays.
             set {
                 string sTmp = value;
-                if (sTmp.Length == 4)
+                if (sTmp.Length == 4 && sTmp.IndexOf('/') < 0 && sTmp.IndexOf('.') < 0)
                 {
                     sTmp = sTmp.Substring(0, 2) + "/" + sTmp.Substring(2);
                 }

@@ -118,8 +118,8 @@ namespace EldeTro
             // Sunday is 0 in DayOfWeek, so on a Sunday this moves one day forward.
             dtMonday = dtMonday.AddDays(-1 * (Convert.ToInt32(m_dtDate.DayOfWeek) - 1));
             // That forward move is undone here by stepping back a week, so Sunday maps to the
-            // Monday before it. A Sunday on the last day of a month moves forward instead.
-            if (dtMonday.Month == m_dtDate.Month && dtMonday > m_dtDate)
+            // Monday before it, whichever month that falls in.
+            if (dtMonday > m_dtDate)
             {
                 dtMonday = dtMonday.AddDays(-7);
             }

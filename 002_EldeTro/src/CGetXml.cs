@@ -38,7 +38,7 @@ namespace EldeTro
 						}
 						catch
 						{
-							s = dt.Now().ToShortDateString();
+							s = row[i].ToString();
 						}
 					}
 					else if (tbl.Columns[i].DataType.ToString().IndexOf("Decimal") > -1)

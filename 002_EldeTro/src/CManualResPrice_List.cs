@@ -53,13 +53,12 @@ namespace EldeTro
         {
             // Missing trailing remarks keep their current values.
             string[] aPar = s.Split(Convert.ToChar("~"));
-            string[] aFirstPar = aPar[0].Split(Convert.ToChar("^"));
+            string[] aFirstPar = aPar[0].Length > 0 ? aPar[0].Split(Convert.ToChar("^")) : new string[0];
             foreach (string sValue in aFirstPar)
             {
                 CManualResPrice_Line oManualResPrice_Line = new CManualResPrice_Line();
                 oManualResPrice_Line.FromString(sValue);
-                // lst must already exist; it is never created here. An empty string still adds one
-                // default line.
+                // lst must already exist; it is never created here. An empty string adds no line.
                 lst.Add(oManualResPrice_Line);
             }
             if (aPar.Length > 1)

@@ -71,13 +71,14 @@ namespace EldeTro
 
         /// <summary>
         /// Replaces lst with a new list, so references to the old one are not updated. An empty
-        /// string still produces one line.
+        /// string produces an empty list.
         /// </summary>
         public void FromString(string s)
         {
             string []sA = s.Split(Convert.ToChar("~"));
             
             lst = new ArrayList();
+            if (s.Length == 0) return;
             for (int i = 0; i < sA.Length; i++)
             {
                 CMealPlanLine mpl = new CMealPlanLine();

@@ -66,7 +66,7 @@ namespace EldeTro
         }
 
         /// <summary>
-        /// This is not passed through Math.Abs, so a negative value keeps its "-" inside the digit
+        /// This is not passed through Math.Abs; the signed form takes the "-" out of the digit
         /// text before padding.
         /// </summary>
         public static string Format(decimal cValue, int iLength, bool bNoSign){
@@ -80,7 +80,7 @@ namespace EldeTro
                 return _Format(sZADField, iLength, "0");
             }
             return (cValue >= 0 ? "+" : "-") + 
-		            _Format(sZADField, iLength - 1, "0");
+		            _Format(sZADField.Replace("-", ""), iLength - 1, "0");
         }
 
         public static string Format(decimal cValue, int iLength, int iDecimalFracture){
@@ -262,7 +262,7 @@ namespace EldeTro
                     }
 
                     // When a run ends at a non-Latin character, that run is reversed back in
-                    // place. A run that reaches the very end of the string is never closed by this
+                    // place. A run that reaches the very end of the string is closed after the
                     // loop.
                     for (int i = 0; i < sValue.Length; i++){
                         if (IsEnglishLetterOrNumber(Convert.ToChar(sValue.Substring(i, 1)))){
@@ -280,6 +280,10 @@ namespace EldeTro
                             sValue = sValue.Replace("~", " ");
                             iFirstNote = iEndNote = -1;
                         }
+                    }
+                    if (iFirstNote > -1){
+                        sValue = sValue.Substring(0, iFirstNote) + _Reverse(sValue.Substring(iFirstNote));
+                        sValue = sValue.Replace("~", " ");
                     }
                 }
             }catch{
@@ -535,6 +539,9 @@ namespace EldeTro
 						break;
 					case 'י':
 						sNewValue += "_D7_99";
+						break;
+					case 'ך':
+						sNewValue += "_D7_9A";
 						break;
 					case 'כ':
 						sNewValue += "_D7_9B";

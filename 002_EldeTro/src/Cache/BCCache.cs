@@ -113,7 +113,7 @@ namespace EldeTro.Cache
             {
                 foreach (var lstCacheTable in lstCacheTables)
                 {
-                     lstCacheTable.bTrustCache = false;
+                     lstCacheTable.bTrustCache = value;
                 }
             }
         }

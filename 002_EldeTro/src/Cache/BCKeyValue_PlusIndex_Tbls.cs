@@ -184,6 +184,7 @@ namespace EldeTro.Cache
                 {
                     _Ix_dtDate[iItemId].Add(dtDate, new CCache_Index<BCDataNode<T, TKey>>());
                 }
+                _Ix_dtDate[iItemId][dtDate].LinePoiters.Clear();
                 foreach (DataRow dr in ds.Tables[0].Rows)
                 {
                     dr[1].ToString();
@@ -241,6 +242,7 @@ namespace EldeTro.Cache
                 }
 
                 if (dtPrevDate != dtDate) { Remove_Prev_Index(iItemId, TPK, dtPrevDate, dtDate); }
+                TPK.dtDate = dtDate;
 
                 // Stops the same key being listed twice when one date is loaded again.
                 if (!_bIsExistsOn_Date_Index(iItemId, PK, dtDate))

@@ -715,12 +715,18 @@ namespace EldeTro.Cache
         {
             try
             {
-                // No rows still creates a node under the key pair (PK, default(TKey2)), with a
-                // null row passed to Clean(ref T, DataRow). This keeps an empty result from
-                // triggering a new query on every call.
+                // No rows still creates an empty node for PK, with no item under it. This keeps an
+                // empty result from triggering a new query on every call.
                 if (ds.Tables[0].Rows.Count == 0)
                 {
-                    _Clean(iItemId, PK, default(TKey2), null);
+                    if (!_Data.ContainsKey(iItemId))
+                    {
+                        _Data.Add(iItemId, new Dictionary<TKey, CCache_Node<TKey2, BCDataNode2Keys<T, TKey, TKey2>>>());
+                    }
+                    if (!_Data[iItemId].ContainsKey(PK))
+                    {
+                        _Data[iItemId].Add(PK, new CCache_Node<TKey2, BCDataNode2Keys<T, TKey, TKey2>>());
+                    }
                 }
                 else
                 {
@@ -729,12 +735,33 @@ namespace EldeTro.Cache
                         _Clean(iItemId, PK, (TKey2)dr[2], dr);
                     }
                 }
+                RemoveDirty(iItemId, PK);
             }
             catch (Exception ex)
             {
                 throw ex;
             }
         }
+        private void RemoveDirty(short iItemId, TKey PK)
+        {
+            List<TKey2> lstDirty = new List<TKey2>();
+            foreach (KeyValuePair<TKey2, BCDataNode2Keys<T, TKey, TKey2>> kv in _Data[iItemId][PK].lst)
+            {
+                if (!kv.Value.bClean)
+                {
+                    lstDirty.Add(kv.Key);
+                }
+            }
+            foreach (TKey2 PK2 in lstDirty)
+            {
+                _Data[iItemId][PK].lst.Remove(PK2);
+                if (_Indx.ContainsKey(iItemId) && _Indx[iItemId].ContainsKey(PK2))
+                {
+                    _Indx[iItemId][PK2].lst.Remove(PK);
+                }
+            }
+        }
+
         protected void Clean(short iItemId, TKey PK, TKey2 PK2, System.Data.DataSet ds)
         {
             try
@@ -763,7 +790,7 @@ namespace EldeTro.Cache
             {
                 if (ds.Tables[0].Rows.Count == 0)
                 {
-                    // Mirrors the no-rows case above: the entry is stored under (default(TKey),
+                    // With no rows the entry is stored under (default(TKey),
                     // PK2) so the reverse index gains a node for PK2.
                     _Clean(iItemId, default(TKey), PK2, null);
                 }

@@ -148,7 +148,7 @@ namespace EldeTro.Cache
                     dtStart = T.Pop_dt();
                     dtEnd = T.Pop_dt();
                     iActivityItemId = T.Pop_Short();
-                    iTreatId = T.Pop_Short();
+                    iTreatId = T.Pop_Int64();
                     iWorkerId = T.Pop_Short();
                     iRoomStatus = T.Pop_Short();
                     sRemark = T.Pop_Str();

@@ -69,9 +69,8 @@ namespace EldeTro.Cache
                     iSort = dr.IsNull("iSort") ? Convert.ToInt16(0) : Convert.ToInt16(dr["iSort"]);
                     iType = dr.IsNull("iType") ? Convert.ToInt16(0) : Convert.ToInt16(dr["iType"]);
                     sDesc = dr.IsNull("sDesc") ? "" : dr["sDesc"].ToString();
-                    // iFlag is stored as int but converted through Int16, so values above 32767
-                    // throw OverflowException.
-                    iFlag = dr.IsNull("iFlag") ? Convert.ToInt32(0) : Convert.ToInt16(dr["iFlag"]);
+                    // iFlag is stored as int and converted through Int32.
+                    iFlag = dr.IsNull("iFlag") ? Convert.ToInt32(0) : Convert.ToInt32(dr["iFlag"]);
                 }
             }
             catch (Exception ce)

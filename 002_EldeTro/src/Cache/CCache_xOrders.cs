@@ -169,6 +169,9 @@ namespace EldeTro.Cache
                     this.bMonthly = dr.IsNull("bMonthly") == false && Convert.ToBoolean(dr["bMonthly"]) == true;
                     this.bPriceWithNoVat = dr.IsNull("bPriceWithNoVat") == false && Convert.ToBoolean(dr["bPriceWithNoVat"]) == true;
                     this.bPaid = dr.IsNull("bPaid") == false && Convert.ToBoolean(dr["bPaid"]) == true;
+                    // Only some order queries return bIsManualOrder, cExchangeRate_StatAuto and
+                    // sRemark2; a missing column gives the default.
+                    this.bIsManualOrder = dr.Table.Columns.Contains("bIsManualOrder") && dr.IsNull("bIsManualOrder") == false && Convert.ToBoolean(dr["bIsManualOrder"]) == true;
                     this.cAdds = dr.IsNull("cAdds") == true ? 0 : Convert.ToDecimal(dr["cAdds"]);
                     this.cAgent = dr.IsNull("cAgent") == true ? 0 : Convert.ToDecimal(dr["cAgent"]);
                     this.cAgentFixed = dr.IsNull("cAgentFixed") == true ? 0 : Convert.ToDecimal(dr["cAgentFixed"]);
@@ -178,6 +181,7 @@ namespace EldeTro.Cache
                     // A NULL exchange rate becomes 1, not 0, so amounts multiplied by it keep
                     // their value instead of dropping to zero.
                     this.cExchangeRate = dr.IsNull("cExchangeRate") == true ? 1 : Convert.ToDecimal(dr["cExchangeRate"]);
+                    this.cExchangeRate_StatAuto = !dr.Table.Columns.Contains("cExchangeRate_StatAuto") || dr.IsNull("cExchangeRate_StatAuto") == true ? 0 : Convert.ToDecimal(dr["cExchangeRate_StatAuto"]);
                     this.cPrice = dr.IsNull("cPrice") == true ? 0 : Convert.ToDecimal(dr["cPrice"]);
                     // Convert.ToInt32 rounds to the nearest even integer, so 2.5 becomes 2 and 3.5
                     // becomes 4.
@@ -230,6 +234,7 @@ namespace EldeTro.Cache
                     this.sChnlRemark = dr.IsNull("sChnlRemark") == true ? "" : dr["sChnlRemark"].ToString();
                     this.sPrivateRemark = dr.IsNull("sPrivateRemark") == true ? "" : dr["sPrivateRemark"].ToString();
                     this.sRemark = dr.IsNull("sRemark") == true ? "" : dr["sRemark"].ToString();
+                    this.sRemark2 = !dr.Table.Columns.Contains("sRemark2") || dr.IsNull("sRemark2") == true ? "" : dr["sRemark2"].ToString();
                     // Only some queries return sSeats. When the column is missing, sSeats stays as
                     // it was, null on a new record.
                     try

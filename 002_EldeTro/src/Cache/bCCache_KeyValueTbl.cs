@@ -16,10 +16,9 @@ namespace EldeTro.Cache
         protected Dictionary<short, bool> _ItemIsClean = new Dictionary<short, bool>();
         protected Dictionary<short, CCache_Locker> _Locker = new Dictionary<short, CCache_Locker>();
         /// <summary>
-        /// Shared by all iItemId values, so finding a default key under one property also affects
-        /// the zero-key short-cut in Get for every other property.
+        /// Per iItemId: whether a default-key row was seen; absent until this property has loaded.
         /// </summary>
-        bool _bZeroKeyExists = false;
+        System.Collections.Concurrent.ConcurrentDictionary<short, bool> _ZeroKeyExistsByItem = new System.Collections.Concurrent.ConcurrentDictionary<short, bool>();
         /// <summary>
         /// Stays null until the first trusted read, so the zero-key short-cut in Get stays off
         /// until then.
@@ -94,9 +93,10 @@ namespace EldeTro.Cache
             bool bCache = false;
             bool bStable = true;
             T L = default(T);
-            // Once a load has run and no zero-key row was seen, key 0 gets a fresh NewLine without
-            // touching the lock or the database.
-            if (_bFirstTime != null && IsZeroKey(PK) && !_bZeroKeyExists)
+            // Once a full load of this property has run and no zero-key row was seen, key 0 gets a
+            // fresh NewLine without touching the lock or the database.
+            bool bItemZeroKey;
+            if (_bFirstTime != null && IsZeroKey(PK) && _ZeroKeyExistsByItem.TryGetValue(iItemId, out bItemZeroKey) && !bItemZeroKey)
             {
                 return NewLine(iItemId, PK);
             }
@@ -154,9 +154,9 @@ namespace EldeTro.Cache
                         // The throw is caught, logged as 12.0, and the single-row load below still
                         // runs.
                         bHasPK = _Data[iItemId].ContainsKey(PK);
-                        if(_Data[iItemId].ContainsKey(default(TKey)))
+                        if(default(TKey) != null && _Data[iItemId].ContainsKey(default(TKey)))
                         {
-                            _bZeroKeyExists = true;
+                            _ZeroKeyExistsByItem[iItemId] = true;
                         }
                     }
                     catch (Exception e)
@@ -276,9 +276,9 @@ namespace EldeTro.Cache
                     try
                     {
                         Clean(iItemId, dsFromServer_Full);
-                        // Under the full reload the zero-key flag is overwritten by this
-                        // property's result, which can clear a value another property set.
-                        _bZeroKeyExists = _Data[iItemId].ContainsKey(default(TKey));
+                        // Under the full reload this property's zero-key flag is overwritten by
+                        // its result.
+                        _ZeroKeyExistsByItem[iItemId] = default(TKey) != null && _Data[iItemId].ContainsKey(default(TKey));
                     }
                     catch (Exception e)
                     {

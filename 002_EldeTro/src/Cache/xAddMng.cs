@@ -40,8 +40,7 @@ namespace EldeTro.Cache
         public xAddsMnged() { }
 
         /// <summary>
-        /// Copies only some fields: iPackageId, bIsPackageHeader and bClean are not copied and keep
-        /// their defaults in the new instance.
+        /// Copies the fields of the given summary into the new instance.
         /// </summary>
         public xAddsMnged(bxAddsMnged ToCopy)
         {
@@ -61,6 +60,9 @@ namespace EldeTro.Cache
             this.sTiming = ToCopy.sTiming;
             this.bCoupon = ToCopy.bCoupon;
             this.iResLineId = ToCopy.iResLineId;
+            this.iPackageId = ToCopy.iPackageId;
+            this.bIsPackageHeader = ToCopy.bIsPackageHeader;
+            this.bClean = ToCopy.bClean;
 
             this.iParentClientId = ToCopy.iParentClientId;
             this.O_iFlag = ToCopy.O_iFlag;

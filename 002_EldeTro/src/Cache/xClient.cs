@@ -54,6 +54,8 @@ namespace EldeTro.Cache
             {
                 if (dr != null)
                 {
+                    this.iClientId = dr.IsNull("iClientId") ? 0 : Convert.ToInt32(dr["iClientId"]);
+                    this.iItemId = dr.IsNull("iItemId") ? (short)0 : Convert.ToInt16(dr["iItemId"]);
                     // A null bNoVat counts as true, the opposite of bVIP below, where null counts
                     // as false.
                     this.bClientNoVat = dr.IsNull("bNoVat") || Convert.ToBoolean(dr["bNoVat"]);

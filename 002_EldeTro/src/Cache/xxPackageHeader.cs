@@ -24,11 +24,12 @@ namespace EldeTro.Cache
     {
         public xPackageHeader() { }
         /// <summary>
-        /// bVirtual is not copied, so a copy always has bVirtual false.
+        /// Copies all header fields, including bVirtual.
         /// </summary>
         public xPackageHeader(bxPackageHeader ToCopy) {
             bActive = ToCopy.bActive;
             bDynamic = ToCopy.bDynamic;
+            bVirtual = ToCopy.bVirtual;
             bWithLina = ToCopy.bWithLina;
             cRoomPrice = ToCopy.cRoomPrice;
             iExtraId = ToCopy.iExtraId;

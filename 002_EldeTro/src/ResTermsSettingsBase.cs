@@ -417,7 +417,14 @@ namespace EldeTro {
         public string sPath
         {
             get { return _sValue_0; }
-            set { _sValue_0 = value; }
+            set
+            {
+                if (_sValue_0 != value)
+                {
+                    _sValue_0 = value;
+                    _bNeedUpdate = true;
+                }
+            }
         }
 
         public eResTermsSettings_Style_t Settings

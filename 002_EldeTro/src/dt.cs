@@ -12,7 +12,7 @@ namespace EldeTro
 				DateTime dtTmp = Convert.ToDateTime(DateTime.Now.Year.ToString() + "-" + DateTime.Now.Month.ToString() + "-" + DateTime.Now.Day.ToString() + " " + DateTime.Now.ToLongTimeString());
 				if (DateTime.Now.Day != dtTmp.Day)
 				{
-					dtTmp = Convert.ToDateTime(DateTime.Now.Year.ToString() + "-" + DateTime.Now.Day.ToString() + "-" + DateTime.Now.Month.ToString());
+					dtTmp = Convert.ToDateTime(DateTime.Now.Year.ToString() + "-" + DateTime.Now.Day.ToString() + "-" + DateTime.Now.Month.ToString() + " " + DateTime.Now.ToLongTimeString());
 				}
 				dtRet = dtTmp;
 			}

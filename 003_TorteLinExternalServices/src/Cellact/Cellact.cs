@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Security;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -48,6 +49,7 @@ namespace TorteLin.External.Services.Cellact
             ZipFile.CreateFromDirectory(this.ContentPath, this.Zip);
 
             var Buffer = System.Convert.ToBase64String(System.IO.File.ReadAllBytes(this.Zip));
+            System.IO.File.Delete(this.Zip);
 
             // The whole zip goes in one chunk at offset 0. The Size field is sent as the Offset
             // element.
@@ -244,6 +246,7 @@ namespace TorteLin.External.Services.Cellact
                 ZipFile.CreateFromDirectory(this.ContentPath, this.Zip);
 
                 var Buffer = System.Convert.ToBase64String(System.IO.File.ReadAllBytes(this.Zip));
+                System.IO.File.Delete(this.Zip);
 
                 CellactChunk Chunk = new CellactChunk()
                 {
@@ -307,8 +310,8 @@ namespace TorteLin.External.Services.Cellact
     }
 
     /// <summary>
-    /// Sends one email through a stored template. Field values are placed into the XML without
-    /// escaping.
+    /// Sends one email through a stored template. Sender mail, reply-to and recipient values are
+    /// placed into the XML without escaping.
     /// </summary>
     public class CellactMail : Cellact
     {
@@ -351,7 +354,7 @@ namespace TorteLin.External.Services.Cellact
                 // RecipientMail goes into RecipientMails as raw inner XML, so it must already hold
                 // <string> elements.
                 var Body = string.Format(
-                    BodyAsText, Cellact.Username, Cellact.Password, Cellact.Company, this.SenderMail, this.SenderName, this.ReplyTo, this.RecipientMail, this.Subject, this.Template);
+                    BodyAsText, Cellact.Username, Cellact.Password, Cellact.Company, this.SenderMail, SecurityElement.Escape(this.SenderName), this.ReplyTo, this.RecipientMail, SecurityElement.Escape(this.Subject), this.Template);
 
                 Req.Content = new System.Net.Http.StringContent(Body, System.Text.Encoding.UTF8, "text/xml");
                 Req.Headers.Add("SOAPAction", "http://cellact.com/SendMail");
@@ -435,8 +438,8 @@ namespace TorteLin.External.Services.Cellact
     }
 
     /// <summary>
-    /// Sends one SMS. Text and Callback are inserted into the XML unescaped, and Callback must be
-    /// in the email-style format described above.
+    /// Sends one SMS. Callback is inserted into the XML unescaped, and must be in the email-style
+    /// format described above.
     /// </summary>
     public class CellactSms : Cellact
     {
@@ -512,7 +515,7 @@ namespace TorteLin.External.Services.Cellact
                                 <RecipientGroupsByAlias>false</RecipientGroupsByAlias>
                             </SendSMS2>
                         </soap:Body>
-                    </soap:Envelope>", Cellact.Username, Cellact.Password, Cellact.Company, Text, this.Phones.ToString(), Callback);
+                    </soap:Envelope>", Cellact.Username, Cellact.Password, Cellact.Company, SecurityElement.Escape(Text), this.Phones.ToString(), Callback);
             }
         }
 

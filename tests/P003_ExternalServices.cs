@@ -100,7 +100,7 @@ namespace Enterprise.Tests
             {
                 Assert.Equal("/dts/GetBalance", call.Path);
                 Assert.StartsWith("Request=", call.Body);
-                var req = JObject.Parse(call.Body.Substring("Request=".Length));
+                var req = JObject.Parse(WebUtility.UrlDecode(call.Body.Substring("Request=".Length)));
                 var code = (string)req["Request"]["SearchString"];
                 var json = new JObject
                 {

@@ -204,7 +204,7 @@ namespace OutsideServices
                     Reply.Body = MultiPass(sBody);
                     return;
                 case "dts":
-                    Reply.Body = new XElement(XName.Get("string", "http://tempuri.org/"), Dts(aPath[1], JObject.Parse(sBody.Substring("Request=".Length))).ToString()).ToString();
+                    Reply.Body = new XElement(XName.Get("string", "http://tempuri.org/"), Dts(aPath[1], JObject.Parse(WebUtility.UrlDecode(sBody.Substring("Request=".Length)))).ToString()).ToString();
                     return;
                 case "icmega":
                     Json(Reply, Icmega(JObject.Parse(sBody)));

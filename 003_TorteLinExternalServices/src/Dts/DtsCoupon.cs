@@ -30,7 +30,7 @@ namespace TorteLin.External.Services.Dts
             {
                 // The service reads a form field named Request, so the JSON is sent as "Request="
                 // plus the body, not as a JSON content type.
-                Req.Content = new StringContent($"Request={BodyAsJson}", Encoding.UTF8, "application/x-www-form-urlencoded");
+                Req.Content = new StringContent($"Request={Uri.EscapeDataString(BodyAsJson ?? string.Empty)}", Encoding.UTF8, "application/x-www-form-urlencoded");
 
                 using (var Clt = new HttpClient())
                 {

@@ -15,7 +15,9 @@ namespace TorteLin.External.Services.Google
         public EzCoordinates LocationToGeocode(string Location)
         {
             var geocoder = new GoogleGeocoder() { ApiKey = GoogleKey };
-            var location = geocoder.Geocode(Location).ElementAt(0);
+            var location = geocoder.Geocode(Location).FirstOrDefault();
+            if (location == null)
+                return null;
 
             return new EzCoordinates
             {

@@ -44,7 +44,7 @@ namespace TorteLin.External.Services.Hooker
                         {
                             httpClient.Timeout = OneMin;
 
-                            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
+                            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
                             try
                             {
                                 var response = httpClient.SendAsync(request).Result;

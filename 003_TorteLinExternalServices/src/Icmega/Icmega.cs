@@ -27,7 +27,7 @@ namespace TorteLin.External.Services.Icmega
             using (HttpClient httpClient = new HttpClient())
             {
                 httpClient.Timeout = Timeout;
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
                 var response = httpClient.PostAsJsonAsync(_ServiceUrl, Request).Result;
 
                 _ResponseAsString = response.Content.ReadAsStringAsync().Result; // Task<string>

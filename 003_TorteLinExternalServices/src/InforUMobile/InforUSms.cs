@@ -22,7 +22,7 @@ namespace TorteLin.External.Services.InforUMobile
 
                 using (HttpClient httpClient = new HttpClient())
                 {
-                    System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
+                    System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
                     var response = httpClient.SendAsync(request).Result;
                     var responseAsString = response.Content.ReadAsStringAsync().Result; //blocking
 

@@ -57,7 +57,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             var response = Post("GetDisclaimerFile", new StringContent(
                 string.Format("bLocalHost={0}&iItemId={1}&sToken={2}&iResItemId={3}&OrderId={4}&FileName={5}",
-                LocalHost, ItemId, Token, ResItemId, OrderId, FileName),
+                LocalHost, ItemId, Uri.EscapeDataString(Token ?? ""), ResItemId, OrderId, Uri.EscapeDataString(FileName ?? "")),
                 Encoding.UTF8, "application/x-www-form-urlencoded"));
 
             if (!Ok)

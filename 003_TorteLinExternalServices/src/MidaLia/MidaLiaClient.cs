@@ -17,7 +17,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string ClientAsJson = JsonConvert.SerializeObject(Client);
             var resp = Post("DelClient",
-                new StringContent(string.Format("ClientAsJson={0}", ClientAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("ClientAsJson={0}", System.Net.WebUtility.UrlEncode(ClientAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;

@@ -1,6 +1,7 @@
 using RalteRia.Data.Entity;
 using EldeTro;
 using Newtonsoft.Json;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -16,7 +17,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string HolidayJson = JsonConvert.SerializeObject(Holiday);
             var resp = Post("InsUpdHoliday",
-                new StringContent(string.Format("HolidayJson={0}", HolidayJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("HolidayJson={0}", WebUtility.UrlEncode(HolidayJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;

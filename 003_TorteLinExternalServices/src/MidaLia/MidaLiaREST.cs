@@ -47,11 +47,15 @@ namespace TorteLin.External.Services.MidaLia
         /// </summary>
         public async void PostAsync(string JsonContent, TimeSpan Timeout)
         {
-            using (var Http = new System.Net.Http.HttpClient())
+            try
             {
-                Http.Timeout = Timeout;
-                await Http.PostAsync(Uri, new StringContent(JsonContent, Encoding.UTF8, "application/json"));
+                using (var Http = new System.Net.Http.HttpClient())
+                {
+                    Http.Timeout = Timeout;
+                    await Http.PostAsync(Uri, new StringContent(JsonContent, Encoding.UTF8, "application/json"));
+                }
             }
+            catch { }
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using RalteRia.Data.Entity;
 using EldeTro;
 using Newtonsoft.Json;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -17,7 +18,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string RemarkAsJson = JsonConvert.SerializeObject(Remark);
             var resp = Post("InsUpdRemark",
-                new StringContent(string.Format("RemarkAsJson={0}", RemarkAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("RemarkAsJson={0}", WebUtility.UrlEncode(RemarkAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;
@@ -35,7 +36,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string RemarkAsJson = JsonConvert.SerializeObject(Remark);
             var resp = Post("InsUpdRemark",
-                new StringContent(string.Format("RemarkAsJson={0}", RemarkAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"));
+                new StringContent(string.Format("RemarkAsJson={0}", WebUtility.UrlEncode(RemarkAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"));
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;

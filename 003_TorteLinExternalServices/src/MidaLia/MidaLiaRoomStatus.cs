@@ -1,6 +1,7 @@
 using RalteRia.Data.Entity;
 using EldeTro;
 using Newtonsoft.Json;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -17,7 +18,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string RoomStatusAsJson = JsonConvert.SerializeObject(RoomStatus);
             var resp = Post("InsUpdRoomStatus",
-                new StringContent(string.Format("RoomStatusAsJson={0}", RoomStatusAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("RoomStatusAsJson={0}", WebUtility.UrlEncode(RoomStatusAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;

@@ -3,6 +3,7 @@ using RalteRia.Data.Entity;
 using RalteRia.Data.Response;
 using EldeTro;
 using Newtonsoft.Json;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -23,7 +24,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string ExchangeAsJson = JsonConvert.SerializeObject(Exchange);
             var resp = Post("UpdReservationExchangeBetweenRoomsByLineId",
-                new StringContent(string.Format("ExchangeAsJson={0}", ExchangeAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("ExchangeAsJson={0}", WebUtility.UrlEncode(ExchangeAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;
@@ -41,7 +42,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string MoveRoomAsJson = JsonConvert.SerializeObject(MoveRoom);
             var resp = Post("UpdReservationMoveRoomByLineIdMutexProtected",
-                new StringContent(string.Format("MoveRoomAsJson={0}", MoveRoomAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("MoveRoomAsJson={0}", WebUtility.UrlEncode(MoveRoomAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;
@@ -61,7 +62,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string MoveRoomAsJson = JsonConvert.SerializeObject(MoveRoom);
             var resp = Post("UpdReservationMoveRoomByLineIdMutexProtected",
-                new StringContent(string.Format("MoveRoomAsJson={0}", MoveRoomAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"));
+                new StringContent(string.Format("MoveRoomAsJson={0}", WebUtility.UrlEncode(MoveRoomAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"));
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;
@@ -80,7 +81,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string ParkRoomAsJson = JsonConvert.SerializeObject(MoveRoom);
             var resp = Post("MoveRoomToParking",
-                new StringContent(string.Format("ParkRoomAsJson={0}", ParkRoomAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("ParkRoomAsJson={0}", WebUtility.UrlEncode(ParkRoomAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;
@@ -99,7 +100,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string SplitRoomAsJson = JsonConvert.SerializeObject(Split);
             var resp = Post("UpdReservationSplitRoomMutexProtected",
-                new StringContent(string.Format("SplitRoomAsJson={0}", SplitRoomAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("SplitRoomAsJson={0}", WebUtility.UrlEncode(SplitRoomAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;
@@ -117,7 +118,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string SplitRoomAsJson = JsonConvert.SerializeObject(Split);
             var resp = Post("UpdReservationSplitRoomMutexProtected",
-                new StringContent(string.Format("SplitRoomAsJson={0}", SplitRoomAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"));
+                new StringContent(string.Format("SplitRoomAsJson={0}", WebUtility.UrlEncode(SplitRoomAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"));
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;
@@ -136,7 +137,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string MergeRoomAsJson = JsonConvert.SerializeObject(Merge);
             var resp = Post("UpdReservationTryMergeRoom",
-                new StringContent(string.Format("MergeRoomAsJson={0}", MergeRoomAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("MergeRoomAsJson={0}", WebUtility.UrlEncode(MergeRoomAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;
@@ -154,7 +155,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string MergeRoomAsJson = JsonConvert.SerializeObject(Merge);
             var resp = Post("UpdReservationTryMergeRoom",
-                new StringContent(string.Format("MergeRoomAsJson={0}", MergeRoomAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"));
+                new StringContent(string.Format("MergeRoomAsJson={0}", WebUtility.UrlEncode(MergeRoomAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"));
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;

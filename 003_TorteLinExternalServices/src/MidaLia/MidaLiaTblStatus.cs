@@ -17,7 +17,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string TableStatusAsJson = JsonConvert.SerializeObject(Status);
             var resp = Post("InsUpdtblStatus",
-                new StringContent(string.Format("TableStatusAsJson={0}", TableStatusAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("TableStatusAsJson={0}", System.Net.WebUtility.UrlEncode(TableStatusAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;

@@ -253,7 +253,7 @@ namespace Enterprise.Tests
             _Server.Answer = call =>
             {
                 Assert.Equal("/midalia/UpsertTimings", call.Path);
-                var timing = JObject.Parse(call.Body.Substring("UpsertTimingsAsJson=".Length));
+                var timing = JObject.Parse(WebUtility.UrlDecode(call.Body.Substring("UpsertTimingsAsJson=".Length)));
                 var reply = new JObject { ["iItemId"] = timing["ItemId"], ["iValue"] = ((JArray)timing["Timings"]).Count, ["eResult"] = 0 };
                 return Tuple.Create(200, new XElement(XName.Get("string", "http://www.service.example/"), reply.ToString()).ToString());
             };

@@ -1,6 +1,7 @@
 using RalteRia.Data.Entity;
 using EldeTro;
 using Newtonsoft.Json;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -37,7 +38,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string TimingAsJson = JsonConvert.SerializeObject(Timing);
             var resp = Post("UpsertTimings",
-                new StringContent(string.Format("UpsertTimingsAsJson={0}", TimingAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("UpsertTimingsAsJson={0}", WebUtility.UrlEncode(TimingAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;

@@ -21,7 +21,7 @@ namespace TorteLin.External.Services.MidaLia
             // The form field is named ReservationAsJson, although the local variable is
             // OrderAsJson.
             var resp = Post("UpsertReservation",
-                new StringContent(string.Format("ReservationAsJson={0}", OrderAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("ReservationAsJson={0}", System.Net.WebUtility.UrlEncode(OrderAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;
@@ -125,7 +125,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string CancelAsJson = JsonConvert.SerializeObject(Cancel);
             var resp = Post("CancelReservation",
-                new StringContent(string.Format("CancelAsJson={0}", CancelAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("CancelAsJson={0}", System.Net.WebUtility.UrlEncode(CancelAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;
@@ -144,7 +144,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string CancelAsJson = JsonConvert.SerializeObject(Cancel);
             var resp = Post("CancelReservation",
-                new StringContent(string.Format("CancelAsJson={0}", CancelAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"));
+                new StringContent(string.Format("CancelAsJson={0}", System.Net.WebUtility.UrlEncode(CancelAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"));
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;

@@ -55,7 +55,7 @@ namespace TorteLin.External.Services.MultiPass
                                 </tranInfo>
                             </AddTransaction>
                         </s:Body>
-                    </s:Envelope>", _Url, OrganizationID, OrganizationUserName, OrganizationPassword, CardCode, PosId, PinNumber, TranType, TranValue, TranSum, CatItems.ToString(), PosDateTime);
+                    </s:Envelope>", _Url, OrganizationID, System.Security.SecurityElement.Escape(Convert.ToString(OrganizationUserName)), System.Security.SecurityElement.Escape(Convert.ToString(OrganizationPassword)), System.Security.SecurityElement.Escape(Convert.ToString(CardCode)), PosId, PinNumber, TranType, TranValue, TranSum, CatItems.ToString(), PosDateTime);
             }
         }
 

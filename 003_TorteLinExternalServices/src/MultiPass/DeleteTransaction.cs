@@ -57,7 +57,7 @@ namespace TorteLin.External.Services.MultiPass
             EzSerializer<DeleteTransactionEnvelope> serializer = new EzSerializer<DeleteTransactionEnvelope>();
             var obj = serializer.Deserialize(response) as DeleteTransactionEnvelope;
 
-            return obj.Body.AddTransactionResponse.DeleteTransactionResult;
+            return obj?.Body?.AddTransactionResponse?.DeleteTransactionResult;
         }
     }
 

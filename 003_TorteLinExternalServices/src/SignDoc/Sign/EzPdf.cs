@@ -114,7 +114,7 @@ namespace TorteLin.External.Services.SignDoc.Sign
             set
             {
                 var Txt = new iTextSharp.text.pdf.ColumnText(_Writer.DirectContent);
-                Txt.SetSimpleColumn(0, 800, 550, 0);
+                Txt.SetSimpleColumn(0, CurrentY, CurrentX, 0);
                 Txt.RunDirection = _Writer.RunDirection;
                 Txt.AddElement(new iTextSharp.text.Paragraph(value, Font));
                 Txt.Go();

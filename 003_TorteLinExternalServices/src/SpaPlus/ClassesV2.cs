@@ -14,6 +14,8 @@ namespace TorteLin.External.Services.SpaPlus
                 var Task = System.Net.Http.HttpClientExtensions.PostAsJsonAsync(client, System.Configuration.ConfigurationManager.AppSettings["SpaPlus.Url"] ?? "https://www.vii.co.il/api/brameVo/prices.php", Push);
                 var Response = Task.Result;
                 var ResponseStr = Response.Content.ReadAsStringAsync().Result;
+                if (!Response.IsSuccessStatusCode)
+                    throw new System.Net.Http.HttpRequestException("Price push failed with status " + (int)Response.StatusCode + ": " + ResponseStr);
             }
         }
     }

@@ -272,8 +272,8 @@ namespace MidaLia
                 objDateTime.SetMonday();
 
             // From here dt_FirstDateTime is the week start on or before the first of the month.
-            // Query 17 and query 18 take it as @dtStart, so they can return lead-in days from the
-            // previous month.
+            // Query 17 and query 18 take the first of the month as @dtStart, so they return only
+            // days inside the month.
             dt_FirstDateTime = objDateTime.dtDate;
 
             Array arr_WkOrdersCount = Array.CreateInstance(typeof(int), iDays);
@@ -324,7 +324,7 @@ namespace MidaLia
 
                 sSql = sSql.Replace("@bHeadOffice", _Token.bHeadOffice ? "1" : "0");
                 sSql = sSql.Replace("@iItemId", _Token.iItemId.ToString());
-                sSql = sSql.Replace("@dtStart", dt_FirstDateTime.ToString("yyyy-MM-dd"));
+                sSql = sSql.Replace("@dtStart", dt_LastDateTime.AddMonths(-1).ToString("yyyy-MM-dd"));
                 sSql = sSql.Replace("@dtEnd", dt_LastDateTime.AddDays(0).ToString("yyyy-MM-dd"));
                 sSql = sSql.Replace("@iDeptId", iDeptId.ToString());
 
@@ -360,7 +360,7 @@ namespace MidaLia
 
                 sSql = sSql.Replace("@bHeadOffice", _Token.bHeadOffice ? "1" : "0");
                 sSql = sSql.Replace("@iItemId", _Token.iItemId.ToString());
-                sSql = sSql.Replace("@dtStart", dt_FirstDateTime.ToString("yyyy-MM-dd"));
+                sSql = sSql.Replace("@dtStart", dt_LastDateTime.AddMonths(-1).ToString("yyyy-MM-dd"));
                 sSql = sSql.Replace("@dtEnd", dt_LastDateTime.AddDays(0).ToString("yyyy-MM-dd"));
                 sSql = sSql.Replace("@iDeptId", iDeptId.ToString());
 
@@ -1205,8 +1205,8 @@ namespace MidaLia
                     xmlRoot.AppendChild(xmlChild);
 
                     xmlChild = docXml.CreateElement("dtEnd");
-                    // The Week header end is seven days past the board's own end.
-                    xml_Node = docXml.CreateTextNode(_dtEnd.AddDays(7).ToShortDateString());
+                    // The Week header end is the board's own end.
+                    xml_Node = docXml.CreateTextNode(_dtEnd.ToShortDateString());
                     xmlChild.AppendChild(xml_Node);
                     xmlRoot.AppendChild(xmlChild);
                 }

@@ -54,6 +54,8 @@ namespace MidaLia
 
         private DateTime _dtLastFill_NonScheduled = Convert.ToDateTime("2001-01-01");
         private DateTime _dtLastRepl_NonScheduled = Convert.ToDateTime("2001-01-01");
+        private DateTime _dtLastDate_NonScheduled;
+        private short _iLastDeptId_NonScheduled;
 
         public bool Fill()
         {
@@ -141,14 +143,15 @@ namespace MidaLia
                 DataView dvRoom, dvRes;
                 dvRoom = null;
                 dvRes = null;
-                // A failed query leaves its view null, so its pass adds nothing. The fill still
-                // counts as done and moves the timestamps forward.
+                // A failed query leaves its view null, so its pass adds nothing. The fill then
+                // returns false and keeps the timestamps, so the same window is read again.
                 try
                 {
                     dvRoom = bMidaLiaItemHasSubItems ? _mdb.ds(sSQLRoomExtras).Tables[0].DefaultView : null;
                 }
                 catch
                 {
+                    blnRet = false;
                 }
                 try
                 {
@@ -156,7 +159,7 @@ namespace MidaLia
                 }
                 catch
                 {
-
+                    blnRet = false;
                 }
 
                 short iNewItemId, iNewIndex;
@@ -299,11 +302,14 @@ namespace MidaLia
                 }
                 // A forced load does not move the replication mark, so the next unforced call
                 // still compares against the last unforced reload.
-                if (!bForceLoad)
+                if (blnRet)
                 {
-                    _dtLastRepl = dtNow;
+                    if (!bForceLoad)
+                    {
+                        _dtLastRepl = dtNow;
+                    }
+                    _dtLastFill = dtNow;
                 }
-                _dtLastFill = dtNow;
             }
             catch (Exception)
             {
@@ -493,9 +499,9 @@ namespace MidaLia
                             line.iDeptId = activtyInfo.iDeptId;
                         }
                         catch { line.iDeptId = 5; } //Services
-                        // This is only the minutes part of the duration, not the total. For
-                        // example, 1h30 gives 30.
-                        line.iHourDiff = Convert.ToInt16((actv.dtEnd - actv.dtStart).Minutes);
+                        // This is the whole hours of the duration, as the query's datediff(hh)
+                        // gives in Fill. For example, 2h gives 2.
+                        line.iHourDiff = Convert.ToInt16(Math.Floor((actv.dtEnd - actv.dtStart).TotalHours));
                         line.iLineType = orders.iLineType;
                         line.iOrderId = orders.iOrderId;
                         line.iQty = actv.iQty;
@@ -708,8 +714,8 @@ namespace MidaLia
         }
 
         /// <summary>
-        /// This returns the unscheduled set, reloaded only when replication has moved past the last
-        /// reload. Until the first successful reload, it can return null.
+        /// This returns the unscheduled set, reloaded when replication has moved past the last
+        /// reload or the date or department differs. Until the first successful reload, it can return null.
         /// </summary>
         public DataSet dvNotScheduled(bool bHeadOffice, short iItemId, DateTime dtDate, short iDeptId)
         {
@@ -725,7 +731,7 @@ namespace MidaLia
 
             }
 
-            if (!(dtReplAll > _dtLastRepl_NonScheduled))
+            if (!(dtReplAll > _dtLastRepl_NonScheduled) && dtDate == _dtLastDate_NonScheduled && iDeptId == _iLastDeptId_NonScheduled)
             {
                 return _ds_NonScheduled;
             }
@@ -762,6 +768,8 @@ namespace MidaLia
                 }
             }
             _dtLastFill_NonScheduled = _dtLastRepl_NonScheduled = dtNow;
+            _dtLastDate_NonScheduled = dtDate;
+            _iLastDeptId_NonScheduled = iDeptId;
             return _ds_NonScheduled;
         }
         #endregion

@@ -53,9 +53,9 @@ namespace MidaLia
             {
                 Service = new CWebService(_Token);
             }
-            _DBInterface = new CDBInterface(_mdb, Service);
-
             _mdb = new CMdb(_Settings.Token, _Settings.sLogFilePath);
+
+            _DBInterface = new CDBInterface(_mdb, Service);
             InitVars();
 
             Service = new CWebService(_Settings.Token);
@@ -460,16 +460,16 @@ namespace MidaLia
                 if (Exists(sInsert_))
                 {
                     sUpdate_ = sUpdate_.Replace("\0", "");
-                    bStatus = _mdb.ExecuteSQL(sUpdate_);
-                    if (bStatus == false) {
+                    if (_mdb.ExecuteSQL(sUpdate_) == false) {
+                        bStatus = false;
                         CLogger.LogErr(sUpdate_);
                     }
                 }
                 else
                 {
                     sInsUpd_ = sInsUpd_.Replace("\0", "");
-                    bStatus = _mdb.ExecuteSQL(sInsUpd_);
-                    if (bStatus == false) {
+                    if (_mdb.ExecuteSQL(sInsUpd_) == false) {
+                        bStatus = false;
                         CLogger.LogErr(sInsUpd_);
                     }
                 }
@@ -819,7 +819,8 @@ namespace MidaLia
                 iLoopCounter = 0;
 
                 iRows = Convert.ToInt32(_mdb.ExecuteScaler("SELECT count(iClientId) FROM Clients WHERE iItemId = " + _Settings.Token.iItemId.ToString()));
-                iOffLineOrderId = Convert.ToInt32(_mdb.ExecuteScaler("SELECT MIN(iClientId) FROM Clients WHERE iItemId = " + _Settings.Token.iItemId.ToString()));
+                string sMinClientId = _mdb.ExecuteScaler("SELECT MIN(iClientId) FROM Clients WHERE iItemId = " + _Settings.Token.iItemId.ToString());
+                iOffLineOrderId = (sMinClientId == "") ? 0 : Convert.ToInt32(sMinClientId);
 
                 while ((0 < iOffLineOrderId) && bStatus == true)
                 {
@@ -950,7 +951,7 @@ namespace MidaLia
                         }
                         else
                         {
-                            sSQL = "select distinct(iOrderId) from Reservations where iLineType = 0 and bOnline = 0 and iLineStatus = 1 and dtEnd > '@dtDate'";
+                            sSQL = "select distinct(iOrderId) from Reservations where iLineType = 0 and bOnline = 0 and iLineStatus = 1 and dtEnd > '@dtDate' and iItemId = @iItemId";
                             sSQL = sSQL.Replace("@iItemId", _Settings.Token.iItemId.ToString());
                             sSQL = sSQL.Replace("@dtDate", dt.Now().AddMonths(-120).ToShortDateString());
 

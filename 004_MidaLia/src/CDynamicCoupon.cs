@@ -2,6 +2,7 @@ using EldeTro;
 using EZdb;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 
@@ -63,7 +64,7 @@ namespace MidaLia
                     // A coupon stored locally always starts with status 1.
                     sSQL = sSQL.Replace("@iStatus",             "1");
                     sSQL = sSQL.Replace("@iGuestClientId",      this.iGuestClientId.ToString());
-                    sSQL = sSQL.Replace("@cValue",              this.cValue.ToString());
+                    sSQL = sSQL.Replace("@cValue",              this.cValue.ToString(CultureInfo.InvariantCulture));
                     sSQL = sSQL.Replace("@dtValidEnd",          this.dtValidEnd.ToString("yyyy-MM-dd"));
                     sSQL = sSQL.Replace("@dtCreated",           this.dtCreated.ToString("yyyy-MM-dd HH:mm:ss"));
                     sSQL = sSQL.Replace("@iCreatedBy",          this.iCreatedBy.ToString());
@@ -91,6 +92,7 @@ namespace MidaLia
                     sSQL = sSQL.Replace("@iCouponInternalKey", this.iCouponInternalKey.ToString());
 
                     bOK = _mdb.ExecuteSQL(sSQL);
+                    if (!bOK) iCouponInternalKey = 0;
 
 
                     // Extras are written only when the header row was inserted. They share its
@@ -141,9 +143,9 @@ namespace MidaLia
                             CouponExtra = lstCouponExtras[iExtras];
                             // Convert.ToInt16 throws once the index or quantity is above 32767.
                             // The catch below then turns that into a key of 0.
-                            bOK = _Service.InsUpdCouponLinesLines(this.iCouponItemId, this.iCouponInternalKey, Convert.ToInt16(iExtras), CouponExtra.iExtraItemId, CouponExtra.iExtraId, Convert.ToInt16(CouponExtra.iQty), CouponExtra.bIsPackageHeader, CouponExtra.bPackageWithLina, CouponExtra.bIsPackageLine) > 0;
+                            bOK &= _Service.InsUpdCouponLinesLines(this.iCouponItemId, this.iCouponInternalKey, Convert.ToInt16(iExtras), CouponExtra.iExtraItemId, CouponExtra.iExtraId, Convert.ToInt16(CouponExtra.iQty), CouponExtra.bIsPackageHeader, CouponExtra.bPackageWithLina, CouponExtra.bIsPackageLine) > 0;
                         }
-                        // Only the last extra's result is checked here. When it failed, the caller
+                        // Every extra's result is checked here. When any failed, the caller
                         // gets 0 even though the header row was already sent.
                         if (!bOK)
                         {

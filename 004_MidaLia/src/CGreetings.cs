@@ -429,9 +429,17 @@ namespace MidaLia
                                 Dictionary<int, bool> hashPackageSms = new Dictionary<int, bool>();
                                 for (int i = 0; i < dvData.Count; i++)
                                 {
-                                    // Unlike the range scan above, iLang is read here without a
-                                    // fallback.
-                                    Int16 iRowLang = Convert.ToInt16(dvData[i]["iLang"]);
+                                    // As in the range scan above, a missing or non-numeric iLang
+                                    // falls back to the token language.
+                                    Int16 iRowLang;
+                                    try
+                                    {
+                                        iRowLang = Convert.ToInt16(dvData[i]["iLang"]);
+                                    }
+                                    catch
+                                    {
+                                        iRowLang = Convert.ToInt16(Token.iLang);
+                                    }
                                     int iPackageParentLineId = 0;
 
                                     try

@@ -623,6 +623,7 @@ namespace MidaLia
                             #endregion
                         }
                         // Amounts and quantities are summed for every row with the same key.
+                        if (!l_dic.ContainsKey(sKey)) continue;
                         objRpsRow = l_dic[sKey];
 
                         dVal = Convert.ToDecimal(dr["cExtras"]);
@@ -700,6 +701,7 @@ namespace MidaLia
                                 } 
                                 #endregion
                             }
+                            if (!l_dic.ContainsKey(sKey)) continue;
                             objRpsRow = l_dic[sKey];
 
                             decimal cSumHayav = Convert.ToDecimal(dr["cSumHayav"]);
@@ -876,9 +878,10 @@ namespace MidaLia
                         if (iIterator > -1)
                         {
                             node = xmlDoc.CreateElement("iItemsInDept");
-                            text = xmlDoc.CreateTextNode(iInnerCnt.ToString());
+                            text = xmlDoc.CreateTextNode((iInnerCnt - 1).ToString());
                             node.AppendChild(text);
                             root2.AppendChild(node);
+                            iInnerCnt = 1;
                         }
 
                         iIterator = Convert.ToInt32(dr["iExtraType"]);
@@ -963,10 +966,10 @@ namespace MidaLia
                 if (root2 != null)
                 {
                     node = xmlDoc.CreateElement("iItemsInDept");
+                    text = xmlDoc.CreateTextNode(iInnerCnt.ToString());
+                    node.AppendChild(text);
+                    root2.AppendChild(node);
                 }
-                text = xmlDoc.CreateTextNode(iInnerCnt.ToString());
-                node.AppendChild(text);
-                root2.AppendChild(node);
 
                 res = xmlDoc.OuterXml;
             }  // end of try

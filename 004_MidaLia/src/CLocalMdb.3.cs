@@ -634,11 +634,11 @@ public static partial class CLocalMdb {
             rootNode.AppendChild(text3c);
             row.AppendChild(rootNode);
 
-            // The quantity totals add iDefaultQty, while the amounts use cCost × iStock. For
+            // The quantity totals add iStock, while the amounts use cCost × iStock. For
             // example, cost 5 with stock 3 adds 15 to the amount.
-            iTotalQty += count.iDefaultQty;
+            iTotalQty += (Int16)count.iStock;
             cTotalAmount += Convert.ToDecimal(count.cCost * count.iStock);
-            iSubDeptQty += count.iDefaultQty;
+            iSubDeptQty += (Int16)count.iStock;
             cSubDeptAmount += Convert.ToDecimal(count.cCost * count.iStock);
           }
 

@@ -144,9 +144,9 @@ namespace MidaLia
                             break;
                         
                         case "iPersons":
-                            // A null adults count adds -1 to the sum, so the row is flagged for
+                            // Any null adults count makes the result -1, so the row is flagged for
                             // the per-order count reload below.
-                            sQuery1 += ", sum(case when R.iAdults is null then -1 else R.iAdults end + case when R.iChilds is null then 0 else R.iChilds end + case when R.iInfants is null then 0 else R.iInfants end) as iPersons";
+                            sQuery1 += ", case when sum(case when R.iAdults is null then 1 else 0 end) > 0 then -1 else sum(case when R.iAdults is null then 0 else R.iAdults end + case when R.iChilds is null then 0 else R.iChilds end + case when R.iInfants is null then 0 else R.iInfants end) end as iPersons";
                             bIncludeSelfCustFlds = true;
                             break;
                         case "iAdults":
@@ -396,9 +396,8 @@ namespace MidaLia
                             sQuery1 = sQuery1.Substring(0, iLastComma); 
                             break;
                         case "iBoardBase":
-                            // When the room has a board base, this yields null rather than the
-                            // room value.
-                            sQuery1 += "case when R.iBoardBase is null or R.iBoardBase = 0 then O.iBoardBase end as iBoardBase";
+                            // When the room has a board base, this yields the room value.
+                            sQuery1 += "case when R.iBoardBase is null or R.iBoardBase = 0 then O.iBoardBase else R.iBoardBase end as iBoardBase";
                             break;
                         // Nights are counted inclusively per room line. For example, dtStart 1st
                         // and dtEnd 3rd gives 3.

@@ -37,6 +37,7 @@ namespace MidaLia
             try
             {
                 DataSet Agents = null;
+                short iAgentsItemId = 0;
                 sSQL = _mdb.SQLQuery("ClientSMSList");
                 sSQL = sSQL.Replace("@bHeadOffice", bHeadOffice ? "1" : "0");
                 sSQL = sSQL.Replace("@dtDate", _now.ToString("yyyy-MM-dd"));
@@ -170,14 +171,15 @@ namespace MidaLia
                                         // since we can't change webservice to send package ids instead of courses
                                         foreach (DataRow r in ds.Tables[0].Rows)
                                         {
-                                            // The Agents table is read once per call and reused
-                                            // for every later row and category.
-                                            if (Agents == null)
-                                            {
-                                                Agents = _mdb.ds(string.Format("SELECT iAgentId, iItemId, iAgentType FROM Agents WHERE iItemId = {0}", iItemId));
-                                            }
                                             short iParentItemId = Convert.ToInt16(r["iParentItemId"]);
                                             int iAgentId = Convert.ToInt32(r["iAgentId"]);
+                                            // The Agents table is read once per parent item and
+                                            // reused for later rows and categories.
+                                            if (Agents == null || iAgentsItemId != iParentItemId)
+                                            {
+                                                Agents = _mdb.ds(string.Format("SELECT iAgentId, iItemId, iAgentType FROM Agents WHERE iItemId = {0}", iParentItemId));
+                                                iAgentsItemId = iParentItemId;
+                                            }
                                             if (Agents == null) break;
                                             foreach (DataRow rr in Agents.Tables[0].Rows)
                                             {

@@ -187,6 +187,7 @@ namespace MidaLia
                 catch { }
                 sb.Append(dsAdds1.GetXml().Replace("NewDataSet", "DailyServicies"));
             }
+            short iItemIdRequested = iItemId;
             sb.Append("<CheckIn>");
             if (ds != null)
             {
@@ -266,7 +267,7 @@ namespace MidaLia
                                     sb.Append("<sAdds>" + EldeTro.CStr.ParseXmlCompitible(sDesc) + "</sAdds>");
                                     sb.Append("<iQty>" + dr["iQty1"].ToString() + "</iQty>");
                                     sb.Append("<iChildsQty>" + dr["iChildsQty"].ToString() + "</iChildsQty>");
-                                    sb.Append("<sRemark>" + dr["sRemark"].ToString() + "</sRemark>");
+                                    sb.Append("<sRemark>" + EldeTro.CStr.ParseXmlCompitible(dr["sRemark"].ToString()) + "</sRemark>");
                                     sb.Append("<dtValue>" + dr["dtValue"].ToString() + "</dtValue>");
                                     sb.Append("</Add>");
                                 }
@@ -345,6 +346,7 @@ namespace MidaLia
             }
         
             sb.Append("</CheckIn>");
+            iItemId = iItemIdRequested;
 
             ds = _mdb.dsDailyRpt_CheckOutList(bHeadOffice, iItemId, x, dtDate);
             sb.Append(ds.GetXml().Replace("NewDataSet", "CheckOut"));
@@ -403,7 +405,7 @@ namespace MidaLia
                     sb.Append("<Notice>");
                     sb.Append("<iItemId>" + dr["iItemId"].ToString() + "</iItemId>");
                     sb.Append("<iNoticeId>" + dr["iNoticeId"].ToString() + "</iNoticeId>");
-                    sb.Append("<sText>" + dr["sText"].ToString() + "</sText>");
+                    sb.Append("<sText>" + EldeTro.CStr.ParseXmlCompitible(dr["sText"].ToString()) + "</sText>");
                     sb.Append("<iOrderId>" + dr["iOrderId"].ToString() + "</iOrderId>");
                     sb.Append("<iOrderType>" + dr["iOrderType"].ToString() + "</iOrderType>");
                     sb.Append("<iLineType>" + dr["iOrderType"].ToString() + "</iLineType>");
@@ -466,7 +468,7 @@ namespace MidaLia
                         {
                             ssb +="<FreeRoom>";
                             ssb += "<iRoomSort>" + room.iRoomId.ToString() + "</iRoomSort>";
-                            ssb += "<sRoomName>" + si.sName + " - " + room.sRoomName + "</sRoomName>";
+                            ssb += "<sRoomName>" + EldeTro.CStr.ParseXmlCompitible(si.sName + " - " + room.sRoomName) + "</sRoomName>";
                             ssb +="</FreeRoom>";
                         }
                     }
@@ -519,7 +521,7 @@ namespace MidaLia
                 DataSet dsHist = mdb.ds(sql);
                 if (dsHist == null || dsHist.Tables.Count == 0 || dsHist.Tables[0].Rows.Count == 0)
                 {
-                    return ds;
+                    continue;
                 }
                 CClientLight cl = new CClientLight(Token.iParentItemId, new EZdb.CDBInterface(mdb));
                 cl.iClientId = Convert.ToInt32(dsHist.Tables[0].Rows[0]["iClientId"]);

@@ -1102,9 +1102,8 @@ namespace MidaLia
                     Extra.bActive = Convert.ToBoolean(dr["bActive"]);
                     Extra.cCost = Convert.ToDecimal(dr["cCost"]);
                     Extra.bCostOnly = Convert.ToBoolean(dr["bCostOnly"]);
-                    // cCost is assigned twice, and the second assignment, from
-                    // cPropertyOwnerPercent, is the value that is sent.
-                    Extra.cCost = Convert.ToDecimal(dr["cPropertyOwnerPercent"]);
+                    // cPropertyOwnerPercent is sent in its own field, apart from cCost.
+                    Extra.cPropertyOwnerPercent = Convert.ToDecimal(dr["cPropertyOwnerPercent"]);
                     Extra.iActivityDefaultDuiration = Convert.ToInt16(dr["iActivityDefaultDuiration"]);
                     Extra.bCPI = Convert.ToBoolean(dr["bCPI"]);
                     Extra.bTuristNoVat = Convert.ToBoolean(dr["bTuristNoVat"]);

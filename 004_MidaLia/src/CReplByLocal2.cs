@@ -698,9 +698,8 @@ namespace MidaLia
                     bRes = _mdb.ExecuteSQL(strSql);
                 }
 
-                // Invoice lines are matched by iRefId = 1 and also by iRefId = old key, so rows
-                // change only when both hold.
-                strSql = string.Format(@"UPDATE InvoiceLines set iRefId = {2} where iItemId = {0} and iRefId = 1 and iResItemId = {3} and iRefId = {1}",
+                // Invoice lines are matched by iRefType = 1 and by iRefId = old key.
+                strSql = string.Format(@"UPDATE InvoiceLines set iRefId = {2} where iItemId = {0} and iRefType = 1 and iResItemId = {3} and iRefId = {1}",
                     _Token.GetItem(iItemId).iInvoiceItemId, iOldKey, iNewKey, iItemId);
                 if (bRes)
                 {
@@ -800,8 +799,8 @@ namespace MidaLia
                     bRes = _mdb.ExecuteSQL(strSql);
                 }
 
-                // Invoice lines are matched by iRefId = 2 and also by iRefId = old key.
-                strSql = string.Format(@"UPDATE InvoiceLines set iRefId = {2} where iItemId = {0} and iRefId = 2 and iResItemId = {3} and iRefId = {1}",
+                // Invoice lines are matched by iRefType = 2 and by iRefId = old key.
+                strSql = string.Format(@"UPDATE InvoiceLines set iRefId = {2} where iItemId = {0} and iRefType = 2 and iResItemId = {3} and iRefId = {1}",
                     _Token.GetItem(iItemId).iInvoiceItemId, iOldKey, iNewKey, iItemId);
                 if (bRes)
                 {

@@ -561,6 +561,7 @@ namespace MidaLia
                     return false;
                 }
 
+                bRet = false;
                 bRet = CReservationMgr.CancelReservaion(iItemId, _Token, _mdb, eLineType, iOrderId, null);
                 if (bRet)
                 {

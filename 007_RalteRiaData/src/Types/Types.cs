@@ -783,10 +783,9 @@ namespace RalteRia.Data.Types {
             bIsMeal = f.Pop_Bool();
             sName = f.Pop_Str();
             sSelectedTiming = f.Pop_Str();
-            // Read as short but written from an int, so the reader must keep this width in step
-            // with the writer.
-            iPriceCategoryId = f.Pop_Short();
-            iParentDeptId = f.Pop_Short();
+            // Read at the int width they are written with.
+            iPriceCategoryId = f.Pop_Int();
+            iParentDeptId = f.Pop_Int();
             dtStart = f.Pop_dt();
         }
     }

@@ -147,7 +147,7 @@ namespace GarbeZa
 		}
 
 		/// <summary>
-		/// Replaces the list. An empty string still produces one line, and its parse then throws.
+		/// Replaces the list. An empty string produces an empty list.
 		/// </summary>
 		public void FromString(string s)
 		{
@@ -155,6 +155,7 @@ namespace GarbeZa
 			ss = s.Split(Convert.ToChar("~"));
 
 			lst = new ArrayList();
+			if(s.Length == 0) return;
 			for(int i = 0; i < ss.Length; i ++)
 			{
 				CMealPlanLine oMPL = new CMealPlanLine();

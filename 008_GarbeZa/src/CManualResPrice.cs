@@ -64,13 +64,13 @@ namespace GarbeZa
 		}
 
 		/// <summary>
-		/// Appends to lst without clearing it, and lst must already exist. An empty line part still
-		/// adds one default line.
+		/// Appends to lst without clearing it, and lst must already exist. An empty line part adds
+		/// no line.
 		/// </summary>
 		public void FromString(string s)
 		{
 			string[] ssMain = s.Split(Convert.ToChar("~"));
-			string[] ss = ssMain[0].Split(Convert.ToChar("^"));
+			string[] ss = ssMain[0].Length > 0 ? ssMain[0].Split(Convert.ToChar("^")) : new string[0];
 			foreach(string sss in ss)
 			{
 				CManualResPrice_Line oMRPL = new CManualResPrice_Line();

@@ -50,12 +50,12 @@ namespace GarbeZa.MyClasses
                         try
                         {
                             // Date and short time in the current culture. Values that cannot be
-                            // converted, such as DBNull, fall back to today's date.
+                            // converted, such as DBNull, keep their own text.
                             s = Convert.ToDateTime(Row[i]).ToShortDateString() + " " + Convert.ToDateTime(Row[i]).ToShortTimeString();
                         }
                         catch
                         {
-                            s = dt.Now().ToShortDateString();
+                            s = Row[i].ToString();
                         }
                     }
                     else

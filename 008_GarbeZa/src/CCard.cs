@@ -24,7 +24,7 @@ namespace GarbeZa
                 string sInVal = value;
                 // A four-character value with no separator is split after two characters, for
                 // example "1215" becomes "12/15".
-                if (sInVal.Length == 4)
+                if (sInVal.Length == 4 && sInVal.IndexOf('/') < 0 && sInVal.IndexOf('.') < 0)
                 {//1215
                     sInVal = sInVal.Substring(0, 2) + "/" + sInVal.Substring(2);
                 }

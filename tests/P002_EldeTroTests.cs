@@ -24,6 +24,13 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Format_NegativeAmountWithSign_HasItsSignOnlyInFront()
+        {
+            Assert.Equal("-0001250", CStr.Format(-12.5m, 8, false));
+            Assert.Equal("+0001250", CStr.Format(12.5m, 8, false));
+        }
+
+        [Fact]
         public void ParseXmlCompitible_EscapesForXml()
         {
             Assert.Equal("a &amp; b &lt;c&gt;", CStr.ParseXmlCompitible(" a & b <c> "));
@@ -203,6 +210,74 @@ namespace Enterprise.Tests
             Assert.Equal(120M, e.GetChildPrice(2, 0, sat.AddDays(1), iSat));
             Assert.Equal(130M, e.GetPrice(1, 0, sat, iSat));
             Assert.Equal(100M, e.GetPrice(1, 0));
+        }
+    }
+
+    public class P002_SavedTexts
+    {
+        [Fact]
+        public void Activity_RestoredFromItsText_KeepsALongTreatIdAndTheFieldsAfterIt()
+        {
+            var A = new EldeTro.Cache.xActivities { iItemId = 1, iAddsLineId = 5, dtStart = new DateTime(2026, 5, 10, 11, 0, 0), dtEnd = new DateTime(2026, 5, 10, 12, 0, 0),
+                iTreatId = 70000, iWorkerId = 7, sRemark = "late", sGuestName = "Ruth Cohen" };
+            var B = new EldeTro.Cache.xActivities();
+            B.FromString(A.ToString());
+            Assert.Equal(70000L, B.iTreatId);
+            Assert.Equal((short)7, B.iWorkerId);
+            Assert.Equal("Ruth Cohen", B.sGuestName);
+        }
+
+        [Fact]
+        public void ManualPriceList_SavedWithoutLines_ReloadsWithoutLines()
+        {
+            var L = new CManualResPrice_List { lst = new ArrayList(), sGroupName = "Choir" };
+            var Back = new CManualResPrice_List { lst = new ArrayList() };
+            Back.FromString(L.ToString());
+            Assert.Empty(Back.lst);
+            Assert.Equal("Choir", Back.sGroupName);
+        }
+    }
+
+    /// <summary>
+    /// The caches of 002 as the program builds them (GalvaRix.Cache.CCache) over a local database.
+    /// </summary>
+    public class P002_Caches : IDisposable
+    {
+        readonly string _sDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "P002_Caches_" + Guid.NewGuid().ToString("N")) + System.IO.Path.DirectorySeparatorChar;
+        readonly EZdb.CMdb _mdb;
+        readonly EZdb.CDBInterface _dbi;
+        readonly GalvaRix.Cache.CCache _Cache;
+
+        public P002_Caches()
+        {
+            _mdb = Shared.LocalDb(new EZMisc.CInfoToken { sDataDir = _sDir, iItemId = 1 });
+            _dbi = new EZdb.CDBInterface(_mdb);
+            _Cache = new GalvaRix.Cache.CCache(_dbi);
+            _dbi.Cache = _Cache;
+        }
+
+        public void Dispose()
+        {
+            _mdb.Dispose();
+            try { System.IO.Directory.Delete(_sDir, true); } catch { }
+        }
+
+        [Fact]
+        public void MealsPlan_OfALineWithoutPlan_HasNoLines()
+        {
+            Assert.Empty(_dbi.MealsPlan(1, 77));
+        }
+
+        [Fact]
+        public void CleaningsLines_ALineCancelledAndMarkedDirty_IsGoneFromItsDay()
+        {
+            DateTime dt = DateTime.Today.AddDays(1);
+            Shared.Ins(_mdb, "CleaningsLines", "iItemId", (short)1, "iLineId", 3, "dtDate", dt, "iLineStatus", 1, "iRoomId", 101, "iCleanId", 1);
+            Assert.Single(_dbi.CleaningsLines(1, dt));
+
+            Assert.True(_mdb.ExecuteSQL("update CleaningsLines set iLineStatus = 0 where iLineId = 3"));
+            _Cache.CleaningsLines.MarkDirty(1, 3, dt);
+            Assert.Empty(_dbi.CleaningsLines(1, dt));
         }
     }
 

@@ -790,9 +790,16 @@ namespace EldeTro.Cache
             {
                 if (ds.Tables[0].Rows.Count == 0)
                 {
-                    // With no rows the entry is stored under (default(TKey),
-                    // PK2) so the reverse index gains a node for PK2.
-                    _Clean(iItemId, default(TKey), PK2, null);
+                    // With no rows the reverse index gains an empty node for PK2, with no item
+                    // under it.
+                    if (!_Indx.ContainsKey(iItemId))
+                    {
+                        _Indx.Add(iItemId, new Dictionary<TKey2, CCache_Node<TKey, BCDataNode2Keys<T, TKey, TKey2>>>());
+                    }
+                    if (!_Indx[iItemId].ContainsKey(PK2))
+                    {
+                        _Indx[iItemId].Add(PK2, new CCache_Node<TKey, BCDataNode2Keys<T, TKey, TKey2>>());
+                    }
                 }
                 else
                 {

@@ -248,6 +248,30 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Cellact_CompactMail_LeavesNoZip_AndSameInstanceSendsChangedHtml()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "p003-" + Guid.NewGuid());
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "mail.htm"), "<html>hello " + Guid.NewGuid() + "</html>");
+            _Server.Answer = call => Tuple.Create(200, "<ok/>");
+            var zipsBefore = Directory.GetFiles(Directory.GetCurrentDirectory(), "*.zip").Length;
+            try
+            {
+                var mail = new CellactCompact { ContentPath = dir, FileName = "mail.htm", SenderMail = "s@h.il", RecipientMail = "<string>r@h.il</string>", Subject = "Welcome" };
+                Assert.True(mail.SendMail(), mail.Error);
+                Assert.Equal(zipsBefore, Directory.GetFiles(Directory.GetCurrentDirectory(), "*.zip").Length);
+
+                File.WriteAllText(Path.Combine(dir, "mail.htm"), "<html>changed " + Guid.NewGuid() + "</html>");
+                Assert.True(mail.SendMail(), mail.Error);
+                Assert.Equal(2, _Server.Calls.Count(c => c.SoapAction == "http://cellact.com/AppendChunk"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void MidaLia_UpsertTimings_ReadsWrappedJson_AndFailureGivesUnknownError()
         {
             _Server.Answer = call =>

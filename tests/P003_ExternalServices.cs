@@ -295,6 +295,26 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void MidaLia_UpsertTimings_RemarkWithAmpersandAndPlusArrivesWhole()
+        {
+            // The vendor's Service.asmx reads form fields URL-decoded, as the central server does.
+            string remark = null;
+            _Server.Answer = call =>
+            {
+                var timing = JObject.Parse(WebUtility.UrlDecode(call.Body.Substring("UpsertTimingsAsJson=".Length)));
+                remark = (string)timing["Timings"][0]["Remark"];
+                var reply = new JObject { ["iItemId"] = timing["ItemId"], ["iValue"] = 1, ["eResult"] = 0 };
+                return Tuple.Create(200, new XElement(XName.Get("string", "http://www.service.example/"), reply.ToString()).ToString());
+            };
+
+            var timings = new UpsertTiming { ItemId = 5, Timings = new List<InsUpdTiming> { new InsUpdTiming { Remark = "Dana & Tom, 2+1 towels, 50% off" } } };
+            var ok = new MidaLiaTiming().Upsert(timings, CancellationToken.None);
+
+            Assert.Equal(RalteRia.Data.Response.eUpdResError_t.Success, ok.eResult);
+            Assert.Equal("Dana & Tom, 2+1 towels, 50% off", remark);
+        }
+
+        [Fact]
         public void Jwt_RoundTrip_AndTamperedTokenRejected()
         {
             var jwt = new JsonWebToken();

@@ -29,7 +29,9 @@ namespace TorteLin.External.Services.Google
         public EzCoordinates AddressToGeocode(string Street, string City, string State, string PostalCode, string Country)
         {
             var geocoder = new GoogleGeocoder() { ApiKey = GoogleKey };
-            var location = geocoder.Geocode(Street, City, State, PostalCode, Country).ElementAt(0);
+            var location = geocoder.Geocode(Street, City, State, PostalCode, Country).FirstOrDefault();
+            if (location == null)
+                return null;
 
             return new EzCoordinates
             {

@@ -44,7 +44,7 @@ namespace TorteLin.External.Services.Google
         {
             using (HttpClient httpClient = new HttpClient())
             {
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
 
                 var URI = String.Format("{0}?address=1600+Amphitheatre+Parkway,+Mountain+View,+CA&key=<google-api-key>", GoogleGeocoder.Url);
                 var response = httpClient.PostAsJsonAsync(URI, "").Result;

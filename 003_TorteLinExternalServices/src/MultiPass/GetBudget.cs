@@ -30,7 +30,7 @@ namespace TorteLin.External.Services.MultiPass
                                 </tranInfo>
                             </GetBudget>
                         </s:Body>
-                    </s:Envelope>", _Url, OrganizationID, OrganizationUserName, OrganizationPassword, PosId, CardCode, PinNumber);
+                    </s:Envelope>", _Url, OrganizationID, System.Security.SecurityElement.Escape(OrganizationUserName), System.Security.SecurityElement.Escape(OrganizationPassword), PosId, System.Security.SecurityElement.Escape(CardCode), PinNumber);
             }
         }
 

@@ -19,7 +19,7 @@ namespace TorteLin.External.Services.MidaLia
         {
             string TimingAsJson = JsonConvert.SerializeObject(Timing);
             var resp = Post("InsUpdActivity",
-                new StringContent(string.Format("TimingAsJson={0}", TimingAsJson), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
+                new StringContent(string.Format("TimingAsJson={0}", WebUtility.UrlEncode(TimingAsJson)), Encoding.UTF8, "application/x-www-form-urlencoded"), CancellationToken);
             if (Ok)
             {
                 var r = resp.Content.ReadAsStringAsync().Result;

@@ -28,7 +28,7 @@ namespace TorteLin.External.Services.MidaLia
 
 			var resp = Post(WebMethod,
                 new StringContent(
-					                    string.Format(ParamsFormat, false, ItemId, Token, ResItemId, OrderId, LineType, UserId, UpdateBy, SaveHistory), 
+					                    string.Format(ParamsFormat, false, ItemId, Uri.EscapeDataString(Token ?? ""), ResItemId, OrderId, LineType, UserId, UpdateBy, SaveHistory), 
 					                    Encoding.UTF8, 
 					                    "application/x-www-form-urlencoded"), 
 					                    CancellationToken);

@@ -53,18 +53,23 @@ namespace TorteLin.External.Services.CallBox
 
         /// <summary>
         /// Async void: exceptions cannot be awaited by the caller. Completion is signalled only
-        /// through OnEzSentEvent, after which Result holds the reply.
+        /// through OnEzSentEvent, after which Result holds the reply. A failed post is dropped and
+        /// raises no event.
         /// </summary>
         public async void SendAsync(CallBoxCall Call)
         {
-            using (var Http = new HttpClient())
+            try
             {
-                var TheResult = await Http.PostAsJsonAsync(_Url, Call);
-                var Response = TheResult.Content.ReadAsStringAsync().Result;
+                using (var Http = new HttpClient())
+                {
+                    var TheResult = await Http.PostAsJsonAsync(_Url, Call);
+                    var Response = TheResult.Content.ReadAsStringAsync().Result;
 
-                _CallBox = JsonConvert.DeserializeObject<CallBoxResponse>(Response);
-                this.OnEzSentEvent?.Invoke(this, new EventArgs());
+                    _CallBox = JsonConvert.DeserializeObject<CallBoxResponse>(Response);
+                    this.OnEzSentEvent?.Invoke(this, new EventArgs());
+                }
             }
+            catch { }
         }
 
 

@@ -150,11 +150,11 @@ namespace MidaLia
                             bIncludeSelfCustFlds = true;
                             break;
                         case "iAdults":
-                            sQuery1 += ", sum(case when R.iAdults is null then -1 else R.iAdults end) as iAdults";
+                            sQuery1 += ", case when sum(case when R.iAdults is null then 1 else 0 end) > 0 then -1 else sum(case when R.iAdults is null then 0 else R.iAdults end) end as iAdults";
                             bIncludeSelfCustFlds = true;
                             break;
                         case "iChilds":
-                            sQuery1 += ", sum(case when R.iChilds is null then -1 else R.iChilds end) as iChilds";
+                            sQuery1 += ", case when sum(case when R.iChilds is null then 1 else 0 end) > 0 then -1 else sum(case when R.iChilds is null then 0 else R.iChilds end) end as iChilds";
                             bIncludeSelfCustFlds = true;
                             break;
                         case "iInfants": sQuery1 += ", sum(case when R.iInfants is null then 0 else R.iInfants end) as iInfants"; break;

@@ -304,7 +304,7 @@ namespace MidaLia
                                     sb.Append("<sAdds>" + EldeTro.CStr.ParseXmlCompitible(sDesc) + "</sAdds>");
                                     sb.Append("<iQty>" + dr["iQty1"].ToString() + "</iQty>");
                                     sb.Append("<iChildsQty>" + dr["iChildsQty"].ToString() + "</iChildsQty>");
-                                    sb.Append("<sRemark>" + dr["sRemark"].ToString() + "</sRemark>");
+                                    sb.Append("<sRemark>" + EldeTro.CStr.ParseXmlCompitible(dr["sRemark"].ToString()) + "</sRemark>");
                                     sb.Append("<dtValue>" + dr["dtValue"].ToString() + "</dtValue>");
                                     sb.Append("</Add>");
                                 }

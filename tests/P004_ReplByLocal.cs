@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using CentralServer;
+using EldeTro;
 using EZdb;
 using EZMisc;
 using MidaLia;
@@ -64,6 +65,23 @@ namespace Enterprise.Tests
             Assert.Equal(800m, Convert.ToDecimal(aRes[0]["cPrice"]));
             Assert.Equal("sea view", aRes[0]["sRemark"]);
             Assert.Single(Service.dstblRepl(1, "Orders", "01/01/2001", 1).Tables[0].Select("iOrderId = 41"));
+        }
+
+        [Fact]
+        public void Extra_WrittenOffLine_IsUploadedWithItsCostAndItsOwnersPercent()
+        {
+            string sNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            Assert.True(_mdb.ExecuteSQL("insert into ItemExtrasPriceList (iItemId, iExtraId, sDesc, cPrice, cChildPrice, cCost, cPropertyOwnerPercent, bActive, iDebitType, iExtraType, dtRepl) " +
+                "values (1, 5, 'Massage', 200, 0, 40, 30, 1, 0, 0, '" + sNow + "')"));
+
+            // As Form1 sends it, once the station is on line again.
+            _Token.eAppMode = AppMode.OnLine;
+            Assert.True(CReplByLocal.ReplByLocal_OtherTables(_Token, _mdb, new DateTime(2001, 2, 2)));
+
+            DataRow[] aExtra = new CWebService(_Token).dstblRepl(1, "ItemExtrasPriceList", "01/01/2001", 1).Tables[0].Select("iExtraId = 5");
+            Assert.Single(aExtra);
+            Assert.Equal(40m, Convert.ToDecimal(aExtra[0]["cCost"]));
+            Assert.Equal(30m, Convert.ToDecimal(aExtra[0]["cPropertyOwnerPercent"]));
         }
     }
 }

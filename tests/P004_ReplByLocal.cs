@@ -83,5 +83,24 @@ namespace Enterprise.Tests
             Assert.Equal(40m, Convert.ToDecimal(aExtra[0]["cCost"]));
             Assert.Equal(30m, Convert.ToDecimal(aExtra[0]["cPropertyOwnerPercent"]));
         }
+
+        [Fact]
+        public void ForcedOffLine_ReservationLineGetsANewKey_AndItsInvoiceLineFollows()
+        {
+            string sNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            string sStart = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd");
+            _Token.AddItem(new CItem { iItemId = 1, iParentItemId = 1 });
+            Assert.True(_mdb.ExecuteSQL("insert into Reservations (iItemId, iLineId, iOrderId, iLineType, iSubItemId, iLineStatus, iAdults, cPrice, dtStart, dtEnd, dtCreated, dtUpdate, dtRepl, bForceOffLine) " +
+                "values (1, 17, 41, 0, 2, 1, 2, 800, '" + sStart + "', '" + sStart + "', '" + sNow + "', '" + sNow + "', '" + sNow + "', 1)"));
+            Assert.True(_mdb.ExecuteSQL("insert into InvoiceLines (iItemId, iInvoiceInternalKey, iLineId, iRefType, iRefId, iResItemId, cAmount) values (1, 3, 1, 1, 17, 1, 800)"));
+
+            // Form1's forced off line -> on line: the lines made off line take keys the server cannot have.
+            object Transfer = Activator.CreateInstance(typeof(CReplByLocal).Assembly.GetType("MidaLia.CReplByLocal2"), _Token, _mdb, DateTime.Now.AddHours(-1));
+            Transfer.GetType().GetMethod("ReplByLocal_Create_Upd_Orders").Invoke(Transfer, null);
+
+            int iNewLineId = _mdb.ExecuteIntScalar("select iLineId from Reservations where iOrderId = 41");
+            Assert.NotEqual(17, iNewLineId);
+            Assert.Equal(iNewLineId, _mdb.ExecuteIntScalar("select iRefId from InvoiceLines where iInvoiceInternalKey = 3"));
+        }
     }
 }

@@ -102,5 +102,26 @@ namespace Enterprise.Tests
             Assert.Equal("0", _mdb.ExecuteScaler("select count(*) from Activities where iItemId = 1 and iAddsLineId = 21"));
             Assert.True(Book(22, dt10.AddHours(1)));
         }
+
+        [Fact]
+        public void ActivityList_SaveReportsTheLineRefusedAndKeepsTheOthers()
+        {
+            Ins("ActivitiesTypes", "iItemId", (short)1, "iActivityId", 3, "sDesc", "Pool", "iQty", 1, "iType", 1, "bActive", true, "iSort", 0, "iDeptId", 0);
+            CDBInterface DBInterface = new CDBInterface(_mdb);
+            DateTime dt10 = new DateTime(2026, 6, 1, 10, 0, 0);
+            Func<int, DateTime[], ClstActivities> List = (iAddsLineId, adt) =>
+            {
+                ClstActivities lst = new ClstActivities(DBInterface) { iItemId = 1, iAddsLineId = iAddsLineId };
+                foreach (DateTime dt in adt)
+                    lst.lst.Add(new CActivityLine(DBInterface) { iItemId = 1, iAddsLineId = iAddsLineId, iActivityItemId = 1, iActivityId = 3, iQty = 1, dtStart = dt, dtEnd = dt.AddHours(1), iActvInterval = 60 });
+                return lst;
+            };
+
+            Assert.True(List(20, new[] { dt10 }).InsUpd());
+            // The pool at 10:00 is taken, at 12:00 free: the save says so and keeps the 12:00 line.
+            Assert.False(List(21, new[] { dt10, dt10.AddHours(2) }).InsUpd());
+            Assert.Equal("1", _mdb.ExecuteScaler("select count(*) from Activities where iItemId = 1 and iAddsLineId = 21 and iStatus = 1"));
+            Assert.Equal("12", _mdb.ExecuteScaler("select strftime('%H', dtStart) from Activities where iItemId = 1 and iAddsLineId = 21 and iStatus = 1"));
+        }
     }
 }

@@ -146,6 +146,20 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void WorkersBoard_TheTreatmentOfAnActivityWithoutItsItemIsNamed()
+        {
+            // Noa's massage is a deep one, stored without its activity item (0 means this item's).
+            Ins("ActvTreatTypes", "iItemId", (short)1, "iTreatId", 1, "sDesc", "Deep", "sColor", "#00ff00", "bActive", true);
+            Assert.True(_mdb.ExecuteSQL("update Activities set iTreatId = 1, iActivityItemId = 0 where iItemId = 1 and iAddsLineId = 1"));
+            WorkersBoard Frm = new WorkersBoard(_Settings, _mdb, false);
+            Frm.dtDate = _dt;
+
+            var Booked = XDocument.Parse(Frm.sXml).Descendants("Table").SelectMany(t => t.Elements("Hour").Where(h => (string)h.Element("iOrderId") == "1001")
+                .Select(h => t.Element("sName").Value + " " + h.Element("iHour").Value + " " + h.Element("sTreatDesc").Value)).ToList();
+            Assert.Equal(new[] { "Avi 14 ", "Noa 11 Deep" }, Booked.OrderBy(s => s));
+        }
+
+        [Fact]
         public void AirPortBoard_TheActivitiesStillDue()
         {
             ActvAirPortBoard Frm = new ActvAirPortBoard(_Token, _mdb);

@@ -87,6 +87,14 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void RoomVacancy_AnOrderBeingChangedLeavesItsOwnRoomFree()
+        {
+            // Order 11 (room 102, Wednesday to Friday) asks again for its own dates: its own stay takes no room.
+            var lst = new GalvaRix.VacancyEngine.CRoomsVacancyEngine(_dbi).Get(1, _dtMonday.AddDays(2), _dtMonday.AddDays(5), 11, 0, null);
+            Assert.Equal(2, lst.Single(v => v.iSubItemId == 1).iVacancy);
+        }
+
+        [Fact]
         public void Reception_ArrivalsOfADayAreTheStaysStartingThatDay()
         {
             Reception Frm = new Reception(_Settings);

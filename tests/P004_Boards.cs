@@ -92,6 +92,11 @@ namespace Enterprise.Tests
             // Order 11 (room 102, Wednesday to Friday) asks again for its own dates: its own stay takes no room.
             var lst = new GalvaRix.VacancyEngine.CRoomsVacancyEngine(_dbi).Get(1, _dtMonday.AddDays(2), _dtMonday.AddDays(5), 11, 0, null);
             Assert.Equal(2, lst.Single(v => v.iSubItemId == 1).iVacancy);
+
+            // The same engine, asked first without and then with the order to leave out.
+            var Engine = new GalvaRix.VacancyEngine.CRoomsVacancyEngine(_dbi);
+            Assert.Equal(0, Engine.Get(1, 1, _dtMonday.AddDays(2), _dtMonday.AddDays(5), 0).Rooms.Single(r => r.iPK == 102).iVacancy);
+            Assert.Equal(1, Engine.Get(1, 1, _dtMonday.AddDays(2), _dtMonday.AddDays(5), 11).Rooms.Single(r => r.iPK == 102).iVacancy);
         }
 
         [Fact]

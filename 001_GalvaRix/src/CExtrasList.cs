@@ -275,6 +275,7 @@ namespace GalvaRix
                 if (!bQuick)
                 {
                     dicExtras.Clear();
+                    dictBarCode.Clear();
                 }
 
                 List<bxItemExtrasPriceList> ltbl;
@@ -982,7 +983,7 @@ namespace GalvaRix
                             // item itself.
                             objTreat.iTreatItemId = iParentItemId;
                             objTreat.iTreatId = iTreatId;
-                            MyExtra.lstTreats.Add(objTreat.sKey, objTreat);
+                            MyExtra.lstTreats[objTreat.sKey] = objTreat;
                         }
                     }
 

@@ -105,9 +105,8 @@ namespace GarbeZa
 
                 DateTime dtLimits = tmStart.AddMinutes(Node.iMinutesInPrice);
 
-                // A zero or negative iMinutesExtraInterval never moves dtLimits forward, so this
-                // loop would not end while tmEnd lies past the covered time.
-                while(dtLimits < tmEnd)
+                // A zero or negative iMinutesExtraInterval adds no extra intervals.
+                while(dtLimits < tmEnd && Node.iMinutesExtraInterval > 0)
                 {
                     cTot += Node.cPriceEachInterval;
                     dtLimits = dtLimits.AddMinutes(Node.iMinutesExtraInterval);

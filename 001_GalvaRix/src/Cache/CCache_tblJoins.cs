@@ -444,6 +444,13 @@ namespace GalvaRix.Cache
         {
             try
             {
+                if (_Ix_RightId.ContainsKey(iItemId) && _Ix_RightId[iItemId].ContainsKey(eJoinType) && _Ix_RightId[iItemId][eJoinType].ContainsKey(iRightId))
+                    foreach (bxtblJoins O in _Ix_RightId[iItemId][eJoinType][iRightId].LinePoiters)
+                    {
+                        ((CCache_xtblJoins)O).bActive = false;
+                        ((CCache_xtblJoins)O).bClean = true;
+                    }
+
                 foreach (DataRow dr in ds.Tables[0].Rows)
                     _Clean(iItemId, eJoinType, Convert.ToInt32(dr["iLeftId"]), iRightId, dr);
 
@@ -462,6 +469,12 @@ namespace GalvaRix.Cache
             try
             {
                 if (!_Data.ContainsKey(iItemId)) _Data.Add(iItemId, new Dictionary<eJoinType_t, CCache_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>>());
+                if (_Data[iItemId].ContainsKey(eJoinType))
+                    foreach (bxtblJoins O in _Data[iItemId][eJoinType].lst.Values)
+                    {
+                        ((CCache_xtblJoins)O).bActive = false;
+                        ((CCache_xtblJoins)O).bClean = true;
+                    }
                 foreach (DataRow dr in ds.Tables[0].Rows)
                     _Clean(iItemId, eJoinType, Convert.ToInt32(dr["iLeftId"]), Convert.ToInt32(dr["iRightId"]), dr);
 

@@ -316,7 +316,7 @@ namespace GalvaRix.Order
                                             // Extras are measured against UnitPrice*Qty. Example:
                                             // UnitPrice 50, Qty 2, Price 100 and 10% off gives
                                             // extPrice 90 and extDisc 10.
-                                            var extDisc = extra.HasCoupon ? decimal.Zero : (100 * ((extra.UnitPrice * extra.Qty) - extPrice)) / (extra.UnitPrice * extra.Qty);
+                                            var extDisc = (extra.HasCoupon || (extra.UnitPrice * extra.Qty) == 0) ? decimal.Zero : (100 * ((extra.UnitPrice * extra.Qty) - extPrice)) / (extra.UnitPrice * extra.Qty);
                                             if (extDisc > maxDiscount)
                                                 return new UpsertOrderResponse
                                                 {
@@ -384,7 +384,7 @@ namespace GalvaRix.Order
                                 if (discountChanged || (!extra.HasCoupon && Math.Abs((i < extpr.Count ? extpr[i].Discount : decimal.Zero) - extra.Discount) > Convert.ToDecimal(.1)))
                                 {
                                     var extPrice = extra.Price - ((extra.Price * discount) / 100);
-                                    var extDisc = extra.HasCoupon ? decimal.Zero : (100 * ((extra.UnitPrice * extra.Qty) - extPrice)) / (extra.UnitPrice * extra.Qty);
+                                    var extDisc = (extra.HasCoupon || (extra.UnitPrice * extra.Qty) == 0) ? decimal.Zero : (100 * ((extra.UnitPrice * extra.Qty) - extPrice)) / (extra.UnitPrice * extra.Qty);
                                     if (extDisc > maxDiscount)
                                         return new UpsertOrderResponse
                                         {
@@ -521,7 +521,7 @@ namespace GalvaRix.Order
                                         if (extra.Extras != null)
                                             foreach (var ext in extra.Extras)
                                             {
-                                                if (ext.ExtraId == key)
+                                                if (ext.ExtraId == key && CMisc.iDays_from_year_2000(DateTime.ParseExact(ext.Date, "dd/MM/yyyy", CultureInfo.InvariantCulture)) == iDays)
                                                     if (inventory != null)
                                                     {
                                                         var count = (ext.Adults + ext.Children) * ext.Qty;
@@ -532,7 +532,7 @@ namespace GalvaRix.Order
                         if (Model.Order.Extras != null)
                             foreach (var extra in Model.Order.Extras)
                             {
-                                if (extra.ExtraId == key)
+                                if (extra.ExtraId == key && CMisc.iDays_from_year_2000(DateTime.ParseExact(extra.Date, "dd/MM/yyyy", CultureInfo.InvariantCulture)) == iDays)
                                     if (inventory != null)
                                     {
                                         var count = (extra.Adults + extra.Children) * extra.Qty;
@@ -541,7 +541,7 @@ namespace GalvaRix.Order
                                 if (extra.Extras != null)
                                     foreach (var ext in extra.Extras)
                                     {
-                                        if (ext.ExtraId == key)
+                                        if (ext.ExtraId == key && CMisc.iDays_from_year_2000(DateTime.ParseExact(ext.Date, "dd/MM/yyyy", CultureInfo.InvariantCulture)) == iDays)
                                             if (inventory != null)
                                             {
                                                 var count = (ext.Adults + ext.Children) * ext.Qty;

@@ -120,7 +120,8 @@ namespace Enterprise.Tests
             public List<OrderRoom> Rooms { get; set; }
             public List<OrderRoom> RoomList { get; set; }
             public Dictionary<int, Extra> Extras { get; set; }
-            public ExtraPrice Extra(short iItemId, short iExtraId) { return null; }
+            public ExtraPrice Extra_;
+            public ExtraPrice Extra(short iItemId, short iExtraId) { return Extra_; }
             public int? Inventory(short iExtraId, int iDays) { return null; }
             public Dictionary<short, CResturante_Seat_Settings> SeatSettings { get; set; }
             public Dictionary<short, Dictionary<int, PacakgeRoom>> PackageRooms { get; set; }
@@ -183,6 +184,41 @@ namespace Enterprise.Tests
             m = new Model { Tel = "03-1234567", EMail = "a@b.c" };
             m.Params["iResFrmMandatoryFields"] = ((int)(eResFrmFields.EMail | eResFrmFields.Tel)).ToString();
             Assert.True(new MandatoryFields { Model = m, Request = req }.Check().Ok);
+        }
+
+        [Fact]
+        public void MandatoryFields_AlsoHoldForAnOrderWithoutAgent()
+        {
+            var m = new Model { Tel = "03-1234567" };
+            m.Params["iResFrmMandatoryFields"] = ((int)eResFrmFields.EMail).ToString();
+            var r = new MandatoryFields { Model = m, Request = Request(eReservationMode_t.Reservation) }.Check();
+            Assert.False(r.Ok);
+            Assert.Equal(8, r.Error);
+        }
+
+        [Fact]
+        public void Packages_HeaderWithoutLinesIsRefused()
+        {
+            var req = Request(eReservationMode_t.Reservation);
+            req.Order.Extras = new List<Extra> { new Extra { ExtraId = 5, IsPackageHeader = true, Extras = new List<Extra>() } };
+            var r = new Packages { Model = new Model(), Request = req }.Check();
+            Assert.False(r.Ok);
+            Assert.Equal(33, r.Error);
+        }
+
+        [Fact]
+        public void MoreValidation_AgentRaisesDiscountOnAnOrderWithAFreeExtra()
+        {
+            var m = new Model { Extra_ = new ExtraPrice() };
+            m.Params["Max_Discount_AgentNet"] = "20";
+            var req = Request(eReservationMode_t.NonSpecificRoom, new OrderRoom { SubItemId = 5, Price = 200, UnitPrice = 200, Checkin = "10/05/2026", Checkout = "12/05/2026",
+                Extras = new List<Extra> { new Extra { ExtraId = 7, Qty = 1, Adults = 2, UnitPrice = 0, Price = 0, Date = "10/05/2026" } } });
+            req.Permission = ePermissionLevel.AgentNet;
+            req.Order.Checkin = "10/05/2026";
+            req.Order.Checkout = "12/05/2026";
+            req.Order.Discount = 10;
+            var r = new MoreValidation { Model = m, Request = req, Pre = new PreUpsertOrder { Model = m, Request = req } }.Check();
+            Assert.True(r.Ok, r.Message);
         }
     }
 }

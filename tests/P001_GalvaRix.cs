@@ -221,4 +221,31 @@ namespace Enterprise.Tests
             Assert.True(r.Ok, r.Message);
         }
     }
+
+    /// <summary>The activity extras cache the activities board reads (GalvaRix.Cache.CCache_AddsMnged).</summary>
+    public class P001_Cache
+    {
+        [Fact]
+        public void AddsMnged_DayGetOnTheFirst_LeavesTheMonthsOtherDaysToBeRead()
+        {
+            string sDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "P001_Adds_" + Guid.NewGuid().ToString("N")) + System.IO.Path.DirectorySeparatorChar;
+            var Token = new EZMisc.CInfoToken { sDataDir = sDir, iItemId = 1 };
+            var mdb = Shared.LocalDb(Token);
+            try
+            {
+                DateTime d1 = new DateTime(2026, 5, 1);
+                Assert.True(mdb.ExecuteSQL("insert into ItemExtrasPriceList (iItemId, iExtraId, sDesc, bActive, bIsActivity, bTiming) values (1, 7, 'Horse riding', 1, 1, 1)"));
+                Assert.True(mdb.ExecuteSQL("insert into Orders (iItemId, iOrderId, iLineType, iStatus, iClientId) values (1, 8, 0, 1, 0)"));
+                var p = new[] { new EZdb.EzSqlParam(SqlDbType.DateTime, d1, "@a"), new EZdb.EzSqlParam(SqlDbType.DateTime, d1.AddDays(19), "@b") };
+                // One ride on the 1st and one on the 20th of the month.
+                Assert.True(mdb.ExecuteSQL("insert into Adds (iItemId, iLineId, iOrderId, iLineType, iExtraId, iQty, iLineStatus, iStatus, dtValue, sAdds) values (1, 21, 8, 0, 7, 1, 1, 1, @a, '10:00')", p));
+                Assert.True(mdb.ExecuteSQL("insert into Adds (iItemId, iLineId, iOrderId, iLineType, iExtraId, iQty, iLineStatus, iStatus, dtValue, sAdds) values (1, 22, 8, 0, 7, 1, 1, 1, @b, '11:00')", p));
+                var Cache = new GalvaRix.Cache.CCache(new EZdb.CDBInterface(mdb));
+
+                Assert.Equal(21, Assert.Single(Cache.AddsMnged.Get(1, d1)).iLineId);
+                Assert.Equal(22, Assert.Single(Cache.AddsMnged.Get(1, d1.AddDays(19))).iLineId);
+            }
+            finally { mdb.Dispose(); try { System.IO.Directory.Delete(sDir, true); } catch { } }
+        }
+    }
 }

@@ -15,6 +15,22 @@ namespace GalvaRix.Cache
     /// </summary>
     public class CCache_AddsMnged : BCCache_AddsMnged
     {
+        private readonly object _ItemKeySync = new object();
+        /// <summary>
+        /// Adds an item key by replacing the outer dictionary with an extended copy, so threads
+        /// reading other items under their own item lock never see a dictionary being changed.
+        /// </summary>
+        private void AddItemKey<T>(ref Dictionary<short, T> dict, short iItemId, T value)
+        {
+            lock (_ItemKeySync)
+            {
+                if (dict.ContainsKey(iItemId)) return;
+                Dictionary<short, T> copy = new Dictionary<short, T>(dict);
+                copy.Add(iItemId, value);
+                dict = copy;
+            }
+        }
+
         BCDBInterface _DBInterface;
 
         public CCache_AddsMnged(BCDBInterface a_DBInterface)
@@ -243,7 +259,7 @@ namespace GalvaRix.Cache
 
                 if (!_Data.ContainsKey(iItemId))
                 {
-                    _Data.Add(iItemId, new Dictionary<int, bxAddsMnged>());
+                    AddItemKey(ref _Data, iItemId, new Dictionary<int, bxAddsMnged>());
                 }
                 if (_Data[iItemId].ContainsKey(iLineId))
                 {
@@ -269,14 +285,14 @@ namespace GalvaRix.Cache
                 dt = Convert.ToDateTime(L.dtValue.ToShortDateString());
 
                 if (!_Ix_dtValue.ContainsKey(iItemId)) {
-                    _Ix_dtValue.Add(iItemId, new Dictionary<DateTime, CCache_Index<bxAddsMnged>>());
+                    AddItemKey(ref _Ix_dtValue, iItemId, new Dictionary<DateTime, CCache_Index<bxAddsMnged>>());
                 }
                 if (!_Ix_dtValue[iItemId].ContainsKey(dt)) {
                     _Ix_dtValue[iItemId].Add(dt, new CCache_Index<bxAddsMnged>());
                 }
                 if (!_Ix_Order.ContainsKey(iItemId))
                 {
-                    _Ix_Order.Add(iItemId, new Dictionary<Tuple<Int16, int>, CCache_Index<bxAddsMnged>>());                    
+                    AddItemKey(ref _Ix_Order, iItemId, new Dictionary<Tuple<Int16, int>, CCache_Index<bxAddsMnged>>());                    
                 }
                 if (!_Ix_Order[iItemId].ContainsKey(OrderKey(L.iLineType, L.iOrderId))) {
                     _Ix_Order[iItemId].Add(OrderKey(L.iLineType, L.iOrderId), new CCache_Index<bxAddsMnged>());
@@ -823,19 +839,19 @@ namespace GalvaRix.Cache
             {
                 if (!_Data.ContainsKey(iItemId))
                 {
-                    _Data.Add(iItemId, new Dictionary<int, bxAddsMnged>());
+                    AddItemKey(ref _Data, iItemId, new Dictionary<int, bxAddsMnged>());
                 }
                 if (!_FirstTime.ContainsKey(iItemId))
                 {
-                    _FirstTime.Add(iItemId, new Dictionary<DateTime, bool>());
+                    AddItemKey(ref _FirstTime, iItemId, new Dictionary<DateTime, bool>());
                 }
                 if (!_Ix_dtValue.ContainsKey(iItemId))
                 {
-                    _Ix_dtValue.Add(iItemId, new Dictionary<DateTime, CCache_Index<bxAddsMnged>>());                    
+                    AddItemKey(ref _Ix_dtValue, iItemId, new Dictionary<DateTime, CCache_Index<bxAddsMnged>>());                    
                 }
                 if (!_Ix_Order.ContainsKey(iItemId))
                 {
-                    _Ix_Order.Add(iItemId, new Dictionary<Tuple<short, int>, CCache_Index<bxAddsMnged>>());
+                    AddItemKey(ref _Ix_Order, iItemId, new Dictionary<Tuple<short, int>, CCache_Index<bxAddsMnged>>());
                 }
 
                 for (int i = 0; i < 2; i++)

@@ -253,13 +253,13 @@ namespace GalvaRix.HashExport
 
                 if (iCurrency != 0)
                 {
-                    sRet += cAccDebit1_Forign.ToString().Replace(",", "");
+                    sRet += cAccDebit1_Forign.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                     sRet += ",";
-                    sRet += cAccDebit2_Forign.ToString().Replace(",", "");
+                    sRet += cAccDebit2_Forign.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                     sRet += ",";
-                    sRet += cAccCredit1_Forign.ToString().Replace(",", "");
+                    sRet += cAccCredit1_Forign.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                     sRet += ",";
-                    sRet += cAccCredit2_Forign.ToString().Replace(",", "");
+                    sRet += cAccCredit2_Forign.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                     sRet += ",";
                 }
                 else
@@ -280,18 +280,18 @@ namespace GalvaRix.HashExport
                 sRet += ",";
                 sRet += sAccCredit1;
                 sRet += ",";
-                sRet += (cAccDebit1 + cAccDebit2).ToString().Replace(",", "");
+                sRet += (cAccDebit1 + cAccDebit2).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                 sRet += ",";
-                sRet += (cAccCredit1 + cAccCredit2).ToString().Replace(",", "");
+                sRet += (cAccCredit1 + cAccCredit2).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                 sRet += ",";
 
                 if (iCurrency != 0)
                 {
                     // In the reduced form the foreign debit adds both debit amounts, and the
                     // foreign credit adds both credit amounts.
-                    sRet += (cAccDebit1_Forign + cAccDebit2_Forign).ToString().Replace(",", "");
+                    sRet += (cAccDebit1_Forign + cAccDebit2_Forign).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                     sRet += ",";
-                    sRet += (cAccCredit1_Forign + cAccCredit2_Forign).ToString().Replace(",", "");
+                    sRet += (cAccCredit1_Forign + cAccCredit2_Forign).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                     sRet += ",";
                 }
                 else
@@ -317,7 +317,7 @@ namespace GalvaRix.HashExport
                 try { ires3 = Convert.ToInt32(sRef3); } catch { }
                 sRet += ires3.ToString();
                 sRet += ",";
-                sRet += Convert.ToDecimal(dQty).ToString().Replace(",", "");
+                sRet += Convert.ToDecimal(dQty).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                 sRet += ",";
             }
 
@@ -335,7 +335,7 @@ namespace GalvaRix.HashExport
 
                 if (iItemId == 1002 || iItemId == 6969)
                 {
-                    sRet += Convert.ToDecimal(dQty).ToString().Replace(",", "");
+                    sRet += Convert.ToDecimal(dQty).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                     sRet += ",";
                     sRet += sRef1;
                     sRet += ",";
@@ -350,13 +350,13 @@ namespace GalvaRix.HashExport
                     sRet += sAccDebit1;
                     sRet += ",";
 
-                    sRet += cAccDebit1.ToString().Replace(",", "");
+                    sRet += cAccDebit1.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                     sRet += ",";
 
                     sRet += sAccCredit1;
                     sRet += ",";
 
-                    sRet += cAccCredit1.ToString().Replace(",", "");
+                    sRet += cAccCredit1.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
                     sRet += ",";
 
                     sRet += ",";

@@ -51,5 +51,24 @@ namespace Enterprise.Tests
             Assert.Contains("000000800.00000000000.00000000683.76000000116.24", sMoveIn);
             Assert.Contains("000000500.00", sMoveIn);
         }
+
+        [Fact]
+        public void BookKeepingExport_MergedForeignLines_KeepBothForeignAmounts()
+        {
+            Shared.Ins(_mdb, "Items", "iItemId", 1, "iInvoiceItemId", 1, "sName", "Hotel Sunrise");
+            // Moves of one document with the same accounts are merged into one.
+            foreach (string[] a in new[] { new[] { "HashAcc_0", "3001" }, new[] { "HashAcc_1", "3002" }, new[] { "KupaAcc_1_1", "1101" }, new[] { "bHashReductionByAccs", true.ToString() } })
+                _mdb.SetParam(1, a[0], a[1]);
+            // A dollar receipt at 3.7 paid in two cash tenders of 370 (100 dollars each).
+            CInvoiceOffLine Rec = new CInvoiceOffLine(_Token, _mdb) { iClientId = 7, iOrderId = 12, cAmount = 740, iCurrency = 1, cExchangeRate = 3.7m, InvoiceType = eInvoiceType_t.Reciept };
+            Rec.lstTenderLines.Add(new CInvoiceTenderLine { iTenderId = (short)eTenderType_t.Cash, cAmount = 370, iCurrency = 1, cExchangeRate = 3.7m });
+            Rec.lstTenderLines.Add(new CInvoiceTenderLine { iTenderId = (short)eTenderType_t.Cash, cAmount = 370, iCurrency = 1, cExchangeRate = 3.7m });
+            Assert.Equal(1, Rec.DBInsert(_Item, null));
+
+            Assert.True(new CBookKeepingExport(_Token, _mdb).MakeFiles(_sDir + "Hash"));
+            // One move: 740 local beside 200 dollars.
+            string sMoveIn = File.ReadAllText(Path.Combine(_sDir + "Hash", "MOVEIN.DOC"));
+            Assert.Contains("000000740.00000000000.00000000740.00000000000.00000000200.00000000000.00000000200.00000000000.00", sMoveIn);
+        }
     }
 }

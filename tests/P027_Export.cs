@@ -70,5 +70,21 @@ namespace Enterprise.Tests
             string sMoveIn = File.ReadAllText(Path.Combine(_sDir + "Hash", "MOVEIN.DOC"));
             Assert.Contains("000000740.00000000000.00000000740.00000000000.00000000200.00000000000.00000000200.00000000000.00", sMoveIn);
         }
+
+        [Fact]
+        public void MoveInCsv_UnderADecimalCommaCulture_KeepsTheAmountsFractions()
+        {
+            var ml = new GalvaRix.HashExport.CHash_MoveInLine(new GalvaRix.HashExport.CBookKeepingExportParams(null, 1))
+            {
+                sMoveType = "HSH", sRef1 = "1", sDetails = "Room 101", sAccDebit1 = "1001", sAccCredit1 = "4000", cAccDebit1 = 12.50m, cAccCredit1 = 12.50m
+            };
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Contains(",1001,,4000,,12.50,0,12.50,0,", ml.To_CSV_String());
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
     }
 }

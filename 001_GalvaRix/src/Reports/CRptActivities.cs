@@ -23,6 +23,7 @@ namespace GalvaRix.Reports
         }
         public List<CRptActivities_Line> Get(short iItemId, DateTime dtStart, DateTime dtEnd)
         {
+            if (iItemId != _iItemId) { _Item = null; __dicServiceWorkers = null; __dicActivitiesTypes = null; __TreatTypes = null; __Extras = null; }
             this._iItemId = iItemId;
             short iWorkerId = 0;
             List<CRptActivities_Line> lst = null;
@@ -37,6 +38,7 @@ namespace GalvaRix.Reports
         public List<CRptActivities_Line> Get(short iItemId, short iWorkerId, DateTime dtStart, DateTime dtEnd)
         {
             List<CRptActivities_Line> lst = null;
+            if (iItemId != _iItemId) { _Item = null; __dicServiceWorkers = null; __dicActivitiesTypes = null; __TreatTypes = null; __Extras = null; }
             this._iItemId = iItemId;
             if (Fill(iItemId, iWorkerId, dtStart, dtEnd, 0))
             {
@@ -46,6 +48,7 @@ namespace GalvaRix.Reports
         }
         public List<CRptActivities_Line> Get(short iItemId, int iAddsLineId)
         {
+            if (iItemId != _iItemId) { _Item = null; __dicServiceWorkers = null; __dicActivitiesTypes = null; __TreatTypes = null; __Extras = null; }
             this._iItemId = iItemId;
             short iWorkerId = 0;
             List<CRptActivities_Line> lst = null;
@@ -211,8 +214,8 @@ namespace GalvaRix.Reports
         }
 
         /// <summary>
-        /// Worker, activity type and treatment tables are loaded once per instance from the parent
-        /// item of the first item used, and are not reloaded when a later call passes another item.
+        /// Worker, activity type and treatment tables are loaded from the parent item of the item
+        /// used, and Get clears them when a later call passes another item.
         /// </summary>
         private Dictionary<short, bxServiceWorkers> dicServiceWorkers
         {

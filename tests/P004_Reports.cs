@@ -110,6 +110,29 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Occupancy_ByDay_ASecondFillCountsEachNightOnce()
+        {
+            // A range of 10 days or less also gets the occupancy of each day: 1 of the 2 rooms.
+            DateTime dtIn = _dtMonth.AddDays(4);
+            GalvaRix.COccRpts Rpt = new GalvaRix.COccRpts(new CDBInterface(_mdb), eLang_t.Esh, "Occ", 1, 0, dtIn, dtIn.AddDays(5));
+            Assert.True(Rpt.Fill(false));
+            Assert.True(Rpt.Fill(false));
+
+            Assert.Equal(50, Rpt.OccByDay[dtIn]);
+        }
+
+        [Fact]
+        public void Occupancy_ByDay_ARoomTypeLeftOutOfStatisticsIsNotInTheCapacity()
+        {
+            Assert.Equal(2, new CDBInterface(_mdb).Upsert_SubItem(new CSubItemDetails { iItemId = 1, iSubItemId = 2, sName = "Staff", iQty = 2, iSort = 2, iStandardPersons = 2, iMaxPersons = 2, bExcStat = true }));
+            DateTime dtIn = _dtMonth.AddDays(4);
+            GalvaRix.COccRpts Rpt = new GalvaRix.COccRpts(new CDBInterface(_mdb), eLang_t.Esh, "Occ", 1, 0, dtIn, dtIn.AddDays(5));
+            Assert.True(Rpt.Fill(false));
+
+            Assert.Equal(50, Rpt.OccByDay[dtIn]);
+        }
+
+        [Fact]
         public void Report_Cleanings_ListsTheHotelsRooms()
         {
             DateTime dtOut = _dtMonth.AddDays(7);

@@ -15,20 +15,6 @@ namespace GalvaRix.Cache
     public class CCache_ResLinesLines : BCCache_ResLinesLines
     {
         private readonly object _ItemKeySync = new object();
-        /// <summary>
-        /// Adds an item key by replacing the outer dictionary with an extended copy, so threads
-        /// reading other items under their own item lock never see a dictionary being changed.
-        /// </summary>
-        private void AddItemKey<T>(ref Dictionary<short, T> dict, short iItemId, T value)
-        {
-            lock (_ItemKeySync)
-            {
-                if (dict.ContainsKey(iItemId)) return;
-                Dictionary<short, T> copy = new Dictionary<short, T>(dict);
-                copy.Add(iItemId, value);
-                dict = copy;
-            }
-        }
 
         BCDBInterface _DBInterface;
         public CCache_ResLinesLines(BCDBInterface a_DBInterface) { _DBInterface = a_DBInterface; }
@@ -259,7 +245,7 @@ namespace GalvaRix.Cache
         {
             try
             {
-                if (!_Data.ContainsKey(iItemId)) AddItemKey(ref this._Data, iItemId, new Dictionary<int, CCache_Node<string, bxResLinesLines>>());
+                if (!_Data.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref this._Data, iItemId, new Dictionary<int, CCache_Node<string, bxResLinesLines>>());
 
                 if (((this._Data[iItemId]).ContainsKey(iReservationLineId)))
                 {

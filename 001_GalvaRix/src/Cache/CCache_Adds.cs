@@ -618,10 +618,10 @@ namespace GalvaRix.Cache{
         private void Clean(Int16 iItemId, DateTime dtDate, DataSet ds){
             try{
                 if (!_Data.ContainsKey(iItemId))
-                        AddItemKey(ref _Data, iItemId, new Dictionary<Int32, bxAdds>());
+                        CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<Int32, bxAdds>());
            
                 if(!_Ix_dtDate.ContainsKey(iItemId))
-                    AddItemKey(ref _Ix_dtDate, iItemId, new Dictionary<DateTime,CCache_Index< bxAdds  > >());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_dtDate, iItemId, new Dictionary<DateTime,CCache_Index< bxAdds  > >());
                 
                 foreach (DataRow dr in ds.Tables[0].Rows)
                     _Clean(iItemId, Convert.ToInt32(dr["iLineId"]), dr);
@@ -646,10 +646,10 @@ namespace GalvaRix.Cache{
             try
             {
                 if (!_Data.ContainsKey(iItemId))
-                    AddItemKey(ref _Data, iItemId, new Dictionary<Int32, bxAdds>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<Int32, bxAdds>());
 
                 if (!_Ix_dtDate.ContainsKey(iItemId))
-                    AddItemKey(ref _Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_Index<bxAdds>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_Index<bxAdds>>());
 
                 foreach (DataRow dr in ds.Tables[0].Rows)
                     _Clean(iItemId, Convert.ToInt32(dr["iLineId"]), dr);
@@ -676,7 +676,7 @@ namespace GalvaRix.Cache{
         private void Clean(Int16 iItemId,  Int32 iOrderId, Int16 iLineType, DataSet ds){
             try{
                 if(!_Ix_OrderId.ContainsKey(iItemId ))
-                    AddItemKey(ref _Ix_OrderId, iItemId, new Dictionary<COrderKeyLight, CCache_Index<bxAdds>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_OrderId, iItemId, new Dictionary<COrderKeyLight, CCache_Index<bxAdds>>());
                 if (!_Ix_OrderId[iItemId].ContainsKey(OrderKey(iLineType, iOrderId)))
                     _Ix_OrderId[iItemId].Add(OrderKey(iLineType, iOrderId), new CCache_Index<bxAdds>());
                 foreach (DataRow dr in ds.Tables[0].Rows)
@@ -703,7 +703,7 @@ namespace GalvaRix.Cache{
                 Int16 iPrevLineType = 0;
                 
                 if (!_Data.ContainsKey(iItemId))
-                    AddItemKey(ref _Data, iItemId, new Dictionary<int, bxAdds>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<int, bxAdds>());
 
                 if (_Data[iItemId].ContainsKey(iLineId)){
                     L = (CCache_xAdds) _Data[iItemId][iLineId];
@@ -728,13 +728,13 @@ namespace GalvaRix.Cache{
                 dtDate = L.dtValue.Date;
 
                 if (!_Ix_dtDate.ContainsKey(iItemId))
-                    AddItemKey(ref _Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_Index< bxAdds  > >());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_Index< bxAdds  > >());
                 
                 if (!_Ix_dtDate[iItemId].ContainsKey(dtDate))
                     _Ix_dtDate[iItemId].Add(dtDate, new CCache_Index<bxAdds>());
                 
                 if (!_Ix_OrderId.ContainsKey(iItemId ))
-                    AddItemKey(ref _Ix_OrderId, iItemId, new Dictionary<COrderKeyLight,CCache_Index< bxAdds >> ());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_OrderId, iItemId, new Dictionary<COrderKeyLight,CCache_Index< bxAdds >> ());
                
                 if (!_Ix_OrderId[iItemId].ContainsKey(OrderKey(L.iLineType, L.iOrderId)))
                     _Ix_OrderId[iItemId].Add(OrderKey(L.iLineType, L.iOrderId), new CCache_Index<bxAdds>());
@@ -809,18 +809,6 @@ namespace GalvaRix.Cache{
             }
         }
 
-        /// <summary>
-        /// Adds an item key by replacing the outer dictionary with an extended copy, so threads
-        /// reading other items never see a dictionary being changed.
-        /// </summary>
-        private void AddItemKey<T>(ref Dictionary<Int16, T> dict, Int16 iItemId, T value){
-            lock (_ItemKeySync){
-                if (dict.ContainsKey(iItemId)) return;
-                Dictionary<Int16, T> copy = new Dictionary<Int16, T>(dict);
-                copy.Add(iItemId, value);
-                dict = copy;
-            }
-        }
 
         /// <summary>
         /// The order index key is the order id together with the line type, so the same order id

@@ -16,20 +16,6 @@ namespace GalvaRix.Cache
     public class CCache_AddsMnged : BCCache_AddsMnged
     {
         private readonly object _ItemKeySync = new object();
-        /// <summary>
-        /// Adds an item key by replacing the outer dictionary with an extended copy, so threads
-        /// reading other items under their own item lock never see a dictionary being changed.
-        /// </summary>
-        private void AddItemKey<T>(ref Dictionary<short, T> dict, short iItemId, T value)
-        {
-            lock (_ItemKeySync)
-            {
-                if (dict.ContainsKey(iItemId)) return;
-                Dictionary<short, T> copy = new Dictionary<short, T>(dict);
-                copy.Add(iItemId, value);
-                dict = copy;
-            }
-        }
 
         BCDBInterface _DBInterface;
 
@@ -259,7 +245,7 @@ namespace GalvaRix.Cache
 
                 if (!_Data.ContainsKey(iItemId))
                 {
-                    AddItemKey(ref _Data, iItemId, new Dictionary<int, bxAddsMnged>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<int, bxAddsMnged>());
                 }
                 if (_Data[iItemId].ContainsKey(iLineId))
                 {
@@ -285,14 +271,14 @@ namespace GalvaRix.Cache
                 dt = Convert.ToDateTime(L.dtValue.ToShortDateString());
 
                 if (!_Ix_dtValue.ContainsKey(iItemId)) {
-                    AddItemKey(ref _Ix_dtValue, iItemId, new Dictionary<DateTime, CCache_Index<bxAddsMnged>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_dtValue, iItemId, new Dictionary<DateTime, CCache_Index<bxAddsMnged>>());
                 }
                 if (!_Ix_dtValue[iItemId].ContainsKey(dt)) {
                     _Ix_dtValue[iItemId].Add(dt, new CCache_Index<bxAddsMnged>());
                 }
                 if (!_Ix_Order.ContainsKey(iItemId))
                 {
-                    AddItemKey(ref _Ix_Order, iItemId, new Dictionary<Tuple<Int16, int>, CCache_Index<bxAddsMnged>>());                    
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_Order, iItemId, new Dictionary<Tuple<Int16, int>, CCache_Index<bxAddsMnged>>());                    
                 }
                 if (!_Ix_Order[iItemId].ContainsKey(OrderKey(L.iLineType, L.iOrderId))) {
                     _Ix_Order[iItemId].Add(OrderKey(L.iLineType, L.iOrderId), new CCache_Index<bxAddsMnged>());
@@ -839,19 +825,19 @@ namespace GalvaRix.Cache
             {
                 if (!_Data.ContainsKey(iItemId))
                 {
-                    AddItemKey(ref _Data, iItemId, new Dictionary<int, bxAddsMnged>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<int, bxAddsMnged>());
                 }
                 if (!_FirstTime.ContainsKey(iItemId))
                 {
-                    AddItemKey(ref _FirstTime, iItemId, new Dictionary<DateTime, bool>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _FirstTime, iItemId, new Dictionary<DateTime, bool>());
                 }
                 if (!_Ix_dtValue.ContainsKey(iItemId))
                 {
-                    AddItemKey(ref _Ix_dtValue, iItemId, new Dictionary<DateTime, CCache_Index<bxAddsMnged>>());                    
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_dtValue, iItemId, new Dictionary<DateTime, CCache_Index<bxAddsMnged>>());                    
                 }
                 if (!_Ix_Order.ContainsKey(iItemId))
                 {
-                    AddItemKey(ref _Ix_Order, iItemId, new Dictionary<Tuple<short, int>, CCache_Index<bxAddsMnged>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_Order, iItemId, new Dictionary<Tuple<short, int>, CCache_Index<bxAddsMnged>>());
                 }
 
                 for (int i = 0; i < 2; i++)

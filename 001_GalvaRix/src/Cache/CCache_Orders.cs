@@ -15,20 +15,6 @@ namespace GalvaRix.Cache
     public class CCache_Orders : BCCache_Orders
     {
         private readonly object _ItemKeySync = new object();
-        /// <summary>
-        /// Adds an item key by replacing the outer dictionary with an extended copy, so threads
-        /// reading other items under their own item lock never see a dictionary being changed.
-        /// </summary>
-        private void AddItemKey<T>(ref Dictionary<short, T> dict, short iItemId, T value)
-        {
-            lock (_ItemKeySync)
-            {
-                if (dict.ContainsKey(iItemId)) return;
-                Dictionary<short, T> copy = new Dictionary<short, T>(dict);
-                copy.Add(iItemId, value);
-                dict = copy;
-            }
-        }
 
         private BCDBInterface _DBInterface;
 
@@ -596,7 +582,7 @@ namespace GalvaRix.Cache
             {
                 if (!this._Data.ContainsKey(iItemId))
                 {
-                    AddItemKey(ref this._Data, iItemId, new Dictionary<COrderKeyLight, bxOrders>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref this._Data, iItemId, new Dictionary<COrderKeyLight, bxOrders>());
                 }
                 foreach (DataRow row in ds.Tables[0].Rows)
                 {
@@ -606,7 +592,7 @@ namespace GalvaRix.Cache
                 }
                 if (!this._Ix_dtDate.ContainsKey(iItemId))
                 {
-                    AddItemKey(ref this._Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_dicIndex<COrderKeyLight, bxOrders>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref this._Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_dicIndex<COrderKeyLight, bxOrders>>());
                 }
                 for (DateTime dtDay = dtStart; dtDay <= dtEnd; dtDay = dtDay.AddDays(1.0))
                 {
@@ -638,7 +624,7 @@ namespace GalvaRix.Cache
                 bool bExists = false;
                 if (!this._Data.ContainsKey(iItemId))
                 {
-                    AddItemKey(ref this._Data, iItemId, new Dictionary<COrderKeyLight, bxOrders>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref this._Data, iItemId, new Dictionary<COrderKeyLight, bxOrders>());
                 }
                 if (this._Data[iItemId].ContainsKey(this.OrderKey(iLineType, iOrderId)))
                 {
@@ -660,7 +646,7 @@ namespace GalvaRix.Cache
                 dtNew = Convert.ToDateTime(xOrders.dtStart.Date);
                 if (!this._Ix_dtDate.ContainsKey(iItemId))
                 {
-                    AddItemKey(ref this._Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_dicIndex<COrderKeyLight, bxOrders>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref this._Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_dicIndex<COrderKeyLight, bxOrders>>());
                 }
                 if (!this._Ix_dtDate[iItemId].ContainsKey(dtNew))
                 {

@@ -17,20 +17,6 @@ namespace GalvaRix.Cache
     public class CCache_ResLines : BCCache_ResLines
     {
         private readonly object _ItemKeySync = new object();
-        /// <summary>
-        /// Adds an item key by replacing the outer dictionary with an extended copy, so threads
-        /// reading other items under their own item lock never see a dictionary being changed.
-        /// </summary>
-        private void AddItemKey<T>(ref Dictionary<short, T> dict, short iItemId, T value)
-        {
-            lock (_ItemKeySync)
-            {
-                if (dict.ContainsKey(iItemId)) return;
-                Dictionary<short, T> copy = new Dictionary<short, T>(dict);
-                copy.Add(iItemId, value);
-                dict = copy;
-            }
-        }
 
         private BCDBInterface _DBInterface;
 
@@ -605,7 +591,7 @@ namespace GalvaRix.Cache
         {
             try
             {
-                if (!_Ix_OrderId.ContainsKey(iItemId)) AddItemKey(ref _Ix_OrderId, iItemId, new 
+                if (!_Ix_OrderId.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_OrderId, iItemId, new 
                     Dictionary<Tuple<short, int>, EldeTro.Cache.CCache_Index<bxReservations>>());
                 if (_Ix_OrderId[iItemId].ContainsKey(OrderKey(iLineType, iOrderId))) _Ix_OrderId[iItemId][OrderKey(iLineType, iOrderId)].LinePoiters.Clear();
                 foreach (DataRow dr in ds.Tables[0].Rows)
@@ -631,8 +617,8 @@ namespace GalvaRix.Cache
         {
             try
             {
-                if (!_Data.ContainsKey(iItemId)) AddItemKey(ref _Data, iItemId, new Dictionary<int, bxReservations>());
-                if (!_Ix_dtDate.ContainsKey(iItemId)) AddItemKey(ref _Ix_dtDate, iItemId, new Dictionary<DateTime, EldeTro.Cache.CCache_dicIndex<int, bxReservations>>());
+                if (!_Data.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<int, bxReservations>());
+                if (!_Ix_dtDate.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_dtDate, iItemId, new Dictionary<DateTime, EldeTro.Cache.CCache_dicIndex<int, bxReservations>>());
                 if (_Ix_dtDate.ContainsKey(iItemId))
                 {
                     foreach (DataRow dr in ds.Tables[0].Rows)
@@ -671,7 +657,7 @@ namespace GalvaRix.Cache
         {
             try {
                 CCache_xReservations L = null; DateTime dtStart_New, dtEnd_New, dt, dtStart_Prev = Convert.ToDateTime("2001-01-01"), dtEnd_Prev = Convert.ToDateTime("2001-01-01");
-                if (!_Data.ContainsKey(iItemId)) AddItemKey(ref _Data, iItemId, new Dictionary<int, bxReservations>());
+                if (!_Data.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<int, bxReservations>());
                 if (_Data[iItemId].ContainsKey(iLineId))
                 {
                     L = (CCache_xReservations)_Data[iItemId][iLineId];
@@ -692,7 +678,7 @@ namespace GalvaRix.Cache
                 // Example: a line dated 5th to 3rd is indexed on the 5th only.
                 if (dtEnd_New < dtStart_New) dtEnd_New = dtStart_New; // Treat reservations which have no end date
                 if (dtCleanRange_Start == Convert.ToDateTime("2001-01-01")) { dtCleanRange_Start = dtStart_New; dtCleanRange_End = dtEnd_New; }
-                if (!_Ix_dtDate.ContainsKey(iItemId)) AddItemKey(ref _Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_dicIndex<int, bxReservations>>());
+                if (!_Ix_dtDate.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_dicIndex<int, bxReservations>>());
                 if (dtStart_New != dtStart_Prev || dtEnd_New != dtEnd_Prev)
                     Upd_Ix_dtDate(L, dtStart_Prev, dtStart_New, dtEnd_Prev, dtEnd_New, dtCleanRange_Start, dtCleanRange_End);
                 // The line is indexed on the overlap of its dates and the clean range. For 1st–4th
@@ -702,7 +688,7 @@ namespace GalvaRix.Cache
                     if (!_Ix_dtDate[L.iItemId].ContainsKey(dt)) _Ix_dtDate[L.iItemId].Add(dt, new CCache_dicIndex<int, bxReservations>());
                     if (!_Ix_dtDate[L.iItemId][dt].LinePoiters.ContainsKey(L.iLineId)) _Ix_dtDate[L.iItemId][dt].LinePoiters.Add(L.iLineId, L);
                 }
-                if (!_Ix_OrderId.ContainsKey(iItemId)) AddItemKey(ref _Ix_OrderId, iItemId, new 
+                if (!_Ix_OrderId.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_OrderId, iItemId, new 
                     Dictionary<Tuple<short, int>, EldeTro.Cache.CCache_Index<bxReservations>>());
                 if (!_Ix_OrderId[iItemId].ContainsKey(OrderKey(L.iLineType, L.iOrderId))) 
                     _Ix_OrderId[iItemId].Add(OrderKey(L.iLineType, L.iOrderId), new EldeTro.Cache.CCache_Index<bxReservations>());

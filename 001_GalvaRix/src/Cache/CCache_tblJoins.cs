@@ -15,20 +15,6 @@ namespace GalvaRix.Cache
     public class CCache_tblJoins : BCCache_tblJoins
     {
         private readonly object _ItemKeySync = new object();
-        /// <summary>
-        /// Adds an item key by replacing the outer dictionary with an extended copy, so threads
-        /// reading other items under their own item lock never see a dictionary being changed.
-        /// </summary>
-        private void AddItemKey<T>(ref Dictionary<short, T> dict, short iItemId, T value)
-        {
-            lock (_ItemKeySync)
-            {
-                if (dict.ContainsKey(iItemId)) return;
-                Dictionary<short, T> copy = new Dictionary<short, T>(dict);
-                copy.Add(iItemId, value);
-                dict = copy;
-            }
-        }
 
         // Private Variables  
         private BCDBInterface _DBInterface;
@@ -109,7 +95,7 @@ namespace GalvaRix.Cache
                     update.bActive = false;
                     update.bClean = false;
 
-                    if (!_Data.ContainsKey(iItemId)) AddItemKey(ref _Data, iItemId, new Dictionary<eJoinType_t, CCache_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>>());
+                    if (!_Data.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<eJoinType_t, CCache_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>>());
                     AddToStruct(iItemId, eJoinType, iLeftId, iRightId, update);
                 }
                 catch (Exception ex) { Ex = ex; }
@@ -134,7 +120,7 @@ namespace GalvaRix.Cache
                     _Data[iItemId][eJoinType].lst.Add(key, L);
 
                 if (!_Ix_LeftId.ContainsKey(iItemId))
-                    AddItemKey(ref _Ix_LeftId, iItemId, new Dictionary<eJoinType_t, Dictionary<int, CCache_Index<bxtblJoins>>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_LeftId, iItemId, new Dictionary<eJoinType_t, Dictionary<int, CCache_Index<bxtblJoins>>>());
                 if (!_Ix_LeftId[iItemId].ContainsKey(eJoinType))
                     _Ix_LeftId[iItemId].Add(eJoinType, new Dictionary<int, CCache_Index<bxtblJoins>>());
                 if (!_Ix_LeftId[iItemId][eJoinType].ContainsKey(iLeftId))
@@ -143,7 +129,7 @@ namespace GalvaRix.Cache
                     _Ix_LeftId[iItemId][eJoinType][iLeftId].LinePoiters.Add(L);
 
                 if (!_Ix_RightId.ContainsKey(iItemId))
-                    AddItemKey(ref _Ix_RightId, iItemId, new Dictionary<eJoinType_t, Dictionary<int, CCache_Index<bxtblJoins>>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_RightId, iItemId, new Dictionary<eJoinType_t, Dictionary<int, CCache_Index<bxtblJoins>>>());
                 if (!_Ix_RightId[iItemId].ContainsKey(eJoinType))
                     _Ix_RightId[iItemId].Add(eJoinType, new Dictionary<int, CCache_Index<bxtblJoins>>());
                 if (!_Ix_RightId[iItemId][eJoinType].ContainsKey(iRightId))
@@ -446,7 +432,7 @@ namespace GalvaRix.Cache
                 foreach (DataRow dr in ds.Tables[0].Rows)
                     _Clean(iItemId, eJoinType, iLeftId, Convert.ToInt32(dr["iRightId"]), dr);
 
-                if (!_Ix_LeftId.ContainsKey(iItemId)) AddItemKey(ref _Ix_LeftId, iItemId, new Dictionary<eJoinType_t, Dictionary<int, CCache_Index<bxtblJoins>>>());
+                if (!_Ix_LeftId.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_LeftId, iItemId, new Dictionary<eJoinType_t, Dictionary<int, CCache_Index<bxtblJoins>>>());
                 if (!_Ix_LeftId[iItemId].ContainsKey(eJoinType)) _Ix_LeftId[iItemId].Add(eJoinType, new Dictionary<int, CCache_Index<bxtblJoins>>());
                 if (!_Ix_LeftId[iItemId][eJoinType].ContainsKey(iLeftId)) _Ix_LeftId[iItemId][eJoinType].Add(iLeftId, new CCache_Index<bxtblJoins>());
 
@@ -470,7 +456,7 @@ namespace GalvaRix.Cache
                 foreach (DataRow dr in ds.Tables[0].Rows)
                     _Clean(iItemId, eJoinType, Convert.ToInt32(dr["iLeftId"]), iRightId, dr);
 
-                if (!_Ix_RightId.ContainsKey(iItemId)) AddItemKey(ref _Ix_RightId, iItemId, new Dictionary<eJoinType_t, Dictionary<int, CCache_Index<bxtblJoins>>>());
+                if (!_Ix_RightId.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_RightId, iItemId, new Dictionary<eJoinType_t, Dictionary<int, CCache_Index<bxtblJoins>>>());
                 if (!_Ix_RightId[iItemId].ContainsKey(eJoinType)) _Ix_RightId[iItemId].Add(eJoinType, new Dictionary<int, CCache_Index<bxtblJoins>>());
                 if (!_Ix_RightId[iItemId][eJoinType].ContainsKey(iRightId)) _Ix_RightId[iItemId][eJoinType].Add(iRightId, new CCache_Index<bxtblJoins>());
 
@@ -484,7 +470,7 @@ namespace GalvaRix.Cache
         {
             try
             {
-                if (!_Data.ContainsKey(iItemId)) AddItemKey(ref _Data, iItemId, new Dictionary<eJoinType_t, CCache_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>>());
+                if (!_Data.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<eJoinType_t, CCache_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>>());
                 if (_Data[iItemId].ContainsKey(eJoinType))
                     foreach (bxtblJoins O in _Data[iItemId][eJoinType].lst.Values)
                     {
@@ -509,7 +495,7 @@ namespace GalvaRix.Cache
                 Tuple<eJoinType_t, int, int> key = new Tuple<eJoinType_t, int, int>(eJoinType, iLeftId, iRightId);
                 CCache_xtblJoins L = null;
 
-                if (!_Data.ContainsKey(iItemId)) AddItemKey(ref _Data, iItemId, new Dictionary<eJoinType_t, CCache_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>>());
+                if (!_Data.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<eJoinType_t, CCache_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>>());
                 if (!_Data[iItemId].ContainsKey(eJoinType)) _Data[iItemId].Add(eJoinType, new CCache_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>());
                 // An existing record is updated in place so the index entries that already point
                 // to it stay valid.

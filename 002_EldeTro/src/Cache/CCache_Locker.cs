@@ -78,6 +78,21 @@ namespace EldeTro.Cache
             }
         }
 
+        /// <summary>
+        /// Adds an item key by replacing the outer dictionary with an extended copy, so threads
+        /// reading other items under their own item lock never see a dictionary being changed.
+        /// </summary>
+        public static void AddItemKey<T>(object oSync, ref System.Collections.Generic.Dictionary<short, T> dict, short iItemId, T value)
+        {
+            lock (oSync)
+            {
+                if (dict.ContainsKey(iItemId)) return;
+                var copy = new System.Collections.Generic.Dictionary<short, T>(dict);
+                copy.Add(iItemId, value);
+                dict = copy;
+            }
+        }
+
         #endregion  //- Methods
 
 

@@ -204,10 +204,10 @@ namespace GalvaRix.Cache
             }
             else
             {
-               _Data.Add(iItemId, new List<bxActivitiesJoinExtras>());
-               _IsClean.Add(iItemId, false);
-               _Ix_ActivityId.Add(iItemId, new Dictionary<Int16, CCache_Index<bxActivitiesJoinExtras>>());
-               _Ix_ExtraId.Add(iItemId, new Dictionary<Int16, CCache_Index<bxActivitiesJoinExtras>>());
+               CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new List<bxActivitiesJoinExtras>());
+               CCache_Locker.AddItemKey(_ItemKeySync, ref _IsClean, iItemId, false);
+               CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_ActivityId, iItemId, new Dictionary<Int16, CCache_Index<bxActivitiesJoinExtras>>());
+               CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_ExtraId, iItemId, new Dictionary<Int16, CCache_Index<bxActivitiesJoinExtras>>());
             }
             foreach (DataRow dr in ds.Tables[0].Rows)
             {

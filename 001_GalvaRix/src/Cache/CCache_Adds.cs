@@ -21,7 +21,6 @@ namespace GalvaRix.Cache{
         /// dictionaries is done under that item's locker.
         /// </summary>
         Dictionary<Int16, CCache_Locker> _Locker = new Dictionary<short, CCache_Locker>();
-        object _ItemKeySync = new object();
         public CCache_Adds(BCDBInterface a_DBInterface)
         {
             _DBInterface = a_DBInterface;

@@ -15,7 +15,6 @@ namespace GalvaRix.Cache
     /// </summary>
     public class CCache_AddsMnged : BCCache_AddsMnged
     {
-        private readonly object _ItemKeySync = new object();
 
         BCDBInterface _DBInterface;
 

@@ -14,7 +14,6 @@ namespace GalvaRix.Cache
     /// </summary>
     public class CCache_Orders : BCCache_Orders
     {
-        private readonly object _ItemKeySync = new object();
 
         private BCDBInterface _DBInterface;
 

@@ -16,7 +16,6 @@ namespace GalvaRix.Cache
     /// </summary>
     public class CCache_ResLines : BCCache_ResLines
     {
-        private readonly object _ItemKeySync = new object();
 
         private BCDBInterface _DBInterface;
 

@@ -14,7 +14,6 @@ namespace GalvaRix.Cache
     /// </summary>
     public class CCache_tblJoins : BCCache_tblJoins
     {
-        private readonly object _ItemKeySync = new object();
 
         // Private Variables  
         private BCDBInterface _DBInterface;

@@ -47,10 +47,10 @@ namespace GalvaRix.Cache
                 RemOldValues(iItemId);
 
                 if (!_ItemIsClean.ContainsKey(iItemId))
-                    _ItemIsClean.Add(iItemId, false);
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _ItemIsClean, iItemId, false);
 
                 if (!_Data.ContainsKey(iItemId))
-                    _Data.Add(iItemId, new System.Collections.Generic.Dictionary<string, BCDataNode<bxSession, string>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new System.Collections.Generic.Dictionary<string, BCDataNode<bxSession, string>>());
 
                 // Stamping at store time is what RemOldValues measures idleness against; a session
                 // stored again starts a fresh hour.

@@ -8,6 +8,8 @@ namespace EldeTro.Cache
         protected bool _bTrustCache = true;
         #region Methods
         protected CCache_Locker _TblLocker = new CCache_Locker() ;
+        // guards replacing a top-level item dictionary with an extended copy (CCache_Locker.AddItemKey)
+        protected readonly object _ItemKeySync = new object();
 
         public bool bTrustCache
         {

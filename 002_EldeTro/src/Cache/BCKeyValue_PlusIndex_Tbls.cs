@@ -170,15 +170,15 @@ namespace EldeTro.Cache
             {
                 if (!_ItemIsClean.ContainsKey(iItemId))
                 {
-                    _ItemIsClean.Add(iItemId, false);
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _ItemIsClean, iItemId, false);
                 }
                 if (!_Data.ContainsKey(iItemId))
                 {
-                    _Data.Add(iItemId, new Dictionary<TKey, BCDataNode<T, TKey>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<TKey, BCDataNode<T, TKey>>());
                 }
                 if (!_Ix_dtDate.ContainsKey(iItemId))
                 {
-                    _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCache_Index<BCDataNode<T, TKey>>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_Index<BCDataNode<T, TKey>>>());
                 }
                 if (!_Ix_dtDate[iItemId].ContainsKey(dtDate))
                 {
@@ -215,7 +215,7 @@ namespace EldeTro.Cache
                 DateTime dtPrevDate = Convert.ToDateTime("2001-01-01");
                 if (!_Data.ContainsKey(iItemId))
                 {
-                    _Data.Add(iItemId, new Dictionary<TKey, BCDataNode<T, TKey>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<TKey, BCDataNode<T, TKey>>());
                 }
                 if (!_Data[iItemId].ContainsKey(PK))
                 {
@@ -233,7 +233,7 @@ namespace EldeTro.Cache
                 dtDate = Convert.ToDateTime(dtDate.ToShortDateString());
                 if (!_Ix_dtDate.ContainsKey(iItemId))
                 {
-                    _Ix_dtDate.Add(iItemId, new Dictionary<DateTime, CCache_Index<BCDataNode<T, TKey>>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_Index<BCDataNode<T, TKey>>>());
                 }
 
                 if (!_Ix_dtDate[iItemId].ContainsKey(dtDate))

@@ -721,7 +721,7 @@ namespace EldeTro.Cache
                 {
                     if (!_Data.ContainsKey(iItemId))
                     {
-                        _Data.Add(iItemId, new Dictionary<TKey, CCache_Node<TKey2, BCDataNode2Keys<T, TKey, TKey2>>>());
+                        CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<TKey, CCache_Node<TKey2, BCDataNode2Keys<T, TKey, TKey2>>>());
                     }
                     if (!_Data[iItemId].ContainsKey(PK))
                     {
@@ -794,7 +794,7 @@ namespace EldeTro.Cache
                     // under it.
                     if (!_Indx.ContainsKey(iItemId))
                     {
-                        _Indx.Add(iItemId, new Dictionary<TKey2, CCache_Node<TKey, BCDataNode2Keys<T, TKey, TKey2>>>());
+                        CCache_Locker.AddItemKey(_ItemKeySync, ref _Indx, iItemId, new Dictionary<TKey2, CCache_Node<TKey, BCDataNode2Keys<T, TKey, TKey2>>>());
                     }
                     if (!_Indx[iItemId].ContainsKey(PK2))
                     {
@@ -823,7 +823,7 @@ namespace EldeTro.Cache
                 {
                     // The flag is added as false first, so if a row fails midway the group stays
                     // marked as not fully loaded.
-                    _ItemIsClean.Add(iItemId, false);
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _ItemIsClean, iItemId, false);
                 }
 
                 foreach (DataRow dr in ds.Tables[0].Rows)
@@ -857,11 +857,11 @@ namespace EldeTro.Cache
 
                 if (!_Data.ContainsKey(iItemId))
                 {
-                    _Data.Add(iItemId, new Dictionary<TKey, CCache_Node<TKey2, BCDataNode2Keys<T, TKey, TKey2>>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<TKey, CCache_Node<TKey2, BCDataNode2Keys<T, TKey, TKey2>>>());
                 }
                 if (!_Indx.ContainsKey(iItemId))
                 {
-                    _Indx.Add(iItemId, new Dictionary<TKey2, CCache_Node<TKey, BCDataNode2Keys<T, TKey, TKey2>>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Indx, iItemId, new Dictionary<TKey2, CCache_Node<TKey, BCDataNode2Keys<T, TKey, TKey2>>>());
                 }
 
                 if (_Data[iItemId].ContainsKey(PK) && _Data[iItemId][PK].lst.ContainsKey(PK2))

@@ -351,11 +351,11 @@ namespace EldeTro.Cache
             {
                 if (!_ItemIsClean.ContainsKey(iItemId))
                 {
-                    _ItemIsClean.Add(iItemId, false);
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _ItemIsClean, iItemId, false);
                 }
                 if (!_Data.ContainsKey(iItemId))
                 {
-                    _Data.Add(iItemId, new Dictionary<TKey, BCDataNode<T, TKey>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<TKey, BCDataNode<T, TKey>>());
                 }
 
                 if (ds.Tables[0].Rows.Count == 1)
@@ -380,11 +380,11 @@ namespace EldeTro.Cache
             {
                 if (!_ItemIsClean.ContainsKey(iItemId))
                 {
-                    _ItemIsClean.Add(iItemId, false);
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _ItemIsClean, iItemId, false);
                 }
                 if (!_Data.ContainsKey(iItemId))
                 {
-                    _Data.Add(iItemId, new Dictionary<TKey, BCDataNode<T, TKey>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<TKey, BCDataNode<T, TKey>>());
                 }
 
                 foreach (System.Data.DataRow dr in ds.Tables[0].Rows)
@@ -413,7 +413,7 @@ namespace EldeTro.Cache
             {
                 if (!_Data.ContainsKey(iItemId))
                 {
-                    _Data.Add(iItemId, new Dictionary<TKey, BCDataNode<T, TKey>>());
+                    CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<TKey, BCDataNode<T, TKey>>());
                 }
                 T L;
                 if (_Data[iItemId].ContainsKey(PK))

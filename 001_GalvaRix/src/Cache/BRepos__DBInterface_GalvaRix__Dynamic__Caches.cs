@@ -14,7 +14,6 @@ namespace GalvaRix.Cache
     /// </summary>
     public class CCache_ResLinesLines : BCCache_ResLinesLines
     {
-
         BCDBInterface _DBInterface;
         public CCache_ResLinesLines(BCDBInterface a_DBInterface) { _DBInterface = a_DBInterface; }
 

@@ -13,7 +13,6 @@ namespace GalvaRix.Cache
         private Dictionary<short, Dictionary<int, CCache_Node<short, bxActivities>>> _Data = new Dictionary<short, Dictionary<int, CCache_Node<short, bxActivities>>>(); // iItemId -> (iLineAdd) --> (iIndex, Dates)
         private Dictionary<short, Dictionary<DateTime, CCache_Index<bxActivities>>> _Ix_dtDate = new Dictionary<short, Dictionary<DateTime, CCache_Index<bxActivities>>>();// iItemId -> DateTime --> pointers
         private Dictionary<short, CCache_Locker> _Locker = new Dictionary<short, CCache_Locker>(); // item locker, 1 per item
-        private readonly object _oItemsLock = new object(); // guards replacement of the top-level item dictionaries
 
         public CCache_Activities(BCDBInterface a_DBInterface) : base()
         {
@@ -667,21 +666,8 @@ namespace GalvaRix.Cache
         /// </summary>
         private void _AddItem(short iItemId)
         {
-            lock (_oItemsLock)
-            {
-                if (!_Data.ContainsKey(iItemId))
-                {
-                    Dictionary<short, Dictionary<int, CCache_Node<short, bxActivities>>> d = new Dictionary<short, Dictionary<int, CCache_Node<short, bxActivities>>>(_Data);
-                    d.Add(iItemId, new Dictionary<int, CCache_Node<short, bxActivities>>());
-                    _Data = d;
-                }
-                if (!_Ix_dtDate.ContainsKey(iItemId))
-                {
-                    Dictionary<short, Dictionary<DateTime, CCache_Index<bxActivities>>> d = new Dictionary<short, Dictionary<DateTime, CCache_Index<bxActivities>>>(_Ix_dtDate);
-                    d.Add(iItemId, new Dictionary<DateTime, CCache_Index<bxActivities>>());
-                    _Ix_dtDate = d;
-                }
-            }
+            if (!_Data.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<int, CCache_Node<short, bxActivities>>());
+            if (!_Ix_dtDate.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_Index<bxActivities>>());
         }
 
         private void Clean(ref CCache_xActivities L, DataRow dr)

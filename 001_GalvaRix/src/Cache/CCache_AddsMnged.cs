@@ -15,7 +15,6 @@ namespace GalvaRix.Cache
     /// </summary>
     public class CCache_AddsMnged : BCCache_AddsMnged
     {
-
         BCDBInterface _DBInterface;
 
         public CCache_AddsMnged(BCDBInterface a_DBInterface)

@@ -14,7 +14,6 @@ namespace GalvaRix.Cache
     /// </summary>
     public class CCache_Orders : BCCache_Orders
     {
-
         private BCDBInterface _DBInterface;
 
         public CCache_Orders(BCDBInterface a_DBInterface)

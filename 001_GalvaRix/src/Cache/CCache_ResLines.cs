@@ -16,7 +16,6 @@ namespace GalvaRix.Cache
     /// </summary>
     public class CCache_ResLines : BCCache_ResLines
     {
-
         private BCDBInterface _DBInterface;
 
         public CCache_ResLines(BCDBInterface a_DBInterface) { this._DBInterface = a_DBInterface; }

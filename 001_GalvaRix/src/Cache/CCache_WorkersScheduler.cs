@@ -22,7 +22,6 @@ namespace GalvaRix.Cache
         /// other.
         /// </summary>
         private Dictionary<short, CCache_Locker> _Locker = new Dictionary<short, CCache_Locker>();
-        private readonly object _OuterSync = new object();
 
         /// <summary>
         /// Adds the item's entries to the outer dictionaries by publishing new copies, so readers
@@ -30,21 +29,8 @@ namespace GalvaRix.Cache
         /// </summary>
         private void EnsureItem(short iItemId)
         {
-            lock (_OuterSync)
-            {
-                if (!_Data.ContainsKey(iItemId))
-                {
-                    Dictionary<short, Dictionary<int, bxWorkersScheduler>> d = new Dictionary<short, Dictionary<int, bxWorkersScheduler>>(_Data);
-                    d.Add(iItemId, new Dictionary<int, bxWorkersScheduler>());
-                    _Data = d;
-                }
-                if (!_Ix_dtDate.ContainsKey(iItemId))
-                {
-                    Dictionary<short, Dictionary<DateTime, CCache_Index<bxWorkersScheduler>>> x = new Dictionary<short, Dictionary<DateTime, CCache_Index<bxWorkersScheduler>>>(_Ix_dtDate);
-                    x.Add(iItemId, new Dictionary<DateTime, CCache_Index<bxWorkersScheduler>>());
-                    _Ix_dtDate = x;
-                }
-            }
+            if (!_Data.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<int, bxWorkersScheduler>());
+            if (!_Ix_dtDate.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Ix_dtDate, iItemId, new Dictionary<DateTime, CCache_Index<bxWorkersScheduler>>());
         }
 
         public CCache_WorkersScheduler(EldeTro.BCDBInterface a_DBInterface) { _DBInterface = a_DBInterface; }

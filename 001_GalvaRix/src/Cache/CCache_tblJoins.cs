@@ -14,7 +14,6 @@ namespace GalvaRix.Cache
     /// </summary>
     public class CCache_tblJoins : BCCache_tblJoins
     {
-
         // Private Variables  
         private BCDBInterface _DBInterface;
 
@@ -415,6 +414,18 @@ namespace GalvaRix.Cache
             }
             catch (Exception ex) { throw ex; }
         }
+        /// <summary>
+        /// Keeps links that a reload no longer returns as clean inactive records; the rows it
+        /// returns set their flags again.
+        /// </summary>
+        private static void MarkAbsent(IEnumerable<bxtblJoins> lst)
+        {
+            foreach (bxtblJoins O in lst)
+            {
+                ((CCache_xtblJoins)O).bActive = false;
+                ((CCache_xtblJoins)O).bClean = true;
+            }
+        }
         private void Clean(short iItemId, eJoinType_t eJoinType, int iLeftId, DataSet ds)
         {
             try
@@ -422,11 +433,7 @@ namespace GalvaRix.Cache
                 // Links for this left id that the query no longer returns are absent, so they are
                 // kept as clean inactive records; returned rows set their flags again below.
                 if (_Ix_LeftId.ContainsKey(iItemId) && _Ix_LeftId[iItemId].ContainsKey(eJoinType) && _Ix_LeftId[iItemId][eJoinType].ContainsKey(iLeftId))
-                    foreach (bxtblJoins O in _Ix_LeftId[iItemId][eJoinType][iLeftId].LinePoiters)
-                    {
-                        ((CCache_xtblJoins)O).bActive = false;
-                        ((CCache_xtblJoins)O).bClean = true;
-                    }
+                    MarkAbsent(_Ix_LeftId[iItemId][eJoinType][iLeftId].LinePoiters);
 
                 foreach (DataRow dr in ds.Tables[0].Rows)
                     _Clean(iItemId, eJoinType, iLeftId, Convert.ToInt32(dr["iRightId"]), dr);
@@ -446,11 +453,7 @@ namespace GalvaRix.Cache
             try
             {
                 if (_Ix_RightId.ContainsKey(iItemId) && _Ix_RightId[iItemId].ContainsKey(eJoinType) && _Ix_RightId[iItemId][eJoinType].ContainsKey(iRightId))
-                    foreach (bxtblJoins O in _Ix_RightId[iItemId][eJoinType][iRightId].LinePoiters)
-                    {
-                        ((CCache_xtblJoins)O).bActive = false;
-                        ((CCache_xtblJoins)O).bClean = true;
-                    }
+                    MarkAbsent(_Ix_RightId[iItemId][eJoinType][iRightId].LinePoiters);
 
                 foreach (DataRow dr in ds.Tables[0].Rows)
                     _Clean(iItemId, eJoinType, Convert.ToInt32(dr["iLeftId"]), iRightId, dr);
@@ -471,11 +474,7 @@ namespace GalvaRix.Cache
             {
                 if (!_Data.ContainsKey(iItemId)) CCache_Locker.AddItemKey(_ItemKeySync, ref _Data, iItemId, new Dictionary<eJoinType_t, CCache_Node<Tuple<eJoinType_t, int, int>, bxtblJoins>>());
                 if (_Data[iItemId].ContainsKey(eJoinType))
-                    foreach (bxtblJoins O in _Data[iItemId][eJoinType].lst.Values)
-                    {
-                        ((CCache_xtblJoins)O).bActive = false;
-                        ((CCache_xtblJoins)O).bClean = true;
-                    }
+                    MarkAbsent(_Data[iItemId][eJoinType].lst.Values);
                 foreach (DataRow dr in ds.Tables[0].Rows)
                     _Clean(iItemId, eJoinType, Convert.ToInt32(dr["iLeftId"]), Convert.ToInt32(dr["iRightId"]), dr);
 

@@ -179,6 +179,15 @@ namespace GalvaRix.HashExport
 
 
 
+        /// <summary>
+        /// An amount is written with the invariant culture, so a culture which writes a decimal
+        /// comma cannot add an extra column.
+        /// </summary>
+        private static string Amount(decimal cValue)
+        {
+            return cValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         public string To_CSV_String()
         {
             bool bReduceToAccToOne = false;
@@ -240,26 +249,24 @@ namespace GalvaRix.HashExport
                 sRet += sAccCredit2;
                 sRet += ",";
 
-                // Amounts are written with the invariant culture so that a culture which writes a
-                // decimal comma cannot add an extra column.
-                sRet += cAccDebit1.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                sRet += Amount(cAccDebit1);
                 sRet += ",";
-                sRet += cAccDebit2.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                sRet += Amount(cAccDebit2);
                 sRet += ",";
-                sRet += cAccCredit1.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                sRet += Amount(cAccCredit1);
                 sRet += ",";
-                sRet += cAccCredit2.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                sRet += Amount(cAccCredit2);
                 sRet += ",";
 
                 if (iCurrency != 0)
                 {
-                    sRet += cAccDebit1_Forign.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                    sRet += Amount(cAccDebit1_Forign);
                     sRet += ",";
-                    sRet += cAccDebit2_Forign.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                    sRet += Amount(cAccDebit2_Forign);
                     sRet += ",";
-                    sRet += cAccCredit1_Forign.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                    sRet += Amount(cAccCredit1_Forign);
                     sRet += ",";
-                    sRet += cAccCredit2_Forign.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                    sRet += Amount(cAccCredit2_Forign);
                     sRet += ",";
                 }
                 else
@@ -280,18 +287,18 @@ namespace GalvaRix.HashExport
                 sRet += ",";
                 sRet += sAccCredit1;
                 sRet += ",";
-                sRet += (cAccDebit1 + cAccDebit2).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                sRet += Amount((cAccDebit1 + cAccDebit2));
                 sRet += ",";
-                sRet += (cAccCredit1 + cAccCredit2).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                sRet += Amount((cAccCredit1 + cAccCredit2));
                 sRet += ",";
 
                 if (iCurrency != 0)
                 {
                     // In the reduced form the foreign debit adds both debit amounts, and the
                     // foreign credit adds both credit amounts.
-                    sRet += (cAccDebit1_Forign + cAccDebit2_Forign).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                    sRet += Amount((cAccDebit1_Forign + cAccDebit2_Forign));
                     sRet += ",";
-                    sRet += (cAccCredit1_Forign + cAccCredit2_Forign).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                    sRet += Amount((cAccCredit1_Forign + cAccCredit2_Forign));
                     sRet += ",";
                 }
                 else
@@ -317,7 +324,7 @@ namespace GalvaRix.HashExport
                 try { ires3 = Convert.ToInt32(sRef3); } catch { }
                 sRet += ires3.ToString();
                 sRet += ",";
-                sRet += Convert.ToDecimal(dQty).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                sRet += Amount(Convert.ToDecimal(dQty));
                 sRet += ",";
             }
 
@@ -335,7 +342,7 @@ namespace GalvaRix.HashExport
 
                 if (iItemId == 1002 || iItemId == 6969)
                 {
-                    sRet += Convert.ToDecimal(dQty).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                    sRet += Amount(Convert.ToDecimal(dQty));
                     sRet += ",";
                     sRet += sRef1;
                     sRet += ",";
@@ -350,13 +357,13 @@ namespace GalvaRix.HashExport
                     sRet += sAccDebit1;
                     sRet += ",";
 
-                    sRet += cAccDebit1.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                    sRet += Amount(cAccDebit1);
                     sRet += ",";
 
                     sRet += sAccCredit1;
                     sRet += ",";
 
-                    sRet += cAccCredit1.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", "");
+                    sRet += Amount(cAccCredit1);
                     sRet += ",";
 
                     sRet += ",";

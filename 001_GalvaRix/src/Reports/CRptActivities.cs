@@ -21,9 +21,16 @@ namespace GalvaRix.Reports
         {
             this._DBInterface = DBInterface;
         }
-        public List<CRptActivities_Line> Get(short iItemId, DateTime dtStart, DateTime dtEnd)
+        /// <summary>
+        /// A call for another item drops the tables loaded for the previous one.
+        /// </summary>
+        private void ClearIfOtherItem(short iItemId)
         {
             if (iItemId != _iItemId) { _Item = null; __dicServiceWorkers = null; __dicActivitiesTypes = null; __TreatTypes = null; __Extras = null; }
+        }
+        public List<CRptActivities_Line> Get(short iItemId, DateTime dtStart, DateTime dtEnd)
+        {
+            ClearIfOtherItem(iItemId);
             this._iItemId = iItemId;
             short iWorkerId = 0;
             List<CRptActivities_Line> lst = null;
@@ -38,7 +45,7 @@ namespace GalvaRix.Reports
         public List<CRptActivities_Line> Get(short iItemId, short iWorkerId, DateTime dtStart, DateTime dtEnd)
         {
             List<CRptActivities_Line> lst = null;
-            if (iItemId != _iItemId) { _Item = null; __dicServiceWorkers = null; __dicActivitiesTypes = null; __TreatTypes = null; __Extras = null; }
+            ClearIfOtherItem(iItemId);
             this._iItemId = iItemId;
             if (Fill(iItemId, iWorkerId, dtStart, dtEnd, 0))
             {
@@ -48,7 +55,7 @@ namespace GalvaRix.Reports
         }
         public List<CRptActivities_Line> Get(short iItemId, int iAddsLineId)
         {
-            if (iItemId != _iItemId) { _Item = null; __dicServiceWorkers = null; __dicActivitiesTypes = null; __TreatTypes = null; __Extras = null; }
+            ClearIfOtherItem(iItemId);
             this._iItemId = iItemId;
             short iWorkerId = 0;
             List<CRptActivities_Line> lst = null;

@@ -248,12 +248,14 @@ namespace MidaLia
                 return GetRoom(iSubItemId, iRoomId);
             else if (ePeriod == ePeriod_t.Daily)
             {
-                // If the sub-item has no rows, iIndex is -1 and ElementAt throws.
+                // If the sub-item has no rows, iIndex is -1 and null is returned.
                 iIndex = GetRoomIndex(iSubItemId, 0);
+                if (iIndex < 0)
+                    return null;
                 oRetCRoom = _lstRooms.ElementAt(iIndex).Value;
-                // There is no upper bound on i. The loop relies on FillLine having placed the line
-                // on some row; otherwise ElementAt runs past the end and throws.
-                for (int i = iIndex; !bFind; i++)
+                // The scan stops at the end of the list; when no row holds the line, null is
+                // returned.
+                for (int i = iIndex; !bFind && i < _lstRooms.Count; i++)
                 {
                     oRetCRoom = _lstRooms.ElementAt(i).Value;
 
@@ -265,6 +267,8 @@ namespace MidaLia
                         bFind = (oRetCRoom.iSubItemId == iSubItemId && dayInfo.iOrderId == iOrderId && dayInfo.iResLineId == iResLineId);
                     }
                 }
+                if (!bFind)
+                    oRetCRoom = null;
             }
             else
                 oRetCRoom = null;
@@ -343,9 +347,8 @@ namespace MidaLia
                     sSQL = "SELECT 0 as iItemsSort, SI.iItemId, SI.iSubItemId, SI.iQty, SI.sName, SI.bDorm, case when SI.bExcStat is null then 0 else SI.bExcStat end as bExcStat, case when SI.bHide is null then 0 else SI.bHide end as bHide, case when SI.sColor is null then '' else SI.sColor end as sColor FROM SubItems as SI ";
                 else
                     sSQL = "SELECT case when I.iSort is null then 999 else I.iSort end as iItemsSort, SI.iItemId, SI.iSubItemId, SI.iQty, convert(nvarchar(10), I.iItemId) + ' - ' + SI.sName as sName, SI.bDorm, case when SI.bExcStat is null then 0 else SI.bExcStat end as bExcStat, case when SI.bHide is null then 0 else SI.bHide end as bHide, case when SI.sColor is null then '' else SI.sColor end as sColor FROM SubItems as SI inner join Items as I on SI.iItemId = I.iItemId ";
-                // For head office there is no WHERE clause, yet the filters below start with
-                // "and". Head office combined with a sub-item or branch filter therefore gives
-                // invalid SQL.
+                // For head office there is no WHERE clause: the filters below, which start with
+                // "and", then extend the join's ON condition.
                 if (!_Token.bHeadOffice)
                     sSQL += " WHERE SI.iItemId = @iItemId";
 
@@ -510,7 +513,7 @@ namespace MidaLia
                                 // The result is split on ";". A description that itself contains
                                 // ";" would shift the short description.
                                 sSQL = "select sDesc + ';' + sShortDesc from CleanTypes where iItemId = " + _Token.iItemId.ToString() + " and iCleanId = " + oManualRoom.iManualCleaningId.ToString();
-                                sSQL = _mdb.ExecuteScaler(sSQL);
+                                sSQL = _mdb.ExecuteScaler(sSQL) ?? ";";
                                 string[] s = sSQL.Split(Convert.ToChar(";"));
                                 oManualRoom.sManualCleaningDesc = s[0];
                                 oManualRoom.sManualCleaningShortDesc = s[1];
@@ -1389,9 +1392,11 @@ namespace MidaLia
                     iResLineId = Convert.ToInt16(ds.Tables[0].Rows[i]["iResLineId"]);
 
 
-                    // If no row holds this order and line, GetRoom throws or returns null. Either
-                    // way the catch below ends all meal counting.
+                    // If no row holds this order and line, GetRoom returns null and the row is
+                    // skipped.
                     r = GetRoom(ePeriod_t.Daily, iSubItemId, iRoomId, iOrderId, iResLineId);
+                    if (r == null)
+                        continue;
 
 
                     iAdults = Convert.ToInt16(ds.Tables[0].Rows[i]["iBreakFast_Adults"]);
@@ -1453,6 +1458,8 @@ namespace MidaLia
                     iChilds = Convert.ToInt16(ds.Tables[0].Rows[i]["iChilds"]);
 
                     r = GetRoom(ePeriod_t.Daily, iSubItemId, iRoomId, iOrderId, iResLineId);
+                    if (r == null)
+                        continue;
 
                     if (iAdults > 0 || iChilds > 0)
                     {
@@ -1504,6 +1511,8 @@ namespace MidaLia
                     iChilds = Convert.ToInt16(ds.Tables[0].Rows[i]["iChilds"]);
 
                     r = GetRoom(ePeriod_t.Daily, iSubItemId, iRoomId, iOrderId, iResLineId);
+                    if (r == null)
+                        continue;
                     if (iAdults > 0 || iChilds > 0)
                     {
                         I = MealsTypes.GetMealTypeIndex(iExtraType, iExtraId);
@@ -1699,6 +1708,8 @@ namespace MidaLia
                         else
                             r = GetRoom(iSubItemId, iRoomId);
 
+                        if (r == null)
+                            continue;
                         oC = (CClean)r.aCCleanings.GetValue(iIndexDay);
 
                         oC.iCleanId = iCleanId;
@@ -1737,6 +1748,8 @@ namespace MidaLia
                         else
                             r = GetRoom(iSubItemId, iRoomId);
 
+                        if (r == null)
+                            continue;
                         oC = (CClean)r.aCCleanings.GetValue(iIndexDay);
 
                         oC.iCleanId = iCleanId;
@@ -2522,6 +2535,11 @@ namespace MidaLia
                 CellsStatistic_Childs = Array.CreateInstance(typeof(int), iDays);
                 CellsStatistic_OOO = Array.CreateInstance(typeof(int), iDays);
                 MealsTypes = null;
+                if (_eRoomCalMode == eRoomCalMode_t.DpAns)
+                {
+                    MealsTypes = new GalvaRix.CMealsTypes();
+                    MealsTypes.Fill(_Token.iItemId, new CDBInterface(_mdb), _Token.eLang, _dtEnd, GalvaRix.eRpt_t.DayChange);
+                }
 
                 xmlDoc.CreateXmlDeclaration("1.0", "utf-8", null);
 
@@ -3510,8 +3528,8 @@ namespace MidaLia
                     if (_eRoomCalMode == eRoomCalMode_t.DpAns)
                     {
                         SB.Append("<Meals>");
-                        // This is used only in DpAns mode, where MealsTypes stays null. The
-                        // per-meal total update then throws and is logged for each meal.
+                        // This is used only in DpAns mode, where MealsTypes holds the meal
+                        // headers that the per-meal totals are added to.
                         for (int i = 0; i < r.aaMeals.Length; i++)
                         {
                             try

@@ -91,6 +91,8 @@ namespace MidaLia
                 while (!_bStop)
                 {
                     System.Threading.Thread.Sleep(300);
+                    try
+                    {
                     if (EldeTro.dt.Now() < dtLoopStart.AddSeconds(11))
                     {
                         _Frm.BlinkStaff(false);
@@ -159,6 +161,7 @@ namespace MidaLia
                                                                 sMsg = "Repl Error!";
                                                             }
                                                             _Frm.DisplayMsg(sMsg, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                                                            _iFaildCount = 0;
                                                         }
                                                     }
                                                     _Frm.DisplayConnectToServer(false, false);
@@ -368,6 +371,11 @@ namespace MidaLia
                         {
                             _Frm.Display_SchedularLoop(_dtLastReplLocalTime.AddSeconds(_iReplInterval));
                         }
+                    }
+                    }
+                    catch (Exception Ex)
+                    {
+                        CLogger.LogErr("CScheduler.RunLoop", Ex);
                     }
                 }
             }

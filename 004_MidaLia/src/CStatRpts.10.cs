@@ -60,8 +60,10 @@ namespace MidaLia
 					ah.iItemId = ac.iItemId;
 					ah.iWorkerId = ac.iWorkerId;
 					var t = _Token.Cache.ServiceWorkers.Get(ac.iItemId, ac.iWorkerId);
+					if (t == null)
+						continue;
 					// The worker type fixed here decides whether later lines become attendant
-					// lines or guide lines. This lookup has no null check.
+					// lines or guide lines. A worker missing from the cache drops the activity.
 					ah.eWorkerType = (eWorkerType_t)t.iWorkerType;
 					ah.sAttendantName = t.sName;
 					dict.Add(ah.sKey, ah);
@@ -90,7 +92,7 @@ namespace MidaLia
 					l.iItemId = al.iItemId;
 					l.iExtraId = al.iExtraId;
 					l.iDuration = al.iDuration;
-					l.sExtraDesc = _Token.Cache.ItemExtrasPriceList.Get(l.iItemId, l.iExtraId).sDesc;
+					l.sExtraDesc = _Token.Cache.ItemExtrasPriceList.Get(l.iItemId, l.iExtraId)?.sDesc ?? "";
 					ah.lines.Add(l.sKey, l);
 				}
 

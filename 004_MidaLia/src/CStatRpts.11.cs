@@ -356,7 +356,7 @@ namespace MidaLia
                         xmlelemLine.AppendChild(xmlelem);
 
                         xmlelem = xmlDoc.CreateElement("iStatus");
-                        xmltext = xmlDoc.CreateTextNode("1");
+                        xmltext = xmlDoc.CreateTextNode("0");
                         xmlelem.AppendChild(xmltext);
                         xmlelemLine.AppendChild(xmlelem);
 
@@ -386,7 +386,7 @@ namespace MidaLia
                         xmlelemLine.AppendChild(xmlelem);
 
                         xmlelem = xmlDoc.CreateElement("iStatus");
-                        xmltext = xmlDoc.CreateTextNode("1");
+                        xmltext = xmlDoc.CreateTextNode("90");
                         xmlelem.AppendChild(xmltext);
                         xmlelemLine.AppendChild(xmlelem);
 
@@ -416,7 +416,7 @@ namespace MidaLia
                         xmlelemLine.AppendChild(xmlelem);
 
                         xmlelem = xmlDoc.CreateElement("iStatus");
-                        xmltext = xmlDoc.CreateTextNode("1");
+                        xmltext = xmlDoc.CreateTextNode("91");
                         xmlelem.AppendChild(xmltext);
                         xmlelemLine.AppendChild(xmlelem);
 
@@ -476,7 +476,7 @@ namespace MidaLia
                         xmlelemLine.AppendChild(xmlelem);
 
                         xmlelem = xmlDoc.CreateElement("iStatus");
-                        xmltext = xmlDoc.CreateTextNode("1");
+                        xmltext = xmlDoc.CreateTextNode("2");
                         xmlelem.AppendChild(xmltext);
                         xmlelemLine.AppendChild(xmlelem);
 

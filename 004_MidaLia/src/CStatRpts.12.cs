@@ -598,7 +598,7 @@ namespace MidaLia
                     xElSub.AppendChild(xElTable);
 
                     xEl = xDoc.CreateElement("iWorkerId");
-                    xText = xDoc.CreateTextNode(iWorkerId.ToString());
+                    xText = xDoc.CreateTextNode(Convert.ToInt16(dCurrentRow["iWorkerId"]).ToString());
                     xEl.AppendChild(xText);
                     xElTable.AppendChild(xEl);
 

@@ -151,8 +151,8 @@ namespace MidaLia
             rs = mdb.ds(sQuery);
             // These totals scale by the days in each month to give the capacity figures
             // iTotalNights and iTotalBeds.
-            iRoomsTotal = Convert.ToInt32(rs.Tables[0].Rows[0]["iQty"]);
-            iBedsTotal = Convert.ToInt32(rs.Tables[0].Rows[0]["iBeds"]);
+            iRoomsTotal = rs.Tables[0].Rows[0].IsNull("iQty") ? 0 : Convert.ToInt32(rs.Tables[0].Rows[0]["iQty"]);
+            iBedsTotal = rs.Tables[0].Rows[0].IsNull("iBeds") ? 0 : Convert.ToInt32(rs.Tables[0].Rows[0]["iBeds"]);
             XmlDocument xmlDoc = new XmlDocument();
             XmlDeclaration xmldecl = xmlDoc.CreateXmlDeclaration("1.0", "utf-8", null);
             XmlElement xmldataNode, xmldataNodePeriod, xmldataNodeMonth;

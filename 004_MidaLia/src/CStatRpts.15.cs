@@ -437,6 +437,10 @@ namespace MidaLia
 					{
 						fPercSumOrders = (iDiff / iCont1) * 100;
 					}
+					else
+					{
+						fPercSumOrders = 0;
+					}
 					
 					root = xmldoc.CreateElement("iRooms" + i.ToString());
 					text = xmldoc.CreateTextNode(dPercentRooms.ToString("0.##") + "%");
@@ -571,7 +575,7 @@ namespace MidaLia
 							}
 							
 							if (iTariffType == eTariffType_t.Server_Occupancy_Special &&
-								dUnitPrice > 0)
+								dUnitPrice > 0 && (a_dtEnd - a_dtStart).Days > 0)
 							{
 								dTotal = dUnitPrice * (Convert.ToDecimal(iDiffDays) / Convert.ToDecimal((a_dtEnd - a_dtStart).Days));
 							}

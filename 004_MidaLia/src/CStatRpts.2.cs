@@ -166,6 +166,9 @@ namespace MidaLia
                             }
                             _sb.Append("<fcPriceLocalCurrency_Total>" + _fcTotalIncome_Rate.ToString("N2") + "</fcPriceLocalCurrency_Total>");
                             _fcTotalIncome_Rate = 0;
+                            _aCurrencies.Clear();
+                            _aDisplayLines.Clear();
+                            _aNights.Clear();
                             _sb.Append("</Clerk>");
 
                         }
@@ -256,7 +259,7 @@ namespace MidaLia
 
                 }
             }
-            if (_dr.Count > 0)
+            if (_iCurrClerk >= 0)
             {
                 for (int _c = 0; _c < _aDisplayLines.Count; _c++)
                 {
@@ -456,7 +459,7 @@ namespace MidaLia
                     _aTotal_Lina.SetValue(Convert.ToDecimal(_aTotal_Lina.GetValue(_iMonth - 1)) + _cLina, _iMonth - 1);
 
                     _row = (SI_MonthValues)_aDisplayLines[_iSubItemPos];
-                    _row.aMonthValues_Lina.SetValue(_cLina, _iMonth - 1);
+                    _row.aMonthValues_Lina.SetValue(Convert.ToDecimal(_row.aMonthValues_Lina.GetValue(_iMonth - 1)) + _cLina, _iMonth - 1);
                 }
 
                 /// Adds values
@@ -543,7 +546,7 @@ namespace MidaLia
                 else
                 {
                     // The " - " separator is added only when the line has a room name.
-                    _sb.Append("<sSubItemName>" + CStr.ParseXmlCompitible(_row.sName + (_row.sRoomName.Length > 0 ? " - " : "")) + _row.sRoomName + "</sSubItemName>");
+                    _sb.Append("<sSubItemName>" + CStr.ParseXmlCompitible(_row.sName + (_row.sRoomName.Length > 0 ? " - " : "") + _row.sRoomName) + "</sSubItemName>");
                 }
                 for (int j = 0; j < 12; j++)
                 {

@@ -158,7 +158,8 @@ namespace MidaLia
 					// entry in one month, the later one wins, while the month totals add both.
 					_SI_MonthValues.aMonthValues_Lina.SetValue(Convert.ToDecimal(iOccupation), iMonth - 1);
 					iOccupation = Convert.ToInt32(_ds.Tables[0].Rows[i]["iOverNights"]);
-					_aMonths_NoShow.SetValue(Convert.ToInt32(_aMonths_Occupation.GetValue(iMonth-1)) + iOccupation, iMonth-1);
+					_SI_MonthValues.aMonthValues_Adds.SetValue(Convert.ToDecimal(iOccupation), iMonth - 1);
+					_aMonths_NoShow.SetValue(Convert.ToInt32(_aMonths_NoShow.GetValue(iMonth-1)) + iOccupation, iMonth-1);
 					iOccupation = Convert.ToInt16(_ds.Tables[0].Rows[i]["iOOO"]);
 					_SI_MonthValues.aiOOO.SetValue(Convert.ToInt16(iOccupation), iMonth - 1);
 					_aMonths_OOO.SetValue(Convert.ToInt32(_aMonths_OOO.GetValue(iMonth-1)) + iOccupation, iMonth-1);
@@ -175,8 +176,11 @@ namespace MidaLia
 			Array _aMonths_Days = System.Array.CreateInstance(typeof(System.Int32), 12);
 			sSQLStr = "select iMonth, sDesc, iDays from Months where iLang = " + Convert.ToInt32(eLang).ToString();
 			// dtEnd is treated as exclusive: the last month is taken from the day before it.
-			sSQLStr += " and iMonth >= " + dtStart.Month.ToString() + " and iMonth <= " + dtEnd.AddDays(-1).Month.ToString();
-			sSQLStr += " order by iMonth";
+			if (dtEnd.AddDays(-1).Month >= dtStart.Month)
+				sSQLStr += " and iMonth >= " + dtStart.Month.ToString() + " and iMonth <= " + dtEnd.AddDays(-1).Month.ToString();
+			else
+				sSQLStr += " and (iMonth >= " + dtStart.Month.ToString() + " or iMonth <= " + dtEnd.AddDays(-1).Month.ToString() + ")";
+			sSQLStr += " order by case when iMonth >= " + dtStart.Month.ToString() + " then 0 else 1 end, iMonth";
 			_ds = mdb.ds(sSQLStr);
 			_Str.Append("<Months>");
 			for(int y = 0; y < _ds.Tables[0].Rows.Count; y++)
@@ -208,7 +212,7 @@ namespace MidaLia
 					_Str.Append("<Table>");
 					_Str.Append("<iMonth>" + (iMonth + 1).ToString() + "</iMonth>");
 					_Str.Append("<iOccupation>" + _SI_MonthValues.aMonthValues_Lina.GetValue(iMonth).ToString() + "</iOccupation>");
-					_Str.Append("<iOverNights>" + _SI_MonthValues.aMonthValues_Lina.GetValue(iMonth).ToString() + "</iOverNights>");
+					_Str.Append("<iOverNights>" + _SI_MonthValues.aMonthValues_Adds.GetValue(iMonth).ToString() + "</iOverNights>");
 					_Str.Append("<iMonthDays>" + _aMonths_Days.GetValue(iMonth).ToString() + "</iMonthDays>");
 					_Str.Append("<iOOO>" + _SI_MonthValues.aiOOO.GetValue(iMonth).ToString() + "</iOOO>");
 					_Str.Append("</Table>");
@@ -222,7 +226,7 @@ namespace MidaLia
 					_Str.Append("<Table>");
 					_Str.Append("<iMonth>" + (iMonth + 1).ToString() + "</iMonth>");
 					_Str.Append("<iOccupation>" + _aMonths_Occupation.GetValue(iMonth).ToString() + "</iOccupation>");
-					_Str.Append("<iOverNights>" + _aMonths_Occupation.GetValue(iMonth).ToString() + "</iOverNights>");
+					_Str.Append("<iOverNights>" + _aMonths_NoShow.GetValue(iMonth).ToString() + "</iOverNights>");
 					_Str.Append("<iMonthDays>" + _aMonths_Days.GetValue(iMonth).ToString() + "</iMonthDays>");
 					_Str.Append("<iOOO>" + _aMonths_OOO.GetValue(iMonth).ToString() + "</iOOO>");
 					_Str.Append("</Table>");

@@ -1110,7 +1110,7 @@ namespace MidaLia
 					xmlParent.AppendChild(node);
 
 					node = xmlDoc.CreateElement("fcAgent_div_cExchangeRate");
-					childValueNode = xmlDoc.CreateTextNode((cLina_CouponsOnly / cExchangeRate).ToString("N2"));
+					childValueNode = xmlDoc.CreateTextNode((cAgent / cExchangeRate).ToString("N2"));
 					node.AppendChild(childValueNode);
 					xmlParent.AppendChild(node);
 

@@ -87,10 +87,9 @@ namespace MidaLia
             var dv = ds.Tables[0].DefaultView;
 
             #region GND Activity Only # 2
-            if (a_sRpt == "RptActivities_GroupTiming")
+            if (a_sRpt == "RptActivities_GroupTiming" && ds.Tables[0].Rows.Count > 0)
             {
-                // Reads Rows[0] without a count check, so an empty result throws here, before any
-                // XML is built.
+                // The title is read from Rows[0]; with an empty result the title stays empty.
                 sRptName = ds.Tables[0].Rows[0]["sExtraDesc"].ToString() + ": ";
                 sRptName += ds.Tables[0].Rows[0]["sClientName"].ToString() + ", ";
                 sRptName += _Token.Dictionary.Translate("Qty") + ":" + ds.Tables[0].Rows[0]["iAddsQty"].ToString();

@@ -159,6 +159,7 @@ namespace MidaLia
                 hourElement.AppendChild(idElement);
             }
             int iInUseToday = 0;
+            if (_lstBoardWorkers != null)
             foreach (CWorkersBoard_LineHeader LineHeader in _lstBoardWorkers.Values)
             {
                 clogsElement = xmlDoc.CreateElement("Table");
@@ -781,7 +782,7 @@ namespace MidaLia
                             // and the day end. For example, with a start of 10, a duration of 10
                             // and a booking from 09:00 to 11:00, the loop covers 10:00 and 10:30
                             // when the interval is 30.
-                            for (DateTime k = (_dtDate < dtStart) ? dtStart : _dtDate.AddHours(_iWorkingHoursStart);
+                            for (DateTime k = (_dtDate.AddHours(_iWorkingHoursStart) < dtStart) ? dtStart : _dtDate.AddHours(_iWorkingHoursStart);
                                     k < ((dtEnd < (_dtDate.AddHours(hoursField))) ? dtEnd : (_dtDate.AddHours(hoursField)));
                                     k = k.AddMinutes(_iActvInterval))
                             {

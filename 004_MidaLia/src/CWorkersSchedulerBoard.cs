@@ -470,6 +470,10 @@ namespace MidaLia
                             // A slot index past the end of the row leaves the cell null and the
                             // booking part is dropped quietly; the message only shows when bDouble
                             // is set or a cell was found.
+                            if (oCell != null && oCell.iLineId != 0)
+                            {
+                                bDouble = true;
+                            }
                             if (!bDouble && oCell != null)
                             {
                                 oCell.iItemId = iItemId;

@@ -222,7 +222,7 @@ namespace MidaLia
                         // decides. Booked 10:00 against 12:00 makes this true.
                         DateTime dtCheckOut = RoomDay.MoreData.dtEnd + Convert.ToDateTime(CheckOutTime).TimeOfDay;
                         if (dtRoomdayCheckOut < dtCheckOut)
-                            if (RoomDay.dtStart.ToShortDateString() == Date.ToShortDateString())
+                            if (RoomDay.dtEnd.ToShortDateString() == Date.ToShortDateString())
                                 return true;
                     }
                     catch { }
@@ -674,11 +674,13 @@ namespace MidaLia
 
     class EzBlink
     {
+        private readonly System.Threading.SynchronizationContext _UiContext = System.Threading.SynchronizationContext.Current;
+
         public EzBlink(HtmlElement Cell)
         {
             String sStyle = Cell.Style;
             // Saves the element's style, then shows the highlight colour. The saved style is put
-            // back about one second later on a pool thread, so the caller is not blocked.
+            // back about one second later after waiting on a pool thread, so the caller is not blocked.
             Cell.Style = "BACKGROUND-COLOR: #e6007d";
             // Async Blink
             AsyncBlinkMethodCaller methCaller = new AsyncBlinkMethodCaller(AsyncBlink);
@@ -697,7 +699,10 @@ namespace MidaLia
             {
                 // One second is how long the highlight stays on the cell.
                 System.Threading.Thread.Sleep(1000);
-                Cell.Style = sStyle;
+                if (_UiContext != null)
+                    _UiContext.Post(delegate { try { Cell.Style = sStyle; } catch { } }, null);
+                else
+                    Cell.Style = sStyle;
             }
             catch { }
         }

@@ -92,11 +92,14 @@ namespace MidaLia
                                 // related coupon, and each group is converted to xAdds.
                                 List<EldeTro.Cache.xAdds> xLinaAdds = lstAdds.Where(item => DiscountCoupon(Data, _Token.iItemId, item.iCouponId)).GroupBy(a => a.iCouponId).Select(b=>(EldeTro.Cache.xAdds)b.First()).ToList();
 
-                                // Only the first related voucher group decides the flags, and the
-                                // row values from the query are overwritten. A voucher that is not
-                                // marked as a coupon cannot count as received.
-                                bCoupon = (byte)(xLinaAdds[0].bCoupon ? 1 : 0);
-                                bCouponRecieved = (byte)(xLinaAdds[0].bCouponRecieved ? 1 : 0);
+                                // When a related voucher group exists, only the first one decides
+                                // the flags, and the row values from the query are overwritten. A
+                                // voucher that is not marked as a coupon cannot count as received.
+                                if (xLinaAdds.Count > 0)
+                                {
+                                    bCoupon = (byte)(xLinaAdds[0].bCoupon ? 1 : 0);
+                                    bCouponRecieved = (byte)(xLinaAdds[0].bCouponRecieved ? 1 : 0);
+                                }
 
                                 if (bCoupon == 0)
                                 {

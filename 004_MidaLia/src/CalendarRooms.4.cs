@@ -49,7 +49,7 @@ namespace MidaLia
                     }
                     WriteOnCell += string.Format("{0}{1}: {2}", Environment.NewLine, _Token.Dictionary.Translate("dtCheckOut"), EndDate.ToShortDateString());
 
-                    if (RoomInfo.sRemark.Length > 0)
+                    if (!string.IsNullOrEmpty(RoomInfo.sRemark) || !string.IsNullOrEmpty(RoomInfo.sOperationRemark))
                     {
                         if (!string.IsNullOrEmpty(RoomInfo.sRemark))
                         {

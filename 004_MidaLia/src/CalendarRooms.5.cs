@@ -408,6 +408,10 @@ namespace MidaLia
                             Cell.SecondDiv.Add(Cell.SurveyImg.Img);
                             Cell.SurveyImg.Src = ToImageSrc("Dana/TinyMark_V_Blue.png");
                         }
+                        else if ((iFlag & 256) != 256)
+                        {
+                            Cell.SurveyImg.OnOff(false);
+                        }
 
                         // Status symbols appear only when EchResGetColor is set: 5 gives "+", 8
                         // "*", 101 "%", 102 "!!" and 103 "~". Any other status switches the label
@@ -989,9 +993,10 @@ namespace MidaLia
             else
             {
                 // A cell that is not a vacancy day has its markers cleared, so a reused cell shows
-                // none of a previous stay's marks. RoomBlockImg and SurveyImg are not in this list
-                // and keep their last state.
+                // none of a previous stay's marks. SurveyImg is not in this list and keeps its
+                // last state.
                 Cell.AgentImg.OnOff(false);
+                Cell.RoomBlockImg.OnOff(false);
                 Cell.CheckinImg.OnOff(false);
                 Cell.NotSelectedImg.OnOff(false);
                 Cell.LongStayImg.OnOff(false);

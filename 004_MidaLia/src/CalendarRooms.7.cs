@@ -531,9 +531,9 @@ namespace MidaLia
                         int iDtRef = EZMisc.CMisc.ToInt32(_RoomCal.dtStart.AddDays(iNumOfDays));
 
 
-                        // Both branches of the condition give iItemId, so the remark is always
-                        // stored under the station's own item.
-                        short iCurrItemId = _Settings.Token.bHeadOfficeStation ? _Settings.Token.iItemId : _Settings.Token.iItemId;
+                        // Head office stores the remark under the parent item; other stations
+                        // store it under their own item.
+                        short iCurrItemId = _Settings.Token.bHeadOfficeStation ? (short)_Settings.Token.iParentItemId : _Settings.Token.iItemId;
                         Remark _oRemarks = new Remark(_Settings.Token, _mdb, iCurrItemId, etblTextRefType_t.DayRemark, iDtRef);
                         _oRemarks.Name = _mdb.Translate("Day", _Settings.Token.eLang) + " - " + _mdb.Translate("Remark", _Settings.Token.eLang);
                         _oRemarks.ShowDialog();
@@ -867,8 +867,7 @@ namespace MidaLia
 
                             string sSQL = "select iRefId, sRemark from tblRemarks where iItemId = @iItemId and iRefType = @iRefType and iRefId >= @iDtStart and iRefId <= @iDtEnd order by iRefId";
                             // Head office reads remarks of the parent item, while a branch reads
-                            // its own item. The remark dialog above saves under iItemId only, so
-                            // the two can differ at head office.
+                            // its own item. The remark dialog above saves under the same item.
                             sSQL = sSQL.Replace("@iItemId", _Settings.Token.bHeadOfficeStation ? _Settings.Token.iParentItemId.ToString() : _Settings.Token.iItemId.ToString());
                             sSQL = sSQL.Replace("@iRefType", ((int)etblTextRefType_t.DayRemark).ToString());
                             sSQL = sSQL.Replace("@iDtStart", iDtStart.ToString());
@@ -901,12 +900,12 @@ namespace MidaLia
                             {
                                 sRemarks.Append("<Day>");
                                 // Multi-line remarks are split on "\n" into separate RemarkLine
-                                // elements. The text goes into the XML unescaped.
+                                // elements. The text is escaped for XML.
                                 string[] saLines = (iaRemarks.GetValue(i).ToString()).Split(Convert.ToChar("\n"));
                                 for (int j = 0; j < saLines.Length; j++)
                                 {
                                     sRemarks.Append("<Remark><RemarkLine>");
-                                    sRemarks.Append(saLines[j]);
+                                    sRemarks.Append(System.Security.SecurityElement.Escape(saLines[j]));
                                     sRemarks.Append("</RemarkLine></Remark>");
                                 }
                                 sRemarks.Append("</Day>");
@@ -1001,9 +1000,9 @@ namespace MidaLia
                         string sLP3 = _Token.Dictionary.Translate("Room");
                         var orderData = _Token.Cache.Orders.Get(iItemId, iOId1, 0);
                         var itemId = _Token.Cache.Items.Get(iItemId);
-                        // Both lookups use the same id, so the two options show the same name.
-                        // Option 1 still opens the order's client from orderData.
-                        var clientReservation = _Token.Cache.Clients.Get(itemId.iParentItemId, iGuestRegCardType);
+                        // Option 1 shows and opens the order's client from orderData; option 2
+                        // shows the room's client.
+                        var clientReservation = _Token.Cache.Clients.Get(itemId.iParentItemId, orderData.iClientId);
                         var clientRoom = _Token.Cache.Clients.Get(itemId.iParentItemId, iRegClientId);
                         string sLPP1 = (_Token.eLang == eLang_t.Esh ? sLP1 + " " + sLP2 : sLP2 + " " + sLP1) + ": " + clientReservation.sFullName;
                         string sLPP2 = (_Token.eLang == eLang_t.Esh ? (sLP1 + " " + sLP3) : (sLP3 + " " + sLP1)) + ": " + clientRoom.sFullName;
@@ -1142,10 +1141,10 @@ namespace MidaLia
                     if (bRet)
                     {
                         bool bFromToday = true;
-                        // The in-memory list reloads from today onward, then the calendar is
-                        // redrawn. _InMemoryList must not be null here, unlike the block-room
-                        // path, which checks it.
-                        _InMemoryList.Fill(bFromToday);
+                        // The in-memory list, when present, reloads from today onward, then the
+                        // calendar is redrawn.
+                        if (_InMemoryList != null)
+                            _InMemoryList.Fill(bFromToday);
 
                         LoadCal();
                     }
@@ -1271,7 +1270,8 @@ namespace MidaLia
 
                         bool bFromToday = true;
                         // The list and the calendar are refreshed whatever the check-out returned.
-                        _InMemoryList.Fill(bFromToday);
+                        if (_InMemoryList != null)
+                            _InMemoryList.Fill(bFromToday);
 
                         LoadCal();
                     }
@@ -1355,6 +1355,7 @@ namespace MidaLia
                                         if (_Settings.eAppMode == AppMode.OffLine)
                                         {
                                             new CSchedCleaningLines(_mdb);
+                                            bUpdated = oCln.InsUpd(_mdb) > 0;
                                         }
                                         else
                                         {

@@ -885,7 +885,7 @@ namespace MidaLia
                 iStartRefId = (dtStart - System.Convert.ToDateTime("2000-01-01")).Days;
                 iEndRefId = (dtEnd - System.Convert.ToDateTime("2000-01-01")).Days;
                 sql = @"select iRefId, sRemark from tblRemarks where iItemId = @iItemId and iRefType = @iRefType and iRefId >= @iDtStart and iRefId <= @iDtEnd";
-                sql = sql.Replace("@iItemId", _Settings.Token.iItemId.ToString());
+                sql = sql.Replace("@iItemId", _Settings.Token.bHeadOfficeStation ? _Settings.Token.iParentItemId.ToString() : _Settings.Token.iItemId.ToString());
                 sql = sql.Replace("@iRefType", "5");
                 sql = sql.Replace("@iDtStart", iStartRefId.ToString());
                 sql = sql.Replace("@iDtEnd", iEndRefId.ToString());

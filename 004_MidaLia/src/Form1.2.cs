@@ -197,6 +197,7 @@ namespace MidaLia
 					{
 						Close();
 					}
+					return;
 				}
 
 				try
@@ -1007,7 +1008,7 @@ namespace MidaLia
 						else if (frm.DialogResult == DialogResult.Cancel)
 						{
 							Close();
-							break;
+							return;
 						}
 					}
 					while (true);

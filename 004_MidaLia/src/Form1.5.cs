@@ -412,10 +412,13 @@ namespace MidaLia
                 switch (sId)
                 {
                     case "frmReservations":
-                        ((frmReservations)fForm).bFalseAlarm = true;
+                        ((frmReservations)fForm).bFalseAlarm = false;
                         break;
                     case "frmCRM":
                         ((frmCRM)fForm).bFalseAlarm = false;
+                        break;
+                    case "Reception":
+                        ((Reception)fForm).bFalseAlarm = false;
                         break;
                     case "frmStatistics":
                         ((frmStatistics)fForm).bFalseAlarm = false;

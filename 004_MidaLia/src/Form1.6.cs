@@ -657,7 +657,10 @@ namespace MidaLia
                     _Settings.Token.bReplEnabled = false;
                     if (_Settings.Token.ReplThread != null && _Settings.Token.ReplThread.IsAlive)
                     {
-                         _Settings.Token.ReplThread.Join();
+                         while (!_Settings.Token.ReplThread.Join(100))
+                         {
+                              Application.DoEvents();
+                         }
                     }
 
                     // The database object is disposed before the full sync and used again right

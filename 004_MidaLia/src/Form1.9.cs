@@ -425,7 +425,7 @@ namespace MidaLia
                         if (success)
                             success = GarbeZa.CMisc.bInvIntegrityOk(WS, this._mdb, _Token.iInvoiceItemId);
                     }
-                    catch { }
+                    catch { success = false; }
                     finally
                     {
                         _Token.eAppMode = AppMode.OffLine;

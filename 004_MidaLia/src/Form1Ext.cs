@@ -596,8 +596,8 @@ namespace MidaLia
                                 Fh7.bPosPrinter = _Token.PrintSettings.bPosPrinter;
                                 Fh7.sPosPrintParams = sDesc + "~" + sXml7;
                             }
-                            // This reads sParams[1], which is the bNarrow slot for these events.
-                            if (sParams[1] == "CashRegRptZ" && _Token.iItemId != _Token.iParentItemId && _Token.Item.bSlave)
+                            // Only the Z report offers the site filter.
+                            if (sDesc == "CashRegRptZ" && _Token.iItemId != _Token.iParentItemId && _Token.Item.bSlave)
                             {
                                 Fh7.sFilterName = "SimpleFilter";
                                 Fh7.bUseFilter = true;
@@ -1100,7 +1100,7 @@ namespace MidaLia
 
                     case "btShowDeposit":
                         int iOrderId45 = 0;
-                        try { iOrderId45 = System.Convert.ToInt16(sParams[0]); }
+                        try { iOrderId45 = System.Convert.ToInt32(sParams[0]); }
                         catch { iOrderId45 = 0; }
                         GarbeZa.frmSimpleHtml Fh45 = new GarbeZa.frmSimpleHtml(_Token);
                         Fh45.sTitle = _mdb.Translate("Deposit2", _Token.eLang);
@@ -2120,7 +2120,7 @@ namespace MidaLia
                         {
                             _Form1.Cursor = Cursors.WaitCursor;
                             B = "SELECT case when iClientId is null then 0 else iClientId end from Reservations WHERE iItemId = @iItemId and iLineId = @iLineId";
-                            B = B.Replace("@iItemId", _Token.iItemId.ToString());
+                            B = B.Replace("@iItemId", iItemId165.ToString());
                             B = B.Replace("@iLineId", ResLineId165.ToString());
                             try
                             {
@@ -2432,7 +2432,7 @@ namespace MidaLia
                         catch { }
                         try { iResLineId171 = System.Convert.ToInt16(sParams[3]); }
                         catch { }
-                        B = "select iClientId from Resertavions where iItemId = @iItemId and iOrderId = @iOrderId and iLineType = 0 and iResLineId = @iResLineId";
+                        B = "select iClientId from Reservations where iItemId = @iItemId and iOrderId = @iOrderId and iLineType = 0 and iResLineId = @iResLineId";
                         B = B.Replace("@iItemId", iItemId171.ToString());
                         B = B.Replace("@iOrderId", iOrderId171.ToString());
                         B = B.Replace("@iResLineId", iResLineId171.ToString());
@@ -3295,7 +3295,7 @@ namespace MidaLia
                                 B = B.Replace("@iInvoiceInternalKey", iBaseInvInternalKey192.ToString());
                             }
                             else
-                                B = "update InvoiceJoin set iLineStatus = 0 where iInvInternalKey = " + iInvInternalKey192;
+                                B = "update InvoiceJoin set iLineStatus = 0 where iItemId = " + _Token.iInvoiceItemId.ToString() + " and iInvInternalKey = " + iInvInternalKey192;
                             _mdb.ExecuteSQL(B);
                         }
                         else

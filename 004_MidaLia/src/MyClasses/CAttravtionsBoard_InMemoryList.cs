@@ -286,7 +286,7 @@ namespace MidaLia.MyClasses
         // comma-wrapped, like ",2,5,", and then replaces the single-department check.
         if (iDeptId > -1)
         {
-          EldeTro.Cache.bxItemExtrasPriceList extra = _Token.Cache.ItemExtrasPriceList.Get(iItemId, al.iExtraId);
+          EldeTro.Cache.bxItemExtrasPriceList extra = _Token.Cache.ItemExtrasPriceList.Get(al.iItemId, al.iExtraId);
           if (sLstDepts.Length > 0)
             bAdd = sLstDepts.IndexOf("," + extra.iExtraType.ToString() + ",") > -1;
           else
@@ -681,9 +681,9 @@ namespace MidaLia.MyClasses
         foreach (CItem item in _Token.lstItems)
         {
           if (lstActivities == null)
-            lstActivities = _Token.Cache.Activities.Get(item.iItemId, dtDate);
+            lstActivities = _Token.Cache.Activities.Get(item.iItemId, dtDate).Where(a => a.iStatus == 1).ToList();
           else
-            foreach (EldeTro.Cache.bxActivities al in _Token.Cache.Activities.Get(item.iItemId, dtDate))
+            foreach (EldeTro.Cache.bxActivities al in _Token.Cache.Activities.Get(item.iItemId, dtDate).Where(a => a.iStatus == 1))
               lstActivities.Add(al);
         }
       else
@@ -721,7 +721,7 @@ namespace MidaLia.MyClasses
           bool bNotSkip = true;
           if (iDeptId > -1)
           {
-            EldeTro.Cache.bxItemExtrasPriceList extra = _Token.Cache.ItemExtrasPriceList.Get(iItemId, al.iExtraId);
+            EldeTro.Cache.bxItemExtrasPriceList extra = _Token.Cache.ItemExtrasPriceList.Get(al.iItemId, al.iExtraId);
             bNotSkip = extra.iExtraType == iDeptId || (lstDepts.ContainsKey(extra.iExtraType));
           }
           if (bNotSkip)

@@ -31,9 +31,8 @@ namespace MidaLia.MyClasses
                 ST_Agent st = new ST_Agent();
                 st.iItemId = Convert.ToInt16(dr["iItemId"]);
                 st.iAgentId = Convert.ToInt16(dr["iAgentId"]);
-                // The agent percent is read as a 16-bit integer, so a fractional percent cannot be
-                // stored.
-                st.cPercent = Convert.ToInt16(dr["cAgent"]);
+                // The agent percent is read as a decimal, so a fractional percent is kept.
+                st.cPercent = Convert.ToDecimal(dr["cAgent"]);
                 st.eAgentType = (EldeTro.eAgentType_t)Convert.ToInt32(dr["iAgentType"]);
                 st.iClientId = Convert.ToInt32(dr["iClientId"]);
                 // A repeated agent id throws, because Add does not allow duplicate keys.

@@ -266,6 +266,7 @@ namespace MidaLia.MyClasses
                     {
 
                     }
+                    RptLine.iMonthIndex = iMonthIndex;
                     cPaid = 0;
                     sSql = asTemp[8];
                     sSql = sSql.Replace("@iRefId", RptLine.iReservationLineId.ToString());
@@ -283,7 +284,7 @@ namespace MidaLia.MyClasses
                     }
                     if (cPaid > 0)
                         RptLine.cPaid = cPaid;
-                    Decimal cPaid_Sum = Decimal.Zero;
+                    Decimal cPaid_Sum = cPaid;
                     try
                     {
                         cAgentFixed = Convert.ToDecimal(dr["cAgentFixed"]);
@@ -601,8 +602,7 @@ namespace MidaLia.MyClasses
                     RptLine.cLocalAmount = cAgent_AllLine;
                     Boolean bPaidByClient = false;
                     // The line counts as paid by the client when the paid sum plus 1, plus 2% of
-                    // the paid sum, reaches the local amount. With cPaid_Sum at 0, this holds only
-                    // when the amount is 1 or less.
+                    // the paid sum, reaches the local amount.
                     bPaidByClient = (cPaid_Sum + Decimal.One + cPaid_Sum * Convert.ToDecimal(0.02)) >= cAgent_AllLine;
                     RptLine.bPaidByClient = bPaidByClient;
                     RptLine.cLineTarrif = bPlusMinusPercentFromAmount ? cMgtFee : cMgtFee;
@@ -829,8 +829,9 @@ namespace MidaLia.MyClasses
 
                         }
                         cPaid_Sum = cPaid;
-                        // cPaid_ByClient is 0 during this loop, so this flag is always true.
-                        Boolean bPaid_Temp = cPaid_Sum + Decimal.One + cPaid_Sum * Convert.ToDecimal(0.02) >= cPaid_ByClient;
+                        // The extra counts as paid by the client when the paid sum, with the same
+                        // tolerance, reaches its local amount.
+                        Boolean bPaid_Temp = cPaid_Sum + Decimal.One + cPaid_Sum * Convert.ToDecimal(0.02) >= cLocalAmount;
 
                         RptLine.bPaidByClient = bPaid_Temp;
                         RptLine.cPaid_ByClient = cPaid_Sum;

@@ -155,6 +155,7 @@ namespace MidaLia.MyClasses
 						drv["sAgentName"] = "";
 				}
 			
+				cAmount = 0;
 				try
 				{
 					cAmount = Convert.ToDecimal(drv["cLocalAmount"]);

@@ -96,9 +96,18 @@ namespace EZInvoice
 							ddl_Change("ddliCurrency");
 						}						
 
-						// Handlers are attached to row 0 of the tender area every time this branch
-						// runs.
+						// Handlers on row 0 of the tender area are detached and attached again
+						// every time this branch runs.
+						ele = webBrowser1.Document.GetElementById("TendercPrice;0");
+						ele.KeyPress -= new System.Windows.Forms.HtmlElementEventHandler(this.e_KeyPress);
+						ele.LostFocus -= new System.Windows.Forms.HtmlElementEventHandler(this.e_LostFocus);
+						ele.GotFocus -= new System.Windows.Forms.HtmlElementEventHandler(this.e_GotFocus);
+
+						ele = webBrowser1.Document.GetElementById("ddliTenderCurrency;0");
+						ele.Click -= new System.Windows.Forms.HtmlElementEventHandler(this.e_Click);
+
 						ele = webBrowser1.Document.GetElementById("TenderId;0");
+						ele.Click -= new System.Windows.Forms.HtmlElementEventHandler(this.e_Click);
 						ele.Click += new System.Windows.Forms.HtmlElementEventHandler(this.e_Click);
 
 						
@@ -147,12 +156,14 @@ namespace EZInvoice
                         ele = webBrowser1.Document.GetElementById("InvoiceArea;0");
                         // The invoice line areas are cached before being emptied, so the last
                         // branch can restore them when another type is chosen.
-                        _InvoiceArea_0 = ele.InnerHtml;
+                        if(ele.InnerHtml != null)
+                            _InvoiceArea_0 = ele.InnerHtml;
                         ele.InnerHtml = "";
                         webBrowser1.Document.InvokeScript("Hide", new string[] { ele.Id });
 
                         ele = webBrowser1.Document.GetElementById("InvoiceArea;1");
-                        _InvoiceArea_1 = ele.InnerHtml;
+                        if(ele.InnerHtml != null)
+                            _InvoiceArea_1 = ele.InnerHtml;
                         ele.InnerHtml = "";
                         webBrowser1.Document.InvokeScript("Hide", new string[] { ele.Id });
 
@@ -392,12 +403,14 @@ namespace EZInvoice
 						else
 						{
 							ele = webBrowser1.Document.GetElementById("InvoiceArea;0");
-							_InvoiceArea_0 = ele.InnerHtml;
+							if(ele.InnerHtml != null)
+								_InvoiceArea_0 = ele.InnerHtml;
 							ele.InnerHtml = "";
 							webBrowser1.Document.InvokeScript("Hide" , new string[] { ele.Id }); 
 
 							ele = webBrowser1.Document.GetElementById("InvoiceArea;1");
-							_InvoiceArea_1 = ele.InnerHtml;
+							if(ele.InnerHtml != null)
+								_InvoiceArea_1 = ele.InnerHtml;
 							ele.InnerHtml = "";
 							webBrowser1.Document.InvokeScript("Hide" , new string[] { ele.Id }); 
 

@@ -209,10 +209,10 @@ namespace EZInvoice
                                 if ( subItem.iRoomId > 0 )
                                 {
                                     sSql = string.Format("select cPropertyOwnerPercent from tblSIRoomsNames where iItemId = {0} and iRoomId = {1}", OrderKey.iItemId, subItem.iRoomId);
-                                    // A room with no owner percent would make Convert throw, which
-                                    // ends the whole property-management block through the outer
-                                    // catch.
-                                    cPropertyOwnerPercent = Convert.ToDecimal(_mdb.ExecuteScaler(sSql ));
+                                    // A room with no owner percent keeps 0, the same as a sub-item
+                                    // with no room.
+                                    try { cPropertyOwnerPercent = Convert.ToDecimal(_mdb.ExecuteScaler(sSql )); }
+                                    catch { cPropertyOwnerPercent = 0; }
                                 }
                                 // The owner's share is removed after the agent amount. Example:
                                 // price 1000, agent 100, owner 70% gives (100 - 70) / 100 * 900 =
@@ -240,7 +240,8 @@ namespace EZInvoice
                                     {
                                         add.iExtraId = 0;
                                     }
-                                    add.sDesc = _mdb.ExecuteScaler(string.Format("select sDesc from ItemExtrasPriceList where iItemId = {0} and iExtraId = {1}",subItem.iItemId ,add.iExtraId));
+                                    try { add.sDesc = _mdb.ExecuteScaler(string.Format("select sDesc from ItemExtrasPriceList where iItemId = {0} and iExtraId = {1}",subItem.iItemId ,add.iExtraId)); }
+                                    catch { add.sDesc = null; }
                                     if (add.sDesc == null) add.sDesc = "Agent Commission Fee";
                                     add.sDesc = add.sDesc + ", " + agentLight.cAgentPercent.ToString() + "%";
                                     if (agentLight.iAgentClientId > 0)
@@ -274,7 +275,8 @@ namespace EZInvoice
                                     {
                                         add.iExtraId = 0;
                                     }
-                                    add.sDesc = _mdb.ExecuteScaler(string.Format("select sDesc from ItemExtrasPriceList where iItemId = {0} and iExtraId = {1}",subItem.iItemId ,add.iExtraId));
+                                    try { add.sDesc = _mdb.ExecuteScaler(string.Format("select sDesc from ItemExtrasPriceList where iItemId = {0} and iExtraId = {1}",subItem.iItemId ,add.iExtraId)); }
+                                    catch { add.sDesc = null; }
                                     if (add.sDesc == null) add.sDesc = "Management Fee";
                                     add.sDesc = add.sDesc + ", " + (100 - cPropertyOwnerPercent).ToString() + "%";
                                     add.sDesc = add.sDesc + " - " + subItem.sName;

@@ -85,6 +85,7 @@ namespace CalvoNix
                             catch
                             {
                                 dRate = 1;
+                                continue;
                             }
                             _aRates.SetValue((dRate + ((_cPennysAddToRate / 100))), i);
                         }
@@ -98,6 +99,7 @@ namespace CalvoNix
                             catch
                             {
                                 dRate = 1;
+                                continue;
                             }
                             _aRates.SetValue((dRate + ((_cPennysAddToRate / 100))), i);
                         }
@@ -111,6 +113,7 @@ namespace CalvoNix
                             catch
                             {
                                 dRate = 1;
+                                continue;
                             }
                             _aRates.SetValue((dRate + ((_cPennysAddToRate / 100))), i);
                         }

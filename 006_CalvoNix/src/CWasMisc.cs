@@ -88,6 +88,12 @@ namespace CalvoNix
             while (i > 0)
             {
                 j = sTxtScript.IndexOf(Convert.ToChar("~"), i + 1);
+                // A ~ without a digit after it or without a closing ~ is left as it is.
+                if (j == -1 || sTxtScript[i + 1] < '0' || sTxtScript[i + 1] > '9')
+                {
+                    i = sTxtScript.IndexOf(Convert.ToChar("~"), i + 1);
+                    continue;
+                }
                 // The digit after ~ is the language of the block. A block in the current language
                 // has its ~n marker and the character before it removed, and then the closing ~
                 // and the character before it. Blocks in other languages are dropped whole, from ~
@@ -95,7 +101,7 @@ namespace CalvoNix
                 if (Convert.ToInt32(sTxtScript.Substring(i + 1, 1)) == ((int)eLang))
                 {
                     sTxtScript = sTxtScript.Substring(0, i - 1) + sTxtScript.Substring(i + 2);
-                    i = sTxtScript.IndexOf(Convert.ToChar("~"));
+                    i = sTxtScript.IndexOf(Convert.ToChar("~"), i - 1);
                     sTxtScript = sTxtScript.Substring(0, i - 1) + sTxtScript.Substring(i + 1);
                 }
                 else

@@ -186,9 +186,9 @@ namespace CalvoNix
                         }
                         catch
                         {
-                            // A date that cannot be converted, such as DBNull, is shown as today's
+                            // A date that cannot be converted, such as DBNull, is shown as an empty
                             // date.
-                            sTemp = dt.Now().ToShortDateString();
+                            sTemp = "";
                         }
                     }
                     else if (ds.Tables[0].Columns[i].DataType.ToString().IndexOf("Decimal") > -1)

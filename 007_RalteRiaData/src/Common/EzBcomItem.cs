@@ -10,9 +10,14 @@ namespace RalteRia.Data.Common
         public override bool Equals(Object Obj)
         {
             // A null Obj casts to null and returns false.
-            var Other = (EzBcomItem)Obj;
+            var Other = Obj as EzBcomItem;
             if (Other == null) return false;
             return Other.ItemId == this.ItemId;
+        }
+
+        public override int GetHashCode()
+        {
+            return ItemId.GetHashCode();
         }
 
         public short ItemId { get; set; }

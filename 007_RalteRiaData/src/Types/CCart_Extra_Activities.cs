@@ -34,10 +34,8 @@ namespace RalteRia.Data.Types
             {
                 foreach (Int64 g in this.TreatList)
                 {
-                    // Treatment ids are narrowed to int on write and read back as Int64, so an id
-                    // above Int32 range overflows here.
-                    int tmp = (int)g;
-                    c.Push((int)tmp);
+                    // Treatment ids are written as Int64 and read back as Int64.
+                    c.Push(g);
                 }
             }
 

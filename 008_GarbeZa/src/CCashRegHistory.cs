@@ -169,11 +169,11 @@ namespace GarbeZa
 
                 string[] vMn = _sValue.Split(Convert.ToChar(";"));
 
-                // Setting the start keeps the existing end, or 0, but drops any third field, so
-                // the cashier amount is lost. Set cCashierDeclaration last.
+                // Setting the start keeps the existing end, or 0, and any third field (the
+                // cashier amount).
                 if (vMn.Length > 1)
                 {
-                    _sValue = value.ToString() + ";" + vMn[1];
+                    _sValue = value.ToString() + ";" + vMn[1] + (vMn.Length > 2 ? ";" + vMn[2] : "");
                 }
                 else
                 {
@@ -211,10 +211,10 @@ namespace GarbeZa
                 string[] vMn = _sValue.Split(Convert.ToChar(";"));
 
                 // Split always returns at least one element, so the else branch never runs; this
-                // setter also drops the amount field.
+                // setter keeps the amount field if present.
                 if (vMn.Length > 0)
                 {
-                    _sValue = vMn[0] + ";" + value.ToString();
+                    _sValue = vMn[0] + ";" + value.ToString() + (vMn.Length > 2 ? ";" + vMn[2] : "");
                 }
                 else
                 {

@@ -655,10 +655,10 @@ namespace GarbeZa
                             }
 
                             // The final Room is closed only when the view had rows were there any;
-                            // if the view is empty, no Room is ever opened. On an empty result
-                            // this still appends a closing tag with no opening one, so the
-                            // template gets a stray "</Room>" on an empty period.
-                            xRooms.Append("</Room>");
+                            // if the view is empty, no Room is ever opened, and no closing tag is
+                            // appended.
+                            if (dvData.Count > 0)
+                                xRooms.Append("</Room>");
                         }
 
                         sXml = sHeader + xRooms.ToString() + "</NewDataSet>";
@@ -942,7 +942,8 @@ namespace GarbeZa
 
                             }
 
-                            xLines.Append("</Room>");
+                            if (dv_1.Count > 0)
+                                xLines.Append("</Room>");
                         }
 
                         //Entire XML document as string
@@ -1274,7 +1275,7 @@ namespace GarbeZa
                                     if (iCurrency != _Token.iCountryCurrency)
                                     {
                                         //This is forign currency
-                                        if (stOrderPayments.cExchangeRate == 10)
+                                        if (stOrderPayments.cExchangeRate == 1 || stOrderPayments.cExchangeRate == 10)
                                         {
                                             //need to take the default exchange rate for this currency
                                             stOrderPayments.cExchangeRate = Convert.ToDecimal(_Token.aExchangeRates.GetValue(iCurrency));

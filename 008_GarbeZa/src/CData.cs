@@ -883,9 +883,9 @@ namespace GarbeZa
             }
             // reception
             objSubItemElement = objXML.CreateElement("Reception");
-            // The Reception list is appended inside the last Item element written. At least one
-            // sub-item row is needed for that element to exist.
-            objItemElement.AppendChild(objSubItemElement);
+            // The Reception list is appended inside the last Item element written, or under the
+            // root when no sub-item row produced an Item element.
+            (objItemElement ?? objRootElement).AppendChild(objSubItemElement);
 
             // reception rooms' reservations
             dvReservations = dsReservations.Tables[0].DefaultView;

@@ -126,7 +126,6 @@ namespace GarbeZa
 			CDinningRoomRpt_DateNode nextdn = null;
 
 			CDinningRoomRpt2_Line rl_dn = null;
-			CDinningRoomRpt2_Line rl_nextdn = null;
 			CDinningRoomRpt2_Line rl_today;
 
 			#region query
@@ -1322,10 +1321,13 @@ namespace GarbeZa
 							sRemark		= ds.Tables[0].Rows[i]["sRemark"].ToString();
 
 							// In ByRoom, meal flag 1 is looked up on the following day's node
-							// (index + 1). No range test is made here, unlike in sections 2 and
-							// 10.
+							// (index + 1). As in sections 2 and 10, such rows on the last day
+							// are skipped.
 							if(_eGroupBy == eDinningRoomGroupBy_t.ByRoom)
 							{
+								if(iMealFlag == 1 && dt >= _dtEnd)
+									continue;
+
 								if(iMealFlag == 1)
 									rl_dn = this.GetLine((dt - _dtStart).Days + 1, iSubItemId, iOrderId, iResLineId);
 								else
@@ -1356,11 +1358,6 @@ namespace GarbeZa
 								{
 									nextdn = (CDinningRoomRpt_DateNode)aDates.GetValue((dt - _dtStart).Days + 1);
 									nextdn.lstValues.Add(rl_dn);
-									// The line that receives the counts is found by order id only,
-									// and it is the first line of that order on the next day. That
-									// need not be the line just created when the order has several
-									// rooms.
-									rl_nextdn = this.GetLine((dt - _dtStart).Days + 1, iOrderId);
 								}
 								else
 									dn.lstValues.Add(rl_dn);
@@ -1373,13 +1370,9 @@ namespace GarbeZa
 
 								if(iMealTypesIndex > -1)
 								{
-									// In ByRoom, breakfast counts go to rl_nextdn, which is set
-									// only when a line was created in this row. With an existing
-									// line it keeps its value from an earlier row.
-									if(_eGroupBy == eDinningRoomGroupBy_t.ByRoom && iMealFlag == 1)
-										Meal = (CRoomMeal)rl_nextdn.aaMeals.GetValue(iMealTypesIndex);
-									else
-										Meal = (CRoomMeal)rl_dn.aaMeals.GetValue(iMealTypesIndex);
+									// The counts go to rl_dn; in ByRoom a breakfast's rl_dn is this
+									// row's own line on the next day.
+									Meal = (CRoomMeal)rl_dn.aaMeals.GetValue(iMealTypesIndex);
 
 									Meal.iAdults		+= iAdults;
 									Meal.iChilds		+= iChilds;
@@ -1437,6 +1430,9 @@ namespace GarbeZa
 							if(_eGroupBy == eDinningRoomGroupBy_t.ByRoom)
 							{
 								#region ByRoom
+								if(iMealFlag == 1 && dt >= _dtEnd)
+									continue;
+
 								if(iMealFlag == 1)
 								{
 									rl_dn = this.GetLine((dt - _dtStart).Days + 1, iSubItemId, iOrderId, iResLineId);
@@ -1494,7 +1490,6 @@ namespace GarbeZa
 								{
 									nextdn = (CDinningRoomRpt_DateNode)aDates.GetValue((dt - _dtStart).Days + 1);
 									nextdn.lstValues.Add(rl_dn);
-									rl_nextdn = this.GetLine((dt - _dtStart).Days + 1, iOrderId);
 								}
 								else
 									dn.lstValues.Add(rl_dn);
@@ -1525,10 +1520,7 @@ namespace GarbeZa
 
 										if(iMealTypesIndex > -1)
 										{
-											if(_eGroupBy == eDinningRoomGroupBy_t.ByRoom && iMealFlag == 1)
-												Meal = (CRoomMeal)rl_nextdn.aaMeals.GetValue(iMealTypesIndex);
-											else
-												Meal = (CRoomMeal)rl_dn.aaMeals.GetValue(iMealTypesIndex);
+											Meal = (CRoomMeal)rl_dn.aaMeals.GetValue(iMealTypesIndex);
 
 											Meal.iAdults		+= iAdults;
 											Meal.iChilds		+= iChilds;

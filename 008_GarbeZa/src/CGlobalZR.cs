@@ -814,7 +814,7 @@ namespace GarbeZa
                                 }
 
                                 lstDayAdultPrice[iIdx] = (iMidWeeks * oSIPrice.cMidWeek + iWeekEnds * oSIPrice.cWeekEnd);
-                                lstDayChildPrice[iIdx] = (iMidWeeks * oSIPrice.cAddAdult + iWeekEnds * oSIPrice.cChild);
+                                lstDayChildPrice[iIdx] = (iMidWeeks * oSIPrice.cChild + iWeekEnds * oSIPrice.cChild);
                             }
 
                             cDayPrice = (iAdults * iMidWeeks) * oSIPrice.cMidWeek + (iAdults * iWeekEnds) * oSIPrice.cWeekEnd +

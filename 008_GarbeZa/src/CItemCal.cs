@@ -403,7 +403,7 @@ namespace GarbeZa
                         if (i == 4)
                             sYearMonth = sYearMonth.Substring(0, 3) + "0" + sYearMonth.Substring(3);
                     }
-                    sb.Append("<dtDMY>"); sb.Append(dt.ToString("MM/dd/yyyy")); sb.Append("</dtDMY>");
+                    sb.Append("<dtDMY>"); sb.Append(sYearMonth); sb.Append("</dtDMY>");
                     sb.Append("<iVacancy>"); sb.Append(0.ToString()); sb.Append("</iVacancy>");
                     sb.Append("<iDayMonth>"); sb.Append(0.ToString()); sb.Append("</iDayMonth>");
                     bool bIsHoliday = false;

@@ -19,8 +19,8 @@ namespace GarbeZa
         }
 
         /// <summary>
-        /// FromString stores ids as strings and Add stores them as boxed ints; this string lookup
-        /// only matches entries that came from FromString.
+        /// FromString stores ids as strings and Add stores them as boxed ints; this lookup
+        /// matches entries stored either way.
         /// </summary>
         public bool IsInList(int iReservationsLineId)
         {
@@ -29,7 +29,7 @@ namespace GarbeZa
                 return false;
             }
 
-            return lst.IndexOf(iReservationsLineId.ToString()) >= 0;
+            return lst.IndexOf(iReservationsLineId.ToString()) >= 0 || lst.IndexOf(iReservationsLineId) >= 0;
         }
 
         public override string ToString()

@@ -76,7 +76,7 @@ namespace GarbeZa
 		_Service = value;}}
 		/// <summary>
 		/// Every line is stamped with the plan's item and reservation line before saving. Locally,
-		/// bRet keeps the result of the last write only.
+		/// bRet is false if any write failed.
 		/// </summary>
 		public bool InsUpd()
 		{
@@ -99,13 +99,13 @@ namespace GarbeZa
 						{
 							s = string.Format("update MealsPlan set iMeals = {3}, bActive = {4} where iItemId = {0} and iReservationsLineId = {1} and iIndex = {2}",
 								oMPL.iItemId, oMPL.iReservationsLineId, oMPL.iIndex, oMPL.iMeals, oMPL.bActive?1:0);
-							bRet = _mdb.ExecuteSQL(s);
+							bRet = _mdb.ExecuteSQL(s) && bRet;
 						}
 						else
 						{
 							s = string.Format("insert into MealsPlan (iItemId, iReservationsLineId, iIndex, iMeals, bActive) Values ({0}, {1}, {2}, {3}, {4})",
 								oMPL.iItemId, oMPL.iReservationsLineId, oMPL.iIndex, oMPL.iMeals, oMPL.bActive?1:0);
-							bRet = _mdb.ExecuteSQL(s);
+							bRet = _mdb.ExecuteSQL(s) && bRet;
 						}
 					}
 				}

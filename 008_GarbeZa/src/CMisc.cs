@@ -107,6 +107,7 @@ namespace GarbeZa
                     if (bResetNeeded)
                     {
                         iNumerator = 1;
+                        _mdb.SetParam(iItemId, "dt" + sNumeratorName, DateTime.Now);
                     }
                     else
                     {

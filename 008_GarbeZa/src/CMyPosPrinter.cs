@@ -58,6 +58,7 @@ namespace GarbeZa
                         sP += sCurrencySymbol;
 
                         string sQty;
+                        string sLineDesc = sDesc;
                         sQty = sP2 = "";
                         if (iQty > 1)
                         {
@@ -72,31 +73,30 @@ namespace GarbeZa
                         }
                         if (cDiscount > 0)
                         {
-                            // This appends to sDesc itself, so each read of sText adds the
-                            // discount suffix again.
-                            sDesc = sDesc + " -" + cDiscount.ToString("N2").Replace(".00", "") + "%";
+                            // The discount suffix is added to a local copy of sDesc.
+                            sLineDesc = sLineDesc + " -" + cDiscount.ToString("N2").Replace(".00", "") + "%";
                         }
                         // The description is cut so that price, quantity and at least one space
                         // fit on the line. For example, with length 32, a 10-character price and
                         // no quantity, it is cut to 21 characters.
-                        if (sDesc.Length > _iLineLength - sP.Length - sQty.Length - 2)
+                        if (sLineDesc.Length > _iLineLength - sP.Length - sQty.Length - 2)
                         {
-                            sDesc = sDesc.Substring(0, _iLineLength - sP.Length - sQty.Length - 1);
+                            sLineDesc = sLineDesc.Substring(0, _iLineLength - sP.Length - sQty.Length - 1);
                         }
                         // The padding fills the gap so the line totals iLineLength - 1 characters.
-                        if (sDesc.Length + sQty.Length + sP.Length + 2 < _iLineLength)
+                        if (sLineDesc.Length + sQty.Length + sP.Length + 2 < _iLineLength)
                         {
-                            sP2 = new string(' ', _iLineLength - (sDesc.Length + sQty.Length + sP.Length + 1));
+                            sP2 = new string(' ', _iLineLength - (sLineDesc.Length + sQty.Length + sP.Length + 1));
                         }
                         // L2R puts the price first, mirroring the right-to-left layout where the
                         // description comes first.
                         if (eDir == EldeTro.eDir_t.ltr )
                         {
-                            sRc = sP + sP2 + sQty + sDesc;
+                            sRc = sP + sP2 + sQty + sLineDesc;
                         }
                         else
                         {
-                            sRc = sDesc + sQty + sP2 + sP;
+                            sRc = sLineDesc + sQty + sP2 + sP;
                         }
                         break;
                     case eLineType_t.TotalList:
@@ -111,8 +111,8 @@ namespace GarbeZa
                         {
                             sP = sAmount.PadRight(9, System.Convert.ToChar(" "));
                         }
-                        // This throws if sDesc plus the 9-character field is longer than the line.
-                        sP2 = new string(' ', _iLineLength - sDesc.Length - sP.Length);
+                        // No padding is added if sDesc plus the 9-character field fills the line.
+                        sP2 = new string(' ', Math.Max(0, _iLineLength - sDesc.Length - sP.Length));
                         if (eDir == EldeTro.eDir_t.ltr )
                         {
                             sRc = sP + sP2 + sDesc;
@@ -161,7 +161,7 @@ namespace GarbeZa
                             }
                             sDesc = (sDesc.Trim().Length > 14 ? sDesc.Trim().Substring(0, 14) : sDesc.Trim()) + ":";
                             {
-                                sDesc = sDesc.PadRight(15, System.Convert.ToChar(" ")) + ":";
+                                sDesc = sDesc.PadRight(15, System.Convert.ToChar(" "));
                             }
                             sRc = sDesc + sDesc2;
                         }
@@ -210,8 +210,8 @@ namespace GarbeZa
             return _PrintLine(((CPosPrintLine)Line).sText, ((CPosPrintLine)Line).bBold, ((CPosPrintLine)Line).eFontSize == ePosPrinterFontSize_t.Double, ((CPosPrintLine)Line).eAlign == eAlign_t.Center);
         }
         /// <summary>
-        /// Claim must come before any PrintLine, because it creates RootNode. Calling it twice on
-        /// the same document adds a second root element.
+        /// Claim must come before any PrintLine, because it creates RootNode. Calling it again
+        /// starts a new document.
         /// </summary>
         public override bool Claim(string sPosLogicalName, int iCharacterSet, int iLeftOffset)
         {
@@ -221,6 +221,7 @@ namespace GarbeZa
 
             RootNode = xmlDoc.CreateElement("root");
 
+            xmlDoc.RemoveAll();
             xmlDoc.InsertBefore(xmlDeclaration, xmlDoc.DocumentElement);
             xmlDoc.AppendChild(RootNode);
             return true;

@@ -38,7 +38,7 @@ namespace GarbeZa
                         {
                             // Removes VAT from a gross price. For example, 117 with cVat 17 gives
                             // 117 / 1.17 = 100.00.
-                            cUnitPrice = decimal.Round(a_cUnitPrice / (decimal.One + _Params.cVat / 100), 2);
+                            cUnitPrice = decimal.Round(a_cUnitPrice / (decimal.One + cVat / 100), 2);
                         }
                     }
                     else if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.NotIncVat && !_Params.bPriceWithNoVat)

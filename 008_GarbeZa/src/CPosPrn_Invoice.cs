@@ -405,6 +405,10 @@ namespace GarbeZa
                 {
                     try
                     {
+                        if (iClientId == 0 && tbl != null)
+                        {
+                            iClientId = Convert.ToInt32(tbl.Rows[0]["iClientId"]);
+                        }
                         if (iClientId > 0)
                         {
 
@@ -671,14 +675,17 @@ namespace GarbeZa
                 }
                 _PosPrinter.PrintLine(pL);
 
-                // tbl is reused. If no lines table is found it still holds the header table, and
-                // the loop below would read header rows as lines. The object path avoids this only
-                // because _Inv is then set.
+                // tbl is reused. If no lines table is found it becomes an empty table, so header
+                // rows are never read as lines and the totals still print.
                 if (a_ds == null)
                 {
                     if (dsInvoiceLines != null)
                     {
                         tbl = this.dsInvoiceLines.Tables[0];
+                    }
+                    else
+                    {
+                        tbl = new DataTable();
                     }
                 }
                 else
@@ -949,9 +956,8 @@ namespace GarbeZa
                         else
                         {
                             // The cast assumes _Inv is a BBCInvoice. With DataSets and no tender
-                            // table, _Inv is null and this throws, which ends the print before the
-                            // footer is printed.
-                            if (((GalvaRix.BBCInvoice)_Inv).lstTenderLines != null)
+                            // table, _Inv is null and no tenders are printed.
+                            if (_Inv != null && ((GalvaRix.BBCInvoice)_Inv).lstTenderLines != null)
                             {
                                 lstPrintTenders = ((GalvaRix.BBCInvoice)_Inv).lstTenderLines;
                             }

@@ -185,7 +185,7 @@ namespace GarbeZa
 				oRNPL = new CResNightPrice();
 				oRNPL.iItemId = iItemId;
 				oRNPL.iReservationsLineId = iReservationsLineId;
-				oRNPL.iIndex = Convert.ToInt16(dr["iIndex"]);
+				oRNPL.iIndex = Convert.ToInt16(dr["iNightIndex"]);
 				oRNPL.iAdults = Convert.ToInt16(dr["iAdults"]);
 				oRNPL.iChilds = Convert.ToInt16(dr["iChilds"]);
 				oRNPL.iInfants = Convert.ToInt16(dr["iInfants"]);

@@ -240,6 +240,10 @@ namespace GarbeZa
                     int iCount;
                     for (int i = 0; i < sClientId.Length; i++)
                     {
+                        if (string.IsNullOrEmpty(sClientId[i]))
+                        {
+                            continue;
+                        }
                         // A client id of 0 from an empty Orders lookup is still checked here like
                         // any other id.
                         iClient = System.Convert.ToInt32(sClientId[i]);

@@ -225,8 +225,7 @@ namespace GarbeZa
 			sSQL = sSQL.Replace("@iPriceLevel", iPriceLevel.ToString());
 			sSQL = sSQL.Replace("@iCurrency", iCurrency.ToString());
 			sSQL = sSQL.Replace("@iBoardBase", iBoardBase.ToString());
-			// The count requires both dates to match, but the id lookup below matches only the
-			// start date.
+			// The count and the id lookup below both require both dates to match.
 			sSQL = sSQL.Replace("dtStart = '2001-01-01'", "dtStart = '" + a_dtStart.ToString("yyyy-MM-dd") + "' and dtEnd = '" + a_dtEnd.ToString("yyyy-MM-dd") + "'");
 			
 			int i = Convert.ToInt32(_mdb.ExecuteScaler(sSQL));
@@ -239,7 +238,7 @@ namespace GarbeZa
 				sSQL = sSQL.Replace("@iPriceLevel", iPriceLevel.ToString());
 				sSQL = sSQL.Replace("@iCurrency", iCurrency.ToString());
 				sSQL = sSQL.Replace("@iBoardBase", iBoardBase.ToString());
-				sSQL = sSQL.Replace("dtStart = '2001-01-01'", "dtStart = '" + a_dtStart.ToString("yyyy-MM-dd") + "'");
+				sSQL = sSQL.Replace("dtStart = '2001-01-01'", "dtStart = '" + a_dtStart.ToString("yyyy-MM-dd") + "' and dtEnd = '" + a_dtEnd.ToString("yyyy-MM-dd") + "'");
 				try
 				{
 					iLineId = Convert.ToInt32(_mdb.ExecuteScaler(sSQL));

@@ -128,6 +128,7 @@ namespace GarbeZa
             o.sName = ds.Tables[0].Rows[i]["sName"].ToString();
             o.iRooms = Convert.ToInt16(ds.Tables[0].Rows[i]["iQty"]);
             o.bDorm = Convert.ToBoolean(ds.Tables[0].Rows[i]["bDorm"]);
+            o.bMngByBed = Convert.ToBoolean(ds.Tables[0].Rows[i]["bMngByBed"]);
             o.bAllowOverBooking = Convert.ToBoolean(ds.Tables[0].Rows[i]["bAllowOverBooking"]);
             o.iMaxPersons = Convert.ToInt16(ds.Tables[0].Rows[i]["iMaxPersons"]);
             o.iAdults = Convert.ToInt16(ds.Tables[0].Rows[i]["iMaxAdults"]);
@@ -314,7 +315,7 @@ namespace GarbeZa
               }
               // Only when every night is auto-approved does the whole set switch to
               // AutoApproveOverbooking.
-              if (iOverBookingCount == dictOB.Count)
+              if (dictOB.Count > 0 && iOverBookingCount == dictOB.Count)
               {
                 eOverBooking = eOverBooking_t.AutoApproveOverbooking;
               }

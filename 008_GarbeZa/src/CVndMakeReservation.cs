@@ -171,6 +171,10 @@ namespace GarbeZa
                             hElem.SetAttribute("checked", "true");
                         }
                     }
+                    else if (hElem != null)
+                    {
+                        hElem.SetAttribute("checked", "");
+                    }
                     if (m_Client.bVIP)
                     {
                         string s = _mdb.Translate("Note", _Token.eLang) + "! \n";
@@ -370,18 +374,21 @@ namespace GarbeZa
                     hElem.SetAttribute("checked", "true");
                 }
                 hElem = m_WebBrowser.Document.GetElementById("tbPervReservations");
-                hElem.SetAttribute("value", m_Client.iPrevReservations.ToString());
-                hElem = m_WebBrowser.Document.GetElementById("tbLastReservation");
-                if (m_Client.dtLastReservation > Convert.ToDateTime("01/01/1920"))
+                if (hElem != null)
                 {
-                    hElem.SetAttribute("value", m_Client.dtLastReservation.ToShortDateString());
+                    hElem.SetAttribute("value", m_Client.iPrevReservations.ToString());
+                    hElem = m_WebBrowser.Document.GetElementById("tbLastReservation");
+                    if (m_Client.dtLastReservation > Convert.ToDateTime("01/01/1920"))
+                    {
+                        hElem.SetAttribute("value", m_Client.dtLastReservation.ToShortDateString());
+                    }
+                    else
+                    {
+                        hElem.SetAttribute("value", "");
+                    }
+                    hElem = m_WebBrowser.Document.GetElementById("tbPrevCancelations");
+                    hElem.SetAttribute("value", m_Client.iPrevCancelations.ToString());
                 }
-                else
-                {
-                    hElem.SetAttribute("value", "");
-                }
-                hElem = m_WebBrowser.Document.GetElementById("tbPrevCancelations");
-                hElem.SetAttribute("value", m_Client.iPrevCancelations.ToString());
             }
 
         }

@@ -582,7 +582,7 @@ namespace GarbeZa{
 						if (_Params.PrevRes != null) {
 							// When the previous line had extra clients and none remain, a 0 is
 							// added so the counts differ and the removal is flagged.
-							if (iResRoom < _Params.PrevRes.iRooms && _Params.PrevRes.lstSubItems[iResRoom].lstClientIds.Count > 0 && SubItem.lstClientIds.Count == 0) {
+							if (iResRoom < _Params.PrevRes.iRooms && iResRoom < _Params.PrevRes.lstSubItems.Count && _Params.PrevRes.lstSubItems[iResRoom].lstClientIds.Count > 0 && SubItem.lstClientIds.Count == 0) {
 								SubItem.lstClientIds.Add(0);
 							}
 							if (SubItem.iChangeLevel == 0) {

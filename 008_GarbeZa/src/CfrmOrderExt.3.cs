@@ -249,6 +249,7 @@ namespace GarbeZa
 
                                     Int16 i_iAdults = 0, i_iChilds = 0, i_iInfants = 0;
                                     Int16 cntZero = 0;
+                                    bool[] abZero = new bool[iRoomsInSI];
                                     for (int k = 0; k < iRoomsInSI; k++)
                                     {
                                         l = (CSubItem)alRooms[k];
@@ -257,6 +258,7 @@ namespace GarbeZa
                                         if (l.iAdults == 0 && l.iChilds == 0)
                                         {
                                             cntZero++;
+                                            abZero[k] = true;
                                         }
                                         i_iAdults += l.iAdults;
                                         i_iChilds += l.iChilds;
@@ -332,9 +334,8 @@ namespace GarbeZa
                                     }
 
                                     // Children, and infants after them, follow the same fill and
-                                    // trim rules as adults. The empty-room test is read from the
-                                    // room's current values, which the adult step may already have
-                                    // changed.
+                                    // trim rules as adults. The empty-room test uses the rooms
+                                    // that were empty before the adult step.
                                     if (i_iChilds < iChilds)
                                     {
                                         if (cntZero > 0)
@@ -346,7 +347,7 @@ namespace GarbeZa
                                             for (int k = 0; k < iRoomsInSI; k++)
                                             {
                                                 l = (CSubItem)alRooms[k];
-                                                if (l.iAdults == 0 && l.iChilds == 0)
+                                                if (abZero[k])
                                                 {
                                                     if (!bFirstChanged)
                                                     {
@@ -404,7 +405,7 @@ namespace GarbeZa
                                             for (int k = 0; k < iRoomsInSI; k++)
                                             {
                                                 l = (CSubItem)alRooms[k];
-                                                if (l.iAdults == 0 && l.iChilds == 0)
+                                                if (abZero[k])
                                                 {
                                                     if (!bFirstChanged)
                                                     {
@@ -613,9 +614,9 @@ namespace GarbeZa
                                                 else
                                                 {
                                                     // When the per-room calculation returns nothing, the
-                                                    // group's entered price is spread over the active
-                                                    // day ranges instead.
-                                                    l.cPrice = l.cUnitPrice = GroupRoom.cPrice / (_Params.iActiveDays == 0 ? 1 : _Params.lstActiveDaysDtStart.Count);
+                                                    // group's entered price is spread over the rooms and
+                                                    // active day ranges instead.
+                                                    l.cPrice = l.cUnitPrice = GroupRoom.cPrice / iRoomsInSI / (decimal)(_Params.iActiveDays == 0 ? 1 : _Params.lstActiveDaysDtStart.Count);
                                                 }
                                             }
                                             else

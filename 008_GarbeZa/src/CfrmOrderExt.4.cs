@@ -44,7 +44,7 @@ namespace GarbeZa
                 // does not count as a change. APrev's text is compared as it stands.
                 if (A.sDesc.Replace("''", "'") != APrev.sDesc) { A.iChangeLevel = 2; }
             }
-            if (A.sRemark.Replace("''", "'") != APrev.sRemark) { A.iChangeLevel = 1; }
+            if (A.sRemark.Replace("''", "'") != APrev.sRemark) { A.iChangeLevel = A.iChangeLevel == 0 ? (short)1 : A.iChangeLevel; }
             if (A.cUnitPrice.Round2() != APrev.cUnitPrice.Round2()) { A.iChangeLevel = 2; }
             if (A.cUnitPrice_Adult.Round2() != APrev.cUnitPrice_Adult.Round2()) { A.iChangeLevel = 2; }
             if (A.cUnitPrice_Child.Round2() != APrev.cUnitPrice_Child.Round2()) { A.iChangeLevel = 2; }

@@ -454,6 +454,7 @@ namespace GarbeZa
             catch(Exception ex)
             {
                 CLogger.LogErr("UpdActivity_RoomStatus", ex);
+                bRes = false;
             }
 
             return bRes;
@@ -562,6 +563,15 @@ namespace GarbeZa
 
                     dtStart                     = Convert.ToDateTime(dr["dtStart"]);
                     dtEnd                       = Convert.ToDateTime(dr["dtEnd"]);
+
+                    try
+                    {
+                        iRoomStatus             = Convert.ToInt16(dr["iRoomStatus"]);
+                    }
+                    catch
+                    {
+                        iRoomStatus             = 0;
+                    }
                     
                     try
                     {

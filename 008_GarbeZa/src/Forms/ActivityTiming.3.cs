@@ -95,12 +95,14 @@ namespace GarbeZa.Forms
             GroupSched_Process();
             this.Cursor = Cursors.Default;
             // Re-invokes the toggle case to collapse the group area once processing finishes; any
-            // exception skips this and is swallowed, leaving the area open and the cursor on wait.
+            // exception skips this, restores the cursor and reports the error, leaving the area open.
             bt_Click("btShow_GroupSched");
 
           }
-          catch
+          catch (Exception ex)
           {
+            this.Cursor = Cursors.Default;
+            CMsg.Show(_Token, ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
           }
           finally
           {

@@ -292,8 +292,9 @@ namespace GarbeZa.Forms
                     {
                         lineToSave.iWorkerId = Convert.ToInt16(ddl.GetAttribute("value"));
                         ddl = webBrowser1.Document.GetElementById("ddliWorkerId;" + iRow.ToString());
-                        try { lineToSave.iActivityId = Convert.ToInt16(ddl.GetAttribute("value")); }
-                        catch { lineToSave.iActivityId = 0; }
+                        ss = ddl.GetAttribute("value").Split(Convert.ToChar(";"));
+                        try { lineToSave.iActivityItemId = Convert.ToInt16(ss[0]); lineToSave.iActivityId = Convert.ToInt16(ss[1]); }
+                        catch { lineToSave.iActivityId = lineToSave.iActivityItemId = (short)0; }
                     }
 
                     lineToSave.iAddsLineId = _lstActivities.iAddsLineId;

@@ -542,6 +542,9 @@ namespace GarbeZa.Forms {
 						Guest = cellS.Activity.Guest;
 						Remark = cellS.Activity.Remark;
 					}
+					if (Treat == 0) {
+						return;
+					}
 					// The source is removed before re-adding so the target slot can become free;
 					// All is the number of sessions removed, 1 for an unlinked cell.
 					short All;
@@ -556,26 +559,26 @@ namespace GarbeZa.Forms {
 					cellT = _Board[rowT, colT];// when group schedulling & dragging from one cell to one cell
 
 					short Worker = cellT.BoardId;
-					// With no treatment the source is removed and nothing is re-added.
+					// With no treatment the drop has already returned without removing anything.
 					if (Treat > 0) {//5608
 						// If the target attendant lacks the treatment, cannot take that duration,
 						// or is not available then, the whole group is put back at the source
-						// under the target's worker id; only when all checks pass is one session
+						// under the source's worker id; only when all checks pass is the group
 						// booked at the target.
 						if (_Board.WorkerTreatments(Worker).Where(T => T.TreatId == Treat).ToList().Count == 0) {
-							_Board.AddMulti(rowS, colS, All, Treat, Duration, Worker, Guest, Remark);
+							_Board.AddMulti(rowS, colS, All, Treat, Duration, cellS.BoardId, Guest, Remark);
 							_Board.TimingsNo = -1;//new day
 							LoadBoard();
 						} else if (_Board.Durations(rowT, colT).Where(D => D.Value == Duration).ToList().Count == 0) {
-							_Board.AddMulti(rowS, colS, All, Treat, Duration, Worker, Guest, Remark);
+							_Board.AddMulti(rowS, colS, All, Treat, Duration, cellS.BoardId, Guest, Remark);
 							_Board.TimingsNo = -1;//new day
 							LoadBoard();
 						} else if (_Board.Therapists(Treat, cellT.Time, cellT.Time.AddMinutes(Duration)).Where(T => T.Enabled && T.WorkerId == Worker).ToList().Count == 0) {
-							_Board.AddMulti(rowS, colS, All, Treat, Duration, Worker, Guest, Remark);
+							_Board.AddMulti(rowS, colS, All, Treat, Duration, cellS.BoardId, Guest, Remark);
 							_Board.TimingsNo = -1;//new day
 							LoadBoard();
 						} else {
-							_Board.AddMulti(rowT, colT, 1, Treat, Duration, Worker, Guest, Remark);
+							_Board.AddMulti(rowT, colT, All, Treat, Duration, Worker, Guest, Remark);
 							_Board.TimingsNo = -1;//new day
 							LoadBoard();
 						}

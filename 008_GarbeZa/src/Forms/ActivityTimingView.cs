@@ -2305,12 +2305,13 @@ namespace GarbeZa.Forms
                 return;
             _Board.MyBoardTimings = null;
             var MyTimings = _Board.SpaTimings;
-            // Collects timings for the new board. A timing is added when the list is empty or when
-            // its date differs from the first entry's date, so entries on that first date are not
-            // added again.
+            var InitialCount = MyTimings.Count;
+            // Collects timings for the new board. A timing is added when the list was empty before
+            // this loop or when its date differs from the first entry's date, so entries on that
+            // first date are not added again.
             foreach( Activity Timing in Board.Timings )
             {
-                if( MyTimings.Count == 0 )
+                if( InitialCount == 0 )
                     MyTimings.Add( Timing );
                 else
                     if( Timing.Start.Date != MyTimings[0].Start.Date )

@@ -592,8 +592,9 @@ namespace GarbeZa.Forms
             }
         }
         /// <summary>
-        /// Moves a booking from the drag source to the dropped cell. The source booking is always
-        /// removed first. It is then added at the target only if the target attendant offers the
+        /// Moves a booking from the drag source to the dropped cell. A booking with no treatment is
+        /// left in place. Otherwise the source booking is removed first. It is then added at the
+        /// target only if the target attendant offers the
         /// treatment, a duration of the same length exists at the target, and that attendant is
         /// enabled and free for that span. In every other case it is put back at the source with
         /// its original quantity. Any failure is swallowed, and the drag source is always cleared.
@@ -630,6 +631,10 @@ namespace GarbeZa.Forms
                     {
                         Treat = cell.Activity.Treat.TreatId;
                     }
+                    if (Treat == 0)
+                    {
+                        return;
+                    }
                     string guest = null;
                     string remark = null;
                     byte GenderId = 0;
@@ -643,6 +648,7 @@ namespace GarbeZa.Forms
                     }
 
                     short Qty = 0;
+                    short DragWorker = cell.BoardId;
                     if (cell.Activity.Link > 0)
                     {
                         Qty = _Board.Remove(cell.Activity.Link);
@@ -658,25 +664,24 @@ namespace GarbeZa.Forms
                     cell = _Board[Row, Col];
                     short Worker = cell.BoardId;
 
-                    // A booking with no treatment (id 0) is removed but not re-added in any
-                    // branch.
+                    // Only bookings with a treatment reach this point.
                     if (Treat > 0)
                     {
                         if (_Board.WorkerTreatments(Worker).Where(T => T.TreatId == Treat).ToList().Count == 0)
                         {
-                            _Board.AddMulti(DragRow, DragCol, Qty, Treat, Duration, Worker, guest, remark, GenderId, Gender, 0);
+                            _Board.AddMulti(DragRow, DragCol, Qty, Treat, Duration, DragWorker, guest, remark, GenderId, Gender, 0);
                             _Board.TimingsNo = -1;
                             LoadBoard();
                         }
                         else if (_Board.Durations(Row, Col).Where(D => D.Value == Duration).ToList().Count == 0)
                         {
-                            _Board.AddMulti(DragRow, DragCol, Qty, Treat, Duration, Worker, guest, remark, GenderId, Gender, 0);
+                            _Board.AddMulti(DragRow, DragCol, Qty, Treat, Duration, DragWorker, guest, remark, GenderId, Gender, 0);
                             _Board.TimingsNo = -1;
                             LoadBoard();
                         }
                         else if (_Board.Therapists(Treat, cell.Time, cell.Time.AddMinutes(Duration)).Where(T => T.Enabled && T.WorkerId == Worker).ToList().Count == 0)
                         {
-                            _Board.AddMulti(DragRow, DragCol, Qty, Treat, Duration, Worker, guest, remark, GenderId, Gender, 0);
+                            _Board.AddMulti(DragRow, DragCol, Qty, Treat, Duration, DragWorker, guest, remark, GenderId, Gender, 0);
                             _Board.TimingsNo = -1;
                             LoadBoard();
                         }

@@ -142,7 +142,7 @@ namespace GarbeZa.Forms
             // binary 101, so chk;0 and chk;2 are ticked.
             for (int i = 0; Math.Pow(2.0, (double)i) <= this._iTreats; i++)
             {
-                if ((Convert.ToInt64(Math.Pow(2.0, (double)i)) & this._iTreats) > 0L)
+                if (((Convert.ToInt64(Math.Pow(2.0, (double)i)) & this._iTreats) > 0L) && (this.webBrowser1.Document.GetElementById("chk;" + i.ToString()) != null))
                 {
                     this.webBrowser1.Document.GetElementById("chk;" + i.ToString()).SetAttribute("checked", "checked");
                 }

@@ -126,7 +126,7 @@ namespace GarbeZa.Forms
                 this.DialogResult = DialogResult.Cancel;
                 return;
             }
-            // flag2 holds the result of the most recent InsUpd call. It stays true when no row had
+            // flag2 becomes false once any InsUpd call fails. It stays true when no row had
             // changes.
             bool flag2 = true;
             // In cloud mode one web service instance is shared by every row saved in this pass.
@@ -197,7 +197,7 @@ namespace GarbeZa.Forms
                     // InsUpd runs only when at least one field differs from its PrevValue.
                     if (flag && ((type.iTreatId > 0L) || (type.sDesc.Length > 0)))
                     {
-                        flag2 = type.InsUpd() > 0L;
+                        flag2 &= type.InsUpd() > 0L;
                     }
                 }
             }

@@ -219,7 +219,7 @@ namespace GarbeZa.Forms
 							Items[0].iChildIndex = iChildIndex;
 							Items[0].sClientName = sClientName;
 						}
-						if (Extra.bIsActivity && Items.Count > 0)
+						if (Extra.bIsActivity && Items != null && Items.Count > 0)
 						{
 							List<EldeTro.Cache.bxActivitiesJoinExtras> lst = _DBInterface.ActivitiesJoinExtras(Extra.iItemId, Extra.iExtraId);
 							var eType = _DBInterface.ActivitiesType(lst.First().iExtraItemId, lst.First().iActivityId);

@@ -619,7 +619,7 @@ namespace GarbeZa.Forms
                     // of those columns and 0 on the rest. All other rows get -1.
                     _Board = new SpaCell[Rows, Cols];
                     short R = 0;
-                    for (var D = TimeStart; D < TimeEnd; D = D.AddMinutes(ActvInterval), R++)
+                    for (var D = TimeStart; D < TimeEnd && R < Rows; D = D.AddMinutes(ActvInterval), R++)
                     {
                         short C = 0;
                         foreach (var A in ActivityTypes.Values)
@@ -737,7 +737,7 @@ namespace GarbeZa.Forms
                         empty = false;
                         break;
                     }
-                    else if (Start <= cell.Time && End > cell.End)
+                    else if (Start <= cell.Time && End >= cell.End)
                     {
                         empty = false;
                         break;
@@ -985,7 +985,7 @@ namespace GarbeZa.Forms
                             left join ActivitiesJoinExtras as JE on AT.iItemId = JE.iActivityItemId and AT.iActivityId = JE.iActivityId and JE.iExtraItemId = AT.iItemId
                         where
                             AT.iItemId = @iItemId
-                            and JE.iExtraId = @iExtraId
+                            and (JE.iExtraId = @iExtraId OR JE.iExtraId is null)
                             and AT.bActive = 1
                             and ((JE.bStatus = 1 and JE.iExtraId = @iExtraId) OR JE.iExtraId is null)
                         order by
@@ -1089,7 +1089,7 @@ namespace GarbeZa.Forms
                         {
                             return new Tuple<bool, List<byte>>(false, new List<byte> { 3 });                            
                         }
-                        else if (Start < cell.Time && End > cell.End)
+                        else if (Start < cell.Time && End >= cell.End)
                         {
                             return new Tuple<bool, List<byte>>(false,new List<byte> { 2, 3 });
                         }
@@ -1156,7 +1156,7 @@ namespace GarbeZa.Forms
                                     T.Enabled = false;
                                     break;
                                 }
-                                else if (Start < cell.Time && End > cell.End)
+                                else if (Start < cell.Time && End >= cell.End)
                                 {
                                     T.Enabled = false;
                                     break;
@@ -1649,12 +1649,12 @@ namespace GarbeZa.Forms
             }
             var Cell = Board[Row, Col];
             // A Bulk of zero means "as many as fit". The largest value Quantities offers is used,
-            // capped by the activity type's Qty. Quantities must return at least one value here,
-            // or the index of L.Count - 1 fails.
+            // capped by the activity type's Qty. When Quantities offers no value, nothing is
+            // added.
             if (Bulk == 0)
             {
                 var L = Quantities(Row, Col, Cell.Time.AddMinutes(Duration));
-                Bulk = L[L.Count - 1];
+                Bulk = L.Count == 0 ? 0 : L[L.Count - 1];
                 var Q = ActivityTypes[Cell.BoardId].Qty;
                 if (Q < Bulk)
                     Bulk = Q;

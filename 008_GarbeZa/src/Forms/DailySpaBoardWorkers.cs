@@ -102,7 +102,7 @@ namespace GarbeZa.Forms
                                     // The shared tick is given only to type 7 cells, so those
                                     // cells carry a common link value.
                                     if (C.Type == 7) Tick = Ticks;
-                                    C.Activity = NewActivity(ActivityId, Time.Guest, Time.Treat.TreatId, Time.Therapist.WorkerId, Time.AddsLineId, Time.Remark, ActivityName(ActivityId), Tick, Time.Mine);
+                                    C.Activity = NewActivity(ActivityId, Time.Guest, Time.Treat == null ? 0 : Time.Treat.TreatId, Time.Therapist.WorkerId, Time.AddsLineId, Time.Remark, ActivityName(ActivityId), Tick, Time.Mine);
                                     SetWindow(Row, Col, C.Time);
                                     break;
                                 }
@@ -283,7 +283,7 @@ namespace GarbeZa.Forms
                     {
                         InOverlap = true;
                     }
-                    if (Start < Unatt.Start && End > Unatt.End)
+                    if (Start < Unatt.Start && End >= Unatt.End)
                     {
                         InOverlap = true;
                     }
@@ -338,7 +338,7 @@ namespace GarbeZa.Forms
                             if (!ByWhat.Contains(6)) ByWhat.Add(6);  //已有同樣的數量
                             InOverlap = true;
                         }
-                        if (Start < Cell.Time && End > Cell.End)
+                        if (Start < Cell.Time && End >= Cell.End)
                         {
                             if (!ByWhat.Contains(2)) ByWhat.Add(2);  //新的結束時間在舊的開始和結束中間，新的開始時間不發生在舊的開始之後的結束之前（無間斷除外）
                             if (!ByWhat.Contains(3)) ByWhat.Add(3);  //新的開始時間在舊的開始和結束中間，舊的結束時間不發生在新的開始之前的結束之後（無間斷除外）
@@ -349,9 +349,9 @@ namespace GarbeZa.Forms
                     }
                 }
             }
-            // Unlike FreeActivities, this loop reads Activities, which holds only worker-assigned
-            // entries.
-            foreach (var Unatt in Activities.Where(A => A.Therapist == null || A.Therapist.WorkerId == 0).ToList())
+            // Like FreeActivities, this loop reads AllActivities, since Activities holds only
+            // worker-assigned entries.
+            foreach (var Unatt in AllActivities.Where(A => A.Therapist == null || A.Therapist.WorkerId == 0).ToList())
             {
                 if (Qty <= 0) return new Tuple<bool, List<byte>>(false, ByWhat);
                 if (Unatt.ActivityId == ActivityId)

@@ -237,6 +237,7 @@ namespace GarbeZa.Forms
                     // display.
                     setText("clear");
                     Calc(mainNum1, mainNum2, opMain);
+                    opMain = 0;
                     // isDone is set only after Calc, because Calc's own setText resets it to
                     // false. With it set, a second "=" does nothing and the next digit replaces
                     // the result.
@@ -272,10 +273,14 @@ namespace GarbeZa.Forms
         /// 
         private void setOperator(int operation)
         {
-            // An empty display is ignored. Otherwise the display becomes the first operand and the
+            // An empty or unparsable display is ignored. A pending operation with a typed second
+            // operand is completed first. Then the display becomes the first operand and the
             // next digit starts the second, e.g. 12 + 3 = gives 15.
-            if (txtResult.Text.Length > 0)
+            double dNum;
+            if (Double.TryParse(txtResult.Text, out dNum))
             {
+                if (!isSecond && opMain != 0)
+                    doEquals();
                 opMain = operation;
                 mainNum1 = Double.Parse(txtResult.Text);
                 isSecond = true;
@@ -568,8 +573,9 @@ namespace GarbeZa.Forms
         /// </summary>
         private void btNIS_Click(int iAmount)
         {
-            if (!bNIS_Dominate) {
+            if (!bNIS_Dominate || isSecond) {
                 txtResult.Text = iAmount.ToString();
+                isSecond = false;
 
             }
             else {

@@ -258,7 +258,8 @@ namespace GarbeZa.Forms {
             _bEndOfValue = true;
             break;
          case eMathOperation_t.Devide:
-            _cCurrValue /= cDec;
+            if ( cDec != 0M )
+               _cCurrValue /= cDec;
             hDec.SetAttribute("value", _cCurrValue.ToString());
             _bEndOfValue = true;
             break;

@@ -175,7 +175,16 @@ namespace GarbeZa.Forms
                                     oLine.iRightId = iDate;
                                     oLine.bActive = bActive;
                                     oLine.sText = iQty.ToString();
-                                    oLine.InsUpd();
+                                    try
+                                    {
+                                        if (!oLine.InsUpd())
+                                            bOk = false;
+                                    }
+                                    catch (Exception exc)
+                                    {
+                                        bOk = false;
+                                        CLogger.LogErr("DynamicInventory.bt_Click", exc);
+                                    }
                                 }
                             }
                             catch { }
@@ -189,7 +198,8 @@ namespace GarbeZa.Forms
                         LoadData();
                     Cursor = Cursors.Default;
                     // The table is reloaded before the dialog closes with OK.
-                    DialogResult = DialogResult.OK;
+                    if (bOk)
+                        DialogResult = DialogResult.OK;
 
                     break;
                 case "addRow":

@@ -135,10 +135,9 @@ namespace GarbeZa.Forms
                                         sql = sql.Replace("@dtUpdate", dt.Now().ToString("yyyy-MM-dd HH:mm:ss"));
                                         sql = sql.Replace("@dtRepl", dt.Now().ToString("yyyy-MM-dd HH:mm:ss"));
                                         sql = sql.Replace("@iUpdateBy", _Token.iCurrUserId + "");
-                                        ret = _mdb.ExecuteSQL(sql.Replace("@iLineId", objAdds.iLineId + ""));
-
-                                        if (!ret)
+                                        if (!_mdb.ExecuteSQL(sql.Replace("@iLineId", objAdds.iLineId + "")))
                                         {
+                                            ret = false;
                                             CLogger.LogErr("VndEditGroupReservation - Delete Extras Lines Failed " + sql);
                                         }
 
@@ -149,10 +148,9 @@ namespace GarbeZa.Forms
                                             sql = "DELETE FROM AddsMealsTiming WHERE iItemId = @iItemId and iAddsLineId = @iLineId";
                                             sql = sql.Replace("@iLineId", objAdds.iLineId + "");
                                             sql = sql.Replace("@iItemId", _iItemId + "");
-                                            ret = _mdb.ExecuteSQL(sql);
-
-                                            if (!ret)
+                                            if (!_mdb.ExecuteSQL(sql))
                                             {
+                                                ret = false;
                                                 CLogger.LogErr("VndEditGroupReservation - Delete Extras Lines Failed " + sql);
                                             }
                                         }
@@ -226,9 +224,9 @@ namespace GarbeZa.Forms
                                         // The service returns the saved line id, and a value of 0
                                         // or less counts as failure; a new line (iLineId 0) takes
                                         // that returned id.
-                                        ret = iChildIndex > 0;
+                                        ret = iChildIndex > 0 && ret;
 
-                                        if (ret)
+                                        if (iChildIndex > 0)
                                         {
                                             if (objAdds.iLineId == 0)
                                                 objAdds.iLineId = iChildIndex;
@@ -248,7 +246,7 @@ namespace GarbeZa.Forms
 
                                                 objMealTiming.iAddsLineId = objAdds.iLineId;
 
-                                                ret = objMealTiming.InsUpd(_DBInterface, iMeals);
+                                                ret = objMealTiming.InsUpd(_DBInterface, iMeals) && ret;
                                             }
 
                                             // Activities are saved after the line, so they carry
@@ -265,7 +263,7 @@ namespace GarbeZa.Forms
                                             // controls how those rows are built.
                                             if (objAdds.eDebitType == eDebitType_t.Monthly)    //DEBIT TYPE 6
                                             {
-                                                ret = _Service.InsUpdAddsMonthlyPayment(objAdds.iItemId, objAdds.iLineId, (_mdb.GetParam(objAdds.iItemId, "MnthlyPay_CoordinatePayments") != "0")) > 0;
+                                                ret = _Service.InsUpdAddsMonthlyPayment(objAdds.iItemId, objAdds.iLineId, (_mdb.GetParam(objAdds.iItemId, "MnthlyPay_CoordinatePayments") != "0")) > 0 && ret;
                                             }
                                         }
                                     }
@@ -276,7 +274,7 @@ namespace GarbeZa.Forms
                                     // deleted; a cleared row that was never saved is ignored.
                                     if (objAdds.iLineId > 0)
                                     {
-                                        ret = _Service.DelResExtra(_iItemId, _iOrderId, objAdds.iLineId, bIsJournalVoucher) > 0;
+                                        ret = _Service.DelResExtra(_iItemId, _iOrderId, objAdds.iLineId, bIsJournalVoucher) > 0 && ret;
                                     }
                                 }
                             }
@@ -323,7 +321,7 @@ namespace GarbeZa.Forms
                             sql = "update orders set cPrice = {3}, cVat={4}, dtRepl = '{5}' where iItemId = {0} and iOrderId = {1} and iLineType = {2}";
                             sql = string.Format(sql, _iItemId, _iOrderId, 0, cPrice, cVat, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
-                            ret = _mdb.ExecuteSQL(sql);
+                            ret = _mdb.ExecuteSQL(sql) && ret;
                         }
                         else
                         {
@@ -331,7 +329,7 @@ namespace GarbeZa.Forms
                                 _Service = new CWebService(_Token);
 
                             // Outside on-premises mode the service recalculates the order total.
-                            ret = _Service.ReCalcOrderPrice(_iItemId, _iOrderId, (short)_eOrderLineType) > 0;
+                            ret = _Service.ReCalcOrderPrice(_iItemId, _iOrderId, (short)_eOrderLineType) > 0 && ret;
                         }
 
                         if (_Token.eAppMode == AppMode.OnLine)
@@ -341,10 +339,15 @@ namespace GarbeZa.Forms
                             CDoRepl.ReplOnDiferentThread(_Token);
                         }
 
-                        // In select-room mode the form stays open: resetting ddlRooms to 0 and
-                        // firing its change handler prepares the next room. In every other mode
-                        // the form closes with OK.
-                        if (_frmMode == eExtrasFastInsert_frmMode.NewExtras_WithSelectRoom)   //Room was not choosen
+                        // If any save step did not succeed, an error is shown and the form stays
+                        // open. In select-room mode the form stays open: resetting ddlRooms to 0
+                        // and firing its change handler prepares the next room. In every other
+                        // mode the form closes with OK.
+                        if (!ret)
+                        {
+                            CalvoNix.CMsg.Show(_Token, _mdb.Msg(12, _Token.eLang), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        }
+                        else if (_frmMode == eExtrasFastInsert_frmMode.NewExtras_WithSelectRoom)   //Room was not choosen
                         {
                             el = webBrowser1.Document.GetElementById("ddlRooms");
                             el.SetAttribute("value", "0");
@@ -1718,7 +1721,7 @@ namespace GarbeZa.Forms
                                 el.SetAttribute("value", (iAdults1 * cUnitPriceAdult + iChilds1 * cUnitPriceChild).ToString("N2"));
                             }
                         }
-                        else
+                        else if (bPackageLine == false)
                         {
                             el = webBrowser1.Document.GetElementById("tbiAddsQty;" + iSuffix);
                             el.SetAttribute("value", iAdults1 + "");

@@ -617,7 +617,7 @@ namespace GarbeZa.Forms
 
                                 if (div != null)
                                 {
-                                    bContinue = RoomAdd_ReadLineByForm(j, iRecord, k, ref objAdd, true, i);
+                                    bContinue = RoomAdd_ReadLineByForm(j, iRecord, k, ref objAdd, true, i) && bContinue;
                                     if (bContinue && objAdd != null)
                                     {
                                         if (objAdd.iLineId > 0)

@@ -117,12 +117,15 @@ namespace GarbeZa.Forms
 							{
 								// Lines are compared by position, and the loop stops at the first
 								// difference.
-								for (int i = 0; A.iChangeLevel == 0 && i < A.lstMealsTiming.Count; i++)
+								for (int i = 0; i < A.lstMealsTiming.Count; i++)
 								{
 									CM = (CMealTimingLine)A.lstMealsTiming[i];
 									CMPrev = (CMealTimingLine)APrev.lstMealsTiming[i];
 									if (CM.iAdults != CMPrev.iAdults || CM.iChilds != CMPrev.iChilds || CM.iSeat != CMPrev.iSeat)
+									{
 										A.iChangeLevel = (A.iChangeLevel == 0 ? Convert.ToInt16(1) : Convert.ToInt16(2));
+										break;
+									}
 								}
 							}
 						}

@@ -33,7 +33,7 @@ namespace GarbeZa.Forms
         ///<param name="sName">optional name of this item</param>
         ///<param name="iJoinType">connection type</param>
         public EzExtra(int iId, string sDesc, bool bSolid, short iItemId, string sName, int iRightId, short iJoinType) :
-            this(iId, sDesc, iItemId, sName, true)
+            this(iId, sDesc, iItemId, sName, bSolid)
         {
             _iRightId = iRightId;
             _iJoinType = iJoinType;

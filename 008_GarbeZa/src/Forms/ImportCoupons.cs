@@ -204,7 +204,10 @@ namespace GarbeZa.Forms
 								ImportCoupon[iRow].ExtraId = Extras[0].ExtraId;
 							}
 							else
+							{
 								ImportCoupon[iRow].ExtraDesc = "לא קיים";
+								ImportCoupon[iRow].ExtraId = 0;
+							}
 							// FoundVariant is true only when the chosen type's benefit id equals
 							// the row's code. Otherwise Import records the code on that type.
 							ImportCoupon[iRow].FoundVariant = CouponType.sBenefitId == ImportCoupon[iRow].Code;
@@ -213,7 +216,10 @@ namespace GarbeZa.Forms
 						break;
 				}
 			}
-			catch {}
+			catch (Exception e)
+			{
+				CMsg.Show(Token, e.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 		}
 
 		/// <summary>
@@ -240,6 +246,9 @@ namespace GarbeZa.Forms
 						
 						return;
 					}
+					for (int j = i + 1; j < ImportCoupon.Count; j++)
+						if (ImportCoupon[j].CompanyId == 0 && ImportCoupon[j].CompanyName == Import.CompanyName)
+							ImportCoupon[j].CompanyId = Import.CompanyId;
 					CtblJoinLine JoinLine;
 					// The company is linked to the source company (left = enum value, right =
 					// company id) only when no active link exists.

@@ -48,7 +48,7 @@ namespace Enterprise.Tests
             "@FirstDayOfMonth", "2024-01-01", "@LastDayOfMonth", "2024-01-31", "@dtStartAct", "2024-01-05 10:00", "@dtACTDate", "2024-01-05 10:00",
             "@dtRepl", "2024-01-01 00:00:00", "@dtNow", "2024-01-10", "@dtToday", "2024-01-05", "@dtDate", "2024-01-05", "@dtStart", "2024-01-01",
             "@dtEnd", "2024-01-31", "@dtCheckOut", "2024-02-01", "@dtCreated", "2024-01-01 10:00:00", "@dtUpdate", "2024-01-01 10:00:00",
-            "@iPackageId", "1", "@bWithLina", "0", "@cRoomPrice", "0", "@bActive", "1", "@bDynamic", "0", "@bVirtual", "0", "@iQty", "1", "@cPrice", "0",
+            "@iPackageId", "1", "@bWithLina", "0", "@cRoomPrice", "0", "@bActive", "1", "@bDynamic", "0", "@bVirtual", "0", "@bTicket", "0", "@iQty", "1", "@cPrice", "0",
         };
 
         /// <summary>name, section (-1: the whole text), the caller's own edits (pairs; "+" appends, "^" prepends), parts separator or "".</summary>

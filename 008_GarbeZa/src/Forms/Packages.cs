@@ -238,7 +238,7 @@ namespace GarbeZa.Forms
 			if( bWithLina )
 			{
 				webBrowser1.Document.GetElementById("chkbWithRoom").SetAttribute( "checked", "checked" );
-				bt_Click("chkbWithRoom");
+				webBrowser1.Document.InvokeScript( "Show", new string[] { "RoomsArea" } );
 
 				webBrowser1.Document.GetElementById("tbcRoomPrice").SetAttribute( "value", cRoomPrice.ToString("N2") );
 				// Shown as a share of the original price: a room of 150 in a 600 package shows
@@ -397,7 +397,7 @@ namespace GarbeZa.Forms
 						{
 							e.SetAttribute( "checked", "" );
 							bChecked = e.GetAttribute( "checked" ) == true.ToString();
-							webBrowser1.Document.InvokeScript( bChecked ? "Show" : "Hide", new string[] { e.Id } );
+							webBrowser1.Document.InvokeScript( bChecked ? "Show" : "Hide", new string[] { "RoomsArea" } );
 							e.SetAttribute( "disabled", "disabled" );
 						}
 						e = webBrowser1.Document.GetElementById("rdByPrice");
@@ -419,6 +419,7 @@ namespace GarbeZa.Forms
 					e.SetAttribute( "disabled", bChecked ? "disabled" : "" );
 
 					e = webBrowser1.Document.GetElementById("chkbWithRoom");
+					e.SetAttribute( "disabled", bChecked ? "disabled" : "" );
 
 					e = webBrowser1.Document.GetElementById("rdByPrice");
 					e.SetAttribute( "disabled", bChecked ? "disabled" : "" );
@@ -445,7 +446,10 @@ namespace GarbeZa.Forms
 					bChecked = e.GetAttribute( "checked" ) == true.ToString();
 
 					e = webBrowser1.Document.GetElementById("chkbDynamic");
-					e.SetAttribute( "checked", "" );
+					if( bChecked )
+					{
+						e.SetAttribute( "checked", "" );
+					}
 					e.SetAttribute( "disabled", bChecked ? "disabled" : "" );
 
 					// Unchecking the room box also runs its handler, so the rooms area is hidden.
@@ -461,7 +465,10 @@ namespace GarbeZa.Forms
 					e.SetAttribute( "disabled", bChecked ? "disabled" : "" );
 
 					e = webBrowser1.Document.GetElementById("chkbVirtual");
-					e.SetAttribute( "checked", "" );
+					if( bChecked )
+					{
+						e.SetAttribute( "checked", "" );
+					}
 					e.SetAttribute( "disabled", bChecked ? "disabled" : "" );
 
 					e = webBrowser1.Document.GetElementById(sId);
@@ -592,6 +599,7 @@ namespace GarbeZa.Forms
 							sQuery = sQuery.Replace( "@dtRepl", DateTime.Now.ToString( "yyyy-MM-dd" ) );
 							sQuery = sQuery.Replace( "@bDynamic", bActive ? "1" : "0" );
 							sQuery = sQuery.Replace( "@bVirtual", bIsVirtual ? "1" : "0" );
+							sQuery = sQuery.Replace( "@bTicket", bIsTicket ? "1" : "0" );
 							bRet = _mdb.ExecuteSQL( sQuery );
 
 							if( bRet )
@@ -983,6 +991,7 @@ namespace GarbeZa.Forms
 				e.SetAttribute( "value", "" );
 				e = webBrowser1.Document.GetElementById( "tbcPercent;" + iIndex.ToString() );
 				e.SetAttribute( "value", "" );
+				return;
 			}
 			// The list starts with "Choose Extra" as value 0, which every reader treats as an
 			// empty row. The package's own extra and all package extras are left out, so a package
@@ -1012,6 +1021,7 @@ namespace GarbeZa.Forms
 				e.InnerHtml = (iIndex + 1).ToString() + ".";
 				e = webBrowser1.Document.GetElementById( "ddlSubItems;" + iIndex.ToString() );
 				e.SetAttribute( "value", "0" );
+				return;
 			}
 			// Dorm sub-items are never offered as package rooms.
 			HtmlElement eItems = webBrowser1.Document.GetElementById( "ddlSubItems;" + iIndex.ToString() );
@@ -1244,7 +1254,14 @@ namespace GarbeZa.Forms
 					if( bWithRoom )
 					{
 						e = webBrowser1.Document.GetElementById("tbcRoomPercent");
-						cRoomPercent = System.Convert.ToDecimal(e.GetAttribute("value"));
+						try
+						{
+							cRoomPercent = System.Convert.ToDecimal(e.GetAttribute("value"));
+						}
+						catch
+						{
+							cRoomPercent = 0;
+						}
 						if( cTotalPercentage + cRoomPercent > 100 )
 						{
 							cRoomPercent = 100 - cTotalPercentage;
@@ -1314,6 +1331,9 @@ namespace GarbeZa.Forms
 						e.SetAttribute( "value", cTotalPercentage.ToString( "N2" ) );
 					}
 					catch{}
+					_cPackagePrice = cTotalPrice * cTotalPercentage / 100;
+					e = webBrowser1.Document.GetElementById("tbcTotal");
+					e.SetAttribute( "value", _cPackagePrice.ToString( "N2" ) );
 					On_Blur("tbcPrice;0");
 				}
 			}

@@ -111,9 +111,9 @@ namespace GarbeZa.Forms
                                 catch
                                 {
                                     // When the company lookup throws, com stays 0, so the line
-                                    // goes to the in-house branch below with the flag already
-                                    // reset to true.
-                                    bUpdate = true;
+                                    // goes to the in-house branch below with the flag still
+                                    // false.
+                                    bUpdate = false;
                                 }
 
                                 switch (com)

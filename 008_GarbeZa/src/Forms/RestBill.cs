@@ -294,7 +294,7 @@ namespace GarbeZa.Forms
                     DialogResult = DialogResult.Cancel;
                     break;
                 case "btBrintBill":
-                    int iInvoiceInternalKey = 0;
+                    int iInvoiceInternalKey = _iInvoiceInternalKey;
                     CTableBill bill = (CTableBill)_Tbl.Table_Info.Bills[_iBillIndex];
                     int iInvoiceId = bill.iInvoiceId;
                     int iClientId = bill.iClientId;
@@ -534,6 +534,7 @@ namespace GarbeZa.Forms
                     RefreshItemsList();
                     break;
                 case "btUpdate":
+                    bool bLinesPosted = false;
                     try
                     {
                         ArrayList lstItems = new ArrayList();
@@ -644,6 +645,7 @@ namespace GarbeZa.Forms
                                 int iInvoiceInternalKey2 = ((CTableBill)_Tbl.Table_Info.Bills[_iBillIndex]).iInvoiceInternalKey;
                                 Invoice.iInvoiceInternalKey = iInvoiceInternalKey2;
                                 bOk = Invoice.DBInsert_ToExistsInvoice(_Item);
+                                bLinesPosted = bOk;
                                 if (bOk == false)
                                 {
                                     CMsg.Show(_Token, "Invoice.DBInsert_ToExistsInvoice - Failed \n" + sErrMsg, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
@@ -714,6 +716,13 @@ namespace GarbeZa.Forms
                     catch (Exception ex)
                     {
                         CLogger.LogErr("RestBill.btUpdate", ex);
+                        CMsg.Show(_Token, "RestBill.btUpdate - Failed \n" + ex.Message, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+                        // The lines are already on the invoice, so the form closes and they are
+                        // not posted a second time.
+                        if (bLinesPosted)
+                        {
+                            DialogResult = DialogResult.OK;
+                        }
                     }
                     break;
                 case "btAddItems":

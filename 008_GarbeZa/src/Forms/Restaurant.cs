@@ -422,8 +422,8 @@ namespace GarbeZa.Forms {
                 if (ds != null) {
                     _dtLastRefresh = dtRefresh;
                 }
-                DataView dv = ds.Tables[0].DefaultView;
-                for (int i = 0; i < dv.Count; i++) {
+                DataView dv = ds != null ? ds.Tables[0].DefaultView : null;
+                for (int i = 0; dv != null && i < dv.Count; i++) {
                     Int16 iRowTableId = 0;
                     try {
                         iRowTableId = Convert.ToInt16(dv[i]["iTableId"]);
@@ -1417,8 +1417,8 @@ namespace GarbeZa.Forms {
                             }
                             // A partial payment bills only what was taken. With a total of 300 and
                             // 180 paid in the dialog, the invoice amount is 180. With no dialog,
-                            // the full total is used.
-                            decimal cFillPayment = aCashReg_Items.cTotal;
+                            // the amount still owed on the bill is used.
+                            decimal cFillPayment = aCashReg_Items.cTotal - aTableBill.cPaid;
                             if (dlgPay != null && dlgPay.cPaid != aCashReg_Items.cTotal)
                                 cFillPayment = dlgPay.cPaid;
                             // The payment invoice is given the delivery invoice's internal key and
@@ -1465,16 +1465,17 @@ namespace GarbeZa.Forms {
                             // offline from the invoice object.
                             int iInvoiceInternalKey_To;
                             int iInvoiceInternalKey_From;
+                            bool bInserted = bRet;
                             iInvoiceInternalKey_To = Convert.ToInt32(((CTableBill)aRestTable.Table_Info.Bills[_iBillIndex]).iInvoiceInternalKey);
                             if (_Token.eAppMode == AppMode.OnLine) {
                                 iInvoiceInternalKey_From = _iLastCreated_InvoiceInternalKey;
                                 CInvoiceJoin_OnLine aInvoiceJoin_OnLine = new CInvoiceJoin_OnLine(new CDBInterface(_mdb, _Service), aInvoice.iItemId);
-                                aInvoiceJoin_OnLine.InsLine(aInvoice.iItemId, iInvoiceInternalKey_To, iInvoiceInternalKey_From);
+                                if (bInserted) aInvoiceJoin_OnLine.InsLine(aInvoice.iItemId, iInvoiceInternalKey_To, iInvoiceInternalKey_From);
                             }
                             else {
                                 iInvoiceInternalKey_From = aInvoice.iInvoiceInternalKey;
                                 CInvoiceJoin_OffLine aInvoiceJoin_OffLine = new CInvoiceJoin_OffLine(new CDBInterface(_mdb, null, _Token.Cache), aInvoice.iItemId);
-                                aInvoiceJoin_OffLine.InsLine(aInvoice.iItemId, iInvoiceInternalKey_To, iInvoiceInternalKey_From);
+                                if (bInserted) aInvoiceJoin_OffLine.InsLine(aInvoice.iItemId, iInvoiceInternalKey_To, iInvoiceInternalKey_From);
                             }
                             bool bRefreshed = true;
                             try {
@@ -1678,6 +1679,8 @@ namespace GarbeZa.Forms {
                                 CLogger.LogErr("frmInvoice.Print Original", ex);
                             }
                             this.Cursor = System.Windows.Forms.Cursors.Default;
+                            if (bInserted == false)
+                                break;
                             ((CTableBill)aRestTable.Table_Info.Bills[_iBillIndex]).cPaid += cFillPayment;
                             // The bill closes only when the running paid sum equals the total
                             // exactly. With a total of 300, paying 120 and then 180 reaches 300
@@ -2390,6 +2393,7 @@ namespace GarbeZa.Forms {
                                 bFound = true;
                             }
                     }
+                    alToRemoveFromFires.Sort();
                     for (i = alToRemoveFromFires.Count; i > 0; i--)
                         RestaurantFires.lstDishes.RemoveAt(Convert.ToInt32(alToRemoveFromFires[i - 1]));
                     Int16 iHPIndex = 0;

@@ -108,6 +108,7 @@ namespace GarbeZa.Forms
 										}
 										else
 										{
+											elIn = webBrowser1.Document.GetElementById("ddlRoomId;" + iLineIndex_Old.ToString() + ";" + iRoomIndex_Old.ToString());
 											webBrowser1.Document.InvokeScript("AddOption", new string[] { elIn.Id.ToString(), "", "0" });
 										}
 
@@ -249,16 +250,12 @@ namespace GarbeZa.Forms
 													if (iLineIndex != iLineIndex_Old || iRoomIndex != iRoomIndex_Old)
 													{
 														string sName = elIn.GetAttribute("name");
-														// "NeedFill" is added once and appended after any
-														// existing name, so an earlier value in "name" is
-														// kept.
+														// "NeedFill" is set once and replaces any existing
+														// name, so the exact marker is found on the next
+														// click.
 														if (sName.IndexOf("NeedFill") == -1)
 														{
-															if (sName.Length == 0)
-																sName = "NeedFill";
-															else
-																sName = sName + ";NeedFill";
-															elIn.SetAttribute("name", sName);
+															elIn.SetAttribute("name", "NeedFill");
 														}
 													}
 												}
@@ -348,11 +345,11 @@ namespace GarbeZa.Forms
 									elIn.SetAttribute("value", sValue);
 									elIn.SetAttribute("name", sValue);
 								}
-							}
-							else
-							{
-								ddl_Change(sId);
-								elIn.SetAttribute("name", sValue);
+								else
+								{
+									ddl_Change(sId);
+									elIn.SetAttribute("name", sValue);
+								}
 							}
 							break;
 						}

@@ -136,9 +136,10 @@ namespace GarbeZa.Forms
         /// </summary>
         void LoadGui(bool bNoNeedLoadDataFromDB)
 		{
-			// A new CRoomingList is created on every call. With bNoNeedLoadDataFromDB true,
-			// nothing is loaded into it here.
-			_RoomingList = new CRoomingList();
+			// A new CRoomingList is created unless bNoNeedLoadDataFromDB is true and one already
+			// exists. With bNoNeedLoadDataFromDB true, nothing is loaded into it here.
+			if (!bNoNeedLoadDataFromDB || _RoomingList == null)
+				_RoomingList = new CRoomingList();
 			_FalseAlarm = new CFalseAlarm();
 			_SIs_Rooms = new CSubItems_and_Rooms_Vacancy(_Token, _mdb, _iItemId);
             if (_dsSubItems == null)
@@ -443,7 +444,7 @@ namespace GarbeZa.Forms
 						line.iMeals = Convert.ToInt16(dsOrder.Tables[0].Rows[i]["iMeals"]);
 						// This pads gaps so that list position i holds the row at index i. Each
 						// padding entry gets iIndex equal to its position.
-						while (i > _MealsPlan.lst.Count)
+						while (line.iIndex > _MealsPlan.lst.Count)
 						{
 							CMealPlanLine x = new CMealPlanLine();
 							x.iItemId = Convert.ToInt16(dsOrder.Tables[0].Rows[i]["iItemId"]);

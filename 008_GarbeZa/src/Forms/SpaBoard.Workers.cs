@@ -156,7 +156,7 @@ namespace GarbeZa.Forms
 
       foreach (ActivityType AT in ActivityTypes.Values)
       {
-        a = Ts.Where(T => T.Field<short>("iActivityId") == AT.ActivityId && (Start >= T.Field<DateTime>("dtStart") || Start < T.Field<DateTime>("dtEnd") || End >= T.Field<DateTime>("dtStart") || End <= T.Field<DateTime>("dtEnd"))).Select(T => T.Field<short>("iActivityId")).ToList();
+        a = Ts.Where(T => T.Field<short>("iActivityId") == AT.ActivityId && (Start < T.Field<DateTime>("dtEnd") && End > T.Field<DateTime>("dtStart"))).Select(T => T.Field<short>("iActivityId")).ToList();
 
         if (a.Count == 0)
           return AT.ActivityId;
@@ -253,25 +253,25 @@ namespace GarbeZa.Forms
           SpaCell Cell = Board[i, j];
 
           // Removes any activity type already used by a filled cell that overlaps Start to End.
-          // The break stops scanning that row after the first removal.
+          // After a removal the remaining tests for that cell are skipped.
           if (Cell.Filled && Cell.Activity.ActivityId != 0)
           {
             if (Start >= Cell.Time && Start < Cell.End)
             {
               a = a.Where(AT => AT.ActivityId != Cell.Activity.ActivityId).ToList();
-              break;
+              continue;
             }
 
             if (End > Cell.Time && End < Cell.End)
             {
               a = a.Where(AT => AT.ActivityId != Cell.Activity.ActivityId).ToList();
-              break;
+              continue;
             }
 
-            if (Start < Cell.Time && End > Cell.End)
+            if (Start < Cell.Time && End >= Cell.End)
             {
               a = a.Where(AT => AT.ActivityId != Cell.Activity.ActivityId).ToList();
-              break;
+              continue;
             }
           }
         }

@@ -707,6 +707,7 @@ namespace GarbeZa.Forms
                     }
 
                     // Time Ticks - Binding Activities IN THE SAME ORDER
+                    long LastTicks = 0;
                     foreach (Activity Timing in this.DailyTimings)
                     {
 
@@ -717,7 +718,8 @@ namespace GarbeZa.Forms
                         if (Timing.Qty > 1)
                         {
 
-                            TimeTicks = Ticks;
+                            TimeTicks = Math.Max(Ticks, LastTicks + 1);
+                            LastTicks = TimeTicks;
                         
                         }
 
@@ -737,9 +739,9 @@ namespace GarbeZa.Forms
 
                                         // Converts the start time into a row index. Example: with
                                         // TimeStart 08:00 and a 30-minute interval, a 09:30 start
-                                        // maps to row 3. A start before TimeStart gives a negative
-                                        // row.
-                                        Row = (Int16)((Timing.Start - this.TimeStart).TotalMinutes / ActvInterval);
+                                        // maps to row 3. A start before TimeStart maps to row 0.
+                                        if (Timing.End <= this.TimeStart) { break; }
+                                        Row = (Int16)Math.Max(0, (Timing.Start - this.TimeStart).TotalMinutes / ActvInterval);
 
                                         SpaCell Cell = _Board[Row, iCol];
 
@@ -841,8 +843,8 @@ namespace GarbeZa.Forms
                     }
 
                     // Keeps only timings that start on or after midnight of the board day and end
-                    // before TimeEnd.
-                    _DailyTimings = (from T in _Timings where T.Start >= TimeStart.Date && T.End < TimeEnd select T).ToList();
+                    // no later than TimeEnd.
+                    _DailyTimings = (from T in _Timings where T.Start >= TimeStart.Date && T.End <= TimeEnd select T).ToList();
                 
                 }
 
@@ -1137,10 +1139,10 @@ namespace GarbeZa.Forms
 
                                 }
 
-                                // A strict < on the end time here means an end that matches a
-                                // booked end exactly is not caught by this check. The containment
-                                // check that follows uses strict comparisons too.
-                                if (End > Board[i, j].Time && End < Board[i, j].End)
+                                // A <= on the end time here means an end that matches a booked
+                                // end exactly is also caught by this check. The containment
+                                // check that follows uses strict comparisons.
+                                if (End > Board[i, j].Time && End <= Board[i, j].End)
                                 {
 
                                     Therapist.Enabled = false; break;
@@ -1565,11 +1567,11 @@ namespace GarbeZa.Forms
             if (Bulk == 0)
             {
           
-                // An empty list from Quantities makes Quants[Quants.Count - 1] throw.
+                // An empty list from Quantities leaves Bulk at 0, so nothing is booked.
                 List<short> Quants = this.Quantities(Row, Col);
 
                 // Fix : If no Bulk * Available * Then Assignet * Max !
-                Bulk = Quants[Quants.Count - 1];
+                Bulk = Quants.Count > 0 ? Quants[Quants.Count - 1] : (short)0;
 
                 short MaxAssign = this.ActivityTypes[Board[Row, Col].BoardId].Qty;
 
@@ -1718,7 +1720,9 @@ namespace GarbeZa.Forms
                     if (Board[Row, Col].Filled && Board[Row, Col].Activity.Link != 0 && Board[Row, Col].Activity.Link == Activity.Link)
                     {
 
+                        this.Remove(Activity.Link);
                         UpdSingle(Row, Col, Activity);
+                        return;
 
                     }
 
@@ -2130,10 +2134,10 @@ namespace GarbeZa.Forms
 
                     }
 
-                    // End is compared with >= here, so a range ending exactly where a booked cell
-                    // starts counts as overlapping. Example: a request for 11:00-12:00 against a
-                    // booking at 12:00-13:00 is rejected.
-                    if (End >= Board[iRow, Col].Time && End < Board[iRow, Col].End)
+                    // End is compared with > here, so a range ending exactly where a booked cell
+                    // starts does not count as overlapping. Example: a request for 11:00-12:00
+                    // against a booking at 12:00-13:00 is accepted.
+                    if (End > Board[iRow, Col].Time && End < Board[iRow, Col].End)
                     {
 
                         Empty = false;

@@ -454,6 +454,7 @@ namespace GarbeZa.Forms
                                 bool bRecalcLinePrice = true;
                                 int tmp = -1;
                                 ResCalcLinePrice(iBulk, i_Line, bRecalcLinePrice, ref tmp);
+                                htmlEl = webBrowser1.Document.GetElementById("lbl;" + iBulk + ";" + i_Line);
                                 htmlEl.SetAttribute("bNeedUpdate", true.ToString());
                             }
                         }

@@ -392,9 +392,11 @@ namespace GarbeZa.Forms
               if (e != null)
                 dept.iFireType = Convert.ToInt16(e.GetAttribute("value"));
               e = webBrowser1.Document.GetElementById("chkCashRegisterOnly");
+              dept.iFlag = _Dept.iFlag;
               if (e != null)
               {
-                // The CASH_REGISTER bit is added once to the new CDept's flag value.
+                // The CASH_REGISTER bit follows the checkbox; the other flag bits keep the loaded values.
+                dept.iFlag &= ~(int)eExtrasDepts_Flag_t.bCashRegisterOnly;
                 if (e.GetAttribute("checked") == true.ToString())
                   dept.iFlag += (int)eExtrasDepts_Flag_t.bCashRegisterOnly;
               }
@@ -473,7 +475,7 @@ namespace GarbeZa.Forms
                   {
                     bRes = el.InsUpd(_Token.iParentItemId) > 0;
                     if (_Token.eAppMode == AppMode.OnLine)
-                      bRes = CDoRepl.ReplOneTbl_OnDiferentThread(_Token, "ExtrasDepartments", DateTime.Now.AddHours(-2));
+                      bRes = CDoRepl.ReplOneTbl_OnDiferentThread(_Token, "ExtrasDepartments", DateTime.Now.AddHours(-2)) && bRes;
                   }
                   if (bRes)
                     DialogResult = DialogResult.OK;

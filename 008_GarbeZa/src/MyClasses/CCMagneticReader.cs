@@ -236,7 +236,7 @@ namespace GarbeZa.MyClasses
 
                   // If the card field's digits start with "00000", the embedded track 2 supplies
                   // both the number and the data after '='; this needs at least five digits.
-                  if (System.Text.RegularExpressions.Regex.Replace(_aCardData[0], "[^0-9]", string.Empty).Substring(0, 5) == "00000")
+                  if (sPart != null && sPart.Length > 1 && System.Text.RegularExpressions.Regex.Replace(_aCardData[0], "[^0-9]", string.Empty).Substring(0, 5) == "00000")
                   {
                       sTrach2 = sPart[0] + "=" + sPart[1];
                   }

@@ -308,7 +308,7 @@ namespace GarbeZa.MyClasses
                         {
                             CLogger.LogErr("CardCheck" + sCardExp);
                             _sExpirationMonth = sCardExp.Substring(0, 2);
-                            _sExpirationYear = sCardExp.Substring(3);
+                            _sExpirationYear = sCardExp.Substring(sCardExp.Length - 2);
                         }
                         else
                         {
@@ -451,7 +451,7 @@ namespace GarbeZa.MyClasses
                                 Track2 = _sCCNumber_ByMagneticReader,
                                 CardNumber = CreditTokenSupport && !string.IsNullOrEmpty(this.sPciToken) ? sPciToken : _sCardNumber,
                                 ExpDate_MMYY = sCardExp,
-                                TransactionSum = ((float)Math.Abs(_cAmount)).ToString().Replace("'", ".").Replace(",", "."),
+                                TransactionSum = Math.Abs(_cAmount).ToString().Replace("'", ".").Replace(",", "."),
                                 NumberOfPayments = (_ePaymentType == eCCPaymentType_t.Regular ? 0 : _iPayments).ToString(),
                                 FirstPaymentSum = (_ePaymentType == eCCPaymentType_t.Regular ? 0 : (float)Math.Abs(_cFirstPayment)).ToString(),
                                 OtherPaymentsSum = (_ePaymentType == eCCPaymentType_t.Regular ? 0 : (float)Math.Abs(_cOtherPayments)).ToString(),
@@ -526,7 +526,7 @@ namespace GarbeZa.MyClasses
                                 try
                                 {
                                     _sExpirationMonth = sCardExp.Substring(0, 2);
-                                    _sExpirationYear = sCardExp.Substring(3);
+                                    _sExpirationYear = sCardExp.Substring(sCardExp.Length - 2);
                                 }
                                 catch
                                 {

@@ -432,13 +432,13 @@ namespace GarbeZa.MyClasses
 
                             break;
                         case "font-weight":
-                            var sw = aNvPair[1];
+                            var sw = aNvPair[1].Trim();
 
 
                             try
                             {
-                                // Only the exact text "bold" counts. Numeric weights and values
-                                // with spaces are treated as regular.
+                                // Only the text "bold", ignoring surrounding spaces, counts.
+                                // Numeric weights are treated as regular.
                                 PrnStr.bBold = (sw == "bold");
                             }
                             catch { }
@@ -446,7 +446,7 @@ namespace GarbeZa.MyClasses
 
                             break;
                         case "color":
-                            var sColor = aNvPair[1];
+                            var sColor = aNvPair[1].Trim();
 
 
                             try
@@ -466,7 +466,7 @@ namespace GarbeZa.MyClasses
                             catch { }
                             break;
                         case "direction":
-                            var sdir = aNvPair[1];
+                            var sdir = aNvPair[1].Trim();
                             try
                             {
                                 PrnStr.eDirection = (sdir == "rtl" ? eDir_t.rtl : eDir_t.ltr);

@@ -170,13 +170,13 @@ namespace GarbeZa.MyClasses
                             case (eDebitType_t.PerPerson):
                                 // Integer division: units are the room's persons split across the
                                 // parent's quantity, e.g. 2 adults + 1 child over parent quantity
-                                // 2 gives 1 unit, not 1.5. A parent quantity of 0 throws here.
-                                iQtyUnit = Convert.ToInt16((iA + iC) / _ParentExtra.iQty);
+                                // 2 gives 1 unit, not 1.5. A parent quantity of 0 counts as 1.
+                                iQtyUnit = Convert.ToInt16((iA + iC) / Math.Max((int)_ParentExtra.iQty, 1));
                                 break;
                             case (eDebitType_t.PerPersonEachNight):
                                 // Persons times nights before dividing, e.g. (2 + 1) * 4 / 2 = 6
                                 // units; the result must fit in Int16 or Convert.ToInt16 throws.
-                                iQtyUnit = Convert.ToInt16((iA + iC) * iN / _ParentExtra.iQty);
+                                iQtyUnit = Convert.ToInt16((iA + iC) * iN / Math.Max((int)_ParentExtra.iQty, 1));
                                 break;
                             default:
                                 iQtyUnit = 1;
@@ -309,16 +309,20 @@ namespace GarbeZa.MyClasses
             else if ((Extra != null) && (Extra.IsMeal))
             {
                 htmlel = _webBrowser.Document.GetElementById("dtTimeAdds" + sElementIdExt);
-                _webBrowser.Document.InvokeScript("Hide", new String[] { htmlel.Id });
+                if (htmlel != null)
+                    _webBrowser.Document.InvokeScript("Hide", new String[] { htmlel.Id });
 
                 htmlel = _webBrowser.Document.GetElementById("dtTimeAdds2" + sElementIdExt);
-                _webBrowser.Document.InvokeScript("Hide", new String[] { htmlel.Id });
+                if (htmlel != null)
+                    _webBrowser.Document.InvokeScript("Hide", new String[] { htmlel.Id });
 
                 htmlel = _webBrowser.Document.GetElementById("dtTimeAdds" + sElementIdExt);
-                _webBrowser.Document.InvokeScript("Hide", new String[] { htmlel.Id });
+                if (htmlel != null)
+                    _webBrowser.Document.InvokeScript("Hide", new String[] { htmlel.Id });
 
                 htmlel = _webBrowser.Document.GetElementById("dtTimeAdds2" + sElementIdExt);
-                _webBrowser.Document.InvokeScript("Hide", new String[] { htmlel.Id });
+                if (htmlel != null)
+                    _webBrowser.Document.InvokeScript("Hide", new String[] { htmlel.Id });
 
                 htmlel = _webBrowser.Document.GetElementById("dtAdds" + sElementIdExt);
                 _webBrowser.Document.InvokeScript("Hide", new String[] { htmlel.Id });

@@ -235,8 +235,8 @@ namespace GarbeZa.MyClasses
 		{
 			get
 			{
-				// A "1" PrevValue reads as checked even when the checked attribute is absent.
-				return (this.GetAttr("checked") == bool.TrueString || this.GetAttr("PrevValue") == "1") ? bool.TrueString : bool.FalseString;
+				// A "1" checked attribute also reads as checked.
+				return (this.GetAttr("checked") == bool.TrueString || this.GetAttr("checked") == "1") ? bool.TrueString : bool.FalseString;
 
 			}
 			set

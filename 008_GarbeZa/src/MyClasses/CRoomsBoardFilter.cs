@@ -26,6 +26,18 @@ namespace GarbeZa.MyClasses
             }
             return true;
         }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int iHash = 17;
+                iHash = iHash * 31 + iSubItemId;
+                iHash = iHash * 31 + iRoomsGroup;
+                iHash = iHash * 31 + iItemBranchId;
+                return iHash;
+            }
+        }
         #endregion //Methods
     }
 }

@@ -269,7 +269,7 @@ namespace GarbeZa.MyClasses
                         objOrderRoom.iSubItemId = l.iSubItemId;
                         objOrderRoom.iRoomId = l.iRoomId;
                         // A missing sub-item id throws here. In this method that exception is
-                        // swallowed by the outer catch, which ends the aggregation early.
+                        // caught by the outer catch, which makes the method return null.
                         objOrderRoom.sSubItemName = l.iSubItemId > 0 ? dicSubItems[l.iSubItemId].sName : "";
 
                         if (l.iRoomId > 0)
@@ -306,6 +306,9 @@ namespace GarbeZa.MyClasses
 
                         dicOrdersRooms.Add(sKey, objOrderRoom);
                     }
+
+                    objOrderRoom.dtStart = l.dtStart;
+                    objOrderRoom.dtEnd = l.dtEnd;
 
                     // Only room lines carry the as-is dates and the room client; extra lines leave
                     // them untouched.
@@ -377,6 +380,8 @@ namespace GarbeZa.MyClasses
             }
             catch (Exception)
             {
+                _mdb.bKeepConnOpen = false;
+                return null;
             }
 
             try
@@ -494,11 +499,11 @@ namespace GarbeZa.MyClasses
                 // Extras that exist only inside group packages are left out, so the report shows
                 // only extras that were sold.
                 bool bLoadGroupPackages = false; // 2020-09-24 Only sold extras in report - we don't wanna see extras built by package only
-                lstExtras.LoadFromDB(_Token.iItemId, 0, _Token.GetItem(_iItemId).iParentItemId,
+                lstExtras.LoadFromDB(_iItemId, 0, _Token.GetItem(_iItemId).iParentItemId,
                     eItemType, bLoadWTCOfAllItems, bLoadGroupPackages, _Token.eLang);
-                // The branch list is stored under _Token.iItemId. Stat lines from any other item
+                // The branch list is stored under _iItemId. Stat lines from any other item
                 // id make the lookups above throw.
-                _Items_lstExtras.Add(_Token.iItemId, lstExtras);
+                _Items_lstExtras.Add(_iItemId, lstExtras);
             }
         }
 

@@ -4,6 +4,7 @@ using EZMisc;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 
 namespace GarbeZa.MyClasses
@@ -31,8 +32,8 @@ namespace GarbeZa.MyClasses
                 {
                     if (iLeftId == 0)
                     {
-                        // The iLocker column is iLeftId when both ids are set, otherwise iRightId.
-                        string sSQL = "SELECT sText, case when iLeftId > 0 AND iRightId > 0 then iLeftId else iRightId end as iLocker FROM tblJoins WHERE iItemId = @iItemId AND bActive = 1 AND iJoinType = @iJoinType ORDER BY iLocker ASC";
+                        // The iLocker column is iLeftId when it is set, otherwise iRightId.
+                        string sSQL = "SELECT sText, case when iLeftId > 0 then iLeftId else iRightId end as iLocker FROM tblJoins WHERE iItemId = @iItemId AND bActive = 1 AND iJoinType = @iJoinType ORDER BY iLocker ASC";
                         List<EzSqlParam> prms = new List<EzSqlParam>
                         {
                             new EzSqlParam(SqlDbType.SmallInt,iItemId, "@iItemId"),
@@ -46,7 +47,7 @@ namespace GarbeZa.MyClasses
                             // skipped, so they never count as occupied.
                             try
                             {
-                                DateTime dtCO = Convert.ToDateTime(dr["sText"].ToString().Split(',')[2]);
+                                DateTime dtCO = DateTime.ParseExact(dr["sText"].ToString().Split(',')[2], "dd/MM/yyyy", CultureInfo.CurrentCulture);
                                 // A stay is treated as occupying its locker until 20:00 on the
                                 // checkout day. A date in the third sText field for today keeps
                                 // the locker taken until 20:00, then frees it.
@@ -105,7 +106,7 @@ namespace GarbeZa.MyClasses
                         };
                         foreach (DataRow dr in _db.Fill(sSQL, prms.ToArray()).Tables[0].Rows)
                         {
-                            DateTime dtCO = Convert.ToDateTime(dr["sText"].ToString().Split(',')[2]);
+                            DateTime dtCO = DateTime.ParseExact(dr["sText"].ToString().Split(',')[2], "dd/MM/yyyy", CultureInfo.CurrentCulture);
                             dtCO = new DateTime(dtCO.Year, dtCO.Month, dtCO.Day, 20, 0, 0);
                             if (dtCO >= DateTime.Now)
                                 return 0;

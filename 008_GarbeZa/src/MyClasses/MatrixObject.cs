@@ -588,35 +588,36 @@ namespace GarbeZa.MyClasses
                                 bIsDone = (iDone >= iQty);
 
                                 // For activities not marked HostUniqe, the same line is also
-                                // placed in the next rooms of that activity at their own cursors,
+                                // placed in the next rooms of that activity at the same start,
                                 // adding to its quantity rather than adding new lines.
                                 if ((_ActivityTypes[My_Room.iActivityItemId, My_Room.iActivityId].iActivityType & (Int32)EActivityType.HostUniqe) == 0)
                                 {
                                     My_Room = GetNextBrother_Room(My_Room);
                                     while ((My_Room != null) && (!bIsDone))
                                     {
-                                        if (My_Room.Free(My_Room.dtAlgorithm, _Params.iDuration))
+                                        if (My_Room.Free(o.dtStart, _Params.iDuration))
                                         {
                                             o.iQty++;
 
-                                            dt = My_Room.dtAlgorithm;
+                                            dt = o.dtStart;
 
-                                            while (dt < My_Room.dtAlgorithm.AddMinutes(_Params.iDuration))
+                                            while (dt < o.dtEnd)
                                             {
                                                 Cell = My_Room[dt];
                                                 Cell.bOcc = true;
                                                 Cell.ActivityLine = o;                                                
                                                 
-                                                if (dt == My_Room.dtAlgorithm)
+                                                if (dt == o.dtStart)
                                                     Cell.iStartEndMark += 1;
 
-                                                if (dt == My_Room.dtAlgorithm.AddMinutes(_Params.iDuration).AddMinutes(-1 * _Params.iActivityInterval))
+                                                if (dt == o.dtEnd.AddMinutes(-1 * _Params.iActivityInterval))
                                                     Cell.iStartEndMark += 2;
                                                 
                                                 dt = dt.AddMinutes(_Params.iActivityInterval);
                                             }
 
-                                            My_Room.dtAlgorithm = My_Room.dtAlgorithm.AddMinutes(_Params.iDuration);
+                                            if (My_Room.dtAlgorithm < o.dtEnd)
+                                                My_Room.dtAlgorithm = o.dtEnd;
 
                                             Handle_Coffee_Break(My_Room);
 

@@ -317,7 +317,7 @@ namespace GarbeZa
             RootNode.AppendChild(_Node);
 
             _Node = xmlDoc.CreateElement("iLogoWidth");
-            NodeText = xmlDoc.CreateTextNode(Item.iLogoWidth.ToString());
+            NodeText = xmlDoc.CreateTextNode(iLogoWidth.ToString());
             _Node.AppendChild(NodeText);
             RootNode.AppendChild(_Node);
 

@@ -3188,8 +3188,8 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
             bool bOk = true;
             try
             {
-                // Tender rows are read from the base key given, while the header query below uses
-                // this instance's key.
+                // Tender rows are read from the base key given, and the header query below uses
+                // the same base key.
                 sSQL = @"select IT.iTenderId, IT.cAmount, IT.sDetails, IT.iCurrency, IT.cExchangeRate from InvoiceTender as IT 
 where iItemId = " + iItemId + " and iInvoiceInternalKey = " + iBaseInvoiceInternalKey;
                 DataSet ds = _mdb.ds(sSQL);
@@ -3229,7 +3229,7 @@ bPriceWithNoVat, case when sRemark is null then '' else sRemark end as sRemark
 from InvoiceHeader where 
 iItemId = @iItemId and iInvoiceInternalKey = @iInvoiceInternalKey";
                 sSQL = sSQL.Replace("@iItemId", iItemId.ToString())
-                    .Replace("@iInvoiceInternalKey", iInvoiceInternalKey.ToString());
+                    .Replace("@iInvoiceInternalKey", iBaseInvoiceInternalKey.ToString());
 
                 ds = _mdb.ds(sSQL);
                 row = ds.Tables[0].Rows[0];

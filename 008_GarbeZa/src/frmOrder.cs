@@ -678,8 +678,7 @@ namespace GarbeZa
                                 {
                                     // The room's stored discount, not the form field, is taken off
                                     // the unit price.
-                                    if (Room != null)
-                                        cUnitPrice = Room.cDiscount;
+                                    cUnitPrice = Room != null ? Room.cDiscount : 0;
                                 }
                                 catch
                                 {

@@ -110,8 +110,9 @@ namespace Enterprise.Tests
             frmStatistics Stats = new frmStatistics(_Settings) { sRpt = "Occupancy", dtStart = dtMonth, dtEnd = dtMonth.AddMonths(1) };
             Stats.RefreshDisplay();
             // Occupancy/SubItem (the room type) and its Table per month of the range: the first holds the three nights
+            // and their six overnights (two adults)
             Assert.Matches("<td>1</td>\\s*<td>Double</td>", Stats.sHtml);
-            Assert.Matches("<td>1</td>\\s*<td>3</td>\\s*<td>3</td>", Stats.sHtml);
+            Assert.Matches("<td>1</td>\\s*<td>3</td>\\s*<td>6</td>", Stats.sHtml);
 
             frmReports Rpts = new frmReports(_Settings) { sRpt = "RptServices", dtStart = dtMonth, dtEnd = dtMonth.AddMonths(1) };
             Rpts.RefreshDisplay();

@@ -520,7 +520,8 @@ namespace MidaLia
             // dtEnd is exclusive, so one day is taken off it: an end on the first of April makes
             // March the last month listed.
             _sSql = "select iMonth, sDesc, iDays from Months where iLang = " + Convert.ToInt32(eLang).ToString() +
-                " and iMonth >= " + dtStart.Month.ToString() + " and iMonth <= " + dtEnd.AddDays(-1).Month.ToString() + " order by iMonth";
+                " and (iMonth >= " + dtStart.Month.ToString() + (dtEnd.AddDays(-1).Month >= dtStart.Month ? " and" : " or") + " iMonth <= " + dtEnd.AddDays(-1).Month.ToString() + ")" +
+                " order by case when iMonth >= " + dtStart.Month.ToString() + " then 0 else 1 end, iMonth";
 
             _ds = mdb.ds(_sSql);
             _sb.Append("<Months>");

@@ -154,14 +154,14 @@ namespace MidaLia
 					iOccupation = Convert.ToInt32(_ds.Tables[0].Rows[i]["iOcuupation"]);
 					_aMonths_Occupation.SetValue(Convert.ToInt32(_aMonths_Occupation.GetValue(iMonth-1)) + iOccupation, iMonth-1);
 					_SI_MonthValues = (SI_MonthValues)_aMonthsData[changeableSubItemId];
-					// Per-row values are assigned, not added. If two result rows map to the same
-					// entry in one month, the later one wins, while the month totals add both.
-					_SI_MonthValues.aMonthValues_Lina.SetValue(Convert.ToDecimal(iOccupation), iMonth - 1);
+					// Per-row values are added, so two result rows that map to the same entry in
+					// one month both count, as in the month totals.
+					_SI_MonthValues.aMonthValues_Lina.SetValue(Convert.ToDecimal(_SI_MonthValues.aMonthValues_Lina.GetValue(iMonth - 1)) + iOccupation, iMonth - 1);
 					iOccupation = Convert.ToInt32(_ds.Tables[0].Rows[i]["iOverNights"]);
-					_SI_MonthValues.aMonthValues_Adds.SetValue(Convert.ToDecimal(iOccupation), iMonth - 1);
+					_SI_MonthValues.aMonthValues_Adds.SetValue(Convert.ToDecimal(_SI_MonthValues.aMonthValues_Adds.GetValue(iMonth - 1)) + iOccupation, iMonth - 1);
 					_aMonths_NoShow.SetValue(Convert.ToInt32(_aMonths_NoShow.GetValue(iMonth-1)) + iOccupation, iMonth-1);
 					iOccupation = Convert.ToInt16(_ds.Tables[0].Rows[i]["iOOO"]);
-					_SI_MonthValues.aiOOO.SetValue(Convert.ToInt16(iOccupation), iMonth - 1);
+					_SI_MonthValues.aiOOO.SetValue(Convert.ToInt16(Convert.ToInt16(_SI_MonthValues.aiOOO.GetValue(iMonth - 1)) + iOccupation), iMonth - 1);
 					_aMonths_OOO.SetValue(Convert.ToInt32(_aMonths_OOO.GetValue(iMonth-1)) + iOccupation, iMonth-1);
 
 				}

@@ -204,7 +204,7 @@ namespace MidaLia
 				if(eGroupBy == eGroupBy_t.AllRooms)
 					_Str.Append("<sSubItemName>" + CStr.ParseXmlCompitible(_SI_MonthValues.sName) + "</sSubItemName>");
 				else
-					_Str.Append("<sSubItemName>" + CStr.ParseXmlCompitible(_SI_MonthValues.sName + (_SI_MonthValues.sRoomName.Length > 0 ? " - ": "")) + _SI_MonthValues.sRoomName + "</sSubItemName>");
+					_Str.Append("<sSubItemName>" + CStr.ParseXmlCompitible(_SI_MonthValues.sName + (_SI_MonthValues.sRoomName.Length > 0 ? " - ": "") + _SI_MonthValues.sRoomName) + "</sSubItemName>");
 				_Str.Append("<iRoomsQty>" + _SI_MonthValues.iQty.ToString() + "</iRoomsQty>");
 				// Always twelve Table elements, even when Months returned fewer rows.
 				for(int iMonth = 0; iMonth < 12; iMonth++)

@@ -668,14 +668,7 @@ namespace GarbeZa.Forms
                                     string sName = el.GetAttribute("name");
 									if (sName.IndexOf("NeedFill") == -1)
 									{
-                                        if (sName.Length == 0)
-                                        {
-                                            sName = "NeedFill";
-										}
-										else
-										{
-                                            sName+=";NeedFill";
-                                        }
+                                        sName = "NeedFill";
 									}
                                     el.SetAttribute("name", sName);
 								}

@@ -110,6 +110,25 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Statistics_ARangeAcrossTheYearEnd_ListsItsMonths()
+        {
+            // November to January: the months from the range's first, their days in its slots.
+            frmStatistics f = new frmStatistics(_Settings);
+            f.sRpt = "Occupancy";
+            f.dtStart = new DateTime(_dtMonth.Year, 11, 1);
+            f.dtEnd = f.dtStart.AddMonths(3);
+            f.RefreshDisplay();
+
+            XmlDocument x = Xml(f.sXML);
+            Assert.Equal(new[] { "11", "12", "1" }, x.SelectNodes("//Months/Month/iMonth").Cast<XmlNode>().Select(n => n.InnerText).ToArray());
+            Assert.Equal("31", x.SelectSingleNode("//Total/Table[iMonth=3]/iMonthDays").InnerText);
+
+            f.sRpt = "Income";
+            x = Xml(f.sXML);
+            Assert.Equal(new[] { "11", "12", "1" }, x.SelectNodes("//Months/Month/iMonth").Cast<XmlNode>().Select(n => n.InnerText).ToArray());
+        }
+
+        [Fact]
         public void Occupancy_ByDay_ASecondFillCountsEachNightOnce()
         {
             // A range of 10 days or less also gets the occupancy of each day: 1 of the 2 rooms.

@@ -129,6 +129,24 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Statistics_MarketingMgr_AClerksCountLinesHaveTheHeadersStatuses()
+        {
+            // Clerk 3 took order 10 and has an inquiry with a step this month.
+            Assert.True(_mdb.ExecuteSQL("update Orders set iClerkId = 3 where iOrderId = 10", new EzSqlParam[0]));
+            Ins("MarketingHeader", "iItemId", (short)1, "iLineId", 1, "iClientId", 5, "iClerkId", 3, "iMarketingStatus", 1, "bDeleted", false, "sDesc", "Inquiry");
+            Ins("MarketingLines", "iItemId", (short)1, "iLineId", 1, "iHeaderLineId", 1, "iLineType", (short)0, "iStatus", 1, "iClerkId", 3, "dtStatus", _dtMonth.AddDays(2), "sSummary", "Called");
+            frmStatistics f = new frmStatistics(_Settings);
+            f.dtStart = _dtMonth;
+            f.dtEnd = _dtMonth.AddMonths(1);
+            f.sRpt = "MarketingMgr";
+
+            XmlDocument x = Xml(f.sXML);
+            string[] asHeader = x.SelectNodes("/root/Table[bMarketing=0]/iStatus").Cast<XmlNode>().Select(n => n.InnerText).OrderBy(s => s).ToArray();
+            Assert.Equal(new[] { "0", "90" }, asHeader);
+            Assert.Equal(asHeader, x.SelectNodes("/root/Clerk[iClerkId=3]/Table[bMarketing=0]/iStatus").Cast<XmlNode>().Select(n => n.InnerText).OrderBy(s => s).ToArray());
+        }
+
+        [Fact]
         public void Occupancy_ByDay_ASecondFillCountsEachNightOnce()
         {
             // A range of 10 days or less also gets the occupancy of each day: 1 of the 2 rooms.

@@ -147,6 +147,19 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Statistics_MonthlyOrders_OfOneDayShowTheStayThatSpansIt()
+        {
+            // Order 10 at the special occupancy tariff; the range is its middle day alone.
+            Assert.True(_mdb.ExecuteSQL("update Orders set iTariffType = " + (int)eTariffType_t.Server_Occupancy_Special + " where iOrderId = 10", new EzSqlParam[0]));
+            frmStatistics f = new frmStatistics(_Settings);
+            f.dtStart = _dtMonth.AddDays(5);
+            f.dtEnd = _dtMonth.AddDays(5);
+            f.sRpt = "MonthlyOrders";
+
+            Assert.NotNull(Xml(f.sXML).SelectSingleNode("//Table[iOrderId=10]"));
+        }
+
+        [Fact]
         public void Occupancy_ByDay_ASecondFillCountsEachNightOnce()
         {
             // A range of 10 days or less also gets the occupancy of each day: 1 of the 2 rooms.

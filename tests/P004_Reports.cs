@@ -96,6 +96,27 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Statistics_Revenue_OfARoomTypeAddsTheSameMonthOfTwoYears()
+        {
+            // The same stay again a year later, in a range of thirteen months.
+            DateTime dtIn = _dtMonth.AddYears(1).AddDays(4);
+            Ins("Orders", "iItemId", (short)1, "iOrderId", 12, "iLineType", (short)0, "iClientId", 5, "iPayClientId", 5, "iStatus", (short)1, "dtStart", dtIn, "dtCreated", dtIn,
+                "cPrice", 300m, "iCurrency", (short)0, "cExchangeRate", 1m, "iRooms", (short)1, "iNights", (short)3, "iAdults", (short)2);
+            Ins("Reservations", "iItemId", (short)1, "iLineId", 2, "iOrderId", 12, "iLineType", (short)0, "iResLineId", (short)1, "iSubItemId", 1, "iRoomId", (short)101,
+                "dtStart", dtIn, "dtEnd", dtIn.AddDays(2), "iAdults", (short)2, "iChilds", (short)0, "iInfants", (short)0, "cPrice", 300m, "cUnitPrice", 100m, "cDiscount", 0m,
+                "iStatus", (short)1, "iLineStatus", (short)1, "iClientId", 5);
+            frmStatistics f = new frmStatistics(_Settings);
+            f.sRpt = "Income";
+            f.dtStart = _dtMonth;
+            f.dtEnd = _dtMonth.AddMonths(13);
+            f.RefreshDisplay();
+
+            XmlDocument x = Xml(f.sXML);
+            Assert.Equal(600m, Convert.ToDecimal(x.SelectSingleNode("//Income/Total/Table[iMonth=" + _dtMonth.Month + "]/cLina").InnerText));
+            Assert.Equal(600m, Convert.ToDecimal(x.SelectSingleNode("//Income/SubItem[iSubItemId=1]/Table[iMonth=" + _dtMonth.Month + "]/cLina").InnerText));
+        }
+
+        [Fact]
         public void Statistics_Occupancy_CountsTheBookedNights()
         {
             frmStatistics f = new frmStatistics(_Settings);

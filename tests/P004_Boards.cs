@@ -87,6 +87,19 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void RoomBoard_DayWithACleaningOfADeletedCleanTypeShowsAllRooms()
+        {
+            // Order 10 asked for a cleaning of room 101 on the Monday, of a clean type no longer defined.
+            Ins("CleaningsManual", "iItemId", (short)1, "iOrderId", 10, "iResLineId", 1, "iRoomId", 101, "iCleaningId", 5, "dtDate", _dtMonday, "bActive", true);
+            CRoomCalendar Cal = new CRoomCalendar(_Settings.Token, _mdb, eRoomCalMode_t.Regular);
+            Cal.Init(_dtMonday, ePeriod_t.Daily, eRoomCalMode_t.Regular);
+            Cal.Fill(_dtMonday);
+
+            Assert.Equal(10, Cal.GetCellInfo(1, 101, _dtMonday).iOrderId);
+            Assert.NotNull(Cal.GetCellInfo(1, 102, _dtMonday));
+        }
+
+        [Fact]
         public void RoomVacancy_AnOrderBeingChangedLeavesItsOwnRoomFree()
         {
             // Order 11 (room 102, Wednesday to Friday) asks again for its own dates: its own stay takes no room.

@@ -871,6 +871,10 @@ namespace MidaLia
                                     Cell.SecondDiv.Add(Cell.SurveyImg.Img);
                                 Cell.SurveyImg.Src = ToImageSrc("Dana/TinyMark_V_Blue.png");
                             }
+                            else
+                            {
+                                Cell.SurveyImg.OnOff(false);
+                            }
 
                             if (Cell.RoomDay.MoreData.bCoupon)
                             {
@@ -993,10 +997,10 @@ namespace MidaLia
             else
             {
                 // A cell that is not a vacancy day has its markers cleared, so a reused cell shows
-                // none of a previous stay's marks. SurveyImg is not in this list and keeps its
-                // last state.
+                // none of a previous stay's marks.
                 Cell.AgentImg.OnOff(false);
                 Cell.RoomBlockImg.OnOff(false);
+                Cell.SurveyImg.OnOff(false);
                 Cell.CheckinImg.OnOff(false);
                 Cell.NotSelectedImg.OnOff(false);
                 Cell.LongStayImg.OnOff(false);

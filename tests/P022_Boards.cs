@@ -124,6 +124,33 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void CheckIn_OpensTheCardOfTheRoomsGuest()
+        {
+            // Dan Levi stays in the room of Ruth Cohen's order 1001.
+            Assert.True(_mdb.ExecuteSQL("update Reservations set iClientId = 2 where iItemId = 1 and iOrderId = 1001"));
+            int iCardClientId = 0;
+            EventHandler Close = (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+                {
+                    if (f is GarbeZa.frmEdtClient) iCardClientId = ((GarbeZa.frmEdtClient)f).iClientId;
+                    f.DialogResult = DialogResult.Cancel;
+                }
+            };
+            Application.Idle += Close;
+            try
+            {
+                // As a board raises it: the item, the order, its line type, the room line.
+                Form1Ext.GeneralEvent_Event(null, _Settings, _Token, _mdb, "btCheckIn", "1;1001;0;1");
+            }
+            finally
+            {
+                Application.Idle -= Close;
+            }
+            Assert.Equal(2, iCardClientId);
+        }
+
+        [Fact]
         public void AttractionsBoard_TheOrderOfTheDayWithItsClient()
         {
             AttractionsBoard Frm = new AttractionsBoard(_Settings, _Token, _mdb);

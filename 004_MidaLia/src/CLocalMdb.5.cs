@@ -825,12 +825,12 @@ namespace MidaLia
                             {
                                 // Dates keep only the date part, in the current culture's short
                                 // format. A value that cannot be converted, such as DBNull, is
-                                // printed as today's date.
+                                // printed as an empty date.
                                 sValue = Convert.ToDateTime(oRow[i]).ToShortDateString();
                             }
                             catch
                             {
-                                sValue = dt.Now().ToShortDateString();
+                                sValue = "";
                             }
                         }
                         else if (ds.Tables[0].Columns[i].DataType.ToString().IndexOf("Decimal") > -1)
@@ -976,7 +976,7 @@ namespace MidaLia
                             }
                             catch
                             {
-                                sValue = dt.Now().ToShortDateString();
+                                sValue = "";
                             }
                         }
                         else if (ds.Tables[0].Columns[i].DataType.ToString().IndexOf("Decimal") > -1)

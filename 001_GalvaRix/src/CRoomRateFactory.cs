@@ -1173,12 +1173,12 @@ namespace GalvaRix
 
                   lstDayAdultPrice[iTmpIdx] = l_iEveryDayCntr * l_SI.cMidWeek +
                                     l_iWeakEndsCntr * l_SI.cWeekEnd;
-                  lstDayChildPrice[iTmpIdx] = l_iEveryDayCntr * l_SI.cAddAdult +
+                  lstDayChildPrice[iTmpIdx] = l_iEveryDayCntr * l_SI.cChild +
                     l_iWeakEndsCntr * l_SI.cChild;
                 }
 
                 // The dorm total charges children at the single rates. This differs from the child
-                // list above, which uses cAddAdult and cChild.
+                // list above, which uses cChild.
                 l_cTmpPrice = iAdults * l_iEveryDayCntr * l_SI.cMidWeek +
                               iAdults * l_iWeakEndsCntr * l_SI.cWeekEnd
                               +

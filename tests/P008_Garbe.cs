@@ -173,6 +173,22 @@ namespace Enterprise.Tests
             finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
         }
     }
+    public class P008_GarbeNumerator
+    {
+        [Fact]
+        public void OffLineDailyNumerator_CountsOnAfterTheFirstNumberOfTheDay()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "P008_Num_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            var Token = new CInfoToken { sDataDir = sDir, iItemId = 1, eAppMode = AppMode.OffLine };
+            var mdb = Shared.LocalDb(Token);
+            try
+            {
+                Assert.Equal(1, GarbeZa.CMisc.GetNextNumerator(Token, null, mdb, 1, "FlightTicketNumerator", eResetNumeratorPeriod_t.DAY));
+                Assert.Equal(2, GarbeZa.CMisc.GetNextNumerator(Token, null, mdb, 1, "FlightTicketNumerator", eResetNumeratorPeriod_t.DAY));
+            }
+            finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
+        }
+    }
     /// <summary>The calendar boards' in-memory reservation lines (CItemCal's free rooms, the rooms board's lines).</summary>
     public class P008_GarbeCalendarList
     {

@@ -87,6 +87,17 @@ namespace Enterprise.Tests
                 Directory.Delete(sDir, true);
             }
         }
+
+        [Fact]
+        public void TranslateScript_KeepsATildeThatOpensNoLanguageBlock()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "P006_CalvoTilde_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            var Token = new CInfoToken { sDataDir = sDir };
+            var mdb = new CMdb(Token, sDir + "log.txt");
+            // The English block is kept without its markers, the Hebrew one is dropped, and the
+            // plain "~ 20" stays as it is.
+            Assert.Equal("Rooms ~ 20|Open| |", CWasMisc.TranslateScript("Rooms ~ 20| ~1Open ~| ~0Sagur ~|", mdb, Token, eLang_t.Esh));
+        }
     }
 
     public class P006_CalvoMsg

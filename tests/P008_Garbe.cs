@@ -189,6 +189,23 @@ namespace Enterprise.Tests
             finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
         }
     }
+    public class P008_GarbeReception
+    {
+        [Fact]
+        public void ReceptionList_OfAHotelWithNoRoomTypesYet_IsStillBuilt()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "P008_Rcp_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            var Token = new CInfoToken { sDataDir = sDir, iItemId = 1, sQueriesDir = Shared.RepoDir("Queries") };
+            var mdb = Shared.LocalDb(Token);
+            try
+            {
+                // The Reception board's call, on a station whose hotel has no sub-items.
+                string sXml = CData.xmlReservationList(Token, mdb, false, 1, 0, 0, DateTime.Today, eLang_t.Esh, false, 0, 0, 0, 0, 0, 1, "iOrderId", false);
+                Assert.Null(XElement.Parse(sXml).Element("Item"));
+            }
+            finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
+        }
+    }
     /// <summary>The calendar boards' in-memory reservation lines (CItemCal's free rooms, the rooms board's lines).</summary>
     public class P008_GarbeCalendarList
     {

@@ -206,6 +206,24 @@ namespace Enterprise.Tests
             finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
         }
     }
+    public class P008_GarbeRoomReports
+    {
+        [Theory]
+        [InlineData("RptExpensesGroupByRoom")]
+        [InlineData("RoomsIncome_InvoiceLines")]
+        public void RoomReport_OfAPeriodWithNoLines_IsWellFormed(string sRpt)
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "P008_RoomRpt_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            var Token = new CInfoToken { sDataDir = sDir, iItemId = 1, sQueriesDir = Shared.RepoDir("Queries") };
+            var mdb = Shared.LocalDb(Token);
+            try
+            {
+                string sXml = CData.xmlInvoiceRpt(Token, mdb, false, 1, 1, 0, sRpt, sRpt, 0, new DateTime(2026, 2, 1), new DateTime(2026, 2, 28), false, 0, 0, 0, eInvoiceStatus_t.None, 0, "", 0, null);
+                Assert.Empty(XElement.Parse(sXml).Elements("Room"));
+            }
+            finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
+        }
+    }
     /// <summary>The calendar boards' in-memory reservation lines (CItemCal's free rooms, the rooms board's lines).</summary>
     public class P008_GarbeCalendarList
     {

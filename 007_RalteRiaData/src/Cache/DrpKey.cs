@@ -20,12 +20,12 @@ namespace RalteRia.Data.Cache
         private int SubitemId { get => this._SubitemId; }
 
         /// <summary>
-        /// The cast throws on an object of another type, and a null argument throws when its ids
-        /// are read.
+        /// A null argument or an object of another type is not equal.
         /// </summary>
         public override bool Equals(object Obj)
         {
-            DrpKey DKey = (DrpKey)Obj;
+            DrpKey DKey = Obj as DrpKey;
+            if (DKey == null) return false;
             if (DKey.ItemId != this.ItemId)
                 return false;
             if (DKey.SubitemId != this.SubitemId)

@@ -57,6 +57,42 @@ namespace Enterprise.Tests
                 server.Join(5000);
             }
         }
+
+        [Fact]
+        public void TurkishRates_ARowWithNoRateKeepsTheRateItHad()
+        {
+            const string sPage = "<html><body><h2>Tarihinde Geçerli Olan Resmi Kurlar</h2><table><tbody>"
+                + "<tr><td>USD</td><td>Dolar (USD)</td><td>1</td><td></td><td></td></tr>"
+                + "<tr><td>EUR</td><td>Euro (EUR)</td><td>1</td><td>41.2000</td><td>41.5000</td></tr></tbody></table></body></html>";
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string sUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(sUrl);
+                listener.Start();
+                var server = new Thread(() =>
+                {
+                    var ctx = listener.GetContext();
+                    byte[] b = Encoding.UTF8.GetBytes(sPage);
+                    ctx.Response.ContentType = "text/html; charset=utf-8";
+                    ctx.Response.OutputStream.Write(b, 0, b.Length);
+                    ctx.Response.Close();
+                });
+                server.Start();
+                string sOldUrl = CBankITurkish.sRatesUrl;
+                CBankITurkish.sRatesUrl = sUrl + "kur_sorgulama";
+                try
+                {
+                    decimal[] aRates = { 1, 38.9m, 40.8m, 47.1m };
+                    new CBankITurkish(aRates, 0).Fill();
+                    Assert.Equal(new decimal[] { 1, 38.9m, 41.5m, 47.1m }, aRates);
+                }
+                finally { CBankITurkish.sRatesUrl = sOldUrl; }
+                server.Join(5000);
+            }
+        }
     }
 
     public class P006_CalvoXsl

@@ -59,7 +59,7 @@ namespace GarbeZa
                         {
                             // Adds VAT to a net price. For example, 100 with cVat 17 gives 117.00,
                             // unless the extra is tourist-exempt and the client has no VAT.
-                            cUnitPrice = decimal.Round(a_cUnitPrice * (decimal.One + _Params.cVat / 100), 2);
+                            cUnitPrice = decimal.Round(a_cUnitPrice * (decimal.One + cVat / 100), 2);
                         }
                     }
                 }

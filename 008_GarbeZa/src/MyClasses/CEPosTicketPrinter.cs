@@ -458,7 +458,7 @@ namespace GarbeZa.MyClasses
                             catch { }
                             break;
                         case "font-family":
-                            var sFontFamily = aNvPair[1];
+                            var sFontFamily = aNvPair[1].Trim();
                             try
                             {
                                 PrnStr.sFontName = sFontFamily;

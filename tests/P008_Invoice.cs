@@ -95,5 +95,30 @@ namespace Enterprise.Tests
                 PosExplorer.sDevicesDir = sOldDir;
             }
         }
+
+        [Fact]
+        public void PosPrint_OfAnInvoiceWithoutFixedDetails_NamesItsClient()
+        {
+            string sOldDir = PosExplorer.sDevicesDir;
+            PosExplorer.sDevicesDir = Path.Combine(_sDir, "Pos");
+            try
+            {
+                _Token.PrintSettings.ePosPrinter = ePosPrinter_t.OPOS;
+                _Token.PrintSettings.sPosPrinterName = "Receipt1";
+                Shared.SignIn(_Token, _mdb);
+                Shared.Ins(_mdb, "Clients", "iItemId", 1, "iClientId", 7, "sFullName", "Avi Cohen");
+                CInvoiceOffLine Inv = NewInvoice(eInvoiceType_t.InvoiceReciept);
+                int iKey = Inv.DBInsert(_Item, Inv.lstInvoiceLines);
+
+                Assert.True(new CInvoiceOffLine(_Token, _mdb).PosPrinterPrint((CDictionary)_Token.Dictionary, _Item, iKey, eLang_t.Esh));
+
+                // The document keeps no fixed details, so its client comes from the header's iClientId.
+                Assert.Contains("Avi Cohen", File.ReadAllText(Path.Combine(PosExplorer.sDevicesDir, "Receipt1.txt")));
+            }
+            finally
+            {
+                PosExplorer.sDevicesDir = sOldDir;
+            }
+        }
     }
 }

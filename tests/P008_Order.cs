@@ -1,4 +1,8 @@
+using System;
+using System.IO;
 using EldeTro;
+using EZdb;
+using EZMisc;
 using GarbeZa;
 using Xunit;
 
@@ -24,6 +28,43 @@ namespace Enterprise.Tests
             Assert.Equal(117.00m, Procs.ManipulateVatPrice(1, false, 100m, true, false, 17, eExtraPriceListIncVat_e.NotIncVat));
             Params.Client.bNoVat = true;
             Assert.Equal(100m, Procs.ManipulateVatPrice(1, true, 100m, true, false, 17, eExtraPriceListIncVat_e.NotIncVat));
+        }
+    }
+
+    /// <summary>The order form's vacancy of the room types (CSubItems_and_Rooms_Vacancy, as frmOrder.Main fills it) on a local database.</summary>
+    public class P008_OrderVacancy : IDisposable
+    {
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P008_Vac_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly CInfoToken _Token = new CInfoToken();
+        readonly CMdb _mdb;
+
+        public P008_OrderVacancy()
+        {
+            _Token.sDataDir = _sDir;
+            _Token.sQueriesDir = Shared.RepoDir("Queries");
+            _Token.iItemId = 1;
+            _Token.AddItem(new CItem { iItemId = 1, iParentItemId = 1 });
+            _mdb = Shared.LocalDb(_Token);
+        }
+
+        public void Dispose()
+        {
+            _mdb.Dispose();
+            try { Directory.Delete(_sDir, true); } catch { }
+        }
+
+        [Fact]
+        public void DayUse_OfARoomTypeThatAllowsOverbooking_IsNotAutoApproved()
+        {
+            Shared.Ins(_mdb, "SubItems", "iItemId", 1, "iSubItemId", 1, "sName", "Double", "iQty", 3, "bDorm", false, "bMngByBed", false, "bAllowOverBooking", true,
+                "iMaxPersons", 2, "iMaxAdults", 2, "iMaxChilds", 1, "iMaxInfants", 1);
+            var Vacancy = new CSubItems_and_Rooms_Vacancy(_Token, _mdb, 1);
+            DateTime dtDay = DateTime.Today.AddDays(3);
+
+            // Check-in and check-out on the same date: no night is marked for overbooking.
+            Vacancy.Fill(eOrderLineType_t.All, 0, dtDay.AddHours(10), dtDay.AddHours(14), 0);
+
+            Assert.Equal(eOverBooking_t.CloseAvailability, Vacancy.lstSubItems[0].eOverBooking);
         }
     }
 }

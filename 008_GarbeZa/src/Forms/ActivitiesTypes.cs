@@ -419,7 +419,7 @@ namespace GarbeZa.Forms
               // description was cleared is still written.
               if (ActivityType.iActivityId > 0 || ActivityType.sDesc.Length > 0)
               {
-                bIsOk = ActivityType.InsUpd() > 0;
+                bIsOk &= ActivityType.InsUpd() > 0;
               }
 
               if (!String.IsNullOrEmpty(ActivityType.sDesc) && ActivityType.bActive && ActivityType.iQty > 0)

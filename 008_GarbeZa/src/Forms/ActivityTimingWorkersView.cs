@@ -687,9 +687,8 @@ namespace GarbeZa.Forms
                         }
                         else
                         {
-                            // A successful move is added with quantity 1, whatever the quantity
-                            // was at the source.
-                            _Board.AddMulti(Row, Col, 1, Treat, Duration, Worker, guest, remark, GenderId, Gender, 0);
+                            // A successful move is added with the quantity removed at the source.
+                            _Board.AddMulti(Row, Col, Qty, Treat, Duration, Worker, guest, remark, GenderId, Gender, 0);
                             _Board.TimingsNo = -1;
                             LoadBoard();
                         }

@@ -1220,7 +1220,7 @@ namespace GarbeZa.Forms
                                     T.Enabled = false;
                                     break;
                                 }
-                                else if (Start < cell.Time && End > cell.End)
+                                else if (Start < cell.Time && End >= cell.End)
                                 {
                                     T.Enabled = false;
                                     break;

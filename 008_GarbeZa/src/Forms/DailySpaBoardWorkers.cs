@@ -369,7 +369,7 @@ namespace GarbeZa.Forms
                         if (!ByWhat.Contains(6)) ByWhat.Add(6);
                         InOverlap = true;
                     }
-                    if (Start < Unatt.Start && End > Unatt.End)
+                    if (Start < Unatt.Start && End >= Unatt.End)
                     {
                         if (!ByWhat.Contains(2)) ByWhat.Add(2);
                         if (!ByWhat.Contains(3)) ByWhat.Add(3);

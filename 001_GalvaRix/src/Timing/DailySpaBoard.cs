@@ -1427,7 +1427,7 @@ namespace GalvaRix.Timing
                                     Wz.Enabled = false;
                                     break;
                                 }
-                                if (Start < Cell.Time && End > Cell.End)
+                                if (Start < Cell.Time && End >= Cell.End)
                                 {
                                     Wz.Enabled = false;
                                     break;
@@ -1552,7 +1552,7 @@ namespace GalvaRix.Timing
                                     Wz.Enabled = false;
                                     break;
                                 }
-                                if (Start < Cell.Time && End > Cell.End)
+                                if (Start < Cell.Time && End >= Cell.End)
                                 {
                                     Wz.Enabled = false;
                                     break;

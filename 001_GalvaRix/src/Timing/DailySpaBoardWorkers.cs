@@ -322,7 +322,7 @@ namespace GalvaRix.Timing
                     bool Cond = false;
                     if (Start >= Unatt.Start && Start < Unatt.End) { Cond = true; }
                     if (End > Unatt.Start && End < Unatt.End) { Cond = true; }
-                    if (Start < Unatt.Start && End > Unatt.End) { Cond = true; }
+                    if (Start < Unatt.Start && End >= Unatt.End) { Cond = true; }
 
                     if (Cond)
                     {
@@ -365,7 +365,7 @@ namespace GalvaRix.Timing
                         bool Cond = false;
                         if (Start >= Cell.Time && Start < Cell.End) { if (!Reasons.Contains((byte)2)) Reasons.Add((byte)2); if (!Reasons.Contains((byte)6)) Reasons.Add((byte)6); Cond = true; }
                         if (End > Cell.Time && End < Cell.End) { if (!Reasons.Contains((byte)3)) Reasons.Add((byte)3); if (!Reasons.Contains((byte)6)) Reasons.Add((byte)6); Cond = true; }
-                        if (Start < Cell.Time && End > Cell.End) { if (!Reasons.Contains((byte)2)) Reasons.Add((byte)2); if (!Reasons.Contains((byte)3)) Reasons.Add((byte)3); if (!Reasons.Contains((byte)6)) Reasons.Add((byte)6); Cond = true; }
+                        if (Start < Cell.Time && End >= Cell.End) { if (!Reasons.Contains((byte)2)) Reasons.Add((byte)2); if (!Reasons.Contains((byte)3)) Reasons.Add((byte)3); if (!Reasons.Contains((byte)6)) Reasons.Add((byte)6); Cond = true; }
 
                         if (Cond)
                         {
@@ -386,7 +386,7 @@ namespace GalvaRix.Timing
                     bool Cond = false;
                     if (Start >= Unatt.Start && Start < Unatt.End) { if (!Reasons.Contains((byte)2)) Reasons.Add((byte)2); if (!Reasons.Contains((byte)6)) Reasons.Add((byte)6); Cond = true; }
                     if (End > Unatt.Start && End < Unatt.End) { if (!Reasons.Contains((byte)3)) Reasons.Add((byte)3); if (!Reasons.Contains((byte)6)) Reasons.Add((byte)6); Cond = true; }
-                    if (Start < Unatt.Start && End > Unatt.End) { if (!Reasons.Contains((byte)2)) Reasons.Add((byte)2); if (!Reasons.Contains((byte)3)) Reasons.Add((byte)3); if (!Reasons.Contains((byte)6)) Reasons.Add((byte)6); Cond = true; }
+                    if (Start < Unatt.Start && End >= Unatt.End) { if (!Reasons.Contains((byte)2)) Reasons.Add((byte)2); if (!Reasons.Contains((byte)3)) Reasons.Add((byte)3); if (!Reasons.Contains((byte)6)) Reasons.Add((byte)6); Cond = true; }
 
                     if (Cond)
                     {
@@ -727,7 +727,7 @@ namespace GalvaRix.Timing
                                     // to the next row.
                                     if (Start >= C.Time && Start < C.End) { o.Enabled = false; break; }
                                     if (End > C.Time && End < C.End) { o.Enabled = false; break; }
-                                    if (Start < C.Time && End > C.End) { o.Enabled = false; break; }
+                                    if (Start < C.Time && End >= C.End) { o.Enabled = false; break; }
                                 }
                             }
                         }

@@ -563,7 +563,7 @@ namespace EZdb
         private List<int> OccupiedLockers(CtblJoinLine Line)
         {
             List<int> lst = new List<int>();
-            foreach (DataRow dr in Q("select sText, case when iLeftId > 0 and iRightId > 0 then iLeftId else iRightId end as iLocker from tblJoins where iItemId = @iItemId and bActive = 1 and iJoinType = @iJoinType",
+            foreach (DataRow dr in Q("select sText, case when iLeftId > 0 then iLeftId else iRightId end as iLocker from tblJoins where iItemId = @iItemId and bActive = 1 and iJoinType = @iJoinType",
                 "@iItemId", Line.iItemId, "@iJoinType", (Int32)Line.eJoinType).Tables[0].Rows)
             {
                 try

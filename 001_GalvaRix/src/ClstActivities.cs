@@ -264,6 +264,8 @@ namespace GalvaRix
                     catch { iQty = 1; }
                     dtStart = Convert.ToDateTime(dr["dtStart"]);
                     dtEnd = Convert.ToDateTime(dr["dtEnd"]);
+                    try { iRoomStatus = Convert.ToInt16(dr["iRoomStatus"]); }
+                    catch { iRoomStatus = 0; }
                     try { iReservationsLineId = Convert.ToInt32(dr["iReservationLineId"]); }
                     catch { iReservationsLineId = 0; }
                     RetVal = true;

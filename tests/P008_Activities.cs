@@ -123,5 +123,21 @@ namespace Enterprise.Tests
             Assert.Equal("1", _mdb.ExecuteScaler("select count(*) from Activities where iItemId = 1 and iAddsLineId = 21 and iStatus = 1"));
             Assert.Equal("12", _mdb.ExecuteScaler("select strftime('%H', dtStart) from Activities where iItemId = 1 and iAddsLineId = 21 and iStatus = 1"));
         }
+
+        [Fact]
+        public void ActivityList_LoadKeepsTheRoomStatusSet()
+        {
+            DateTime dt10 = new DateTime(2026, 6, 1, 10, 0, 0);
+            Ins("Activities", "iItemId", (short)1, "iAddsLineId", 20, "iIndex", (short)0, "iActivityItemId", (short)1, "iActivityId", (short)3,
+                "dtStart", dt10, "dtEnd", dt10.AddHours(1), "iQty", (short)1, "iStatus", (short)1);
+            CDBInterface DBInterface = new CDBInterface(_mdb);
+
+            // The session's room is given status 2, as the board's btActivityLine_ChangeRoomStatus does;
+            // the list loaded again for the page carries that status.
+            Assert.True(new CActivityLine(DBInterface) { iItemId = 1, iAddsLineId = 20, iIndex = 0, iRoomStatus = 2 }.UpdActivity_RoomStatus());
+            ClstActivities lst = new ClstActivities(DBInterface);
+            Assert.True(lst.LoadFromDB(1, 20));
+            Assert.Equal(2, lst.lst[0].iRoomStatus);
+        }
     }
 }

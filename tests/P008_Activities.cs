@@ -139,5 +139,15 @@ namespace Enterprise.Tests
             Assert.True(lst.LoadFromDB(1, 20));
             Assert.Equal(2, lst.lst[0].iRoomStatus);
         }
+
+        [Fact]
+        public void Locker_HeldOnceIsNotHeldAgain()
+        {
+            CDBInterface DBInterface = new CDBInterface(_mdb);
+            Func<int> Hold = () => new CtblLockerLine(DBInterface) { iItemId = 1, eJoinType = eJoinType_t.AccessLookerNumber }.Locker_Hold("1-3", DateTime.Today.AddDays(2));
+
+            Assert.Equal(1, Hold());
+            Assert.Equal(2, Hold());
+        }
     }
 }

@@ -149,5 +149,24 @@ namespace Enterprise.Tests
             Assert.Equal(1, Hold());
             Assert.Equal(2, Hold());
         }
+
+        [Fact]
+        public void WorkersBoard_TherapistBusyUntilTheSlotsEndIsNotOffered()
+        {
+            DateTime d = new DateTime(2026, 6, 1);
+            Ins("ActivitiesTypes", "iItemId", (short)1, "iActivityId", 3, "sDesc", "Massage", "iQty", 2, "iType", 3, "bActive", true, "iSort", 0, "iDeptId", 0);
+            Ins("ServiceWorkers", "iItemId", (short)1, "iWorkerId", 1, "sName", "Noa", "iWorkerType", 1, "bActive", true, "iGender", 2);
+            Ins("Orders", "iItemId", (short)1, "iOrderId", 10, "iLineType", (short)0, "iClientId", 5, "iStatus", (short)1, "dtStart", d, "dtCreated", d);
+            Ins("Adds", "iItemId", (short)1, "iLineId", 20, "iOrderId", 10, "iLineType", (short)0, "iExtraId", 7, "iQty", 1, "iStatus", (short)1, "iLineStatus", (short)1, "dtValue", d);
+            Ins("Activities", "iItemId", (short)1, "iAddsLineId", 20, "iIndex", (short)0, "iActivityItemId", (short)1, "iActivityId", (short)3, "iWorkerId", (short)1,
+                "dtStart", d.AddHours(11), "dtEnd", d.AddHours(12), "iQty", (short)1, "iStatus", (short)1);
+            Shared.SignIn(_Token, _mdb);
+
+            // Noa's massage runs 11:00-12:00: for a 10:30-12:00 slot the workers board lists her as busy.
+            var Board = new GalvaRix.Timing.DailySpaBoardWorkers(new CDBInterface(_mdb, (CWebService)null, _Token.Cache), (short)_Token.eLang, 1, 0, d, 1, 0, 0, 7, 0, 0, "", 60, d, d.AddDays(1), 0, null, default(eActvBoardDisplay_t));
+            var W = Board.Therapists(0, d.AddHours(10.5), d.AddHours(12), -1, -1);
+            Assert.Equal("Noa", W[0].Name);
+            Assert.False(W[0].Enabled);
+        }
     }
 }

@@ -136,7 +136,7 @@ namespace GarbeZa.Forms
             if (Bulk == 0)
             {
                 List<short> Qs = Quantities(Row, Col, Cell.Time.AddMinutes(Duration));
-                Bulk = Qs[Qs.Count - 1];
+                Bulk = Qs.Count == 0 ? 0 : Qs[Qs.Count - 1];
             }
             short Worker = Cell.BoardId;
             bool Done = false;
@@ -558,7 +558,7 @@ namespace GarbeZa.Forms
             if (Bulk == 0)
             {
                 List<short> Qs = Quantities(Row, Col, Cell.Time.AddMinutes(Duration));
-                Bulk = Qs[Qs.Count - 1];
+                Bulk = Qs.Count == 0 ? 0 : Qs[Qs.Count - 1];
                 // Cell.BoardId, a worker id, is used as the ActivityTypes key here, so this lookup
                 // throws when no type has that id.
                 short ActivityTypeQty = ActivityTypes[(short)Cell.BoardId].Qty;

@@ -98,7 +98,7 @@ namespace GarbeZa.Forms
       if (Bulk == 0)
       {
         List<short> q = Quantities(Row, Col);
-        Bulk = q[q.Count - 1];
+        Bulk = q.Count > 0 ? q[q.Count - 1] : 0;
       }
 
       bool ByExtra = false;

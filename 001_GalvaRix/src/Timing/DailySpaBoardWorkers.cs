@@ -164,7 +164,7 @@ namespace GalvaRix.Timing
             if (Bulk == 0)
             {
                 List<short> Qtys = Quantities(Row, Col, Cell.Time.AddMinutes(Duration));
-                Bulk = Qtys[Qtys.Count - 1];
+                Bulk = Qtys.Count > 0 ? Qtys[Qtys.Count - 1] : 0;
             }
 
             Int16 Worker = Cell.BoardId;
@@ -625,7 +625,7 @@ namespace GalvaRix.Timing
             if (Bulk == 0)
             {
                 List<short> Qtys = Quantities(Row, Col, Cell.Time.AddMinutes(Duration));
-                Bulk = Qtys[Qtys.Count - 1];
+                Bulk = Qtys.Count > 0 ? Qtys[Qtys.Count - 1] : 0;
                 // Caps Bulk by the Qty found in ActivityTypes under the cell's BoardId.
                 var qtyAt = ActivityTypes.Types[Cell.BoardId].Qty;
 

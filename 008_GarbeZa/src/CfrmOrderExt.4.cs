@@ -135,15 +135,15 @@ namespace GarbeZa
                         }
                         else
                         {
-                            // The loop condition stops at the first differing line, because the
-                            // level is then no longer 0.
-                            for (int i = 0; A.iChangeLevel == 0 && i < A.lstMealsTiming.Count; i++)
+                            // The loop stops at the first differing line.
+                            for (int i = 0; i < A.lstMealsTiming.Count; i++)
                             {
                                 _line = (CMealTimingLine)A.lstMealsTiming[i];
                                 _linePrev = (CMealTimingLine)APrev.lstMealsTiming[i];
                                 if (_line.iAdults != _linePrev.iAdults || _line.iChilds != _linePrev.iChilds || _line.iSeat != _linePrev.iSeat)
                                 {
                                     A.iChangeLevel = A.iChangeLevel == 0 ? Convert.ToInt16(1) : Convert.ToInt16(2);
+                                    break;
                                 }
                             }
                         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using EldeTro;
 using EZMisc;
 using GarbeZa;
@@ -144,6 +145,43 @@ namespace Enterprise.Tests
             Assert.Equal(3, InvLine.iRefId);
             Assert.Equal(5512, InvLine.iRefId2);
             Assert.Equal(0m, Inv.cAmount);
+        }
+
+        /// <summary>
+        /// The cash calculator keyed as a cashier keys it: keypad keys through filterKeys (1 = 97,
+        /// 2 = 98, 3 = 99, 5 = 101, 7 = 103, + = 107, . = 110), its =, banknote and OK buttons
+        /// through their click handlers; dResult is what OK hands the caller.
+        /// </summary>
+        [Fact]
+        public void CashCalculator_ReturnsTheAmountTheCashierMade()
+        {
+            Func<object[], decimal> Keyed = aKeys =>
+            {
+                using (DlgCalculator Dlg = new DlgCalculator(eDlgDigits_t.Calculator))
+                {
+                    foreach (object o in aKeys)
+                    {
+                        if (o is int)
+                            Dlg.filterKeys((int)o);
+                        else
+                        {
+                            string sButton = (string)o;
+                            object Sender = typeof(DlgCashCalculator).GetField(sButton, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Dlg);
+                            typeof(DlgCashCalculator).GetMethod(sButton + "_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Dlg, new[] { Sender, EventArgs.Empty });
+                        }
+                    }
+                    typeof(DlgCashCalculator).GetMethod("btOK_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Dlg, new object[] { Dlg, EventArgs.Empty });
+                    return Dlg.dResult;
+                }
+            };
+            // 1 + 2 + 3: the second + finishes 1 + 2 first.
+            Assert.Equal(6m, Keyed(new object[] { 97, 107, 98, 107, 99 }));
+            // 12 + 3 = shows 15; a new number typed after it is the amount, not 12 + 7.
+            Assert.Equal(7m, Keyed(new object[] { 97, 98, 107, 99, "bt_Equal", 103 }));
+            // Banknotes 100 + 50: the 50 is the second operand, not added onto the 100 shown.
+            Assert.Equal(150m, Keyed(new object[] { "bt100NIS", 107, "bt50NIS" }));
+            // A lone point then +: the + is ignored and the 5 typed next makes 0.5.
+            Assert.Equal(0.5m, Keyed(new object[] { 110, 107, 101 }));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using EldeTro;
@@ -182,6 +183,25 @@ namespace Enterprise.Tests
             Assert.Equal(150m, Keyed(new object[] { "bt100NIS", 107, "bt50NIS" }));
             // A lone point then +: the + is ignored and the 5 typed next makes 0.5.
             Assert.Equal(0.5m, Keyed(new object[] { 110, 107, 101 }));
+        }
+
+        [Fact]
+        public void ImportCoupons_RowsOfOneNewCompany_MakeOneCompanyClient()
+        {
+            _Token.AddItem(new CItem { iItemId = 1, iParentItemId = 1 });
+            Shared.SignIn(_Token, _mdb);
+            using (ImportCoupons F = new ImportCoupons { Company = eExternalCouponCompanies.DTS, mdb = _mdb, Token = _Token })
+            {
+                // Two rows of a DTS file whose company is not yet a client; what btUpdate saves.
+                typeof(ImportCoupons).GetField("_ImportCoupon", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(F, new List<ImportCoupon>
+                {
+                    new ImportCoupon { Row = 0, CompanyName = "Sea Tours", Code = "A1", Desc = "Spa" },
+                    new ImportCoupon { Row = 1, CompanyName = "Sea Tours", Code = "B2", Desc = "Dinner" },
+                });
+                typeof(ImportCoupons).GetMethod("Import", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(F, null);
+            }
+            Assert.Equal(1, _mdb.ExecuteIntScalar("select count(*) from Clients where sFullName = 'Sea Tours'"));
+            Assert.Equal(2, _mdb.ExecuteIntScalar("select count(*) from CouponTypes C inner join Clients L on L.iClientId = C.iCouponCompanyId where L.sFullName = 'Sea Tours'"));
         }
     }
 }

@@ -20,14 +20,9 @@ namespace Enterprise.Tests
 {
     public class P006_CalvoRates
     {
-        [Fact]
-        public void BankIsraelRates_ReadsTheRateSitesAnswer()
+        /// <summary>Answers one GET on a free loopback port with sBody, while run(url) calls it.</summary>
+        private static void ServeOnce(string sBody, string sContentType, Action<string> run)
         {
-            const string sAnswer = "<?xml version=\"1.0\" encoding=\"utf-8\"?><CURRENCIES><LAST_UPDATE>2026-12-11</LAST_UPDATE>"
-                + "<CURRENCY><NAME>Dollar</NAME><UNIT>1</UNIT><CURRENCYCODE>USD</CURRENCYCODE><COUNTRY>USA</COUNTRY><RATE>3.612</RATE><CHANGE>-0.11</CHANGE></CURRENCY>"
-                + "<CURRENCY><NAME>Yen</NAME><UNIT>100</UNIT><CURRENCYCODE>JPY</CURRENCYCODE><COUNTRY>Japan</COUNTRY><RATE>2.41</RATE><CHANGE>0.2</CHANGE></CURRENCY>"
-                + "<CURRENCY><NAME>Euro</NAME><UNIT>1</UNIT><CURRENCYCODE>EUR</CURRENCYCODE><COUNTRY>EMU</COUNTRY><RATE>3.905</RATE><CHANGE>0.05</CHANGE></CURRENCY>"
-                + "<CURRENCY><NAME>Pound</NAME><UNIT>1</UNIT><CURRENCYCODE>GBP</CURRENCYCODE><COUNTRY>Great Britain</COUNTRY><RATE>4.52</RATE><CHANGE>0.01</CHANGE></CURRENCY></CURRENCIES>";
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
             string sUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
@@ -39,12 +34,27 @@ namespace Enterprise.Tests
                 var server = new Thread(() =>
                 {
                     var ctx = listener.GetContext();
-                    byte[] b = Encoding.UTF8.GetBytes(sAnswer);
-                    ctx.Response.ContentType = "text/xml";
+                    byte[] b = Encoding.UTF8.GetBytes(sBody);
+                    ctx.Response.ContentType = sContentType;
                     ctx.Response.OutputStream.Write(b, 0, b.Length);
                     ctx.Response.Close();
                 });
                 server.Start();
+                run(sUrl);
+                server.Join(5000);
+            }
+        }
+
+        [Fact]
+        public void BankIsraelRates_ReadsTheRateSitesAnswer()
+        {
+            const string sAnswer = "<?xml version=\"1.0\" encoding=\"utf-8\"?><CURRENCIES><LAST_UPDATE>2026-12-11</LAST_UPDATE>"
+                + "<CURRENCY><NAME>Dollar</NAME><UNIT>1</UNIT><CURRENCYCODE>USD</CURRENCYCODE><COUNTRY>USA</COUNTRY><RATE>3.612</RATE><CHANGE>-0.11</CHANGE></CURRENCY>"
+                + "<CURRENCY><NAME>Yen</NAME><UNIT>100</UNIT><CURRENCYCODE>JPY</CURRENCYCODE><COUNTRY>Japan</COUNTRY><RATE>2.41</RATE><CHANGE>0.2</CHANGE></CURRENCY>"
+                + "<CURRENCY><NAME>Euro</NAME><UNIT>1</UNIT><CURRENCYCODE>EUR</CURRENCYCODE><COUNTRY>EMU</COUNTRY><RATE>3.905</RATE><CHANGE>0.05</CHANGE></CURRENCY>"
+                + "<CURRENCY><NAME>Pound</NAME><UNIT>1</UNIT><CURRENCYCODE>GBP</CURRENCYCODE><COUNTRY>Great Britain</COUNTRY><RATE>4.52</RATE><CHANGE>0.01</CHANGE></CURRENCY></CURRENCIES>";
+            ServeOnce(sAnswer, "text/xml", sUrl =>
+            {
                 string sOldUrl = CBankIsraelRates.sRatesUrl;
                 CBankIsraelRates.sRatesUrl = sUrl + "currency.xml";
                 try
@@ -54,8 +64,7 @@ namespace Enterprise.Tests
                     Assert.Equal(new decimal[] { 1, 3.632m, 3.925m, 4.54m }, aRates);
                 }
                 finally { CBankIsraelRates.sRatesUrl = sOldUrl; }
-                server.Join(5000);
-            }
+            });
         }
 
         [Fact]
@@ -64,23 +73,8 @@ namespace Enterprise.Tests
             const string sPage = "<html><body><h2>Tarihinde Geçerli Olan Resmi Kurlar</h2><table><tbody>"
                 + "<tr><td>USD</td><td>Dolar (USD)</td><td>1</td><td></td><td></td></tr>"
                 + "<tr><td>EUR</td><td>Euro (EUR)</td><td>1</td><td>41.2000</td><td>41.5000</td></tr></tbody></table></body></html>";
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            string sUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
-            using (var listener = new HttpListener())
+            ServeOnce(sPage, "text/html; charset=utf-8", sUrl =>
             {
-                listener.Prefixes.Add(sUrl);
-                listener.Start();
-                var server = new Thread(() =>
-                {
-                    var ctx = listener.GetContext();
-                    byte[] b = Encoding.UTF8.GetBytes(sPage);
-                    ctx.Response.ContentType = "text/html; charset=utf-8";
-                    ctx.Response.OutputStream.Write(b, 0, b.Length);
-                    ctx.Response.Close();
-                });
-                server.Start();
                 string sOldUrl = CBankITurkish.sRatesUrl;
                 CBankITurkish.sRatesUrl = sUrl + "kur_sorgulama";
                 try
@@ -90,8 +84,7 @@ namespace Enterprise.Tests
                     Assert.Equal(new decimal[] { 1, 38.9m, 41.5m, 47.1m }, aRates);
                 }
                 finally { CBankITurkish.sRatesUrl = sOldUrl; }
-                server.Join(5000);
-            }
+            });
         }
     }
 

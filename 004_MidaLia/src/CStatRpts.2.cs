@@ -519,11 +519,7 @@ namespace MidaLia
 
             // dtEnd is exclusive, so one day is taken off it: an end on the first of April makes
             // March the last month listed.
-            _sSql = "select iMonth, sDesc, iDays from Months where iLang = " + Convert.ToInt32(eLang).ToString() +
-                " and (iMonth >= " + dtStart.Month.ToString() + (dtEnd.AddDays(-1).Month >= dtStart.Month ? " and" : " or") + " iMonth <= " + dtEnd.AddDays(-1).Month.ToString() + ")" +
-                " order by case when iMonth >= " + dtStart.Month.ToString() + " then 0 else 1 end, iMonth";
-
-            _ds = mdb.ds(_sSql);
+            _ds = mdb.ds(MonthsSql(dtStart, dtEnd, eLang));
             _sb.Append("<Months>");
             for (int j = 0; j < _ds.Tables[0].Rows.Count; j++)
             {

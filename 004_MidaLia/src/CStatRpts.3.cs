@@ -12,6 +12,21 @@ namespace MidaLia
 	public static partial class CStatRpts
 	{
 		/// <summary>
+		/// The Months rows of the range in report order. dtEnd is treated as exclusive: the last
+		/// month is taken from the day before it. A range across the year end lists its months
+		/// from dtStart's month to December, then January on.
+		/// </summary>
+		private static string MonthsSql(DateTime dtStart, DateTime dtEnd, eLang_t eLang)
+		{
+			string sSQLStr = "select iMonth, sDesc, iDays from Months where iLang = " + Convert.ToInt32(eLang).ToString();
+			if (dtEnd.AddDays(-1).Month >= dtStart.Month)
+				sSQLStr += " and iMonth >= " + dtStart.Month.ToString() + " and iMonth <= " + dtEnd.AddDays(-1).Month.ToString();
+			else
+				sSQLStr += " and (iMonth >= " + dtStart.Month.ToString() + " or iMonth <= " + dtEnd.AddDays(-1).Month.ToString() + ")";
+			return sSQLStr + " order by case when iMonth >= " + dtStart.Month.ToString() + " then 0 else 1 end, iMonth";
+		}
+
+		/// <summary>
 		/// Builds occupancy XML for twelve monthly slots from dtStart. Rows are listed per room
 		/// type or, otherwise, per room type plus each named room, with month totals after them.
 		/// </summary>
@@ -174,14 +189,7 @@ namespace MidaLia
 			_Str.Append("<iRoomsQty>" + iTotalRoomsQty.ToString() + "</iRoomsQty>");
 
 			Array _aMonths_Days = System.Array.CreateInstance(typeof(System.Int32), 12);
-			sSQLStr = "select iMonth, sDesc, iDays from Months where iLang = " + Convert.ToInt32(eLang).ToString();
-			// dtEnd is treated as exclusive: the last month is taken from the day before it.
-			if (dtEnd.AddDays(-1).Month >= dtStart.Month)
-				sSQLStr += " and iMonth >= " + dtStart.Month.ToString() + " and iMonth <= " + dtEnd.AddDays(-1).Month.ToString();
-			else
-				sSQLStr += " and (iMonth >= " + dtStart.Month.ToString() + " or iMonth <= " + dtEnd.AddDays(-1).Month.ToString() + ")";
-			sSQLStr += " order by case when iMonth >= " + dtStart.Month.ToString() + " then 0 else 1 end, iMonth";
-			_ds = mdb.ds(sSQLStr);
+			_ds = mdb.ds(MonthsSql(dtStart, dtEnd, eLang));
 			_Str.Append("<Months>");
 			for(int y = 0; y < _ds.Tables[0].Rows.Count; y++)
 			{

@@ -84,7 +84,6 @@ namespace CalvoNix
                             }
                             catch
                             {
-                                dRate = 1;
                                 continue;
                             }
                             _aRates.SetValue((dRate + ((_cPennysAddToRate / 100))), i);
@@ -98,7 +97,6 @@ namespace CalvoNix
                             }
                             catch
                             {
-                                dRate = 1;
                                 continue;
                             }
                             _aRates.SetValue((dRate + ((_cPennysAddToRate / 100))), i);
@@ -112,7 +110,6 @@ namespace CalvoNix
                             }
                             catch
                             {
-                                dRate = 1;
                                 continue;
                             }
                             _aRates.SetValue((dRate + ((_cPennysAddToRate / 100))), i);

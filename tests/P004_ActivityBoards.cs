@@ -20,15 +20,15 @@ namespace Enterprise.Tests
     /// order 2001 of Dan Levi in room 102 from 10:00 to 14:00; all tomorrow, so the activities are
     /// still due.
     /// </summary>
-    public class P022_Boards : IDisposable
+    public class P004_ActivityBoards : IDisposable
     {
-        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P022_Boards_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P004_ActivityBoards_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         readonly CInfoToken _Token;
         readonly CMdb _mdb;
         readonly CSettings _Settings;
         readonly DateTime _dt = DateTime.Today.AddDays(1);
 
-        public P022_Boards()
+        public P004_ActivityBoards()
         {
             _Token = new CInfoToken { sDataDir = _sDir, iItemId = 1 };
             _Token.sQueriesDir = Shared.RepoDir("Queries");

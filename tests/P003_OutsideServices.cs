@@ -26,13 +26,13 @@ namespace Enterprise.Tests
     /// The outside-services stand-in, started in-process on a free loopback port, and a copy of the
     /// test config whose loopback addresses (127.0.0.1:18303, P003's listener; SMTP port 2525) point at it instead.
     /// </summary>
-    public class P017_StandIn : IDisposable
+    public class P003_StandIn : IDisposable
     {
         public readonly string Url;
-        public readonly string ConfigFile = Path.Combine(Path.GetTempPath(), "P017-" + Guid.NewGuid() + ".config");
+        public readonly string ConfigFile = Path.Combine(Path.GetTempPath(), "P003_StandIn-" + Guid.NewGuid() + ".config");
         public readonly COutsideServices Server;
 
-        public P017_StandIn()
+        public P003_StandIn()
         {
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
@@ -51,8 +51,8 @@ namespace Enterprise.Tests
         }
     }
 
-    [CollectionDefinition("P017_OutsideServices")]
-    public class P017_Collection : ICollectionFixture<P017_StandIn>
+    [CollectionDefinition("P003_OutsideServices")]
+    public class P003_StandInCollection : ICollectionFixture<P003_StandIn>
     {
     }
 
@@ -62,16 +62,16 @@ namespace Enterprise.Tests
     /// (e.g. by a SOAP client), and appSettings then read empty; the clients read
     /// their url settings when they are built, so each body gets a fresh domain with the stand-in's config.
     /// </summary>
-    public class P017_Runner : MarshalByRefObject
+    public class P003_StandInRunner : MarshalByRefObject
     {
         public string Run(string sBody, string sUrl, int iSmtpPort, int iLockPort)
         {
-            P017_OutsideServices.Url = sUrl;
-            P017_OutsideServices.SmtpPort = iSmtpPort;
-            P017_OutsideServices.LockPort = iLockPort;
+            P003_OutsideServices.Url = sUrl;
+            P003_OutsideServices.SmtpPort = iSmtpPort;
+            P003_OutsideServices.LockPort = iLockPort;
             try
             {
-                typeof(P017_OutsideServices).GetMethod(sBody, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                typeof(P003_OutsideServices).GetMethod(sBody, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
                 return null;
             }
             catch (TargetInvocationException Ex)
@@ -81,15 +81,15 @@ namespace Enterprise.Tests
         }
     }
 
-    [Collection("P017_OutsideServices")]
-    public class P017_OutsideServices
+    [Collection("P003_OutsideServices")]
+    public class P003_OutsideServices
     {
         public static string Url;
         public static int SmtpPort;
         public static int LockPort;
-        readonly P017_StandIn _StandIn;
+        readonly P003_StandIn _StandIn;
 
-        public P017_OutsideServices(P017_StandIn StandIn)
+        public P003_OutsideServices(P003_StandIn StandIn)
         {
             _StandIn = StandIn;
         }
@@ -97,10 +97,10 @@ namespace Enterprise.Tests
         void Run(string sBody)
         {
             var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = _StandIn.ConfigFile };
-            var domain = AppDomain.CreateDomain("P017_" + sBody, null, setup);
+            var domain = AppDomain.CreateDomain("P003_OutsideServices_" + sBody, null, setup);
             try
             {
-                var runner = (P017_Runner)domain.CreateInstanceAndUnwrap(typeof(P017_Runner).Assembly.FullName, typeof(P017_Runner).FullName);
+                var runner = (P003_StandInRunner)domain.CreateInstanceAndUnwrap(typeof(P003_StandInRunner).Assembly.FullName, typeof(P003_StandInRunner).FullName);
                 string sError = runner.Run(sBody, _StandIn.Url, _StandIn.Server.SmtpPort, _StandIn.Server.LockPort);
                 Assert.True(sError == null, sError);
             }
@@ -231,7 +231,7 @@ namespace Enterprise.Tests
         // port from system.net/mailSettings.
         static void GatewayMail()
         {
-            string sDir = Path.Combine(Path.GetTempPath(), "P017_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            string sDir = Path.Combine(Path.GetTempPath(), "P003_OutsideServices_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(sDir);
             using (Shared.StartCentralServer(sDir + "server.db"))
             {
@@ -269,7 +269,7 @@ namespace Enterprise.Tests
         // stay; the key read back from the encoder finds that stay, as the cash register's charge by tag does.
         static void Lock()
         {
-            string sDir = Path.Combine(Path.GetTempPath(), "P017_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            string sDir = Path.Combine(Path.GetTempPath(), "P003_OutsideServices_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             var Token = new CInfoToken { sDataDir = sDir, iItemId = 1, eAppMode = AppMode.OffLine };
             using (var mdb = Shared.LocalDb(Token))
             {
@@ -315,7 +315,7 @@ namespace Enterprise.Tests
             Assert.Equal("Hotel", terminal.TerminlaName);
 
             // Under the test host the SOAP client's base constructor already leaves this domain's
-            // appSettings empty (see P017_Runner) before 008's constructor reads its address, so the
+            // appSettings empty (see P003_StandInRunner) before 008's constructor reads its address, so the
             // setting is read first and handed on.
             string sUrl = System.Configuration.ConfigurationManager.AppSettings["GarbeZa_CCredit_PCI_clsZCreditWS"];
             Func<bool> charge = () =>

@@ -11,18 +11,18 @@ using Xunit;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// What the screens of issue 21 show through their views and named queries, on a local database
+    /// What the screens show through their views and named queries, on a local database
     /// made by CMdb.Upgrade4: one hotel (item 1) with the room types Double (rooms 101, 102) and
     /// Suite (room 201), driven by the screens' public handlers.
     /// </summary>
-    public class P021_Views : IDisposable
+    public class P004_Screens : IDisposable
     {
-        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P021_Views_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P004_Screens_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         readonly CInfoToken _Token = new CInfoToken();
         readonly CSettings _Settings = new CSettings();
         readonly CMdb _mdb;
 
-        public P021_Views()
+        public P004_Screens()
         {
             _mdb = Shared.Station(_Token, _Settings, _sDir);
 

@@ -17,13 +17,13 @@ using Xunit;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// Issue 23, items 4 to 7: the bookkeeping export of the invoices, and the exchange rates of an
+    /// The bookkeeping export of the invoices, and the exchange rates of an
     /// Israeli station (fetched from the bank pages of the outside-services stand-in, on a free
     /// loopback port, with the central-server stand-in) and their use by the reports.
     /// </summary>
-    public class P023_Rates : IDisposable
+    public class P004_Rates : IDisposable
     {
-        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P023_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P004_Rates_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         readonly CInfoToken _Token = new CInfoToken();
         readonly CMdb _mdb;
         readonly CItem _Item = new CItem { iItemId = 1, iInvoiceItemId = 1, iParentItemId = 1 };
@@ -31,7 +31,7 @@ namespace Enterprise.Tests
         CCentralServer _Central;
         COutsideServices _Outside;
 
-        public P023_Rates()
+        public P004_Rates()
         {
             _Token.sDataDir = _sDir;
             _Token.iItemId = 1;

@@ -20,13 +20,13 @@ namespace Enterprise.Tests
     /// A signed-in off-line station of Hotel Sunrise (item 1; rooms 101-103 and 201-202; clerk dana / pw1):
     /// the change of password, the found reservation, the room-names editor and a mailed page.
     /// </summary>
-    public class P024_Station : IDisposable
+    public class P004_Station : IDisposable
     {
-        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P024_Station_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P004_Station_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         readonly CSettings _Settings;
         readonly CMdb _mdb;
 
-        public P024_Station()
+        public P004_Station()
         {
             CInfoToken Token = new CInfoToken();
             Token.sDataDir = _sDir;

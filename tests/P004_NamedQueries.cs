@@ -14,13 +14,13 @@ namespace Enterprise.Tests
     /// the code uses runs with its markers replaced as its caller replaces them, and each family returns
     /// the columns its caller reads from rows the test writes.
     /// </summary>
-    public class P015_NamedQueries : IDisposable
+    public class P004_NamedQueries : IDisposable
     {
-        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P015_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P004_NamedQueries_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         readonly CInfoToken _Token = new CInfoToken();
         readonly CMdb _mdb;
 
-        public P015_NamedQueries()
+        public P004_NamedQueries()
         {
             _Token.sDataDir = _sDir;
             _Token.sQueriesDir = Shared.RepoDir("Queries");

@@ -19,15 +19,15 @@ using Xunit;
 
 namespace Enterprise.Tests
 {
-    /// <summary>Runs a P023_Payments body in a domain of its own with the stand-in's config (see P017_Runner).</summary>
-    public class P023_Runner : MarshalByRefObject
+    /// <summary>Runs a P008_Payments body in a domain of its own with the stand-in's config (see P003_StandInRunner).</summary>
+    public class P008_PaymentsRunner : MarshalByRefObject
     {
         public string Run(string sBody, string sUrl)
         {
-            P023_Payments.Url = sUrl;
+            P008_Payments.Url = sUrl;
             try
             {
-                typeof(P023_Payments).GetMethod(sBody, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                typeof(P008_Payments).GetMethod(sBody, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
                 return null;
             }
             catch (TargetInvocationException Ex)
@@ -37,18 +37,18 @@ namespace Enterprise.Tests
         }
     }
 
-    /// <summary>Card charging, an invoice's typed and chosen lines and its draft, a credit of an invoice and the cash register's receipt (issues 23, 27).</summary>
-    [Collection("P017_OutsideServices")]
-    public class P023_Payments : IDisposable
+    /// <summary>Card charging, an invoice's typed and chosen lines and its draft, a credit of an invoice and the cash register's receipt.</summary>
+    [Collection("P003_OutsideServices")]
+    public class P008_Payments : IDisposable
     {
         public static string Url;
-        readonly P017_StandIn _StandIn;
-        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P023_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly P003_StandIn _StandIn;
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P008_Payments_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         readonly CInfoToken _Token;
         readonly CMdb _mdb;
         readonly CItem _Item = new CItem { iItemId = 1, iInvoiceItemId = 1, iParentItemId = 1 };
 
-        public P023_Payments(P017_StandIn StandIn)
+        public P008_Payments(P003_StandIn StandIn)
         {
             _StandIn = StandIn;
             _Token = Token(_sDir);
@@ -72,10 +72,10 @@ namespace Enterprise.Tests
         void Run(string sBody)
         {
             var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = _StandIn.ConfigFile };
-            var domain = AppDomain.CreateDomain("P023_" + sBody, null, setup);
+            var domain = AppDomain.CreateDomain("P008_Payments_" + sBody, null, setup);
             try
             {
-                var runner = (P023_Runner)domain.CreateInstanceAndUnwrap(typeof(P023_Runner).Assembly.FullName, typeof(P023_Runner).FullName);
+                var runner = (P008_PaymentsRunner)domain.CreateInstanceAndUnwrap(typeof(P008_PaymentsRunner).Assembly.FullName, typeof(P008_PaymentsRunner).FullName);
                 string sError = runner.Run(sBody, _StandIn.Url);
                 Assert.True(sError == null, sError);
             }
@@ -90,7 +90,7 @@ namespace Enterprise.Tests
 
         static void EZCreditCharge()
         {
-            string sDir = Path.Combine(Path.GetTempPath(), "P023_Card_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            string sDir = Path.Combine(Path.GetTempPath(), "P008_Payments_Card_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             CInfoToken T = Token(sDir);
             using (CMdb mdb = Shared.LocalDb(T))
             {
@@ -183,7 +183,7 @@ namespace Enterprise.Tests
         public void Draft_OfTwoTypedLinesWithTheirItem_ShowsTheLinesAndTotal_AndStoresNothing()
         {
             frmInvoice F = OrderInvoiceWithTwoTypedLines();
-            // The draft's window is read, then closed, as a user would (issue 27).
+            // The draft's window is read, then closed, as a user would.
             string sShown = "";
             Press(F, "btDraft", f => sShown += Html(f));
             Assert.Contains("<td>Room 101</td>", sShown);

@@ -10,15 +10,15 @@ using Xunit;
 
 namespace Enterprise.Tests
 {
-    /// <summary>Issue 27, item 2: the bookkeeping export of an invoice with lines beside a receipt.</summary>
-    public class P027_Export : IDisposable
+    /// <summary>The bookkeeping export of an invoice with lines beside a receipt.</summary>
+    public class P008_BookKeepingExport : IDisposable
     {
-        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P027_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P008_BookKeepingExport_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         readonly CInfoToken _Token = new CInfoToken { iItemId = 1, iLoginItemId = 1 };
         readonly CItem _Item = new CItem { iItemId = 1, iInvoiceItemId = 1, iParentItemId = 1 };
         readonly CMdb _mdb;
 
-        public P027_Export()
+        public P008_BookKeepingExport()
         {
             _Token.sDataDir = _sDir;
             _Token.AddItem(_Item);

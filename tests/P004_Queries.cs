@@ -14,18 +14,18 @@ using Xunit;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// Issue 21: what the screens read from the named queries, the schema and the SQLite translation,
+    /// What the screens read from the named queries, the schema and the SQLite translation,
     /// on a local database made by CMdb.Upgrade4: one hotel (item 1), a room type of two rooms (101,
     /// 102). Rows that replication brings keep their dates as "yyyy-MM-dd HH:mm:ss" text.
     /// </summary>
-    public class P021_Queries : IDisposable
+    public class P004_Queries : IDisposable
     {
-        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P021_Queries_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        readonly string _sDir = Path.Combine(Path.GetTempPath(), "P004_Queries_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         readonly CInfoToken _Token = new CInfoToken();
         readonly CSettings _Settings = new CSettings();
         readonly CMdb _mdb;
 
-        public P021_Queries()
+        public P004_Queries()
         {
             _mdb = Shared.Station(_Token, _Settings, _sDir);
             Shared.Ins(_mdb, "Items", "iItemId", (short)1, "iParentItemId", (short)0, "iChainStatus", 0, "sName", "Hotel", "iItemType", (short)0);

@@ -10,7 +10,7 @@ namespace Enterprise.Tests
     /// The views shipped in 004_MidaLia/XmlXsl: every XSL compiles, transforms XML of its caller's shape and
     /// gives the element ids its form reads.
     /// </summary>
-    public class P016_Views
+    public class P004_Views
     {
         const string DataSet = "<NewDataSet><Table><iClientId>7</iClientId><sName>Dana</sName></Table><Table><iClientId>8</iClientId><sName>Tal</sName></Table></NewDataSet>";
 

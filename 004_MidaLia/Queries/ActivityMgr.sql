@@ -107,7 +107,7 @@ and ACT.dtStart < '@dtEnd' and ACT.dtEnd > '@dtStart'
 /*ForWorkersBoard and ACT.iWorkerId > 0 ForWorkersBoard*/
 ORDER BY ACT.dtStart
 ~
-/* 13 (callers sort: CStatRpts.9 appends its ORDER BY, CStatRpts.8 sorts the view) */
+/* 13 (callers sort: CStatRpts.ActivitiesByDateAndOccByDay appends its ORDER BY, CStatRpts.ActivitiesGroupedAndOcc sorts the view) */
 SELECT ACT.iItemId, A.iOrderId, A.iLineType, ACT.iAddsLineId, ACT.iIndex, ACT.iActivityItemId, ACT.iActivityId, ACT.iTreatId, ACT.iWorkerId, A.iExtraId,
 ACT.iQty, A.iQty as iAddsQty, ACT.dtStart, ACT.dtEnd, O.dtStart as dtOrderStart, O.dtEnd as dtOrderEnd, ifnull(ACT.iRoomStatus, 0) as iRoomStatus,
 ifnull(ACT.iStatus, 0) as iACT_Status, ifnull(A.iLineStatus, 0) as iAdds_LineStatus, ifnull(A.iStatus, 0) as iAdds_Status, ifnull(A.iLineStatus, 0) as iLineStatus,

@@ -635,7 +635,7 @@ namespace MidaLia
                             int iExtraId = Convert.ToInt32(r["iExtraId"]);
                             // The department and cost come from the cached extras list. An unknown
                             // extra, or a failed lookup, leaves them at 0.
-                            CExtra extra = ((CItemCashRepo)_Token.CashRipo[iRowItemId]).ExtrasList.GetExtraBy_iExtraId(iExtraId);
+                            CExtra extra = _Token.CashRipo[iRowItemId].ExtrasList.GetExtraBy_iExtraId(iExtraId);
                             if (extra != null)
                             {
                                 // For reservations, departments 2, 3 and 4 are reported as
@@ -720,7 +720,7 @@ namespace MidaLia
                             {
                                 int iExtraId = Convert.ToInt32(r["iItemInternalKey"]);
 
-                                GalvaRix.CExtra extra = ((EZdb.CItemCashRepo)_Token.CashRipo[iRowItemId]).ExtrasList.GetExtraBy_iExtraId(iExtraId);
+                                GalvaRix.CExtra extra = _Token.CashRipo[iRowItemId].ExtrasList.GetExtraBy_iExtraId(iExtraId);
                                 if (extra == null)
                                 {
                                     // Extras missing from the cache are loaded from the database

@@ -573,7 +573,7 @@ namespace MidaLia
 
                             objRpsRow.iExtraId = iExtraId;
 
-                            CItemCashRepo l_ItemCashRepo = (CItemCashRepo)_Token.CashRipo[objRpsRow.iItemId];
+                            CItemCashRepo l_ItemCashRepo = _Token.CashRipo[objRpsRow.iItemId];
                             CExtra objExtra = l_ItemCashRepo.ExtrasList.GetExtraBy_iExtraId(iExtraId);
 
                             // When the extra is not in the cached repository, it is loaded from
@@ -659,7 +659,7 @@ namespace MidaLia
                                 objRpsRow.iItemId = Convert.ToInt16(dr["iResItemId"]);
                                 objRpsRow.iExtraId = iExtraId;
 
-                                CItemCashRepo l_ItemCashRepo = (CItemCashRepo)_Token.CashRipo[objRpsRow.iItemId];
+                                CItemCashRepo l_ItemCashRepo = _Token.CashRipo[objRpsRow.iItemId];
                                 CExtra objExtra = l_ItemCashRepo.ExtrasList.GetExtraBy_iExtraId(iExtraId);
                                 if (objExtra == null)
                                 {

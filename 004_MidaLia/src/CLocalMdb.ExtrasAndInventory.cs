@@ -63,7 +63,7 @@ public static partial class CLocalMdb {
 
       int i = dv.Count;
 
-      CExtra oExtra = (_Token.CashRipo[_Token.iItemId] as CItemCashRepo).ExtrasList.GetExtraBy_iExtraId(iExtraId);
+      CExtra oExtra = _Token.CashRipo[_Token.iItemId].ExtrasList.GetExtraBy_iExtraId(iExtraId);
       // An add-on missing from the list gets an empty CExtra, so the sDesc and cCost reads below
       // do not throw on null.
       if (oExtra == null) { // after fix to iHandlingType ... make sure this is the way for removed exras
@@ -513,7 +513,7 @@ public static partial class CLocalMdb {
       tree.InitDepts();
     }
     tree.ClearExtras();
-    CExtrasList Extras = (_Token.CashRipo[iItemId] as CItemCashRepo).ExtrasList;
+    CExtrasList Extras = _Token.CashRipo[iItemId].ExtrasList;
 
     // Above is not usually needed !
     Extras.Refresh();
@@ -636,9 +636,9 @@ public static partial class CLocalMdb {
 
             // The quantity totals add iStock, while the amounts use cCost × iStock. For
             // example, cost 5 with stock 3 adds 15 to the amount.
-            iTotalQty += (Int16)count.iStock;
+            iTotalQty += count.iStock;
             cTotalAmount += Convert.ToDecimal(count.cCost * count.iStock);
-            iSubDeptQty += (Int16)count.iStock;
+            iSubDeptQty += count.iStock;
             cSubDeptAmount += Convert.ToDecimal(count.cCost * count.iStock);
           }
 
@@ -692,7 +692,7 @@ public static partial class CLocalMdb {
     ds = _mdb.ds(sQry);
 
     try {
-      CItemCashRepo ips = _Token.CashRipo[iItemId] as CItemCashRepo;
+      CItemCashRepo ips = _Token.CashRipo[iItemId];
       Dictionary<int, String> vendors = new Dictionary<int, string>();
       // Rows are edited in place. If anything throws, such as a department lookup returning null,
       // the whole result becomes null instead of a partly filled set.
@@ -702,9 +702,9 @@ public static partial class CLocalMdb {
         CExtra oExtra = ips.ExtrasList.GetExtraBy_iExtraId(iExtraId);
         if (oExtra != null) {
           row["sExtraDesc"] = oExtra.sDesc;
-          row["iDeptId"] = (oExtra as CExtra).iDeptId;
+          row["iDeptId"] = oExtra.iDeptId;
           row["iSubDeptId"] = oExtra.iSubDeptId;
-          row["sDept"] = ips.DeptsList.GetDept_ByDeptId((oExtra as CExtra).iDeptId).sDesc;
+          row["sDept"] = ips.DeptsList.GetDept_ByDeptId(oExtra.iDeptId).sDesc;
 
           int iVendorId = Convert.ToInt32(row["iVendorId"]);
           String sVendorName;

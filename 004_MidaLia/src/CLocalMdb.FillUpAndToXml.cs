@@ -884,8 +884,7 @@ namespace MidaLia
         public static string xmlRptRoomingList(EZMisc.CInfoToken _Token, EZdb.CMdb _mdb, bool bHeadOffice, Int16 iItemId, string sRpt, string sRptName,
                                                 DateTime dtStart, DateTime dtEnd)
         {
-            string sRet = "";
-            return sRet;
+            return "";
         }
 
         /// <summary>

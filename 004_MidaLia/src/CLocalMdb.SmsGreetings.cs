@@ -350,8 +350,7 @@ namespace MidaLia
         public static DataSet dsSMS_to_Send(CMdb _mdb, CInfoToken _Token, short iItemId, string sSQL, eMailType_t eCategory)
         {
 
-            DataSet ds = dsGetClientsForGreetings(_mdb, (int)iItemId, eCategory, sSQL, false, true);
-            return ds;
+            return dsGetClientsForGreetings(_mdb, (int)iItemId, eCategory, sSQL, false, true);
         }
 
         /// <summary>

@@ -558,13 +558,13 @@ namespace MidaLia
                                                 // for the missing key falls into the catch, so the
                                                 // column stays unchanged and the query repeats on
                                                 // every such row.
-                                                string sSqlxx = string.Format("select iClientId from Agents where iItemId = {0} and iAgentId = {1}", _oItemCommon.iParentItemId, iAgentId);
-                                                Int32 iClientIdxx = _mdb.ExecuteIntScalar(sSqlxx);
-                                                if (iClientIdxx > 0)
+                                                string sAgentSql = string.Format("select iClientId from Agents where iItemId = {0} and iAgentId = {1}", _oItemCommon.iParentItemId, iAgentId);
+                                                Int32 iAgentClientId = _mdb.ExecuteIntScalar(sAgentSql);
+                                                if (iAgentClientId > 0)
                                                 {
-                                                    GalvaRix.CClientLight _ClientLightxx = new GalvaRix.CClientLight(_oItemCommon.iParentItemId, new EZdb.CDBInterface(_mdb));
-                                                    _ClientLightxx.iClientId = iClientIdxx;
-                                                    _MetaData.Add(_MetaDataKey, _ClientLightxx.sFullName);
+                                                    GalvaRix.CClientLight _AgentClient = new GalvaRix.CClientLight(_oItemCommon.iParentItemId, new EZdb.CDBInterface(_mdb));
+                                                    _AgentClient.iClientId = iAgentClientId;
+                                                    _MetaData.Add(_MetaDataKey, _AgentClient.sFullName);
                                                 }
                                             }
                                             try

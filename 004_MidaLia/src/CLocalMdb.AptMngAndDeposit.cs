@@ -14,7 +14,7 @@ namespace MidaLia
     {
         public static string xmlAptMng(CInfoToken _Token, CMdb _mdb, bool bHeadOffice, Int16 iItemId, string sRpt, string sRptName, DateTime dtStart, DateTime dtEnd)
         {
-            string sPp;
+            string sSql;
             string rt = "";
             try
             {
@@ -43,14 +43,14 @@ namespace MidaLia
                 xmlele.AppendChild(xmltext);
                 xmlrows.AppendChild(xmlele);
 
-                sPp = _mdb.SQLQuery("Misc");
+                sSql = _mdb.SQLQuery("Misc");
                 // The stored query text is a list of statements separated by '~', and entry 30 is
                 // the one used here. If there are fewer entries, the exception is caught below and
                 // an empty string is returned.
-                sPp = sPp.Split('~')[30];
-                sPp = sPp.Replace("@iItemId", iItemId.ToString());
+                sSql = sSql.Split('~')[30];
+                sSql = sSql.Replace("@iItemId", iItemId.ToString());
 
-                ds = _mdb.ds(sPp);
+                ds = _mdb.ds(sSql);
 
                 DataView dv = ds.Tables[0].DefaultView;
                 // The query must return an iSort column. Rows are written in that order, not in

@@ -31,12 +31,12 @@ namespace MidaLia
             try
             {
             _mdb.bKeepConnOpen = true;
-            var cind = _mdb.GetParamLong(_Token.iItemId, "DailyRpt_Edt");
-            if (cind == null) cind = "";
-            if (cind.Length > 0)
+            var sSavedCols = _mdb.GetParamLong(_Token.iItemId, "DailyRpt_Edt");
+            if (sSavedCols == null) sSavedCols = "";
+            if (sSavedCols.Length > 0)
             {
                 ar = new MyClasses.CRptCols();
-                try { ar.FromString(cind); }
+                try { ar.FromString(sSavedCols); }
                 catch { ar = null; }
             }
             else

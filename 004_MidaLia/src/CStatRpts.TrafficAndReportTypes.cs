@@ -777,14 +777,14 @@ namespace MidaLia
 
 				foreach (var kv in dicPeriods)
 				{
-					bool bb;
+					bool bWeekend;
 					// A merged period counts as weekend or midweek by the day it starts on.
-					bb = (Convert.ToInt32(Math.Pow(2, Convert.ToInt32(kv.Value.Item1.DayOfWeek))) & iWeekendDays) > 0;
+					bWeekend = (Convert.ToInt32(Math.Pow(2, Convert.ToInt32(kv.Value.Item1.DayOfWeek))) & iWeekendDays) > 0;
 					ts = kv.Value.Item2 - kv.Value.Item1;
 					if (
 						iAll_2Weekend_3Midweek == 1 ||
-						(iAll_2Weekend_3Midweek == 2 && bb) ||
-						(iAll_2Weekend_3Midweek == 3 && !bb)
+						(iAll_2Weekend_3Midweek == 2 && bWeekend) ||
+						(iAll_2Weekend_3Midweek == 3 && !bWeekend)
 						)
 					{
 						iTotal += Convert.ToInt32(ts.TotalMinutes);

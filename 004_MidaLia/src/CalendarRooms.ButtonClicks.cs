@@ -880,7 +880,7 @@ namespace MidaLia
                                 int iRefId = Convert.ToInt32(dsDayRemarks.Tables[0].Rows[i]["iRefId"]);
 
                                 DateTime dtRemark = Convert.ToDateTime("2000-01-01");
-                                dtRemark = dtRemark.AddDays((int)iRefId);
+                                dtRemark = dtRemark.AddDays(iRefId);
                                 string sRemarks2 = dsDayRemarks.Tables[0].Rows[i]["sRemark"].ToString();
                                 oSpan = dtRemark - dtStart;
                                 // The slot is the remark's offset from the first printed day. The

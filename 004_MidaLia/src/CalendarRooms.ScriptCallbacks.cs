@@ -567,7 +567,7 @@ namespace MidaLia
                             string sRemarkClient = "";
                             try
                             {
-                                var c = Token.Cache.Clients.Get(Token.GetItem(iItemId).iParentItemId, (int)iClientId);
+                                var c = Token.Cache.Clients.Get(Token.GetItem(iItemId).iParentItemId, iClientId);
                                 sql = @"SELECT C.sFullName, C.sTel1, C.bVIP, C.sRemark FROM Clients as C inner Join Items as I on I.iParentItemId = C.iItemId WHERE I.iItemId = " +
                                     iItemId.ToString() + " and iClientId = " + iClientId.ToString();
                                 var dsClient = _mdb.ds(sql);

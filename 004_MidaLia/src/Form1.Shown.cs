@@ -995,7 +995,7 @@ namespace MidaLia
 								{
 									if (sUsrPass == _mdb.GetParam(_Settings.Token.iRealParentItemId, "UsrPwd" + siUsrId.ToString()))
 									{
-										_Settings.iCurrUserId = (short)siUsrId;
+										_Settings.iCurrUserId = siUsrId;
 										a = "select case when iPermission = 0 then 5 else iPermission end as iPermission from Users where iItemId = " + _Settings.Token.iRealParentItemId + " AND sUserName = '" + sUsrNameSql + "'";
 										_Settings.Token.eUserPermission = (eUserPermission_t)Convert.ToInt32(_mdb.ExecuteScaler(a));
 										SetPermissions();

@@ -28,8 +28,6 @@ namespace MidaLia
             /// </summary>
             private string GetNonRoomXml()
             {
-                string GetNonRoomXml;
-
                 // Both ends are inclusive. A board from the 1st to the 7th gives 7 day slots.
                 int DaysCount = _RoomCal.dtEnd.Subtract(_RoomCal.dtStart).Days + 1;
                 // Each slot stays null until a reservation starts on that day. The loops below
@@ -474,8 +472,7 @@ namespace MidaLia
                     }
                 }
 
-                GetNonRoomXml = xmlDoc.OuterXml;
-                return GetNonRoomXml;
+                return xmlDoc.OuterXml;
             }
 
 

@@ -28,7 +28,7 @@ namespace MidaLia
 		private void Form1_Shown(object sender, System.EventArgs e)
 		{
 			CLogger.LogErr("*** Form1_Shown");
-			bool ha = default;
+			bool bSilent = default;
 			string a;
 
 			CWebService s1;
@@ -537,10 +537,10 @@ namespace MidaLia
 							{
 								s1 = new CWebService(_Settings.Token);
 							}
-							int nNewVer = s1.GetPublishedVer(Convert.ToInt16(_Settings.iLang), _Settings.Token.iVer, ref ha);
+							int nNewVer = s1.GetPublishedVer(Convert.ToInt16(_Settings.iLang), _Settings.Token.iVer, ref bSilent);
 							if (nNewVer > _Settings.Token.iVer)
 							{
-								if (!ha)
+								if (!bSilent)
 								{
 									if (CMsg.Show(_Settings.Token, _mdb.Msg(115, _Settings.Token.eLang), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.OK)
 									{

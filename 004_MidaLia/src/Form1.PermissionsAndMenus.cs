@@ -503,9 +503,9 @@ namespace MidaLia {
 				while (!bLoggedIn) {
 					frm.ShowDialog(this);
 					if (frm.DialogResult == DialogResult.OK) {
-						string s1 = frm.sUserName;
+						string sUserName = frm.sUserName;
 						string sPwd = frm.sPwd;
-						if (s1 == _mdb.GetParam(_Settings.Token.iRealParentItemId, "sAdminUserName") &&
+						if (sUserName == _mdb.GetParam(_Settings.Token.iRealParentItemId, "sAdminUserName") &&
 						    sPwd == _mdb.GetParam(_Settings.Token.iRealParentItemId, "sAdminPassword")) {
 							_Settings.iCurrUserId = 0;
 							_Settings.Token.eUserPermission = eUserPermission_t.Admin;
@@ -514,20 +514,20 @@ namespace MidaLia {
 							bLoggedIn = true;
 						}
 						else {
-							string sUserNameSql = (s1 ?? string.Empty).Replace("'", "''");
-							short sh = 0;
+							string sUserNameSql = (sUserName ?? string.Empty).Replace("'", "''");
+							short iUserId = 0;
 							string sql = "select iUserId from Users where iItemId = " +
 							             _Settings.Token.iRealParentItemId.ToString() +
 							             " AND bActive = 1 and sUserName = '" + sUserNameSql + "'";
 
 							try {
-								sh = Convert.ToInt16(_mdb.ExecuteScaler(sql));
+								iUserId = Convert.ToInt16(_mdb.ExecuteScaler(sql));
 							}
 							catch { }
 
-							if (sh > 0) {
-								if (sPwd == _mdb.GetParam(_Settings.Token.iRealParentItemId, "UsrPwd" + sh.ToString())) {
-									_Settings.iCurrUserId = sh;
+							if (iUserId > 0) {
+								if (sPwd == _mdb.GetParam(_Settings.Token.iRealParentItemId, "UsrPwd" + iUserId.ToString())) {
+									_Settings.iCurrUserId = iUserId;
 									sql = "select case when iPermission = 0 then 5" +
 									      " else " +
 									      " iPermission " +
@@ -538,7 +538,7 @@ namespace MidaLia {
 										(eUserPermission_t) Convert.ToInt32(_mdb.ExecuteScaler(sql));
 									SetPermissions();
 
-									toolStripStatusLabel_Clerk.Text = _mdb.sClerkName2(_Settings.Token.Item, sh);
+									toolStripStatusLabel_Clerk.Text = _mdb.sClerkName2(_Settings.Token.Item, iUserId);
 									bLoggedIn = true;
 								}
 							}

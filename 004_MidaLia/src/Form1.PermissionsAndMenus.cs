@@ -575,32 +575,32 @@ namespace MidaLia {
 		private void changePwdToolStripMenuItem_Click(object sender, EventArgs e) {
 			var frm = new LoginUser(_Settings);
 			frm.IsChangePwd = true;
-			string s1;
-			string s2;
+			string sPwd;
+			string sPwdNew;
 			while (true) {
 				frm.ShowDialog();
 				if (frm.DialogResult != DialogResult.OK) {
 					return;
 				}
 
-				s1 = frm.sPwd;
-				s2 = frm.sPwdNew;
+				sPwd = frm.sPwd;
+				sPwdNew = frm.sPwdNew;
 				if (_Settings.iCurrUserId == 0) {
-					if (_mdb.GetParam(_Settings.Token.iParentItemId, "sAdminPassword") != s1) {
+					if (_mdb.GetParam(_Settings.Token.iParentItemId, "sAdminPassword") != sPwd) {
 						continue;
 					}
 
-					if (s2.Length <= 0) {
+					if (sPwdNew.Length <= 0) {
 						continue;
 					}
 
 					if (_Settings.eAppMode == AppMode.OnLine) {
 						CWebService ws = new CWebService(_Settings.Token);
-						ws.InsUpdItemParam(_Settings.Token.iParentItemId, "sAdminPassword", s2);
+						ws.InsUpdItemParam(_Settings.Token.iParentItemId, "sAdminPassword", sPwdNew);
 						CDoRepl.ReplOnDiferentThread(this._Settings.Token);
 					}
 					else {
-						_mdb.SetParam(_Settings.Token.iParentItemId, "sAdminPassword", s2);
+						_mdb.SetParam(_Settings.Token.iParentItemId, "sAdminPassword", sPwdNew);
 					}
 
 					logOffToolStripMenuItem_Click(sender, e);
@@ -608,7 +608,7 @@ namespace MidaLia {
 				}
 
 				if (_mdb.GetParam(_Settings.Token.iRealParentItemId, "UsrPwd" + _Settings.iCurrUserId.ToString()) ==
-				    s1 && s2.Length > 0) {
+				    sPwd && sPwdNew.Length > 0) {
 					break;
 				}
 			}
@@ -617,7 +617,7 @@ namespace MidaLia {
 			fUser.iUserId = _Settings.iCurrUserId;
 			if (_Settings.eAppMode == AppMode.OnLine) {
 				var ws = new CWebService(_Settings.Token);
-				ws.InsUpdItemParam(_Settings.Token.iRealParentItemId, "UsrPwd" + _Settings.iCurrUserId.ToString(), s2);
+				ws.InsUpdItemParam(_Settings.Token.iRealParentItemId, "UsrPwd" + _Settings.iCurrUserId.ToString(), sPwdNew);
 				ws.InsUpdUsers(
 					_Token.iRealParentItemId,
 					fUser.iUserId,
@@ -631,7 +631,7 @@ namespace MidaLia {
 				CDoRepl.ReplOnDiferentThread(this._Settings.Token);
 			}
 			else {
-				_mdb.SetParam(_Settings.Token.iRealParentItemId, "UsrPwd" + _Settings.iCurrUserId.ToString(), s2);
+				_mdb.SetParam(_Settings.Token.iRealParentItemId, "UsrPwd" + _Settings.iCurrUserId.ToString(), sPwdNew);
 				fUser.mdb = this._mdb;
 				fUser.InsUpd(_Token.iRealParentItemId);
 			}

@@ -576,7 +576,7 @@ namespace GalvaRix {
                 if (lstAdds != null && lstAdds.Count > 0) {
                     CAdd add, addN;
                     for (int i = 0; !pack_found && i < lstAdds.Count; i++) {
-                        add = (CAdd)lstAdds[i];
+                        add = lstAdds[i];
                         if (add.bIsPackageHeader) pack_found = true;
                     }
 
@@ -584,7 +584,7 @@ namespace GalvaRix {
                         ArrayList lstIndex_tmp = new ArrayList();
 
                         for (int i = 0; i < lstAdds.Count; i++) {
-                            add = (CAdd)lstAdds[i];
+                            add = lstAdds[i];
                             // :no package:
                             if (!add.bIsPackageHeader && !add.bIsPackageLine) {
                                 lstIndex_tmp.Add(i);
@@ -595,7 +595,7 @@ namespace GalvaRix {
                                     lstPackageLineIds.Add(add.iLineId);
                                     // :packages lines:
                                     for (int j = 0; j < lstAdds.Count; j++) {
-                                        addN = (CAdd)lstAdds[j];
+                                        addN = lstAdds[j];
                                         if (addN.bIsPackageLine && addN.iPackageParentLineId == add.iLineId) {
                                             lstIndex_tmp.Add(j);
                                         }
@@ -606,7 +606,7 @@ namespace GalvaRix {
                         // Collects package lines whose parent header is not in the list. Clearing
                         // their ids keeps them from being treated as package contents later.
                         for (int i = 0; i < lstAdds.Count; i++) {
-                            add = (CAdd)lstAdds[i];
+                            add = lstAdds[i];
                             if (add.bIsPackageLine && !lstPackageLineIds.Contains(add.iPackageParentLineId)) {
                                 add.iPackageId = 0; // reset
                                 add.iPackageParentLineId = 0; // reset
@@ -618,7 +618,7 @@ namespace GalvaRix {
                         List<CAdd> lstAdds2 = new List<CAdd>();
                         for (int i = 0; i < lstIndex_tmp.Count; i++) {
                             int index = Convert.ToInt32(lstIndex_tmp[i]);
-                            add = (CAdd)lstAdds[index];
+                            add = lstAdds[index];
                             lstAdds2.Add(add);
                         }
                         lstAdds = lstAdds2;
@@ -693,7 +693,7 @@ namespace GalvaRix {
                     // Branch language comes from the first room's sub item. Without rooms, or on
                     // lookup failure, it stays 0.
                     if (lstSubItems != null && lstSubItems.Count > 0) {
-                        CSubItem sIt = (CSubItem)lstSubItems[0];
+                        CSubItem sIt = lstSubItems[0];
                         iBranchLang = Convert.ToInt16(_DBInterface.dsSubItems(iItemId, sIt.iSubItemId).Tables[0].Rows[0]["iItemBranchId"]);
                     }
                 } catch { }

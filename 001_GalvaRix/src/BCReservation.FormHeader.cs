@@ -1436,7 +1436,7 @@ namespace GalvaRix
                     }
 
                     n = xmlDoc.CreateElement("iQuotationOrderId");
-                    t = xmlDoc.CreateTextNode(((int)iInitQutationOrderId).ToString());
+                    t = xmlDoc.CreateTextNode(iInitQutationOrderId.ToString());
                     n.AppendChild(t);
                     RootNode.AppendChild(n);
                 }

@@ -838,7 +838,7 @@ namespace GalvaRix
                                         BRL.cUnitPrice = SI.cUnitPrice;
                                         // The same percentage rule applies here: discount 60 on
                                         // unit price 400 shows 15.
-                                        BRL.cDiscount = SI.cUnitPrice == 0 ? 0 : (Decimal)(SI.cDiscount / SI.cUnitPrice) * 1 * 100;
+                                        BRL.cDiscount = SI.cUnitPrice == 0 ? 0 : (SI.cDiscount / SI.cUnitPrice) * 1 * 100;
                                         BRL.iQty = -998;
                                         BRL.bDiscountPercent = true;
                                     }
@@ -847,7 +847,7 @@ namespace GalvaRix
                                         BRL.cUnitPrice = SI.cUnitPrice;
                                         try
                                         {
-                                            BRL.cDiscount = SI.cUnitPrice == 0 ? 0 : (Decimal)(SI.cDiscount / SI.cUnitPrice) * 1 * 100;
+                                            BRL.cDiscount = SI.cUnitPrice == 0 ? 0 : (SI.cDiscount / SI.cUnitPrice) * 1 * 100;
                                         }
                                         catch { }
                                         BRL.bDiscountPercent = true;

@@ -343,17 +343,13 @@ namespace GalvaRix {
         private bool Fill_ResLines_GroupBy(DataSet ds
             ) {
 
-            bool bOk = true;
-
-            return bOk;
+            return true;
         }
 
         private bool Fill_ResExtras(DataSet ds
             ) {
 
-            bool bOk = true;
-
-            return bOk;
+            return true;
         }
 
         /// <summary>

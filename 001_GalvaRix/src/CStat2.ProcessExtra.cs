@@ -346,7 +346,7 @@ namespace GalvaRix
                     {
                         if (L.bPriceWithNoVat == false) ///        ==== WITH VAT ========
                         {
-                            aLine.cLina_NoCoupons = (cPriceIlsWithVat) / (1 + (((decimal)_Vat) / ((decimal)100)));
+                            aLine.cLina_NoCoupons = (cPriceIlsWithVat) / (1 + (_Vat / 100));
                         }
                         else if (L.bPriceWithNoVat == true)    //        ==== WITHOUT VAT ========
                             aLine.cLina_NoCoupons = cPriceIlsWithVat;
@@ -425,7 +425,7 @@ namespace GalvaRix
                     {
                         if (L.bPriceWithNoVat == false) //        ==== WITHOUT VAT ========
                         {
-                            aLine.cLina_CouponsOnly = cTempPriceIlsWithVat2 / (1 + (((decimal)_Vat) / ((decimal)100)));
+                            aLine.cLina_CouponsOnly = cTempPriceIlsWithVat2 / (1 + (_Vat / 100));
                         }
                         else //        ==== WITH VAT ======
                             aLine.cLina_CouponsOnly = cTempPriceIlsWithVat2 * dcDiscount / 100;
@@ -465,7 +465,7 @@ namespace GalvaRix
                     {
                         if (L.bPriceWithNoVat == false) ///        ==== WITH VAT ========
                         {
-                            aLine.cLina_NoCoupons_ForiegnCurrency = (cPriceIlsWithVat) / (1 + (((decimal)_Vat) / ((decimal)100)));
+                            aLine.cLina_NoCoupons_ForiegnCurrency = (cPriceIlsWithVat) / (1 + (_Vat / 100));
                         }
                         else if (L.bPriceWithNoVat == true)    //        ==== WITHOUT VAT ========
                             aLine.cLina_NoCoupons_ForiegnCurrency = cPriceIlsWithVat;
@@ -737,7 +737,7 @@ namespace GalvaRix
                     {
                         if (L.bPriceWithNoVat == false) ///        ==== WITH VAT ========
                         {
-                            aLine.cExtras_NoCoupons = (cPriceIlsWithVat) / (1 + (((decimal)cVat) / ((decimal)100)));
+                            aLine.cExtras_NoCoupons = (cPriceIlsWithVat) / (1 + (cVat / 100));
                         }
                         else if (L.bPriceWithNoVat == true)    //        ==== WITHOUT VAT ========
                             aLine.cExtras_NoCoupons = cPriceIlsWithVat;
@@ -775,7 +775,7 @@ namespace GalvaRix
                     {
                         if (L.bPriceWithNoVat == false) ///        ==== WITH VAT ========
                         {
-                            aLine.cExtras_CouponsOnly = (cPriceIlsWithVat) / (1 + (((decimal)cVat) / ((decimal)100)));
+                            aLine.cExtras_CouponsOnly = (cPriceIlsWithVat) / (1 + (cVat / 100));
                         }
                         else if (L.bPriceWithNoVat == true)    //        ==== WITHOUT VAT ========
                             aLine.cExtras_CouponsOnly = cPriceIlsWithVat;
@@ -826,7 +826,7 @@ namespace GalvaRix
                         {
                             if (L.bPriceWithNoVat == false) ///        ==== WITH VAT ========
                             {
-                                aLine.cExtras_PropertyOwner = (cPriceIlsWithVat) / (1 + (((decimal)cVat) / ((decimal)100)));
+                                aLine.cExtras_PropertyOwner = (cPriceIlsWithVat) / (1 + (cVat / 100));
                             }
                             else if (L.bPriceWithNoVat == true)    //        ==== WITHOUT VAT ========
                                 aLine.cExtras_PropertyOwner = cPriceIlsWithVat;

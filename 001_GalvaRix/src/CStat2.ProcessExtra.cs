@@ -384,10 +384,10 @@ namespace GalvaRix
                         {
                             Decimal cCoupValue_ToSave;
                             cCoupValue_ToSave = 0;
-                            DataSet dsss = _DBInterface.dsCouponTypes(aLine.iCouponItemId, aLine.iCouponId);
+                            DataSet dsCouponType = _DBInterface.dsCouponTypes(aLine.iCouponItemId, aLine.iCouponId);
                             try
                             {
-                                cCoupValue_ToSave = Convert.ToDecimal(dsss.Tables[0].Rows[0]["cCouponValue"]);
+                                cCoupValue_ToSave = Convert.ToDecimal(dsCouponType.Tables[0].Rows[0]["cCouponValue"]);
                             }
                             catch { }
 

@@ -288,19 +288,19 @@ namespace GalvaRix
                     dsRoomsPaid = _DBInterface.dsRoomsPaid(Item.iInvoiceItemId, Res.iItemId, Res.iOrderId);
                     DataView dvRoomsPaid = dsRoomsPaid.Tables[0].DefaultView;
 
-                    DataView dv_5 = null;
+                    DataView dvCouponLines = null;
                     try
                     {
-                        dv_5 = _DBInterface.dsResLines(Res.iItemId, Res.iOrderId, (Int16)Res.eLineType).Tables[0].DefaultView;
-                        // Only active coupon lines are checked. If the query fails, dv_5 stays
-                        // null and the loop does nothing.
-                        dv_5.RowFilter = "iLineStatus = 1 and bCoupon = 1";
+                        dvCouponLines = _DBInterface.dsResLines(Res.iItemId, Res.iOrderId, (Int16)Res.eLineType).Tables[0].DefaultView;
+                        // Only active coupon lines are checked. If the query fails, dvCouponLines
+                        // stays null and the loop does nothing.
+                        dvCouponLines.RowFilter = "iLineStatus = 1 and bCoupon = 1";
                     }
                     catch { }
 
-                    for (Int32 i = 0; dv_5 != null && i < dv_5.Count; i++)
+                    for (Int32 i = 0; dvCouponLines != null && i < dvCouponLines.Count; i++)
                     {
-                        Int32 iReservationsLineId = Convert.ToInt32(dv_5[i]["iLineId"]);
+                        Int32 iReservationsLineId = Convert.ToInt32(dvCouponLines[i]["iLineId"]);
 
                         DataView dvDetailLines = null;
 
@@ -322,19 +322,19 @@ namespace GalvaRix
                         }
                     }
 
-                    dv_5 = null;
+                    dvCouponLines = null;
 
                     try
                     {
-                        dv_5 = _DBInterface.dvReservationFormAdds(Res.iItemId, Res.eLineType, Res.iOrderId, true);
-                        dv_5.RowFilter = "bCoupon = 1";
+                        dvCouponLines = _DBInterface.dvReservationFormAdds(Res.iItemId, Res.eLineType, Res.iOrderId, true);
+                        dvCouponLines.RowFilter = "bCoupon = 1";
                     }
                     catch { }
 
                     // The same marking is applied to invoice lines that belong to coupon extras.
-                    for (Int32 i = 0; dv_5 != null && i < dv_5.Count; i++)
+                    for (Int32 i = 0; dvCouponLines != null && i < dvCouponLines.Count; i++)
                     {
-                        Int32 iReservationsLineId = Convert.ToInt32(dv_5[i]["iLineId"]);
+                        Int32 iReservationsLineId = Convert.ToInt32(dvCouponLines[i]["iLineId"]);
 
                         DataView dvDetailLines = null;
 

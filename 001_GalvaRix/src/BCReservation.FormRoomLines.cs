@@ -634,18 +634,18 @@ namespace GalvaRix
                         // A name is looked up again when the line has no alternate name or the
                         // language is not Regular. The Alternate language falls back to sName when
                         // sName_1 is empty.
-                        DataSet ds_1 = _DBInterface.dsSubItems(iItemId, SI.iSubItemId);
+                        DataSet dsSubItem = _DBInterface.dsSubItems(iItemId, SI.iSubItemId);
                         try
                         {
                             if (eLang == EldeTro.eLang_t.Heb)
                             {
-                                sSIName = ds_1.Tables[0].Rows[0]["sName"].ToString();
+                                sSIName = dsSubItem.Tables[0].Rows[0]["sName"].ToString();
                             }
                             else
                             {
-                                sSIName = ds_1.Tables[0].Rows[0]["sName_1"].ToString();
+                                sSIName = dsSubItem.Tables[0].Rows[0]["sName_1"].ToString();
                                 if (string.IsNullOrEmpty(sSIName))
-                                    sSIName = ds_1.Tables[0].Rows[0]["sName"].ToString();
+                                    sSIName = dsSubItem.Tables[0].Rows[0]["sName"].ToString();
                             }
                         }
                         catch { }

@@ -136,7 +136,7 @@ namespace GalvaRix.Invoice
                 InvLine.iQty = (Int16)(oCoupon.iQty > 0 ? oCoupon.iQty : 1);
                 InvLine.cUnitPrice = oCoupon.cValue;
                 InvLine.cAmount = oCoupon.cValue * InvLine.iQty;
-                InvLine.iCurrency = (short)this._ItemParams.iCountryCurrency;
+                InvLine.iCurrency = this._ItemParams.iCountryCurrency;
                 InvLine.cExchangeRate = 1;
                 InvLine.cVat = this._cVat;
                 InvLine.bLineNoVat = this._cVat > 0 ? false : true;

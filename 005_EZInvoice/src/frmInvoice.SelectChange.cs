@@ -795,7 +795,7 @@ namespace EZInvoice
 						ele = webBrowser1.Document.GetElementById("TendercPrice;" + iRow.ToString());
 						try
 						{
-							iTotalCharges = (decimal)(Convert.ToDecimal(ele.GetAttribute("value")));
+							iTotalCharges = Convert.ToDecimal(ele.GetAttribute("value"));
 						}
 						catch{}
 

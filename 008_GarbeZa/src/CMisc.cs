@@ -43,10 +43,10 @@ namespace GarbeZa
                 // nor written on this path.
                 if (_Token.eAppMode == AppMode.OnLine)
                 {
-                    DataSet dsxx1 = _Service.dsGeneralCheck(iItemId, "NextNumertor", sNumeratorName, eResetNumeratorPeriod.ToString());
+                    DataSet dsNextNumerator = _Service.dsGeneralCheck(iItemId, "NextNumertor", sNumeratorName, eResetNumeratorPeriod.ToString());
                     try
                     {
-                        iNumerator = Convert.ToInt32(dsxx1.Tables[0].Rows[0][0]);
+                        iNumerator = Convert.ToInt32(dsNextNumerator.Tables[0].Rows[0][0]);
                     }
                     catch { }
 
@@ -54,20 +54,20 @@ namespace GarbeZa
                     // as a failure. The request is sent at most three times in total.
                     if (iNumerator == 0)
                     {
-                        dsxx1 = _Service.dsGeneralCheck(iItemId, "NextNumertor", sNumeratorName, eResetNumeratorPeriod.ToString());
+                        dsNextNumerator = _Service.dsGeneralCheck(iItemId, "NextNumertor", sNumeratorName, eResetNumeratorPeriod.ToString());
                         try
                         {
-                            iNumerator = Convert.ToInt32(dsxx1.Tables[0].Rows[0][0]);
+                            iNumerator = Convert.ToInt32(dsNextNumerator.Tables[0].Rows[0][0]);
                         }
                         catch { }
                     }
 
                     if (iNumerator == 0)
                     {
-                        dsxx1 = _Service.dsGeneralCheck(iItemId, "NextNumertor", sNumeratorName, eResetNumeratorPeriod.ToString());
+                        dsNextNumerator = _Service.dsGeneralCheck(iItemId, "NextNumertor", sNumeratorName, eResetNumeratorPeriod.ToString());
                         try
                         {
-                            iNumerator = Convert.ToInt32(dsxx1.Tables[0].Rows[0][0]);
+                            iNumerator = Convert.ToInt32(dsNextNumerator.Tables[0].Rows[0][0]);
                         }
                         catch { }
                     }

@@ -125,7 +125,7 @@ namespace GarbeZa.Forms
                 root.AppendChild(el);
 
                 el = docXml.CreateElement("iDay");
-                text = docXml.CreateTextNode(((int)_dtDate.Day).ToString());
+                text = docXml.CreateTextNode(_dtDate.Day.ToString());
                 el.AppendChild(text);
                 root.AppendChild(el);
 
@@ -135,7 +135,7 @@ namespace GarbeZa.Forms
                 root.AppendChild(el);
 
                 el = docXml.CreateElement("iActvInterval");
-                text = docXml.CreateTextNode(((int)_iActvInterval).ToString());
+                text = docXml.CreateTextNode(_iActvInterval.ToString());
                 el.AppendChild(text);
                 root.AppendChild(el);
 

@@ -153,18 +153,18 @@ namespace GarbeZa.Forms
                   new[] { el.Id, dt.Hour + ":" + (dt.Minute.ToString().Length == 2 ? dt.Minute.ToString() : "0" + dt.Minute) , iHourMinetes(dt.Hour, dt.Minute).ToString() });
               }
               el = webBrowser1.Document.GetElementById("ddlTmStart;0");
-              int TS = 0;
+              int iTmStart = 0;
               try
               {
                 // Presets the group start time from the first row's start; if that row has no
                 // numeric value the default option stays.
-                TS = Convert.ToInt32(el.GetAttribute("value"));
+                iTmStart = Convert.ToInt32(el.GetAttribute("value"));
                 el = webBrowser1.Document.GetElementById("GroupSched_TimeStart");
-                el.SetAttribute("value", TS.ToString());
+                el.SetAttribute("value", iTmStart.ToString());
               }
               catch
               {
-                TS = 0;
+                iTmStart = 0;
               }
 
               for (int i = 0; i < _lstActivityTypes.lst.Count; i++)

@@ -214,19 +214,19 @@ namespace GarbeZa.Forms
 											// With overbooking on, up to twice the room count may
 											// be chosen, for example 10 rooms allow 20 selections.
 											// Otherwise only the current vacancy counts.
-											int q = _bOverBookingEnabled ? _SIs_Rooms.lstSubItems[iSubItem].iRooms * 2 : _SIs_Rooms.lstSubItems[iSubItem].iVacancy;
+											int iAvailable = _bOverBookingEnabled ? _SIs_Rooms.lstSubItems[iSubItem].iRooms * 2 : _SIs_Rooms.lstSubItems[iSubItem].iVacancy;
 											//Vacancy có hoặc bật chức năng OverBook
-											if (q > 0 && !IsResComplex())
+											if (iAvailable > 0 && !IsResComplex())
 											{
 												int iOccupied = 0;
 
 												// Selections already made on other lines for this
 												// room type are subtracted, so the type is offered
-												// only while q still exceeds them.
+												// only while iAvailable still exceeds them.
 												iOccupied = CountHowManySelected(iLinesCount, _SIs_Rooms.lstSubItems[iSubItem].iSubItemId, iLineIndex_Old,
 													iRoomIndex_Old,_SIs_Rooms.lstSubItems[iSubItem].bDorm);
 												//Nếu còn Vacancy (hoặc bật chức năng OverBook) hoặc Chỗ ngủ chung
-												if ( q > iOccupied)
+												if ( iAvailable > iOccupied)
 												{
 													webBrowser1.Document.InvokeScript("AddOption", new string[] { elIn.Id.ToString(),
 												_SIs_Rooms.lstSubItems[iSubItem].sName, _SIs_Rooms.lstSubItems[iSubItem].iSubItemId.ToString() });

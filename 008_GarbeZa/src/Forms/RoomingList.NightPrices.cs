@@ -485,8 +485,8 @@ namespace GarbeZa.Forms
 										if (this._RoomingList.iPriceLevel > -1)
 										{
 											string FeaturesList = "";
-											var mi = new GalvaRix.CRoomRateFactory(_DBInterface);
-											oPrice2.cPrice = mi.GetPrice_OneRoom(_Token.GetItem(_RoomingList.iItemId),
+											var oRateFactory = new GalvaRix.CRoomRateFactory(_DBInterface);
+											oPrice2.cPrice = oRateFactory.GetPrice_OneRoom(_Token.GetItem(_RoomingList.iItemId),
 												_RoomingList.bPriceWithNoVat, _RoomingList.bClientNoVat, _RoomingList.eTariffType, 0,
 												line.iSubItemId, _RoomingList.iPriceLevel, _RoomingList.iCurrency,
 												oPrice2.eBoardBase, bulk.dtStart.AddDays(j), System.Convert.ToInt16(1),

@@ -1179,20 +1179,20 @@ namespace GarbeZa.Forms
 
                     if (frmTime1.DialogResult == DialogResult.OK)
                     {
-                        string sD1; 
-                        string sD2;
+                        string sHour; 
+                        string sMinute;
 
                         // Hours and minutes are padded to two digits, e.g. 9:5 becomes "09:05".
-                        sD1 = frmTime1.dt.Hour + "";
-                        sD2 = frmTime1.dt.Minute + "";
+                        sHour = frmTime1.dt.Hour + "";
+                        sMinute = frmTime1.dt.Minute + "";
 
-                        if (sD1.Length < 2)
-                            sD1 = "0" + sD1;
+                        if (sHour.Length < 2)
+                            sHour = "0" + sHour;
 
-                        if (sD2.Length < 2)
-                            sD2 = "0" + sD2;
+                        if (sMinute.Length < 2)
+                            sMinute = "0" + sMinute;
 
-                        elCheckInTime.SetAttribute("value", sD1 + ":" + sD2);
+                        elCheckInTime.SetAttribute("value", sHour + ":" + sMinute);
 
                         // Nothing further happens when the chosen time equals the previous one.
                         if (sCheckInTime1 != elCheckInTime.GetAttribute("value"))
@@ -1227,7 +1227,7 @@ namespace GarbeZa.Forms
                                         el = webBrowser1.Document.GetElementById(sCheckInOut_Period + ";" + i);
 
                                         if (sCheckInTime1 == ((el.GetAttribute("value") == "") ? ((sId == "btCheckInTime") ? _Params.sDefault_CheckInTime : _Params.sDefault_CheckOutTime) : el.GetAttribute("value")))
-                                            el.SetAttribute("value", sD1 + ":" + sD2);
+                                            el.SetAttribute("value", sHour + ":" + sMinute);
                                     }
 
                                     i++;

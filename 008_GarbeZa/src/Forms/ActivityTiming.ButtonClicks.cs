@@ -241,23 +241,23 @@ namespace GarbeZa.Forms
 
           break;
         case "MoveToDate":
-          int l;
-          int h;
+          int iLeft;
+          int iTop;
           try
           {
             // Positions the calendar near the pointer; falls back to a fixed spot if the cursor
             // cannot be read.
             this.Cursor = new Cursor(Cursor.Current.Handle);
             var sp = Cursor.Position;
-            l = sp.X - 20;
-            h = sp.Y - 20;
+            iLeft = sp.X - 20;
+            iTop = sp.Y - 20;
           }
           catch
           {
-            l = 200;
-            h = 200;
+            iLeft = 200;
+            iTop = 200;
           }
-          frmCalendar1 frmCal = new frmCalendar1(_Token, _mdb, l, h);
+          frmCalendar1 frmCal = new frmCalendar1(_Token, _mdb, iLeft, iTop);
           frmCal.dt = _dtDate;
           // The calendar does not allow picking dates more than twelve months back.
           frmCal.MinDt = dt.Now().AddMonths(-12);

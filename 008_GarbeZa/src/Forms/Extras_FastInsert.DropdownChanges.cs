@@ -102,8 +102,7 @@ namespace GarbeZa.Forms
                             {
                                 try
                                 {
-                                    HtmlElement elem1 = elemTemp;
-                                    cUnitPrice = EZMisc.CMisc.ToDecimal(elem1.GetAttribute("value"));
+                                    cUnitPrice = EZMisc.CMisc.ToDecimal(elemTemp.GetAttribute("value"));
                                 }
                                 catch { cUnitPrice = 0; }
                             }
@@ -112,8 +111,7 @@ namespace GarbeZa.Forms
                             {
                                 try
                                 {
-                                    HtmlElement elem1 = elemTemp;
-                                    cPrice = EZMisc.CMisc.ToDecimal(elem1.GetAttribute("value"));
+                                    cPrice = EZMisc.CMisc.ToDecimal(elemTemp.GetAttribute("value"));
                                 }
                                 catch { cPrice = 0; }
                             }
@@ -122,8 +120,7 @@ namespace GarbeZa.Forms
                             {
                                 try
                                 {
-                                    HtmlElement elem1 = elemTemp;
-                                    cDiscount = EZMisc.CMisc.ToDecimal(elem1.GetAttribute("value"));
+                                    cDiscount = EZMisc.CMisc.ToDecimal(elemTemp.GetAttribute("value"));
                                 }
                                 catch { cDiscount = 0; }
                             }
@@ -132,8 +129,7 @@ namespace GarbeZa.Forms
                             {
                                 try
                                 {
-                                    HtmlElement elem1 = elemTemp;
-                                    iAdults = Convert.ToInt16(elem1.GetAttribute("value"));
+                                    iAdults = Convert.ToInt16(elemTemp.GetAttribute("value"));
                                 }
                                 catch { iAdults = 0; }
                             }
@@ -142,8 +138,7 @@ namespace GarbeZa.Forms
                             {
                                 try
                                 {
-                                    HtmlElement elem1 = elemTemp;
-                                    iChilds = Convert.ToInt16(elem1.GetAttribute("value"));
+                                    iChilds = Convert.ToInt16(elemTemp.GetAttribute("value"));
                                 }
                                 catch { iChilds = 0; }
                             }

@@ -11,7 +11,7 @@ using CalvoNix;
 namespace GarbeZa.Forms
 {
     /// <summary>
-    /// The lost piece of Extras_FastInsert: its fields, constructor, the two handlers its
+    /// The main piece of Extras_FastInsert: its fields, constructor, the two handlers its
     /// InitializeComponent (Extras_FastInsert.ChangeLevel.cs) wires, and the page helpers the other pieces
     /// call. The page is Extras_FastInsert.htm: one reservation line (index 0) and its extras rows,
     /// the same element ids as frmOrder's room lines.

@@ -272,9 +272,9 @@ namespace GarbeZa
                                             // the first empty room takes the remainder. For
                                             // example, 7 missing adults and 3 empty rooms give 2
                                             // per room, and the first room gets 7 - 2*2 = 3.
-                                            int asd = ((iAdults - i_iAdults) / cntZero);
-                                            int nn = asd;
-                                            nn = iAdults - i_iAdults - (asd * (cntZero - 1));
+                                            int iPerRoom = ((iAdults - i_iAdults) / cntZero);
+                                            int iFirstRoom = iPerRoom;
+                                            iFirstRoom = iAdults - i_iAdults - (iPerRoom * (cntZero - 1));
                                             bool bFirstChanged = false;
                                             for (int k = 0; k < iRoomsInSI; k++)
                                             {
@@ -283,12 +283,12 @@ namespace GarbeZa
                                                 {
                                                     if (!bFirstChanged)
                                                     {
-                                                        l.iAdults = Convert.ToInt16(nn);
+                                                        l.iAdults = Convert.ToInt16(iFirstRoom);
                                                         bFirstChanged = true;
                                                     }
                                                     else
                                                     {
-                                                        l.iAdults = Convert.ToInt16(asd);
+                                                        l.iAdults = Convert.ToInt16(iPerRoom);
                                                     }
                                                 }
                                             }
@@ -297,16 +297,16 @@ namespace GarbeZa
                                         {
                                             // With no empty rooms, missing adults are added one at
                                             // a time, cycling through all rooms.
-                                            int asd = (iAdults - i_iAdults);
+                                            int iRemaining = (iAdults - i_iAdults);
                                             int k = 0;
                                             int cnt = 0;
                                             // The 1000-step cap puts a hard bound on the cycling
                                             // loop.
-                                            while (asd > 0 && (++cnt) < 1000)
+                                            while (iRemaining > 0 && (++cnt) < 1000)
                                             {
                                                 l = (CSubItem)alRooms[k];
                                                 l.iAdults++;
-                                                asd--;
+                                                iRemaining--;
                                                 k++;
                                                 if (k == iRoomsInSI) k = 0;
                                             }
@@ -317,16 +317,16 @@ namespace GarbeZa
                                         // Surplus adults are taken one at a time from rooms that
                                         // still have adults, cycling through the rooms. The cap
                                         // stops the loop if no room has any adults left.
-                                        int asd = (i_iAdults - iAdults);
+                                        int iRemaining = (i_iAdults - iAdults);
                                         int k = 0;
                                         int cnt = 0;
-                                        while (asd > 0 && (++cnt) < 1000)
+                                        while (iRemaining > 0 && (++cnt) < 1000)
                                         {
                                             l = (CSubItem)alRooms[k];
                                             if (l.iAdults > 0)
                                             {
                                                 l.iAdults--;
-                                                asd--;
+                                                iRemaining--;
                                             }
                                             k++;
                                             if (k == iRoomsInSI) k = 0;
@@ -340,9 +340,9 @@ namespace GarbeZa
                                     {
                                         if (cntZero > 0)
                                         {
-                                            int asd = ((iChilds - i_iChilds) / cntZero);
-                                            int nn = asd;
-                                            nn = iChilds - i_iChilds - (asd * (cntZero - 1));
+                                            int iPerRoom = ((iChilds - i_iChilds) / cntZero);
+                                            int iFirstRoom = iPerRoom;
+                                            iFirstRoom = iChilds - i_iChilds - (iPerRoom * (cntZero - 1));
                                             bool bFirstChanged = false;
                                             for (int k = 0; k < iRoomsInSI; k++)
                                             {
@@ -351,26 +351,26 @@ namespace GarbeZa
                                                 {
                                                     if (!bFirstChanged)
                                                     {
-                                                        l.iChilds = Convert.ToInt16(nn);
+                                                        l.iChilds = Convert.ToInt16(iFirstRoom);
                                                         bFirstChanged = true;
                                                     }
                                                     else
                                                     {
-                                                        l.iChilds = Convert.ToInt16(asd);
+                                                        l.iChilds = Convert.ToInt16(iPerRoom);
                                                     }
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            int asd = (iChilds - i_iChilds);
+                                            int iRemaining = (iChilds - i_iChilds);
                                             int k = 0;
                                             int cnt = 0;
-                                            while (asd > 0 && (++cnt) < 1000)
+                                            while (iRemaining > 0 && (++cnt) < 1000)
                                             {
                                                 l = (CSubItem)alRooms[k];
                                                 l.iChilds++;
-                                                asd--;
+                                                iRemaining--;
                                                 k++;
                                                 if (k == iRoomsInSI) k = 0;
                                             }
@@ -378,16 +378,16 @@ namespace GarbeZa
                                     }
                                     else if (i_iChilds > iChilds)
                                     {
-                                        int asd = (i_iChilds - iChilds);
+                                        int iRemaining = (i_iChilds - iChilds);
                                         int k = 0;
                                         int cnt = 0;
-                                        while (asd > 0 && (++cnt) < 1000)
+                                        while (iRemaining > 0 && (++cnt) < 1000)
                                         {
                                             l = (CSubItem)alRooms[k];
                                             if (l.iChilds > 0)
                                             {
                                                 l.iChilds--;
-                                                asd--;
+                                                iRemaining--;
                                             }
                                             k++;
                                             if (k == iRoomsInSI) k = 0;
@@ -398,9 +398,9 @@ namespace GarbeZa
                                     {
                                         if (cntZero > 0)
                                         {
-                                            int asd = ((iInfants - i_iInfants) / cntZero);
-                                            int nn = asd;
-                                            nn = iInfants - i_iInfants - (asd * (cntZero - 1));
+                                            int iPerRoom = ((iInfants - i_iInfants) / cntZero);
+                                            int iFirstRoom = iPerRoom;
+                                            iFirstRoom = iInfants - i_iInfants - (iPerRoom * (cntZero - 1));
                                             bool bFirstChanged = false;
                                             for (int k = 0; k < iRoomsInSI; k++)
                                             {
@@ -409,26 +409,26 @@ namespace GarbeZa
                                                 {
                                                     if (!bFirstChanged)
                                                     {
-                                                        l.iInfants = Convert.ToInt16(nn);
+                                                        l.iInfants = Convert.ToInt16(iFirstRoom);
                                                         bFirstChanged = true;
                                                     }
                                                     else
                                                     {
-                                                        l.iInfants = Convert.ToInt16(asd);
+                                                        l.iInfants = Convert.ToInt16(iPerRoom);
                                                     }
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            int asd = (iInfants - i_iInfants);
+                                            int iRemaining = (iInfants - i_iInfants);
                                             int k = 0;
                                             int cnt = 0;
-                                            while (asd > 0 && (++cnt) < 1000)
+                                            while (iRemaining > 0 && (++cnt) < 1000)
                                             {
                                                 l = (CSubItem)alRooms[k];
                                                 l.iInfants++;
-                                                asd--;
+                                                iRemaining--;
                                                 k++;
                                                 if (k == iRoomsInSI) k = 0;
                                             }
@@ -436,16 +436,16 @@ namespace GarbeZa
                                     }
                                     else if (i_iInfants > iInfants)
                                     {
-                                        int asd = (i_iInfants - iInfants);
+                                        int iRemaining = (i_iInfants - iInfants);
                                         int k = 0;
                                         int cnt = 0;
-                                        while (asd > 0 && (++cnt) < 1000)
+                                        while (iRemaining > 0 && (++cnt) < 1000)
                                         {
                                             l = (CSubItem)alRooms[k];
                                             if (l.iInfants > 0)
                                             {
                                                 l.iInfants--;
-                                                asd--;
+                                                iRemaining--;
                                             }
                                             k++;
                                             if (k == iRoomsInSI) k = 0;

@@ -37,12 +37,11 @@ namespace GarbeZa
                     // The script receives 1 for Quick mode and 0 for any other mode; both values
                     // are passed as strings.
                     num = (_Params.frmResMode == FormResMode_t.Quick) ? 1 : 0;
-                    var vs = "SubItem_AddRow";
                     var parameters = new object[] { i.ToString(), num.ToString() };
 
                     // The script row has to exist before the regular-reservation markup is
                     // injected and before any element lookup below.
-                    webBrowser1.Document.InvokeScript(vs, parameters);
+                    webBrowser1.Document.InvokeScript("SubItem_AddRow", parameters);
 
 
                     string sHtml = _sRegularResInnerHtml;
@@ -126,27 +125,15 @@ namespace GarbeZa
 
                 #region RoomStatus
                 var ddlRoomStatus = webBrowser1.Document.GetElementById("ddlRoomStatus;" + i.ToString());
-                var fn2 = webBrowser1.Document;
-                var ps = "AddOption";
                 // Four fixed statuses go first, with values 0, 5, 8 and 9. Statuses read from the
                 // RoomStatus table for the parent item are added after them.
-                var pn = new[] { ddlRoomStatus.Id.ToString(), _Token.Dictionary.Translate("Status", _Token.eLang) + " - " + _Token.Dictionary.Translate("reserved", _Token.eLang), "0" };
-                fn2.InvokeScript(ps, pn);
+                webBrowser1.Document.InvokeScript("AddOption", new[] { ddlRoomStatus.Id.ToString(), _Token.Dictionary.Translate("Status", _Token.eLang) + " - " + _Token.Dictionary.Translate("reserved", _Token.eLang), "0" });
 
-                var fn = webBrowser1.Document;
-                var ws = "AddOption";
-                var wn = new[] { ddlRoomStatus.Id.ToString(), _Token.Dictionary.Translate("confirmed", _Token.eLang), "5" };
-                fn.InvokeScript(ws, wn);
+                webBrowser1.Document.InvokeScript("AddOption", new[] { ddlRoomStatus.Id.ToString(), _Token.Dictionary.Translate("confirmed", _Token.eLang), "5" });
 
-                var fnm = webBrowser1.Document;
-                var wsm = "AddOption";
-                var wnm = new[] { ddlRoomStatus.Id.ToString(), _Token.Dictionary.Translate("CheckedIn", _Token.eLang), "8" };
-                fnm.InvokeScript(wsm, wnm);
+                webBrowser1.Document.InvokeScript("AddOption", new[] { ddlRoomStatus.Id.ToString(), _Token.Dictionary.Translate("CheckedIn", _Token.eLang), "8" });
 
-                var fnx = webBrowser1.Document;
-                var wsx = "AddOption";
-                var wnx = new[] { ddlRoomStatus.Id.ToString(), _Token.Dictionary.Translate("CheckedOut", _Token.eLang), "9" };
-                fnx.InvokeScript(wsx, wnx);
+                webBrowser1.Document.InvokeScript("AddOption", new[] { ddlRoomStatus.Id.ToString(), _Token.Dictionary.Translate("CheckedOut", _Token.eLang), "9" });
 
                 //RoomStatus
                 string sSql = "select iStatusId, sDesc from RoomStatus where iItemId = " + _Params.ResItem.iParentItemId.ToString();
@@ -156,11 +143,7 @@ namespace GarbeZa
                 for (int j = 0; j < ds.Tables[0].Rows.Count; j++)
                 {
 
-                    var fn3 = webBrowser1.Document;
-                    var ps3 = "AddOption";
-                    var pn3 = new[] { ddlRoomStatus.Id.ToString(), ds.Tables[0].Rows[j]["sDesc"].ToString(), ds.Tables[0].Rows[j]["iStatusId"].ToString() };
-
-                    fn3.InvokeScript(ps3, pn3);
+                    webBrowser1.Document.InvokeScript("AddOption", new[] { ddlRoomStatus.Id.ToString(), ds.Tables[0].Rows[j]["sDesc"].ToString(), ds.Tables[0].Rows[j]["iStatusId"].ToString() });
                 }
 
 
@@ -196,10 +179,7 @@ namespace GarbeZa
                             var tdtblResLineDates = webBrowser1.Document.GetElementById("tdtblResLineDates;" + i.ToString());
                             tdtblResLineDates.InnerHtml = "";
                             var trtblResLineDates = webBrowser1.Document.GetElementById("trtblResLineDates;" + i.ToString());
-                            var fn1 = webBrowser1.Document;
-                            var vs1 = "Hide";
-                            var parameters1 = new object[] { trtblResLineDates.Id };
-                            fn1.InvokeScript(vs1, parameters1);
+                            webBrowser1.Document.InvokeScript("Hide", new object[] { trtblResLineDates.Id });
                         }
 
                     }
@@ -234,12 +214,9 @@ namespace GarbeZa
                         ddlSubItems.SetAttribute("name","NeedFill");  
                     }
                 }
-                var fn6 = webBrowser1.Document;
-                var vs6 = "AddOption";
                 // Option value "0" is the "Choose Room Type" placeholder. The value is reset to it
                 // once the list is filled.
-                var parameters6 = new object[] { ddlSubItems.Id.ToString(), _Token.Dictionary.Translate("Choose Room Type", _Token.eLang), "0" };
-                fn6.InvokeScript(vs6, parameters6);
+                webBrowser1.Document.InvokeScript("AddOption", new object[] { ddlSubItems.Id.ToString(), _Token.Dictionary.Translate("Choose Room Type", _Token.eLang), "0" });
 
 
                 for (int j = 0; j < _Params.SIs_Rooms.lstSubItems.Count; j++)
@@ -249,11 +226,7 @@ namespace GarbeZa
                     if (SubItem.iVacancy > 0)
                     {
 
-                        var fn4 = webBrowser1.Document;
-                        var ps4 = "AddOption";
-                        var pn4 = new[] { ddlSubItems.Id.ToString(), SubItem.sName, SubItem.iSubItemId.ToString() };
-
-                        fn4.InvokeScript(ps4, pn4);
+                        webBrowser1.Document.InvokeScript("AddOption", new[] { ddlSubItems.Id.ToString(), SubItem.sName, SubItem.iSubItemId.ToString() });
 
                     }
 
@@ -305,18 +278,12 @@ namespace GarbeZa
                     if (tdlblbBlock != null)
                     {
                         
-                        var fn5 = webBrowser1.Document;
-                        var vs5 = "Show";
-                        var parameters5 = new object[] { tdlblbBlock.Id };
-                        fn5.InvokeScript(vs5, parameters5);
+                        webBrowser1.Document.InvokeScript("Show", new object[] { tdlblbBlock.Id });
                     }
                     var tdbBlock = webBrowser1.Document.GetElementById("tdbBlock;" + i.ToString());
                     if (tdbBlock != null)
                     {
-                        var fn5 = webBrowser1.Document;
-                        var vs5 = "Show";
-                        var parameters5 = new object[] { tdbBlock.Id};
-                        fn5.InvokeScript(vs5, parameters5);
+                        webBrowser1.Document.InvokeScript("Show", new object[] { tdbBlock.Id});
                     }
                 }
                 #endregion
@@ -326,18 +293,12 @@ namespace GarbeZa
                     var tdlblbtNightsPrice = webBrowser1.Document.GetElementById("tdlblbtNightsPrice;" + i.ToString());
                     if (tdlblbtNightsPrice != null)
                     {
-                        var fn5 = webBrowser1.Document;
-                        var vs5 = "Show";
-                        var parameters5 = new object[] { tdlblbtNightsPrice.Id };
-                        fn5.InvokeScript(vs5, parameters5);
+                        webBrowser1.Document.InvokeScript("Show", new object[] { tdlblbtNightsPrice.Id });
                     }
                     var tdbtNightsPrice = webBrowser1.Document.GetElementById("tdbtNightsPrice;" + i.ToString());
                     if (tdbtNightsPrice != null)
                     {
-                        var fn5 = webBrowser1.Document;
-                        var vs5 = "Show";
-                        var parameters5 = new object[] { tdbtNightsPrice.Id };
-                        fn5.InvokeScript(vs5, parameters5);
+                        webBrowser1.Document.InvokeScript("Show", new object[] { tdbtNightsPrice.Id });
                     }
                 }
                 #endregion
@@ -349,26 +310,17 @@ namespace GarbeZa
                     var btMealsPlan = webBrowser1.Document.GetElementById("btMealsPlan;" + i.ToString());
                     if (btMealsPlan != null)
                     {
-                        var fn5 = webBrowser1.Document;
-                        var vs5 = "Show";
-                        var parameters5 = new object[] { btMealsPlan.Id };
-                        fn5.InvokeScript(vs5, parameters5);
+                        webBrowser1.Document.InvokeScript("Show", new object[] { btMealsPlan.Id });
                     }
                     var ddliBoardBase1 = webBrowser1.Document.GetElementById("ddliBoardBase;" + i.ToString());
                     if (ddliBoardBase1 != null)
                     {
-                        var fn5 = webBrowser1.Document;
-                        var vs5 = "Show";
-                        var parameters5 = new object[] { ddliBoardBase1.Id };
-                        fn5.InvokeScript(vs5, parameters5);
+                        webBrowser1.Document.InvokeScript("Show", new object[] { ddliBoardBase1.Id });
                     }
                     var btSeats = webBrowser1.Document.GetElementById("btSeats;" + i.ToString());
                     if (btSeats != null)
                     {
-                        var fn5 = webBrowser1.Document;
-                        var vs5 = "Show";
-                        var parameters5 = new object[] { btSeats.Id };
-                        fn5.InvokeScript(vs5, parameters5);
+                        webBrowser1.Document.InvokeScript("Show", new object[] { btSeats.Id });
                     }
                 }
                 #endregion
@@ -388,10 +340,7 @@ namespace GarbeZa
         /// </summary>
         public void SubItems_DelRow(int iResLineId)
         {
-            var fn = webBrowser1.Document;
-            var vs = "SubItem_DelSpecificRow";
-            var parameters = new object[] { ((int)_Params.frmResMode).ToString(), iResLineId.ToString() };
-            fn.InvokeScript(vs, parameters);
+            webBrowser1.Document.InvokeScript("SubItem_DelSpecificRow", new object[] { ((int)_Params.frmResMode).ToString(), iResLineId.ToString() });
             
         }
 
@@ -713,11 +662,7 @@ namespace GarbeZa
                         if (iOwnerId > 0)
                         {
 
-                            var fn3 = webBrowser1.Document;
-                            var ps3 = "AddOption";
-                            var pn3 = new[] { el.Id.ToString(), _Token.Dictionary.Translate("Choose", _Token.eLang), "0" };
-
-                            fn3.InvokeScript(ps3, pn3);
+                            webBrowser1.Document.InvokeScript("AddOption", new[] { el.Id.ToString(), _Token.Dictionary.Translate("Choose", _Token.eLang), "0" });
                             CSubItem SubItem = _Params.SIs_Rooms.GetSubItem(iOwnerId);
                             // A room is offered only when it is vacant and no other line has
                             // already selected it for the same room type.
@@ -725,12 +670,8 @@ namespace GarbeZa
                                 if (((CRoom)SubItem.lstRooms[j]).bVacancy && !IsAlreadySelected(SubItem.iSubItemId, ((CRoom)SubItem.lstRooms[j]).iRoomId, iRow))
                                 {
 
-                                    var fn4 = webBrowser1.Document;
-                                    var ps4 = "AddOption";
-                                    var pn4 = new[] { el.Id.ToString(), ((CRoom)SubItem.lstRooms[j]).sRoomName.ToString(),
-((CRoom)SubItem.lstRooms[j]).iRoomId.ToString() };
-
-                                    fn4.InvokeScript(ps4, pn4);
+                                    webBrowser1.Document.InvokeScript("AddOption", new[] { el.Id.ToString(), ((CRoom)SubItem.lstRooms[j]).sRoomName.ToString(),
+((CRoom)SubItem.lstRooms[j]).iRoomId.ToString() });
 
 
                                     dtRoom.Rows.Add(new object[] { ((CRoom)SubItem.lstRooms[j]).iRoomId
@@ -740,11 +681,7 @@ namespace GarbeZa
                             }
                         else
                         {
-                            var fn4 = webBrowser1.Document;
-                            var ps4 = "AddOption";
-                            var pn4 = new[] { el.Id.ToString(), "", "0" };
-
-                            fn4.InvokeScript(ps4, pn4);
+                            webBrowser1.Document.InvokeScript("AddOption", new[] { el.Id.ToString(), "", "0" });
                         }
 
                         try

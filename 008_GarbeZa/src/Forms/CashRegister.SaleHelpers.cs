@@ -464,7 +464,7 @@ namespace GarbeZa.Forms
                 Line.dtEnd = Line.dtStart.AddMinutes(Extra.iActivityDefaultDuiration);
             else
                 Line.dtEnd = Line.dtStart.AddHours(1);
-            Line.iQty = Convert.ToInt16(iQty);
+            Line.iQty = iQty;
             Line.iReservationsLineId = 0;
             Activities.lst.Add(Line);
 

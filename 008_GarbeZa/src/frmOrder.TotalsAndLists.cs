@@ -680,7 +680,7 @@ namespace GarbeZa
                             for (int i = 0; (ds != null && ds.Tables.Count > 0 && i < ds.Tables[0].Rows.Count); i++)
                             {
                                 row = ds.Tables[0].Rows[i];
-                                webBrowser1.Document.InvokeScript("AddOption", new[] { "ddlClerks", row["sFullName"].ToString(), (row["iUserId"]).ToString().ToString() });
+                                webBrowser1.Document.InvokeScript("AddOption", new[] { "ddlClerks", row["sFullName"].ToString(), row["iUserId"].ToString() });
                             }
 
                             if (ClerkLock == eClerkFieldLock_t.NotLocked)
@@ -762,7 +762,7 @@ namespace GarbeZa
                         for (int i = 0; (ds3 != null && ds3.Tables.Count > 0 && i < ds3.Tables[0].Rows.Count); i++)
                         {
                             row3 = ds3.Tables[0].Rows[i];
-                            webBrowser1.Document.InvokeScript("AddOption", new[] { "ddlSalesSegment", row3["sDesc"].ToString(), (row3["iStatusId"]).ToString().ToString() });
+                            webBrowser1.Document.InvokeScript("AddOption", new[] { "ddlSalesSegment", row3["sDesc"].ToString(), row3["iStatusId"].ToString() });
                         }
                     }
                 }

@@ -285,8 +285,8 @@ namespace GarbeZa
                                 iMaxCurrency = Convert.ToInt16(dsRes.Tables[0].Rows[i]["iMaxCurrency"]);
 
                                 // The foreign columns and bShow_Forign are shown only when the
-                                // foreign total differs from the local one, the same test as at
-                                // line 169.
+                                // foreign total differs from the local one, the same test as at the
+                                // top of this loop.
                                 bAddCurrency = Convert.ToDecimal(dsRes.Tables[0].Rows[i]["cIHInvoices"]) != Convert.ToDecimal(dsRes.Tables[0].Rows[i]["cIHInvoices_Forign"]);
 
                                 oXMLNode = oXMLDoc.CreateElement("bShow_Forign");
@@ -470,7 +470,7 @@ namespace GarbeZa
                                 // previous row. Rows must come sorted by expense, or one expense
                                 // appears in several groups. The starting value 0 means an expense
                                 // with id 0 as the first row gets no group, and XML_Expense is
-                                // null at line 408.
+                                // still null when the row is appended below.
                                 if (Convert.ToInt16(dr["iExpenseId"]) != iExpenseId)
                                 {
                                     XML_Expense = _XMLDoc.CreateElement("Expense");
@@ -595,7 +595,7 @@ namespace GarbeZa
                         if (dsX != null)
                         {
                             DataView dvData = dsX.Tables[0].DefaultView;
-                            // The sort order must match the grouping test at line 526. Rows of one
+                            // The sort order must match the grouping test below. Rows of one
                             // sub-item and room must be adjacent, or the same room is split into
                             // several Room elements.
                             dvData.Sort = "iItemId, iSubItemId, iRoomId, iLineId";
@@ -628,8 +628,8 @@ namespace GarbeZa
                                     xRooms.Append("<iSubItemId>" + drv["iSubItemId"].ToString() + "</iSubItemId>");
                                     xRooms.Append("<iRoomId>" + drv["iRoomId"].ToString() + "</iRoomId>");
                                     // Only '&' is escaped in these hand-built names. A '<' in a
-                                    // name would still break the XML. The final replace at line
-                                    // 2097 turns any doubled escape back into "&amp;".
+                                    // name would still break the XML. The final replace at the end
+                                    // of xmlInvoiceRpt turns any doubled escape back into "&amp;".
                                     xRooms.Append("<sSubItemName>" + drv["sSubItemName"].ToString().Replace("&", "&amp;") + "</sSubItemName>");
                                     xRooms.Append("<sRoomName>" + drv["sRoomName"].ToString().Replace("&", "&amp;") + "</sRoomName>");
 
@@ -1140,7 +1140,7 @@ namespace GarbeZa
 
                         // This widens the pay-on-checkout condition so that it is always true. The
                         // match is literal, like the line above, and must run before
-                        // @bPayOnCheckOut is replaced at line 999, or the text will no longer be
+                        // @bPayOnCheckOut is replaced further down, or the text will no longer be
                         // found.
                         sSQL = sSQL.Replace("(@bPayOnCheckOut = 1", "(1 = 1) OR (@bPayOnCheckOut = 1");
 
@@ -1532,7 +1532,7 @@ namespace GarbeZa
                                     // An Owner block is closed only when the next owner starts.
                                     // The closing totals are written into the previous oOwnerNode
                                     // before it is replaced. The last owner has no next item, so
-                                    // its totals are written after the loop, at line 1519.
+                                    // its totals are written after the loop.
                                     if (iOwnerId != item.Value.iOwnerId)
                                     {
                                         if (iOwnerId > -1)
@@ -1698,8 +1698,8 @@ namespace GarbeZa
                                         oXMLNode = oNewXml.CreateElement("cPrice_ForeignCurency");
                                         // This is the local amount divided by the rate. With the
                                         // rate at 1000 and cOrder + cAdds at 3500, the foreign
-                                        // price is 3.5. The rate is never zero here, because of
-                                        // the check at line 1092.
+                                        // price is 3.5. The rate is never zero here, because a zero
+                                        // rate was set to 1 when the rows were read.
                                         oXmlText = oNewXml.CreateTextNode(((item.Value.cOrder + item.Value.cAdds) / item.Value.cExchangeRate).ToString());
                                         oXMLNode.AppendChild(oXmlText);
                                         oTableElement.AppendChild(oXMLNode);
@@ -1824,8 +1824,8 @@ namespace GarbeZa
                             }
                             catch (Exception ex)
                             {
-                                // An error here is only logged. sXml keeps whatever it had, which
-                                // is empty unless the build reached line 1590.
+                                // An error here is only logged. sXml is set only by the last
+                                // statement of the try, so it stays empty.
                                 CLogger.LogErr("CData.RptOrdersPayments.1", ex);
                             }
                         }

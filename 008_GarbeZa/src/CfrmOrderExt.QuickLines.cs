@@ -104,7 +104,7 @@ namespace GarbeZa
                                     dtStart = Convert.ToDateTime(h.GetAttribute("value"));
                                     h = this.webBrowser1.Document.GetElementById("tbsdtEnd_QuickComplex;" + i.ToString());
                                     // The form's end date is the check-out day, so one day is
-                                    // taken off to get the last night, which matches line 89.
+                                    // taken off to get the last night, as in the default dtEnd above.
                                     dtEnd = Convert.ToDateTime(h.GetAttribute("value")).AddDays(-1);
                                 }
 

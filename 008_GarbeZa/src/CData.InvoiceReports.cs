@@ -589,8 +589,8 @@ namespace GarbeZa
 
                         dsX = _mdb.ds(sSQL);
 
+                        Int16 j_iRoomId = -1;
                         Int16 j_iSubItemId = -1;
-                        Int16 j_iItemId = -1;
 
                         if (dsX != null)
                         {
@@ -605,21 +605,20 @@ namespace GarbeZa
                                 DataRowView drv = dvData[i];
 
                                 Int16 iSubItemId;
-                                Int16 iItemId_1;
+                                Int16 iRoomId;
 
                                 iSubItemId = Convert.ToInt16(drv["iSubItemId"]);
-                                iItemId_1 = Convert.ToInt16(drv["iRoomId"]);
+                                iRoomId = Convert.ToInt16(drv["iRoomId"]);
 
-                                // Note the crossed naming: j_iSubItemId holds the last room id and
-                                // j_iItemId holds the last sub-item id. A new Room element starts
-                                // when either one changes from the previous row, which relies on
-                                // the sort set on dvData.
-                                if (iItemId_1 != j_iSubItemId || iSubItemId != j_iItemId)
+                                // j_iRoomId and j_iSubItemId hold the previous row's room and
+                                // sub-item. A new Room element starts when either one changes from
+                                // the previous row, which relies on the sort set on dvData.
+                                if (iRoomId != j_iRoomId || iSubItemId != j_iSubItemId)
                                 {
                                     // Both trackers start at -1, so the first row opens a Room
                                     // without closing one. Each later change closes the previous
                                     // Room first.
-                                    if (j_iSubItemId >= 0 || j_iItemId >= 0)
+                                    if (j_iRoomId >= 0 || j_iSubItemId >= 0)
                                         xRooms.Append("</Room>");
 
                                     xRooms.Append("<Room>");
@@ -634,8 +633,8 @@ namespace GarbeZa
                                     xRooms.Append("<sRoomName>" + drv["sRoomName"].ToString().Replace("&", "&amp;") + "</sRoomName>");
 
 
-                                    j_iSubItemId = iItemId_1;
-                                    j_iItemId = iSubItemId;
+                                    j_iRoomId = iRoomId;
+                                    j_iSubItemId = iSubItemId;
                                 }
 
                                 xRooms.Append("<Table>");

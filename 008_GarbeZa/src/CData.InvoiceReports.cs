@@ -200,7 +200,7 @@ namespace GarbeZa
 
                         dv = dsInvoices.Tables[0].DefaultView;
 
-                        decimal cForeignTotalSum = 0;
+                        decimal cTotalIHReciepts = 0;
                         Int16 iMinCurrency;
                         Int16 iMaxCurrency;
                         bool bAddCurrency;
@@ -318,9 +318,9 @@ namespace GarbeZa
 
                                 try { cDebit = Convert.ToDecimal(dsRes.Tables[0].Rows[i]["cIHReciepts"]); }
                                 catch { cDebit = 0; };
-                                // This sum is named as foreign, but it adds the local cIHReciepts.
-                                // It becomes cTotalIHReciepts below.
-                                cForeignTotalSum += cDebit;
+                                // The local cIHReciepts are summed for the cTotalIHReciepts element
+                                // below.
+                                cTotalIHReciepts += cDebit;
 
                                 oXMLNode = oXMLDoc.CreateElement("cIHReciepts");
                                 oXmlText = oXMLDoc.CreateTextNode(cDebit.ToString("N0"));
@@ -360,7 +360,7 @@ namespace GarbeZa
                         oDataSetElement.AppendChild(oXMLNode);
 
                         oXMLNode = oXMLDoc.CreateElement("cTotalIHReciepts");
-                        oXmlText = oXMLDoc.CreateTextNode(cForeignTotalSum.ToString("N0"));
+                        oXmlText = oXMLDoc.CreateTextNode(cTotalIHReciepts.ToString("N0"));
                         oXMLNode.AppendChild(oXmlText);
                         oDataSetElement.AppendChild(oXMLNode);
 

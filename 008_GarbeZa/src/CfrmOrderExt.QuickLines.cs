@@ -773,7 +773,7 @@ namespace GarbeZa
                                             {
                                                 // The number of lines added so far is the position
                                                 // of this line in the "~"-separated seat list.
-                                                int sii = _Params.NewRes.lstSubItems.Count;
+                                                int iLinePosition = _Params.NewRes.lstSubItems.Count;
                                                 s = h.GetAttribute("sSeats");
                                                 if (s == null) s = "";
                                                 // If the seat button was not changed, seats are
@@ -796,18 +796,18 @@ namespace GarbeZa
                                                 {
                                                     if (s.Contains("~") || s.Length > 0)
                                                     {
-                                                        string[] ss = s.Split(Convert.ToChar("~"));
+                                                        string[] aSeats = s.Split(Convert.ToChar("~"));
                                                         try
                                                         {
-                                                            if (sii < ss.Length)
+                                                            if (iLinePosition < aSeats.Length)
                                                             {
                                                                 // When the seat list is shorter than the line count,
                                                                 // the first entry is used.
-                                                                l.sSeats = ss[sii];
+                                                                l.sSeats = aSeats[iLinePosition];
                                                             }
                                                             else
                                                             {
-                                                                l.sSeats = ss[0];
+                                                                l.sSeats = aSeats[0];
                                                             }
                                                             // Seats equal to the booking-level seats are not
                                                             // repeated on the line.
@@ -841,7 +841,7 @@ namespace GarbeZa
                                                         // the same position marks the line and the booking
                                                         // as minor changes. A level already set higher is
                                                         // kept.
-                                                        if (_Params.PrevRes != null && sii < _Params.PrevRes.iRooms && sii < _Params.PrevRes.lstSubItems.Count && l.sSeats != _Params.PrevRes.lstSubItems[sii].sSeats)
+                                                        if (_Params.PrevRes != null && iLinePosition < _Params.PrevRes.iRooms && iLinePosition < _Params.PrevRes.lstSubItems.Count && l.sSeats != _Params.PrevRes.lstSubItems[iLinePosition].sSeats)
                                                         {
                                                             if (l.iChangeLevel == 0)
                                                             {

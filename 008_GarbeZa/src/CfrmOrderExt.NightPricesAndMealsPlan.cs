@@ -14,7 +14,7 @@ namespace GarbeZa
     {
         public void btNightPrice_Click(string sId, int iIndex, WebBrowser webBrowser1, frmOrder _frmOrder, Forms.Extras_FastInsert _frmExtras_FastInsert)
         {
-            HtmlElement btText;
+            HtmlElement el;
 
             int iSubItemId;
             string sText = "";
@@ -27,44 +27,44 @@ namespace GarbeZa
             // the button.
             if (_Params.eTariffType == EldeTro.eTariffType_t.Reg || _Params.eTariffType == EldeTro.eTariffType_t.Daily || _Params.eTariffType == EldeTro.eTariffType_t.PersonPerNight)
             {
-                btText = webBrowser1.Document.GetElementById("ddlSubItems;" + iIndex.ToString());
-                iSubItemId = Convert.ToInt32(btText.GetAttribute("value"));
+                el = webBrowser1.Document.GetElementById("ddlSubItems;" + iIndex.ToString());
+                iSubItemId = Convert.ToInt32(el.GetAttribute("value"));
 
                 // Single-line screens have no indexed date fields, so the shared tbsDate and
                 // tbdtEnd fields are used as a fallback.
-                btText = this.webBrowser1.Document.GetElementById("tbsdtStart;" + iIndex.ToString());
-                if (btText == null)
+                el = this.webBrowser1.Document.GetElementById("tbsdtStart;" + iIndex.ToString());
+                if (el == null)
                 {
-                    btText = this.webBrowser1.Document.GetElementById("tbsDate");
+                    el = this.webBrowser1.Document.GetElementById("tbsDate");
                 }
-                dDateStart = Convert.ToDateTime(btText.GetAttribute("value"));
+                dDateStart = Convert.ToDateTime(el.GetAttribute("value"));
 
-                btText = this.webBrowser1.Document.GetElementById("tbsdtEnd;" + iIndex.ToString());
-                if (btText == null)
+                el = this.webBrowser1.Document.GetElementById("tbsdtEnd;" + iIndex.ToString());
+                if (el == null)
                 {
-                    btText = this.webBrowser1.Document.GetElementById("tbdtEnd");
+                    el = this.webBrowser1.Document.GetElementById("tbdtEnd");
                 }
-                dDateEnd = Convert.ToDateTime(btText.GetAttribute("value"));
+                dDateEnd = Convert.ToDateTime(el.GetAttribute("value"));
 
                 // The stay length counts whole nights, so the end date itself is not charged. A
                 // stay from the 1st to the 4th is 3 nights.
                 iDays = Convert.ToInt16((dDateEnd - dDateStart).Days);
 
-                btText = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
-                iAdults = Convert.ToInt16(btText.GetAttribute("value"));
+                el = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
+                iAdults = Convert.ToInt16(el.GetAttribute("value"));
 
-                btText = this.webBrowser1.Document.GetElementById("ddlChilds;" + iIndex.ToString());
-                iChilds = Convert.ToInt16(btText.GetAttribute("value"));
+                el = this.webBrowser1.Document.GetElementById("ddlChilds;" + iIndex.ToString());
+                iChilds = Convert.ToInt16(el.GetAttribute("value"));
 
-                btText = this.webBrowser1.Document.GetElementById("ddlInfants;" + iIndex.ToString());
-                iInfants = Convert.ToInt16(btText.GetAttribute("value"));
+                el = this.webBrowser1.Document.GetElementById("ddlInfants;" + iIndex.ToString());
+                iInfants = Convert.ToInt16(el.GetAttribute("value"));
 
-                btText = this.webBrowser1.Document.GetElementById("cPrice;" + iIndex.ToString());
+                el = this.webBrowser1.Document.GetElementById("cPrice;" + iIndex.ToString());
                 // An empty or non-numeric price field counts as zero instead of aborting the
                 // dialog.
                 try
                 {
-                    cPrice = Convert.ToDecimal(btText.GetAttribute("value"));
+                    cPrice = Convert.ToDecimal(el.GetAttribute("value"));
                 }
                 catch
                 {
@@ -73,8 +73,8 @@ namespace GarbeZa
 
                 try
                 {
-                    btText = this.webBrowser1.Document.GetElementById("cUnitPrice;" + iIndex.ToString());
-                    cUnitPrice = Convert.ToDecimal(btText.GetAttribute("value"));
+                    el = this.webBrowser1.Document.GetElementById("cUnitPrice;" + iIndex.ToString());
+                    cUnitPrice = Convert.ToDecimal(el.GetAttribute("value"));
                 }
                 catch
                 {
@@ -84,20 +84,20 @@ namespace GarbeZa
                 // kept.
                 try
                 {
-                    btText = this.webBrowser1.Document.GetElementById("ddliBoardBase;" + iIndex.ToString());
-                    eBoardBase = (EldeTro.eBoardBase_t)Convert.ToInt32(btText.GetAttribute("value"));
+                    el = this.webBrowser1.Document.GetElementById("ddliBoardBase;" + iIndex.ToString());
+                    eBoardBase = (EldeTro.eBoardBase_t)Convert.ToInt32(el.GetAttribute("value"));
                 }
                 catch { }
 
-                btText = this.webBrowser1.Document.GetElementById("btSeats;" + iIndex.ToString());
-                string sSeats = btText == null ? "" : btText.GetAttribute("sSeats");
+                el = this.webBrowser1.Document.GetElementById("btSeats;" + iIndex.ToString());
+                string sSeats = el == null ? "" : el.GetAttribute("sSeats");
 
                 // Seats are taken from the row button first, then from the shared button, and end
                 // as an empty string, never null.
                 if (string.IsNullOrEmpty(sSeats)) 
                 {
-                    btText = this.webBrowser1.Document.GetElementById("btSeats");
-                    sSeats = btText == null ? "" : btText.GetAttribute("sSeats");
+                    el = this.webBrowser1.Document.GetElementById("btSeats");
+                    sSeats = el == null ? "" : el.GetAttribute("sSeats");
                 }
 
                 if (string.IsNullOrEmpty(sSeats))
@@ -105,8 +105,8 @@ namespace GarbeZa
                     sSeats = "";
                 }
 
-                btText = this.webBrowser1.Document.GetElementById(sId);
-                sText = btText.GetAttribute("value");
+                el = this.webBrowser1.Document.GetElementById(sId);
+                sText = el.GetAttribute("value");
 
                 // Without a selected sub item there is no rate to price, so nothing is shown.
                 if (iSubItemId > 0)
@@ -179,12 +179,12 @@ namespace GarbeZa
 
                             if (Nights.lst.Count > 0)
                             {
-                                btText = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
+                                el = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
                                 // Guest counts are pushed onto each night only while the adults
                                 // drop-down is enabled. It is disabled when the nights carry
                                 // differing guest counts, and those per-night counts must then be
                                 // kept.
-                                if (btText.GetAttribute("disabled") == false.ToString())
+                                if (el.GetAttribute("disabled") == false.ToString())
                                 {
                                     for (int j = 0; j < Nights.lst.Count; j++)
                                     {
@@ -335,17 +335,17 @@ namespace GarbeZa
                         EldeTro.CResNightPriceList Nig = new EldeTro.CResNightPriceList(new CDBInterface(_mdb, _Service));
                         Nig.FromString(sText);
 
-                        btText = this.webBrowser1.Document.GetElementById(sId);
-                        btText.SetAttribute("value", sText);
+                        el = this.webBrowser1.Document.GetElementById(sId);
+                        el.SetAttribute("value", sText);
 
                         // The orange icon marks a line that has its own per-night prices. Retry
                         // restores the plain icon.
-                        btText.SetAttribute("src", btText.GetAttribute("src").Replace("btMore.png", "btMoreOrange.png"));
+                        el.SetAttribute("src", el.GetAttribute("src").Replace("btMore.png", "btMoreOrange.png"));
 
                         try
                         {
-                            btText = this.webBrowser1.Document.GetElementById("cPrice;" + iIndex.ToString());
-                            cPrice = Convert.ToDecimal(btText.GetAttribute("value"));
+                            el = this.webBrowser1.Document.GetElementById("cPrice;" + iIndex.ToString());
+                            cPrice = Convert.ToDecimal(el.GetAttribute("value"));
                         }
                         catch
                         {
@@ -354,8 +354,8 @@ namespace GarbeZa
 
                         try
                         {
-                            btText = this.webBrowser1.Document.GetElementById("cUnitPrice;" + iIndex.ToString());
-                            cUnitPrice = Convert.ToDecimal(btText.GetAttribute("value"));
+                            el = this.webBrowser1.Document.GetElementById("cUnitPrice;" + iIndex.ToString());
+                            cUnitPrice = Convert.ToDecimal(el.GetAttribute("value"));
                         }
                         catch
                         {
@@ -377,22 +377,22 @@ namespace GarbeZa
                             // the drop-downs are unlocked.
                             if (!Nig.bAllSamePersons)
                             {
-                                btText = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
-                                btText.SetAttribute("disabled", "disabled");
+                                el = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
+                                el.SetAttribute("disabled", "disabled");
 
-                                btText = this.webBrowser1.Document.GetElementById("ddlChilds;" + iIndex.ToString());
-                                btText.SetAttribute("disabled", "disabled");
+                                el = this.webBrowser1.Document.GetElementById("ddlChilds;" + iIndex.ToString());
+                                el.SetAttribute("disabled", "disabled");
 
-                                btText = this.webBrowser1.Document.GetElementById("ddlInfants;" + iIndex.ToString());
-                                btText.SetAttribute("disabled", "disabled");
+                                el = this.webBrowser1.Document.GetElementById("ddlInfants;" + iIndex.ToString());
+                                el.SetAttribute("disabled", "disabled");
 
                                 // A per-night total that differs from the unit price is written to
                                 // the locked unit price field, formatted with two decimals.
                                 if (cUnitPrice != Nig.cPrice)
                                 {
-                                    btText = this.webBrowser1.Document.GetElementById("cUnitPrice;" + iIndex.ToString());
-                                    btText.SetAttribute("disabled", "disabled");
-                                    btText.SetAttribute("value", Nig.cPrice.ToString("N2"));
+                                    el = this.webBrowser1.Document.GetElementById("cUnitPrice;" + iIndex.ToString());
+                                    el.SetAttribute("disabled", "disabled");
+                                    el.SetAttribute("value", Nig.cPrice.ToString("N2"));
                                 }
                             }
                             else
@@ -401,23 +401,23 @@ namespace GarbeZa
                                 // for every one of them.
                                 EldeTro.CResNightPrice Night = Nig.lst[0];
 
-                                btText = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
-                                btText.SetAttribute("value", Night.iAdults.ToString());
-                                btText.SetAttribute("disabled", "");
+                                el = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
+                                el.SetAttribute("value", Night.iAdults.ToString());
+                                el.SetAttribute("disabled", "");
 
-                                btText = this.webBrowser1.Document.GetElementById("ddlChilds;" + iIndex.ToString());
-                                btText.SetAttribute("value", Night.iChilds.ToString());
-                                btText.SetAttribute("disabled", "");
+                                el = this.webBrowser1.Document.GetElementById("ddlChilds;" + iIndex.ToString());
+                                el.SetAttribute("value", Night.iChilds.ToString());
+                                el.SetAttribute("disabled", "");
 
-                                btText = this.webBrowser1.Document.GetElementById("ddlInfants;" + iIndex.ToString());
-                                btText.SetAttribute("value", Night.iInfants.ToString());
-                                btText.SetAttribute("disabled", "");
+                                el = this.webBrowser1.Document.GetElementById("ddlInfants;" + iIndex.ToString());
+                                el.SetAttribute("value", Night.iInfants.ToString());
+                                el.SetAttribute("disabled", "");
 
                                 if (cUnitPrice != Nig.cPrice)
                                 {
-                                    btText = this.webBrowser1.Document.GetElementById("cUnitPrice;" + iIndex.ToString());
-                                    btText.SetAttribute("disabled", "disabled");
-                                    btText.SetAttribute("value", Nig.cPrice.ToString("N2"));
+                                    el = this.webBrowser1.Document.GetElementById("cUnitPrice;" + iIndex.ToString());
+                                    el.SetAttribute("disabled", "disabled");
+                                    el.SetAttribute("value", Nig.cPrice.ToString("N2"));
                                 }
                             }
                         }
@@ -425,54 +425,54 @@ namespace GarbeZa
                         {
                             if (!Nig.bAllSamePersons)
                             {
-                                btText = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
-                                btText.SetAttribute("disabled", "disabled");
+                                el = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
+                                el.SetAttribute("disabled", "disabled");
 
-                                btText = this.webBrowser1.Document.GetElementById("ddlChilds;" + iIndex.ToString());
-                                btText.SetAttribute("disabled", "disabled");
+                                el = this.webBrowser1.Document.GetElementById("ddlChilds;" + iIndex.ToString());
+                                el.SetAttribute("disabled", "disabled");
 
-                                btText = this.webBrowser1.Document.GetElementById("ddlInfants;" + iIndex.ToString());
-                                btText.SetAttribute("disabled", "disabled");
+                                el = this.webBrowser1.Document.GetElementById("ddlInfants;" + iIndex.ToString());
+                                el.SetAttribute("disabled", "disabled");
                             }
                             else
                             {
                                 EldeTro.CResNightPrice Night = Nig.lst[0];
 
-                                btText = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
-                                btText.SetAttribute("value", Night.iAdults.ToString());
-                                btText.SetAttribute("disabled", "");
+                                el = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
+                                el.SetAttribute("value", Night.iAdults.ToString());
+                                el.SetAttribute("disabled", "");
 
-                                btText = this.webBrowser1.Document.GetElementById("ddlChilds;" + iIndex.ToString());
-                                btText.SetAttribute("value", Night.iChilds.ToString());
-                                btText.SetAttribute("disabled", "");
+                                el = this.webBrowser1.Document.GetElementById("ddlChilds;" + iIndex.ToString());
+                                el.SetAttribute("value", Night.iChilds.ToString());
+                                el.SetAttribute("disabled", "");
 
-                                btText = this.webBrowser1.Document.GetElementById("ddlInfants;" + iIndex.ToString());
-                                btText.SetAttribute("value", Night.iInfants.ToString());
-                                btText.SetAttribute("disabled", "");
+                                el = this.webBrowser1.Document.GetElementById("ddlInfants;" + iIndex.ToString());
+                                el.SetAttribute("value", Night.iInfants.ToString());
+                                el.SetAttribute("disabled", "");
                             }
                         }
                     }
                     else if (_frmResNightsPrice.DialogResult == DialogResult.Retry)
                     {
-                        btText = this.webBrowser1.Document.GetElementById(sId);
-                        btText.SetAttribute("value", sText);
+                        el = this.webBrowser1.Document.GetElementById(sId);
+                        el.SetAttribute("value", sText);
 
-                        btText.SetAttribute("src", btText.GetAttribute("src").Replace("btMoreOrange.png", "btMore.png"));
-                        btText = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
+                        el.SetAttribute("src", el.GetAttribute("src").Replace("btMoreOrange.png", "btMore.png"));
+                        el = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
 
-                        btText.SetAttribute("disabled", "");
-                        btText = this.webBrowser1.Document.GetElementById("ddlChilds;" + iIndex.ToString());
+                        el.SetAttribute("disabled", "");
+                        el = this.webBrowser1.Document.GetElementById("ddlChilds;" + iIndex.ToString());
 
-                        btText.SetAttribute("disabled", "");
-                        btText = this.webBrowser1.Document.GetElementById("ddlInfants;" + iIndex.ToString());
+                        el.SetAttribute("disabled", "");
+                        el = this.webBrowser1.Document.GetElementById("ddlInfants;" + iIndex.ToString());
 
-                        btText.SetAttribute("disabled", "");
+                        el.SetAttribute("disabled", "");
 
-                        btText = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
+                        el = this.webBrowser1.Document.GetElementById("ddlAdults;" + iIndex.ToString());
                         if (_frmOrder != null)
-                            _frmOrder.ddl_Change(btText.Id);
+                            _frmOrder.ddl_Change(el.Id);
                         else
-                            _frmExtras_FastInsert.ddl_Change(btText.Id);
+                            _frmExtras_FastInsert.ddl_Change(el.Id);
                     }
                 }
             }
@@ -613,12 +613,12 @@ namespace GarbeZa
         {
             get
             {
-                HtmlElement btText = webBrowser1.Document.GetElementById("tbsdtStart;" + btMealsPlan_iIndex.ToString());
-                if (btText == null)
+                HtmlElement el = webBrowser1.Document.GetElementById("tbsdtStart;" + btMealsPlan_iIndex.ToString());
+                if (el == null)
                 {
-                    btText = webBrowser1.Document.GetElementById("tbsDate");
+                    el = webBrowser1.Document.GetElementById("tbsDate");
                 }
-                return Convert.ToDateTime(btText.GetAttribute("value"));
+                return Convert.ToDateTime(el.GetAttribute("value"));
             }
         }
 
@@ -626,12 +626,12 @@ namespace GarbeZa
         {
             get
             {
-                HtmlElement btText = webBrowser1.Document.GetElementById("tbsdtEnd;" + btMealsPlan_iIndex.ToString());
-                if (btText == null)
+                HtmlElement el = webBrowser1.Document.GetElementById("tbsdtEnd;" + btMealsPlan_iIndex.ToString());
+                if (el == null)
                 {
-                    btText = webBrowser1.Document.GetElementById("tbdtEnd");
+                    el = webBrowser1.Document.GetElementById("tbdtEnd");
                 }
-                return Convert.ToDateTime(btText.GetAttribute("value"));
+                return Convert.ToDateTime(el.GetAttribute("value"));
             }
         }
 
@@ -680,12 +680,12 @@ namespace GarbeZa
         public EldeTro.eBoardBase_t RoomBoard(EldeTro.eBoardBase_t Board)
         {
             Board = this.Board;
-            HtmlElement btText = btMealsPlan_webBrowser.Document.GetElementById("ddliBoardBase;" + btMealsPlan_iIndex.ToString());
-            if (btText != null)
+            HtmlElement el = btMealsPlan_webBrowser.Document.GetElementById("ddliBoardBase;" + btMealsPlan_iIndex.ToString());
+            if (el != null)
             {
                 try
                 {
-                    Board = (EldeTro.eBoardBase_t)Convert.ToInt32(btText.GetAttribute("value"));
+                    Board = (EldeTro.eBoardBase_t)Convert.ToInt32(el.GetAttribute("value"));
                 }
                 catch { }
             }

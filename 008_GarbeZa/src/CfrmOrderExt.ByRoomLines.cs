@@ -349,10 +349,10 @@ namespace GarbeZa{
 					// and the room stays 0.
 					if (SubItem.iRoomId == 0 & bPropertyManagement) {
 						string sSql = "select min(iRoomId), max(iRoomId) from tblSIRoomsNames where iSubItemId = " + SubItem.iSubItemId;
-						DataSet dsRoo = _mdb.ds(sSql);
+						DataSet dsRooms = _mdb.ds(sSql);
 						try {
-							if (Convert.ToInt16(dsRoo.Tables[0].Rows[0][0]) == Convert.ToInt16(dsRoo.Tables[0].Rows[0][1])) {
-								SubItem.iRoomId = Convert.ToInt16(dsRoo.Tables[0].Rows[0][0]);
+							if (Convert.ToInt16(dsRooms.Tables[0].Rows[0][0]) == Convert.ToInt16(dsRooms.Tables[0].Rows[0][1])) {
+								SubItem.iRoomId = Convert.ToInt16(dsRooms.Tables[0].Rows[0][0]);
 							}
 						} catch (Exception ex) {
 							SubItem.iRoomId = 0;

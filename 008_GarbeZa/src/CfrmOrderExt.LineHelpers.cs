@@ -167,7 +167,7 @@ namespace GarbeZa
             HtmlElement el;
             int iSItem;
             short iAdults, iChilds, iInfants, iQty;
-            System.Decimal iTotalCost = 0;
+            System.Decimal cTotalCost = 0;
             string sErrText = string.Empty;
             #endregion
 
@@ -203,7 +203,7 @@ namespace GarbeZa
                 dtCheckOut = Convert.ToDateTime(dtCheckOut.ToShortDateString());
 
                 // Get Total Price
-                iTotalCost = CalcSIFullPrice(
+                cTotalCost = CalcSIFullPrice(
                     _Params.bPriceWithNoVat,
                     _Params.Client.bNoVat,
                     iSItem,
@@ -223,7 +223,7 @@ namespace GarbeZa
                 // gives nothing, the price is scaled from the price already on the page.
                 if (_Params.eTariffType == eTariffType_t.PerHour)
                 {
-                    if (iTotalCost == 0)
+                    if (cTotalCost == 0)
                     {
                         // Get Price with iUnitQty = 1 
                         int iUnitQty = 1, iTempAmount = 1;
@@ -234,13 +234,13 @@ namespace GarbeZa
                         try { iTempAmount = Convert.ToInt32(_webBrowser1.Document.GetElementById("ddlSubItemQty_QuickComplex;" + i.ToString() + ";" + iLineIndex.ToString()).GetAttribute("value")); }
                         catch { }
 
-                        try { iTotalCost = Convert.ToDecimal(_webBrowser1.Document.GetElementById("cPrice_QuickComplex;" + i.ToString() + ";" + iLineIndex.ToString()).GetAttribute("cValue")); }
+                        try { cTotalCost = Convert.ToDecimal(_webBrowser1.Document.GetElementById("cPrice_QuickComplex;" + i.ToString() + ";" + iLineIndex.ToString()).GetAttribute("cValue")); }
                         catch { }
 
                         // Rescales the shown price to the chosen amount. For example, cValue 100
                         // with iValue 2 and value 3 gives 3*100/2 = 150. A zero iUnitQty would
                         // throw DivideByZeroException.
-                        iTotalCost = (iTempAmount * iTotalCost) / iUnitQty;
+                        cTotalCost = (iTempAmount * cTotalCost) / iUnitQty;
                     }
 
                     decimal cDiscount = 0;
@@ -248,45 +248,45 @@ namespace GarbeZa
                     catch { cDiscount = 0; }
 
                     _webBrowser1.Document.GetElementById("cUnitPrice_QuickComplex;" + i.ToString() + ";" + iLineIndex.ToString())
-                        .SetAttribute("value", iTotalCost > 0 ? iTotalCost.ToString("N2") : "");
+                        .SetAttribute("value", cTotalCost > 0 ? cTotalCost.ToString("N2") : "");
 
                     // A price with the discount at or below zero is written as blank rather than 0
                     // or a negative number.
                     _webBrowser1.Document.GetElementById("cPrice_QuickComplex;" + i.ToString() + ";" + iLineIndex.ToString())
-                        .SetAttribute("value", iTotalCost - cDiscount > 0 ? (iTotalCost - cDiscount).ToString("N2") : "");
+                        .SetAttribute("value", cTotalCost - cDiscount > 0 ? (cTotalCost - cDiscount).ToString("N2") : "");
                     return;
                 }
 
                 // The unit price typed on the page, which may differ from the price list.
-                decimal iCustomPrice = 0;
+                decimal cCustomPrice = 0;
                 el = _webBrowser1.Document.GetElementById("cUnitPrice_QuickComplex;" + i.ToString() + ";" + iLineIndex.ToString());
-                try { iCustomPrice = Convert.ToDecimal(el.GetAttribute("value")); }
+                try { cCustomPrice = Convert.ToDecimal(el.GetAttribute("value")); }
                 catch { }
 
                 // With no list price, the typed price is kept, reformatted as N2.
-                if (iCustomPrice > 0 && iTotalCost == 0)
+                if (cCustomPrice > 0 && cTotalCost == 0)
                 {
-                    el.SetAttribute("value", iCustomPrice.ToString("N2"));
+                    el.SetAttribute("value", cCustomPrice.ToString("N2"));
                     return;
                 }
 
-                if (iCustomPrice == 0 && iTotalCost > 0)
+                if (cCustomPrice == 0 && cTotalCost > 0)
                 {
-                    el.SetAttribute("value", iTotalCost.ToString("N2"));
+                    el.SetAttribute("value", cTotalCost.ToString("N2"));
                     return;
                 }
 
-                if (iTotalCost != iCustomPrice)
+                if (cTotalCost != cCustomPrice)
                 {
                     bool bSetprice = false;
 
                     // In add mode with an empty typed price, the list price is taken without
                     // asking. In other modes a typed price that differs leads to the decision
                     // below.
-                    if (_Params.frmMode == FormMode_t.InsertMode || iCustomPrice > 0)
+                    if (_Params.frmMode == FormMode_t.InsertMode || cCustomPrice > 0)
                     {
                         int eRes;
-                        if (iCustomPrice == 0)
+                        if (cCustomPrice == 0)
                         {
                             eRes = 1;
                         }
@@ -342,12 +342,12 @@ namespace GarbeZa
 
                     if (bSetprice)
                     {
-                        el.SetAttribute("value", iTotalCost.ToString("N2"));
+                        el.SetAttribute("value", cTotalCost.ToString("N2"));
                         return;
                     }
                     else
                     {
-                        el.SetAttribute("value", iCustomPrice.ToString("N2"));
+                        el.SetAttribute("value", cCustomPrice.ToString("N2"));
                     }
                 }
             }

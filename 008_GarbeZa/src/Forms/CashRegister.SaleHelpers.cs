@@ -280,11 +280,11 @@ namespace GarbeZa.Forms
                 if (info != null)
                 {
                     bool bSignatureExist = false;
-                    string t_sCreditCard = string.Format("select sCCard from Orders where iItemId = {0} and iOrderId = {1} and iLineType = 0", info.iItemId, info.iOrderId);
+                    string sCreditCardSql = string.Format("select sCCard from Orders where iItemId = {0} and iOrderId = {1} and iLineType = 0", info.iItemId, info.iOrderId);
                     string sCreditCard = "";
                     // A failed or empty lookup is treated as "no card on the order", which sends
                     // the check to the saved-cards list instead.
-                    try { sCreditCard = _mdb.ExecuteScaler(t_sCreditCard); }
+                    try { sCreditCard = _mdb.ExecuteScaler(sCreditCardSql); }
                     catch { }
                     if (sCreditCard == null)
                         sCreditCard = "";

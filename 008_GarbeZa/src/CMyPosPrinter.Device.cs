@@ -142,10 +142,7 @@ namespace GarbeZa
             array.SetValue(List[i], i);
           }
 
-          var Dimensions = (string[])array;
-
-        
-          return Dimensions;
+          return (string[])array;
 
         } // GetDeviceList
 

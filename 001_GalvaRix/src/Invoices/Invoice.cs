@@ -444,7 +444,7 @@ namespace GalvaRix.Invoices
                     }
                     catch
                     {
-                        eInvoiceType = (eInvoiceType_t)0;
+                        eInvoiceType = eInvoiceType_t.Invoice;
                     }
 
 
@@ -859,7 +859,7 @@ namespace GalvaRix.Invoices
                     }
                     catch
                     {
-                        eInvoiceType = (eInvoiceType_t)0;
+                        eInvoiceType = eInvoiceType_t.Invoice;
                     }
 
                     short iHPIndex = 0;

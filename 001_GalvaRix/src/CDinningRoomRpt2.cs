@@ -3444,7 +3444,7 @@ namespace GalvaRix
             {
                 CtblRemarkLine oRemarkLine = new CtblRemarkLine(_DBInterface);
                 oRemarkLine.iItemId = iItemId;
-                oRemarkLine.etblTextRefType = (EldeTro.etblTextRefType_t)21;
+                oRemarkLine.etblTextRefType = EldeTro.etblTextRefType_t.ResKitchenRemark;
                 oRemarkLine.iRefId = iOrderId;
                 oRemarkLine.LoadFromDB();
                 return oRemarkLine.sRemark;

@@ -536,7 +536,7 @@ namespace GarbeZa.Forms
                                         {
                                             #region fill only the vacant services options
 
-                                            if (dsVacancy.Tables[0].Rows[iRow]["iVacancy"].ToString().ToString() == "1")
+                                            if (dsVacancy.Tables[0].Rows[iRow]["iVacancy"].ToString() == "1")
                                                 webBrowser1.Document.InvokeScript("AddOption", new[] { eDDL.Id, dsVacancy.Tables[0].Rows[iRow]["sName"].ToString(), dsVacancy.Tables[0].Rows[iRow]["iWorkerId"].ToString() });
 
                                             #endregion
@@ -564,7 +564,7 @@ namespace GarbeZa.Forms
                                         {
                                             #region fill only the vacant services options
 
-                                            if (dsVacancy.Tables[0].Rows[iRow]["iVacancy"].ToString().ToString() == "1")
+                                            if (dsVacancy.Tables[0].Rows[iRow]["iVacancy"].ToString() == "1")
                                                 webBrowser1.Document.InvokeScript("AddOption", new[] { eDDL.Id, dsVacancy.Tables[0].Rows[iRow]["sName"].ToString(), dsVacancy.Tables[0].Rows[iRow]["iWorkerId"].ToString() });
 
                                             #endregion
@@ -593,7 +593,7 @@ namespace GarbeZa.Forms
                                         {
                                             #region fill only the vacant services options
 
-                                            if (dsVacancy.Tables[0].Rows[iRow]["iVacancy"].ToString().ToString() == "1")
+                                            if (dsVacancy.Tables[0].Rows[iRow]["iVacancy"].ToString() == "1")
                                                 webBrowser1.Document.InvokeScript("AddOption", new[] { eDDL.Id, dsVacancy.Tables[0].Rows[iRow]["sName"].ToString(), dsVacancy.Tables[0].Rows[iRow]["iWorkerId"].ToString() });
 
                                             #endregion

@@ -445,8 +445,8 @@ namespace MidaLia.MyClasses
                     {
                         // For foreign currency, the net amount is converted using the exchange
                         // rates found on this order's invoices instead of the row rate.
-                        decimal iSumAgentPrice = 0;
-                        decimal iSumAgentPrice_LocalValues = 0;
+                        decimal cSumAgentPrice = 0;
+                        decimal cSumAgentPrice_LocalValues = 0;
                         sSql = String.Format("select IH.iInvoiceInternalKey, IH.iInvoiceType, IL.cAmount, IL.cExchangeRate, IL.iCurrency, IL.iRefType, IL.iRefId from InvoiceHeader as IH " +
                                 "inner join InvoiceLines as IL on IH.iItemId = IL.iItemId and IH.iInvoiceInternalKey = IL.iInvoiceInternalKey where " +
                                 "IH.iItemId = {0} and IH.iInvoiceType <= 3 and IH.iResItemId = {1} and IH.iOrderId = {2} ", _Token.GetItem(RptLine.iItemId).iInvoiceItemId, RptLine.iItemId, RptLine.iOrderId);
@@ -491,15 +491,15 @@ namespace MidaLia.MyClasses
                                         }
                                     }
                                 }
-                                var iExRate_Cache = Decimal.One;
+                                var cExRate_Line = Decimal.One;
                                 if (iRefType_Temp == 1)
                                     if (iCountLinesInRpt_Cache == 1 || iRefId_Temp == RptLine.iReservationLineId)
                                     {
-                                        decimal iSumOrderValue = Convert.ToDecimal(InvoiceType_Temp == 3 ? -1 : 1) * Convert.ToDecimal(dr_Temp["cAmount"]);
-                                        iExRate_Cache = Convert.ToDecimal(dr_Temp["cExchangeRate"]);
-                                        iSumAgentPrice_LocalValues = iSumAgentPrice_LocalValues + (iSumOrderValue * iExRate_Cache);
-                                        iSumAgentPrice = iSumAgentPrice + iSumOrderValue;
-                                        lst_NonLocalAgentPrices.Add(new KeyValuePair<decimal, decimal>(iSumOrderValue, iExRate_Cache));
+                                        decimal cLineAmount = Convert.ToDecimal(InvoiceType_Temp == 3 ? -1 : 1) * Convert.ToDecimal(dr_Temp["cAmount"]);
+                                        cExRate_Line = Convert.ToDecimal(dr_Temp["cExchangeRate"]);
+                                        cSumAgentPrice_LocalValues = cSumAgentPrice_LocalValues + (cLineAmount * cExRate_Line);
+                                        cSumAgentPrice = cSumAgentPrice + cLineAmount;
+                                        lst_NonLocalAgentPrices.Add(new KeyValuePair<decimal, decimal>(cLineAmount, cExRate_Line));
                                     }
                                 // This flag is always true at this point, so the fallback below
                                 // always uses cExRate_NonLocal.
@@ -507,9 +507,9 @@ namespace MidaLia.MyClasses
 
                                 // The first rate other than 1 seeds the minimum. After that, the
                                 // lowest rate seen on either invoice lines or tenders wins.
-                                if (!bAlreadySavedNonLocalCurrExRate && iExRate_Cache != Decimal.One)
+                                if (!bAlreadySavedNonLocalCurrExRate && cExRate_Line != Decimal.One)
                                 {
-                                    cExRate_NonLocal = iExRate_Cache;
+                                    cExRate_NonLocal = cExRate_Line;
                                     bAlreadySavedNonLocalCurrExRate = true;
                                 }
 
@@ -540,27 +540,27 @@ namespace MidaLia.MyClasses
                         // When the invoiced foreign amount covers the net price, the net price is
                         // converted at the amount-weighted average rate. For example, 300 at 3.5
                         // and 100 at 3.7 give 1420 / 400 = 3.55.
-                        if (iSumAgentPrice > Decimal.Zero && (cPrice - cAgent <= iSumAgentPrice) && lst_NonLocalAgentPrices.Count>0)
+                        if (cSumAgentPrice > Decimal.Zero && (cPrice - cAgent <= cSumAgentPrice) && lst_NonLocalAgentPrices.Count>0)
                         {
-                            decimal iMulRatio = 0;
-                            decimal iCountObjects = 0;
+                            decimal cWeightedRateSum = 0;
+                            decimal cAmountSum = 0;
                             foreach (var keyValuePair_Temp in lst_NonLocalAgentPrices)
                             {
-                                iMulRatio = iMulRatio + keyValuePair_Temp.Key * keyValuePair_Temp.Value;
-                                iCountObjects = iCountObjects + keyValuePair_Temp.Key;
+                                cWeightedRateSum = cWeightedRateSum + keyValuePair_Temp.Key * keyValuePair_Temp.Value;
+                                cAmountSum = cAmountSum + keyValuePair_Temp.Key;
                             }
                             // The divisor is the sum of the amounts, and this sum is positive here
-                            // because iSumAgentPrice > 0 was checked above.
-                            var iFinalAverageAgentEx_rate = iMulRatio / iCountObjects;
-                            cAgent_AllLine = (cPrice - cAgent) * iFinalAverageAgentEx_rate;
+                            // because cSumAgentPrice > 0 was checked above.
+                            var cAverageAgentExRate = cWeightedRateSum / cAmountSum;
+                            cAgent_AllLine = (cPrice - cAgent) * cAverageAgentExRate;
                         }
                         else
                         {
                             // Otherwise, the invoiced part keeps its invoice rates, and the
                             // uninvoiced rest is converted at the lowest non-local rate found. For
                             // example, 1440 + 3.5 × (900 − 400) = 3190.
-                            cAgent_AllLine = iSumAgentPrice_LocalValues;
-                            cAgent_AllLine += (bFoundRelevantLocalAgentAmount ? cExRate_NonLocal : cExchangeRate) * (cPrice - cAgent - iSumAgentPrice);
+                            cAgent_AllLine = cSumAgentPrice_LocalValues;
+                            cAgent_AllLine += (bFoundRelevantLocalAgentAmount ? cExRate_NonLocal : cExchangeRate) * (cPrice - cAgent - cSumAgentPrice);
                         }
                     }
 

@@ -625,7 +625,7 @@ namespace MidaLia
         {
             string sSql;
             bool bRes = true;
-            int xxx = 0;
+            int iDebugStep = 0;
             try
             {
                 {
@@ -702,15 +702,15 @@ namespace MidaLia
                     // Rows with the largest iHourDiff are placed first, so they claim the top
                     // lines before the others are packed around them.
                     dvActv.Sort = "iHourDiff desc";
-                    xxx = 1;
+                    iDebugStep = 1;
                     bool bCrappyOrder = false;
-                    int xk = 0;
+                    int iLastRowIndex = 0;
                     try
                     {
                         for (int i = 0; i < dvActv.Count; i++)
                         {
-                            xk = i;
-                            xxx = i;
+                            iLastRowIndex = i;
+                            iDebugStep = i;
                             DataRowView drv = dvActv[i];
 
                             iItemId = Convert.ToInt16(drv["iItemId"]);
@@ -743,7 +743,7 @@ namespace MidaLia
                             if (bCrappyOrder || OrderHeader.iStatus != (short)eDbRowStatus_t.Active)
                                 continue;
 
-                            xxx = 3;
+                            iDebugStep = 3;
                             int iAddsLineId = Convert.ToInt32(drv["iAddsLineId"]);
                             int iReservationLineId = Convert.ToInt32(drv["iReservationLineId"]);
                             short iIndex = Convert.ToInt16(drv["iIndex"]);

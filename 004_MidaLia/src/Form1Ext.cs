@@ -33,7 +33,7 @@ namespace MidaLia
                 // others skip it and start at slot 1, so indexes below must match whoever raises
                 // the event.
                 string[] sParams = sParam.Split(Convert.ToChar(";"));
-                string B;
+                string sCaseSql;
                 DateTime dtStart;
                 DateTime dtEnd;
 
@@ -152,12 +152,12 @@ namespace MidaLia
                         {
                             if (iReservationsLineId3 > 0)
                             {
-                                B = "select iResMode from Orders where iItemId = " + iItemId3.ToString();
-                                B = B + " and iOrderId = " + iOrderId3.ToString();
-                                B = B + " and iLineType = 0";
+                                sCaseSql = "select iResMode from Orders where iItemId = " + iItemId3.ToString();
+                                sCaseSql = sCaseSql + " and iOrderId = " + iOrderId3.ToString();
+                                sCaseSql = sCaseSql + " and iLineType = 0";
                                 // The choice between service to room and service to reservation is
                                 // offered only when the order's iResMode is 0.
-                                if (_mdb.ExecuteIntScalar(B) == 0)
+                                if (_mdb.ExecuteIntScalar(sCaseSql) == 0)
                                 {
 
                                     ArrayList LstServiceTo = new ArrayList();
@@ -215,10 +215,10 @@ namespace MidaLia
 
                     case "OpenDrawer":
                         if (_Token.iItemId == 6699 || _Token.iItemId == 6969 || _Token.bSafeMode) EldeTro.CLogger.LogErr("OpenDrawer");
-                        string B1 = _mdb.GetParam("bCashDrawer");
+                        string sCashDrawerFlag = _mdb.GetParam("bCashDrawer");
                         // Parameters are stored as strings, so the flag is compared against "True"
                         // as produced by bool.ToString().
-                        if (B1 == true.ToString())
+                        if (sCashDrawerFlag == true.ToString())
                         {
                             if (_Token.iItemId == 6699 || _Token.iItemId == 6969 || _Token.bSafeMode) EldeTro.CLogger.LogErr("bCashDrawer");
                             DateTime dt1 = System.DateTime.Now;
@@ -263,8 +263,8 @@ namespace MidaLia
                             try
                             {
                                 bool GoPrint = false;
-                                string A = _mdb.GetParam("bNoPrint");
-                                GoPrint = (A == true.ToString());
+                                string sNoPrintFlag = _mdb.GetParam("bNoPrint");
+                                GoPrint = (sNoPrintFlag == true.ToString());
                                 // Printing is skipped when the bNoPrint parameter is set or the
                                 // flag file exists. So inside the block, GoPrint is always false
                                 // when it is passed to the printer.
@@ -306,8 +306,8 @@ namespace MidaLia
                                 // I6.iParentItemId is never assigned here, so the query uses the
                                 // parent id the CItem constructor leaves. An unreadable language
                                 // falls back to 0.
-                                B = "SELECT C.iLang FROM Clients as C WHERE C.iItemId = " + I6.iParentItemId.ToString() + " AND C.iClientId = " + iClientId6.ToString();
-                                try { iLang6 = System.Convert.ToInt16(_mdb.ExecuteScaler(B)); }
+                                sCaseSql = "SELECT C.iLang FROM Clients as C WHERE C.iItemId = " + I6.iParentItemId.ToString() + " AND C.iClientId = " + iClientId6.ToString();
+                                try { iLang6 = System.Convert.ToInt16(_mdb.ExecuteScaler(sCaseSql)); }
                                 catch { iLang6 = 0; }
                                 C5.PosPrinterPrint((EldeTro.CDictionary)_Token.Dictionary, _Token.GetItem(I6.iItemId), iParentItemId6, (EldeTro.eLang_t)iLang6);
                                 break;
@@ -317,10 +317,10 @@ namespace MidaLia
                                 EldeTro.CItem Source7 = _mdb.GetItem(iResItemId7);
                                 int iInvoiceInternalKey7 = System.Convert.ToInt32(sPP2Params[2]);
                                 int iClientId7 = 0;
-                                B = "SELECT iClientId, iResItemId FROM InvoiceHeader WHERE iItemId = " + Source7.iInvoiceItemId.ToString() + " AND iInvoiceInternalKey = " + iInvoiceInternalKey7.ToString();
+                                sCaseSql = "SELECT iClientId, iResItemId FROM InvoiceHeader WHERE iItemId = " + Source7.iInvoiceItemId.ToString() + " AND iInvoiceInternalKey = " + iInvoiceInternalKey7.ToString();
                                 try
                                 {
-                                    DataRow R2 = _mdb.ds(B).Tables[0].Rows[0];
+                                    DataRow R2 = _mdb.ds(sCaseSql).Tables[0].Rows[0];
                                     iClientId7 = System.Convert.ToInt32(R2["iClientId"]);
                                     try { iClientIdx7 = System.Convert.ToInt16(R2["iResItemId"]); }
                                     catch { iClientIdx7 = 0; }
@@ -331,8 +331,8 @@ namespace MidaLia
                                 catch { iClientId7 = 0; }
                                 Source7 = _mdb.GetItem(iClientIdx7);
                                 short iLang7 = 0;
-                                B = "SELECT C.iLang FROM Clients as C WHERE C.iItemId = " + Source7.iParentItemId.ToString() + " AND C.iClientId = " + iClientId7.ToString();
-                                try { iLang7 = System.Convert.ToInt16(_mdb.ExecuteScaler(B)); }
+                                sCaseSql = "SELECT C.iLang FROM Clients as C WHERE C.iItemId = " + Source7.iParentItemId.ToString() + " AND C.iClientId = " + iClientId7.ToString();
+                                try { iLang7 = System.Convert.ToInt16(_mdb.ExecuteScaler(sCaseSql)); }
                                 catch { iLang7 = 0; }
                                 GarbeZa.CInvoiceOffLine I7 = new GarbeZa.CInvoiceOffLine(_Token, _mdb);
                                 I7.PosPrinterPrint((EldeTro.CDictionary)_Token.Dictionary, _Token.GetItem(Source7.iItemId), iInvoiceInternalKey7, (EldeTro.eLang_t)iLang7);
@@ -632,13 +632,13 @@ namespace MidaLia
                         iInternalInvoiceKey8 = System.Convert.ToInt32(sParams[1]);
                         string sSignedHTMLPath8 = sParams[2];
                         string sEmailAddress8 = sParams[3];
-                        B = string.Format("select iInvoiceType from InvoiceHeader where iItemId = {0} and iInvoiceInternalKey={1}", iRecipientItemId8, iInternalInvoiceKey8);
+                        sCaseSql = string.Format("select iInvoiceType from InvoiceHeader where iItemId = {0} and iInvoiceInternalKey={1}", iRecipientItemId8, iInternalInvoiceKey8);
                         // The rest of this case applies only to invoices of type
                         // eInvoiceFromHotel_111; other types end here.
-                        if ((EldeTro.eInvoiceType_t)_mdb.ExecuteIntScalar(B) != EldeTro.eInvoiceType_t.eInvoiceFromHotel_111) break;
+                        if ((EldeTro.eInvoiceType_t)_mdb.ExecuteIntScalar(sCaseSql) != EldeTro.eInvoiceType_t.eInvoiceFromHotel_111) break;
 
-                        B = string.Format("select iBaseInvInternalKey from InvoiceJoin where iItemId = {0} and iInvInternalKey = {1}", iRecipientItemId8, iInternalInvoiceKey8);
-                        int iInvoiceOriginalKey = _mdb.ExecuteIntScalar(B);
+                        sCaseSql = string.Format("select iBaseInvInternalKey from InvoiceJoin where iItemId = {0} and iInvInternalKey = {1}", iRecipientItemId8, iInternalInvoiceKey8);
+                        int iInvoiceOriginalKey = _mdb.ExecuteIntScalar(sCaseSql);
 
                         if (iInvoiceOriginalKey == 0)
                         {
@@ -661,8 +661,8 @@ namespace MidaLia
                             catch { }
                             // The search is limited to the current iHPIndex and to invoice types 0
                             // and 2. A number can match more than one row, one per type.
-                            B = string.Format("select iInvoiceType, iInvoiceInternalKey from InvoiceHeader where iItemId = {0} and iInvoiceId={1} and (iInvoiceType = 0 or iInvoiceType = 2) and iHPIndex = {2}", iRecipientItemId8, iInvoiceId8, iHPIndex8);
-                            DataSet Ds1 = _mdb.ds(B);
+                            sCaseSql = string.Format("select iInvoiceType, iInvoiceInternalKey from InvoiceHeader where iItemId = {0} and iInvoiceId={1} and (iInvoiceType = 0 or iInvoiceType = 2) and iHPIndex = {2}", iRecipientItemId8, iInvoiceId8, iHPIndex8);
+                            DataSet Ds1 = _mdb.ds(sCaseSql);
                             if (Ds1.Tables[0].Rows.Count <= 0)
                                 break;
                             // A single match is taken without asking; several matches let the user
@@ -821,13 +821,13 @@ namespace MidaLia
                                     // Marking paid sets the invoice column to 0 only when it is
                                     // null or -1; undo sets it to -1 only when it is null or 0.
                                     // Repeating the same action is therefore a no-op.
-                                    B = string.Format("update ResLinesLines set iCouponInvoiceId = {3} where iItemId={0} and iReservationLineId = {1} and iLineId = {2} and (iCouponInvoiceId is null or iCouponInvoiceId = {4})", iItemId27, iResLineId27, iLineId27, bUndo27 ? -1 : 0, bUndo27 ? 0 : -1);
+                                    sCaseSql = string.Format("update ResLinesLines set iCouponInvoiceId = {3} where iItemId={0} and iReservationLineId = {1} and iLineId = {2} and (iCouponInvoiceId is null or iCouponInvoiceId = {4})", iItemId27, iResLineId27, iLineId27, bUndo27 ? -1 : 0, bUndo27 ? 0 : -1);
                                 }
                                 else
                                 {
-                                    B = string.Format("update AddsLinesLines set iInvoiceId = {3} where iItemId={0} and iAddsLineId = {1} and iLineId = {2} and (iInvoiceId is null or iInvoiceId = {4})", iItemId27, iOrderId27, iLineId27, bUndo27 ? -1 : 0, bUndo27 ? 0 : -1);
+                                    sCaseSql = string.Format("update AddsLinesLines set iInvoiceId = {3} where iItemId={0} and iAddsLineId = {1} and iLineId = {2} and (iInvoiceId is null or iInvoiceId = {4})", iItemId27, iOrderId27, iLineId27, bUndo27 ? -1 : 0, bUndo27 ? 0 : -1);
                                 }
-                                _mdb.ExecuteSQL(B);
+                                _mdb.ExecuteSQL(sCaseSql);
                             }
                             else
                             {
@@ -995,8 +995,8 @@ namespace MidaLia
                         {
                             new EZdb.CWebService(_Token).SetExtraBonPrinted(iLineIndex37, iOrderId37);
                         }
-                        B = string.Format("update Adds set bBonPrinted = 1, dtRepl = '{2}' where iItemId = {0} and iLineId = {1}", iLineIndex37, iOrderId37, System.DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
-                        _mdb.ExecuteSQL(B);
+                        sCaseSql = string.Format("update Adds set bBonPrinted = 1, dtRepl = '{2}' where iItemId = {0} and iLineId = {1}", iLineIndex37, iOrderId37, System.DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
+                        _mdb.ExecuteSQL(sCaseSql);
                         break;
 
                     case "PrintTicket":
@@ -1030,8 +1030,8 @@ namespace MidaLia
                         {
                             new EZdb.CWebService(_Token).SetExtraBonPrinted(iLineIndex38, iOrderId38);
                         }
-                        B = string.Format("update Adds set bBonPrinted = 1, dtRepl = '{2}' where iItemId = {0} and iLineId = {1}", iLineIndex38, iOrderId38, System.DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
-                        _mdb.ExecuteSQL(B);
+                        sCaseSql = string.Format("update Adds set bBonPrinted = 1, dtRepl = '{2}' where iItemId = {0} and iLineId = {1}", iLineIndex38, iOrderId38, System.DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
+                        _mdb.ExecuteSQL(sCaseSql);
                         break;
 
                     case "btMoreMarketingLines":
@@ -1122,8 +1122,8 @@ namespace MidaLia
                         if (_Token.iCountryCurrency > 10)
                         {
                             string sCurrencyShortDesc = "";
-                            B = "select sShortDesc from Currencies where iItemId = " + _Token.iItemId.ToString() + " and iCurrencyId = " + _Token.iCountryCurrency.ToString();
-                            sCurrencyShortDesc = _mdb.ExecuteScaler(B);
+                            sCaseSql = "select sShortDesc from Currencies where iItemId = " + _Token.iItemId.ToString() + " and iCurrencyId = " + _Token.iCountryCurrency.ToString();
+                            sCurrencyShortDesc = _mdb.ExecuteScaler(sCaseSql);
                             sXml45 = sXml45.Replace("<NewDataSet>", "<NewDataSet>" + "<sCurrencyShortDesc>" + sCurrencyShortDesc + "</sCurrencyShortDesc>");
                         }
                         Fh45.sXML = sXml45;
@@ -1553,10 +1553,10 @@ namespace MidaLia
                         catch { }
                         // Only active reservation lines (type 0, status 1, line status 1) that end
                         // today or later are rescheduled.
-                        B = "select iLineId from Reservations where iItemId = @iItemId and dtEnd >= '@dtNow' and iLineType = 0 and iStatus = 1 and iLineStatus = 1";
-                        B = B.Replace("@iItemId", iItemId120.ToString());
-                        B = B.Replace("@dtNow", EldeTro.dt.Now().ToString("yyyy-MM-dd"));
-                        var Ds120 = _mdb.ds(B);
+                        sCaseSql = "select iLineId from Reservations where iItemId = @iItemId and dtEnd >= '@dtNow' and iLineType = 0 and iStatus = 1 and iLineStatus = 1";
+                        sCaseSql = sCaseSql.Replace("@iItemId", iItemId120.ToString());
+                        sCaseSql = sCaseSql.Replace("@dtNow", EldeTro.dt.Now().ToString("yyyy-MM-dd"));
+                        var Ds120 = _mdb.ds(sCaseSql);
                         GarbeZa.CSchedCleaningLines cCln120 = new GarbeZa.CSchedCleaningLines(_mdb);
                         if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                         {
@@ -2067,15 +2067,15 @@ namespace MidaLia
                             // Entries without a positive reservation line are skipped. A client is
                             // taken from the reservation line first, then from the order header.
                             if (iResLineId164 <= 0) continue;
-                            B = "select iClientId from Reservations where iItemId = " + itemId164;
-                            B = B + " and iLineId = " + iResLineId164;
-                            try { ClientId164 = System.Convert.ToInt32(_mdb.ExecuteScaler(B)); }
+                            sCaseSql = "select iClientId from Reservations where iItemId = " + itemId164;
+                            sCaseSql = sCaseSql + " and iLineId = " + iResLineId164;
+                            try { ClientId164 = System.Convert.ToInt32(_mdb.ExecuteScaler(sCaseSql)); }
                             catch { ClientId164 = 0; }
                             if (ClientId164 == 0)
                             {
-                                B = "select iClientId from Orders where iItemId = " + itemId164;
-                                B = B + " and iLineType = 0 AND iOrderId = " + OrderId164;
-                                ClientId164 = System.Convert.ToInt32(_mdb.ExecuteScaler(B));
+                                sCaseSql = "select iClientId from Orders where iItemId = " + itemId164;
+                                sCaseSql = sCaseSql + " and iLineType = 0 AND iOrderId = " + OrderId164;
+                                ClientId164 = System.Convert.ToInt32(_mdb.ExecuteScaler(sCaseSql));
                             }
 
                             short iCLang164 = _mdb.iClientLang(itemId164, ClientId164);
@@ -2119,22 +2119,22 @@ namespace MidaLia
                         if (ResLineId165 > 0)
                         {
                             _Form1.Cursor = Cursors.WaitCursor;
-                            B = "SELECT case when iClientId is null then 0 else iClientId end from Reservations WHERE iItemId = @iItemId and iLineId = @iLineId";
-                            B = B.Replace("@iItemId", iItemId165.ToString());
-                            B = B.Replace("@iLineId", ResLineId165.ToString());
+                            sCaseSql = "SELECT case when iClientId is null then 0 else iClientId end from Reservations WHERE iItemId = @iItemId and iLineId = @iLineId";
+                            sCaseSql = sCaseSql.Replace("@iItemId", iItemId165.ToString());
+                            sCaseSql = sCaseSql.Replace("@iLineId", ResLineId165.ToString());
                             try
                             {
-                                ClientId165 = System.Convert.ToInt32(_mdb.ExecuteScaler(B));
+                                ClientId165 = System.Convert.ToInt32(_mdb.ExecuteScaler(sCaseSql));
                             }
                             catch { ClientId165 = 0; }
                             if (ClientId165 == 0)
                             {
-                                B = "SELECT case when iClientId is null then 0 else iClientId end from Orders WHERE iItemId = @iItemId AND iOrderId = @iOrderId AND iLineType = 0";
-                                B = B.Replace("@iItemId", iItemId165.ToString());
-                                B = B.Replace("@iOrderId", OrderId165.ToString());
+                                sCaseSql = "SELECT case when iClientId is null then 0 else iClientId end from Orders WHERE iItemId = @iItemId AND iOrderId = @iOrderId AND iLineType = 0";
+                                sCaseSql = sCaseSql.Replace("@iItemId", iItemId165.ToString());
+                                sCaseSql = sCaseSql.Replace("@iOrderId", OrderId165.ToString());
                                 try
                                 {
-                                    ClientId165 = System.Convert.ToInt32(_mdb.ExecuteScaler(B));
+                                    ClientId165 = System.Convert.ToInt32(_mdb.ExecuteScaler(sCaseSql));
                                 }
                                 catch { ClientId165 = 0; }
                             }
@@ -2262,10 +2262,10 @@ namespace MidaLia
                             if (sEmailAdd160 == null || sEmailAdd160.Length == 0) sEmailAdd160 = _mdb.sEmailAddByOrderId(iItemId160, Id160, iLine160);
                             F160.sEmailAdd = sEmailAdd160;
                             F160.SetOrder(Id160, iItemId160, _Token.Item.iRealParentItemId, iLine160, orderSomeInfo.iResMode == 0);
-                            B = "select iAgentId from Orders where iItemId = " + iItemId160.ToString();
-                            B = B + " AND iOrderId = " + Id160.ToString();
-                            B = B + " AND iLineType = " + ((int)iLine160).ToString();
-                            if (_mdb.ExecuteIntScalar(B) > 0)
+                            sCaseSql = "select iAgentId from Orders where iItemId = " + iItemId160.ToString();
+                            sCaseSql = sCaseSql + " AND iOrderId = " + Id160.ToString();
+                            sCaseSql = sCaseSql + " AND iLineType = " + ((int)iLine160).ToString();
+                            if (_mdb.ExecuteIntScalar(sCaseSql) > 0)
                             {
                                 F160.eType = EldeTro.eSimpleHtml_t.eSimpleHtml_Print;
                             }
@@ -2432,17 +2432,17 @@ namespace MidaLia
                         catch { }
                         try { iResLineId171 = System.Convert.ToInt16(sParams[3]); }
                         catch { }
-                        B = "select iClientId from Reservations where iItemId = @iItemId and iOrderId = @iOrderId and iLineType = 0 and iResLineId = @iResLineId";
-                        B = B.Replace("@iItemId", iItemId171.ToString());
-                        B = B.Replace("@iOrderId", iOrderId171.ToString());
-                        B = B.Replace("@iResLineId", iResLineId171.ToString());
-                        iClientId171 = _mdb.ExecuteIntScalar(B);
+                        sCaseSql = "select iClientId from Reservations where iItemId = @iItemId and iOrderId = @iOrderId and iLineType = 0 and iResLineId = @iResLineId";
+                        sCaseSql = sCaseSql.Replace("@iItemId", iItemId171.ToString());
+                        sCaseSql = sCaseSql.Replace("@iOrderId", iOrderId171.ToString());
+                        sCaseSql = sCaseSql.Replace("@iResLineId", iResLineId171.ToString());
+                        iClientId171 = _mdb.ExecuteIntScalar(sCaseSql);
                         if (iClientId171 == 0)
                         {
-                            B = "select iClientId from Orders where iItemId = @iItemId and iOrderId = @iOrderId and iLineType = 0";
-                            B = B.Replace("@iItemId", iItemId171.ToString());
-                            B = B.Replace("@iOrderId", iOrderId171.ToString());
-                            iClientId171 = _mdb.ExecuteIntScalar(B);
+                            sCaseSql = "select iClientId from Orders where iItemId = @iItemId and iOrderId = @iOrderId and iLineType = 0";
+                            sCaseSql = sCaseSql.Replace("@iItemId", iItemId171.ToString());
+                            sCaseSql = sCaseSql.Replace("@iOrderId", iOrderId171.ToString());
+                            iClientId171 = _mdb.ExecuteIntScalar(sCaseSql);
                         }
 
                         if (iClientId171 > 0)
@@ -2638,10 +2638,10 @@ namespace MidaLia
                         int iDefCientId183 = 0;
                         if (iResLineId183 > 0)
                         {
-                            B = String.Format("select iClientId from Reservations where iItemId = {0} and iLineId = {1}", iItemId183, iResLineId183);
+                            sCaseSql = String.Format("select iClientId from Reservations where iItemId = {0} and iLineId = {1}", iItemId183, iResLineId183);
                             try
                             {
-                                iDefCientId183 = System.Convert.ToInt32(_mdb.ExecuteScaler(B));
+                                iDefCientId183 = System.Convert.ToInt32(_mdb.ExecuteScaler(sCaseSql));
                             }
                             catch { iDefCientId183 = 0; }
                         }
@@ -2659,10 +2659,10 @@ namespace MidaLia
                         Fh183.sXslPath = CalvoNix.XslFactory.XmlXslPath(_Token, _mdb, (EldeTro.eLang_t)iCLang183, "ReservationForm" + ".xsl");
                         string sXml183 = GarbeZa.CData2.xmlReservationForm(_Token, _mdb, iItemId183, Id183, iLine183, iResLineId183);
 
-                        B = "select iAgentId from Orders where iItemId = " + iItemId183.ToString();
-                        B = B + " AND iOrderId = " + Id183.ToString();
-                        B = B + " AND iLineType = " + ((int)iLine183).ToString();
-                        if (_mdb.ExecuteIntScalar(B) > 0)
+                        sCaseSql = "select iAgentId from Orders where iItemId = " + iItemId183.ToString();
+                        sCaseSql = sCaseSql + " AND iOrderId = " + Id183.ToString();
+                        sCaseSql = sCaseSql + " AND iLineType = " + ((int)iLine183).ToString();
+                        if (_mdb.ExecuteIntScalar(sCaseSql) > 0)
                         {
                             sXml183 = sXml183.Replace("<root>", "<root><bIsAgent>1</bIsAgent>");
                             Fh183.eType = EldeTro.eSimpleHtml_t.eSimpleHtml_Print;
@@ -2880,9 +2880,9 @@ namespace MidaLia
                         if ((_Token.iLicenseType & (int)EldeTro.eLicenseType_t.Invoice) > 0)
                         {
                             EZInvoice.frmInvoice F189 = new EZInvoice.frmInvoice(false, _Token, _mdb, false, _Token.iItemId, EldeTro.eAttribution_t.Agent);
-                            B = "select iClientId from Items as I inner join Agents as A on I.iParentItemId = A.iItemId where I.iItemId = " + _Token.iItemId + " and iAgentId = " + iAgentId189;
+                            sCaseSql = "select iClientId from Items as I inner join Agents as A on I.iParentItemId = A.iItemId where I.iItemId = " + _Token.iItemId + " and iAgentId = " + iAgentId189;
                             int iClientId189 = 0;
-                            try { iClientId189 = System.Convert.ToInt32(_mdb.ExecuteScaler(B)); }
+                            try { iClientId189 = System.Convert.ToInt32(_mdb.ExecuteScaler(sCaseSql)); }
                             catch { iClientId189 = 0; }
                             // Without a client mapped to the agent, no invoice window is shown.
                             if (iClientId189 <= 0) return;
@@ -3012,7 +3012,7 @@ namespace MidaLia
                     case "btClientInvoices":
                         bool bByOrder = false,
                             bByClient = false;
-                        string sFF = "";
+                        string sOpenedFrom = "";
                         bool bDocTypeIsFiltered = false;
 
                         EldeTro.eInvoiceType_t iDocType = EldeTro.eInvoiceType_t.eInvoiceFromHotel_111;
@@ -3033,7 +3033,7 @@ namespace MidaLia
                             try { iItemId190 = System.Convert.ToInt16(sParams[1]); } catch { }
                             try { iOrderId190 = System.Convert.ToInt32(sParams[2]); } catch { }
                         }
-                        if (sParams.Length > 2) sFF = sParams[2];
+                        if (sParams.Length > 2) sOpenedFrom = sParams[2];
 
                         if (sParams.Length > 3)
                         {
@@ -3060,12 +3060,12 @@ namespace MidaLia
                         bool bAbort = false;
                         if (bByClient)
                         {
-                            if (sFF == "FromFrmEdtClient" || sFF == "RptPropertyOwner")
+                            if (sOpenedFrom == "FromFrmEdtClient" || sOpenedFrom == "RptPropertyOwner")
                             {
-                                B = String.Format("select count(*) from InvoiceHeader where iItemId = {0} and iClientId = {1}", iItemId190, iClientId190);
+                                sCaseSql = String.Format("select count(*) from InvoiceHeader where iItemId = {0} and iClientId = {1}", iItemId190, iClientId190);
                                 // The date range is asked for only when the client has more than
                                 // 10 invoices.
-                                if (_mdb.ExecuteIntScalar(B) > 10)
+                                if (_mdb.ExecuteIntScalar(sCaseSql) > 10)
                                 {
                                     frmChooseRange ChooseRange190 = new CalvoNix.frmChooseRange(_Token, _mdb);
                                     if (sRptName190 == "RptZ")
@@ -3190,7 +3190,7 @@ namespace MidaLia
                         }
                         // Up to manager level, the general invoice list is locked to the current
                         // clerk unless it was opened from a client, owner or debits report.
-                        if (!(sFF == "FromFrmEdtClient" || sFF == "RptPropertyOwner" || sFF == "RptClientsDebits") && (sRptName190 == "Invoices") && (int)_Token.eUserPermission <= (int)EldeTro.eUserPermission_t.Manager && _Token.eUserPermission != EldeTro.eUserPermission_t.ReadOnly)
+                        if (!(sOpenedFrom == "FromFrmEdtClient" || sOpenedFrom == "RptPropertyOwner" || sOpenedFrom == "RptClientsDebits") && (sRptName190 == "Invoices") && (int)_Token.eUserPermission <= (int)EldeTro.eUserPermission_t.Manager && _Token.eUserPermission != EldeTro.eUserPermission_t.ReadOnly)
                         {
                             F190.iDefaultValue5 = _Token.iCurrUserId;
                             F190.bDisabled5 = true;
@@ -3273,30 +3273,30 @@ namespace MidaLia
                         {
                             int iBaseInvInternalKey192 = 0;
                             int joins192 = 0;
-                            B = "select iBaseInvInternalKey from InvoiceJoin WHERE iItemId = @iItemId AND iInvInternalKey = @iInvInternalKey";
-                            B = B.Replace("@iItemId", _Token.iInvoiceItemId.ToString());
-                            B = B.Replace("@iInvInternalKey", iInvInternalKey192.ToString());
-                            try { iBaseInvInternalKey192 = System.Convert.ToInt32(_mdb.ExecuteScaler(B)); }
+                            sCaseSql = "select iBaseInvInternalKey from InvoiceJoin WHERE iItemId = @iItemId AND iInvInternalKey = @iInvInternalKey";
+                            sCaseSql = sCaseSql.Replace("@iItemId", _Token.iInvoiceItemId.ToString());
+                            sCaseSql = sCaseSql.Replace("@iInvInternalKey", iInvInternalKey192.ToString());
+                            try { iBaseInvInternalKey192 = System.Convert.ToInt32(_mdb.ExecuteScaler(sCaseSql)); }
                             catch { }
                             if (iBaseInvInternalKey192 > 0)
                             {
-                                B = "select count(iLineId) from InvoiceJoin WHERE iItemId = @iItemId AND iBaseInvInternalKey = @iInvoiceInternalKey";
-                                B = B.Replace("@iItemId", _Token.iInvoiceItemId.ToString());
-                                B = B.Replace("@iInvoiceInternalKey", iBaseInvInternalKey192.ToString());
-                                try { joins192 = System.Convert.ToInt32(_mdb.ExecuteScaler(B)); }
+                                sCaseSql = "select count(iLineId) from InvoiceJoin WHERE iItemId = @iItemId AND iBaseInvInternalKey = @iInvoiceInternalKey";
+                                sCaseSql = sCaseSql.Replace("@iItemId", _Token.iInvoiceItemId.ToString());
+                                sCaseSql = sCaseSql.Replace("@iInvoiceInternalKey", iBaseInvInternalKey192.ToString());
+                                try { joins192 = System.Convert.ToInt32(_mdb.ExecuteScaler(sCaseSql)); }
                                 catch { }
                             }
                             // When the base invoice has several joins, all of them are cancelled
                             // together; otherwise only this invoice's join is cancelled.
                             if (joins192 > 1)
                             {
-                                B = "update InvoiceJoin set iLineStatus = 0 where iItemId = @iItemId and iBaseInvInternalKey = " + iBaseInvInternalKey192;
-                                B = B.Replace("@iItemId", _Token.iInvoiceItemId.ToString());
-                                B = B.Replace("@iInvoiceInternalKey", iBaseInvInternalKey192.ToString());
+                                sCaseSql = "update InvoiceJoin set iLineStatus = 0 where iItemId = @iItemId and iBaseInvInternalKey = " + iBaseInvInternalKey192;
+                                sCaseSql = sCaseSql.Replace("@iItemId", _Token.iInvoiceItemId.ToString());
+                                sCaseSql = sCaseSql.Replace("@iInvoiceInternalKey", iBaseInvInternalKey192.ToString());
                             }
                             else
-                                B = "update InvoiceJoin set iLineStatus = 0 where iItemId = " + _Token.iInvoiceItemId.ToString() + " and iInvInternalKey = " + iInvInternalKey192;
-                            _mdb.ExecuteSQL(B);
+                                sCaseSql = "update InvoiceJoin set iLineStatus = 0 where iItemId = " + _Token.iInvoiceItemId.ToString() + " and iInvInternalKey = " + iInvInternalKey192;
+                            _mdb.ExecuteSQL(sCaseSql);
                         }
                         else
                         {

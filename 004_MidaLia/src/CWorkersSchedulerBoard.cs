@@ -345,7 +345,7 @@ namespace MidaLia
             }
             try
             {
-                int intOdd = 0;
+                int iRowIndex = 0;
                 // One row per calendar day from start to end inclusive; the dates are used as
                 // given, so a time part on _dtStart shifts every slot and the day index.
                 for (DateTime dt = _dtStart; dt <= _dtEnd; dt = dt.AddDays(1))
@@ -353,7 +353,7 @@ namespace MidaLia
                     int iEven=0;
                      // Rows alternate by position, giving the first day bIsEven true, the second
                      // false, and so on, whatever the calendar date.
-                     int iRest = Math.DivRem(intOdd,2, out iEven);
+                     int iRest = Math.DivRem(iRowIndex,2, out iEven);
                     bool bIsEven = (iEven == 0);
                     CWorkerSchudelerBoardLine oBoardLine = new CWorkerSchudelerBoardLine();
                     oBoardLine.lstCells = new ArrayList();
@@ -375,7 +375,7 @@ namespace MidaLia
                         oDataCell.iMinutes = dtTime.Minute;
                         dtTime = dtTime.AddMinutes(_iActvInterval);
                     }
-                    intOdd++;
+                    iRowIndex++;
                 }
             }
             catch

@@ -296,14 +296,14 @@ namespace MidaLia.MyClasses
         // id (greater than 0) was given, and sProfitCntr is not empty.
         if (!bAdd && iDeptId > 0 && sProfitCntr.Length > 0)
         {
-          string srtPrCntr ="";
+          string sProfitCntrIds ="";
           foreach (EldeTro.Cache.bxtblJoins cntr in _Token.Cache.tblJoins.Get(al.iItemId, eJoinType_t.eExtraProfitCntr, al.iExtraId))
           {
-            if (srtPrCntr.Length == 0)
-              srtPrCntr = ",";
-            srtPrCntr += cntr.iRightId.ToString() + ",";
+            if (sProfitCntrIds.Length == 0)
+              sProfitCntrIds = ",";
+            sProfitCntrIds += cntr.iRightId.ToString() + ",";
           }
-          bAdd = iDeptId > 0 && srtPrCntr.IndexOf("," + iDeptId.ToString() + ",") > -1;
+          bAdd = iDeptId > 0 && sProfitCntrIds.IndexOf("," + iDeptId.ToString() + ",") > -1;
         }
 
         if (bAdd)
@@ -432,14 +432,14 @@ namespace MidaLia.MyClasses
 
         if (!bAdd && iDeptId > 0 && sProfitCntr.Length > 0)
         {
-          string srtPrCntr = "";
+          string sProfitCntrIds = "";
           foreach (EldeTro.Cache.bxtblJoins cntr in _Token.Cache.tblJoins.Get(al.iItemId, eJoinType_t.eExtraProfitCntr, al.iExtraId))
           {
-            if (srtPrCntr.Length == 0)
-              srtPrCntr = ",";
-            srtPrCntr += cntr.iRightId.ToString() + ",";
+            if (sProfitCntrIds.Length == 0)
+              sProfitCntrIds = ",";
+            sProfitCntrIds += cntr.iRightId.ToString() + ",";
           }
-          bAdd = iDeptId > 0 && srtPrCntr.IndexOf("," + iDeptId.ToString() + ",") > -1;
+          bAdd = iDeptId > 0 && sProfitCntrIds.IndexOf("," + iDeptId.ToString() + ",") > -1;
         }
 
         if (bAdd)

@@ -351,19 +351,19 @@ namespace MidaLia
                             }
                         }
                     }
-                    short BiDisplay = 0;
+                    short iDisplayState = 0;
                     if (_Settings.Token.bNeedSuspendStation && _Settings.Token.bAirPortBoardOpen)
                     {
-                        BiDisplay = 1;
+                        iDisplayState = 1;
                     }
                     else
                     {
-                        BiDisplay = 2;
+                        iDisplayState = 2;
                     }
-                    if (_biLastDisplay_lblRelpStop != BiDisplay)
+                    if (_biLastDisplay_lblRelpStop != iDisplayState)
                     {
                         _Frm.Display_lblRelpStop();
-                        _biLastDisplay_lblRelpStop = BiDisplay;
+                        _biLastDisplay_lblRelpStop = iDisplayState;
                     }
                     if ((iSchedLoop_Counter % 5) == 0)
                     {

@@ -238,7 +238,7 @@ namespace MidaLia
                     return iRet;
                 }
 
-                string cb = "";
+                string sRegardsLine = "";
                 ArrayList alSmsData = null;
 
                 // When iTestOrderId > 0, each stage is written to the error log to trace one
@@ -391,22 +391,22 @@ namespace MidaLia
                                 // "SMS_Regards_Line_<lang>_<type>".
                                 if (iSMSLang == 0)
                                 {
-                                    cb = _mdb.GetParamLong(Token.iItemId, "SMS_Regards_Line_" + ((int)uEmailType).ToString());
+                                    sRegardsLine = _mdb.GetParamLong(Token.iItemId, "SMS_Regards_Line_" + ((int)uEmailType).ToString());
                                 }
                                 else
                                 {
-                                    cb = _mdb.GetParamLong(Token.iItemId, "SMS_Regards_Line_" + Convert.ToInt32(iSMSLang).ToString() + "_" + ((int)uEmailType).ToString());
+                                    sRegardsLine = _mdb.GetParamLong(Token.iItemId, "SMS_Regards_Line_" + Convert.ToInt32(iSMSLang).ToString() + "_" + ((int)uEmailType).ToString());
                                 }
 
-                                if (cb == null) cb = "";
+                                if (sRegardsLine == null) sRegardsLine = "";
                                 // The stored text's own line breaks, both the literal "\n" and
                                 // real newlines, are dropped first. Only "<br />" then becomes a
                                 // newline, so it is the one line-break marker that survives.
-                                cb = cb.Replace("\\n", "");
-                                cb = cb.Replace("\n", "");
-                                cb = cb.Replace("<br />", "\n");
+                                sRegardsLine = sRegardsLine.Replace("\\n", "");
+                                sRegardsLine = sRegardsLine.Replace("\n", "");
+                                sRegardsLine = sRegardsLine.Replace("<br />", "\n");
 
-                                smsArr.SetValue(cb, iLangIdx);
+                                smsArr.SetValue(sRegardsLine, iLangIdx);
                             }
 
                             if (SMS == null) SMS = new CSms();

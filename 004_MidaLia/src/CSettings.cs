@@ -830,10 +830,10 @@ namespace MidaLia
                 string sBackupDir;
                 try
                 {
-                    string sB = mdb.GetParamLong(Token.iItemId, "sBkupFolder");
-                    if (sB == null)
-                        sB = "";
-                    sBackupDir = sB;
+                    string sBkupFolder = mdb.GetParamLong(Token.iItemId, "sBkupFolder");
+                    if (sBkupFolder == null)
+                        sBkupFolder = "";
+                    sBackupDir = sBkupFolder;
                 }
                 catch
                 {

@@ -959,7 +959,7 @@ namespace MidaLia
 
                     GarbeZa.COnLineEditReservation Order = new GarbeZa.COnLineEditReservation(iItemId, _Token, _mdb);
 
-                    // If Fill fails, the failure is logged at line 1239, but bRes stays false and
+                    // If Fill fails, the failure is logged by the else branch below ("Replicate Orders Fill Failed"), but bRes stays false and
                     // the loop stops.
                     bRes = Order.Fill(_Token.GetItem(iItemId).iParentItemId, iItemId, (eOrderLineType_t)iLineType, iOldOrderId,
                                              Convert.ToInt16(eLang_t.Esh), ref dsReservationsToDel, bCoordinationPayment, EldeTro.eResFill_t.Full);

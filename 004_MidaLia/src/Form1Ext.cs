@@ -1622,7 +1622,7 @@ namespace MidaLia
 
                         string sRpt = "RptOrders";
                         string sRptTitle = _mdb.Translate("RptOrders", _Token.eLang);
-                        EldeTro.eOrderLineType_t eLine = (EldeTro.eOrderLineType_t)(-1);
+                        EldeTro.eOrderLineType_t eLine = EldeTro.eOrderLineType_t.All;
                         // Items 90 and 91 select the reservation line type; any other value is
                         // cast directly to a line type.
                         if (iItemId126 == 90 || iItemId126 == 91)

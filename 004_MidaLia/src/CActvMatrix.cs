@@ -27,7 +27,7 @@ namespace MidaLia
                 _tsEnd = TimeSpan.Parse("00:00");
                 // The interval must divide 60 evenly or the integer division drops slots, and it
                 // must not be zero.
-                _iHeight = (24 - (Int32)_tsStart.Hours) * (60 / _iActvInterval);
+                _iHeight = (24 - _tsStart.Hours) * (60 / _iActvInterval);
             }
             else
             {

@@ -551,7 +551,7 @@ namespace MidaLia
             root.AppendChild(xmlLang);
 
             XmlElement xmlInterval = xmldoc.CreateElement("iActvInterval");
-            XmlText textInterval = xmldoc.CreateTextNode(((int)_iActvInterval).ToString());
+            XmlText textInterval = xmldoc.CreateTextNode(_iActvInterval.ToString());
             xmlInterval.AppendChild(textInterval);
             root.AppendChild(xmlInterval);
 

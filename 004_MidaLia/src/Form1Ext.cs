@@ -1201,7 +1201,7 @@ namespace MidaLia
                         {
                             var Single = Recipients79[I];
                             if (Single == null || Single.Length == 0) continue;
-                            _mdb.LogMailSend(_Token, (short)iItemId79, 0, Single, iMailType79, iInternalKey79, iStatus79, bIsMailGroup);
+                            _mdb.LogMailSend(_Token, iItemId79, 0, Single, iMailType79, iInternalKey79, iStatus79, bIsMailGroup);
                         }
                         for (var I2 = 0; I2 < AttachmentFiles.Length; I2++)
                         {
@@ -1654,8 +1654,8 @@ namespace MidaLia
                         F126.sXslPath = CalvoNix.XslFactory.XmlXslPath(_Token, _mdb, _Token.eLang, sRpt + ".xsl");
                         CalvoNix.CXmlRpt_Regular XmlRptFactory = null;
                         XmlRptFactory = new CalvoNix.CXmlRpt_Regular();
-                        XmlRptFactory.iItemId = (short)_Token.iItemId;
-                        XmlRptFactory.iInvoiceItemId = (short)_Token.iInvoiceItemId;
+                        XmlRptFactory.iItemId = _Token.iItemId;
+                        XmlRptFactory.iInvoiceItemId = _Token.iInvoiceItemId;
                         XmlRptFactory.dtStart = dtStart;
                         XmlRptFactory.dtEnd = dtEnd;
                         XmlRptFactory.mdb = _mdb;
@@ -3128,8 +3128,8 @@ namespace MidaLia
                         CalvoNix.CXmlRpt_Regular XmlRptFactory190 = null;
                         XmlRptFactory190 = new CalvoNix.CXmlRpt_Regular();
                         XmlRptFactory190.eRptHeader = CalvoNix.eRptHeader_t.Invoice;
-                        XmlRptFactory190.iItemId = (short)_Token.iItemId;
-                        XmlRptFactory190.iInvoiceItemId = (short)_Token.iInvoiceItemId;
+                        XmlRptFactory190.iItemId = _Token.iItemId;
+                        XmlRptFactory190.iInvoiceItemId = _Token.iInvoiceItemId;
                         XmlRptFactory190.mdb = _mdb;
                         GarbeZa.frmSimpleHtml F190 = new GarbeZa.frmSimpleHtml(_Token);
                         F190.sTitle = _mdb.Translate(sRptName190, _Token.eLang);

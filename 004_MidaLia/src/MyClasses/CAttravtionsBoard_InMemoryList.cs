@@ -854,7 +854,7 @@ namespace MidaLia.MyClasses
           if (iDeptId2 < 10)
             sColor = _Token.Cache.Params.GetParam(Item.iParentItemId, "DeptColor_" + iDeptId2.ToString());
           else
-            sColor = _Token.Cache.ExtrasDepartments.Get(Item.iParentItemId, (short)iDeptId2).sColor;
+            sColor = _Token.Cache.ExtrasDepartments.Get(Item.iParentItemId, iDeptId2).sColor;
           if(String.IsNullOrEmpty(sColor))
             iDeptId2 = dr.GetParent(iDeptId2);
         }

@@ -832,14 +832,14 @@ namespace MidaLia.MyClasses
       foreach (DataRow row1 in dtNoAct.Rows)
       {
         //Get Color for the order, color according to dept
-        short iOrderId = Convert.ToInt16(row1["iItemId"]);
+        short iRowItemId = Convert.ToInt16(row1["iItemId"]);
         short iExtraId = Convert.ToInt16(row1["iExtraId"]);
         short iDeptId2;
-        EldeTro.Cache.bxItemExtrasPriceList priceList = _Token.Cache.ItemExtrasPriceList.Get(iOrderId, iExtraId);
+        EldeTro.Cache.bxItemExtrasPriceList priceList = _Token.Cache.ItemExtrasPriceList.Get(iRowItemId, iExtraId);
         // The sub-department is used when set, and the department otherwise.
         iDeptId2 = priceList.iSubDeptId > 0 ? priceList.iSubDeptId : priceList.iExtraType;
 
-        EldeTro.CItem Item = _Token.GetItem(iOrderId);
+        EldeTro.CItem Item = _Token.GetItem(iRowItemId);
 
         if (dr == null)
           dr = new GalvaRix.CDeptsRelations(_DBInterface, Item.iParentItemId, _Token.eLang);

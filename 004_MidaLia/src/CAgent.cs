@@ -774,13 +774,13 @@ namespace MidaLia
         {
             try
             {
-                string iResult;
-                iResult = _mdb.ExecuteScaler(sSQL);
-                if (iResult == "1")
+                string sResult;
+                sResult = _mdb.ExecuteScaler(sSQL);
+                if (sResult == "1")
                     return true;
-                if (iResult == "0")
+                if (sResult == "0")
                     return false;
-                if (iResult != null)
+                if (sResult != null)
                     return true;     // Return true because the record Does Exists.
             }
             catch (Exception ex)
@@ -834,15 +834,15 @@ namespace MidaLia
                     }
                     if (bStatus == true)
                     {
-                        string iTmpOffLineOrderId;
-                        iTmpOffLineOrderId = _mdb.ExecuteScaler("SELECT MIN(iClientId) FROM Clients WHERE iClientId > " + iOffLineOrderId.ToString() + " AND iItemId = " + _Settings.Token.iItemId.ToString());
-                        if (iTmpOffLineOrderId == "")
+                        string sNextClientId;
+                        sNextClientId = _mdb.ExecuteScaler("SELECT MIN(iClientId) FROM Clients WHERE iClientId > " + iOffLineOrderId.ToString() + " AND iItemId = " + _Settings.Token.iItemId.ToString());
+                        if (sNextClientId == "")
                         {
                             iOffLineOrderId = 0;
                         }
                         else
                         {
-                            iOffLineOrderId = Convert.ToInt32(iTmpOffLineOrderId);
+                            iOffLineOrderId = Convert.ToInt32(sNextClientId);
                         }
                     }
                 }
@@ -866,14 +866,14 @@ namespace MidaLia
                     }
                     catch { iOffLineOrderId = 0; }
 
-                    string iTmpOffLineOrderId;
+                    string sOnLineCountSql;
 
                     if (iOffLineOrderId > 0)
                     {
                         // test if there are any online reservations
                         string OnLineHaveInserted;
-                        iTmpOffLineOrderId = "SELECT count(iLineId) FROM Reservations WHERE iLineType = 0 and iItemId = " + _Settings.Token.iItemId.ToString() + " AND bOnline = true";
-                        OnLineHaveInserted = _mdb.ExecuteScaler(iTmpOffLineOrderId);
+                        sOnLineCountSql = "SELECT count(iLineId) FROM Reservations WHERE iLineType = 0 and iItemId = " + _Settings.Token.iItemId.ToString() + " AND bOnline = true";
+                        OnLineHaveInserted = _mdb.ExecuteScaler(sOnLineCountSql);
                         if (Convert.ToInt32(OnLineHaveInserted) == 0)
                         {
                             sSQL = "SELECT iLineType, iOrderId, iStatus from Orders where iItemId = @iItemId and iLineType = 0 AND iOrderId >= @iOrderId ORDER BY iOrderId";

@@ -724,26 +724,26 @@ namespace MidaLia
                             
                             try
                             {
-                                string dtMerriage = "";
+                                string sMarriageDate = "";
                                 // Item 9042 uses the column spelled dtMerriage.
                                 if (_Token.iItemId == 9042)
                                 {
-                                    dtMerriage = tbRow["dtMerriage"].ToString().Trim();
+                                    sMarriageDate = tbRow["dtMerriage"].ToString().Trim();
                                 }
                                 else
                                 {
-                                    dtMerriage = tbRow["dtMarriage"].ToString().Trim();
+                                    sMarriageDate = tbRow["dtMarriage"].ToString().Trim();
                                 }
-                                if (dtMerriage.Length > 0)
+                                if (sMarriageDate.Length > 0)
                                 {
                                     // Dots become slashes, and a day/month-only value gets the
                                     // year 2000. For example, "14.2" becomes "14/2/2000".
-                                    dtMerriage = dtMerriage.Replace(".", "/");
-                                    if (dtMerriage.Split(Convert.ToChar("/")).Length == 2)
+                                    sMarriageDate = sMarriageDate.Replace(".", "/");
+                                    if (sMarriageDate.Split(Convert.ToChar("/")).Length == 2)
                                     {
-                                        dtMerriage = dtMerriage + "/2000";
+                                        sMarriageDate = sMarriageDate + "/2000";
                                     }
-                                    _Client.dtMarriage = Convert.ToDateTime(dtMerriage);
+                                    _Client.dtMarriage = Convert.ToDateTime(sMarriageDate);
                                 }
                             }
                             catch

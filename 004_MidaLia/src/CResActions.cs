@@ -341,14 +341,14 @@ namespace MidaLia
 							// iRoomsCount is computed but nothing below reads it.
 							short iRoomsCount = Convert.ToInt16(_mdb.ExecuteScaler(sSql));
 
-							int sRet = 1;
+							int iOption = 1;
 
-							sRet = CMsg.ShowOptions(frmParent, _Token, _mdb.Msg(141, _Token.eLang), _mdb.Msg(142, _Token.eLang));
+							iOption = CMsg.ShowOptions(frmParent, _Token, _mdb.Msg(141, _Token.eLang), _mdb.Msg(142, _Token.eLang));
 							// A result of 0 from the options dialog aborts with -1, unlike the
 							// agent dialog above, which returns 0.
-							if (sRet == 0)
+							if (iOption == 0)
 							{ return -1; }
-							if (sRet == 1)
+							if (iOption == 1)
 							{
 								iReservationsLineId = 0;
 							}
@@ -928,10 +928,10 @@ namespace MidaLia
 									string sACCESS_IP = _mdb.GetParam("sKeyCodingSystem_IP");
 									string sACCESS_PORT = _mdb.GetParam("sKeyCodingSystem_Port");
 
-									int sPort = 0;
+									int iPort = 0;
 									try
 									{
-										sPort = Convert.ToInt32(sACCESS_PORT);
+										iPort = Convert.ToInt32(sACCESS_PORT);
 									}
 									catch
 									{ }
@@ -981,7 +981,7 @@ namespace MidaLia
 
 										//Create a TCP/IP client socket.
 										//machine name and port number for service provider
-										TcpClient clientSocket = new TcpClient(sACCESS_IP, sPort);
+										TcpClient clientSocket = new TcpClient(sACCESS_IP, iPort);
 										Byte[] bSendData_To_Machine = Encoding.ASCII.GetBytes(sData_To_Machine_ResponseHdr);
 
 										NetworkStream networkStream = clientSocket.GetStream();

@@ -2542,19 +2542,19 @@ namespace MidaLia
                                 bool B180a = EZdb.CDoRepl.ReplOneTbl_OnDiferentThread(_Token, "ResLinesHistory", dtLastRepl180);
                                 if (B180 && B180a) _mdb.SetParam("dtLastRepl_History", dtNow180);
                             }
-                            string bV180 = GarbeZa.CData.xmlResHistory(_mdb, _Token, iItemId180, Id180, (short)iLine180, iMode180);
+                            string sXml180 = GarbeZa.CData.xmlResHistory(_mdb, _Token, iItemId180, Id180, (short)iLine180, iMode180);
                             if (_Token.bHeadOffice)
                             {
-                                bV180 = bV180.Replace("<NewDataSet>", "<NewDataSet>" + "<bHeadOffice>1</bHeadOffice>");
+                                sXml180 = sXml180.Replace("<NewDataSet>", "<NewDataSet>" + "<bHeadOffice>1</bHeadOffice>");
                             }
                             if (_Token.eLangDir != EldeTro.eDir_t.ltr)
                             {
-                                bV180 = bV180.Replace("<NewDataSet>", "<NewDataSet>" + "<dir>" + 1 + "</dir>");
+                                sXml180 = sXml180.Replace("<NewDataSet>", "<NewDataSet>" + "<dir>" + 1 + "</dir>");
                             }
                             GarbeZa.frmSimpleHtml Fh180 = new GarbeZa.frmSimpleHtml(_Token);
                             Fh180.sTitle = _mdb.Translate(sTitle180, _Token.eLang);
                             Fh180.sXslPath = CalvoNix.XslFactory.XmlXslPath(_Token, _mdb, _Token.eLang, sTitle180 + ".xsl");
-                            Fh180.sXML = bV180;
+                            Fh180.sXML = sXml180;
                             Fh180.eType = EldeTro.eSimpleHtml_t.eSimpleHtml_Print;
                             Fh180.LoadHtml(500, 360, _mdb);
                             Fh180.bIsNotDialog = true;
@@ -3408,14 +3408,14 @@ namespace MidaLia
                         short iItemId205 = 0, Lang205 = 0;
 
                         iItemId205 = System.Convert.ToInt16(sParams[1]);
-                        string iOrderId205 = sParams[2];
+                        string sOrderId205 = sParams[2];
                         try { Lang205 = System.Convert.ToInt16(sParams[3]); }
                         catch { Lang205 = _Token.iParentItemId; }
                         string sXml205;
                         string sRptName205 = "RptOrders";
                         string sRptInput205 = "";
 
-                        sXml205 = _mdb.xmlOrdersRpt(_Token.bHeadOffice, _Token.iItemId, sRptName205, sRptInput205, Lang205, iItemId205, iOrderId205);
+                        sXml205 = _mdb.xmlOrdersRpt(_Token.bHeadOffice, _Token.iItemId, sRptName205, sRptInput205, Lang205, iItemId205, sOrderId205);
                         if (_Token.bHeadOffice)
                         {
                             sXml205 = sXml205.Replace("<NewDataSet>", "<NewDataSet>" + "<bHeadOffice>1</bHeadOffice>");

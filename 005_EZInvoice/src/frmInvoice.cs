@@ -519,48 +519,48 @@ namespace EZInvoice
             CLogger.LogErr("frmInvoice_Load START");
             try
             {
-                string c = CWasMisc.InnerHTML("Invoice.htm", this._mdb, this._Token, _Token.eLang);
+                string sHtml = CWasMisc.InnerHTML("Invoice.htm", this._mdb, this._Token, _Token.eLang);
 
                 // Every occurrence of "Images" in the template is replaced, so the word must
                 // appear only where the images folder path belongs.
-                c = c.Replace("Images", this._Token.sImagesDir);
+                sHtml = sHtml.Replace("Images", this._Token.sImagesDir);
                 // Each rewrite below turns a bare handler name in the template into a call on this
                 // form. Every such name must match a public member here, and each Replace hits all
                 // occurrences, not just the first.
-                c = c.Replace("OnBlur", "window.external.OnBlur");
-                c = c.Replace("bt_Click(", "window.external.bt_Click(");
-                c = c.Replace("ddl_Change(this.id)", "window.external.ddl_Change(this.id)");
-                c = c.Replace("On_Activate", "window.external.On_Activate");
-                c = c.Replace("OnEnter_Click", "window.external.OnEnter_Click");
+                sHtml = sHtml.Replace("OnBlur", "window.external.OnBlur");
+                sHtml = sHtml.Replace("bt_Click(", "window.external.bt_Click(");
+                sHtml = sHtml.Replace("ddl_Change(this.id)", "window.external.ddl_Change(this.id)");
+                sHtml = sHtml.Replace("On_Activate", "window.external.On_Activate");
+                sHtml = sHtml.Replace("OnEnter_Click", "window.external.OnEnter_Click");
 
-                c = c.Replace("On_KeyPress", "window.external.On_KeyPress");
-                c = c.Replace("On_KeyDown", "window.external.On_KeyDown");
+                sHtml = sHtml.Replace("On_KeyPress", "window.external.On_KeyPress");
+                sHtml = sHtml.Replace("On_KeyDown", "window.external.On_KeyDown");
 
-                c = c.Replace("ddl_DblClick", "window.external.ddl_DblClick");
-                c = c.Replace("ddl_Click", "window.external.ddl_Click");
+                sHtml = sHtml.Replace("ddl_DblClick", "window.external.ddl_DblClick");
+                sHtml = sHtml.Replace("ddl_Click", "window.external.ddl_Click");
                 // Only the exact text with empty parentheses is rewritten; a call written with
                 // arguments would stay unchanged.
-                c = c.Replace("LoadNextClientByTel()", "window.external.LoadNextClientByTel()");
+                sHtml = sHtml.Replace("LoadNextClientByTel()", "window.external.LoadNextClientByTel()");
 
                 // The literal searched for is Css followed by one backslash.
-                c = c.Replace("Css\\", this._Token.sCssDir);
+                sHtml = sHtml.Replace("Css\\", this._Token.sCssDir);
                 // Hebrew uses Hotel.css and any other language uses its number, e.g. iLang 2 gives
                 // Hotel_2.css.
-                c = c.Replace("Default.css", this._Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + this._Token.iLang.ToString() + ".css");
+                sHtml = sHtml.Replace("Default.css", this._Token.eLang == eLang_t.Heb ? "Hotel.css" : "Hotel_" + this._Token.iLang.ToString() + ".css");
 
                 // When bit 512 of the item's license type is set, removing the two markers below
                 // un-comments the Delivery block so it renders. Otherwise the block stays an HTML
                 // comment.
                 if ((this._Token.GetItem(_GGlobals.iResItemId).iLicenseType & 512) > 0)
                 {
-                    c = c.Replace("<!--Delivery", "");
-                    c = c.Replace("Delivery-->", "");
+                    sHtml = sHtml.Replace("<!--Delivery", "");
+                    sHtml = sHtml.Replace("Delivery-->", "");
                 }
 
                 // Setting DocumentText loads the page asynchronously. The completion handler
                 // attached on the next line still fires, because completion is raised later
                 // through the message loop.
-                webBrowser1.DocumentText = c;
+                webBrowser1.DocumentText = sHtml;
                 webBrowser1.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(webBrowser1_DocumentCompleted);
             }
             catch (Exception ee)

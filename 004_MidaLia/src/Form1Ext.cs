@@ -1199,17 +1199,17 @@ namespace MidaLia
                         // from a leading, trailing or doubled '~' are skipped.
                         for (int I = 0; I < Recipients79.Length; I++)
                         {
-                            var Single = Recipients79[I];
-                            if (Single == null || Single.Length == 0) continue;
-                            _mdb.LogMailSend(_Token, iItemId79, 0, Single, iMailType79, iInternalKey79, iStatus79, bIsMailGroup);
+                            var sRecipient = Recipients79[I];
+                            if (sRecipient == null || sRecipient.Length == 0) continue;
+                            _mdb.LogMailSend(_Token, iItemId79, 0, sRecipient, iMailType79, iInternalKey79, iStatus79, bIsMailGroup);
                         }
                         for (var I2 = 0; I2 < AttachmentFiles.Length; I2++)
                         {
-                            var Single = AttachmentFiles[I2];
-                            if (Single == null || Single.Length == 0) continue;
+                            var sAttachmentFile = AttachmentFiles[I2];
+                            if (sAttachmentFile == null || sAttachmentFile.Length == 0) continue;
                             // Attachments are logged under the token's parent item, not the item
                             // id sent with the event.
-                            _mdb.LogMailSend(_Token, _Token.iParentItemId, 0, Single, iMailType79, iInternalKey79, iStatus79, bIsMailGroup);
+                            _mdb.LogMailSend(_Token, _Token.iParentItemId, 0, sAttachmentFile, iMailType79, iInternalKey79, iStatus79, bIsMailGroup);
                         }
                         break;
 

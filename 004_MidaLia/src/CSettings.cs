@@ -217,13 +217,13 @@ namespace MidaLia
                                                 try
                                                 {
                                                     Directory.CreateDirectory(Token.sDataDir);
-                                                    string sDDir = @"C:\Program Files\MidaLia\";
+                                                    string sInstallDir = @"C:\Program Files\MidaLia\";
                                                     string sFileName = "Calrarex.mdb";
-                                                    if (File.Exists(sDDir + sFileName))
-                                                        File.Copy(sDDir + sFileName, Token.sDataDir + sFileName, false);
+                                                    if (File.Exists(sInstallDir + sFileName))
+                                                        File.Copy(sInstallDir + sFileName, Token.sDataDir + sFileName, false);
                                                     sFileName = "Settings.dat";
-                                                    if (File.Exists(sDDir + sFileName))
-                                                        File.Copy(sDDir + sFileName, Token.sDataDir + sFileName, false);
+                                                    if (File.Exists(sInstallDir + sFileName))
+                                                        File.Copy(sInstallDir + sFileName, Token.sDataDir + sFileName, false);
                                                     bNewVer = true;
                                                     bDataDir_OK = true;
                                                 }
@@ -237,13 +237,13 @@ namespace MidaLia
                                                 sInit += "\nToken.sDataDir = D:\\MidaLia";
                                                 Token.sDataDir = @"D:\MidaLia\";
                                                 Directory.CreateDirectory(Token.sDataDir);
-                                                string sDDir = @"D:\Program Files\MidaLia\";
+                                                string sInstallDir = @"D:\Program Files\MidaLia\";
                                                 string sFileName = "Calrarex.mdb";
-                                                if (File.Exists(sDDir + sFileName))
-                                                    File.Copy(sDDir + sFileName, Token.sDataDir + sFileName, false);
+                                                if (File.Exists(sInstallDir + sFileName))
+                                                    File.Copy(sInstallDir + sFileName, Token.sDataDir + sFileName, false);
                                                 sFileName = "Settings.dat";
-                                                if (File.Exists(sDDir + sFileName))
-                                                    File.Copy(sDDir + sFileName, Token.sDataDir + sFileName, false);
+                                                if (File.Exists(sInstallDir + sFileName))
+                                                    File.Copy(sInstallDir + sFileName, Token.sDataDir + sFileName, false);
                                                 bNewVer = true;
                                                 bDataDir_OK = true;
                                             }

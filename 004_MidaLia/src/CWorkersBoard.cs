@@ -775,7 +775,7 @@ namespace MidaLia
 
                         for (int j = 0; j < iQty; j++)
                         {
-                            int hoursField = (_iWorkingHoursStart + _iDayDuration);
+                            int iDayEndHour = (_iWorkingHoursStart + _iDayDuration);
                             // Walk one interval at a time through the part of the booking that
                             // falls inside the day's window. Start at the later of the booking
                             // start and the day start; stop before the earlier of the booking end
@@ -783,7 +783,7 @@ namespace MidaLia
                             // and a booking from 09:00 to 11:00, the loop covers 10:00 and 10:30
                             // when the interval is 30.
                             for (DateTime k = (_dtDate.AddHours(_iWorkingHoursStart) < dtStart) ? dtStart : _dtDate.AddHours(_iWorkingHoursStart);
-                                    k < ((dtEnd < (_dtDate.AddHours(hoursField))) ? dtEnd : (_dtDate.AddHours(hoursField)));
+                                    k < ((dtEnd < (_dtDate.AddHours(iDayEndHour))) ? dtEnd : (_dtDate.AddHours(iDayEndHour)));
                                     k = k.AddMinutes(_iActvInterval))
                             {
                                 // Bookings with no worker, or with a worker not on the board, are
@@ -938,9 +938,9 @@ namespace MidaLia
 
                     for (int j = 0; j < iQty; j++)
                     {
-                        int hoursField = (_iWorkingHoursStart + _iDayDuration);
+                        int iDayEndHour = (_iWorkingHoursStart + _iDayDuration);
                         for (DateTime k = (_dtDate < dtStart) ? dtStart : _dtDate.AddHours(_iWorkingHoursStart);
-                                    k < ((dtEnd < (_dtDate.AddHours(hoursField))) ? dtEnd : (_dtDate.AddHours(hoursField)));
+                                    k < ((dtEnd < (_dtDate.AddHours(iDayEndHour))) ? dtEnd : (_dtDate.AddHours(iDayEndHour)));
                                     k = k.AddMinutes(_iActvInterval))
                         {
 

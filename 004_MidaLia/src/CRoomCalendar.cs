@@ -500,10 +500,10 @@ namespace MidaLia
                             sSQL = sSQL.Replace("@dtStart", dtDate.ToString("yyyy-MM-dd"));
                             sSQL = sSQL.Replace("@dtEnd", dtDate.AddDays(1).ToString("yyyy-MM-dd"));
 
-                            var tmp = _mdb.ExecuteScaler(sSQL);
+                            var sManualCleaningId = _mdb.ExecuteScaler(sSQL);
                             // ExecuteScaler returning null means no manual cleaning, and the id is
                             // then 0.
-                            oManualRoom.iManualCleaningId = (tmp == null ? Convert.ToInt16(0) : Convert.ToInt16(tmp));
+                            oManualRoom.iManualCleaningId = (sManualCleaningId == null ? Convert.ToInt16(0) : Convert.ToInt16(sManualCleaningId));
                             // The id is never negative here, so bManualCleaning is true even when
                             // iManualCleaningId is 0.
                             oManualRoom.bManualCleaning = oManualRoom.iManualCleaningId >= 0;

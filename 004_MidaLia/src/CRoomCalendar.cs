@@ -595,8 +595,7 @@ namespace MidaLia
                                 // holding 10 beds in total and bed index 3 give 2 * 10 + 999 + 3 =
                                 // 1022. Values above Int16.MaxValue make Convert throw, and the id
                                 // then falls back to 0.
-                                var tmpVal = iPreDormsGroup * iPreDormsQty + 999 + iQtyDorm;
-                                oDormRoom.iRoomId = Convert.ToInt16(tmpVal);
+                                oDormRoom.iRoomId = Convert.ToInt16(iPreDormsGroup * iPreDormsQty + 999 + iQtyDorm);
                             }
                             catch
                             {

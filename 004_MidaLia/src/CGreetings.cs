@@ -654,8 +654,7 @@ namespace MidaLia
                                             // are ignored so they cannot undo the send count.
                                             foreach (KeyValuePair<int, bool> kvp in hashPackageSms)
                                             {
-                                                int k = kvp.Key;
-                                                CLocalMdb.bUpdateSMSSent_Package_ActvityReminder(_mdb, iInstallationID, k, uEmailType);
+                                                CLocalMdb.bUpdateSMSSent_Package_ActvityReminder(_mdb, iInstallationID, kvp.Key, uEmailType);
                                             }
                                         }
                                         catch

@@ -2980,14 +2980,14 @@ namespace MidaLia
                                     // When the room line has its own client, the user picks the
                                     // reservation client (1) or the room client (2). Any other
                                     // answer returns.
-                                    var k = CMsg.ShowOptions(_Form1, _Token, (_Token.eLang == EldeTro.eLang_t.Heb ? _Token.Dictionary.Translate("Client") + " " + _Token.Dictionary.Translate("Reservation") : _Token.Dictionary.Translate("Reservation") + " " + _Token.Dictionary.Translate("Client")) + ": " + c1.sFullName, (_Token.eLang == EldeTro.eLang_t.Heb ? _Token.Dictionary.Translate("Client") + " " + _Token.Dictionary.Translate("Room") : _Token.Dictionary.Translate("Room") + " " + _Token.Dictionary.Translate("Client")) + ": " + c2.sFullName);
-                                    if (k > 0)
+                                    var iChoice188 = CMsg.ShowOptions(_Form1, _Token, (_Token.eLang == EldeTro.eLang_t.Heb ? _Token.Dictionary.Translate("Client") + " " + _Token.Dictionary.Translate("Reservation") : _Token.Dictionary.Translate("Reservation") + " " + _Token.Dictionary.Translate("Client")) + ": " + c1.sFullName, (_Token.eLang == EldeTro.eLang_t.Heb ? _Token.Dictionary.Translate("Client") + " " + _Token.Dictionary.Translate("Room") : _Token.Dictionary.Translate("Room") + " " + _Token.Dictionary.Translate("Client")) + ": " + c2.sFullName);
+                                    if (iChoice188 > 0)
                                     {
-                                        if (k == 1)
+                                        if (iChoice188 == 1)
                                         {
                                             iClientId188 = order.iClientId;
                                         }
-                                        else if (k == 2)
+                                        else if (iChoice188 == 2)
                                         {
                                             iClientId188 = rl.iClientId;
                                         }

@@ -377,8 +377,7 @@ namespace MidaLia
 
                     try
                     {
-                        // A null or unreadable flag counts as not forced. The dataset read at line
-                        // 118 does not replace null with 0.
+                        // A null or unreadable flag counts as not forced.
                         bForceOffLine = Convert.ToBoolean(drCurrRow["bForceOffLine"]);
                     }
                     catch
@@ -977,8 +976,9 @@ namespace MidaLia
                         if(bForceOffLine)
                         {
                             // Key 0 makes the server create the order. Each line's old key is put
-                            // in front of its remark as "old;". This lets lines 1116 and 1150 map
-                            // the line ids the server assigns back to the local ones.
+                            // in front of its remark as "old;". This lets the Resevations and Adds
+                            // regions below map the line ids the server assigns back to the local
+                            // ones.
                             Order.iOrderId = 0;
                             for (int n2 = 0; n2 < Order.lstSubItems.Count; n2++)
                             {

@@ -712,8 +712,8 @@ namespace MidaLia
                     }
 
                     // This pass enables the fragment marked RoomId_bt_0, meaning lines with a room
-                    // id greater than 0. sSQL keeps its other markers for the second pass at line
-                    // 681.
+                    // id greater than 0. sSQL keeps its other markers for the second pass, which
+                    // enables RoomId_eq_0.
                     SB.Append(_mdb.RemoveRemarks(sSQL.Replace("/*RoomId_bt_0", "").Replace("RoomId_bt_0*/", "")));
                     SB.Replace("@bHeadOffice", _Token.bHeadOffice ? "1" : "0");
                     SB.Replace("@iItemId", _Token.iItemId.ToString());

@@ -40,59 +40,59 @@ namespace MidaLia {
             // True only when the stored text equals bool's "True"; any other value, null included,
             // gives false.
             bool bHidePrice = mdb.GetParam(_Token.iItemId, "bRptCheckIn_HidePrice") == true.ToString();
-            System.Xml.XmlDocument m = new XmlDocument();
-            System.Xml.XmlDeclaration d = m.CreateXmlDeclaration("1.0", "utf-8", null);
+            System.Xml.XmlDocument xmlDoc = new XmlDocument();
+            System.Xml.XmlDeclaration d = xmlDoc.CreateXmlDeclaration("1.0", "utf-8", null);
             System.Xml.XmlElement t, trow;
             System.Xml.XmlText v;
-            System.Xml.XmlElement nd = m.CreateElement("NewDataSet");            
-            m.InsertBefore(d, m.DocumentElement);
-            m.AppendChild(nd);
-            t    = m.CreateElement("bCheckInOnly");
-            v    = m.CreateTextNode(bCheckInOnly ? "1" : "0");
+            System.Xml.XmlElement xmlRoot = xmlDoc.CreateElement("NewDataSet");            
+            xmlDoc.InsertBefore(d, xmlDoc.DocumentElement);
+            xmlDoc.AppendChild(xmlRoot);
+            t    = xmlDoc.CreateElement("bCheckInOnly");
+            v    = xmlDoc.CreateTextNode(bCheckInOnly ? "1" : "0");
             t.AppendChild(v);
-            nd.AppendChild(t);
-            t = m.CreateElement("bHidePrice");
-            v = m.CreateTextNode(bHidePrice ? "1" : "0");
+            xmlRoot.AppendChild(t);
+            t = xmlDoc.CreateElement("bHidePrice");
+            v = xmlDoc.CreateTextNode(bHidePrice ? "1" : "0");
             t.AppendChild(v);
-            nd.AppendChild(t);
-            t    = m.CreateElement("eGroupBy");
-            v    = m.CreateTextNode(eGroupBy.ToString());
+            xmlRoot.AppendChild(t);
+            t    = xmlDoc.CreateElement("eGroupBy");
+            v    = xmlDoc.CreateTextNode(eGroupBy.ToString());
             t.AppendChild(v);
-            nd.AppendChild(t);
-            t    = m.CreateElement("sRptName");
-            v    = m.CreateTextNode(sRptName);
+            xmlRoot.AppendChild(t);
+            t    = xmlDoc.CreateElement("sRptName");
+            v    = xmlDoc.CreateTextNode(sRptName);
             t.AppendChild(v);
-            nd.AppendChild(t);
-            t = m.CreateElement("dtNow");
-            v = m.CreateTextNode(dt.Now().ToShortTimeString() + " " + dt.Now().ToShortDateString());
+            xmlRoot.AppendChild(t);
+            t = xmlDoc.CreateElement("dtNow");
+            v = xmlDoc.CreateTextNode(dt.Now().ToShortTimeString() + " " + dt.Now().ToShortDateString());
             t.AppendChild(v);
-            nd.AppendChild(t);
-			t = m.CreateElement("iFilter");
-			v = m.CreateTextNode("0");
+            xmlRoot.AppendChild(t);
+			t = xmlDoc.CreateElement("iFilter");
+			v = xmlDoc.CreateTextNode("0");
 			t.AppendChild(v);
-			nd.AppendChild(t);
-            t = m.CreateElement("iFilter2");
-            v = m.CreateTextNode("0");
+			xmlRoot.AppendChild(t);
+            t = xmlDoc.CreateElement("iFilter2");
+            v = xmlDoc.CreateTextNode("0");
             t.AppendChild(v);
-            nd.AppendChild(t);
-            t = m.CreateElement("iItemId");
-            v = m.CreateTextNode(iItemId.ToString());
+            xmlRoot.AppendChild(t);
+            t = xmlDoc.CreateElement("iItemId");
+            v = xmlDoc.CreateTextNode(iItemId.ToString());
             t.AppendChild(v);
-            nd.AppendChild(t);
-            t = m.CreateElement("bHeadOffice");
-            v = m.CreateTextNode(bHeadOffice ? "1" : "0");
+            xmlRoot.AppendChild(t);
+            t = xmlDoc.CreateElement("bHeadOffice");
+            v = xmlDoc.CreateTextNode(bHeadOffice ? "1" : "0");
             t.AppendChild(v);
-            nd.AppendChild(t);
-            t    = m.CreateElement("dtStart");
-            v    = m.CreateTextNode(dtStart.ToShortDateString());
+            xmlRoot.AppendChild(t);
+            t    = xmlDoc.CreateElement("dtStart");
+            v    = xmlDoc.CreateTextNode(dtStart.ToShortDateString());
             t.AppendChild(v);
-            nd.AppendChild(t);
-            t    = m.CreateElement("dtEnd");
+            xmlRoot.AppendChild(t);
+            t    = xmlDoc.CreateElement("dtEnd");
             // dtEnd is exclusive, so the header shows the last included day. Example: dtStart on
             // the 1st and dtEnd on the 4th give days 1 to 3, and the header shows the 3rd.
-            v = m.CreateTextNode(dtEnd.AddDays(-1).ToShortDateString());
+            v = xmlDoc.CreateTextNode(dtEnd.AddDays(-1).ToShortDateString());
             t.AppendChild(v);
-            nd.AppendChild(t);
+            xmlRoot.AppendChild(t);
 
 			System.Xml.XmlElement nd1, nd2, nd3, nd4;
 			// Covers dtStart's date up to, but not including, dtEnd. The comparison uses dtEnd as
@@ -206,34 +206,34 @@ namespace MidaLia {
                     mds_ins = null;
                 }
 
-				nd1	  = m.CreateElement("Day"); nd.AppendChild(nd1);
-				t     = m.CreateElement("dtDate");
-				v     = m.CreateTextNode(ddt.ToShortDateString());
+				nd1	  = xmlDoc.CreateElement("Day"); xmlRoot.AppendChild(nd1);
+				t     = xmlDoc.CreateElement("dtDate");
+				v     = xmlDoc.CreateTextNode(ddt.ToShortDateString());
 				t.AppendChild(v);
 				nd1.AppendChild(t);
-                t = m.CreateElement("iFilter");
-                v = m.CreateTextNode("0");
+                t = xmlDoc.CreateElement("iFilter");
+                v = xmlDoc.CreateTextNode("0");
                 t.AppendChild(v);
                 nd1.AppendChild(t);
-                t = m.CreateElement("iFilter2");
-                v = m.CreateTextNode("0");
+                t = xmlDoc.CreateElement("iFilter2");
+                v = xmlDoc.CreateTextNode("0");
                 t.AppendChild(v);
                 nd1.AppendChild(t);
                 
-                _tmp = mds_ins; nd2 = m.CreateElement("Group"); nd1.AppendChild(nd2);
-				t     = m.CreateElement("sGroupName");
-				v     = m.CreateTextNode(mdb.Translate("CheckIn", eLang));
+                _tmp = mds_ins; nd2 = xmlDoc.CreateElement("Group"); nd1.AppendChild(nd2);
+				t     = xmlDoc.CreateElement("sGroupName");
+				v     = xmlDoc.CreateTextNode(mdb.Translate("CheckIn", eLang));
 				t.AppendChild(v);
 				nd2.AppendChild(t);
-				t     = m.CreateElement("iGroupNo");
-				v     = m.CreateTextNode("99");
+				t     = xmlDoc.CreateElement("iGroupNo");
+				v     = xmlDoc.CreateTextNode("99");
 				t.AppendChild(v);
 				nd2.AppendChild(t);
 				if (_tmp.Tables[0].Rows.Count > 0) {
 					for (int i = 0; i < _tmp.Tables[0].Rows.Count; i++) {
-						trow = m.CreateElement("Table"); nd2.AppendChild(trow);
-						t = m.CreateElement("iLineIndex");
-						v = m.CreateTextNode((i+1).ToString()); t.AppendChild(v);
+						trow = xmlDoc.CreateElement("Table"); nd2.AppendChild(trow);
+						t = xmlDoc.CreateElement("iLineIndex");
+						v = xmlDoc.CreateTextNode((i+1).ToString()); t.AppendChild(v);
 						trow.AppendChild(t);
 						for (int j = 0; j < _tmp.Tables[0].Columns.Count; j++) {
 							// Decimal columns also get an "f" element rounded to whole units with
@@ -241,20 +241,20 @@ namespace MidaLia {
 							// "12,346" under en-US. A value that cannot convert, such as DBNull,
 							// gives "0".
 							if (_tmp.Tables[0].Columns[j].DataType == typeof(decimal)) {
-								t = m.CreateElement("f" + _tmp.Tables[0].Columns[j].ColumnName);
+								t = xmlDoc.CreateElement("f" + _tmp.Tables[0].Columns[j].ColumnName);
 								try {
-									v = m.CreateTextNode(Convert.ToDecimal(_tmp.Tables[0].Rows[i][j]).ToString("N0"));
+									v = xmlDoc.CreateTextNode(Convert.ToDecimal(_tmp.Tables[0].Rows[i][j]).ToString("N0"));
 								}
 								catch {
-									v = m.CreateTextNode("0");
+									v = xmlDoc.CreateTextNode("0");
 								}
 								t.AppendChild(v);
 								trow.AppendChild(t);
 							}
-							t = m.CreateElement(_tmp.Tables[0].Columns[j].ColumnName);
+							t = xmlDoc.CreateElement(_tmp.Tables[0].Columns[j].ColumnName);
                             // Raw values use the current culture's ToString, and DBNull becomes an
                             // empty string.
-                            v = m.CreateTextNode(_tmp.Tables[0].Rows[i][j].ToString());
+                            v = xmlDoc.CreateTextNode(_tmp.Tables[0].Rows[i][j].ToString());
 							t.AppendChild(v);
 							trow.AppendChild(t);
 						}
@@ -262,28 +262,28 @@ namespace MidaLia {
                             // These columns are read without a catch, so the PerRoom check-in and
                             // day-use results must contain them.
                             Int16 iCurr = Convert.ToInt16(_tmp.Tables[0].Rows[i]["iCurrency"]);
-                            t = m.CreateElement("sCurrencySymbol");
-                            v = m.CreateTextNode(_Token.GetCurrencySymbol(iCurr));
+                            t = xmlDoc.CreateElement("sCurrencySymbol");
+                            v = xmlDoc.CreateTextNode(_Token.GetCurrencySymbol(iCurr));
                             t.AppendChild(v);
                             trow.AppendChild(t);
-                            t = m.CreateElement("iLen_sClientInRoomName");
-                            v = m.CreateTextNode(_tmp.Tables[0].Rows[i]["sClientInRoomName"].ToString().Length.ToString());
+                            t = xmlDoc.CreateElement("iLen_sClientInRoomName");
+                            v = xmlDoc.CreateTextNode(_tmp.Tables[0].Rows[i]["sClientInRoomName"].ToString().Length.ToString());
                             t.AppendChild(v);
                             trow.AppendChild(t);
                         }
                         // When sTel1 is missing from the result, this element is skipped. It is
                         // appended only after the value is read, so it is never left half-built.
                         try {
-                            t = m.CreateElement("iLen_sTel1");
-                            v = m.CreateTextNode(_tmp.Tables[0].Rows[i]["sTel1"].ToString().Length.ToString());
+                            t = xmlDoc.CreateElement("iLen_sTel1");
+                            v = xmlDoc.CreateTextNode(_tmp.Tables[0].Rows[i]["sTel1"].ToString().Length.ToString());
                             t.AppendChild(v);
                             trow.AppendChild(t);
                         }
                         catch {
                         }
                         try {
-                            t = m.CreateElement("iLen_sOperationRemark");
-                            v = m.CreateTextNode(_tmp.Tables[0].Rows[i]["sOperationRemark"].ToString().Length.ToString());
+                            t = xmlDoc.CreateElement("iLen_sOperationRemark");
+                            v = xmlDoc.CreateTextNode(_tmp.Tables[0].Rows[i]["sOperationRemark"].ToString().Length.ToString());
                             t.AppendChild(v);
                             trow.AppendChild(t);
                         }
@@ -293,42 +293,42 @@ namespace MidaLia {
                 }
 
                 if (dsRoomServices != null) {
-                    _tmp = dsRoomServices; nd3 = m.CreateElement("Group"); nd1.AppendChild(nd3);
-                    t = m.CreateElement("sGroupName");
-                    v = m.CreateTextNode(mdb.Translate("DayUse", eLang));
+                    _tmp = dsRoomServices; nd3 = xmlDoc.CreateElement("Group"); nd1.AppendChild(nd3);
+                    t = xmlDoc.CreateElement("sGroupName");
+                    v = xmlDoc.CreateTextNode(mdb.Translate("DayUse", eLang));
                     t.AppendChild(v);
                     nd3.AppendChild(t);
-                    t = m.CreateElement("iGroupNo");
-                    v = m.CreateTextNode("102");
+                    t = xmlDoc.CreateElement("iGroupNo");
+                    v = xmlDoc.CreateTextNode("102");
                     t.AppendChild(v);
                     nd3.AppendChild(t);
                     if (_tmp.Tables[0].Rows.Count > 0) {
                         for (int i = 0; i < _tmp.Tables[0].Rows.Count; i++) {
-                            trow = m.CreateElement("Table"); nd3.AppendChild(trow);
-                            t = m.CreateElement("iLineIndex");
-                            v = m.CreateTextNode((i + 1).ToString()); t.AppendChild(v);
+                            trow = xmlDoc.CreateElement("Table"); nd3.AppendChild(trow);
+                            t = xmlDoc.CreateElement("iLineIndex");
+                            v = xmlDoc.CreateTextNode((i + 1).ToString()); t.AppendChild(v);
                             trow.AppendChild(t);
                             for (int j = 0; j < _tmp.Tables[0].Columns.Count; j++) {
                                 if (_tmp.Tables[0].Columns[j].DataType == typeof(decimal)) {
-                                    t = m.CreateElement("f" + _tmp.Tables[0].Columns[j].ColumnName);
+                                    t = xmlDoc.CreateElement("f" + _tmp.Tables[0].Columns[j].ColumnName);
                                     try {
-                                        v = m.CreateTextNode(Convert.ToDecimal(_tmp.Tables[0].Rows[i][j]).ToString("N0"));
+                                        v = xmlDoc.CreateTextNode(Convert.ToDecimal(_tmp.Tables[0].Rows[i][j]).ToString("N0"));
                                     }
                                     catch {
-                                        v = m.CreateTextNode("0");
+                                        v = xmlDoc.CreateTextNode("0");
                                     }
                                     t.AppendChild(v);
                                     trow.AppendChild(t);
                                 }
-                                t = m.CreateElement(_tmp.Tables[0].Columns[j].ColumnName);
-                                v = m.CreateTextNode(_tmp.Tables[0].Rows[i][j].ToString());
+                                t = xmlDoc.CreateElement(_tmp.Tables[0].Columns[j].ColumnName);
+                                v = xmlDoc.CreateTextNode(_tmp.Tables[0].Rows[i][j].ToString());
                                 t.AppendChild(v);
                                 trow.AppendChild(t);
                             }
                             if (eGroupBy == eGroupBy_t.PerRoom) {
                                 Int16 iCurr = Convert.ToInt16(_tmp.Tables[0].Rows[i]["iCurrency"]);
-                                t = m.CreateElement("sCurrencySymbol");
-                                v = m.CreateTextNode(_Token.GetCurrencySymbol(iCurr));
+                                t = xmlDoc.CreateElement("sCurrencySymbol");
+                                v = xmlDoc.CreateTextNode(_Token.GetCurrencySymbol(iCurr));
                                 t.AppendChild(v);
                                 trow.AppendChild(t);
                             }
@@ -338,24 +338,24 @@ namespace MidaLia {
 
                 // Stay and CheckOut rows get neither "f" elements nor a currency symbol.
                 if (mds_stay != null) {
-                    _tmp = mds_stay; nd4 = m.CreateElement("Group"); nd1.AppendChild(nd4);
-                    t = m.CreateElement("sGroupName");
-                    v = m.CreateTextNode(mdb.Translate("Stay", eLang));
+                    _tmp = mds_stay; nd4 = xmlDoc.CreateElement("Group"); nd1.AppendChild(nd4);
+                    t = xmlDoc.CreateElement("sGroupName");
+                    v = xmlDoc.CreateTextNode(mdb.Translate("Stay", eLang));
                     t.AppendChild(v);
                     nd4.AppendChild(t);
-                    t = m.CreateElement("iGroupNo");
-                    v = m.CreateTextNode("100");
+                    t = xmlDoc.CreateElement("iGroupNo");
+                    v = xmlDoc.CreateTextNode("100");
                     t.AppendChild(v);
                     nd4.AppendChild(t);
                     if (_tmp.Tables[0].Rows.Count > 0) {
                         for (int i = 0; i < _tmp.Tables[0].Rows.Count; i++) {
-                            trow = m.CreateElement("Table"); nd4.AppendChild(trow);
-                            t = m.CreateElement("iLineIndex");
-                            v = m.CreateTextNode((i + 1).ToString()); t.AppendChild(v);
+                            trow = xmlDoc.CreateElement("Table"); nd4.AppendChild(trow);
+                            t = xmlDoc.CreateElement("iLineIndex");
+                            v = xmlDoc.CreateTextNode((i + 1).ToString()); t.AppendChild(v);
                             trow.AppendChild(t);
                             for (int j = 0; j < _tmp.Tables[0].Columns.Count; j++) {
-                                t = m.CreateElement(_tmp.Tables[0].Columns[j].ColumnName);
-                                v = m.CreateTextNode(_tmp.Tables[0].Rows[i][j].ToString());
+                                t = xmlDoc.CreateElement(_tmp.Tables[0].Columns[j].ColumnName);
+                                v = xmlDoc.CreateTextNode(_tmp.Tables[0].Rows[i][j].ToString());
                                 t.AppendChild(v);
                                 trow.AppendChild(t);
                             }
@@ -364,24 +364,24 @@ namespace MidaLia {
                 }
 
                 if (mds != null) {
-                    _tmp = mds; nd3 = m.CreateElement("Group"); nd1.AppendChild(nd3);
-                    t = m.CreateElement("sGroupName");
-                    v = m.CreateTextNode(mdb.Translate("CheckOut", eLang));
+                    _tmp = mds; nd3 = xmlDoc.CreateElement("Group"); nd1.AppendChild(nd3);
+                    t = xmlDoc.CreateElement("sGroupName");
+                    v = xmlDoc.CreateTextNode(mdb.Translate("CheckOut", eLang));
                     t.AppendChild(v);
                     nd3.AppendChild(t);
-                    t = m.CreateElement("iGroupNo");
-                    v = m.CreateTextNode("101");
+                    t = xmlDoc.CreateElement("iGroupNo");
+                    v = xmlDoc.CreateTextNode("101");
                     t.AppendChild(v);
                     nd3.AppendChild(t);
                     if (_tmp.Tables[0].Rows.Count > 0) {
                         for (int i = 0; i < _tmp.Tables[0].Rows.Count; i++) {
-                            trow = m.CreateElement("Table"); nd3.AppendChild(trow);
-                            t = m.CreateElement("iLineIndex");
-                            v = m.CreateTextNode((i + 1).ToString()); t.AppendChild(v);
+                            trow = xmlDoc.CreateElement("Table"); nd3.AppendChild(trow);
+                            t = xmlDoc.CreateElement("iLineIndex");
+                            v = xmlDoc.CreateTextNode((i + 1).ToString()); t.AppendChild(v);
                             trow.AppendChild(t);
                             for (int j = 0; j < _tmp.Tables[0].Columns.Count; j++) {
-                                t = m.CreateElement(_tmp.Tables[0].Columns[j].ColumnName);
-                                v = m.CreateTextNode(_tmp.Tables[0].Rows[i][j].ToString());
+                                t = xmlDoc.CreateElement(_tmp.Tables[0].Columns[j].ColumnName);
+                                v = xmlDoc.CreateTextNode(_tmp.Tables[0].Rows[i][j].ToString());
                                 t.AppendChild(v);
                                 trow.AppendChild(t);
                             }
@@ -389,7 +389,7 @@ namespace MidaLia {
                     }
                 }
             }
-            return m.OuterXml;
+            return xmlDoc.OuterXml;
         }
         
 		public static DataSet dsClerkProduction(CInfoToken _Token, bool bHeadOffice, CMdb mdb, CItem Item, int iLang, string sRptName, DateTime dtStart, DateTime dtEnd, int a_iClerkId, eByDateType_t eByDateType) {

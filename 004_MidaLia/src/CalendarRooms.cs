@@ -453,7 +453,7 @@ namespace MidaLia
                     transform = _Settings.transform;                    
                     if (_eRoomCalMode == eRoomCalMode_t.Regular)
                     {
-                        bool bHB = _mdb.GetParam("bRoomBoard_CellDblHeight") == true.ToString();
+                        bool bCellDblHeight = _mdb.GetParam("bRoomBoard_CellDblHeight") == true.ToString();
                         // The grid body is regenerated when clean-room marking is on, or when
                         // anything recorded in ViewCalendar from the last render differs from now:
                         // period, filter, category flag, row count or room-name column width. It
@@ -470,7 +470,7 @@ namespace MidaLia
                                 ViewCalendar.Categories.Value != _bFilterCategories) ||
                                 ((!bHighlight && bRepl) ||
                                     (_ePeriodMode == ePeriod_t.Monthly) ||
-                                    (LastRoomBoard_CellDblHeight != null && LastRoomBoard_CellDblHeight.Value != bHB) ||
+                                    (LastRoomBoard_CellDblHeight != null && LastRoomBoard_CellDblHeight.Value != bCellDblHeight) ||
                                     (LastShowImgsOnMonthly != null && LastShowImgsOnMonthly.Value != _RoomCal.ShowImgOnMonthly) ||
                                     (ViewCalendar.Rows != null && ViewCalendar.Rows.Value != _RoomCal.RoomList.Count) ||
                                     (ViewCalendar.RoomNameColWidth != _RoomCal.iRoomNameColWidth)

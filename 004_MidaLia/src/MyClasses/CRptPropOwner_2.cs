@@ -41,7 +41,7 @@ namespace MidaLia.MyClasses
         /// </summary>
         public bool Fill(DateTime dtStart, DateTime dtEnd, Int32 iPropertyOwnerId)
         {
-            bool go = true;
+            bool bSucc = true;
             Dictionary<String, String> lstAddedManagementFee = new Dictionary<string, string>();
             Dictionary<Int32, String> lstClientsNames = new Dictionary<Int32, string>();
             Int32 i;
@@ -982,14 +982,14 @@ namespace MidaLia.MyClasses
             {
                 // Any failure makes the report invalid. The lines collected so far are kept in
                 // _lstLines.
-                go = false;
+                bSucc = false;
             }
             finally
             {
                 // The connection is released even when an exception occurs.
                 _mdb.bKeepConnOpen = false;
             }
-            return go;
+            return bSucc;
         }
 
         /// <summary>

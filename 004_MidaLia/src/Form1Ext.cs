@@ -2153,8 +2153,8 @@ namespace MidaLia
                             // with the e-signature license and bSendDoc2Sign set to "true".
                             if ((_Token.GetItem(_Token.iItemId).iLicenseType & (int)EldeTro.eLicenseType_t.DigitalSignature) > 0 && _Token.eAppMode == EldeTro.AppMode.OnLine)
                             {
-                                var iGuestRegCardDigital = _mdb.GetParam(_Token.iItemId, "bSendDoc2Sign");
-                                if (iGuestRegCardDigital != null && iGuestRegCardDigital.ToLower() == "true")
+                                var sSendDoc2Sign = _mdb.GetParam(_Token.iItemId, "bSendDoc2Sign");
+                                if (sSendDoc2Sign != null && sSendDoc2Sign.ToLower() == "true")
                                 {
                                     F165.GuestCard = GuestCard;
                                 }

@@ -825,11 +825,11 @@ namespace MidaLia
                 // When no price-list entry exists for an extra, the extra is still printed, named
                 // "unknown" and with quantity 0.
                 EldeTro.Cache.bxItemExtrasPriceList ItemExtrasPriceList = DBInterface.ItemExtrasPriceList(CouponExtra.iExtraItemId, (int)CouponExtra.iExtraId);
-                String iExtraName = ItemExtrasPriceList == null ? "unknown" : ItemExtrasPriceList.sDesc;
+                String sExtraName = ItemExtrasPriceList == null ? "unknown" : ItemExtrasPriceList.sDesc;
                 Int32 iQty = ItemExtrasPriceList == null ? 0 : CouponExtra.iQty;
 
                 element = xmlDoc.CreateElement("sExtra");
-                text1 = xmlDoc.CreateTextNode(iExtraName);
+                text1 = xmlDoc.CreateTextNode(sExtraName);
                 element.AppendChild(text1);
                 element1.AppendChild(element);
 

@@ -696,7 +696,7 @@ namespace MidaLia.MyClasses
                         Decimal cPaid_Sum;
                         int iInvoiceInternalKey;
                         Boolean bCoupon, bWithNoVat;
-                        Decimal iDiscount, iAddsPrice;
+                        Decimal cDiscount, cAddsPrice;
                         // This looks up the room owner. It throws and aborts the report when the
                         // room is missing from the room list.
                         if (RptLine.iRoomId > 0)
@@ -787,8 +787,8 @@ namespace MidaLia.MyClasses
 
                         bCoupon = Convert.ToBoolean(dr["bCoupon"]);
                         bWithNoVat = Convert.ToBoolean(dr["bPriceWithNoVat"]);
-                        iDiscount = Convert.ToDecimal(dr["cDiscount"].ToString().Replace(".", sStatRptExe));
-                        iAddsPrice = Convert.ToDecimal(dr["cAdds"].ToString().Replace(".", sStatRptExe));
+                        cDiscount = Convert.ToDecimal(dr["cDiscount"].ToString().Replace(".", sStatRptExe));
+                        cAddsPrice = Convert.ToDecimal(dr["cAdds"].ToString().Replace(".", sStatRptExe));
                         cExchangeRate = Convert.ToDecimal(dr["cExchangeRate"].ToString().Replace(".", sStatRptExe));
                         cVat = Convert.ToDecimal(dr["cVat"].ToString().Replace(".", sStatRptExe));
                         // A coupon extra is worth 0. Otherwise the price is reduced by the
@@ -798,7 +798,7 @@ namespace MidaLia.MyClasses
                             cPrice = 0;
                         else
                         {
-                            cPrice = iAddsPrice - iAddsPrice * iDiscount / new Decimal(100);
+                            cPrice = cAddsPrice - cAddsPrice * cDiscount / new Decimal(100);
                             if (bWithNoVat)
                                 cPrice = cPrice * (new Decimal(1) + cVat / new Decimal(100));
                         }
@@ -807,7 +807,7 @@ namespace MidaLia.MyClasses
                             cLocalAmount = 0;
                         else
                         {
-                            cLocalAmount = iAddsPrice - iAddsPrice * iDiscount / new Decimal(100);
+                            cLocalAmount = cAddsPrice - cAddsPrice * cDiscount / new Decimal(100);
                             if (bWithNoVat)
                                 cLocalAmount = cLocalAmount * (new Decimal(1) + cVat / new Decimal(100));
                         }

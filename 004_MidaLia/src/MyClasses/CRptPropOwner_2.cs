@@ -85,11 +85,11 @@ namespace MidaLia.MyClasses
                 iMonthIndex = -1;
                 // Computing 7/2 and formatting it as "N2" gives "3.50" or "3,50" under the current
                 // culture, so the second character is the culture's decimal separator.
-                Decimal cStatRptExe = (decimal)7 / (decimal)2;
+                Decimal cSeparatorSample = (decimal)7 / (decimal)2;
                 // Database values are rewritten with this separator before Convert.ToDecimal
                 // parses them. This lets a stored "12.5" parse as 12.5 under a culture that uses a
                 // comma as the decimal mark.
-                String sStatRptExe = cStatRptExe.ToString("N2").Substring(1, 1);
+                String sDecimalSeparator = cSeparatorSample.ToString("N2").Substring(1, 1);
                 bool bReceiptOnly = _mdb.GetParam(_Token.GetItem(_iItemId).iInvoiceItemId, "bRecieptsOnly") == true.ToString();
                 CStatRpts.UpdOrdes_CalcColumns(_Token, _bHeadOffice, _mdb, _iItemId);
                 sSql = _mdb.SQLQuery("PropertyOwnerRpt2");
@@ -782,15 +782,15 @@ namespace MidaLia.MyClasses
                         {
                         }
                         // The '.' in the text form is replaced by the culture's decimal separator
-                        // before parsing, as set up by sStatRptExe.
-                        cPropertyOwnerPercent = Convert.ToDecimal(dr["cPropertyOwnerPercent"].ToString().Replace(".", sStatRptExe));
+                        // before parsing, as set up by sDecimalSeparator.
+                        cPropertyOwnerPercent = Convert.ToDecimal(dr["cPropertyOwnerPercent"].ToString().Replace(".", sDecimalSeparator));
 
                         bCoupon = Convert.ToBoolean(dr["bCoupon"]);
                         bWithNoVat = Convert.ToBoolean(dr["bPriceWithNoVat"]);
-                        cDiscount = Convert.ToDecimal(dr["cDiscount"].ToString().Replace(".", sStatRptExe));
-                        cAddsPrice = Convert.ToDecimal(dr["cAdds"].ToString().Replace(".", sStatRptExe));
-                        cExchangeRate = Convert.ToDecimal(dr["cExchangeRate"].ToString().Replace(".", sStatRptExe));
-                        cVat = Convert.ToDecimal(dr["cVat"].ToString().Replace(".", sStatRptExe));
+                        cDiscount = Convert.ToDecimal(dr["cDiscount"].ToString().Replace(".", sDecimalSeparator));
+                        cAddsPrice = Convert.ToDecimal(dr["cAdds"].ToString().Replace(".", sDecimalSeparator));
+                        cExchangeRate = Convert.ToDecimal(dr["cExchangeRate"].ToString().Replace(".", sDecimalSeparator));
+                        cVat = Convert.ToDecimal(dr["cVat"].ToString().Replace(".", sDecimalSeparator));
                         // A coupon extra is worth 0. Otherwise the price is reduced by the
                         // discount percentage, and VAT is added when the stored price excludes it.
                         // For example, 100 with a 10% discount and 17% VAT gives 105.3.

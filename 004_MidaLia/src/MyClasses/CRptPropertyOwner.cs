@@ -34,7 +34,7 @@ namespace MidaLia.MyClasses
         public bool Fill(DateTime dtStart, DateTime dtEnd)
         {
             bool rc = true;
-            string q = "";
+            string sRptName = "";
 
 
             CRptPropertyOwner_Line o;
@@ -60,7 +60,7 @@ namespace MidaLia.MyClasses
                 GalvaRix.CStat2 oStat = new GalvaRix.CStat2(new EZdb.CDBInterface(_mdb), _Token.eLang);
                 EldeTro.cStat2_ReportType_e eReportType = EldeTro.cStat2_ReportType_e.eExpenses;
                 bool bAllParams = true;
-                var ds = oStat.dsIncomeDetails(GalvaRix.eFillSource_t.UserRequest, _Token.iItemId, 0, q, dtStart, dtEnd, eReportType, bAllParams);
+                var ds = oStat.dsIncomeDetails(GalvaRix.eFillSource_t.UserRequest, _Token.iItemId, 0, sRptName, dtStart, dtEnd, eReportType, bAllParams);
 
                 System.Data.DataSet ds1;
 
@@ -592,13 +592,13 @@ namespace MidaLia.MyClasses
         {
             _lstRoomInfo = new Dictionary<string, GalvaRix.Reports.ST_RoomInfo>();
 
-            string q = _mdb.SQLQuery("Misc");
+            string sSql = _mdb.SQLQuery("Misc");
             // Uses statement index 30 of the '~'-separated Misc query. The item and room pair must
             // be unique, because Add throws on a duplicate key.
-            q = q.Split('~')[30];
-            q = q.Replace("@iItemId", _Token.iItemId.ToString());
+            sSql = sSql.Split('~')[30];
+            sSql = sSql.Replace("@iItemId", _Token.iItemId.ToString());
 
-            System.Data.DataSet ds = _mdb.ds(q);
+            System.Data.DataSet ds = _mdb.ds(sSql);
 
             for (int r = 0; r < ds.Tables[0].Rows.Count; r++)
             {

@@ -201,14 +201,14 @@ namespace EldeTro
 			int a = iDuration;
 			Int32 h = a / 60;
 			string sh = h.ToString();
-			int resth = 0;
-			int r = Math.DivRem(a, 60, out resth);
-			string sm = resth.ToString();
+			int iMinutes = 0;
+			int r = Math.DivRem(a, 60, out iMinutes);
+			string sm = iMinutes.ToString();
 			if (sm.Length == 1)
 				sm = "0" + sm;
 			if (iDuration <= 90)
 				sRet = String.Format("{0} {1}", iDuration, sMin);
-			else if (resth == 0)
+			else if (iMinutes == 0)
 			{
 				sRet = String.Format("{0} {1}", sh, sHours);
 			}

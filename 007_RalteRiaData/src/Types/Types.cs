@@ -118,18 +118,18 @@ namespace RalteRia.Data.Types {
         /// </summary>
         public decimal CouponDiscountValue {
             get {
-                decimal cTmp = 0.0M;
+                decimal cDiscount = 0.0M;
                 if (aRooms != null) {
                     foreach (CCart_Room room in aRooms)
                     {
-                        cTmp += room.CouponInfo.cCouponValue;
+                        cDiscount += room.CouponInfo.cCouponValue;
                         if(room.aRoomExtras !=null){
-                            foreach (CCart_Extra ex in room.aRoomExtras) { cTmp += ex.cCouponTotalDiscount; }
+                            foreach (CCart_Extra ex in room.aRoomExtras) { cDiscount += ex.cCouponTotalDiscount; }
                         }
                     }
                 }
-                if (aExtras != null) { foreach (CCart_Extra ex in aExtras) { cTmp += ex.cCouponTotalDiscount; } }
-                return cTmp;
+                if (aExtras != null) { foreach (CCart_Extra ex in aExtras) { cDiscount += ex.cCouponTotalDiscount; } }
+                return cDiscount;
             }
         }
 
@@ -813,12 +813,12 @@ namespace RalteRia.Data.Types {
         {
             // Percentage example: a price of 200 at 15 gives 30. A fixed 20 with bMultiplyQty and
             // quantity 3 gives 60. A percentage amount is never multiplied by quantity.
-            decimal cTmp = bPercentage ? (cPrice * cCouponValue / 100.0M) : cCouponValue;
+            decimal cDiscount = bPercentage ? (cPrice * cCouponValue / 100.0M) : cCouponValue;
             if (!bMultiplyQty || bPercentage)
             {
-                return cTmp; //only once
+                return cDiscount; //only once
             }
-            return cTmp * (decimal)iQty;
+            return cDiscount * (decimal)iQty;
         }
         public override string ToString()
         {

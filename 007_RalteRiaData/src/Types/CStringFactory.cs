@@ -121,10 +121,10 @@ namespace RalteRia.Data.Types
         {
             // Past the end of the input, IndexOf returns -1 and the Substring call throws.
             int iStartIndex = _sInputString.IndexOf('^', _iIndex);
-            string sLenCouner = _sInputString.Substring(_iIndex, iStartIndex - _iIndex);
-            Int32 iLenCounter = Convert.ToInt32(sLenCouner);
-            string sValue = _sInputString.Substring(_iIndex + sLenCouner.Length + 1, iLenCounter);
-            _iIndex += sLenCouner.Length + 1 + sValue.Length;
+            string sLenCounter = _sInputString.Substring(_iIndex, iStartIndex - _iIndex);
+            Int32 iLenCounter = Convert.ToInt32(sLenCounter);
+            string sValue = _sInputString.Substring(_iIndex + sLenCounter.Length + 1, iLenCounter);
+            _iIndex += sLenCounter.Length + 1 + sValue.Length;
             return sValue;
         }
 

@@ -676,7 +676,7 @@ namespace EldeTro
                             {
                                 CResNightPrice _CResNightPrice = new CResNightPrice();
                                 _CResNightPrice.iItemId = (Int16)_bxResNightPrice.iItemId;
-                                _CResNightPrice.iReservationsLineId = (int)_bxResNightPrice.iReservationsLineId;
+                                _CResNightPrice.iReservationsLineId = _bxResNightPrice.iReservationsLineId;
                                 _CResNightPrice.iIndex = _bxResNightPrice.iNightIndex;
                                 _CResNightPrice.iAdults = _bxResNightPrice.iAdults;
                                 _CResNightPrice.iChilds = _bxResNightPrice.iChilds;

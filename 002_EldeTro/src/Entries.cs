@@ -744,8 +744,7 @@ namespace EldeTro
         public static OrderKeyPlus FromString(string Value)
         {
             CStringReader _CStringReader = new CStringReader(Value);
-            var Data = new OrderKeyPlus { iItemId = _CStringReader.Pop_Short(), iOrderId = _CStringReader.Pop_Int(), iLineType = _CStringReader.Pop_Short(), iReservationLineId = _CStringReader.Pop_Int(), bSignature = _CStringReader.Pop_Bool() };
-            return Data;
+            return new OrderKeyPlus { iItemId = _CStringReader.Pop_Short(), iOrderId = _CStringReader.Pop_Int(), iLineType = _CStringReader.Pop_Short(), iReservationLineId = _CStringReader.Pop_Int(), bSignature = _CStringReader.Pop_Bool() };
         }
 
     }

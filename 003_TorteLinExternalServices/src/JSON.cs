@@ -8,8 +8,7 @@ namespace TorteLin.External.Services
     {
         public static TimingSession ToTimingSession(string Json)
         {
-            TimingSession _result = Newtonsoft.Json.JsonConvert.DeserializeObject<TimingSession>(Json);
-            return _result;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<TimingSession>(Json);
         }
 
         public static string ToJson(TimingSession Session)
@@ -24,8 +23,7 @@ namespace TorteLin.External.Services
 
         public static List<Timing> ToTimings(string Json)
         {
-            List<Timing> list = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Timing>>(Json);
-            return list;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<List<Timing>>(Json);
         }
     }
 }

@@ -75,20 +75,17 @@ namespace TorteLin.External.Services.Hooker
 
         public static RalteRia.Data.Entity.SelfNotification FromJson(string Notification)
         {
-            var ret = JsonConvert.DeserializeObject<RalteRia.Data.Entity.SelfNotification>(Notification);
-            return ret;
+            return JsonConvert.DeserializeObject<RalteRia.Data.Entity.SelfNotification>(Notification);
         }
 
         public static string ToJson(RalteRia.Data.Entity.SelfNotification Notification)
         {
-            var ret = JsonConvert.SerializeObject(Notification);
-            return ret;
+            return JsonConvert.SerializeObject(Notification);
         }
 
         public static OrderHook ToOrder(string Json)
         {
-            var ret = JsonConvert.DeserializeObject<OrderHook>(Json);
-            return ret;
+            return JsonConvert.DeserializeObject<OrderHook>(Json);
         }
 
         private static TimeSpan OneMin

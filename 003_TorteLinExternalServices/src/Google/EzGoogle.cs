@@ -48,9 +48,7 @@ namespace TorteLin.External.Services.Google
 
                 var URI = String.Format("{0}?address=1600+Amphitheatre+Parkway,+Mountain+View,+CA&key=<google-api-key>", GoogleGeocoder.Url);
                 var response = httpClient.PostAsJsonAsync(URI, "").Result;
-                var S = response.Content.ReadAsStringAsync().Result;//Task<string>
-
-                return S;
+                return response.Content.ReadAsStringAsync().Result;
             }
         }
 

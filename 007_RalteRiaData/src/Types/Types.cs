@@ -398,8 +398,8 @@ namespace RalteRia.Data.Types {
         public bool bIsWeekend(DayOfWeek day, int iWeekendDays)
         {
             int dayIndex = Convert.ToInt32(day);
-            var iCoupon = Convert.ToInt32(Math.Pow(2, dayIndex+1));
-            return (iWeekendDays & iCoupon) > 0;
+            var iDayBit = Convert.ToInt32(Math.Pow(2, dayIndex+1));
+            return (iWeekendDays & iDayBit) > 0;
         }
 
         /// <summary>

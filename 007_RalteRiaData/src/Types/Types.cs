@@ -595,8 +595,8 @@ namespace RalteRia.Data.Types {
             f.Push(cDiscount);
             f.Push(cPrice);
             // An eBoardBase value that fails to read is written as NotSet.
-            eBoardBase_t bBase = eBoardBase_t.NotSet; try { bBase = this.eBoardBase; } catch { };
-            f.Push((int)bBase);
+            eBoardBase_t eBase = eBoardBase_t.NotSet; try { eBase = this.eBoardBase; } catch { };
+            f.Push((int)eBase);
 
             // iExtrasCount is rewritten on every write, so the value set before serializing is
             // ignored.

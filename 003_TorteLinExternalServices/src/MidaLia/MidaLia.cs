@@ -29,10 +29,10 @@ namespace TorteLin.External.Services.MidaLia
 
                 using (HttpClient httpClient = new HttpClient())
                 {
-                    var respone = httpClient.SendAsync(request).Result;
-                    _Ok = respone.StatusCode == System.Net.HttpStatusCode.OK;
+                    var response = httpClient.SendAsync(request).Result;
+                    _Ok = response.StatusCode == System.Net.HttpStatusCode.OK;
 
-                    return respone;
+                    return response;
                 }
             }
         }
@@ -45,10 +45,10 @@ namespace TorteLin.External.Services.MidaLia
 
                 using (HttpClient httpClient = new HttpClient())
                 {
-                    var respone = httpClient.SendAsync(request, CancellationToken).Result;
-                    _Ok = respone.StatusCode == System.Net.HttpStatusCode.OK;
+                    var response = httpClient.SendAsync(request, CancellationToken).Result;
+                    _Ok = response.StatusCode == System.Net.HttpStatusCode.OK;
 
-                    return respone;
+                    return response;
                 }
             }
         }

@@ -38,18 +38,18 @@ namespace TorteLin.External.Services.MidaLia
                 var r = resp.Content.ReadAsStringAsync().Result;
                 var EzS = new EzSerializer<StringResponse>();
                 var obj = EzS.Deserialize(r) as StringResponse;
-                var bObj = false;
+                var bCancelled = false;
                 try
                 {
                     // The reply text must be "true" or "false" in any letter case. Other text
                     // makes Convert throw, and that is turned into false here.
-                    bObj = Convert.ToBoolean(obj.Value);
+                    bCancelled = Convert.ToBoolean(obj.Value);
                 }
                 catch
                 {
                     return false;
                 }
-                return bObj;
+                return bCancelled;
             }
 
             return false;

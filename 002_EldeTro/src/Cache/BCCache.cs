@@ -23,15 +23,15 @@ namespace EldeTro.Cache
         {
             Exception Save = null;
             {
-                bool bIteemIdExist = false;
+                bool bItemIdExist = false;
                 _TblLocker.Enter_Read("LockerAdd");
                 try
                 {
-                    if (tbl.ContainsKey(iItemId) == true) bIteemIdExist = true; 
+                    if (tbl.ContainsKey(iItemId) == true) bItemIdExist = true; 
                 }
                 catch  { }
                 _TblLocker.Exit_Read();
-                if (bIteemIdExist) return;
+                if (bItemIdExist) return;
                 _TblLocker.Enter_Write();
                 try
                 {

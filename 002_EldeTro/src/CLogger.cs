@@ -114,18 +114,18 @@ namespace EldeTro
                     // instead.
                     sDataDir = Environment.CurrentDirectory + "\\";
                 }
-                using (StreamWriter m_sw = File.AppendText(sDataDir + "ErrLog.txt"))
+                using (StreamWriter swLog = File.AppendText(sDataDir + "ErrLog.txt"))
                 {
-                    m_sw.Write("\r\n");
-                    m_sw.WriteLine("{0} {1}", DateTime.Now.ToShortDateString(), DateTime.Now.ToLongTimeString());
-                    m_sw.WriteLine("  {0}", sInfo);
+                    swLog.Write("\r\n");
+                    swLog.WriteLine("{0} {1}", DateTime.Now.ToShortDateString(), DateTime.Now.ToLongTimeString());
+                    swLog.WriteLine("  {0}", sInfo);
                     if (sMessage.Length > 0)
                     {
-                        m_sw.WriteLine("  {0}", sMessage);
+                        swLog.WriteLine("  {0}", sMessage);
                     }
-                    m_sw.WriteLine("--------------------------------------------------------------");
-                    m_sw.Flush();
-                    m_sw.Close();
+                    swLog.WriteLine("--------------------------------------------------------------");
+                    swLog.Flush();
+                    swLog.Close();
                 }
 
             }

@@ -325,18 +325,18 @@ namespace CalvoNix
                     }
                     catch (Exception ex)
                     {
-                        Exception iEx = ex;
-                        String tErrMsg = string.Empty;
-                        while (iEx != null)
+                        Exception exCurrent = ex;
+                        String sErrMsg = string.Empty;
+                        while (exCurrent != null)
                         {
-                            tErrMsg += iEx.ToString();
-                            iEx = iEx.InnerException;
+                            sErrMsg += exCurrent.ToString();
+                            exCurrent = exCurrent.InnerException;
                         }
                         CLogger.LogErr("SendMail.Faild_12: " +
                             "sEmailTo:" + sEmailTo + " " +
                             "sSMTPServer: " + sSMTPServer + " " +
                             "sAttachFile: " + sAttachPics + " " +
-                            "sMailBody:" + sMailBody + "\n" + tErrMsg
+                            "sMailBody:" + sMailBody + "\n" + sErrMsg
                             , ex);
 
                         eRc = eSendMailStatus_t.Failed;

@@ -422,14 +422,14 @@ namespace CalvoNix
             }
             else if (eMailType == eMailType_t.ForgotPassword)
             {
-                string tsFinalBodyMessage = "";
+                string sFinalBodyMessage = "";
                 sMailBody = CWasMisc.InnerHTML("FreeTextMailBody.htm", _mdb, _Token, _Token.eLang);
 
                 sMailSubject = _mdb.Msg((int)eParamUserMidaliaTexts.Renew, _Token.eLang);
 
-                tsFinalBodyMessage = sMailSubject;
-                sMailBody = sMailBody.Replace("@Subject", tsFinalBodyMessage);
-                sMailBody = sMailBody.Replace("@sText", tsFinalBodyMessage);
+                sFinalBodyMessage = sMailSubject;
+                sMailBody = sMailBody.Replace("@Subject", sFinalBodyMessage);
+                sMailBody = sMailBody.Replace("@sText", sFinalBodyMessage);
                 sAttachFiles = "";
 
             }

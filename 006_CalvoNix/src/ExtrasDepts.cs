@@ -89,27 +89,27 @@ namespace CalvoNix
             // parent item.
             if (_iParentDeptId > -1)
             {
-                string _s = "";
+                string _sParentName = "";
                 switch (_iParentDeptId)
                 {
                     case 0:
-                        _s = _mdb.Translate("general", _Token.eLang);
+                        _sParentName = _mdb.Translate("general", _Token.eLang);
                         break;
                     case 1:
-                        _s = _mdb.Translate("Meals", _Token.eLang);
+                        _sParentName = _mdb.Translate("Meals", _Token.eLang);
                         break;
                     case 5:
-                        _s = _mdb.Translate("Spa", _Token.eLang);
+                        _sParentName = _mdb.Translate("Spa", _Token.eLang);
                         break;
                     case 7:
-                        _s = _mdb.Translate("Restaurant", _Token.eLang);
+                        _sParentName = _mdb.Translate("Restaurant", _Token.eLang);
                         break;
                     default:
                         string _sql = string.Format("select sDesc from ExtrasDepartments where iItemId = {0} and iDeptId = {1}", _Token.iParentItemId, _iParentDeptId);
-                        _s = _mdb.ExecuteScaler(_sql);
+                        _sParentName = _mdb.ExecuteScaler(_sql);
                         break;
                 }
-                this.webBrowser1.Document.GetElementById("lblH1").InnerHtml = _s;
+                this.webBrowser1.Document.GetElementById("lblH1").InnerHtml = _sParentName;
             }
 
             short iParentDeptId = -1;
@@ -320,12 +320,12 @@ namespace CalvoNix
             // the row-0 cell's style, so they follow it.
             if (i == 0 && _bRestaurantChild)
             {
-                HtmlElement _t;
-                _t = this.webBrowser1.Document.GetElementById("thBonType");
-                this.webBrowser1.Document.InvokeScript("Show", new string[] { _t.Id });
+                HtmlElement _eBonType;
+                _eBonType = this.webBrowser1.Document.GetElementById("thBonType");
+                this.webBrowser1.Document.InvokeScript("Show", new string[] { _eBonType.Id });
 
-                _t = this.webBrowser1.Document.GetElementById("tdddliBonType;" + "0");
-                this.webBrowser1.Document.InvokeScript("Show", new string[] { _t.Id });
+                _eBonType = this.webBrowser1.Document.GetElementById("tdddliBonType;" + "0");
+                this.webBrowser1.Document.InvokeScript("Show", new string[] { _eBonType.Id });
             }
 
             HtmlElement eNew;

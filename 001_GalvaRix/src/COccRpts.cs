@@ -1078,8 +1078,7 @@ namespace GalvaRix
             writer.Flush();
             writer.Close();
             #endregion
-            string xml = sb.ToString();
-            return xml;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -1153,8 +1152,7 @@ namespace GalvaRix
             writer.Flush();
             writer.Close();
             #endregion
-            string xml = sb.ToString();
-            return xml;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -1259,8 +1257,7 @@ namespace GalvaRix
             writer.Flush();
             writer.Close();
             #endregion
-            string xml = sb.ToString();
-            return xml;
+            return sb.ToString();
         }
         /// <summary>
         /// Get week days report
@@ -1313,8 +1310,7 @@ namespace GalvaRix
             writer.Flush();
             writer.Close();
             #endregion
-            string xml = sb.ToString();
-            return xml;
+            return sb.ToString();
         }
         #endregion
 

@@ -286,8 +286,7 @@ namespace GalvaRix
         public override int ChangeWorkerId(short iNewWorkerId)
         {
             iWorkerId = iNewWorkerId;
-            int iResult = InsUpdActivity();
-            return iResult;
+            return InsUpdActivity();
         }
     }
 

@@ -683,8 +683,7 @@ namespace GalvaRix.Cache
         {
             try
             {
-                bxActivities ret = new xActivities(ToCopy);
-                return ret;
+                return new xActivities(ToCopy);
             }
             catch (Exception e) { throw e; }
         }

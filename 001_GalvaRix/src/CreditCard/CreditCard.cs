@@ -79,16 +79,13 @@ namespace GalvaRix.CreditCard
         {
             var sJson = Send(_PciUrl + "/ZCreditWS/api/Transaction/CommitFullTransaction");
 
-            var cRes = JsonConvert.DeserializeObject<ZCreditCommitFullTransactionResponse>(sJson);
-
-            return cRes;
+            return JsonConvert.DeserializeObject<ZCreditCommitFullTransactionResponse>(sJson);
         }
 
         private ZCreditCommitFullTransactionResponse SendToCommit(TimeSpan Timeout)
         {
             var sJson = Send(_PciUrl + "/ZCreditWS/api/Transaction/CommitFullTransaction", Timeout);
-            var cRes = JsonConvert.DeserializeObject<ZCreditCommitFullTransactionResponse>(sJson);
-            return cRes;
+            return JsonConvert.DeserializeObject<ZCreditCommitFullTransactionResponse>(sJson);
         }
 
         /// <summary>
@@ -103,8 +100,7 @@ namespace GalvaRix.CreditCard
                 // client.
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 var response = client.PostAsJsonAsync(Url, Request).Result;
-                var sResponseContent = response.Content.ReadAsStringAsync().Result;
-                return sResponseContent;
+                return response.Content.ReadAsStringAsync().Result;
             }
         }
 
@@ -119,8 +115,7 @@ namespace GalvaRix.CreditCard
                 client.Timeout = Timeout;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 var response = client.PostAsJsonAsync(Url, Request).Result;
-                var sResponseContent = response.Content.ReadAsStringAsync().Result;
-                return sResponseContent;
+                return response.Content.ReadAsStringAsync().Result;
             }
         }
 
@@ -139,8 +134,7 @@ namespace GalvaRix.CreditCard
         private ZCreditCreateSessionResponse SendToCreateSession()
         {
             var res = Send(_PciUrl + "/webcheckout/api/WebCheckout/CreateSession");
-            var cres = JsonConvert.DeserializeObject<ZCreditCreateSessionResponse>(res);
-            return cres;
+            return JsonConvert.DeserializeObject<ZCreditCreateSessionResponse>(res);
         }
 
         /// <summary>
@@ -154,8 +148,7 @@ namespace GalvaRix.CreditCard
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 var response = client.PostAsync(Url, null).Result;
-                var sResponseContent = response.Content.ReadAsStringAsync().Result;
-                return sResponseContent;
+                return response.Content.ReadAsStringAsync().Result;
             }
         }
 
@@ -200,9 +193,7 @@ namespace GalvaRix.CreditCard
                 var response = client.PostAsJsonAsync(_PciUrl + "/ZCreditWS/api/Token/GetTokenData", Request).Result;
                 var sJson = response.Content.ReadAsStringAsync().Result;
 
-                var cRes = JsonConvert.DeserializeObject<ZCreditTokenDataResponse>(sJson);
-
-                return cRes;
+                return JsonConvert.DeserializeObject<ZCreditTokenDataResponse>(sJson);
             }
         }
 
@@ -215,9 +206,7 @@ namespace GalvaRix.CreditCard
                 var response = client.PostAsJsonAsync(_PciUrl + "/ZCreditWS/api/Reports/GetTransactionsReport", Request).Result;
                 var sJson = response.Content.ReadAsStringAsync().Result;
 
-                var cRes = JsonConvert.DeserializeObject<ZCreditTransactionsResponse>(sJson);
-
-                return cRes;
+                return JsonConvert.DeserializeObject<ZCreditTransactionsResponse>(sJson);
             }
         }
 

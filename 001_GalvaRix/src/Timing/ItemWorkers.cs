@@ -36,8 +36,7 @@ namespace GalvaRix.Timing
             get 
             {
                 bool V = this.ServiceWorkers[Id].bActive;
-                Worker R = new Worker { WorkerId = this.ServiceWorkers[Id].iWorkerId, Name = this.ServiceWorkers[Id].sName, Treats = this.ServiceWorkers[Id].iTreats, Type = this.ServiceWorkers[Id].iWorkerType, Gender = (byte)this.ServiceWorkers[Id].iGender };
-                return R;
+                return new Worker { WorkerId = this.ServiceWorkers[Id].iWorkerId, Name = this.ServiceWorkers[Id].sName, Treats = this.ServiceWorkers[Id].iTreats, Type = this.ServiceWorkers[Id].iWorkerType, Gender = (byte)this.ServiceWorkers[Id].iGender };
             }
         }
 

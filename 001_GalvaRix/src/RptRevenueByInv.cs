@@ -370,8 +370,8 @@ namespace GalvaRix
                         htItemInternalKeys.Add(line.sItemId, (short)(iMax + 1));
                      }
 
-                     // The synthetic key is also written back to iItemInternalKey, which line 351
-                     // copies onto the line.
+                     // The synthetic key is also written back to iItemInternalKey, which the assignment
+                     // after this block copies onto the line.
                      iItemInternalKey = line.iItemInternalKey = htItemInternalKeys[line.sItemId];
                   }
                   catch

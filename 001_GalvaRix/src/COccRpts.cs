@@ -410,7 +410,7 @@ namespace GalvaRix
                                 dtEnd = _dtRptEnd.AddDays(-1);
                             }
                             const int ouHouseUse = 2;
-                            short huhu = Convert.ToInt16(dr["iOTH_HU"]);
+                            short iOTH_HU = Convert.ToInt16(dr["iOTH_HU"]);
                             int iBeds;
                             try
                             {
@@ -435,7 +435,7 @@ namespace GalvaRix
                                 CSIOccResInfo dailyInfo = GBDay[dayInRange];
                                 // House use takes precedence over out-of-order here. A row with
                                 // both counts only as house use.
-                                if (huhu == ouHouseUse)
+                                if (iOTH_HU == ouHouseUse)
                                 {
                                     dailyInfo.iOTH_OU++;
                                 }
@@ -487,7 +487,7 @@ namespace GalvaRix
             int qty;
             short iDayIdx;
             short iNights;
-            short huhu;
+            short iOTH_HU;
             CSIOccInfo totalInfo = (CSIOccInfo)m_htSIRes[_TotalSiKey];
             string strSelect = "";
 
@@ -611,7 +611,7 @@ namespace GalvaRix
                         iDayIdx = Convert.ToInt16(dtStart.Day - a_dtStart.Day);
 
                         const int ouHouseUse = 2;
-                        huhu = Convert.ToInt16(dr["iOTH_HU"]);
+                        iOTH_HU = Convert.ToInt16(dr["iOTH_HU"]);
 
                         try
                         {
@@ -639,7 +639,7 @@ namespace GalvaRix
 
                         // A row can be both out-of-order and house use. It is then counted in
                         // both, and never as occupancy.
-                        if (iOrderId < 0 || huhu == ouHouseUse)
+                        if (iOrderId < 0 || iOTH_HU == ouHouseUse)
                         {
                             if (iOrderId < 0)
                             {
@@ -658,7 +658,7 @@ namespace GalvaRix
                                     totalInfo.arrMonthResInfo[iIndex].iOOO += Convert.ToInt16(iNights * qty);
                                 }
                             }
-                            if (huhu == ouHouseUse)
+                            if (iOTH_HU == ouHouseUse)
                             {
                                 SubItem.iOTH_OU += Convert.ToInt16(iNights * qty);
                                 totalInfo.iOTH_OU += Convert.ToInt16(iNights * qty);

@@ -125,7 +125,7 @@ namespace GalvaRix
 		/// </summary>
 		public bool Fill(short iItemId, short iItemBranchId, ePeriod_t ePeriod, System.DateTime dtDate)
 		{
-			bool bop = true;
+			bool bOk = true;
 			try
 			{
 				//strip hour off date
@@ -463,10 +463,10 @@ namespace GalvaRix
 			}
 			catch (System.Exception e)
 			{
-				bop = false;
+				bOk = false;
 			}
 
-			return bop;
+			return bOk;
 
 		}
 

@@ -61,18 +61,18 @@ namespace GalvaRix.ActivitiesBoard
             _Params.iItemId = iItemId;
             // Uses the start, end and interval already held by the parameters. Only the item id is
             // taken from the arguments.
-            for (DateTime dtId = _Params.dtStart; dtId < _Params.dtEnd; dtId = dtId.AddMinutes(_Params.iActvInterval))
+            for (DateTime dtSlot = _Params.dtStart; dtSlot < _Params.dtEnd; dtSlot = dtSlot.AddMinutes(_Params.iActvInterval))
             {
                 // A new header starts each time the hour changes. Every slot adds its minutes to
                 // the current header.
-                if (iHour != dtId.Hour)
+                if (iHour != dtSlot.Hour)
                 {
                     Header = new BCActvBoard_Header();
-                    Header.sdtDate = dtId.ToString("yyyy-MM-dd HH:mm");
-                    Header.sDate = dtId.ToString("dd/MM/yyyy");
-                    Header.sHour = dtId.ToString("HH:00");
+                    Header.sdtDate = dtSlot.ToString("yyyy-MM-dd HH:mm");
+                    Header.sDate = dtSlot.ToString("dd/MM/yyyy");
+                    Header.sHour = dtSlot.ToString("HH:00");
                     Header.wd = "";
-                    iHour = dtId.Hour;
+                    iHour = dtSlot.Hour;
                     Header.iIntervalsInHour = 1;
 
                     switch (_Params.iActvInterval)
@@ -96,7 +96,7 @@ namespace GalvaRix.ActivitiesBoard
                     Header.Minutes = new List<string>();
                 }
 
-                Header.Minutes.Add(dtId.ToString("mm"));
+                Header.Minutes.Add(dtSlot.ToString("mm"));
 
             }
             return lstHeader;
@@ -566,9 +566,9 @@ namespace GalvaRix.ActivitiesBoard
                     }
                     else
                     {
-                        for (DateTime dtId = _Params.dtStart; dtId <= _Params.dtEnd; dtId = dtId.AddDays(1))
+                        for (DateTime dtSlot = _Params.dtStart; dtSlot <= _Params.dtEnd; dtSlot = dtSlot.AddDays(1))
                         {
-                            _DBInterface.Adds(_Params.iItemId, dtId);
+                            _DBInterface.Adds(_Params.iItemId, dtSlot);
                         }
                     }
                     dicActivitiesTypes = _DBInterface.ActivitiesTypes(_Params.iItemId);

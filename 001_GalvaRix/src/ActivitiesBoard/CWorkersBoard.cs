@@ -137,7 +137,7 @@ namespace GalvaRix.ActivitiesBoard
                 }
 
 
-                var IItemx = _DBInterface.Item(_Params.iItemId);
+                var oItem = _DBInterface.Item(_Params.iItemId);
 
 
                 // Only active workers of type 1 get a base line. They are ordered by item and then
@@ -536,7 +536,7 @@ namespace GalvaRix.ActivitiesBoard
                 var lstServices = _Params.bHeadOffice ? 0 : _DBInterface.SubItems(_Params.iItemId).Values.Where(t => t.iQty > 0).ToList().Count;
 
 
-                int __x = 0;
+                int iMsSqlActivities = 0;
 
                 bxAdds _bxAdds = null;
                 bxOrders _bxRes = null;
@@ -552,7 +552,7 @@ namespace GalvaRix.ActivitiesBoard
                     // check only the activity status.
                     if (_DBInterface.eWhichDB() == eWhichDB_t.MSSQL)
                     {
-                        __x++;
+                        iMsSqlActivities++;
 
                         //EXTRAS
                         try

@@ -53,25 +53,25 @@ namespace GalvaRix.ActivitiesBoard
             string sTel1 = Client.sTel1;
             bool bIsVIP = Client.bVIP;
 
-            CellToolTip_Section ys = new CellToolTip_Section();
-            ToolTip.Sections.Add(ys);
-            ys.Lines = new List<CellToolTip_Line>();
+            CellToolTip_Section oSection = new CellToolTip_Section();
+            ToolTip.Sections.Add(oSection);
+            oSection.Lines = new List<CellToolTip_Line>();
 
-            ys.Lines.Add(new CellToolTip_Line() { Header = Data.Translate("ReservationNo", Lang), Value = Order.iOrderId.ToString() });
+            oSection.Lines.Add(new CellToolTip_Line() { Header = Data.Translate("ReservationNo", Lang), Value = Order.iOrderId.ToString() });
             // The VIP label is appended straight after the "Client" header with no separator; null
             // adds nothing.
-            ys.Lines.Add(new CellToolTip_Line() { Header = Data.Translate("Client", Lang) + (bIsVIP ? Data.Translate("V.I.P", Lang) : null), Value = sMainClient });
+            oSection.Lines.Add(new CellToolTip_Line() { Header = Data.Translate("Client", Lang) + (bIsVIP ? Data.Translate("V.I.P", Lang) : null), Value = sMainClient });
 
             if (clClientLight2 != null)
             {
                 if (!string.IsNullOrEmpty(clClientLight2.sTel1))
                 {
-                    ys.Lines.Add(new CellToolTip_Line() { Header = Data.Translate("tel", Lang), Value = clClientLight2.sTel1 });
+                    oSection.Lines.Add(new CellToolTip_Line() { Header = Data.Translate("tel", Lang), Value = clClientLight2.sTel1 });
                 }
             }
             else if (!string.IsNullOrEmpty(sTel1))
             {
-                ys.Lines.Add(new CellToolTip_Line() { Header = Data.Translate("tel", Lang), Value = sTel1 });
+                oSection.Lines.Add(new CellToolTip_Line() { Header = Data.Translate("tel", Lang), Value = sTel1 });
             }
             if (iAgentId > 0)
             {
@@ -82,21 +82,21 @@ namespace GalvaRix.ActivitiesBoard
                 {
                     sAgentName = Data.ClientLight(Who.iClientsItemId, iAgentClientId).sFullName;
                 }
-                ys.Lines.Add(new CellToolTip_Line() { Header = Data.Translate("Agent", Lang), Value = sAgentName });
+                oSection.Lines.Add(new CellToolTip_Line() { Header = Data.Translate("Agent", Lang), Value = sAgentName });
             }
             if (!string.IsNullOrEmpty(sMemo) || !string.IsNullOrEmpty(sMemo2))
             {
                 // A "Remarks:" heading line comes first, then each remark as a header with an
                 // empty value, so a long remark is not squeezed into the value column.
-                ys.Lines.Add(new CellToolTip_Line() { Header = string.Format("{0}:", Data.Translate("Remarks", Lang)), Value = string.Empty });
+                oSection.Lines.Add(new CellToolTip_Line() { Header = string.Format("{0}:", Data.Translate("Remarks", Lang)), Value = string.Empty });
             }
             if (!string.IsNullOrEmpty(sMemo))
             {
-                ys.Lines.Add(new CellToolTip_Line() { Header = sMemo, Value = string.Empty });
+                oSection.Lines.Add(new CellToolTip_Line() { Header = sMemo, Value = string.Empty });
             }
             if (!string.IsNullOrEmpty(sMemo2))
             {
-                ys.Lines.Add(new CellToolTip_Line() { Header = sMemo2, Value = string.Empty });
+                oSection.Lines.Add(new CellToolTip_Line() { Header = sMemo2, Value = string.Empty });
             }
 
 

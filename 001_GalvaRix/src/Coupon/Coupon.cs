@@ -44,10 +44,10 @@ namespace GalvaRix.Coupon
                 // its price-list entry is inactive.
                 if (join.iRightId == CouponId)
                 {
-                    var _ziji = Data.ItemExtrasPriceList(_realItem, join.iLeftId);
-                    if (!_ziji.bActive)
+                    var oPriceListExtra = Data.ItemExtrasPriceList(_realItem, join.iLeftId);
+                    if (!oPriceListExtra.bActive)
                         continue;
-                    _extras.Add(new CouponExtra { Desc = _ziji.sDesc, ExtraId = join.iLeftId, ItemId = join.iItemId, JoinType = join.iJoinType });
+                    _extras.Add(new CouponExtra { Desc = oPriceListExtra.sDesc, ExtraId = join.iLeftId, ItemId = join.iItemId, JoinType = join.iJoinType });
                 }
             }
             return _extras;

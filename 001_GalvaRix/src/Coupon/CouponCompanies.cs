@@ -34,7 +34,7 @@ namespace GalvaRix.Coupon
                 // skipped.
                 try
                 {
-                    var xx = CompanyCoupon[iCompanyId];
+                    var iExistingCouponId = CompanyCoupon[iCompanyId];
                 }
                 catch
                 {

@@ -82,11 +82,11 @@ namespace GalvaRix.HashExport
                 default:
                     {
                     // foreign currency
-                    string sShHekDesc = "";
+                    string sCurrencyShortDesc = "";
                     // A code not in the currency list leaves an empty description, which is padded
                     // to blank spaces and does not fail the line.
-                    try { sShHekDesc = _Params.CurrencyList[iCurrency].sShortDesc; } catch { }
-                    sRet += EldeTro.CStr.Format(_Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb(sShHekDesc) : sShHekDesc, iLen, " ");
+                    try { sCurrencyShortDesc = _Params.CurrencyList[iCurrency].sShortDesc; } catch { }
+                    sRet += EldeTro.CStr.Format(_Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb(sCurrencyShortDesc) : sCurrencyShortDesc, iLen, " ");
                     break;
                     }
             }
@@ -223,9 +223,9 @@ namespace GalvaRix.HashExport
                 default:
                     {
                     // foreign currency
-                    string sShHekDesc = "";
-                    try { sShHekDesc = _Params.CurrencyList[iCurrency].sShortDesc; } catch { }
-                    sRet +=  _Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb(sShHekDesc) :sShHekDesc;
+                    string sCurrencyShortDesc = "";
+                    try { sCurrencyShortDesc = _Params.CurrencyList[iCurrency].sShortDesc; } catch { }
+                    sRet +=  _Params.bReverseHeb == true ? EldeTro.CStr.ReverseHeb(sCurrencyShortDesc) :sCurrencyShortDesc;
                     break;
                     }
 

@@ -160,7 +160,7 @@ namespace GalvaRix.HashExport
 
 
                     // income ledger and vat not by header, but each line separetly
-                    short i14 = 0;
+                    short iInvoiceTypeCode = 0;
                     // Receipts (type 1) produce no income lines, only payment lines.
                     for (int i = 0; RetOK && (hdr.iInvoiceType != 1 && i < hdr.lstLines.Count); i++)
                     {
@@ -169,13 +169,13 @@ namespace GalvaRix.HashExport
                         // move type 81/82
                         if (iInvoiceType == 0 || (iInvoiceType == 3 && hdr.lstTenderLines.Count == 0))
                         {
-                            i14 = 82;
+                            iInvoiceTypeCode = 82;
                         }else
-                            i14 = 81;
+                            iInvoiceTypeCode = 81;
 
                         moveInLine = new CNextERP_MoveInLine(_Params);
                         moveInLine.iInvoiceType = iInvoiceType;
-                        moveInLine.iInvoiceTypeCode = i14;
+                        moveInLine.iInvoiceTypeCode = iInvoiceTypeCode;
                         moveInLine.iInvoiceId = hdr.iInvoiceId;
                         moveInLine.dtCreated = hdr.dtCreated;
                         moveInLine.dtValue = hdr.dtValue;
@@ -214,15 +214,15 @@ namespace GalvaRix.HashExport
                         CTenderLine tender = hdr.lstTenderLines[kupanum];
                         if (iInvoiceType == 1)
                         {
-                            i14 = 79;
+                            iInvoiceTypeCode = 79;
                         }
                         else
-                            i14 = 71;
+                            iInvoiceTypeCode = 71;
                         moveInLine = new CNextERP_MoveInLine(_Params);
                         // alLines is only filled here and never read.
                         alLines.Add(moveInLine);
                         moveInLine.iInvoiceType = iInvoiceType;
-                        moveInLine.iInvoiceTypeCode = i14;
+                        moveInLine.iInvoiceTypeCode = iInvoiceTypeCode;
                         moveInLine.iInvoiceId = hdr.iInvoiceId;
                         moveInLine.dtCreated = hdr.dtCreated;
                         moveInLine.dtValue = hdr.dtValue;

@@ -1567,7 +1567,7 @@ namespace GalvaRix.Invoice
                 Response = new CFrmInvoiceResponse();
 
 
-            List<CInvoiceLines_Plus> lstLiens = new List<CInvoiceLines_Plus>();
+            List<CInvoiceLines_Plus> lstLines = new List<CInvoiceLines_Plus>();
             // When the reservation is in a foreign currency and today's rate differs at 2
             // decimals, the reservation is re-priced at the current rate. A lookup failure leaves
             // the rate at 1, which skips the re-pricing.
@@ -2110,7 +2110,7 @@ namespace GalvaRix.Invoice
                         var lstSubItemLines = this.RLine(SubItem, oPaymantClient == null ? this._ResClient : oPaymantClient);
                         foreach (var Line in lstSubItemLines)
                         {
-                            lstLiens.Add(Line);
+                            lstLines.Add(Line);
                         }
                     }
                     if (bAddExtraLines)
@@ -2122,7 +2122,7 @@ namespace GalvaRix.Invoice
                                 var lstExtraLines = this.ALine(Extra, oPaymantClient == null ? this._ResClient : oPaymantClient, SubItem.iRoomId);
                                 foreach (var Line in lstExtraLines)
                                 {
-                                    lstLiens.Add(Line);
+                                    lstLines.Add(Line);
                                 }
                             }
                         }
@@ -2145,7 +2145,7 @@ namespace GalvaRix.Invoice
                             var lstExtraLines = this.ALine(Extra, this._ResClient, 999);
                             foreach (var Line in lstExtraLines)
                             {
-                                lstLiens.Add(Line);
+                                lstLines.Add(Line);
                             }
                         }
                     }
@@ -2155,12 +2155,12 @@ namespace GalvaRix.Invoice
             Response.Gui.Balance.Res.cMidaliaCommission = cCommission_ResCurrency;
 
             // Every gathered line starts out included.
-            foreach (var Line in lstLiens)
+            foreach (var Line in lstLines)
             {
                 Line.bInclude=true;
             }
 
-            Response.Lines = lstLiens;
+            Response.Lines = lstLines;
             // An explicit client on the request wins over the derived one.
             Response.iClientId = this._Request.iClientId > 0 ? this._Request.iClientId : this._iClientId;
             Response.iAttribution = (short)this._eAttribution;

@@ -711,15 +711,15 @@ namespace GalvaRix.Reports
                     Dictionary<int, int> dic1 = new Dictionary<int, int>();
                     for (int i = 0; i < lstAdds.Count; i++)
                     {
-                        var abe = lstAdds[i];
+                        var oAdd = lstAdds[i];
 
-                        bool bIsPackageHeader = abe.bIsPackageHeader;
-                        int iPackageId = abe.iPackageId;
-                        short iPersons = abe.iQty;
-                        short iAdults = abe.iQty_Adult;
-                        short iChilds = abe.iQty_Child;
-                        int iLineId = abe.iLineId;
-                        int iPackageParentLineId = abe.iPackageParentLineId;
+                        bool bIsPackageHeader = oAdd.bIsPackageHeader;
+                        int iPackageId = oAdd.iPackageId;
+                        short iPersons = oAdd.iQty;
+                        short iAdults = oAdd.iQty_Adult;
+                        short iChilds = oAdd.iQty_Child;
+                        int iLineId = oAdd.iLineId;
+                        int iPackageParentLineId = oAdd.iPackageParentLineId;
 
                         if (bIsPackageHeader)
                             dic1.Add(iLineId, i);
@@ -745,14 +745,14 @@ namespace GalvaRix.Reports
 
                 for (int i = 0; i < lstAdds.Count; i++)
                 {
-                    var abe = lstAdds[i];
-                    short iPersons = abe.iQty;
+                    var oAdd = lstAdds[i];
+                    short iPersons = oAdd.iQty;
 
-                    short iAdults = abe.iQty_Adult;
+                    short iAdults = oAdd.iQty_Adult;
                     // A line with no adult count treats all its persons as adults. For example,
                     // iQty 3 with iQty_Adult 0 counts as 3 adults.
                     if (iAdults == 0) iAdults = iPersons;
-                    short iChilds = abe.iQty_Child;
+                    short iChilds = oAdd.iQty_Child;
 
                     if (calcP == eAttrBoard_CalcPersonsToOrderBy_t.RoomCategory)
                     {
@@ -763,8 +763,8 @@ namespace GalvaRix.Reports
                     }
                     else // by extra type
                     {
-                        int iExtraId = abe.iExtraId;
-                        bxItemExtrasPriceList bx = _DBInterface.ItemExtrasPriceList(abe.iItemId, iExtraId);
+                        int iExtraId = oAdd.iExtraId;
+                        bxItemExtrasPriceList bx = _DBInterface.ItemExtrasPriceList(oAdd.iItemId, iExtraId);
 
                         short wExtraType = (bx.iExtraType > 0) ? bx.iExtraType : bx.iSubDeptId;
 

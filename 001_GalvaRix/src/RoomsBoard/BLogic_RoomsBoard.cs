@@ -379,17 +379,17 @@ namespace GalvaRix.RoomsBoard
                             }
                             foreach (var v in lst)
                             {
-                                var ozz = new CtblLockerLine(Data);
+                                var oLocker = new CtblLockerLine(Data);
 
                                 {
-                                    ozz.iItemId = (short)User.ItemId;
-                                    ozz.eJoinType = eJoinType_t.AccessLookerNumber;
-                                    ozz.iLeftId = v.iLeftId;
+                                    oLocker.iItemId = (short)User.ItemId;
+                                    oLocker.eJoinType = eJoinType_t.AccessLookerNumber;
+                                    oLocker.iLeftId = v.iLeftId;
                                     // The release is keyed on the card number, not on the join's
                                     // own right id.
-                                    ozz.iRightId = CardNo;
-                                    ozz.bActive = false;
-                                    ozz.Locker_Release();
+                                    oLocker.iRightId = CardNo;
+                                    oLocker.bActive = false;
+                                    oLocker.Locker_Release();
                                 }
                             }
                             if (iItemId == 11448)

@@ -553,7 +553,7 @@ namespace GalvaRix
                         // Sums are kept in short and wrap on overflow.
                         lstReturn[i].iAdults += (Int16)iAdults;
                         lstReturn[i].iChilds += (Int16)iChilds;
-                        lstReturn[i].iInfants += (Int16)iInfants;
+                        lstReturn[i].iInfants += iInfants;
                     }
                 }
                 return lstReturn;

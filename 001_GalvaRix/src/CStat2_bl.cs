@@ -27,7 +27,7 @@ namespace GalvaRix
             // roomtypes table (for columns)
             // סוגי חדרים
             //==============================
-            ds = _DBInterface.dsRooms((Int16)iItemId);
+            ds = _DBInterface.dsRooms(iItemId);
             ds.Tables[0].Columns["sRoomName"].ColumnName = "sEntityName";
             // With no rooms defined for the item, the report falls back to grouping by sub-item.
             if (ds.Tables[0].Rows.Count == 0)

@@ -823,7 +823,7 @@ namespace GalvaRix.HashExport
 
                             if (_Params.bSapareateValueDate_OnCCPayments)
                             {
-                                string[] sArr = ((string)sTenderDetails).Split(Convert.ToChar(";"));
+                                string[] sArr = sTenderDetails.Split(Convert.ToChar(";"));
                                 try
                                 {
                                     iPaymentsCount = Convert.ToInt16(sArr[2]);

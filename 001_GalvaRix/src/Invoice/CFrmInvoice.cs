@@ -1065,7 +1065,7 @@ namespace GalvaRix.Invoice
             InvLine.cAmount = oLineToLoad_PreSaleCoupon.cValue;
             InvLine.iQty = 1;
             InvLine.cUnitPrice = this.cCalaculatedUnitPrice(InvLine);
-            InvLine.iCurrency = (short)this._ItemParams.iCountryCurrency;
+            InvLine.iCurrency = this._ItemParams.iCountryCurrency;
             InvLine.cVat = this._cVat;
             InvLine.bLineNoVat = this._cVat > 0 ? false : true;
             InvLine.iBaseDocType = 0;
@@ -1241,7 +1241,7 @@ namespace GalvaRix.Invoice
                 InvLine.iRefId2 = oLine.iRefId2;
                 InvLine.iRefRoomId = oLine.iRoomId;
                 InvLine.iItemInternalKey = oLine.iItemInternalKey;
-                InvLine.iCurrency = (Int16)this._ItemParams.iCountryCurrency;
+                InvLine.iCurrency = this._ItemParams.iCountryCurrency;
                 InvLine.cExchangeRate = cExchangeRate;
                 InvLine.cVat = this._cVat;
 
@@ -3009,7 +3009,7 @@ namespace GalvaRix.Invoice
                     try
                     {
                         this.__O = this._DBInterface.ResHeader(this._Request.iResItemId, this._Request.iOrderId, (short)eOrderLineType_t.Reservation);
-                        var lst = from t in this._DBInterface.ResLines(this._Request.iResItemId, (int)this._Request.iOrderId, (short)eOrderLineType_t.Reservation) where t.iLineStatus == 1 select t;
+                        var lst = from t in this._DBInterface.ResLines(this._Request.iResItemId, this._Request.iOrderId, (short)eOrderLineType_t.Reservation) where t.iLineStatus == 1 select t;
                         this.__O.iRooms = (short)lst.ToList().Count;
                     }
                     catch (Exception ex)

@@ -36,7 +36,7 @@ namespace GalvaRix.Order
             get
             {
                 if (_Order == null)
-                    _Order = Data.ResHeader(ItemId, OrderId, (short)LineType);
+                    _Order = Data.ResHeader(ItemId, OrderId, LineType);
                 return _Order;
             }
         }

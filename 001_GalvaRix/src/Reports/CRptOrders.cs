@@ -557,7 +557,7 @@ namespace GalvaRix.Reports
                         if (!dicAgents.ContainsKey(item.iAgentId))
                         {
 
-                            bxAgents ag = _DBInterface.Agent((short)iple.iParentItemId, (short)item.iAgentId);
+                            bxAgents ag = _DBInterface.Agent(iple.iParentItemId, (short)item.iAgentId);
                             try
                             {
                                 if (ag.iClientId > 0)

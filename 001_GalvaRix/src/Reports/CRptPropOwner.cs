@@ -372,7 +372,7 @@ namespace GalvaRix.Reports
                         current.iPropOwnerId = Room.iPropertyOwnerId;
                         if (!dicClients.ContainsKey(current.iPropOwnerId))
                         {
-                            string sPropOwnerName = _DBInterface.ClientLight(Item.iParentItemId, (int)current.iPropOwnerId).sFullName;
+                            string sPropOwnerName = _DBInterface.ClientLight(Item.iParentItemId, current.iPropOwnerId).sFullName;
                             dicClients.Add(current.iPropOwnerId, sPropOwnerName);
                         }
                         current.sPropOwnerName = dicClients[current.iPropOwnerId];
@@ -805,7 +805,7 @@ namespace GalvaRix.Reports
                             current.iPropOwnerId = Room.iPropertyOwnerId;
                             if (!dicClients.ContainsKey(current.iPropOwnerId))
                             {
-                                string sPropOwnerName = _DBInterface.ClientLight(Item.iParentItemId, (int)current.iPropOwnerId).sFullName;
+                                string sPropOwnerName = _DBInterface.ClientLight(Item.iParentItemId, current.iPropOwnerId).sFullName;
                                 dicClients.Add(current.iPropOwnerId, sPropOwnerName);
                             }
                             current.sPropOwnerName = dicClients[current.iPropOwnerId];
@@ -1012,7 +1012,7 @@ namespace GalvaRix.Reports
 
                                     if (!dicClients.ContainsKey(current.iPropOwnerId))
                                     {
-                                        string sPropOwnerName = _DBInterface.ClientLight(Item.iParentItemId, (int)current.iPropOwnerId).sFullName;
+                                        string sPropOwnerName = _DBInterface.ClientLight(Item.iParentItemId, current.iPropOwnerId).sFullName;
                                         dicClients.Add(current.iPropOwnerId, sPropOwnerName);
                                     }
                                     current.sPropOwnerName = dicClients[current.iPropOwnerId];
@@ -1077,7 +1077,7 @@ namespace GalvaRix.Reports
 
                                 if (!dicClients.ContainsKey(current.iPropOwnerId))
                                 {
-                                    string sPropOwnerName = _DBInterface.ClientLight(Item.iParentItemId, (int)current.iPropOwnerId).sFullName;
+                                    string sPropOwnerName = _DBInterface.ClientLight(Item.iParentItemId, current.iPropOwnerId).sFullName;
                                     dicClients.Add(current.iPropOwnerId, sPropOwnerName);
                                 }
                                 current.sPropOwnerName = dicClients[current.iPropOwnerId];

@@ -104,7 +104,7 @@ namespace GalvaRix.Reports
                 {
                 if (__dicServiceWorkers == null)
                     {
-                    __dicServiceWorkers = _DBInterface.ServiceWorkers((short)Item.iParentItemId);
+                    __dicServiceWorkers = _DBInterface.ServiceWorkers(Item.iParentItemId);
                     }
                 return __dicServiceWorkers;
                 }

@@ -118,7 +118,7 @@ namespace GalvaRix.Timing
                                         C.Activity.AltRow = T.AltRow;
                                         C.Activity.AltCol = T.AltCol;
 
-                                        SetWindow((short)RowIdx, ColIdx, C.Time);
+                                        SetWindow(RowIdx, ColIdx, C.Time);
                                         // Stop after the first column that takes the activity, so
                                         // it is shown once.
                                         break;

@@ -3169,29 +3169,29 @@ namespace GalvaRix
 
                         // Seat totals come from the seat object as it is, since no code here adds
                         // to them.
-                        List<CRoomMeal> m_ = _SeatLines.Value.Total;
-                        for (int i = 0; i < m_.Count; i++)
+                        List<CRoomMeal> lstTotal = _SeatLines.Value.Total;
+                        for (int i = 0; i < lstTotal.Count; i++)
                         {
                             MealNode = XmlDoc.CreateElement("Meal");
                             XmlTotal.AppendChild(MealNode);
 
                             XmlOut = XmlDoc.CreateElement("iPersons");
-                            XmlText = XmlDoc.CreateTextNode(Convert.ToInt32(m_[i].iAdults + m_[i].iChilds).ToString());
+                            XmlText = XmlDoc.CreateTextNode(Convert.ToInt32(lstTotal[i].iAdults + lstTotal[i].iChilds).ToString());
                             XmlOut.AppendChild(XmlText);
                             MealNode.AppendChild(XmlOut);
 
                             XmlOut = XmlDoc.CreateElement("iAdults");
-                            XmlText = XmlDoc.CreateTextNode(m_[i].iAdults.ToString());
+                            XmlText = XmlDoc.CreateTextNode(lstTotal[i].iAdults.ToString());
                             XmlOut.AppendChild(XmlText);
                             MealNode.AppendChild(XmlOut);
 
                             XmlOut = XmlDoc.CreateElement("iChilds");
-                            XmlText = XmlDoc.CreateTextNode(m_[i].iChilds.ToString());
+                            XmlText = XmlDoc.CreateTextNode(lstTotal[i].iChilds.ToString());
                             XmlOut.AppendChild(XmlText);
                             MealNode.AppendChild(XmlOut);
 
                             XmlOut = XmlDoc.CreateElement("iInfants");
-                            XmlText = XmlDoc.CreateTextNode(m_[i].iInfants.ToString());
+                            XmlText = XmlDoc.CreateTextNode(lstTotal[i].iInfants.ToString());
                             XmlOut.AppendChild(XmlText);
                             MealNode.AppendChild(XmlOut);
                         }

@@ -35,20 +35,20 @@ namespace GalvaRix.CreditCard
             if (User.CreditTokenSupport)
                 return new CreditCard().ValidateCard(Req);
 
-            var cccr = new EzCreditServiceResponse(new CreditCard().ValidateCard(Req));
+            var oResponse = new EzCreditServiceResponse(new CreditCard().ValidateCard(Req));
 
             // The request's card number is overwritten with the token below, so it is kept here to
             // put it back.
             var sCardNumberClone = string.Copy(Req.CardNumber);
 
-            if (cccr.Ok)
+            if (oResponse.Ok)
             {
-                Req.CardNumber = cccr.Res.Token;
-                cccr = new EzCreditServiceResponse(new CreditCard().ValidateCard(Req));
-                if (cccr.Ok)
+                Req.CardNumber = oResponse.Res.Token;
+                oResponse = new EzCreditServiceResponse(new CreditCard().ValidateCard(Req));
+                if (oResponse.Ok)
                 {
                     User.CreditTokenSupport = true;
-                    return cccr.Res;
+                    return oResponse.Res;
                 }
             }
 

@@ -162,12 +162,12 @@ namespace GalvaRix.HashExport
                 sRet += EldeTro.CStr.FormatDate_DDMMYY(dtValue3);
 
                 // another reference number *8
-                int ires3 = 0;
+                int iRef3 = 0;
                 // A third reference that is empty or not numeric is written as 0 rather than
                 // failing the line.
-                try { ires3 = Convert.ToInt32(sRef3); } catch { }
+                try { iRef3 = Convert.ToInt32(sRef3); } catch { }
 
-                sRet += EldeTro.CStr.Format(ires3, 8, "0");
+                sRet += EldeTro.CStr.Format(iRef3, 8, "0");
 
                 //Quantity * 9/3
                 sRet += EldeTro.CStr.Format(Convert.ToDecimal(dQty), 9, 3);
@@ -320,9 +320,9 @@ namespace GalvaRix.HashExport
 
                 sRet += dtValue3.ToShortDateString();
                 sRet += ",";
-                int ires3 = 0;
-                try { ires3 = Convert.ToInt32(sRef3); } catch { }
-                sRet += ires3.ToString();
+                int iRef3 = 0;
+                try { iRef3 = Convert.ToInt32(sRef3); } catch { }
+                sRet += iRef3.ToString();
                 sRet += ",";
                 sRet += Amount(Convert.ToDecimal(dQty));
                 sRet += ",";
@@ -375,9 +375,9 @@ namespace GalvaRix.HashExport
                     sRet += ",";
                     sRet += sProfitCenter;
                     sRet += ",";
-                    int ires3 = 0;
-                    try { ires3 = Convert.ToInt32(sRef3); } catch { }
-                    sRet += ires3.ToString(); 
+                    int iRef3 = 0;
+                    try { iRef3 = Convert.ToInt32(sRef3); } catch { }
+                    sRet += iRef3.ToString(); 
                 }
                 return sRet;
             }

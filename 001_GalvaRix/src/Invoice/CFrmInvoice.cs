@@ -3080,28 +3080,28 @@ namespace GalvaRix.Invoice
                     bool b_bPayingNoVatAgent_NeedAddVat = false;
 
                     int iResClientId = 0;
-                    int iResPayClientic = 0;
+                    int iResPayClientId = 0;
                     bool bResPriceWithNoVat = false;
                     Int16 iResItemId = 0;
                     Int16 iAgentID = 0;
                     iResClientId = this._Res.iClientId;
-                    iResPayClientic = this._Res.iPayClientId;
+                    iResPayClientId = this._Res.iPayClientId;
                     bResPriceWithNoVat = this._Res.bPriceWithNoVat;
                     iResItemId = this._Res.iItemId;
                     iAgentID = this._Res.iAgentId;
-                    if (iResPayClientic == 0 && this._Res.iAgentId > 0)
+                    if (iResPayClientId == 0 && this._Res.iAgentId > 0)
                     {
                         CAgentLignt AgentLight = new CAgentLignt(this._DBInterface, iResItemId);
                         AgentLight.iAgentId = iAgentID;
                         if (AgentLight.iAgentId > 0 && AgentLight.eAgentType == eAgentType_t.Offsiter)
                         {
-                            iResPayClientic = AgentLight.iAgentClientId;
+                            iResPayClientId = AgentLight.iAgentClientId;
                         }
                     }
-                    if ((bResPriceWithNoVat && iResPayClientic > 0 && iResClientId != iResPayClientic))
+                    if ((bResPriceWithNoVat && iResPayClientId > 0 && iResClientId != iResPayClientId))
                     {
                         CClientLight ClientLight = new CClientLight(this._Item.iClientsItemId, this._DBInterface);
-                        ClientLight.iClientId = iResPayClientic;
+                        ClientLight.iClientId = iResPayClientId;
                         if (ClientLight.bClientNoVat)
                         {
                             ClientLight = new CClientLight(this._Item.iClientsItemId, this._DBInterface);

@@ -502,15 +502,15 @@ namespace GalvaRix.Invoice
         {
             var bStatus = true;
 
-            bool bDis;
-            bDis = false;
+            bool bShowTenderArea;
+            bShowTenderArea = false;
             EldeTro.eInvoiceType_t InvoiceType;
             InvoiceType = User.InvoiceType;
             if (InvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit)
             {
                 try
                 {
-                    bDis = User.InvoiceCreadit_ShowTenderArea;
+                    bShowTenderArea = User.InvoiceCreadit_ShowTenderArea;
                 }
                 catch
                 {
@@ -556,7 +556,7 @@ namespace GalvaRix.Invoice
                     case EldeTro.eInvoiceType_t.RecieptCredit:
                     case EldeTro.eInvoiceType_t.InvoiceReciept:
                     case EldeTro.eInvoiceType_t.Invoice_Plus_Reciept:
-                    case EldeTro.eInvoiceType_t.InvoiceCredit when bDis:
+                    case EldeTro.eInvoiceType_t.InvoiceCredit when bShowTenderArea:
                     case EldeTro.eInvoiceType_t.Combined:
                     case EldeTro.eInvoiceType_t.ConsignmentReciept:
                         {
@@ -639,7 +639,7 @@ namespace GalvaRix.Invoice
                 return bStatus;
             }
 
-            if ((InvoiceType == EldeTro.eInvoiceType_t.InvoiceReciept || InvoiceType == EldeTro.eInvoiceType_t.Reciept || InvoiceType == EldeTro.eInvoiceType_t.RecieptCredit || InvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept) | bDis || InvoiceType == EldeTro.eInvoiceType_t.Combined || InvoiceType == EldeTro.eInvoiceType_t.ConsignmentReciept)
+            if ((InvoiceType == EldeTro.eInvoiceType_t.InvoiceReciept || InvoiceType == EldeTro.eInvoiceType_t.Reciept || InvoiceType == EldeTro.eInvoiceType_t.RecieptCredit || InvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept) | bShowTenderArea || InvoiceType == EldeTro.eInvoiceType_t.Combined || InvoiceType == EldeTro.eInvoiceType_t.ConsignmentReciept)
             {
                 List<BEntity.Payment> lstPayments;
                 try
@@ -1397,8 +1397,8 @@ namespace GalvaRix.Invoice
                     }
                 }
 
-                Decimal isMathComed;
-                isMathComed = User.Discount;
+                Decimal cUserDiscount;
+                cUserDiscount = User.Discount;
                 Boolean bCommonRefType;
                 bCommonRefType = false;
                 {
@@ -1410,7 +1410,7 @@ namespace GalvaRix.Invoice
                 }
                 if (bCommonRefType || User.IsManualInvoice)
                 {
-                    Invoice.cDiscount = isMathComed;
+                    Invoice.cDiscount = cUserDiscount;
                 }
                 else
                 {

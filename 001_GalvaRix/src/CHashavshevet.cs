@@ -654,7 +654,7 @@ namespace GalvaRix
                     DateTime dtValue;
                     foreach (DataRowView dr in _dvTender)
                     {
-                        short sPaymentCount = 1;
+                        short iPaymentCount = 1;
                         eTenderType_t eTenderType = (eTenderType_t)Convert.ToInt32(dr["iTenderId"]);
                         // sDetails is a semicolon list. Index 2 is the number of payments, 3 the
                         // first payment and 4 each later payment. If index 2 is missing or not
@@ -662,14 +662,14 @@ namespace GalvaRix
                         string[] sDetails = dr["sDetails"].ToString().Split(Convert.ToChar(";"));
                         try
                         {
-                            sPaymentCount = Convert.ToInt16(sDetails[2]);
+                            iPaymentCount = Convert.ToInt16(sDetails[2]);
                         }
                         catch { }
 
                         // Only card tenders with more than one payment are split, and only when
                         // bSapareateValueDate_OnCCPayments is set. Everything else becomes a
                         // single receipt line.
-                        if (eTenderType != eTenderType_t.CreditCard || sPaymentCount <= 1 || !_Params.bSapareateValueDate_OnCCPayments)
+                        if (eTenderType != eTenderType_t.CreditCard || iPaymentCount <= 1 || !_Params.bSapareateValueDate_OnCCPayments)
                         {
                             if (_Params.bdtValueByCreditCompany)
                             {
@@ -701,7 +701,7 @@ namespace GalvaRix
                             }
                             // Each payment becomes its own receipt line, dated one month apart
                             // from the value date. The parts are not checked against cLineAmount.
-                            for (int i = 0; i < sPaymentCount; i++)
+                            for (int i = 0; i < iPaymentCount; i++)
                             {
                                 // The sign of the total is kept. For example, a total of -300 with
                                 // a first payment of 100 and later payments of 100 over 3 payments

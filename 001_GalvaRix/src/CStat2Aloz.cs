@@ -298,7 +298,7 @@ namespace GalvaRix
                         // 6 beds over 3 units for 2 days adds 4. A zero quantity adds 0 so the
                         // division is skipped.
                         dr["iQtyBeds"] = (ItemQty == 0 ? 0 : iDaysInMonth * (ItemQtyBeds / ItemQty)) + Convert.ToDouble(dr["iQtyBeds"]);
-                        decimal iNoCoupon = Convert.ToDecimal(drv["cLina_NoCoupons"]);
+                        decimal cLinaNoCoupons = Convert.ToDecimal(drv["cLina_NoCoupons"]);
                         dr["cLina_NoCoupons"] = Convert.ToDecimal(dr["cLina_NoCoupons"]) + Convert.ToDecimal(Convert.ToDouble(drv["cLina_NoCoupons"]) * dPartOf);
                         
                         dr["cLina_CouponsOnly"] = Convert.ToDecimal(dr["cLina_CouponsOnly"]) + Convert.ToDecimal(Convert.ToDouble(drv["cLina_CouponsOnly"]) * dPartOf);

@@ -124,14 +124,14 @@ namespace GalvaRix.HashExport
             bool _bIsCreditDoc, bClientNoVat;
             DataRowView rv, hv, tv;
 
-            short sInvoiceType;
+            short iInvoiceType;
 
             int iCount_ILines, iCount_ITenders;
 
             decimal cDutyAmountTotal = 0.0M;
             string sClientAcc = "";
             string sClientIncomeAcc = "";
-            string cTenderDescription = "";
+            string sTenderAcc = "";
             decimal cLineAmount = 0.0M;
             decimal cMaxIncomeAmount = 0.0M;
 
@@ -156,7 +156,7 @@ namespace GalvaRix.HashExport
                 {
                     // Per-document state is reset here. The moves counter restarts, so iLineIndex
                     // numbers lines within one document.
-                    cTenderDescription = "";
+                    sTenderAcc = "";
                     cLineAmount = 0;
                     bMix = false;
                     lstIncomeLines.Clear();
@@ -166,10 +166,10 @@ namespace GalvaRix.HashExport
                     iMoves = 0;
                     hv = _dvHeader[i];
 
-                    sInvoiceType = Convert.ToInt16(hv["iInvoiceType"]);
-                    _bIsCreditDoc = (sInvoiceType == (Int16)EldeTro.eInvoiceType_t.InvoiceCredit );
+                    iInvoiceType = Convert.ToInt16(hv["iInvoiceType"]);
+                    _bIsCreditDoc = (iInvoiceType == (Int16)EldeTro.eInvoiceType_t.InvoiceCredit );
 
-                    bool bNoVatDoc = sInvoiceType == (Int16)EldeTro.eInvoiceType_t.Reciept;
+                    bool bNoVatDoc = iInvoiceType == (Int16)EldeTro.eInvoiceType_t.Reciept;
 
                     iCount_ILines = Convert.ToInt32(hv["iCount_ILines"]);
                     iCount_ITenders = Convert.ToInt32(hv["iCount_ITender"]);
@@ -240,32 +240,32 @@ namespace GalvaRix.HashExport
                     bool bTendersMixed = false;
                     bMix = false;
 
-                    Int16 sFirstLineCurrency = -1;
+                    Int16 iFirstLineCurrency = -1;
 
                     if (_dvLines.Count > 0)
                     {
                         rv = _dvLines[0];
-                        sFirstLineCurrency = Convert.ToInt16(rv["iCurrency"]);
+                        iFirstLineCurrency = Convert.ToInt16(rv["iCurrency"]);
                         for (int j = 0; bLinesMixed == false && j < _dvLines.Count; j++)
                         {
                             rv = _dvLines[j];
-                            if (sFirstLineCurrency != Convert.ToInt16(rv["iCurrency"]))
+                            if (iFirstLineCurrency != Convert.ToInt16(rv["iCurrency"]))
                             {
                                 bLinesMixed = true;
                             }
                         }
                     }
 
-                    Int16 sFirstTenderCurrency = -1;
+                    Int16 iFirstTenderCurrency = -1;
 
                     if (_dvTender.Count > 0)
                     {
                         tv = _dvTender[0];
-                        sFirstTenderCurrency = Convert.ToInt16(tv["iCurrency"]);
+                        iFirstTenderCurrency = Convert.ToInt16(tv["iCurrency"]);
                         for (int j = 0; bTendersMixed == false && j < _dvTender.Count; j++)
                         {
                             tv = _dvTender[j];
-                            if (sFirstTenderCurrency != Convert.ToInt16(tv["iCurrency"]))
+                            if (iFirstTenderCurrency != Convert.ToInt16(tv["iCurrency"]))
                             {
                                 bTendersMixed = true;
                             }
@@ -284,7 +284,7 @@ namespace GalvaRix.HashExport
                         }
                         else
                         {
-                            bMix = sFirstLineCurrency != sFirstTenderCurrency ? true : false;
+                            bMix = iFirstLineCurrency != iFirstTenderCurrency ? true : false;
                         }
                     }
                     else if (_dvLines.Count > 0)
@@ -788,7 +788,7 @@ namespace GalvaRix.HashExport
                     }
 
 
-                    cTenderDescription = "";
+                    sTenderAcc = "";
                     cLineAmount = 0;
 
                     //tenders
@@ -964,7 +964,7 @@ namespace GalvaRix.HashExport
 
                             // Credit-note tender amounts are negated, unlike income lines, which
                             // flip debit/credit instead.
-                            if (sInvoiceType == (Int16)EldeTro.eInvoiceType_t.InvoiceCredit)
+                            if (iInvoiceType == (Int16)EldeTro.eInvoiceType_t.InvoiceCredit)
                             {
                                 ml.cAmount = ml.cAmount* -1;
                             }
@@ -984,9 +984,9 @@ namespace GalvaRix.HashExport
 
                             // The tender account with the largest amount, compared in local terms,
                             // becomes the counter-account of the closing client line.
-                            if (cTenderDescription.Length == 0 || ml.cAmount > cLineAmount)
+                            if (sTenderAcc.Length == 0 || ml.cAmount > cLineAmount)
                             {
-                                cTenderDescription = ml.sAcc;
+                                sTenderAcc = ml.sAcc;
 
                                 cLineAmount = ml.cAmount * (ml.cExchangeRate > 1 ? ml.cExchangeRate : 1);
                             }
@@ -1029,7 +1029,7 @@ namespace GalvaRix.HashExport
                         // currency.
                         if (bTendersMixed == false)
                         {
-                            ml.iCurrency = sFirstTenderCurrency;
+                            ml.iCurrency = iFirstTenderCurrency;
                         }
                         else
                         {
@@ -1062,7 +1062,7 @@ namespace GalvaRix.HashExport
                         }
 
 
-                        ml.sAccOposit = cTenderDescription;
+                        ml.sAccOposit = sTenderAcc;
 
 
                         ml.eDeditCredit = _bIsCreditDoc ? eDeditCredit_t.Debit : eDeditCredit_t.Credit;

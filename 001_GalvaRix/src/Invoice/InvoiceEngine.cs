@@ -1343,14 +1343,14 @@ namespace GalvaRix.Invoice
                             var lstPayments = User.Payments;
                             for (int i = 0; i < lstPayments.Count; i++)
                             {
-                                int sType = lstPayments[i].Type;
-                                if (sType > 0)
+                                int iTenderType = lstPayments[i].Type;
+                                if (iTenderType > 0)
                                 {
                                     decimal cAmount = lstPayments[i].Amount;
                                     if (cAmount > Decimal.Zero)
                                     {
                                         CInvoiceTenderLine oInvoiceTender = new CInvoiceTenderLine();
-                                        oInvoiceTender.iTenderId = (Int16)sType;
+                                        oInvoiceTender.iTenderId = (Int16)iTenderType;
                                         Int16 iCurrency = lstPayments[i].Currency;
                                         oInvoiceTender.iCurrency = iCurrency;
                                         oInvoiceTender.cExchangeRate = User.GetExchangeRate(iCurrency);
@@ -1366,7 +1366,7 @@ namespace GalvaRix.Invoice
                                         string sDetails = "";
                                         string sValue;
                                         int fieldCount = 0;
-                                        switch ((EldeTro.eTenderType_t)sType)
+                                        switch ((EldeTro.eTenderType_t)iTenderType)
                                         {
                                             case EldeTro.eTenderType_t.CashorCheck:
 
@@ -1826,17 +1826,17 @@ namespace GalvaRix.Invoice
                     {
                         for (int iInvLineIndex = 0; iInvLineIndex < CouponsForInvoice.Count; iInvLineIndex++)
                         {
-                            decimal iLinePrice;
-                            iLinePrice = 0;
+                            decimal cLinePrice;
+                            cLinePrice = 0;
                             try
                             {
-                                iLinePrice = Convert.ToDecimal(User.InvoiceLinePrice(iInvLineIndex).ToString());
+                                cLinePrice = Convert.ToDecimal(User.InvoiceLinePrice(iInvLineIndex).ToString());
                             }
                             catch
                             {
-                                iLinePrice = 0;
+                                cLinePrice = 0;
                             }
-                            if (iLinePrice != Decimal.Zero && User.InvoiceLineActive(iInvLineIndex))
+                            if (cLinePrice != Decimal.Zero && User.InvoiceLineActive(iInvLineIndex))
                             {
                                 GalvaRix.Coupon.CCouponInvoiceLine oInvoiceLine = CouponsForInvoice[iInvLineIndex];
                                 oInvoiceLine.iInvoiceInternalKey = Invoice.iInvoiceInternalKey;

@@ -968,7 +968,7 @@ namespace GalvaRix.VacancyEngine
                             bRetVal = InsToMatrix(Convert.ToInt32(dr["iActivityId"]), iRowRooms, dtRowStart, dtRowEnd.AddMinutes(iBreak_Actv(iExtraId)));
 
                             bxServiceWorkers worker = null;
-                            List<string> cDuplicates = null;
+                            List<string> lstDuplicates = null;
                             if (Convert.ToInt32(dr["iWorkerId"]) > 0)
                             {
                                 // A worker id missing from _Workers throws, and that fails the
@@ -981,13 +981,13 @@ namespace GalvaRix.VacancyEngine
                                 if (eWorkerType == eWorkerType_t.All || worker.iWorkerType == (Int32)eWorkerType)
                                 {
                                     // For guides, each worker and activity pair is counted once.
-                                    // cDuplicates is created fresh for every row, so it never
+                                    // lstDuplicates is created fresh for every row, so it never
                                     // holds more than the current row's key.
                                     if (eWorkerType == eWorkerType_t.Guide)
                                     {
-                                        if (cDuplicates == null)
+                                        if (lstDuplicates == null)
                                         {
-                                            cDuplicates = new List<string>();
+                                            lstDuplicates = new List<string>();
                                         }
                                         // Sessions of the requested guide activity are not counted
                                         // against the guide, so the guide can still join them.
@@ -997,12 +997,12 @@ namespace GalvaRix.VacancyEngine
                                         }
                                         else
                                         {
-                                            string cDuplicate = string.Format("{0}~{1}", worker.iWorkerId, Convert.ToInt32(dr["iActivityId"]));
-                                            if (!cDuplicates.Contains(cDuplicate))
+                                            string sDuplicate = string.Format("{0}~{1}", worker.iWorkerId, Convert.ToInt32(dr["iActivityId"]));
+                                            if (!lstDuplicates.Contains(sDuplicate))
                                             {
                                                 bRetVal = InsTo_WorkersMatrix(Convert.ToInt32(dr["iWorkerId"]), dtRowStart, dtRowEnd.AddMinutes(iBreak_Attendents(iExtraId)));
 
-                                                cDuplicates.Add(cDuplicate);
+                                                lstDuplicates.Add(sDuplicate);
                                             }
                                         }
                                     }

@@ -23,7 +23,7 @@ namespace GalvaRix.Reports
         private short _iLast_ItemId;
         private bool _bLast_Valid;
         private short _iLoaded_ItemId;
-        private DateTime _dtLat_Start;
+        private DateTime _dtLast_Start;
         private DateTime _dtLast_End;
 
         private bxItemx Item { get { if (_Item == null) { _Item = _DBInterface.Item(this._iItemId); } return _Item; } }
@@ -72,7 +72,7 @@ namespace GalvaRix.Reports
             bool bRet = true;
             // Results are cached by item and range, so the three Get methods can be called in turn
             // with one query; the cache key is updated only after a run with no failures.
-            if (_bLast_Valid && _iLast_ItemId == iItemId && _dtLat_Start == dtStart && _dtLast_End == dtEnd) { return true; }
+            if (_bLast_Valid && _iLast_ItemId == iItemId && _dtLast_Start == dtStart && _dtLast_End == dtEnd) { return true; }
             _bLast_Valid = false;
             if (_iLoaded_ItemId != iItemId)
             {
@@ -264,7 +264,7 @@ namespace GalvaRix.Reports
                 {
                     _iLast_ItemId = iItemId;
                     _bLast_Valid = true;
-                    _dtLat_Start = dtStart;
+                    _dtLast_Start = dtStart;
                     _dtLast_End = dtEnd;
                 }
             }

@@ -551,8 +551,8 @@ namespace GalvaRix
                         catch
                         { }
                         // Sums are kept in short and wrap on overflow.
-                        lstReturn[i].iAdults += (Int16)iAdults;
-                        lstReturn[i].iChilds += (Int16)iChilds;
+                        lstReturn[i].iAdults += iAdults;
+                        lstReturn[i].iChilds += iChilds;
                         lstReturn[i].iInfants += iInfants;
                     }
                 }

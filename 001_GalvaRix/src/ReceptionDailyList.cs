@@ -407,7 +407,7 @@ namespace GalvaRix
                             {
                                 if (Filters.Client <= 0 || _Order.iClientId == Filters.Client)
                                 { //adds
-                                    List<bxAdds> Adds = Data.Adds(_Order.iItemId, _Order.iOrderId, (short)_Order.iLineType);
+                                    List<bxAdds> Adds = Data.Adds(_Order.iItemId, _Order.iOrderId, _Order.iLineType);
                                     if (Adds != null)
                                     {
                                         // Only adds with line status 1 count; an order left with

@@ -1383,7 +1383,7 @@ namespace GalvaRix.Invoice
 
                 decimal cVatSum = 0;
 
-                short iCurrency = (short)this._Res.iCurrency;
+                short iCurrency = this._Res.iCurrency;
                 // The key is taken from the first non-coupon room, and every such room adds VAT.
                 // Extras are always summed.
                 for (int iSubItem = 0; iSubItem < this._Res.lstSubItems.Count; iSubItem++)
@@ -1491,7 +1491,7 @@ namespace GalvaRix.Invoice
                     catch { }
                 }
 
-                short iCurrency = (short)this._Res.iCurrency;
+                short iCurrency = this._Res.iCurrency;
                 for (int iSubItem = 0; iItemInternalKey == 0 && this._Res.lstSubItems != null
                     && iSubItem < this._Res.lstSubItems.Count; iSubItem++)
                 {

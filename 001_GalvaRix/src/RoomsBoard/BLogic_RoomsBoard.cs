@@ -334,7 +334,7 @@ namespace GalvaRix.RoomsBoard
                             {
                                 var obj = new CtblLockerLine(Data);
                                 {
-                                    obj.iItemId = (short)User.ItemId;
+                                    obj.iItemId = User.ItemId;
                                     obj.eJoinType = eJoinType_t.AccessLookerNumber;
                                     obj.iLeftId = v.iLeftId;
                                     obj.iRightId = v.iRightId;
@@ -382,7 +382,7 @@ namespace GalvaRix.RoomsBoard
                                 var oLocker = new CtblLockerLine(Data);
 
                                 {
-                                    oLocker.iItemId = (short)User.ItemId;
+                                    oLocker.iItemId = User.ItemId;
                                     oLocker.eJoinType = eJoinType_t.AccessLookerNumber;
                                     oLocker.iLeftId = v.iLeftId;
                                     // The release is keyed on the card number, not on the join's

@@ -1483,7 +1483,7 @@ namespace GalvaRix.Timing
 
                     foreach (Activity V in Overlapping)
                     {
-                        if (V.Therapist != null && V.Therapist.WorkerId == (short)W.WorkerId)
+                        if (V.Therapist != null && V.Therapist.WorkerId == W.WorkerId)
                         {
                             Wz.Enabled = false;
                             break;

@@ -115,7 +115,7 @@ namespace GarbeZa.Forms
 							sDate = DateTime.Parse(ec.ExpirationDate).ToString("dd/MM/yyyy");
 						}
 						catch { }
-						var bx = new Item
+						var item = new Item
 						{
 							Quantity = ec.Amount.ToString(),
 							Name = ec.BenefitName,
@@ -125,7 +125,7 @@ namespace GarbeZa.Forms
 							BenefitId = ec.BenefitID.ToString(),
 							FullBarCode = ec.CouponCodes == null || ec.CouponCodes.Count == 0 ? null : ec.CouponCodes[0]
 						};
-						Balance.Items.Add(bx);
+						Balance.Items.Add(item);
 					}
 				}
 			}
@@ -143,7 +143,7 @@ namespace GarbeZa.Forms
 			int Amount = Convert.ToInt32(balance.Items[0].Quantity);
 			// The first item's Name is parsed as a money amount, so it must hold a number or
 			// Convert.ToDecimal throws.
-			decimal Gols = Convert.ToDecimal(balance.Items[0].Name);
+			decimal cPrice = Convert.ToDecimal(balance.Items[0].Name);
 
 			string CardCode = OriginalRequestId.Replace("-", String.Empty);
 
@@ -166,7 +166,7 @@ namespace GarbeZa.Forms
 				PosId = PosId,
 				CardCode = CardCode,
 
-				TotalAmount = Gols,
+				TotalAmount = cPrice,
 				
 				Items = new CatItems
 				{
@@ -174,15 +174,15 @@ namespace GarbeZa.Forms
 					{
 						new CatItem
 						{
-							// Amounts are sent in hundredths: quantity 2 becomes 200, and Gols
+							// Amounts are sent in hundredths: quantity 2 becomes 200, and cPrice
 							// 12.5 becomes Price 1250.
 							Amount = Amount * 100,
 							CatalogItemId = 0,
 							PosItemID = 0,
 							DisplayIndex = 0,
 							CatalogItemCode = balance.Items[0].FullBarCode,
-							Price = (int)(Gols * 100),
-							PriceSum = (int)(Gols * 100)
+							Price = (int)(cPrice * 100),
+							PriceSum = (int)(cPrice * 100)
 						}
 					}
 				}
@@ -266,8 +266,8 @@ namespace GarbeZa.Forms
 				switch (Id.Split(';')[0])
 				{
 					case "check":
-						var bc = Convert.ToBoolean(WebBrowser1.Document.GetElementById(Id).GetAttribute("checked"));
-						if (bc)
+						var bChecked = Convert.ToBoolean(WebBrowser1.Document.GetElementById(Id).GetAttribute("checked"));
+						if (bChecked)
 						{
 							int i = 0;
 							while (true)

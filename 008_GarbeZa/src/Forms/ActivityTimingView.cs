@@ -581,16 +581,16 @@ namespace GarbeZa.Forms
             AddSelected( Ul, "0", Translate( "select" ) );
             // Unavailable, out-of-stock and busy workers are grouped below a single disabled
             // separator line, which is added once, before the first of them.
-            bool Enterd = false;
+            bool bSeparatorAdded = false;
             for( int I = 0; I < Workers.Count; I++ )
             {
                 Worker Therapist = Workers[I];
                 if( Therapist.Unavailable )
                 {
-                    if( !Enterd )
+                    if( !bSeparatorAdded )
                     {
                         AddDisabled( Ul, "-1", "──────────" );
-                        Enterd = true;
+                        bSeparatorAdded = true;
                     }
                     if( String.IsNullOrEmpty( Therapist.Desc ) )
                         AddDisabled( Ul, Therapist.WorkerId.ToString( ), String.Format( "{0} ({1})", Therapist.Name, "לא עובד" ) );
@@ -599,10 +599,10 @@ namespace GarbeZa.Forms
                 }
                 else if( Therapist.OutOfStock )
                 {
-                    if( !Enterd )
+                    if( !bSeparatorAdded )
                     {
                         AddDisabled( Ul, "-1", "──────────" );
-                        Enterd = true;
+                        bSeparatorAdded = true;
                     }
                     String Name = Therapist.Name;
                     // The quantity-limit caption is added only for workers with a gender above 0.
@@ -613,10 +613,10 @@ namespace GarbeZa.Forms
                 }
                 else if( !Therapist.Enabled )
                 {
-                    if( !Enterd )
+                    if( !bSeparatorAdded )
                     {
                         AddDisabled( Ul, "-1", "──────────" );
-                        Enterd = true;
+                        bSeparatorAdded = true;
                     }
                     AddDisabled( Ul, Therapist.WorkerId.ToString( ), String.Format( "{0} ({1})", Therapist.Name, "עסוק" ) );
                 }

@@ -198,43 +198,43 @@ namespace GarbeZa.Forms
             {
                 return;
             }
-            var l0 = new CDBInterface(_Local, null, _Token.Cache);
-            var ds = l0.dsCouponLines(_Token.iItemId, ID);
+            var dbi = new CDBInterface(_Local, null, _Token.Cache);
+            var ds = dbi.dsCouponLines(_Token.iItemId, ID);
             // Only coupon lines with iStatus 1 are considered, and the first such row is used.
             ds.Tables[0].DefaultView.RowFilter = "iStatus=1";
-            var l1 = ds.Tables[0].DefaultView.ToTable();
-            if (l1.Rows.Count == 0)
+            var dtLines = ds.Tables[0].DefaultView.ToTable();
+            if (dtLines.Rows.Count == 0)
             {
                 return;
             }
             // A used coupon stops with a message and shows no benefit.
-            if (!l1.Rows[0].IsNull("bUsed") && bool.Parse(l1.Rows[0]["bUsed"].ToString()))
+            if (!dtLines.Rows[0].IsNull("bUsed") && bool.Parse(dtLines.Rows[0]["bUsed"].ToString()))
             {
-                Alert = l0.Translate("MyCoupons", _Token.eLang) + " - " + l0.Msg(2146, _Token.eLang);
+                Alert = dbi.Translate("MyCoupons", _Token.eLang) + " - " + dbi.Msg(2146, _Token.eLang);
                 return;
             }
-            int iAddsLineId = int.Parse(l1.Rows[0]["iAddsLineId"].ToString());
-            int iInvoiceInternalKey = int.Parse(l1.Rows[0]["iInvoiceInternalKey"].ToString());
+            int iAddsLineId = int.Parse(dtLines.Rows[0]["iAddsLineId"].ToString());
+            int iInvoiceInternalKey = int.Parse(dtLines.Rows[0]["iInvoiceInternalKey"].ToString());
             bxItemExtrasPriceList E = null;
             short iQty = 0;
             // The quantity and price list entry come from the adds line when present, else from
             // the first invoice line; with neither, nothing is shown.
             if (iAddsLineId > 0)
             {
-                var A = l0.Adds(_Token.iItemId, iAddsLineId);
+                var A = dbi.Adds(_Token.iItemId, iAddsLineId);
                 iQty = A.iQty;
-                E = l0.ItemExtrasPriceList(_Token.iItemId, (int)A.iExtraId);
+                E = dbi.ItemExtrasPriceList(_Token.iItemId, (int)A.iExtraId);
             }
             else if (iInvoiceInternalKey > 0)
             {
-                var dsPay = l0.dsInvoiceLines(_Token.iItemId, iInvoiceInternalKey);
+                var dsPay = dbi.dsInvoiceLines(_Token.iItemId, iInvoiceInternalKey);
                 int ItemInternalKey = int.Parse(dsPay.Tables[0].Rows[0]["iItemInternalKey"].ToString());
                 iQty = short.Parse(dsPay.Tables[0].Rows[0]["iQty"].ToString());
-                List<bxtblJoins> Joins = l0.TblJoins(_Token.iItemId, eJoinType_t.et_26_Coupon_Extras);
+                List<bxtblJoins> Joins = dbi.TblJoins(_Token.iItemId, eJoinType_t.et_26_Coupon_Extras);
                 Joins = Joins.Where(EC => EC.bActive && EC.iRightId == ItemInternalKey).ToList();
                 // The first active CouponExtras join for the invoice item is used; with no join
                 // this throws.
-                E = l0.ItemExtrasPriceList(_Token.iItemId, Joins[0].iLeftId);
+                E = dbi.ItemExtrasPriceList(_Token.iItemId, Joins[0].iLeftId);
             }
             else
             {
@@ -243,8 +243,8 @@ namespace GarbeZa.Forms
             var cPrice = E.cPrice;
 
             // Client
-            int iClientId = int.Parse(l1.Rows[0]["iClientId"].ToString());
-            var c = l0.ClientLight(_Token.iItemId, iClientId);
+            int iClientId = int.Parse(dtLines.Rows[0]["iClientId"].ToString());
+            var c = dbi.ClientLight(_Token.iItemId, iClientId);
             this.BenefitClient = new BenefitClient
             {
                 Rows = new List<ClientRow> {
@@ -255,10 +255,10 @@ namespace GarbeZa.Forms
             };
 
             // Extra
-            Int16 CouponId = Int16.Parse(l1.Rows[0]["iCouponId"].ToString());
+            Int16 CouponId = Int16.Parse(dtLines.Rows[0]["iCouponId"].ToString());
             // The displayed extra is looked up again by coupon id, replacing the one found from
             // the adds or invoice line, while cPrice keeps the earlier price.
-            List<bxtblJoins> J = l0.TblJoins(_Token.iItemId, eJoinType_t.et_26_Coupon_Extras);
+            List<bxtblJoins> J = dbi.TblJoins(_Token.iItemId, eJoinType_t.et_26_Coupon_Extras);
             J = J.Where(EC => EC.bActive && EC.iRightId == CouponId).ToList();
             if (J.Count == 0)
             {
@@ -266,7 +266,7 @@ namespace GarbeZa.Forms
                 return;
             }
             Int16 ExtraId = (Int16)J[0].iLeftId;
-            E = l0.ItemExtrasPriceList(_Token.iItemId, ExtraId);
+            E = dbi.ItemExtrasPriceList(_Token.iItemId, ExtraId);
 
             Client = ClientHtml;
 
@@ -277,7 +277,7 @@ namespace GarbeZa.Forms
                 Item = 0,
                 Name = E.sDesc,
                 Barcode = string.Empty,
-                Expiry = Convert.ToDateTime(l1.Rows[0]["dtValidEnd"]).ToShortDateString(),
+                Expiry = Convert.ToDateTime(dtLines.Rows[0]["dtValidEnd"]).ToShortDateString(),
                 Check = 1,
                 Qty = iQty.ToString()
             });
@@ -314,7 +314,7 @@ namespace GarbeZa.Forms
                         Name = CouponId.ToString(),
                         BusinessName = _Token.iItemId.ToString(),
                         OrganizationId = cPrice.ToString(), // Guess what? this is the COST!!!!!
-                        MemberId = l1.Rows[0]["iCouponInternalKey"].ToString()
+                        MemberId = dtLines.Rows[0]["iCouponInternalKey"].ToString()
                     }
                 }
             };

@@ -1711,7 +1711,7 @@ namespace GarbeZa.Forms
                                             {
                                                 _iLastCreated_InvoiceInternalKey = Convert.ToInt32(dsSavedInvoice.Tables[0].Rows[0]["iInvoiceInternalKey"]);
                                                 _iLastCreated_InvoiceId = Convert.ToInt32(dsSavedInvoice.Tables[0].Rows[0]["iInvoiceId"]);
-                                                _iLastCreated_InvoiceType = Convert.ToInt16(((DataSet)dsSavedInvoice).Tables[0].Rows[0]["iInvoiceType"]);
+                                                _iLastCreated_InvoiceType = Convert.ToInt16(dsSavedInvoice.Tables[0].Rows[0]["iInvoiceType"]);
                                             }
 
                                             TimeSpan ts = DateTime.Now - dt;

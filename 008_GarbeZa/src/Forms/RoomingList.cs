@@ -421,8 +421,8 @@ namespace GarbeZa.Forms
 					DataSet dsOrder = _mdb.ds(sql);
 					if (dsOrder.Tables[0].Rows.Count == 0)//we try to get the last line
 					{
-						int iii = _RoomingList.lstBulks[ib].lstLines.Count-1;
-						li = _RoomingList.lstBulks[ib].lstLines[iii];
+						int iLastLine = _RoomingList.lstBulks[ib].lstLines.Count-1;
+						li = _RoomingList.lstBulks[ib].lstLines[iLastLine];
 						sql = string.Format("select * from MealsPlan where iItemId = {0} and iReservationsLineId = {1} and bActive=1 order by iIndex"
 							, _iItemId
 							, li.iReservationsLineId);
@@ -652,18 +652,18 @@ namespace GarbeZa.Forms
 					// are rebuilt against the new selection. The scan stops at the first bulk or
 					// line index whose element is missing.
 					el = webBrowser1.Document.GetElementById("ddlSubItemId;0;0");
-					int iii = 0;
+					int iBulk = 0;
 					while (el != null)
 					{
-						el = webBrowser1.Document.GetElementById("ddlSubItemId;" + iii.ToString() + ";0");
-						int iK = 0;
+						el = webBrowser1.Document.GetElementById("ddlSubItemId;" + iBulk.ToString() + ";0");
+						int iLine = 0;
 						while (el != null)
 						{
 							
-							el = webBrowser1.Document.GetElementById("ddlSubItemId;" + iii.ToString() + ";"+ iK.ToString());
+							el = webBrowser1.Document.GetElementById("ddlSubItemId;" + iBulk.ToString() + ";"+ iLine.ToString());
 							if (el != null)
 							{
-								if(iii != iBulkIndex || iK != iLineIndex)
+								if(iBulk != iBulkIndex || iLine != iLineIndex)
 								{
                                     string sName = el.GetAttribute("name");
 									if (sName.IndexOf("NeedFill") == -1)
@@ -673,10 +673,10 @@ namespace GarbeZa.Forms
                                     el.SetAttribute("name", sName);
 								}
 							}
-							iK++;
+							iLine++;
 						}
-						iii++;
-						el = webBrowser1.Document.GetElementById("ddlSubItemId;" +(iii).ToString() + ";0");
+						iBulk++;
+						el = webBrowser1.Document.GetElementById("ddlSubItemId;" +(iBulk).ToString() + ";0");
 					}
 
 				}

@@ -2348,8 +2348,7 @@ namespace GarbeZa.Forms
                     break;
                 if( Convert.ToBoolean( Checkbox.GetAttribute( "checked" ) ) )                                     
                 {
-                    var Vl = Convert.ToInt16( Checkbox.GetAttribute( "value" ) );
-                    Rooms.Add( Vl );
+                    Rooms.Add( Convert.ToInt16( Checkbox.GetAttribute( "value" ) ) );
                 }
                 Row++;
             }
@@ -2366,8 +2365,7 @@ namespace GarbeZa.Forms
                         break;
                     if( Convert.ToBoolean( Checkbox.GetAttribute( "checked" ) ) )
                     {
-                        var Vl = Convert.ToInt32( Checkbox.GetAttribute( "value" ) );
-                        AttendantList.Add( Vl );                        
+                        AttendantList.Add( Convert.ToInt32( Checkbox.GetAttribute( "value" ) ) );                        
                     }
                     Row++;
                 }
@@ -2623,9 +2621,8 @@ namespace GarbeZa.Forms
         {
             // Copies every order parameter of the current board, so _Board must already exist when
             // this is called.
-            DailySpaBoard Board = new DailySpaBoard( (_Data as BCDBInterface), (Int16)_Token.eLang, _Board.ItemId, _Board.OrdeId, Date, _Board.Qty, _Board.AddsLineId, _Board.AddsRowId, _Board.ExtraId,
+            return new DailySpaBoard( (_Data as BCDBInterface), (Int16)_Token.eLang, _Board.ItemId, _Board.OrdeId, Date, _Board.Qty, _Board.AddsLineId, _Board.AddsRowId, _Board.ExtraId,
                 _Board.ExtraDept, _Board.ExtraSubDept, _Board.ExtraDesc, _Board.ExtraDuration, _Board.LimitStart, _Board.LimitEnd, _Board.SubItemId, null, Display );
-            return Board;
         }
 
         /// <param name="Row"></param>

@@ -347,8 +347,7 @@ namespace GarbeZa.Forms
         /// </summary>
         protected override GalvaRix.Timing.DailySpaBoard NewBoard(DateTime Date)
         {
-            DailySpaBoard db = new DailySpaBoardWorkers((EldeTro.BCDBInterface)_Data, (short)_Token.eLang, _Board.ItemId, _Board.OrdeId, Date, _Board.Qty, _Board.AddsLineId, _Board.AddsRowId, _Board.ExtraId, _Board.ExtraDept, _Board.ExtraSubDept, _Board.ExtraDesc, _Board.ExtraDuration, _Board.LimitStart, _Board.LimitEnd, _Board.SubItemId, null, Display);
-            return db;
+            return new DailySpaBoardWorkers((EldeTro.BCDBInterface)_Data, (short)_Token.eLang, _Board.ItemId, _Board.OrdeId, Date, _Board.Qty, _Board.AddsLineId, _Board.AddsRowId, _Board.ExtraId, _Board.ExtraDept, _Board.ExtraSubDept, _Board.ExtraDesc, _Board.ExtraDuration, _Board.LimitStart, _Board.LimitEnd, _Board.SubItemId, null, Display);
         }
         protected override string RecurrenceAreaHeader1Style
         {
@@ -580,9 +579,7 @@ namespace GarbeZa.Forms
             short Row = Convert.ToInt16(by.Item1);
             short Col = Convert.ToInt16(by.Item2);
 
-            string s = _Board.CellTitle(Row, Col);
-
-            DocElement(Id).SetAttribute("title", s);
+            DocElement(Id).SetAttribute("title", _Board.CellTitle(Row, Col));
         }
         private HtmlElement BtnEditActivity
         {

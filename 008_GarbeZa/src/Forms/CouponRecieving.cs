@@ -282,10 +282,9 @@ namespace GarbeZa.Forms
             if (_Token.eAppMode == AppMode.OnLine)
             {
                 CWebService Service = new CWebService(_Token);
-                bool bOk = (C.Room0_Extra1 == "1"
+                return (C.Room0_Extra1 == "1"
                     ? Service.UpdAddsCouponRecieved(_iItemId, C.iLineId, C.iCouponItemId, C.iCouponId, C.sCouponNo, _Token.iCurrUserId)
                     : Service.UpdResLinesLinesCouponRecieved(_iItemId, C.iLineCounter, C.iLineId, C.iCouponItemId, C.iCouponId, C.sCouponNo, _Token.iCurrUserId, EldeTro.dt.Now())) > 0;
-                return bOk;
             }
             List<EzSqlParam> lstParams = new List<EzSqlParam> { new EzSqlParam(SqlDbType.SmallInt, _iItemId, "@iItemId"), new EzSqlParam(SqlDbType.Int, C.iLineId, "@iLineId"),
                 new EzSqlParam(SqlDbType.SmallInt, C.iCouponItemId, "@iCouponItemId"), new EzSqlParam(SqlDbType.SmallInt, C.iCouponId, "@iCouponId"),

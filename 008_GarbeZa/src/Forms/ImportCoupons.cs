@@ -534,12 +534,10 @@ namespace GarbeZa.Forms
 															Coupon.CompanyName = CouponComapnyDesc;
 															break;
 														case 1:
-															string Code = sVal;
-															Coupon = CouponCode(Coupon, Code);
+															Coupon = CouponCode(Coupon, sVal);
 															break;
 														case 2:
-															string Desc = sVal;
-															Coupon.Desc = Desc;
+															Coupon.Desc = sVal;
 															Coupon = CouponName(Coupon);
 															break;
 													}
@@ -548,12 +546,10 @@ namespace GarbeZa.Forms
 													switch (i)
 													{
 														case 0:
-															string Code = sVal;
-															Coupon = CouponCode(Coupon, Code);
+															Coupon = CouponCode(Coupon, sVal);
 															break;
 														case 1:
-															string Desc = sVal;
-															Coupon.Desc = Desc;
+															Coupon.Desc = sVal;
 															Coupon = CouponName(Coupon);
 															break;
 													}

@@ -515,8 +515,7 @@ namespace GarbeZa.Forms
 					e = webBrowser1.Document.GetElementById("chkbWithRoom");
 					try
 					{
-						bool b = e.GetAttribute( "checked" ) == true.ToString();
-						bWithLina = b;
+						bWithLina = e.GetAttribute( "checked" ) == true.ToString();
 					}
 					catch
 					{
@@ -525,8 +524,7 @@ namespace GarbeZa.Forms
 					e = webBrowser1.Document.GetElementById("chkbDynamic");
 					try
 					{
-						bool b = e.GetAttribute( "checked" ) == true.ToString();
-						bActive = b;
+						bActive = e.GetAttribute( "checked" ) == true.ToString();
 					}
 					catch
 					{
@@ -535,8 +533,7 @@ namespace GarbeZa.Forms
 					e = webBrowser1.Document.GetElementById("chkbVirtual");
 					try
 					{
-						bool b = e.GetAttribute( "checked" ) == true.ToString();
-						bIsVirtual = b;
+						bIsVirtual = e.GetAttribute( "checked" ) == true.ToString();
 					}
 					catch
 					{
@@ -545,8 +542,7 @@ namespace GarbeZa.Forms
 					e = webBrowser1.Document.GetElementById("chkbTicket");
 					try
 					{
-						bool b = e.GetAttribute( "checked" ) == true.ToString();
-						bIsTicket = b;
+						bIsTicket = e.GetAttribute( "checked" ) == true.ToString();
 					}
 					catch
 					{

@@ -642,8 +642,7 @@ namespace GarbeZa.Forms
                             {
                                 // Lines are appended to the invoice key stored on the bill, not to
                                 // the key the form was opened with.
-                                int iInvoiceInternalKey2 = ((CTableBill)_Tbl.Table_Info.Bills[_iBillIndex]).iInvoiceInternalKey;
-                                Invoice.iInvoiceInternalKey = iInvoiceInternalKey2;
+                                Invoice.iInvoiceInternalKey = ((CTableBill)_Tbl.Table_Info.Bills[_iBillIndex]).iInvoiceInternalKey;
                                 bOk = Invoice.DBInsert_ToExistsInvoice(_Item);
                                 bLinesPosted = bOk;
                                 if (bOk == false)

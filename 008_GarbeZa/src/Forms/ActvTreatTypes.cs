@@ -87,17 +87,17 @@ namespace GarbeZa.Forms
         /// </summary>
         public void bt_Click(string sId)
         {
-            bool flag;
+            bool bChanged;
             HtmlElement element;
             string[] strArray = sId.Split(new char[] { Convert.ToChar(";") });
-            string str = strArray[0];
-            if (!(str == "btCancel"))
+            string sCtrl = strArray[0];
+            if (!(sCtrl == "btCancel"))
             {
-                if (str != "btUpdate")
+                if (sCtrl != "btUpdate")
                 {
-                    if (str == "btClr")
+                    if (sCtrl == "btClr")
                     {
-                        int num4 = Convert.ToInt32(strArray[1]);
+                        int iRow = Convert.ToInt32(strArray[1]);
                         this.colorDialog1.AllowFullOpen = true;
                         this.colorDialog1.AnyColor = true;
                         element = this.webBrowser1.Document.GetElementById(sId);
@@ -115,7 +115,7 @@ namespace GarbeZa.Forms
                             Color color = this.colorDialog1.Color;
                             // Stored as "#RRGGBB" in hex. For example, R=255, G=128, B=0 gives
                             // "#FF8000".
-                            this._GuiLines[num4].Clr.Value = "#" + color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2");
+                            this._GuiLines[iRow].Clr.Value = "#" + color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2");
                         }
                     }
                     return;
@@ -126,9 +126,9 @@ namespace GarbeZa.Forms
                 this.DialogResult = DialogResult.Cancel;
                 return;
             }
-            // flag2 becomes false once any InsUpd call fails. It stays true when no row had
+            // bAllSaved becomes false once any InsUpd call fails. It stays true when no row had
             // changes.
-            bool flag2 = true;
+            bool bAllSaved = true;
             // In cloud mode one web service instance is shared by every row saved in this pass.
             CWebService service = null;
             if (this._Token.eAppMode == AppMode.OnLine)
@@ -140,7 +140,7 @@ namespace GarbeZa.Forms
             CActvTreatType type = new CActvTreatType();
             for (int i = 0; i < this._GuiLines.Count; i++)
             {
-                flag = false;
+                bChanged = false;
                 type.Clear();
                 type.iItemId = this._Token.iItemId;
                 try
@@ -156,20 +156,20 @@ namespace GarbeZa.Forms
                 {
                     if (this._GuiLines[i].Desc.Value != this._GuiLines[i].Desc.PrevValue)
                     {
-                        flag = true;
+                        bChanged = true;
                     }
                     // Active holds the text of a boolean, "True" or "False", as loaded from
                     // bActive.
                     type.bActive = Convert.ToBoolean(this._GuiLines[i].Active.Value);
                     if (this._GuiLines[i].Active.Value != this._GuiLines[i].Active.PrevValue)
                     {
-                        flag = true;
+                        bChanged = true;
                     }
                     // The department id must fit in Int16, or Convert throws.
                     type.iDeptId = Convert.ToInt16(this._GuiLines[i].DeptId.Value);
                     if (this._GuiLines[i].DeptId.Value != this._GuiLines[i].DeptId.PrevValue)
                     {
-                        flag = true;
+                        bChanged = true;
                     }
                     try
                     {
@@ -182,12 +182,12 @@ namespace GarbeZa.Forms
                     }
                     if (this._GuiLines[i].TreatId.Value != this._GuiLines[i].TreatId.PrevValue)
                     {
-                        flag = true;
+                        bChanged = true;
                     }
                     type.sColor = this._GuiLines[i].Clr.Value;
                     if (this._GuiLines[i].Clr.Value != this._GuiLines[i].Clr.PrevValue)
                     {
-                        flag = true;
+                        bChanged = true;
                     }
                     if (this._Token.eAppMode == AppMode.OnLine)
                     {
@@ -195,9 +195,9 @@ namespace GarbeZa.Forms
                     }
                     type.mdb = this._mdb;
                     // InsUpd runs only when at least one field differs from its PrevValue.
-                    if (flag && ((type.iTreatId > 0L) || (type.sDesc.Length > 0)))
+                    if (bChanged && ((type.iTreatId > 0L) || (type.sDesc.Length > 0)))
                     {
-                        flag2 &= type.InsUpd() > 0L;
+                        bAllSaved &= type.InsUpd() > 0L;
                     }
                 }
             }
@@ -207,7 +207,7 @@ namespace GarbeZa.Forms
                 CDoRepl.ReplOnDiferentThread(this._Token);
             }
             element = this.webBrowser1.Document.GetElementById("lblRemark");
-            element.InnerText = this._mdb.Translate(flag2 ? "successfully updated" : "ActionFailed", this._Token.eLang);
+            element.InnerText = this._mdb.Translate(bAllSaved ? "successfully updated" : "ActionFailed", this._Token.eLang);
             // Reloading resets every PrevValue to the saved data, so the next update compares
             // against it.
             this.LoadGui();

@@ -166,22 +166,22 @@ namespace GarbeZa.Forms
         {
             HtmlElement element;
             string[] strArray = sId.Split(new char[] { Convert.ToChar(";") });
-            string str = strArray[0];
-            if (!(str == "btCancel"))
+            string sCtrl = strArray[0];
+            if (!(sCtrl == "btCancel"))
             {
-                if (str != "btUpdate")
+                if (sCtrl != "btUpdate")
                 {
-                    if (str != "bAll")
+                    if (sCtrl != "bAll")
                     {
                         return;
                     }
                     element = this.webBrowser1.Document.GetElementById(sId);
-                    bool flag = true;
+                    bool bCheckAll = true;
                     string str2 = true.ToString();
                     // The checked attribute is compared with "True", the text of bool true.
                     if (element.GetAttribute("checked") != str2)
                     {
-                        flag = false;
+                        bCheckAll = false;
                     }
                     element = this.webBrowser1.Document.GetElementById("chk;0");
                     // Checkboxes are visited from chk;0 upward. The loop stops at the first
@@ -192,7 +192,7 @@ namespace GarbeZa.Forms
                         if (element != null)
                         {
                             element = this.webBrowser1.Document.GetElementById("chk;" + i.ToString());
-                            element.SetAttribute("checked", flag ? "checked" : "");
+                            element.SetAttribute("checked", bCheckAll ? "checked" : "");
                         }
                     }
                     return;
@@ -248,7 +248,7 @@ namespace GarbeZa.Forms
         {
             get
             {
-                long num = 0L;
+                long iMask = 0L;
                 int i = 0;
                 HtmlElement element = this.webBrowser1.Document.GetElementById("chk;0");
                 // i only advances while an element is found, so the loop ends at the first gap in
@@ -261,12 +261,12 @@ namespace GarbeZa.Forms
                         string str = true.ToString();
                         if (element.GetAttribute("checked") == str)
                         {
-                            num += Convert.ToInt64(Math.Pow(2.0, (double)i));
+                            iMask += Convert.ToInt64(Math.Pow(2.0, (double)i));
                         }
                         i++;
                     }
                 }
-                return num;
+                return iMask;
             }
         }
     }

@@ -369,17 +369,17 @@ namespace GarbeZa.Forms
             // The reverse of the dropdown mapping: 0 becomes -1 (no parent) and 999 becomes 0
             // (general). If the value cannot be parsed, it stays -1, so the department is saved
             // with no parent.
-            short sParent = -1;
+            short iParent = -1;
             try
             {
-              sParent = Convert.ToInt16(e.GetAttribute("value"));
-              if (sParent == 0)
-                sParent = -1;
-              else if (sParent == 999) // general
-                sParent = 0;
+              iParent = Convert.ToInt16(e.GetAttribute("value"));
+              if (iParent == 0)
+                iParent = -1;
+              else if (iParent == 999) // general
+                iParent = 0;
             }
             catch { }
-            dept.iParentDeptId = sParent;
+            dept.iParentDeptId = iParent;
 
             // A department may not be its own parent. A new department (id 0) always passes this
             // check.

@@ -282,8 +282,8 @@ namespace GarbeZa.Forms
                 Qty = iQty.ToString()
             });
 
-            EzSerializer<Benefits> bxs = new EzSerializer<Benefits>();
-            string xml = bxs.Serialize(new Benefits
+            EzSerializer<Benefits> serializer = new EzSerializer<Benefits>();
+            string xml = serializer.Serialize(new Benefits
             {
                 Items = lx
             });
@@ -326,7 +326,7 @@ namespace GarbeZa.Forms
 		{
 			get
 			{
-				EzSerializer<Benefits> bxs = new EzSerializer<Benefits>();
+				EzSerializer<Benefits> serializer = new EzSerializer<Benefits>();
 
 				List<XslItem> l = new List<XslItem>();
 				for (Int16 i = 0; i < this.Balance.Items.Count; i++)
@@ -356,7 +356,7 @@ namespace GarbeZa.Forms
 				{
 					this.Balance.Items[0].Selected = true;
 				}
-				string xml = bxs.Serialize(new Benefits
+				string xml = serializer.Serialize(new Benefits
 				{
 					Items = l
 				});

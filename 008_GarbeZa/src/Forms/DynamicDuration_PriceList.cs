@@ -251,10 +251,10 @@ namespace GarbeZa.Forms
 
                     bool bIsNewDB = true;
 
-                    EZdb.CWebService gps = null;
+                    EZdb.CWebService ws = null;
                     if (_Token.eAppMode == EldeTro.AppMode.OnLine)
                     {
-                        gps = new EZdb.CWebService(_Token);
+                        ws = new EZdb.CWebService(_Token);
                     }
 
                     GalvaRix.CByHourPriceList PriceList = new GalvaRix.CByHourPriceList();

@@ -1312,73 +1312,73 @@ namespace GarbeZa.Forms
                                     bool bNeedToRegisterOneCoupon = false;
                                     for (short i1 = 0; i1 < _CashReg_Items.lst.Count; i1++)
                                     {
-                                        CCashRegItem i2 = _CashReg_Items.lst[i1];
-                                        if (i2.bCoupon && i2.bActive)
+                                        CCashRegItem item = _CashReg_Items.lst[i1];
+                                        if (item.bCoupon && item.bActive)
                                         {
                                             GalvaRix.Coupon.CouponUse newUse = null;
-                                            string barcode = i2.sCouponNo;
+                                            string barcode = item.sCouponNo;
                                             int iCouponCompany = 0;
                                             // Unknown companies stay 0 and fall to the default
                                             // branch.
-                                            try { iCouponCompany = dlg.CouponToCompany(i2.iCouponId); } catch { }
-                                            i2.Company = iCouponCompany;
+                                            try { iCouponCompany = dlg.CouponToCompany(item.iCouponId); } catch { }
+                                            item.Company = iCouponCompany;
 
                                             switch (iCouponCompany)
                                             {
                                                 case (int)eExternalCouponCompanies.Ilan:
-                                                    if (!string.IsNullOrEmpty(i2.FullBarcode))
+                                                    if (!string.IsNullOrEmpty(item.FullBarcode))
                                                     {
-                                                        barcode = i2.FullBarcode;
+                                                        barcode = item.FullBarcode;
                                                         newUse = new GalvaRix.Coupon.CouponUse
                                                         {
-                                                            FullBarcode = i2.FullBarcode,
-                                                            UseBarcode = i2.UseBarcode
+                                                            FullBarcode = item.FullBarcode,
+                                                            UseBarcode = item.UseBarcode
                                                         };
                                                     }
                                                     bNeedToRegisterOneCoupon = true;
                                                     break;
                                                 case (int)eExternalCouponCompanies.newIsrael:
-                                                    if (!string.IsNullOrEmpty(i2.FullBarcode))
+                                                    if (!string.IsNullOrEmpty(item.FullBarcode))
                                                     {
-                                                        barcode = i2.FullBarcode;
+                                                        barcode = item.FullBarcode;
                                                         newUse = new GalvaRix.Coupon.CouponUse
                                                         {
-                                                            FullBarcode = i2.FullBarcode
+                                                            FullBarcode = item.FullBarcode
                                                         };
                                                     }
                                                     bNeedToRegisterOneCoupon = true;
                                                     break;
                                                 case (int)eExternalCouponCompanies.MidaLia:
-                                                    if (!string.IsNullOrEmpty(i2.FullBarcode))
+                                                    if (!string.IsNullOrEmpty(item.FullBarcode))
                                                     {
-                                                        barcode = i2.FullBarcode;
+                                                        barcode = item.FullBarcode;
                                                         newUse = new GalvaRix.Coupon.CouponUse
                                                         {
-                                                            FullBarcode = i2.FullBarcode,
-                                                            Price = i2.cUnitPrice.ToString(),
-                                                            Quantity = i2.CouponQty,
-                                                            UseBarcode = i2.UseBarcode
+                                                            FullBarcode = item.FullBarcode,
+                                                            Price = item.cUnitPrice.ToString(),
+                                                            Quantity = item.CouponQty,
+                                                            UseBarcode = item.UseBarcode
                                                         };
                                                     }
                                                     bNeedToRegisterOneCoupon = true;
                                                     break;
                                                 default:
-                                                    if (!string.IsNullOrEmpty(i2.FullBarcode))
+                                                    if (!string.IsNullOrEmpty(item.FullBarcode))
                                                     {
                                                         // Default-branch coupons with a barcode must
                                                         // validate online, otherwise they are skipped.
                                                         // int.Parse throws for a non-numeric UseBarcode, and
                                                         // only the generic btPay handler catches that.
-                                                        if (!dlg.ValidMidaLiaCoupon(_Token.iItemId, int.Parse(i2.UseBarcode)))
+                                                        if (!dlg.ValidMidaLiaCoupon(_Token.iItemId, int.Parse(item.UseBarcode)))
                                                             continue;
 
                                                         bNeedToRegisterOneCoupon = true;
-                                                        barcode = i2.FullBarcode;
+                                                        barcode = item.FullBarcode;
 
                                                         newUse = new GalvaRix.Coupon.CouponUse
                                                         {
-                                                            FullBarcode = i2.FullBarcode,
-                                                            UseBarcode = i2.UseBarcode
+                                                            FullBarcode = item.FullBarcode,
+                                                            UseBarcode = item.UseBarcode
                                                         };
                                                     }
                                                     break;
@@ -1386,17 +1386,17 @@ namespace GarbeZa.Forms
 
                                             lstCoupons.Add(new Coupon
                                             {
-                                                bCouponRecieved = i2.bCouponRecieved,
-                                                iCouponId = i2.iCouponId,
-                                                iCouponItemId = i2.iCouponItemId > 0 ? i2.iCouponItemId : _iLastCouponItemId,
+                                                bCouponRecieved = item.bCouponRecieved,
+                                                iCouponId = item.iCouponId,
+                                                iCouponItemId = item.iCouponItemId > 0 ? item.iCouponItemId : _iLastCouponItemId,
                                                 iLineCounter = 0,
                                                 iLineId = 0,
                                                 Room0_Extra1 = string.Empty,
                                                 sCouponNo = barcode,
-                                                sDesc = i2.sDesc,
+                                                sDesc = item.sDesc,
                                                 Index = i1,
-                                                Qty = i2.iQty,
-                                                Price = i2.cUnitPrice,
+                                                Qty = item.iQty,
+                                                Price = item.cUnitPrice,
                                                 Use = newUse
                                             });
                                         }

@@ -147,7 +147,7 @@ namespace GarbeZa.Forms
 		public override string BenefitsHtml {
 			get
 			{
-				EzSerializer<Benefits> bxs = new EzSerializer<Benefits>();
+				EzSerializer<Benefits> serializer = new EzSerializer<Benefits>();
 
 				List<XslItem> l = new List<XslItem>();
 				for (Int16 i = 0; i < this.Balance.Items.Count; i++)
@@ -169,7 +169,7 @@ namespace GarbeZa.Forms
 				{
 					this.Balance.Items[0].Selected = true;
 				}
-				string xml = bxs.Serialize(new Benefits
+				string xml = serializer.Serialize(new Benefits
 				{
 					Items = l
 				});

@@ -362,11 +362,11 @@ namespace GarbeZa.Forms
                                     htmlEl.SetAttribute("value", ((int)_RoomingList.eBoardBase).ToString());
 
                                     bool bRecalcLinePrice = true;
-                                    int tmp = -1;
+                                    int iDialogResult = -1;
                                     // bRecalcLinePrice true forces a full line price recalculation
-                                    // for the new board. tmp is only the ref output and is
+                                    // for the new board. iDialogResult is only the ref output and is
                                     // discarded.
-                                    ResCalcLinePrice(iBulk, i_Line, bRecalcLinePrice, ref tmp);
+                                    ResCalcLinePrice(iBulk, i_Line, bRecalcLinePrice, ref iDialogResult);
                                     htmlEl = webBrowser1.Document.GetElementById("lbl;" + iBulk + ";" + i_Line);
                                     htmlEl.SetAttribute("bNeedUpdate", true.ToString());
                                     // Clears any per-night price on the line and returns the
@@ -452,8 +452,8 @@ namespace GarbeZa.Forms
                                 }
 
                                 bool bRecalcLinePrice = true;
-                                int tmp = -1;
-                                ResCalcLinePrice(iBulk, i_Line, bRecalcLinePrice, ref tmp);
+                                int iDialogResult = -1;
+                                ResCalcLinePrice(iBulk, i_Line, bRecalcLinePrice, ref iDialogResult);
                                 htmlEl = webBrowser1.Document.GetElementById("lbl;" + iBulk + ";" + i_Line);
                                 htmlEl.SetAttribute("bNeedUpdate", true.ToString());
                             }

@@ -366,7 +366,7 @@ namespace GarbeZa.Forms {
 					}
 					catch { }
 					if (bActivity) {
-						var AType = (_lstActivityTypes.lst.Values.ToList())[0] as CActivityTypeBase;
+						var AType = _lstActivityTypes.lst.Values.ToList()[0];
 						var iActivityType = AType.iActivityType;
 						// When bit 0x2 of the type is clear, the quantity is capped by the type's
 						// quantity. For example, 5 ordered with a type quantity of 3 gives 3.

@@ -236,9 +236,8 @@ namespace GarbeZa.Forms {
 				l.dtStart = l.dtStart.AddHours(_iWorkingHoursStart);
 				l.dtEnd = l.dtStart.AddHours(1);
 			}
-			var a = l;
-			_iPrevDuration = Convert.ToInt16(a.iDuration);
-			_iPrevQty = a.iQty;
+			_iPrevDuration = Convert.ToInt16(l.iDuration);
+			_iPrevQty = l.iQty;
 			sColorBlock = "#ff7f7f";
 			sColorThisOne = "#00ffff";
 			sEvenColor = "#F2F2F2";

@@ -86,15 +86,15 @@ namespace GarbeZa.Forms
 			req.Timeout = new TimeSpan(0, 0, 5);
 
 
-			var x = req.Post();
+			var reply = req.Post();
 
 			// Icmega returns no holder details, so the customer fields are left empty rather than
 			// null to keep the client rows printable.
 			Balance = new DtsGetBalanceResult {
 				Result = new Result
 				{
-					ResultCode = x.statusCode == "200" ? "0" : x.errCode,
-					ResultFriendlyMessage = x.statusCode == "200" ? String.Empty : x.message
+					ResultCode = reply.statusCode == "200" ? "0" : reply.errCode,
+					ResultFriendlyMessage = reply.statusCode == "200" ? String.Empty : reply.message
 				},
 				Customer = new Customer
 				{
@@ -103,17 +103,17 @@ namespace GarbeZa.Forms
 					OrganizationName = String.Empty,
 				}
 			};
-			if (x.statusCode == "200")
+			if (reply.statusCode == "200")
 			{
 				// A successful check always yields exactly one item, whose barcode is the trimmed
 				// search text that UseBenefits later sends back.
 				Balance.Items = new List<Item>();
 				Balance.Items.Add(new Item {
 					FullBarCode = Search,
-					Quantity = x.q,
-					Name = x.title,
+					Quantity = reply.q,
+					Name = reply.title,
 					BusinessName = String.Empty,
-					BenefitId = x.ticket_type
+					BenefitId = reply.ticket_type
 				});
 			}
 			CLogger.LogErr(String.Format("Check Response: [{0}]", req.ResponseAsString));
@@ -131,16 +131,16 @@ namespace GarbeZa.Forms
 				barcode = balance.Items[0].FullBarCode
 			};
 
-			var x = req.Post();
+			var reply = req.Post();
 			CLogger.LogErr(String.Format("UseBenefits Response: [{0}]", req.ResponseAsString));
 
 			// Any status other than "200" is reported as ResultCode "1", not the provider's own
 			// error code.
 			return new Result
 			{
-				ResultCode = x.statusCode == "200" ? "0" : "1",
-				ResultFriendlyMessage = x.statusCode == "200" ? String.Empty : x.message,
-				ResultMessage = x.statusCode == "200" ? String.Empty : x.message,
+				ResultCode = reply.statusCode == "200" ? "0" : "1",
+				ResultFriendlyMessage = reply.statusCode == "200" ? String.Empty : reply.message,
+				ResultMessage = reply.statusCode == "200" ? String.Empty : reply.message,
 			};
 		}
 

@@ -202,11 +202,11 @@ namespace GarbeZa.MyClasses
                         {
                             // Starts at the last table, so only the last table in the set is
                             // written.
-                            for (int zz = ds.Tables.Count - 1; zz < ds.Tables.Count; zz++)
+                            for (int iTable = ds.Tables.Count - 1; iTable < ds.Tables.Count; iTable++)
                             {
-                                for (int i = 0; i < ds.Tables[zz].Columns.Count; i++)
+                                for (int i = 0; i < ds.Tables[iTable].Columns.Count; i++)
                                 {
-                                    column = ds.Tables[zz].Columns[i].ColumnName.ToString();
+                                    column = ds.Tables[iTable].Columns[i].ColumnName.ToString();
                                     column = column.Replace("\r\n", " ");
                                     // Commas and CRLF are removed from values, and quotes are not
                                     // escaped, so the output never holds embedded separators.
@@ -222,12 +222,12 @@ namespace GarbeZa.MyClasses
                                     file.WriteLine(row);
                                 }
 
-                                for (int j = 0; j < ds.Tables[zz].Rows.Count; j++)
+                                for (int j = 0; j < ds.Tables[iTable].Rows.Count; j++)
                                 {
                                     column = "";
                                     row = "";
-                                    dr = ds.Tables[zz].Rows[j];
-                                    for (int i = 0; i < ds.Tables[zz].Columns.Count; i++)
+                                    dr = ds.Tables[iTable].Rows[j];
+                                    for (int i = 0; i < ds.Tables[iTable].Columns.Count; i++)
                                     {
                                         column = dr[i].ToString();
                                         column = column.Replace("\r\n", " ");
@@ -332,12 +332,12 @@ namespace GarbeZa.MyClasses
                     string strApo = sFileName.Replace("\"", "");
                     using (System.IO.StreamWriter file = new System.IO.StreamWriter(sFileName, false, Encoding.GetEncoding("UTF-8")))
                     {
-                        for (int zz = 0; zz < ds.Tables.Count; zz++)
+                        for (int iTable = 0; iTable < ds.Tables.Count; iTable++)
                         {
-                            string s = ds.Tables[zz].TableName.Trim();
+                            string s = ds.Tables[iTable].TableName.Trim();
                             if (s == sCompare || s == "Table")
                             {
-                                string eFilename = ExportDatatableToCSV(ds.Tables[zz]);
+                                string eFilename = ExportDatatableToCSV(ds.Tables[iTable]);
                                 file.WriteLine(eFilename);
                             }
                         }

@@ -294,13 +294,13 @@ namespace GarbeZa
                     sql = sql.Replace("@iItemId", iItemId.ToString());
                     sql = sql.Replace("@iJoinType", 1.ToString());
                     sql = sql.Replace("@iClientId", iClientId.ToString());
-                    DataSet dds = mdb.ds(sql);
+                    DataSet dsJoins = mdb.ds(sql);
 
                     // Stays empty when there are no joins, which makes bHasContacts 0 in sXML.
                     this.sContactList = "";
-                    for (int i = 0; i < dds.Tables[0].Rows.Count; i++)
+                    for (int i = 0; i < dsJoins.Tables[0].Rows.Count; i++)
                     {
-                        dr = dds.Tables[0].Rows[i];
+                        dr = dsJoins.Tables[0].Rows[i];
                         if (i == 0)
                         {
                             // Leading comma before the first id, giving a list like ",12,34,".
@@ -309,7 +309,7 @@ namespace GarbeZa
                             this.sContactList += ",";
                         }
 
-                        this.sContactList += dds.Tables[0].Rows[i][0].ToString() + ",";
+                        this.sContactList += dsJoins.Tables[0].Rows[i][0].ToString() + ",";
 
                         
                     }

@@ -285,13 +285,13 @@ namespace GarbeZa
             for (int i = 0; dsReservations != null && dsReservations.Tables.Count > 0 && i < dsReservations.Tables[0].Rows.Count; i++)
             {
                 DataRow drRes = dsReservations.Tables[0].Rows[i];
-                int bbPaid = 0;
+                int iPaid = 0;
                 try
                 {
-                    bbPaid = Convert.ToInt32(drRes["bPaid"]);
+                    iPaid = Convert.ToInt32(drRes["bPaid"]);
                 }
                 catch { }
-                if (bbPaid == 3)
+                if (iPaid == 3)
                 {
                     sql = string.Format("select count(*) from Adds where iItemId = {0} and iReservationLineId = {1} and iLineStatus = 1", drRes["iItemId"].ToString(), drRes["iLineId"].ToString());
                     if (_mdb.ExecuteIntScalar(sql) > 0)

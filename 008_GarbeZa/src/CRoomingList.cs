@@ -440,35 +440,35 @@ namespace GarbeZa {
                                                 if(!cr.bAllSameBoardBase || !cr.bAllSamePersons)
 
                                                     foreach (CResNightPrice N in cr.lst) {
-                                                        XmlElement Np = dom.CreateElement("NightNode");
-                                                        Node.AppendChild(Np);
+                                                        XmlElement NightNode = dom.CreateElement("NightNode");
+                                                        Node.AppendChild(NightNode);
 
                                                         myTag = dom.CreateElement("dtDate");
                                                         // Night dates are the line's start plus the night's
                                                         // index, e.g. index 2 from the 1st gives the 3rd.
                                                         myText = dom.CreateTextNode(l.dtStart.AddDays(N.iIndex).ToShortDateString());
                                                         myTag.AppendChild(myText);
-                                                        Np.AppendChild(myTag);
+                                                        NightNode.AppendChild(myTag);
 
                                                         myTag = dom.CreateElement("iBoardBase");
                                                         myText = dom.CreateTextNode(Convert.ToInt32(N.eBoardBase).ToString());
                                                         myTag.AppendChild(myText);
-                                                        Np.AppendChild(myTag);
+                                                        NightNode.AppendChild(myTag);
 
                                                         myTag = dom.CreateElement("iAdults");
                                                         myText = dom.CreateTextNode(N.iAdults.ToString());
                                                         myTag.AppendChild(myText);
-                                                        Np.AppendChild(myTag);
+                                                        NightNode.AppendChild(myTag);
 
                                                         myTag = dom.CreateElement("iChilds");
                                                         myText = dom.CreateTextNode(N.iChilds.ToString());
                                                         myTag.AppendChild(myText);
-                                                        Np.AppendChild(myTag);
+                                                        NightNode.AppendChild(myTag);
 
                                                         myTag = dom.CreateElement("iInfants");
                                                         myText = dom.CreateTextNode(N.iInfants.ToString());
                                                         myTag.AppendChild(myText);
-                                                        Np.AppendChild(myTag);
+                                                        NightNode.AppendChild(myTag);
 
 
                                                     }

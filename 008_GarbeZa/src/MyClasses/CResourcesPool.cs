@@ -52,14 +52,14 @@ namespace GarbeZa.MyClasses
         public bool Fill(EZdb.CMdb _mdb, Int16 iItemId)
         {
             bool bGoodRun = false;
-            string sResourcesPiik = _mdb.GetParam(iItemId, "ResourcesPool");
-            if (sResourcesPiik == null)
+            string sResourcesPool = _mdb.GetParam(iItemId, "ResourcesPool");
+            if (sResourcesPool == null)
             {
-                sResourcesPiik = "";
+                sResourcesPool = "";
             }
-            if (sResourcesPiik.Length > 0)
+            if (sResourcesPool.Length > 0)
             {
-                bGoodRun = FromString(sResourcesPiik);
+                bGoodRun = FromString(sResourcesPool);
             }
             return bGoodRun;
         }

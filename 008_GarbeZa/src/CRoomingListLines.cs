@@ -137,14 +137,14 @@ namespace GarbeZa {
                     aiOrderIds = lstiUpdOrderIds.ToArray();
 
                     short iHistory_SubSystem            = 1;
-                    bool iHistory_bCanUpdateIntegration = true;
+                    bool bCanUpdateIntegration = true;
                     int[] aiReturn = null;
 
                     try {
                         // Order ids and lines go as two arrays in the same order; the service
                         // result is read back by that same position.
                         aiReturn = _Service.UpdResLines(_Token.iCurrUserId, _iItemId, bLic_Hotel, 
-                            aiOrderIds, _eLineType, iHistory_SubSystem, aReservationLines, iHistory_bCanUpdateIntegration);
+                            aiOrderIds, _eLineType, iHistory_SubSystem, aReservationLines, bCanUpdateIntegration);
                     }
                     catch { }
 

@@ -937,21 +937,21 @@ namespace GarbeZa
                         // When a check-in time field exists, each sub-item has its own start and
                         // end dates. The end field is exclusive, so one day is taken off, and
                         // nights = end − start + 1.
-                        bool bIsForeign = _tbsCheckInTime_QuickComplex != null;
-                        DateTime dtSur;
+                        bool bHasCheckInTime = _tbsCheckInTime_QuickComplex != null;
+                        DateTime dtStart;
                         DateTime dtEnd;
-                        dtSur = _Params.cdtOrder.dtDate;
+                        dtStart = _Params.cdtOrder.dtDate;
                         dtEnd = _Params.cdtOrder.dtDate.AddDays(_Params.iNights - 1);
-                        if (bIsForeign)
+                        if (bHasCheckInTime)
                         {
                             _tbsCheckInTime_QuickComplex = webBrowser1.Document.GetElementById("tbsdtStart_QuickComplex;" + iSubItemId);
-                            dtSur = Convert.ToDateTime(_tbsCheckInTime_QuickComplex.GetAttribute("value"));
+                            dtStart = Convert.ToDateTime(_tbsCheckInTime_QuickComplex.GetAttribute("value"));
                             _tbsCheckInTime_QuickComplex = webBrowser1.Document.GetElementById("tbsdtEnd_QuickComplex;" + iSubItemId);
                             dtEnd = Convert.ToDateTime(_tbsCheckInTime_QuickComplex.GetAttribute("value")).AddDays(-1);
                         }
-                        short iNights = (short)((dtEnd - dtSur).Days + 1);
+                        short iNights = (short)((dtEnd - dtStart).Days + 1);
 
-                        EldeTro.CMisc.SetiMonthiDays(dtSur, iNights, ref iMonth, ref iDay);
+                        EldeTro.CMisc.SetiMonthiDays(dtStart, iNights, ref iMonth, ref iDay);
                         // Whole months plus leftover days prorated by the month the booking ends
                         // in. For example, diff 900, 2 months + 10 days of 30 gives 1800 + 300 =
                         // 2100, then × quantity.
@@ -964,19 +964,19 @@ namespace GarbeZa
                     else if (_Params.eTariffType == eTariffType_t.Daily)
                     {
                         var _tbsCheckInTime_QuickComplex = webBrowser1.Document.GetElementById("tbsCheckInTime_QuickComplex;1");
-                        bool bIsForeign = _tbsCheckInTime_QuickComplex != null;
-                        DateTime dtSur;
+                        bool bHasCheckInTime = _tbsCheckInTime_QuickComplex != null;
+                        DateTime dtStart;
                         DateTime dtEnd;
-                        dtSur = _Params.cdtOrder.dtDate;
+                        dtStart = _Params.cdtOrder.dtDate;
                         dtEnd = _Params.cdtOrder.dtDate.AddDays(_Params.iNights - 1);
-                        if (bIsForeign)
+                        if (bHasCheckInTime)
                         {
                             _tbsCheckInTime_QuickComplex = webBrowser1.Document.GetElementById("tbsdtStart_QuickComplex;" + iSubItemId);
-                            dtSur = Convert.ToDateTime(_tbsCheckInTime_QuickComplex.GetAttribute("value"));
+                            dtStart = Convert.ToDateTime(_tbsCheckInTime_QuickComplex.GetAttribute("value"));
                             _tbsCheckInTime_QuickComplex = webBrowser1.Document.GetElementById("tbsdtEnd_QuickComplex;" + iSubItemId);
                             dtEnd = Convert.ToDateTime(_tbsCheckInTime_QuickComplex.GetAttribute("value")).AddDays(-1);
                         }
-                        short iNights = (short)((dtEnd - dtSur).Days + 1);
+                        short iNights = (short)((dtEnd - dtStart).Days + 1);
                         cNewPrice = (cUnitPrice - cDiscount) * (_Params.iActiveDays > 0 ? _iNights_Net : iNights);
 
                         E = webBrowser1.Document.GetElementById("cPrice_QuickComplex;" + iSubItemId + ";" + iOccurency);
@@ -1002,19 +1002,19 @@ namespace GarbeZa
                         cNewPrice = (cUnitPrice - cDiscount) * (iAdults + iChilds);
                         cNewPrice *= (iMaxQty == 0 ? 0 : 1);
                         var _tbsCheckInTime_QuickComplex = webBrowser1.Document.GetElementById("tbsCheckInTime_QuickComplex;1");
-                        bool bIsForeign = _tbsCheckInTime_QuickComplex != null;
-                        DateTime dtSur;
+                        bool bHasCheckInTime = _tbsCheckInTime_QuickComplex != null;
+                        DateTime dtStart;
                         DateTime dtEnd;
-                        dtSur = _Params.cdtOrder.dtDate;
+                        dtStart = _Params.cdtOrder.dtDate;
                         dtEnd = _Params.cdtOrder.dtDate.AddDays(_Params.iNights - 1);
-                        if (bIsForeign)
+                        if (bHasCheckInTime)
                         {
                             _tbsCheckInTime_QuickComplex = webBrowser1.Document.GetElementById("tbsdtStart_QuickComplex;" + iSubItemId);
-                            dtSur = Convert.ToDateTime(_tbsCheckInTime_QuickComplex.GetAttribute("value"));
+                            dtStart = Convert.ToDateTime(_tbsCheckInTime_QuickComplex.GetAttribute("value"));
                             _tbsCheckInTime_QuickComplex = webBrowser1.Document.GetElementById("tbsdtEnd_QuickComplex;" + iSubItemId);
                             dtEnd = Convert.ToDateTime(_tbsCheckInTime_QuickComplex.GetAttribute("value")).AddDays(-1);
                         }
-                        short iNights = (short)((dtEnd - dtSur).Days + 1);
+                        short iNights = (short)((dtEnd - dtStart).Days + 1);
                         cNewPrice *= (_Params.iActiveDays > 0 ? _iNights_Net : iNights);
                         E = webBrowser1.Document.GetElementById("cPrice_QuickComplex;" + iSubItemId + ";" + iOccurency);
                         E.SetAttribute("value", (cNewPrice).ToString("N2"));

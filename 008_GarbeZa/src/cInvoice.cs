@@ -594,13 +594,13 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                     eCC_PaymentType_t ePaymentType = (eCC_PaymentType_t)(Convert.ToInt32(ccDetails[1]) - 1);
                                     int iNoPayments = Convert.ToInt32(ccDetails[2]);
                                     string sCardNumber = ccDetails[5];
-                                    string sSix = ccDetails[6];
+                                    string sCardExp = ccDetails[6];
                                     // The expiry field is read as MM at the start and YY at the
                                     // end. For example, "1226" gives month 12 and year 26. The
                                     // field must be at least two characters long, or Substring
                                     // throws.
-                                    int iMonth = Convert.ToInt32(sSix.Substring(0, 2));
-                                    int iYear = Convert.ToInt32(sSix.Substring(sSix.Length - 2));
+                                    int iMonth = Convert.ToInt32(sCardExp.Substring(0, 2));
+                                    int iYear = Convert.ToInt32(sCardExp.Substring(sCardExp.Length - 2));
                                     string sCCOwnerId = ccDetails[7];
 
                                     string sCVV = "";
@@ -743,7 +743,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                                     ccDetails[5] = frm2.sCardNumber;
                                                     bCCNumberEdited = true;
                                                 }
-                                                if (sSix != frm2.sExp)
+                                                if (sCardExp != frm2.sExp)
                                                 {
                                                     ccDetails[6] = frm2.sExp;
                                                     bCCNumberEdited = true;
@@ -948,15 +948,15 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                         {
                                             if (sAltPrn.Length > 1)
                                             {
-                                                int iw = 0;
-                                                try { iw = Convert.ToInt32(_mdb.GetParam("iNarrowDisplayWidth")); }
+                                                int iNarrowWidth = 0;
+                                                try { iNarrowWidth = Convert.ToInt32(_mdb.GetParam("iNarrowDisplayWidth")); }
                                                 catch { }
-                                                if (iw == 0) { iw = 150; }
+                                                if (iNarrowWidth == 0) { iNarrowWidth = 150; }
                                                 // For the alternate printer the slip XML gets
                                                 // narrow-display flags injected after the root tag.
                                                 // The width comes from iNarrowDisplayWidth, and 150
                                                 // is used when it is missing or 0.
-                                                sSlipXml = sSlipXml.Replace("<NewDataSet>", "<NewDataSet><bNarrowDisplay>1</bNarrowDisplay><iNarrowDisplayWidth>" + iw + "</iNarrowDisplayWidth>");
+                                                sSlipXml = sSlipXml.Replace("<NewDataSet>", "<NewDataSet><bNarrowDisplay>1</bNarrowDisplay><iNarrowDisplayWidth>" + iNarrowWidth + "</iNarrowDisplayWidth>");
                                             }
                                             frmSimpleHtml newfrm = new frmSimpleHtml(_Token);
                                             newfrm.sTitle = _Token.Dictionary.Translate("EZCredit", _Token.eLang);
@@ -1159,13 +1159,13 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                         eCC_PaymentType_t ePaymentType = (eCC_PaymentType_t)(Convert.ToInt32(ccDetails[1]) - 1);
                                         int iNoPayments = Convert.ToInt32(ccDetails[2]);
                                         string sCardNumber = ccDetails[5];
-                                        string sSix = ccDetails[6];
+                                        string sCardExp = ccDetails[6];
                                         // The expiry field is read as MM at the start and YY at
                                         // the end. For example, "1226" gives month 12 and year 26.
                                         // The field must be at least two characters long, or
                                         // Substring throws.
-                                        int iMonth = Convert.ToInt32(sSix.Substring(0, 2));
-                                        int iYear = Convert.ToInt32(sSix.Substring(sSix.Length - 2));
+                                        int iMonth = Convert.ToInt32(sCardExp.Substring(0, 2));
+                                        int iYear = Convert.ToInt32(sCardExp.Substring(sCardExp.Length - 2));
                                         string sCCOwnerId = ccDetails[7];
 
                                         string sCVV = "";
@@ -1309,7 +1309,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                                         ccDetails[5] = frm2.sCardNumber;
                                                         bCCNumberEdited = true;
                                                     }
-                                                    if (sSix != frm2.sExp)
+                                                    if (sCardExp != frm2.sExp)
                                                     {
                                                         ccDetails[6] = frm2.sExp;
                                                         bCCNumberEdited = true;
@@ -1559,15 +1559,15 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                             {
                                                 if (sAltPrn.Length > 1)
                                                 {
-                                                    int iw = 0;
-                                                    try { iw = Convert.ToInt32(_mdb.GetParam("iNarrowDisplayWidth")); }
+                                                    int iNarrowWidth = 0;
+                                                    try { iNarrowWidth = Convert.ToInt32(_mdb.GetParam("iNarrowDisplayWidth")); }
                                                     catch { }
-                                                    if (iw == 0) { iw = 150; }
+                                                    if (iNarrowWidth == 0) { iNarrowWidth = 150; }
                                                     // For the alternate printer the slip XML gets
                                                     // narrow-display flags injected after the root tag.
                                                     // The width comes from iNarrowDisplayWidth, and 150
                                                     // is used when it is missing or 0.
-                                                    sSlipXml = sSlipXml.Replace("<NewDataSet>", "<NewDataSet><bNarrowDisplay>1</bNarrowDisplay><iNarrowDisplayWidth>" + iw + "</iNarrowDisplayWidth>");
+                                                    sSlipXml = sSlipXml.Replace("<NewDataSet>", "<NewDataSet><bNarrowDisplay>1</bNarrowDisplay><iNarrowDisplayWidth>" + iNarrowWidth + "</iNarrowDisplayWidth>");
                                                 }
                                                 frmSimpleHtml newfrm = new frmSimpleHtml(_Token);
                                                 newfrm.sTitle = _Token.Dictionary.Translate("EZCredit", _Token.eLang);
@@ -2132,8 +2132,8 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                         #endregion
 
                         #region IL_binary refrece - bTahanotMerkaziyot
-                        string bAssociation = _mdb.GetParam(iItemId, "bAssociation");
-                        bool bMerkaziyotTahanot = bAssociation == true.ToString();
+                        string sAssociation = _mdb.GetParam(iItemId, "bAssociation");
+                        bool bMerkaziyotTahanot = sAssociation == true.ToString();
                         System.Xml.XmlElement XerIsAssociation = xmlDoc.CreateElement("bAssociation");
                         System.Xml.XmlText XtIsAssociation = xmlDoc.CreateTextNode(bMerkaziyotTahanot ? "1" : "0");
                         XerIsAssociation.AppendChild(XtIsAssociation);
@@ -3248,7 +3248,7 @@ iItemId = @iItemId and iInvoiceInternalKey = @iInvoiceInternalKey";
                 }
                 catch { }
 
-                bool cm1 = false;
+                bool bKeepSign = false;
                 if (bFillAsIs)
                 {
                     Invoice.cAmount = Convert.ToDecimal(row["cAmount"]);
@@ -3263,15 +3263,15 @@ iItemId = @iItemId and iInvoiceInternalKey = @iInvoiceInternalKey";
                     // The header amount keeps its sign for Credit, ServiceOrder and SaleCredit and
                     // is negated for the other types.
                     if (eInvoiceType == eInvoiceType_t.InvoiceCredit)
-                        cm1 = true;
+                        bKeepSign = true;
                     else if (eInvoiceType == eInvoiceType_t.ServiceInvoice)
-                        cm1 = true;
+                        bKeepSign = true;
                     else if (eInvoiceType == eInvoiceType_t.SaleCredit)
-                        cm1 = true;
-                    Invoice.cAmount = ((cm1 ? 1 : -1) * Convert.ToDecimal(row["cAmount"]));
+                        bKeepSign = true;
+                    Invoice.cAmount = ((bKeepSign ? 1 : -1) * Convert.ToDecimal(row["cAmount"]));
                     try
                     {
-                        Invoice.cVat = ((cm1 ? 1 : -1) * Convert.ToDecimal(row["cVat"]));
+                        Invoice.cVat = ((bKeepSign ? 1 : -1) * Convert.ToDecimal(row["cVat"]));
                     }
                     catch { }
                 }
@@ -3355,7 +3355,7 @@ where iItemId = " + iItemId + " and iInvoiceInternalKey = " + iBaseInvoiceIntern
                             newLine.iQty *= (-1);
                         }
                         else
-                            newLine.cPrice = ((cm1 || eInvoiceType == eInvoiceType_t.InvoiceCredit) ? 1 : -1) * Convert.ToDecimal(row["cAmount"]);
+                            newLine.cPrice = ((bKeepSign || eInvoiceType == eInvoiceType_t.InvoiceCredit) ? 1 : -1) * Convert.ToDecimal(row["cAmount"]);
                     }
                     else
                     {

@@ -1938,7 +1938,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                 DataTable tblTenderTotal;
 
                 eInvoiceType_t eInvoiceType = eInvoiceType_t.Reciept;
-                string dr = "", sTmp = "";
+                string sValue = "", sTmp = "";
 
                 decimal cVat = decimal.Zero;
                 decimal cTotalWithouVat = decimal.Zero;
@@ -2152,7 +2152,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                             {
                                 #region overrider
                                 bool bDone = false;
-                                dr = "";
+                                sValue = "";
                                 // Client fields saved in the fixed details override the header
                                 // columns. Address values are overridden only when the saved
                                 // address is non-empty.
@@ -2161,15 +2161,15 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                     switch (tbl.Columns[j].ColumnName)
                                     {
                                         case "iClientId":
-                                            dr = invFixedDetails.iClientId.ToString();
+                                            sValue = invFixedDetails.iClientId.ToString();
                                             bDone = true;
                                             break;
                                         case "sClientName":
-                                            dr = invFixedDetails.sFullName;
+                                            sValue = invFixedDetails.sFullName;
                                             bDone = true;
                                             break;
                                         case "sClientTel1":
-                                            dr = invFixedDetails.sTel1;
+                                            sValue = invFixedDetails.sTel1;
                                             bDone = true;
                                             break;
                                         case "sClientAddress":
@@ -2178,7 +2178,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                                 // The address is joined with ", ". For example,
                                                 // "Main 1", "Apt 2" and "12345" give "Main 1, Apt 2,
                                                 // 12345".
-                                                dr = invFixedDetails.sAddress
+                                                sValue = invFixedDetails.sAddress
                                                     + (invFixedDetails.sAddress2.Length > 0 ?
                                                     ", " + invFixedDetails.sAddress2 : "")
                                                     + (invFixedDetails.sZipCode.Length > 0 ?
@@ -2188,20 +2188,20 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                             }
                                             break;
                                         case "sClientID":
-                                            dr = invFixedDetails.sID;
+                                            sValue = invFixedDetails.sID;
                                             bDone = true;
                                             break;
                                         case "iClientAddress_Len":
                                             if (invFixedDetails.sAddress.Length > 0)
                                             {
-                                                dr = (invFixedDetails.sAddress.Length
+                                                sValue = (invFixedDetails.sAddress.Length
                                                     + invFixedDetails.sAddress2.Length
                                                     + invFixedDetails.sZipCode.Length).ToString();
                                                 bDone = true;
                                             }
                                             break;
                                         case "iClientsIdExists":
-                                            dr = invFixedDetails.sID.Length > 0 ? "1" : "0";
+                                            sValue = invFixedDetails.sID.Length > 0 ? "1" : "0";
                                             bDone = true;
                                             break;
                                         default:
@@ -2217,12 +2217,12 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                         try
                                         {
                                             DateTime date = System.Convert.ToDateTime(tbl.Rows[i][j]);
-                                            dr = date.ToShortDateString();
+                                            sValue = date.ToShortDateString();
                                         }
                                         catch
                                         {
                                             DateTime date = EldeTro.dt.Now();
-                                            dr = date.ToShortDateString();
+                                            sValue = date.ToShortDateString();
                                         }
                                     }
                                     else if (tbl.Columns[j].DataType.ToString().IndexOf("Decimal") > -1)//price
@@ -2237,11 +2237,11 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                                 && eInvoiceType == eInvoiceType_t.Zmanim_InvoiceServices)
                                                 dDecimal *= -1;
 
-                                            dr = dDecimal.ToString("N2");
+                                            sValue = dDecimal.ToString("N2");
                                         }
                                         catch
                                         {
-                                            dr = tbl.Rows[i][j].ToString();
+                                            sValue = tbl.Rows[i][j].ToString();
                                         }
 
                                         #region for xsl only
@@ -2249,15 +2249,15 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                         // for display, while the plain element keeps the raw
                                         // value.
                                         System.Xml.XmlElement XerdlrPrice = xmlDoc.CreateElement("f" + tbl.Columns[j].ColumnName);
-                                        System.Xml.XmlText XtdlrPrice = xmlDoc.CreateTextNode(dr);
+                                        System.Xml.XmlText XtdlrPrice = xmlDoc.CreateTextNode(sValue);
                                         XerdlrPrice.AppendChild(XtdlrPrice);
                                         XerInvoice.AppendChild(XerdlrPrice);
                                         #endregion
-                                        dr = tbl.Rows[i][j].ToString();
+                                        sValue = tbl.Rows[i][j].ToString();
                                     }
                                     else
                                     {
-                                        dr = tbl.Rows[i][j].ToString();
+                                        sValue = tbl.Rows[i][j].ToString();
                                     }
                                 }
                                 #region xml output
@@ -2265,16 +2265,16 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                 // Decimal separators are normalised to "." so the XSL and the
                                 // Convert below read them the same way in any culture.
                                 if (tbl.Columns[j].DataType.ToString().IndexOf("Decimal") > -1)//price
-                                    dr = dr.Replace(",", ".");
-                                XtCol = xmlDoc.CreateTextNode(dr);
+                                    sValue = sValue.Replace(",", ".");
+                                XtCol = xmlDoc.CreateTextNode(sValue);
                                 XerCol.AppendChild(XtCol);
                                 XerInvoice.AppendChild(XerCol);
                                 // These running values feed the foreign totals further on. The
                                 // last row seen wins.
                                 if (tbl.Columns[j].ColumnName == "cVatPrice")
-                                    cVat = Convert.ToDecimal(dr);
+                                    cVat = Convert.ToDecimal(sValue);
                                 else if (tbl.Columns[j].ColumnName == "cPriceBeforeVat")
-                                    cTotalWithouVat = Convert.ToDecimal(dr);
+                                    cTotalWithouVat = Convert.ToDecimal(sValue);
                                 #endregion
                             }
 
@@ -2283,42 +2283,42 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                             // appended after the columns, so the element names can appear twice.
                             if (a_ds != null && invFixedDetails != null)
                             {
-                                dr = invFixedDetails.iClientId.ToString();
+                                sValue = invFixedDetails.iClientId.ToString();
                                 System.Xml.XmlElement Xer_iClientId = xmlDoc.CreateElement("iClientId");
-                                System.Xml.XmlText Xt_iClientId = xmlDoc.CreateTextNode(dr);
+                                System.Xml.XmlText Xt_iClientId = xmlDoc.CreateTextNode(sValue);
                                 Xer_iClientId.AppendChild(Xt_iClientId);
                                 XerInvoice.AppendChild(Xer_iClientId);
 
-                                dr = invFixedDetails.sFullName.ToString();
+                                sValue = invFixedDetails.sFullName.ToString();
                                 System.Xml.XmlElement Xer_sClientName = xmlDoc.CreateElement("sClientName");
-                                System.Xml.XmlText Xt_sClientName = xmlDoc.CreateTextNode(dr);
+                                System.Xml.XmlText Xt_sClientName = xmlDoc.CreateTextNode(sValue);
                                 Xer_sClientName.AppendChild(Xt_sClientName);
                                 XerInvoice.AppendChild(Xer_sClientName);
 
-                                dr = invFixedDetails.sTel1.ToString();
+                                sValue = invFixedDetails.sTel1.ToString();
                                 System.Xml.XmlElement Xer_sClientTel1 = xmlDoc.CreateElement("sClientTel1");
-                                System.Xml.XmlText Xt_sClientTel1 = xmlDoc.CreateTextNode(dr);
+                                System.Xml.XmlText Xt_sClientTel1 = xmlDoc.CreateTextNode(sValue);
                                 Xer_sClientTel1.AppendChild(Xt_sClientTel1);
                                 XerInvoice.AppendChild(Xer_sClientTel1);
 
-                                dr = invFixedDetails.sAddress.ToString();
+                                sValue = invFixedDetails.sAddress.ToString();
                                 if (invFixedDetails.sAddress2.Length > 0)
-                                    dr += ", " + invFixedDetails.sAddress2;
+                                    sValue += ", " + invFixedDetails.sAddress2;
                                 if (invFixedDetails.sZipCode.Length > 0)
-                                    dr += ", " + invFixedDetails.sZipCode;
+                                    sValue += ", " + invFixedDetails.sZipCode;
                                 System.Xml.XmlElement Xer_sClientAddress = xmlDoc.CreateElement("sClientAddress");
-                                System.Xml.XmlText Xt_sClientAddress = xmlDoc.CreateTextNode(dr);
+                                System.Xml.XmlText Xt_sClientAddress = xmlDoc.CreateTextNode(sValue);
                                 Xer_sClientAddress.AppendChild(Xt_sClientAddress);
                                 XerInvoice.AppendChild(Xer_sClientAddress);
 
                                 System.Xml.XmlElement Xer_iClientAddress_Len = xmlDoc.CreateElement("iClientAddress_Len");
-                                System.Xml.XmlText Xt_iClientAddress_Len = xmlDoc.CreateTextNode(dr.Length.ToString());
+                                System.Xml.XmlText Xt_iClientAddress_Len = xmlDoc.CreateTextNode(sValue.Length.ToString());
                                 Xer_iClientAddress_Len.AppendChild(Xt_iClientAddress_Len);
                                 XerInvoice.AppendChild(Xer_iClientAddress_Len);
 
-                                dr = invFixedDetails.sID.ToString();
+                                sValue = invFixedDetails.sID.ToString();
                                 System.Xml.XmlElement Xer_sClientID = xmlDoc.CreateElement("sClientID");
-                                System.Xml.XmlText Xt_sClientID = xmlDoc.CreateTextNode(dr);
+                                System.Xml.XmlText Xt_sClientID = xmlDoc.CreateTextNode(sValue);
                                 Xer_sClientID.AppendChild(Xt_sClientID);
                                 XerInvoice.AppendChild(Xer_sClientID);
                             }
@@ -2369,13 +2369,13 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                         string sInvoiceBusinessName;
                         if (invFixedDetails != null)
                         {
-                            dr = sInvoiceBusinessName
+                            sValue = sInvoiceBusinessName
                                 = invFixedDetails.sInvoiceBusinessName;
 
-                            bIsEnglish = !CStr._bHebExists(dr);
+                            bIsEnglish = !CStr._bHebExists(sValue);
 
                             System.Xml.XmlElement XerInvoiceBusinessName = xmlDoc.CreateElement("InvoiceBusinessName");
-                            System.Xml.XmlText XtInvoiceBusinessName = xmlDoc.CreateTextNode(dr == null ? "" : dr.Trim());
+                            System.Xml.XmlText XtInvoiceBusinessName = xmlDoc.CreateTextNode(sValue == null ? "" : sValue.Trim());
                             XerInvoiceBusinessName.AppendChild(XtInvoiceBusinessName);
                             root.AppendChild(XerInvoiceBusinessName);
 
@@ -2384,28 +2384,28 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                             XerbIsEnglishInvoiceBusinessName.AppendChild(XtbIsEnglishInvoiceBusinessName);
                             root.AppendChild(XerbIsEnglishInvoiceBusinessName);
 
-                            dr = _mdb.GetParam(invFixedDetails.iHPItemId > 0 ? invFixedDetails.iHPItemId : iItemId, "InvoiceSelfAddress"
+                            sValue = _mdb.GetParam(invFixedDetails.iHPItemId > 0 ? invFixedDetails.iHPItemId : iItemId, "InvoiceSelfAddress"
                                 + (iHPIndex > 0 ? iHPIndex.ToString() : ""));
                             System.Xml.XmlElement XerInvSelfAddress = xmlDoc.CreateElement("InvoiceSelfAddress");
-                            System.Xml.XmlText XtInvSelfAddress = xmlDoc.CreateTextNode(dr == null ? "" : dr.Trim());
+                            System.Xml.XmlText XtInvSelfAddress = xmlDoc.CreateTextNode(sValue == null ? "" : sValue.Trim());
                             XerInvSelfAddress.AppendChild(XtInvSelfAddress);
                             root.AppendChild(XerInvSelfAddress);
-                            dr = invFixedDetails.sHPNumber;
+                            sValue = invFixedDetails.sHPNumber;
                             System.Xml.XmlElement XerSPNumber = xmlDoc.CreateElement("HPNumber");
-                            System.Xml.XmlText XtSPNumber = xmlDoc.CreateTextNode(dr == null ? "" : dr.Trim());
+                            System.Xml.XmlText XtSPNumber = xmlDoc.CreateTextNode(sValue == null ? "" : sValue.Trim());
                             XerSPNumber.AppendChild(XtSPNumber);
                             root.AppendChild(XerSPNumber);
                         }
                         else
                         {
-                            dr = sInvoiceBusinessName
+                            sValue = sInvoiceBusinessName
                                 = _mdb.GetParam(iItemId, "InvoiceBusinessName"
                                 + (iHPIndex > 0 ? iHPIndex.ToString() : ""));
 
-                            bIsEnglish = !CStr._bHebExists(dr);
+                            bIsEnglish = !CStr._bHebExists(sValue);
 
                             System.Xml.XmlElement XerInvoiceBusinessName = xmlDoc.CreateElement("InvoiceBusinessName");
-                            System.Xml.XmlText XtInvoiceBusinessName = xmlDoc.CreateTextNode(dr == null ? "" : dr.Trim());
+                            System.Xml.XmlText XtInvoiceBusinessName = xmlDoc.CreateTextNode(sValue == null ? "" : sValue.Trim());
                             XerInvoiceBusinessName.AppendChild(XtInvoiceBusinessName);
                             root.AppendChild(XerInvoiceBusinessName);
 
@@ -2414,22 +2414,22 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                             XerbIsEnglishInvoiceBusinessName.AppendChild(XtbIsEnglishInvoiceBusinessName);
                             root.AppendChild(XerbIsEnglishInvoiceBusinessName);
 
-                            dr = _mdb.GetParam(iItemId, "InvoiceSelfAddress"
+                            sValue = _mdb.GetParam(iItemId, "InvoiceSelfAddress"
                                 + (iHPIndex > 0 ? iHPIndex.ToString() : ""));
-                            if (dr == null)
-                                dr = "";
+                            if (sValue == null)
+                                sValue = "";
                             System.Xml.XmlElement XerInvSelfAddress = xmlDoc.CreateElement("InvoiceSelfAddress");
-                            System.Xml.XmlText XtInvSelfAddress = xmlDoc.CreateTextNode(dr == null ? "" : dr.Trim());
+                            System.Xml.XmlText XtInvSelfAddress = xmlDoc.CreateTextNode(sValue == null ? "" : sValue.Trim());
                             XerInvSelfAddress.AppendChild(XtInvSelfAddress);
                             root.AppendChild(XerInvSelfAddress);
                             try
                             {
-                                dr = _mdb.ExecuteScaler(
+                                sValue = _mdb.ExecuteScaler(
                                     "select sHPNumber from Items WHERE iItemId = " + iItemId);
                             }
                             catch { }
                             System.Xml.XmlElement XerSPNumber = xmlDoc.CreateElement("HPNumber");
-                            System.Xml.XmlText XtSPNumber = xmlDoc.CreateTextNode(dr == null ? "" : dr.Trim());
+                            System.Xml.XmlText XtSPNumber = xmlDoc.CreateTextNode(sValue == null ? "" : sValue.Trim());
                             XerSPNumber.AppendChild(XtSPNumber);
                             root.AppendChild(XerSPNumber);
                         }
@@ -2441,9 +2441,9 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                         root.AppendChild(XerbShowItemName);
 
                         #region web site
-                        dr = _mdb.GetParam(iItemId, "WebSite");
+                        sValue = _mdb.GetParam(iItemId, "WebSite");
                         System.Xml.XmlElement XersWebSite = xmlDoc.CreateElement("sWebSite");
-                        System.Xml.XmlText XtsWebSite = xmlDoc.CreateTextNode(dr == null ? "" : dr.Trim());
+                        System.Xml.XmlText XtsWebSite = xmlDoc.CreateTextNode(sValue == null ? "" : sValue.Trim());
                         XersWebSite.AppendChild(XtsWebSite);
                         root.AppendChild(XersWebSite);
                         #endregion
@@ -2455,11 +2455,11 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                         root.AppendChild(XersEmailAdd);
                         #endregion
 
-                        dr = _mdb.GetParam(iItemId, "bInvShow_EMailAdd");
-                        if (string.IsNullOrEmpty(dr))
-                            dr = false.ToString();
+                        sValue = _mdb.GetParam(iItemId, "bInvShow_EMailAdd");
+                        if (string.IsNullOrEmpty(sValue))
+                            sValue = false.ToString();
                         System.Xml.XmlElement XerbInvShow_EMailAdd = xmlDoc.CreateElement("bInvShow_EMailAdd");
-                        System.Xml.XmlText XtbInvShow_EMailAdd = xmlDoc.CreateTextNode(dr == true.ToString() ? "1" : "0");
+                        System.Xml.XmlText XtbInvShow_EMailAdd = xmlDoc.CreateTextNode(sValue == true.ToString() ? "1" : "0");
                         XerbInvShow_EMailAdd.AppendChild(XtbInvShow_EMailAdd);
                         root.AppendChild(XerbInvShow_EMailAdd);
 
@@ -2492,21 +2492,21 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                         root.AppendChild(XersdtNow);
                         #endregion
 
-                        dr = _mdb.GetParam(iItemId, "sSPNumberRemark");
+                        sValue = _mdb.GetParam(iItemId, "sSPNumberRemark");
                         System.Xml.XmlElement XerSPNumberRemarkFlag = xmlDoc.CreateElement("bSPNumberRemark");
                         System.Xml.XmlText XtSPNumberRemarkFlag = xmlDoc.CreateTextNode(
-                            dr == null || dr.Length == 0 ? "0" : "1");
+                            sValue == null || sValue.Length == 0 ? "0" : "1");
                         XerSPNumberRemarkFlag.AppendChild(XtSPNumberRemarkFlag);
                         root.AppendChild(XerSPNumberRemarkFlag);
 
                         System.Xml.XmlElement XersSPNumberRemark = xmlDoc.CreateElement("sSPNumberRemark");
-                        System.Xml.XmlText XtsSPNumberRemark = xmlDoc.CreateTextNode(dr == null ? "" : dr.Trim());
+                        System.Xml.XmlText XtsSPNumberRemark = xmlDoc.CreateTextNode(sValue == null ? "" : sValue.Trim());
                         XersSPNumberRemark.AppendChild(XtsSPNumberRemark);
                         root.AppendChild(XersSPNumberRemark);
 
-                        dr = _mdb.GetParam(iItemId, "sSPNumberRemark2");
+                        sValue = _mdb.GetParam(iItemId, "sSPNumberRemark2");
                         System.Xml.XmlElement XersSPNumberRemark2 = xmlDoc.CreateElement("sSPNumberRemark2");
-                        System.Xml.XmlText XtsSPNumberRemark2 = xmlDoc.CreateTextNode(dr == null ? "" : dr.Trim());
+                        System.Xml.XmlText XtsSPNumberRemark2 = xmlDoc.CreateTextNode(sValue == null ? "" : sValue.Trim());
                         XersSPNumberRemark2.AppendChild(XtsSPNumberRemark2);
                         root.AppendChild(XersSPNumberRemark2);
 
@@ -2802,11 +2802,11 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                 {
                                     try
                                     {
-                                        dr = Convert.ToDateTime(row[j]).ToShortDateString();
+                                        sValue = Convert.ToDateTime(row[j]).ToShortDateString();
                                     }
                                     catch
                                     {
-                                        dr = EldeTro.dt.Now().ToShortDateString();
+                                        sValue = EldeTro.dt.Now().ToShortDateString();
                                     }
                                 }
                                 else if (bDecimal)//price
@@ -2819,13 +2819,13 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                             // Whole percentages print without decimals, so 10.00
                                             // prints as "10" and 12.5 prints as "12.50".
                                             if (cPercent == Math.Round(cPercent))
-                                                dr = cPercent.ToString("N0");
+                                                sValue = cPercent.ToString("N0");
                                             else
-                                                dr = cPercent.ToString("N2");
+                                                sValue = cPercent.ToString("N2");
                                         }
                                         catch
                                         {
-                                            dr = row[j].ToString();
+                                            sValue = row[j].ToString();
                                         }
                                     }
                                     else if (sColName == "cLinePrice")
@@ -2835,46 +2835,46 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                             decimal cLinePrice = Convert.ToDecimal(row[j]);
                                             if (eInvoiceType == eInvoiceType_t.Zmanim_InvoiceServices)
                                                 cLinePrice *= -1;
-                                            dr = cLinePrice.ToString("N2");
+                                            sValue = cLinePrice.ToString("N2");
                                         }
                                         catch
                                         {
-                                            dr = row[j].ToString();
+                                            sValue = row[j].ToString();
                                         }
                                     }
                                     else
                                     {
                                         try
                                         {
-                                            dr = Convert.ToDecimal(row[j]).ToString("N2");
+                                            sValue = Convert.ToDecimal(row[j]).ToString("N2");
                                         }
                                         catch
                                         {
-                                            dr = row[j].ToString();
+                                            sValue = row[j].ToString();
                                         }
                                     }
 
                                     #region for xsl only
                                     XerCol = xmlDoc.CreateElement("f" + sColName);
-                                    XtCol = xmlDoc.CreateTextNode(dr);
+                                    XtCol = xmlDoc.CreateTextNode(sValue);
                                     XerCol.AppendChild(XtCol);
                                     XerLine.AppendChild(XerCol);
                                     #endregion
-                                    dr = row[j].ToString();
+                                    sValue = row[j].ToString();
 
                                     // The first VAT value is the reference. Any different value
                                     // later sets the flag.
                                     if (sColName == "cVat")
                                     {
                                         if (sFirstVat == "-1")
-                                            sFirstVat = dr;
-                                        else if (sFirstVat != dr)
+                                            sFirstVat = sValue;
+                                        else if (sFirstVat != sValue)
                                             bHasDifferentVats = true;
                                     }
                                     else if (sColName == "cDiscount" && !bHasDiscounts)
                                     {
                                         decimal cDiscountLine = 0;
-                                        try { cDiscountLine = Convert.ToDecimal(dr); }
+                                        try { cDiscountLine = Convert.ToDecimal(sValue); }
                                         catch { }
                                         if (cDiscountLine > 0)
                                             bHasDiscounts = true;
@@ -2882,11 +2882,11 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                 }
                                 else
                                 {
-                                    dr = row[j].ToString();
+                                    sValue = row[j].ToString();
                                 }
 
                                 XerCol = xmlDoc.CreateElement(sColName);
-                                XtCol = xmlDoc.CreateTextNode(bDecimal ? dr.Replace(",", ".") : dr);
+                                XtCol = xmlDoc.CreateTextNode(bDecimal ? sValue.Replace(",", ".") : sValue);
                                 // The symbol column is left out here because a resolved symbol is
                                 // appended after the loop. Currency 0 gets a fixed Hebrew or "ILS"
                                 // label.
@@ -2975,45 +2975,45 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                     }
                                     // The raw details string is not emitted, only its split
                                     // fields.
-                                    dr = "";
+                                    sValue = "";
                                 }
                                 else if (tblInvTenderLines.Columns[j].DataType.ToString().IndexOf("DateTime") > -1)//dates
                                 {
                                     try
                                     {
-                                        dr = Convert.ToDateTime(row[j]).ToShortDateString();
+                                        sValue = Convert.ToDateTime(row[j]).ToShortDateString();
                                     }
                                     catch
                                     {
-                                        dr = EldeTro.dt.Now().ToShortDateString();
+                                        sValue = EldeTro.dt.Now().ToShortDateString();
                                     }
                                 }
                                 else if (bDecimal)//price
                                 {
                                     try
                                     {
-                                        dr = Convert.ToDecimal(row[j]).ToString("N2");
+                                        sValue = Convert.ToDecimal(row[j]).ToString("N2");
                                     }
                                     catch
                                     {
-                                        dr = row[j].ToString();
+                                        sValue = row[j].ToString();
                                     }
 
                                     #region for xsl only
                                     XerCol = xmlDoc.CreateElement("f" + sColName);
-                                    XtCol = xmlDoc.CreateTextNode(dr);
+                                    XtCol = xmlDoc.CreateTextNode(sValue);
                                     XerCol.AppendChild(XtCol);
                                     XerLine.AppendChild(XerCol);
                                     #endregion
-                                    dr = row[j].ToString();
+                                    sValue = row[j].ToString();
                                 }
                                 else
                                 {
-                                    dr = row[j].ToString();
+                                    sValue = row[j].ToString();
                                 }
 
                                 XerCol = xmlDoc.CreateElement(sColName);
-                                XtCol = xmlDoc.CreateTextNode(bDecimal ? dr.Replace(",", ".") : dr);
+                                XtCol = xmlDoc.CreateTextNode(bDecimal ? sValue.Replace(",", ".") : sValue);
                                 if (sColName != "sCurrencySymbol")
                                 {
                                     XerCol.AppendChild(XtCol);

@@ -3114,7 +3114,7 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
             {
                 return ret;
             }
-            return (DataTable)tbl;
+            return tbl;
         }
 
         /// <summary>

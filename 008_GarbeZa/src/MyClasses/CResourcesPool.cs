@@ -46,8 +46,7 @@ namespace GarbeZa.MyClasses
         #region Methods
         public bool Init(EZdb.CMdb _mdb, Int16 iItemId)
         {
-            bool bGoodRun = false;
-            return bGoodRun;
+            return false;
         }
         public bool Fill(EZdb.CMdb _mdb, Int16 iItemId)
         {

@@ -38,7 +38,7 @@ namespace GarbeZa
             if (iSubItemId > 0)
                 bIsSubItem = true;
 
-            bool bForignItem = false;
+            bool bDorm = false;
             DataSet dsSubItems, dsVacancy, dsReservations;
             DataView dvSubItems;
             string sDayRemarks = "";
@@ -592,16 +592,16 @@ namespace GarbeZa
                 objLineElement.AppendChild(objData);
                 objSubItemElement.AppendChild(objLineElement);
 
-                bForignItem = Convert.ToBoolean(drSubItems["bDorm"]);
+                bDorm = Convert.ToBoolean(drSubItems["bDorm"]);
 
                 objLineElement = objXML.CreateElement("bDorm");
-                objData = objXML.CreateTextNode(bForignItem ? "1" : "0");
+                objData = objXML.CreateTextNode(bDorm ? "1" : "0");
                 objLineElement.AppendChild(objData);
                 objSubItemElement.AppendChild(objLineElement);
 
                 // A dorm counts as one vacant unit when it has any free bed, e.g. 3 free beds add
                 // 1 to iItemVacancy. Other sub-items add their full free quantity.
-                if (!bForignItem)
+                if (!bDorm)
                 {
                     idTotalOthers += Convert.ToInt32(drSubItems["iQty"]);
                 }
@@ -628,7 +628,7 @@ namespace GarbeZa
                 objSubItemElement.AppendChild(objLineElement);
 
                 // A dorm adds one to iItemQty whatever its iQty2. Other sub-items add their iQty2.
-                if (!bForignItem)
+                if (!bDorm)
                 {
                     idNumOfOthers += Convert.ToInt32(drSubItems["iQty2"]);
                 }
@@ -1081,13 +1081,13 @@ namespace GarbeZa
                     objLineElement.AppendChild(objTempElement);
 
                     iRowItemId = Convert.ToInt16(drReservations["iItemId"]);
-                    bool b1000 = Convert.ToBoolean(drReservations["bRoomClean"]);
+                    bool bRoomClean = Convert.ToBoolean(drReservations["bRoomClean"]);
                     objTempElement = objXML.CreateElement("bRoomClean");
                     objData = objXML.CreateTextNode(drReservations["bRoomClean"].ToString());
                     objTempElement.AppendChild(objData);
                     objLineElement.AppendChild(objTempElement);
 
-                    if (!b1000)
+                    if (!bRoomClean)
                     {
                         string sCleanDesc = "";
                         // For unclean rooms, the colour defaults to "red" and the description to

@@ -444,9 +444,9 @@ namespace GarbeZa
                     sb.Append("<iVacancy>"); sb.Append(aMonthOcc.GetValue(idx).ToString()); sb.Append("</iVacancy>");
                     sb.Append("<iDayMonth>"); sb.Append(dt.Day.ToString()); sb.Append("</iDayMonth>");
                     bool bIsHoliday = (aMonthHoliday.GetValue(idx).ToString() != "-");
-                    string sIsHoliday = aMonthHoliday.GetValue(idx).ToString();
+                    string sHoliday = aMonthHoliday.GetValue(idx).ToString();
                     sb.Append("<bHoliday>"); sb.Append((bIsHoliday) ? 1.ToString() : 0.ToString()); sb.Append("</bHoliday>");
-                    sb.Append("<sHoliday>"); sb.Append(sIsHoliday); sb.Append("</sHoliday>");
+                    sb.Append("<sHoliday>"); sb.Append(sHoliday); sb.Append("</sHoliday>");
                     // Set bit To Convert Date Format In <dt></dt> Element According To <iLang>
                     sb.Append("<iLang>"); sb.Append(((int)_Token.eLang).ToString()); sb.Append("</iLang>");
 

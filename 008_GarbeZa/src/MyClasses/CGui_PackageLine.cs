@@ -132,9 +132,9 @@ namespace GarbeZa.MyClasses
                     if (_ParentExtra.Extra.bPackageTicket)
                     {
                         int iUnits = 1;
-                        short sNights = 1;
+                        short iNights = 1;
                         iQtyUnit = (Int16)iUnits;
-                        iQty = sNights;
+                        iQty = iNights;
                     }
                     else if ((_ParentExtra.Extra.bPackageVirtual))
                     {
@@ -238,7 +238,7 @@ namespace GarbeZa.MyClasses
             if (!oPackage.bTicket)
             {
                 cPrice = Convert.ToInt16(iQty) * cUnitPrice;
-                decimal cUnitPice_tmp = 0.00M;
+                decimal cUnitPrice_tmp = 0.00M;
 
                 CGui_PackageLine TempGui;
                 foreach (KeyValuePair<int, CGui_PackageLine> entry in _ParentExtra.PackageLines.lst)
@@ -248,18 +248,18 @@ namespace GarbeZa.MyClasses
                     {
                         // The header unit price is the sum over lines of unit price times units
                         // per person; lines without an extra (iExtraId 0 or less) add nothing.
-                        cUnitPice_tmp += TempGui.cUnitPrice * TempGui.iQtyUnit;
+                        cUnitPrice_tmp += TempGui.cUnitPrice * TempGui.iQtyUnit;
                     }
                 }
-                _ParentExtra.cUnitPrice = cUnitPice_tmp;
+                _ParentExtra.cUnitPrice = cUnitPrice_tmp;
                 // Adults and children get the same package unit price.
-                _ParentExtra.cUnitPrice_Child = cUnitPice_tmp;
+                _ParentExtra.cUnitPrice_Child = cUnitPrice_tmp;
 
                 if ((_ParentExtra.Extra.bPackageWithRoom) && (!_ParentExtra.Extra.bPackageVirtual))
                 {
                     // The header price is the sum of the lines plus the part of the base price not
                     // covered by lines, e.g. lines 150 + (200 - 120) = 230.
-                    _ParentExtra.cPrice = cUnitPice_tmp + (_ParentExtra.Extra.cBasePrice - _ParentExtra.Extra.cPrice_PackageLines);
+                    _ParentExtra.cPrice = cUnitPrice_tmp + (_ParentExtra.Extra.cBasePrice - _ParentExtra.Extra.cPrice_PackageLines);
                 }
 
                 // Refreshing the parent with NOTHING lets it recompute its own totals from the new

@@ -231,9 +231,9 @@ namespace GarbeZa
 
                         sXml = xmlCalendar(aMonthOcc, dtDate, iFirstDayOfWeek);
                     }
-                    catch (Exception sx)
+                    catch (Exception ex)
                     {
-                        CLogger.LogErr("CItemCal.LoadCal", sx);
+                        CLogger.LogErr("CItemCal.LoadCal", ex);
                     }
                 }
                 else

@@ -696,9 +696,9 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                                             sw.Close();
                                                         }
                                                     }
-                                                    catch (Exception eee1)
+                                                    catch (Exception ex)
                                                     {
-                                                        CLogger.LogErr("frmInvoice.SerializeSlip.1", eee1);
+                                                        CLogger.LogErr("frmInvoice.SerializeSlip.1", ex);
                                                     }
 
                                                     // A second copy always goes to one fixed file name,
@@ -714,14 +714,14 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                                             sw.Close();
                                                         }
                                                     }
-                                                    catch (Exception eee1)
+                                                    catch (Exception ex)
                                                     {
-                                                        CLogger.LogErr("frmInvoice.SerializeSlip.2", eee1);
+                                                        CLogger.LogErr("frmInvoice.SerializeSlip.2", ex);
                                                     }
                                                 }
-                                                catch (Exception eee)
+                                                catch (Exception ex)
                                                 {
-                                                    CLogger.LogErr("frmInvoice.SerializeSlip.3", eee);
+                                                    CLogger.LogErr("frmInvoice.SerializeSlip.3", ex);
                                                 }
                                             }
                                             try
@@ -1262,9 +1262,9 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                                                 sw.Close();
                                                             }
                                                         }
-                                                        catch (Exception eee1)
+                                                        catch (Exception ex)
                                                         {
-                                                            CLogger.LogErr("frmInvoice.SerializeSlip.1", eee1);
+                                                            CLogger.LogErr("frmInvoice.SerializeSlip.1", ex);
                                                         }
 
                                                         // A second copy always goes to one fixed file name,
@@ -1280,14 +1280,14 @@ and IH1.cAmount > 0 and IH2.cAmount < 0 and abs(IH1.cAmount) = abs(IH2.cAmount)"
                                                                 sw.Close();
                                                             }
                                                         }
-                                                        catch (Exception eee1)
+                                                        catch (Exception ex)
                                                         {
-                                                            CLogger.LogErr("frmInvoice.SerializeSlip.2", eee1);
+                                                            CLogger.LogErr("frmInvoice.SerializeSlip.2", ex);
                                                         }
                                                     }
-                                                    catch (Exception eee)
+                                                    catch (Exception ex)
                                                     {
-                                                        CLogger.LogErr("frmInvoice.SerializeSlip.3", eee);
+                                                        CLogger.LogErr("frmInvoice.SerializeSlip.3", ex);
                                                     }
                                                 }
                                                 try

@@ -353,7 +353,7 @@ namespace GarbeZa
                 int iCountryCurrency = _Token.iCountryCurrency;
 
                 decimal amountLocal = 0;
-                string func_val = _Token.GetCurrencySymbol(iCurrency);
+                string sInvCurrencySymbol = _Token.GetCurrencySymbol(iCurrency);
 
                 string toCurrencySymbol = "?";
                 try
@@ -378,7 +378,7 @@ namespace GarbeZa
                 // DivideByZeroException, and the whole print is aborted in the catch.
                 if (iCurrency != _Token.iCountryCurrency)
                 {
-                    func_val = _Token.lstCurrencyInfo.GetCurrencyInfo(iCurrency).sCurrencySymbol;
+                    sInvCurrencySymbol = _Token.lstCurrencyInfo.GetCurrencyInfo(iCurrency).sCurrencySymbol;
                     amountLocal = cTotal / cExchangeRate;
                 }
                 Int32 numChars;
@@ -903,7 +903,7 @@ namespace GarbeZa
                         {
                             pL = new CPosPrintLine(numChars);
                             pL.eDir = (eDir_t)(eLang == eLang_t.Heb && !bInitalized ? 0 : 1);
-                            string s5 = _Dictionary.Translate("currency rates", eLang) + ": 1" + func_val + "=" + toCurrencySymbol + cExchangeRate.ToString("N4");
+                            string s5 = _Dictionary.Translate("currency rates", eLang) + ": 1" + sInvCurrencySymbol + "=" + toCurrencySymbol + cExchangeRate.ToString("N4");
                             s5 = (bInitalized ? s5 : CStr.ReverseHeb(s5));
                             pL.sText = s5;
                             _PosPrinter.PrintLine(pL);
@@ -987,10 +987,10 @@ namespace GarbeZa
                                 // Example: 400 with rate 4 prints 100. A zero rate throws.
                                 decimal invCurrencyExchangeRate = Dr.cAmount / Dr.cExchangeRate;
 
-                                String itenderSymbol = _Token.GetCurrencySymbol(iTenderCurrency);
+                                String sTenderSymbol = _Token.GetCurrencySymbol(iTenderCurrency);
                                 if (iTenderCurrency == 0)
                                 {
-                                    itenderSymbol = eLang == eLang_t.Heb ? "שח" : "ILS";
+                                    sTenderSymbol = eLang == eLang_t.Heb ? "שח" : "ILS";
                                 }
 
                                 pL = new CPosPrintLine(numChars);
@@ -1021,14 +1021,14 @@ namespace GarbeZa
                                         lang = iTenderId.ToString();
                                         break;
                                 }
-                                lang = lang + " " + itenderSymbol;
+                                lang = lang + " " + sTenderSymbol;
                                 lang = (bInitalized ? lang : CStr.ReverseHeb(lang));
                                 pL.sDesc = lang;
 
                                 pL.cPrice = invCurrencyExchangeRate;
                                 if (iTenderCurrency != _Token.iCountryCurrency)
                                 {
-                                    pL.sCurrencySymbol = itenderSymbol;
+                                    pL.sCurrencySymbol = sTenderSymbol;
                                 }
                                 _PosPrinter.PrintLine(pL);
                                 // Credit details are split on ';'. Field 1 equal to "2" or "3"

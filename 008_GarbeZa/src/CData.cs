@@ -404,8 +404,8 @@ namespace GarbeZa
 
 
             int idItemId = 0;
-            int idTotalOthers = 0;
-            int idNumOfOthers = 0;
+            int iTotalOthers = 0;
+            int iNumOfOthers = 0;
 
             objXML = new XmlDocument();
             objDeclaration = objXML.CreateXmlDeclaration("1.0", "utf-8", null);
@@ -506,12 +506,12 @@ namespace GarbeZa
                     if (idItemId > 0)
                     {
                         objLineElement = objXML.CreateElement("iItemQty");
-                        objData = objXML.CreateTextNode(idNumOfOthers.ToString());
+                        objData = objXML.CreateTextNode(iNumOfOthers.ToString());
                         objLineElement.AppendChild(objData);
                         objItemElement.AppendChild(objLineElement);
 
                         objLineElement = objXML.CreateElement("iItemVacancy");
-                        objData = objXML.CreateTextNode(idTotalOthers.ToString());
+                        objData = objXML.CreateTextNode(iTotalOthers.ToString());
                         objLineElement.AppendChild(objData);
                         objItemElement.AppendChild(objLineElement);
                     }
@@ -559,7 +559,7 @@ namespace GarbeZa
                     objLineElement.AppendChild(objData);
                     objItemElement.AppendChild(objLineElement);
 
-                    idTotalOthers = idNumOfOthers = 0;
+                    iTotalOthers = iNumOfOthers = 0;
                     idItemId = Convert.ToInt16(drSubItems["iItemId"]);
                 }
 
@@ -603,12 +603,12 @@ namespace GarbeZa
                 // 1 to iItemVacancy. Other sub-items add their full free quantity.
                 if (!bDorm)
                 {
-                    idTotalOthers += Convert.ToInt32(drSubItems["iQty"]);
+                    iTotalOthers += Convert.ToInt32(drSubItems["iQty"]);
                 }
                 else
                 {
 
-                    idTotalOthers += Convert.ToInt32(drSubItems["iQty"]) > 0 ? 1 : 0;
+                    iTotalOthers += Convert.ToInt32(drSubItems["iQty"]) > 0 ? 1 : 0;
 
                     drSubItems["iQty"].ToString();
                     objLineElement = objXML.CreateElement("iBeds");
@@ -630,12 +630,12 @@ namespace GarbeZa
                 // A dorm adds one to iItemQty whatever its iQty2. Other sub-items add their iQty2.
                 if (!bDorm)
                 {
-                    idNumOfOthers += Convert.ToInt32(drSubItems["iQty2"]);
+                    iNumOfOthers += Convert.ToInt32(drSubItems["iQty2"]);
                 }
                 else
                 {
                     // others
-                    idNumOfOthers++;
+                    iNumOfOthers++;
                 }
 
                 // items' reservations
@@ -872,12 +872,12 @@ namespace GarbeZa
             if (idItemId > 0)
             {
                 objLineElement = objXML.CreateElement("iItemQty");
-                objData = objXML.CreateTextNode(idNumOfOthers.ToString());
+                objData = objXML.CreateTextNode(iNumOfOthers.ToString());
                 objLineElement.AppendChild(objData);
                 objItemElement.AppendChild(objLineElement);
 
                 objLineElement = objXML.CreateElement("iItemVacancy");
-                objData = objXML.CreateTextNode(idTotalOthers.ToString());
+                objData = objXML.CreateTextNode(iTotalOthers.ToString());
                 objLineElement.AppendChild(objData);
                 objItemElement.AppendChild(objLineElement);
             }

@@ -337,8 +337,8 @@ namespace GarbeZa.MyClasses
                             string s = ds.Tables[iTable].TableName.Trim();
                             if (s == sCompare || s == "Table")
                             {
-                                string eFilename = ExportDatatableToCSV(ds.Tables[iTable]);
-                                file.WriteLine(eFilename);
+                                string sCsv = ExportDatatableToCSV(ds.Tables[iTable]);
+                                file.WriteLine(sCsv);
                             }
                         }
                         file.Flush();

@@ -417,10 +417,10 @@ namespace GarbeZa
                         sqlCmd = sqlCmd.Replace("@iCouponId", iCouponId.ToString());
                         sqlCmd = sqlCmd.Replace("@sCouponNo", sCouponNo.Replace("'", "''"));
 
-                        var dts = _mdb.ds(sqlCmd);
+                        var dsCoupon = _mdb.ds(sqlCmd);
                         cCouponValue = -1;
-                        if (dts.Tables[0].Rows.Count > 0)
-                            cCouponValue = Convert.ToDecimal(dts.Tables[0].Rows[0]["cValue"]);
+                        if (dsCoupon.Tables[0].Rows.Count > 0)
+                            cCouponValue = Convert.ToDecimal(dsCoupon.Tables[0].Rows[0]["cValue"]);
 
                         if (cCouponValue <= -1)
                             break;

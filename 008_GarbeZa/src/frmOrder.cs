@@ -692,22 +692,22 @@ namespace GarbeZa
                                     var dtEnd = ((_Params.cdtOrder.dtDate.AddDays(_Params.iNights - 1)) - _Params.cdtOrder.dtDate);
                                     int iMonth = 0;
                                     int iDay = 0;
-                                    var startDatee = webBrowser1.Document.GetElementById("tbsdtStart;" + iIndex);
+                                    var tbsStart = webBrowser1.Document.GetElementById("tbsdtStart;" + iIndex);
                                     DateTime startDate;
-                                    Int16 iNightss;
-                                    if (startDatee != null)
+                                    Int16 iNights;
+                                    if (tbsStart != null)
                                     {
-                                        startDate = Convert.ToDateTime(startDatee.GetAttribute("value"));
-                                        var ss = webBrowser1.Document.GetElementById("ddlNights;" + iIndex);
-                                        iNightss = Convert.ToInt16(ss.GetAttribute("value"));
+                                        startDate = Convert.ToDateTime(tbsStart.GetAttribute("value"));
+                                        var ddlNights = webBrowser1.Document.GetElementById("ddlNights;" + iIndex);
+                                        iNights = Convert.ToInt16(ddlNights.GetAttribute("value"));
                                     }
                                     else
                                     {
                                         startDate = _Params.cdtOrder.dtDate;
-                                        iNightss = _Params.iNights;
+                                        iNights = _Params.iNights;
                                     }
 
-                                    EldeTro.CMisc.SetiMonthiDays(startDate, iNightss, ref iMonth, ref iDay);
+                                    EldeTro.CMisc.SetiMonthiDays(startDate, iNights, ref iMonth, ref iDay);
 
                                     if (bIsPackage == false)
                                     {
@@ -715,8 +715,8 @@ namespace GarbeZa
                                         // prorated against the month the stay ends in.
                                         if (_Params.bMnthlyPay_CoordinatePayments == false)
                                         {
-                                            EldeTro.CMisc.SetiMonthiDays(startDate, iNightss, ref iMonth, ref iDay);
-                                            cUnitPrice = cPriceDiscount * iMonth + Convert.ToDecimal(iDay) / Convert.ToDecimal(EZMisc.CMisc.iDaysOnMonth(startDate.AddDays(iNightss - 1))) * cPriceDiscount;
+                                            EldeTro.CMisc.SetiMonthiDays(startDate, iNights, ref iMonth, ref iDay);
+                                            cUnitPrice = cPriceDiscount * iMonth + Convert.ToDecimal(iDay) / Convert.ToDecimal(EZMisc.CMisc.iDaysOnMonth(startDate.AddDays(iNights - 1))) * cPriceDiscount;
                                         }
                                         else
                                         {
@@ -726,10 +726,10 @@ namespace GarbeZa
                                             // days after the last whole month (iDay). Each part is
                                             // prorated by its own month length, and the three are
                                             // added.
-                                            CMisc.SetiMonthiDays(startDate, startDate.AddDays(iNightss), ref iMonth, ref iDay, ref iPriceKey);
+                                            CMisc.SetiMonthiDays(startDate, startDate.AddDays(iNights), ref iMonth, ref iDay, ref iPriceKey);
                                             cUnitPrice = cPriceDiscount * iMonth;
                                             decimal prorataNext = (Convert.ToDecimal(iDay) / Convert.ToDecimal(EZMisc.CMisc.iDaysOnMonth(startDate.AddMonths(iMonth))) * cPriceDiscount);
-                                            decimal prorataFirst = (Convert.ToDecimal(iPriceKey) / Convert.ToDecimal(EZMisc.CMisc.iDaysOnMonth(startDate.AddDays(iNightss - 1))) * cPriceDiscount);
+                                            decimal prorataFirst = (Convert.ToDecimal(iPriceKey) / Convert.ToDecimal(EZMisc.CMisc.iDaysOnMonth(startDate.AddDays(iNights - 1))) * cPriceDiscount);
 
                                             cUnitPrice = cUnitPrice + prorataNext + prorataFirst;
                                         }
@@ -740,24 +740,24 @@ namespace GarbeZa
                                 }
                                 else if (_Params.eTariffType == eTariffType_t.Daily)
                                 {
-                                    var stsDate = webBrowser1.Document.GetElementById("tbsdtStart;" + iIndex);
-                                    Int16 iNightss;
-                                    if (stsDate != null)
+                                    var tbsStart = webBrowser1.Document.GetElementById("tbsdtStart;" + iIndex);
+                                    Int16 iNights;
+                                    if (tbsStart != null)
                                     {
-                                        var stsDatee = Convert.ToDateTime(stsDate.GetAttribute("value"));
-                                        var ss = webBrowser1.Document.GetElementById("ddlNights;" + iIndex);
-                                        iNightss = Convert.ToInt16(ss.GetAttribute("value"));
+                                        var dtStart = Convert.ToDateTime(tbsStart.GetAttribute("value"));
+                                        var ddlNights = webBrowser1.Document.GetElementById("ddlNights;" + iIndex);
+                                        iNights = Convert.ToInt16(ddlNights.GetAttribute("value"));
                                     }
                                     else
                                     {
-                                        var stsDatee = _Params.cdtOrder.dtDate;
-                                        iNightss = _Params.iNights;
+                                        var dtStart = _Params.cdtOrder.dtDate;
+                                        iNights = _Params.iNights;
                                     }
                                     
                                     // Nightly tariff: price × nights. For example, 3 nights × 120
                                     // = 360. Package rooms keep their package price.
                                     if (bIsPackage == false)
-                                        cPrice = Convert.ToDecimal(iNightss) * cPrice;
+                                        cPrice = Convert.ToDecimal(iNights) * cPrice;
                                 }
                                 else if (_Params.eTariffType == eTariffType_t.PersonPerNight)
                                 {
@@ -776,22 +776,22 @@ namespace GarbeZa
                                     }
                                     catch { }
 
-                                    var stsDate = webBrowser1.Document.GetElementById("tbsdtStart;" + iIndex);
-                                    Int16 iNightss;
-                                    if (stsDate != null)
+                                    var tbsStart = webBrowser1.Document.GetElementById("tbsdtStart;" + iIndex);
+                                    Int16 iNights;
+                                    if (tbsStart != null)
                                     {
-                                        var stsDatee = Convert.ToDateTime(stsDate.GetAttribute("value"));
-                                        var ss = webBrowser1.Document.GetElementById("ddlNights;" + iIndex);
-                                        iNightss = Convert.ToInt16(ss.GetAttribute("value"));
+                                        var dtStart = Convert.ToDateTime(tbsStart.GetAttribute("value"));
+                                        var ddlNights = webBrowser1.Document.GetElementById("ddlNights;" + iIndex);
+                                        iNights = Convert.ToInt16(ddlNights.GetAttribute("value"));
                                     }
                                     else
                                     {
-                                        var stsDatee = _Params.cdtOrder.dtDate;
-                                        iNightss = _Params.iNights;
+                                        var dtStart = _Params.cdtOrder.dtDate;
+                                        iNights = _Params.iNights;
                                     }
 
                                     if (bIsPackage == false)
-                                        cPrice = cPrice * Convert.ToDecimal(iAdults + iChilds) * (_Params.iActiveDays > 0 ? _iNights_Net : iNightss);
+                                        cPrice = cPrice * Convert.ToDecimal(iAdults + iChilds) * (_Params.iActiveDays > 0 ? _iNights_Net : iNights);
                                 }
                                 E = webBrowser1.Document.GetElementById("cPrice;" + iIndex);
                                 if (E != null)

@@ -138,31 +138,31 @@ namespace GarbeZa.MyClasses
                     }
                     else if ((_ParentExtra.Extra.bPackageVirtual))
                     {
-                        int iA;
-                        int iC;
-                        int iN;
+                        int iAdults;
+                        int iChilds;
+                        int iNights;
                         // Persons and nights come from the parent's room when there is one, else
                         // from the whole form; a finishing form uses one adult, no children and
                         // one night.
                         if (_ParentExtra._ParentRoom != null)
                         {
-                            iA = _ParentExtra._ParentRoom.iAdults;
-                            iC = _ParentExtra._ParentRoom.iChilds;
-                            iN = _ParentExtra._ParentRoom.iNights;
+                            iAdults = _ParentExtra._ParentRoom.iAdults;
+                            iChilds = _ParentExtra._ParentRoom.iChilds;
+                            iNights = _ParentExtra._ParentRoom.iNights;
                         }
                         else
                         {
                             if (_frmOrder._Params.frmResMode == FormResMode_t.WithNoRoom)
                             {
-                                iA = 1;
-                                iC = 0;
-                                iN = 1;
+                                iAdults = 1;
+                                iChilds = 0;
+                                iNights = 1;
                             }
                             else
                             {
-                                iA = _frmOrder.FrmGui.iAdults_Rooms;
-                                iC = _frmOrder.FrmGui.iChilds_Rooms;
-                                iN = _frmOrder._Params.iNights;
+                                iAdults = _frmOrder.FrmGui.iAdults_Rooms;
+                                iChilds = _frmOrder.FrmGui.iChilds_Rooms;
+                                iNights = _frmOrder._Params.iNights;
                             }
                         }
                         switch (Extra.eDebitType)
@@ -171,12 +171,12 @@ namespace GarbeZa.MyClasses
                                 // Integer division: units are the room's persons split across the
                                 // parent's quantity, e.g. 2 adults + 1 child over parent quantity
                                 // 2 gives 1 unit, not 1.5. A parent quantity of 0 counts as 1.
-                                iQtyUnit = Convert.ToInt16((iA + iC) / Math.Max((int)_ParentExtra.iQty, 1));
+                                iQtyUnit = Convert.ToInt16((iAdults + iChilds) / Math.Max((int)_ParentExtra.iQty, 1));
                                 break;
                             case (eDebitType_t.PerPersonEachNight):
                                 // Persons times nights before dividing, e.g. (2 + 1) * 4 / 2 = 6
                                 // units; the result must fit in Int16 or Convert.ToInt16 throws.
-                                iQtyUnit = Convert.ToInt16((iA + iC) * iN / Math.Max((int)_ParentExtra.iQty, 1));
+                                iQtyUnit = Convert.ToInt16((iAdults + iChilds) * iNights / Math.Max((int)_ParentExtra.iQty, 1));
                                 break;
                             default:
                                 iQtyUnit = 1;

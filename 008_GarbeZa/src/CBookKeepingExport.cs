@@ -107,10 +107,8 @@ namespace GarbeZa
         if (sValue == null || sValue == "") sValue = "0";
         iLastExport_End = System.Convert.ToInt32(sValue);
 
-        System.DateTime tvalue = _mdb.GetdtParam(_Token.iInvoiceItemId, "dtLastExport_Start");
-        dtLastExport_Start = tvalue;
-        tvalue = _mdb.GetdtParam(_Token.iInvoiceItemId, "dtLastExport_End");
-        dtLastExport_End = tvalue;
+        dtLastExport_Start = _mdb.GetdtParam(_Token.iInvoiceItemId, "dtLastExport_Start");
+        dtLastExport_End = _mdb.GetdtParam(_Token.iInvoiceItemId, "dtLastExport_End");
         // ייצוא הפקדות - הנהלת חשבונות
         try
         {

@@ -110,9 +110,9 @@ namespace GarbeZa
             // gets the larger half, so 5 words print as 3 and 2, and 4 words print as 3 and 1.
             if (sInvoiceBusinessName.Length > 22)
             {
-                string[] sa = sInvoiceBusinessName.Split(System.Convert.ToChar(" "));
-                int iAIndex = sa.Length / 2;
-                int iBIndex = sa.Length - iAIndex;
+                string[] aWords = sInvoiceBusinessName.Split(System.Convert.ToChar(" "));
+                int iAIndex = aWords.Length / 2;
+                int iBIndex = aWords.Length - iAIndex;
 
                 // This also runs when the counts are already unequal, shifting one word more onto
                 // the first line. For example, 5 words go from 2/3 to 3/2.
@@ -128,7 +128,7 @@ namespace GarbeZa
                     {
                         sText += " ";
                     }
-                    sText += sa[i];
+                    sText += aWords[i];
                 }
 
                 sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
@@ -148,7 +148,7 @@ namespace GarbeZa
                     {
                         sText += " ";
                     }
-                    sText += sa[i];
+                    sText += aWords[i];
                 }
 
             }
@@ -169,9 +169,9 @@ namespace GarbeZa
                 // normal size, not double.
                 if (sInvoiceSelfAddress.Length > 30)
                 {
-                    string[] sa = sInvoiceSelfAddress.Split(System.Convert.ToChar(" "));
-                    int iAIndex = sa.Length / 2;
-                    int iBIndex = sa.Length - iAIndex;
+                    string[] aWords = sInvoiceSelfAddress.Split(System.Convert.ToChar(" "));
+                    int iAIndex = aWords.Length / 2;
+                    int iBIndex = aWords.Length - iAIndex;
 
                     if (iAIndex < iBIndex)
                     {
@@ -185,7 +185,7 @@ namespace GarbeZa
                         {
                             sText += " ";
                         }
-                        sText += sa[i];
+                        sText += aWords[i];
                     }
 
                     sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
@@ -202,7 +202,7 @@ namespace GarbeZa
                         {
                             sText += " ";
                         }
-                        sText += sa[i];
+                        sText += aWords[i];
                     }
 
                 }
@@ -358,9 +358,9 @@ namespace GarbeZa
             // the larger half.
             if (Bon.sBusinessName.Length > 22)
             {
-                string[] sa = Bon.sBusinessName.Split(System.Convert.ToChar(" "));
-                int iAIndex = sa.Length / 2;
-                int iBIndex = sa.Length - iAIndex;
+                string[] aWords = Bon.sBusinessName.Split(System.Convert.ToChar(" "));
+                int iAIndex = aWords.Length / 2;
+                int iBIndex = aWords.Length - iAIndex;
 
                 if (iAIndex < iBIndex)
                 {
@@ -374,7 +374,7 @@ namespace GarbeZa
                     {
                         sText += " ";
                     }
-                    sText += sa[i];
+                    sText += aWords[i];
                 }
 
                 sText = bNoNeedReverseHeb ? sText : EldeTro.CStr.ReverseHeb(sText);
@@ -392,7 +392,7 @@ namespace GarbeZa
                     {
                         sText += " ";
                     }
-                    sText += sa[i];
+                    sText += aWords[i];
                 }
 
             }
@@ -432,9 +432,9 @@ namespace GarbeZa
             // and both reuse one _Line object.
             if (sText.Length > 22)
             {
-                string[] sa = sText.Split(System.Convert.ToChar(" "));
-                int iAIndex = sa.Length / 2;
-                int iBIndex = sa.Length - iAIndex;
+                string[] aWords = sText.Split(System.Convert.ToChar(" "));
+                int iAIndex = aWords.Length / 2;
+                int iBIndex = aWords.Length - iAIndex;
 
                 if (iAIndex < iBIndex)
                 {
@@ -448,7 +448,7 @@ namespace GarbeZa
                     {
                         sText += " ";
                     }
-                    sText += sa[i];
+                    sText += aWords[i];
                 }
 
                 _Line.bBold = true;
@@ -475,7 +475,7 @@ namespace GarbeZa
                     {
                         sText += " ";
                     }
-                    sText += sa[i];
+                    sText += aWords[i];
                 }
 
             }

@@ -254,8 +254,7 @@ namespace GarbeZa.MyClasses
             {
                 // The last night, not the checkout day: a start of the 10th with 3 nights gives an
                 // end of the 12th.
-                int iPlus = iNights - 1;
-                return dtStart.AddDays(iPlus);
+                return dtStart.AddDays(iNights - 1);
             }
         }
         public DateTime dtCheckOut

@@ -44,13 +44,13 @@ namespace GarbeZa.MyClasses
 
             foreach (IRow r in _Selections.Rows)
             {
-               DataRow dr_ = dt.NewRow();
+               DataRow dr = dt.NewRow();
                foreach (IColumn c in r.Columns)
                {
-                  dr_[c.Name] = c;
+                  dr[c.Name] = c;
                }
 
-               dt.Rows.Add(dr_);
+               dt.Rows.Add(dr);
             }
 
             // The built document is serialized to a string and parsed again into a fresh

@@ -119,7 +119,7 @@ namespace GarbeZa.MyClasses
             int iLineNumber = 0;
             foreach (var PrnStr in _lstLines)
             {
-                int iFonstSize = PrnStr.iFontSize;
+                int iFontSize = PrnStr.iFontSize;
                 FontStyle fstyle = (PrnStr.bBold ? FontStyle.Bold : FontStyle.Regular);
                 var sText = PrnStr.sText;
                 x = PrnStr.iXStart;

@@ -320,12 +320,12 @@ namespace CalvoNix
             // the row-0 cell's style, so they follow it.
             if (i == 0 && _bRestaurantChild)
             {
-                HtmlElement _eBonType;
-                _eBonType = this.webBrowser1.Document.GetElementById("thBonType");
-                this.webBrowser1.Document.InvokeScript("Show", new string[] { _eBonType.Id });
+                HtmlElement _elBonType;
+                _elBonType = this.webBrowser1.Document.GetElementById("thBonType");
+                this.webBrowser1.Document.InvokeScript("Show", new string[] { _elBonType.Id });
 
-                _eBonType = this.webBrowser1.Document.GetElementById("tdddliBonType;" + "0");
-                this.webBrowser1.Document.InvokeScript("Show", new string[] { _eBonType.Id });
+                _elBonType = this.webBrowser1.Document.GetElementById("tdddliBonType;" + "0");
+                this.webBrowser1.Document.InvokeScript("Show", new string[] { _elBonType.Id });
             }
 
             HtmlElement eNew;

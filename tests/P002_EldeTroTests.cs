@@ -103,6 +103,8 @@ namespace Enterprise.Tests
             c.bAllWeek = true;
             Assert.True(c.bAllWeek);
             Assert.False(c.bWeekend);
+            c.bWeekend = true;
+            Assert.True(c.bWeekend);
         }
 
         [Fact]

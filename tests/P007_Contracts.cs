@@ -67,6 +67,16 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Coupon_weekend_set_on_an_all_week_coupon_makes_it_weekend_only()
+        {
+            var c = new CCouponType();
+            c.bAllWeek = true;
+            c.bWeekend = true;
+            Assert.True(c.bWeekend);
+            Assert.Equal((int)eCouponType_Flag_t.Weekend, c.iFlag);
+        }
+
+        [Fact]
         public void Cache_update_sends_dates_as_text_only()
         {
             var upd = new EzCacheUpd { ItemId = 3, Table = "Dvp", Dvp = new List<DailyVacancyPrice> { new DailyVacancyPrice { SubItemId = 4, Date = new DateTime(2030, 1, 2), DateAsString = "2030-01-02", Vacancy = 5 } } };

@@ -125,16 +125,16 @@ namespace EldeTro
             {
                 if (value)
                 {
-                    // When the weekend bit is already present nothing changes, so setting true on
-                    // an all-week coupon leaves it all week and this getter still reads false.
+                    // The midweek bit is dropped even when the weekend bit is already present, so
+                    // setting true on an all-week coupon makes it weekend only.
                     if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend)) == 0)
                     {
                         // Adding the weekend bit drops the midweek bit, so setting this on a
                         // coupon with only midweek switches it to weekend rather than all week.
                         this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend);
-                        if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek)) > 0)
-                            this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek);
                     }
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek)) > 0)
+                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek);
                 }
                 else
                 {
@@ -154,14 +154,14 @@ namespace EldeTro
             {
                 if (value)
                 {
-                    // If midweek is already set, nothing changes, so an all-week coupon stays all
-                    // week.
+                    // The weekend bit is dropped even when midweek is already set, so an all-week
+                    // coupon becomes midweek only.
                     if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek)) == 0)
                     {
                         this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.MidWeek);
-                        if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend)) > 0)
-                            this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend);
                     }
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend)) > 0)
+                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Weekend);
                 }
                 else
                 {
@@ -183,14 +183,14 @@ namespace EldeTro
             {
                 if (value)
                 {
-                    // Adding lina drops extra, but only when lina was not already set, so a coupon
-                    // with both stays unchanged.
+                    // Lina drops extra even when lina was already set, so a coupon with both
+                    // becomes lina only.
                     if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina)) == 0)
                     {
                         this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina);
-                        if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra)) > 0)
-                            this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra);
                     }
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra)) > 0)
+                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra);
                 }
                 else
                 {
@@ -215,9 +215,9 @@ namespace EldeTro
                     if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra)) == 0)
                     {
                         this.iFlag = this.iFlag + Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Extra);
-                        if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina)) > 0)
-                            this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina);
                     }
+                    if ((this.iFlag & Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina)) > 0)
+                        this.iFlag = this.iFlag - Convert.ToInt32(RalteRia.Data.Types.eCouponType_Flag_t.Lina);
                 }
                 else
                 {

@@ -106,10 +106,9 @@ namespace RalteRia.Data.Types
                         // Setting Weekend clears MidWeek, so true selects weekends only and not
                         // all week.
                         this.iFlag += Convert.ToInt32(eCouponType_Flag_t.Weekend);
-
-                        if ((this.iFlag & Convert.ToInt32(eCouponType_Flag_t.MidWeek)) > 0)
-                            this.iFlag -= Convert.ToInt32(eCouponType_Flag_t.MidWeek);
                     }
+                    if ((this.iFlag & Convert.ToInt32(eCouponType_Flag_t.MidWeek)) > 0)
+                        this.iFlag -= Convert.ToInt32(eCouponType_Flag_t.MidWeek);
                 }
                 else
                 {
@@ -132,10 +131,9 @@ namespace RalteRia.Data.Types
                     if ((this.iFlag & Convert.ToInt32(eCouponType_Flag_t.MidWeek)) == 0)
                     {
                         this.iFlag += Convert.ToInt32(eCouponType_Flag_t.MidWeek);
-
-                        if ((this.iFlag & Convert.ToInt32(eCouponType_Flag_t.Weekend)) > 0)
-                            this.iFlag -= Convert.ToInt32(eCouponType_Flag_t.Weekend);
                     }
+                    if ((this.iFlag & Convert.ToInt32(eCouponType_Flag_t.Weekend)) > 0)
+                        this.iFlag -= Convert.ToInt32(eCouponType_Flag_t.Weekend);
                 }
                 else
                 {
@@ -160,10 +158,9 @@ namespace RalteRia.Data.Types
                     if ((this.iFlag & Convert.ToInt32(eCouponType_Flag_t.Lina)) == 0)
                     {
                         this.iFlag += Convert.ToInt32(eCouponType_Flag_t.Lina);
-
-                        if ((this.iFlag & Convert.ToInt32(eCouponType_Flag_t.Extra)) > 0)
-                            this.iFlag -= Convert.ToInt32(eCouponType_Flag_t.Extra);
                     }
+                    if ((this.iFlag & Convert.ToInt32(eCouponType_Flag_t.Extra)) > 0)
+                        this.iFlag -= Convert.ToInt32(eCouponType_Flag_t.Extra);
                 }
                 else
                 {
@@ -186,10 +183,9 @@ namespace RalteRia.Data.Types
                     if ((this.iFlag & Convert.ToInt32(eCouponType_Flag_t.Extra)) == 0)
                     {
                         this.iFlag += Convert.ToInt32(eCouponType_Flag_t.Extra);
-
-                        if ((this.iFlag & Convert.ToInt32(eCouponType_Flag_t.Lina)) > 0)
-                            this.iFlag -= Convert.ToInt32(eCouponType_Flag_t.Lina);
                     }
+                    if ((this.iFlag & Convert.ToInt32(eCouponType_Flag_t.Lina)) > 0)
+                        this.iFlag -= Convert.ToInt32(eCouponType_Flag_t.Lina);
                 }
                 else
                 {

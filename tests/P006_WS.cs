@@ -138,6 +138,14 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void MailServerOfSendViaMidaLia_ComesFromTheCentralServer_AlsoOnAnOffLineStation()
+        {
+            Assert.True(_Service.InsUpdItemParam(1, "SmtpHost_1", "mail.midalia.example"));
+            Assert.Equal(AppMode.OffLine, _Token.eAppMode);
+            Assert.Equal("mail.midalia.example", CalvoNix.CMailing.EzSmtp(_Token, (short)EZdb.ezgocoil.EzSmtp.eConnectionCodeTypes.midaliaSystemSmtp).SmtpHost);
+        }
+
+        [Fact]
         public void Licence_IsAlwaysRefused()
         {
             DataRow dr = _Service.dsClientDetails("1234", "admin", "admin").Tables[0].Rows[0];

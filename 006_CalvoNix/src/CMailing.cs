@@ -487,7 +487,7 @@ namespace CalvoNix
         }
         public static EZdb.ezgocoil.EzSmtp EzSmtp(CInfoToken Token, short Type)
         {
-            var ws = (Token.eAppMode == AppMode.OnLine) ? new EZdb.CWebService(Token) : null;
+            var ws = new EZdb.CWebService(Token);
             return ws.Mail_Get_Smtp(Type);
         }
     }

@@ -150,6 +150,21 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Statistics_OccupancyByMonth_OfTwoMonthsHasOneTotal()
+        {
+            frmStatistics f = new frmStatistics(_Settings);
+            f.sRpt = "OccupancyByMonth";
+            f.dtStart = _dtMonth;
+            f.dtEnd = _dtMonth.AddMonths(2);
+            f.RefreshDisplay();
+
+            XmlDocument x = Xml(f.sXML);
+            Assert.Equal(2, x.SelectNodes("/NewDataSet/Month").Count);
+            Assert.Equal("3", x.SelectSingleNode("/NewDataSet/Total/iOcc").InnerText);
+            Assert.Single(x.SelectNodes("/NewDataSet/Total").Cast<XmlNode>());
+        }
+
+        [Fact]
         public void Statistics_MarketingMgr_AClerksCountLinesHaveTheHeadersStatuses()
         {
             // Clerk 3 took order 10 and has an inquiry with a step this month.

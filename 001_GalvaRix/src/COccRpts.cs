@@ -1082,7 +1082,7 @@ namespace GalvaRix
         }
 
         /// <summary>
-        /// XML per month slot of the total entry, followed by total elements for the range. Fill
+        /// XML per month slot of the total entry, followed by one total element for the range. Fill
         /// must have run with grouping by month.
         /// </summary>
         public string GetXml_ByMonth()
@@ -1125,7 +1125,6 @@ namespace GalvaRix
             }
             //total
 
-            for (int i = 0; i < iMonthsInRange; i++)
             {
                 CSIOccInfo infoTotal = info;
                 writer.WriteStartElement("Total");

@@ -99,6 +99,21 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void IncomeReport_WithoutVat_TakesTheVatOffTheBreakfastOfAPriceListWithVat()
+        {
+            // Bed and breakfast; the breakfast (extra 7) costs 11.70 on a price list with VAT 17.
+            Assert.True(_mdb.ExecuteSQL("update Reservations set iBoardBase = 3 where iLineId = 1"));
+            Ins("ItemExtrasPriceList", "iItemId", (short)1, "iExtraId", 7, "sDesc", "Breakfast", "cPrice", 11.7m, "bActive", true);
+            foreach (string s in new[] { "bRptIncome_SaparateRoomAndMeals=True", "iDefaultInPriceMeal_1=7", "iExtrasPriceListIncVat=1", "cVat=17", "bRptsWithNoVat=True" })
+                _dbi.SetParam(1, s.Split('=')[0], s.Split('=')[1]);
+            CStat2 Stat = new CStat2(_dbi, eLang_t.Esh);
+            Assert.True(Stat.FillStatLines(eFillSource_t.UserRequest, 1, 0, _dt0, _dt0.AddDays(6), cStat2_ReportType_e.ByDatesRange, false, false, false, false, 0));
+
+            // Three nights of two adults: six breakfasts at 10 without VAT.
+            Assert.Equal(60m, Stat.lstDataAsIs.Where(l => l.iExtraId == 7).Sum(l => l.cExtras_NoCoupons));
+        }
+
+        [Fact]
         public void CleaningReport_ShowsTheCheckOutCleaningScheduledForTheBooking()
         {
             Assert.True(_dbi.SchedAutoRoomCleanings_OffLine(1, 1));

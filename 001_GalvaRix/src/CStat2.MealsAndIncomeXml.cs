@@ -95,7 +95,7 @@ namespace GalvaRix
                     // report. A price of 117 that includes VAT becomes 100 in a no-VAT report.
                     // When the price list already matches the report basis, the price is left as
                     // is.
-                    if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.IncVat)
+                    if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.NotIncVat)
                     {
                         if (_bRptsWithNoVat == false)
                         {
@@ -167,7 +167,7 @@ namespace GalvaRix
 
                         decimal H_BasePrice = new decimal();
                         H_BasePrice = H.cBasePrice;
-                        if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.IncVat)
+                        if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.NotIncVat)
                         {
                             if (_bRptsWithNoVat == false)
                             {
@@ -234,7 +234,7 @@ namespace GalvaRix
 
                         decimal RO_BasePrice = new decimal();
                         RO_BasePrice = RO.cBasePrice;
-                        if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.IncVat)
+                        if (eExtrasPriceListIncVat == eExtraPriceListIncVat_e.NotIncVat)
                         {
                             if (_bRptsWithNoVat == false)
                             {

@@ -114,6 +114,20 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void RevenueByInvoice_AUsedCouponOfAnOrderPricedWithoutVat_HasTheVatOnTop()
+        {
+            // Order 10 is priced without VAT; its invoice uses two coupon units (Mimush) at 50.
+            Assert.True(_mdb.ExecuteSQL("update Orders set bPriceWithNoVat = 1 where iOrderId = 10"));
+            _dbi.SetParam(1, "cVat", "17");
+            Ins("InvoiceHeader", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iInvoiceId", 1, "iInvoiceType", (int)eInvoiceType_t.Invoice, "dtCreated", _dt0, "dtValue", _dt0, "iResItemId", (short)1, "iOrderId", 10);
+            Ins("InvoiceLines", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iLineId", 1, "iRefType", (int)eRefType_t.MimushExtraLine, "iRefId", 1, "iQty", 2, "cUnitPrice", 50m, "cVat", 17m);
+
+            RptRevenueByInvLine Line = Assert.Single(new RptRevenueByInv(_dbi, eLang_t.Esh).Lines(1, _dt0, _dt0, eIncludeCouponsAndMimushim_t.Mimushim, false, 0, 0, 0));
+            Assert.Equal(100m, Line.cSumHayav);
+            Assert.Equal(17m, Line.cSumVat);
+        }
+
+        [Fact]
         public void CleaningReport_ShowsTheCheckOutCleaningScheduledForTheBooking()
         {
             Assert.True(_dbi.SchedAutoRoomCleanings_OffLine(1, 1));

@@ -770,7 +770,8 @@ namespace GalvaRix
                            }
                         }
                         Int32 iVat = 0;
-                        _DBInterface.ResHeader(iResItemId, iOrderId, (short)0);
+                        // An order priced without VAT makes the coupon price net, so VAT goes on top.
+                        iVat = Convert.ToInt32(_DBInterface.ResHeader(iResItemId, iOrderId, (short)0).bPriceWithNoVat);
 
                         if (iVat != 0)
                         {

@@ -128,6 +128,19 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void CouponsReport_Decoded_GivesACashRegisterCouponItsInvoiceNumber()
+        {
+            // The cash register sold coupon 1 of hotel 1 on invoice 701 (key 1).
+            Assert.True(_mdb.ExecuteSQL("update Items set iInvoiceItemId = 1 where iItemId = 1"));
+            Ins("CouponTypes", "iItemId", (short)1, "iCouponId", 1, "sDesc", "Gift", "iCouponCompanyId", 5);
+            Ins("InvoiceHeader", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iInvoiceId", 701, "iInvoiceType", (int)eInvoiceType_t.Invoice, "dtCreated", _dt0, "iResItemId", (short)1);
+            Ins("InvoiceLines", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iLineId", 1, "iCouponItemId", 1, "iCouponId", 1, "iQty", 1, "cAmount", 50m);
+
+            DataSet ds = new GalvaRix.Reports.CRptCoupons(_dbi, 1, eLang_t.Esh).dsGet(1, _dt0, _dt0);
+            Assert.Equal(701, Convert.ToInt32(Assert.Single(ds.Tables[0].Rows.Cast<DataRow>())["iCouponInvoiceId"]));
+        }
+
+        [Fact]
         public void CleaningReport_ShowsTheCheckOutCleaningScheduledForTheBooking()
         {
             Assert.True(_dbi.SchedAutoRoomCleanings_OffLine(1, 1));

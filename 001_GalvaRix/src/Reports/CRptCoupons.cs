@@ -381,7 +381,7 @@ namespace GalvaRix.Reports
         }
 
         /// <summary>
-        /// Loaded on first use with New type headers from min-1 to max+1. So every key range
+        /// Loaded on first use with the headers (of every reservation item) from min-1 to max+1. So every key range
         /// widening must happen before the first read, or headers outside the range are fetched one
         /// at a time later. When decoding is off, it stays empty.
         /// </summary>
@@ -394,7 +394,7 @@ namespace GalvaRix.Reports
                     __dicIH = new Dictionary<Int32, Tuple<short, Int32>>();
                     if (_bWith_Decoding_InvoiceId)
                     {
-                        DataSet dsIH = _DBInterface.dsInvoiceHeader(_Items[_iItemId].iInvoiceItemId, _iMinInternalKey - 1, _iMaxInternalKey + 1, (short)EldeTro.eInvoiceType_t.New);
+                        DataSet dsIH = _DBInterface.dsInvoiceHeader(_Items[_iItemId].iInvoiceItemId, _iMinInternalKey - 1, _iMaxInternalKey + 1, 0);
                         foreach (DataRow dr in dsIH.Tables[0].Rows)
                         {
                             __dicIH.Add(Convert.ToInt32(dr["iInvoiceInternalKey"]), new Tuple<short, Int32>(Convert.ToInt16(dr["iInvoiceType"]), Convert.ToInt32(dr["iInvoiceId"])));

@@ -9,8 +9,8 @@ namespace GalvaRix.Reports
     /// <summary>
     /// Builds the coupon report for an item and its sons: rooms, add-ons and cash-register sales.
     /// Each row has a coupon company name and an invoice number; rows tied to a cancelled invoice
-    /// get key 0. The min/max invoice key range and the invoice header cache live on the instance
-    /// and are filled during the first run.
+    /// get key 0. The min/max invoice key range and the invoice header cache live on the instance;
+    /// the range only widens, and the cache is loaded again for each item's pass.
     /// </summary>
     public class CRptCoupons
     {
@@ -213,6 +213,9 @@ namespace GalvaRix.Reports
                     dr[ci] = dsCR.Tables[0].Rows[ri][ci];
                 }
             }
+            // The header cache is loaded again for this pass's key range, which a later son may
+            // have widened.
+            __dicIH = null;
             Handle_InvoiceCancel(ref ds);
             Upd_InvoiceId(ref ds);
             return ds;
@@ -381,9 +384,10 @@ namespace GalvaRix.Reports
         }
 
         /// <summary>
-        /// Loaded on first use with the headers (of every reservation item) from min-1 to max+1. So every key range
-        /// widening must happen before the first read, or headers outside the range are fetched one
-        /// at a time later. When decoding is off, it stays empty.
+        /// Loaded on first use with the headers (of every reservation item) from min-1 to max+1, and
+        /// cleared by each pass of __dsGet once its keys are known. So every key range widening
+        /// must happen before the first read of a pass, or headers outside the range are fetched
+        /// one at a time later. When decoding is off, it stays empty.
         /// </summary>
         private Dictionary<Int32, Tuple<short, Int32>> _dicIH
         {

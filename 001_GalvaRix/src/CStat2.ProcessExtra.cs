@@ -609,8 +609,8 @@ namespace GalvaRix
                         var span = new TimeSpan();
                         // Only per-night debit types get night counts here. eHourNightBed spans
                         // iQty days from its value date. The other per-night types use the room's
-                        // stay dates. Any other debit type keeps night counts of 0, so the
-                        // divisions by night count below depend on those defaults.
+                        // stay dates. Any other debit type keeps CStatLine's default night
+                        // counts of 1, so the divisions by night count below depend on those defaults.
                         switch (_Extra.eDebitType)
                         {
                             case eDebitType_t.eNight:

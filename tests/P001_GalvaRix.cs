@@ -197,6 +197,17 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void MandatoryFields_NewOrderWithItsCardPasses()
+        {
+            var m = new Model();
+            m.Params["iResFrmMandatoryFields"] = ((int)eResFrmFields.CCDetails).ToString();
+            var req = Request(eReservationMode_t.Reservation);
+            Assert.Equal(17, new MandatoryFields { Model = m, Request = req }.Check().Error);
+            req.Order.CCardAsString = "4580000000000000";
+            Assert.True(new MandatoryFields { Model = m, Request = req }.Check().Ok);
+        }
+
+        [Fact]
         public void Packages_HeaderWithoutLinesIsRefused()
         {
             var req = Request(eReservationMode_t.Reservation);

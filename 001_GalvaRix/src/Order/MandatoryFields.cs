@@ -93,9 +93,9 @@ namespace GalvaRix.Order
                         }
 
 
-                        // Applies only to new orders (OrderId 0); existing orders are never asked
-                        // for a card here.
-                        if (Request.Order.OrderId == 0 && (ResFrmMandatoryFields & (int)EldeTro.eResFrmFields.CCDetails) > 0)
+                        // Applies only to new orders (OrderId 0) that carry no card; existing
+                        // orders are never asked for a card here.
+                        if (Request.Order.OrderId == 0 && (ResFrmMandatoryFields & (int)EldeTro.eResFrmFields.CCDetails) > 0 && string.IsNullOrEmpty(Request.Order.CCardAsString))
                         {
                             return new RalteRia.Data.Response.UpsertOrderResponse { Ok = false, Error = 17, Message = $"{Model.Translate("mandatory", Request.Lang)} - {Model.Translate("credit card", Request.Lang)}" };
                         }

@@ -113,6 +113,13 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void RoomStatus_CheckInOfACancelledLineIsNotReportedAsDone()
+        {
+            Assert.True(_mdb.ExecuteSQL("update Reservations set iLineStatus = 0 where iLineId = 2", new EzSqlParam[0]));
+            Assert.False(new GalvaRix.RoomStatus(_dbi).SetRoomReceptionStatus(1, 2, eRoomReceptionStatus_t.CheckIn));
+        }
+
+        [Fact]
         public void Reception_ArrivalsOfADayAreTheStaysStartingThatDay()
         {
             Reception Frm = new Reception(_Settings);

@@ -117,7 +117,7 @@ namespace GalvaRix
 
         public bool SetRoomReceptionStatus(short iItemId, int iReservationsLineId, eRoomReceptionStatus_t eRoomReceptionStatus)
         {
-            bool bRet = true;
+            bool bRet = false;
 
             try
             {

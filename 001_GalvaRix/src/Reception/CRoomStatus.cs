@@ -83,7 +83,7 @@ namespace GalvaRix.Reception
                             }
                         catch { }
                         
-                        var rri = _DBInterface.RoomReceptionInfo(iItemId, rmn.iRoomId);
+                        var rri = _DBInterface.RoomReceptionInfo(iItemId, rmn.iRoomId) ?? new xRoomReceptionInfo();
                         // Reception is marked only when its timestamp is later than the last
                         // check-in, check-out and clean marks.
                         rs.bReception = rri.dtMarkReception > rri.dtCheckIn &&

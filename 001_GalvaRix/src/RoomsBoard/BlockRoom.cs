@@ -489,7 +489,8 @@ namespace GalvaRix.RoomsBoard
 
                             foreach (var R in subItemRooms.Where(x => x.iSubItemId == SubItem.iSubItemId).OrderBy(x => x.iSort).ThenBy(x => x.iRoomId).ToList())
                             {
-                                var c = this.Data.RoomReceptionInfo(this.ItemId, R.iRoomId);
+                                // A failed lookup gives null; it counts as a room with no reception record.
+                                var c = this.Data.RoomReceptionInfo(this.ItemId, R.iRoomId) ?? new xRoomReceptionInfo();
 
                                 RalteRia.Data.Entity.Room oRoom = new RalteRia.Data.Entity.Room()
                                 {

@@ -825,6 +825,14 @@ namespace GalvaRix.RoomsBoard
                                         {
                                             iRoomStayNum = Dragger.SplitRoomLocal(iRoomsElementIdSource, iRsrvRoomsLineIdSource, iSourceRoomId, iResStaySourceIndex, dtGenerationBeginning, iTimeDifSource, iResStaySourceIndex, dtRoomStartTarget);
                                             t = Dragger.SplitRoomLocal(iRoomsElementIdTarget, iRsrvRoomsLineIdTarget, iRoomId, iResTargetIndex, dtResGenBeginningTarget, iTimeDifTarget, iResTargetIndex, dtRoomStartTarget);
+                                            // The two split-off tails trade rooms, then each is offered a merge.
+                                            int t4 = Dragger.ExchangeBetweenRooms(iRoomsElementIdSource, iRoomStayNum, t);
+                                            Dragger.TryMergeRoom(iRoomsElementIdSource, iRoomStayNum);
+                                            Dragger.TryMergeRoom(iRoomsElementIdSource, t);
+                                            if (t4 > 0)
+                                            {
+                                                Dragger.OnReplBroughtData();
+                                            }
                                             return;
                                         }
                                         iRoomStayNum = Dragger.SplitRoom(iRoomsElementIdSource, iRsrvRoomStayNum, iRsrvRoomsLineIdSource, iSourceRoomId, iResStaySourceIndex, dtGenerationBeginning, iSourceIndex, iTimeDifSource, dtRoomStartTarget);

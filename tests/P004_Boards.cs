@@ -119,6 +119,33 @@ namespace Enterprise.Tests
             Assert.False(new GalvaRix.RoomStatus(_dbi).SetRoomReceptionStatus(1, 2, eRoomReceptionStatus_t.CheckIn));
         }
 
+        class MealsUser : GalvaRix.RoomsBoard.IMealsPlan
+        {
+            public int ReservationsLineId => 1;
+            public CResNightPriceList NightsPrice => null;
+            public DateTime Start => DateTime.Today;
+            public DateTime Checkout => DateTime.Today;
+            public short ItemId => 1;
+            public void SetValue(string Value) { }
+            public eBoardBase_t Board => eBoardBase_t.RoomOnly;
+            public eBoardBase_t RoomBoard(eBoardBase_t Board) => Board;
+            public eLang_t Lang => eLang_t.Esh;
+            public Tuple<CMealsPlan, byte> MealsPlan(CMealsPlan Plan) => Tuple.Create(Plan, (byte)0);
+            public bool Select(GalvaRix.RoomsBoard.MealsPlan Plan) => false;
+            public void Update(CMealsPlan Plan) { }
+        }
+
+        [Fact]
+        public void MealsPlan_ASpecialBoardOnTheCheckoutDayCountsItsMealOfThatDay()
+        {
+            // Board 21: breakfast of the next day, then dinner of the same day.
+            Assert.True(_mdb.SetParamLong(1, "SpecialBoards", "21#Half#HB#True#2#0^1^1~0^3^0"));
+            var Line = new CMealPlanLine { eBoardBase = (eBoardBase_t)21 };
+            var Plan = new GalvaRix.RoomsBoard.MealsPlan { User = new MealsUser(), Data = _dbi, ThePlan = new CMealsPlan(_dbi) { lst = new System.Collections.ArrayList { Line } } };
+            int k = Plan.Meals.GetMealTypeIndex(3, 0);
+            Assert.Equal(1, ((GalvaRix.CDinningRoomRpt2_Line)Plan.aDays.GetValue(0)).aaMeals[k].iAdults);
+        }
+
         [Fact]
         public void Reception_ArrivalsOfADayAreTheStaysStartingThatDay()
         {

@@ -234,9 +234,9 @@ namespace GalvaRix.RoomsBoard
                                             // skipped on the last line.
                                             if(itr.iMealFlag == Convert.ToInt16(BCSpecialBoards.eMealFlag_t.Tomorrow))
                                             {
-                                                o = (CDinningRoomRpt2_Line)aDays.GetValue(i + 1);
                                                 if (i + 1 >= this.aDays.Length)
                                                     continue;
+                                                o = (CDinningRoomRpt2_Line)aDays.GetValue(i + 1);
                                             }
                                             else
                                                 o = (CDinningRoomRpt2_Line)aDays.GetValue(i);

@@ -223,6 +223,16 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void ClientLight_AnIdWithNoRowDropsTheHashOfTheClientBefore()
+        {
+            Assert.True(_mdb.ExecuteSQL("update Clients set sHashClientId = 'H5' where iClientId = 5", new EzSqlParam[0]));
+            var Client = new GalvaRix.CClientLight(1, _dbi) { iClientId = 5 };
+            Assert.Equal("H5", Client.sHashClientId);
+            Client.iClientId = 99;
+            Assert.Equal("", Client.sHashClientId);
+        }
+
+        [Fact]
         public void Crm_ByeByeListsTheGuestsLeavingToday()
         {
             // The hotel sends good-bye mails (its greeting kind 1).

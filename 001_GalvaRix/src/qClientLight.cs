@@ -88,7 +88,7 @@ namespace GalvaRix
                 _bClientNoVat = false;
                 _eLang = eLang_t.Heb;
                 _bVIP = false;
-                _sAddress = _sID = "";
+                _sAddress = _sID = _sHashClientId = "";
             }
             else
             {
@@ -98,7 +98,7 @@ namespace GalvaRix
                 _bClientNoVat = false;
                 _eLang = eLang_t.Esh;
                 _bVIP = false;
-                _sAddress = _sID = "";
+                _sAddress = _sID = _sHashClientId = "";
             }
         }
     }

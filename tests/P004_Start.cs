@@ -181,9 +181,10 @@ namespace Enterprise.Tests
 
                 Assert.True(MenuItem(f, "openFrmtToolStripMenuItem2").Enabled);
                 Assert.False(MenuItem(f, "restaurantToolStripMenuItem").Enabled);
-                // A read-only clerk reaches neither the room settings nor the users.
+                // A read-only clerk reaches neither the room settings, the users nor the settings.
                 Assert.False(MenuItem(f, "frmSIRoomsNamesToolStripMenuItem").Enabled);
                 Assert.False(MenuItem(f, "usersToolStripMenuItem").Enabled);
+                Assert.False(MenuItem(f, "SettingsToolStripMenuItem").Enabled);
 
                 Token.eUserPermission = eUserPermission_t.Admin;
                 typeof(Form1).GetMethod("SetPermissions", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, null);

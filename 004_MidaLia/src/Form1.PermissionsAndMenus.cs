@@ -52,11 +52,11 @@ namespace MidaLia {
 				invoiceBookParamsToolStripMenuItem.Enabled = invoiceBookToolStripMenuItem.Enabled;
 				exportExcelToolStripMenuItem1.Enabled = Convert.ToInt32(_Settings.Token.eUserPermission) >=
 				                                        Convert.ToInt32(eUserPermission_t.SeniorManager);
-				SettingsToolStripMenuItem.Enabled = Convert.ToInt32(_Settings.Token.eUserPermission) >
+				bool bSettings = Convert.ToInt32(_Settings.Token.eUserPermission) >
 				                                    Convert.ToInt32(eUserPermission_t.ReadOnly);
 
 				actionsToolStripMenuItem.Enabled = _Settings.Token.eUserPermission != eUserPermission_t.CleaningOnly;
-				SettingsToolStripMenuItem.Enabled = _Settings.Token.eUserPermission != eUserPermission_t.CleaningOnly;
+				SettingsToolStripMenuItem.Enabled = bSettings && _Settings.Token.eUserPermission != eUserPermission_t.CleaningOnly;
 			}
 			catch (Exception err) {
 				CMsg.Show(_Settings.Token, "SetPermissions Error!", MessageBoxButtons.OK, MessageBoxIcon.Information);

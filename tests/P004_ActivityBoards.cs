@@ -95,6 +95,15 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void ActvMatrix_ABookingWithNoFreePlaceTakesNoTakenSlot()
+        {
+            // two places, one booking each: the third booking of 10:00 finds none free
+            CActvMatrix Matrix = new CActvMatrix(8, 20, 2, 60);
+            int[] aLanes = Enumerable.Range(0, 3).Select(i => Matrix.Get_and_Set_MatrixRightIndex(_dt.AddHours(10), _dt.AddHours(11), 2, 1)).ToArray();
+            Assert.Equal(new[] { 0, 1, -1 }, aLanes);
+        }
+
+        [Fact]
         public void ActivityTiming_OpensWithTheOrdersActivities()
         {
             GalvaRix.ClstActivities Lst = new GalvaRix.ClstActivities(new CDBInterface(_mdb));

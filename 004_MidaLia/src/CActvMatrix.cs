@@ -92,12 +92,11 @@ namespace MidaLia
             }
 
             ColumnEnd = ColumnStarted + iRoomInSameTime;
-            // If the free run would spill past the grid, the booking is placed in the first
-            // columns instead, even if they are already taken.
-            if (ColumnEnd > _iWidth)
+            // If no run of free columns wide enough was found, or it would spill past the grid,
+            // nothing is taken and -1 (no lane) is returned.
+            if (ColumnEnd > _iWidth || iCounter != iRoomInSameTime * iHeight)
             {
-                ColumnStarted = 0;
-                ColumnEnd = ColumnStarted + iRoomInSameTime;
+                return -1;
             }
 
             for (int X = ColumnStarted; X < ColumnEnd; X++)

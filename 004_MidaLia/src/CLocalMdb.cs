@@ -96,7 +96,7 @@ namespace MidaLia
                                         // after a new status is created.
                                         if (dsStatus == null)
                                         {
-                                            string sSql = string.Format("select iStatusId, sDesc from ClientStatusTypes where iItemId = {0}", _Token.iItemId);
+                                            string sSql = string.Format("select iStatusId, sDesc from ClientStatusTypes where iItemId = {0}", _Token.iParentItemId);
                                             dsStatus = _mdb.ds(sSql);
                                             dvStatus = dsStatus.Tables[0].DefaultView;
                                         }
@@ -142,7 +142,7 @@ namespace MidaLia
                                         {
                                             ws.InsUpdClientStatusType(_Token.iParentItemId, 0, sGroup);
                                             CDoRepl.ReplOneTbl_OnDiferentThread(_Token, "ClientStatusTypes", DateTime.Now.AddMinutes(-10));
-                                            string sSql = string.Format("select iStatusId, sDesc from ClientStatusTypes where iItemId = {0}", _Token.iItemId);
+                                            string sSql = string.Format("select iStatusId, sDesc from ClientStatusTypes where iItemId = {0}", _Token.iParentItemId);
                                             dsStatus = _mdb.ds(sSql);
                                             dvStatus = dsStatus.Tables[0].DefaultView;
                                             dvStatus.RowFilter = "sDesc='" + sGroup.Replace("'", "''") + "'";

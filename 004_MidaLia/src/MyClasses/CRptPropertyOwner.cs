@@ -183,9 +183,8 @@ namespace MidaLia.MyClasses
                         {
                             // This works the full price back from the owner's portion. For
                             // example, an owner part of 30 at 20% with rate 1 gives a gross of 100
-                            // * 30 / 20 = 150. Unlike the line above, there is no guard for a rate
-                            // of 0 here.
-                            o.cGrossPrice = 100 * Convert.ToDecimal(dr["cExtras_PropertyOwner"]) / obj.cPropertyOwnerPercent / o.cExchangeRate;
+                            // * 30 / 20 = 150. As in the line above, a rate of 0 gives 0.
+                            o.cGrossPrice = o.cExchangeRate == 0 ? 0 : 100 * Convert.ToDecimal(dr["cExtras_PropertyOwner"]) / obj.cPropertyOwnerPercent / o.cExchangeRate;
                         }
                     }
                     o.iExtraId = Convert.ToInt16(dr["iExtraId"]);

@@ -173,5 +173,23 @@ namespace Enterprise.Tests
             Assert.Equal("yossi@example.com", (string)Mails.Single()["To"][0]);
             Assert.Contains("ReservationForm", (string)Mails.Single()["Subject"]);
         }
+
+        [Fact]
+        public void SendMails_ToTwoGuests_TheGuestsInBccCountAsSent()
+        {
+            using (CSmtpStandIn Smtp = new CSmtpStandIn(0, m => { }))
+            {
+                Smtp.Start();
+                _mdb.SetParam(1, "iSmtpPort", Smtp.Port.ToString());
+                _mdb.SetParam(1, "sMailUsrName", "hotel");
+                _mdb.SetParam(1, "sMailPwd", "x");
+                Type tMailing = typeof(Form1).Assembly.GetType("MidaLia.CMailing");
+                object Mailing = Activator.CreateInstance(tMailing, _Settings);
+                string sRes = (string)tMailing.GetMethods().Single(m => m.Name == "SendMails" && m.GetParameters().Length == 11).Invoke(Mailing,
+                    new object[] { (short)1, (short)1, "127.0.0.1", "hotel@sunrise.example", "avi@example.com;bella@example.com", "Greetings", "<p>Hi</p>", "", "", eMailType_t.BirthDay, eLang_t.Esh });
+                Assert.Contains("avi@example.com;", sRes);
+                Assert.Contains("bella@example.com;", sRes);
+            }
+        }
     }
 }

@@ -1440,8 +1440,8 @@ namespace MidaLia
 
                             SendMailStatus = eSendMailStatus_t.Success;
 
-                            // Only the To addresses are recorded, not the Bcc ones.
-                            foreach (var s in message.To)
+                            // The To and the Bcc addresses are recorded, so the guests in Bcc count as sent.
+                            foreach (var s in message.To.Concat(message.Bcc))
                             {
                                 sRes += String.Format("{0};", s.Address);
                             }
@@ -1487,6 +1487,10 @@ namespace MidaLia
                                 smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, _sMailUsrName, "***", smtpClient.UseDefaultCredentials));
                             smtpClient.Send(message);
                             SendMailStatus = eSendMailStatus_t.Success;
+                            foreach (var s in message.To.Concat(message.Bcc))
+                            {
+                                sRes += String.Format("{0};", s.Address);
+                            }
                         }
                         catch (SmtpFailedRecipientsException e1)
                         {
@@ -1543,6 +1547,10 @@ namespace MidaLia
                                 smtpClient.EnableSsl, smtpClient.Host, smtpClient.Port, _sMailUsrName, "***", smtpClient.UseDefaultCredentials));
                         smtpClient.Send(message);
                         SendMailStatus = eSendMailStatus_t.Success;
+                        foreach (var s in message.To.Concat(message.Bcc))
+                        {
+                            sRes += String.Format("{0};", s.Address);
+                        }
 
                     }
                     catch (SmtpFailedRecipientsException e1)

@@ -17,7 +17,7 @@ using Xunit;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// A signed-in off-line station of Hotel Sunrise (item 1; rooms 101-103 and 201-202; clerk dana / pw1):
+    /// A signed-in off-line station (on line for one change of password) of Hotel Sunrise (item 1; rooms 101-103 and 201-202; clerk dana / pw1):
     /// the change of password, the found reservation, the room-names editor and a mailed page.
     /// </summary>
     public class P004_Station : IDisposable
@@ -25,6 +25,7 @@ namespace Enterprise.Tests
         readonly string _sDir = Path.Combine(Path.GetTempPath(), "P004_Station_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         readonly CSettings _Settings;
         readonly CMdb _mdb;
+        readonly string _sServiceUrl = CWebService.sServiceUrl;
 
         public P004_Station()
         {
@@ -53,6 +54,7 @@ namespace Enterprise.Tests
         public void Dispose()
         {
             _mdb.Dispose();
+            CWebService.sServiceUrl = _sServiceUrl;
             try { Directory.Delete(_sDir, true); } catch { }
         }
 
@@ -111,6 +113,29 @@ namespace Enterprise.Tests
                 Assert.Empty(Answers);
                 Assert.Equal(1, _Settings.iCurrUserId);
                 Assert.Equal(eUserPermission_t.Admin, _Settings.Token.eUserPermission);
+                Assert.Equal("pw2", _mdb.GetParam(1, "UsrPwd1"));
+                Assert.Equal("dana|Dana Levi|99|1", _mdb.ds("select sUserName || '|' || sFullName || '|' || iPermission || '|' || bActive from Users where iItemId = 1 and iUserId = 1").Tables[0].Rows[0][0]);
+            }
+        }
+
+        [Fact]
+        public void ChangePwd_OnLine_TheClerkKeepsHisDetails()
+        {
+            // the user goes to the central server's stand-in and comes back by the replication; no sign-in after it
+            _mdb.SetParam(1, "bUserMustLogin", "False");
+            _Settings.iCurrUserId = 1;
+            _Settings.Token.eAppMode = AppMode.OnLine;
+            using (Shared.StartCentralServer(_sDir + "server.db"))
+            using (Form1 f = new Form1(_Settings, new frmPre(_Settings)))
+            {
+                f.CreateControl();
+                DriveDialogs(g =>
+                {
+                    foreach (string s in new[] { "tbPwd:pw1", "tbPwdNew:pw2", "tbPwdNew2:pw2" })
+                        ((TextBox)typeof(LoginUser).GetField(s.Split(':')[0], BindingFlags.Instance | BindingFlags.NonPublic).GetValue(g)).Text = s.Split(':')[1];
+                    g.AcceptButton.PerformClick();
+                }, () => typeof(Form1).GetMethod("changePwdToolStripMenuItem_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { f, EventArgs.Empty }));
+
                 Assert.Equal("pw2", _mdb.GetParam(1, "UsrPwd1"));
                 Assert.Equal("dana|Dana Levi|99|1", _mdb.ds("select sUserName || '|' || sFullName || '|' || iPermission || '|' || bActive from Users where iItemId = 1 and iUserId = 1").Tables[0].Rows[0][0]);
             }

@@ -253,7 +253,7 @@ namespace MidaLia
                 new EzSqlParam(SqlDbType.Bit, bActive, "@bActive"), new EzSqlParam(SqlDbType.NVarChar, sEMaillAdd, "@sEMailAdd"),
                 new EzSqlParam(SqlDbType.Int, iBranchItemId, "@iBranchItemId"), new EzSqlParam(SqlDbType.NVarChar, sTel1, "@sTel1"),
                 new EzSqlParam(SqlDbType.Bit, bMidaliaNewsLetter, "@bMidaliaNewsLetter"), new EzSqlParam(SqlDbType.DateTime, dt.Now(), "@dtUpdate") };
-            // a line with only its user id keeps the stored user
+            // a line with only its user id (the change of password; the password is the UsrPwd param) keeps the stored user
             if (sUserName.Length == 0) return mdb.Execute("update Users set dtUpdate = @dtUpdate where iItemId = @iItemId and iUserId = @iUserId", aParams) > 0 ? iUserId : 0;
             int iRows = mdb.Execute("update Users set sFullName = @sFullName, sUserName = @sUserName, sUserPwd = @sUserPwd, iPermission = @iPermission, bActive = @bActive, sEMailAdd = @sEMailAdd, iBranchItemId = @iBranchItemId, sTel1 = @sTel1, bMidaliaNewsLetter = @bMidaliaNewsLetter, dtUpdate = @dtUpdate where iItemId = @iItemId and iUserId = @iUserId", aParams);
             if (iRows == 0)

@@ -615,18 +615,18 @@ namespace MidaLia {
 
 			var fUser = new CUsersLine();
 			fUser.iUserId = _Settings.iCurrUserId;
-			// the stored user, so that saving the new password keeps its name, permission and other fields
-			var xUser = new CDBInterface(_mdb).Users(_Token.iRealParentItemId, fUser.iUserId);
-			fUser.sFullName = xUser.sFullName;
-			fUser.sUserName = xUser.sUserName;
-			fUser.sUserPwd = xUser.sUserPwd;
-			fUser.ePermission = (RalteRia.Data.Types.eUserPermission_t) xUser.iPermission;
-			fUser.bActive = xUser.bActive;
-			fUser.sEMaillAdd = xUser.sEMailAdd;
-			fUser.iBranchItemId = xUser.iBranchItemId;
-			fUser.sTel1 = xUser.sTel1;
-			fUser.bMidaliaNewsLetter = xUser.bMidaliaNewsLetter;
 			if (_Settings.eAppMode == AppMode.OnLine) {
+				// the stored user, so that the server keeps its name, permission and other fields
+				var xUser = new CDBInterface(_mdb).Users(_Token.iRealParentItemId, fUser.iUserId);
+				fUser.sFullName = xUser.sFullName;
+				fUser.sUserName = xUser.sUserName;
+				fUser.sUserPwd = xUser.sUserPwd;
+				fUser.ePermission = (RalteRia.Data.Types.eUserPermission_t) xUser.iPermission;
+				fUser.bActive = xUser.bActive;
+				fUser.sEMaillAdd = xUser.sEMailAdd;
+				fUser.iBranchItemId = xUser.iBranchItemId;
+				fUser.sTel1 = xUser.sTel1;
+				fUser.bMidaliaNewsLetter = xUser.bMidaliaNewsLetter;
 				var ws = new CWebService(_Settings.Token);
 				ws.InsUpdItemParam(_Settings.Token.iRealParentItemId, "UsrPwd" + _Settings.iCurrUserId.ToString(), sPwdNew);
 				ws.InsUpdUsers(

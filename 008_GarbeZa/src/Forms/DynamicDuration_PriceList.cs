@@ -270,7 +270,7 @@ namespace GarbeZa.Forms
                         if (em != null)
                         {
                             GalvaRix.CByHourPriceListNode PriceListNode = new GalvaRix.CByHourPriceListNode();
-                            PriceListNode.iItemId = _Token.iItemId;
+                            PriceListNode.iItemId = _iItemId;
                             PriceListNode.bActive = true;
 
                             em = webBrowser1.Document.GetElementById("tbcPrice;" + iPriceRow.ToString());
@@ -363,7 +363,7 @@ namespace GarbeZa.Forms
                         PriceList.lst = PriceList.lst.OrderBy(t => t.iMinutesInPrice).ToList();
 
                         GalvaRix.CtblTextLine tNew = new GalvaRix.CtblTextLine(_DBInterface);
-                        tNew.iItemId = _Token.iItemId;
+                        tNew.iItemId = _iItemId;
                         tNew.etblTextRefType = EldeTro.etblTextRefType_t.ExtraByHourPriceList;
                         tNew.iRefId = _iExtraId;
                         tNew.sText = PriceList.ToString();
@@ -426,7 +426,7 @@ namespace GarbeZa.Forms
                         PossibleDurations.lst = PossibleDurations.lst.OrderBy(t => t).ToList();
 
                         GalvaRix.CtblTextLine tNew = new GalvaRix.CtblTextLine(_DBInterface);
-                        tNew.iItemId = _Token.iItemId;
+                        tNew.iItemId = _iItemId;
                         tNew.etblTextRefType = EldeTro.etblTextRefType_t.DynamicActvPossibleDurations;
                         tNew.iRefId = _iExtraId;
                         tNew.sText = PossibleDurations.ToString();

@@ -208,7 +208,7 @@ namespace GarbeZa.Forms
 							}
 							ArrayList Prices = null;
 							decimal preTrPrice = 0;
-							if ((DeltaDays < aResNightPriceList.lst.Count) && (this._RoomingList.eTariffType == EldeTro.eTariffType_t.Reg))
+							if ((DeltaDays > aResNightPriceList.lst.Count) && (this._RoomingList.eTariffType == EldeTro.eTariffType_t.Reg))
 							{
 								Prices = new ArrayList();
 								string FeaturesList = "";

@@ -147,7 +147,7 @@ namespace GarbeZa.Forms
 						{
 							int j = 0;
 							DateTime dtNight = dtStart;
-							while (dtNight < dtEnd)
+							while ((dtNight < dtEnd) && (j < aResNightPriceList.lst.Count))
 							{
 								oPrice = aResNightPriceList.lst[j];
 								oPrice.cPrice = cUnitPrice;
@@ -159,7 +159,7 @@ namespace GarbeZa.Forms
 						{
 							int j = 0;
 							DateTime dtNight = dtStart;
-							while (dtNight < dtEnd)
+							while ((dtNight < dtEnd) && (j < aResNightPriceList.lst.Count))
 							{
 								oPrice = aResNightPriceList.lst[j];
 								// Per person per day. The unit price is multiplied by adults plus

@@ -210,14 +210,14 @@ namespace GarbeZa.Forms
                             lc_node.bActive = true;
 
                             _el = webBrowser1.Document.GetElementById("tbcPrice;" + i.ToString());
-                            // If the text can't be parsed, the field keeps its default and the row
-                            // is still added.
+                            // An empty box keeps the default 0. Other text that can't be parsed stops
+                            // the save before anything is written, and the error is shown.
                             try
                             {
                                 lc_node.cPrice = Convert.ToDecimal(_el.GetAttribute("value"));
                             }
                             catch
-                            { }
+                            { if (_el.GetAttribute("value").Length > 0) { webBrowser1.Document.GetElementById("lblRemark").InnerHtml = _mdb.Msg(45, _Token.eLang); return; } }
 
                             // Any single changed field causes the whole list to be rewritten,
                             // including rows that did not change.
@@ -243,7 +243,7 @@ namespace GarbeZa.Forms
                                 lc_node.cPriceEachInterval = Convert.ToDecimal(_el.GetAttribute("value"));
                             }
                             catch
-                            { }
+                            { if (_el.GetAttribute("value").Length > 0) { webBrowser1.Document.GetElementById("lblRemark").InnerHtml = _mdb.Msg(45, _Token.eLang); return; } }
                             string _s = _el.GetAttribute("PrevValue");
 
                             if (_el.GetAttribute("value") != _s)

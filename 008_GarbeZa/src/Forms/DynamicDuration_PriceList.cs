@@ -274,13 +274,14 @@ namespace GarbeZa.Forms
                             PriceListNode.bActive = true;
 
                             em = webBrowser1.Document.GetElementById("tbcPrice;" + iPriceRow.ToString());
-                            // A field that does not parse, including an empty one, leaves the
-                            // node's default value. It does not abort the save.
+                            // An empty field leaves the node's default value. A price that does
+                            // not parse stops the save before anything is written, and the error
+                            // is shown.
                             try
                             {
                                 PriceListNode.cPrice = Convert.ToDecimal(em.GetAttribute("value"));
                             }
-                            catch { }
+                            catch { if (em.GetAttribute("value").Length > 0) { webBrowser1.Document.GetElementById("lblRemark").InnerHtml = _mdb.Msg(45, _Token.eLang); return; } }
                             if (em.GetAttribute("value") != em.GetAttribute("PrevValue"))
                             {
                                 bModified = true;
@@ -291,7 +292,7 @@ namespace GarbeZa.Forms
                             {
                                 PriceListNode.cWeekendPrice = Convert.ToDecimal(em.GetAttribute("value"));
                             }
-                            catch { }
+                            catch { if (em.GetAttribute("value").Length > 0) { webBrowser1.Document.GetElementById("lblRemark").InnerHtml = _mdb.Msg(45, _Token.eLang); return; } }
                             if (em.GetAttribute("value") != em.GetAttribute("PrevValue"))
                             {
                                 bModified = true;
@@ -313,7 +314,7 @@ namespace GarbeZa.Forms
                             {
                                 PriceListNode.cPriceEachInterval = Convert.ToDecimal(em.GetAttribute("value"));
                             }
-                            catch { }
+                            catch { if (em.GetAttribute("value").Length > 0) { webBrowser1.Document.GetElementById("lblRemark").InnerHtml = _mdb.Msg(45, _Token.eLang); return; } }
                             string s0 = em.GetAttribute("PrevValue");
                             if (em.GetAttribute("value") != s0)
                             {
@@ -325,7 +326,7 @@ namespace GarbeZa.Forms
                             {
                                 PriceListNode.cWeekendPriceEachInterval = Convert.ToDecimal(em.GetAttribute("value"));
                             }
-                            catch { }
+                            catch { if (em.GetAttribute("value").Length > 0) { webBrowser1.Document.GetElementById("lblRemark").InnerHtml = _mdb.Msg(45, _Token.eLang); return; } }
                             s0 = em.GetAttribute("PrevValue");
                             if (em.GetAttribute("value") != s0)
                             {

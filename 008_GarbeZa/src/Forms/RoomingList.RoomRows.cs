@@ -48,17 +48,17 @@ namespace GarbeZa.Forms
                 try { iInfants_Prev = System.Convert.ToInt16(webBrowser1.Document.GetElementById("ddlInfants;" + iBulk.ToString() + ";" + iLineIndex.ToString()).GetAttribute("PrevValue")); }
                 catch { iInfants_Prev = 0; }
 
-                eBoardBase_t eBoardBase;
-                // If reading either board base fails, the previous board falls back to the list
-                // default. It stays at that default only if the first read failed; otherwise it
-                // takes the current board.
+                eBoardBase_t eBoardBase = _RoomingList.eBoardBase;
+                // A board that can't be read falls back to the list default. When the current
+                // board reads but its PrevValue does not (a new row), only the previous board
+                // stays at the default.
                 eBoardBase_t eBoardBase_Prev = _RoomingList.eBoardBase;
                 try
                 {
                     eBoardBase = (eBoardBase_t)System.Convert.ToInt32(webBrowser1.Document.GetElementById("ddliBoardBase;" + iBulk.ToString() + ";" + iLineIndex.ToString()).GetAttribute("value"));
                     eBoardBase_Prev = (eBoardBase_t)System.Convert.ToInt32(webBrowser1.Document.GetElementById("ddliBoardBase;" + iBulk.ToString() + ";" + iLineIndex.ToString()).GetAttribute("PrevValue"));
                 }
-                catch { eBoardBase = _RoomingList.eBoardBase; }
+                catch { }
                 {
                     // The price fields exist only when the row was built with prices shown. This
                     // guard keeps the lookups below from hitting elements that are not there.

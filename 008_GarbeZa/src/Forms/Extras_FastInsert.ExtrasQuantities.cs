@@ -418,9 +418,11 @@ namespace GarbeZa.Forms
 											}
 										}
 										
-										// Meal is given iNights - 1 here, which removes the extra
-										// night added above for non-Meal types only.
-										sMealsTiming = CMisc.lstMealsTiming_ToString(false, eExtraType, EldeTro.dt.Now(), Convert.ToInt16(eExtraType == RalteRia.Data.Types.eExtraType_t.Dinner ? iNights - 1 : iNights), lstMealsTiming_temp);
+										// lstMealsTiming_ToString writes one triple more than the
+										// count it is given, so every type is given iNights - 1:
+										// one triple per night counted above, as the other debit
+										// types write.
+										sMealsTiming = CMisc.lstMealsTiming_ToString(false, eExtraType, EldeTro.dt.Now(), Convert.ToInt16(iNights - 1), lstMealsTiming_temp);
 										RoomPrice = iCalcQty * AdultsPrice + iCalcQty_Child * ChildsPrice;
 										if (bContinue)
 										{

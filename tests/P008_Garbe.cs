@@ -223,6 +223,21 @@ namespace Enterprise.Tests
             }
             finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
         }
+
+        [Fact]
+        public void InvoicesReport_ShowsTheCancelledInvoiceAsCancelled()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "P008_InvRpt_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            var Token = new CInfoToken { sDataDir = sDir, iItemId = 1, sQueriesDir = Shared.RepoDir("Queries") };
+            var mdb = Shared.LocalDb(Token);
+            try
+            {
+                Assert.True(mdb.ExecuteSQL("insert into InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceId, iInvoiceType, dtValue, bStatus) values (1, 1, 101, 1, '2026-02-10', 1), (1, 2, 102, 1, '2026-02-11', 0)"));
+                string sXml = CData.xmlInvoiceRpt(Token, mdb, false, 1, 1, 0, "Invoices", "Invoices", -1, new DateTime(2026, 2, 1), new DateTime(2026, 2, 28), false, 0, 0, 0, eInvoiceStatus_t.issued, 0, "", 0, null);
+                Assert.Equal(new[] { "0", "1" }, XElement.Parse(sXml).Elements("Table").Select(e => (string)e.Element("iStatus")));
+            }
+            finally { mdb.Dispose(); try { Directory.Delete(sDir, true); } catch { } }
+        }
     }
     /// <summary>The calendar boards' in-memory reservation lines (CItemCal's free rooms, the rooms board's lines).</summary>
     public class P008_GarbeCalendarList

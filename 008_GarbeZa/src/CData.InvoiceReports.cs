@@ -2063,7 +2063,7 @@ namespace GarbeZa
                         DataSet dsT;
                         dsT = _mdb.ds(sSQL);
 
-                        sSQL = s[1];
+                        sSQL = s[2];
 
                         if (iFilterBy_1CheckOrCCNumber == 1)
                         {
@@ -2075,7 +2075,7 @@ namespace GarbeZa
 
                         for (int i = 0; i < dsT.Tables[0].Rows.Count; i++)
                         {
-                            // The status from query section 1 overrides the main row by position.
+                            // The status from query section 2 overrides the main row by position.
                             // Both result sets must have the same row order and at least as many
                             // rows in dsAddedInv, or the index throws. A status of "0" leaves the
                             // main row's status as it is.

@@ -66,5 +66,19 @@ namespace Enterprise.Tests
 
             Assert.Equal(eOverBooking_t.CloseAvailability, Vacancy.lstSubItems[0].eOverBooking);
         }
+
+        [Fact]
+        public void OffLineOrderTotal_UnderADecimalCommaCulture_KeepsTheFractions()
+        {
+            _Token.eAppMode = AppMode.OffLine;
+            Assert.True(_mdb.SetParam(_Token.iInvoiceItemId, "cVat", "17"));
+            Assert.True(_mdb.ExecuteSQL("insert into Orders (iItemId, iOrderId, iLineType, cPrice) values (1, 8, 0, 0)"));
+            Assert.True(_mdb.ExecuteSQL("insert into Reservations (iItemId, iLineId, iOrderId, iLineType, iLineStatus, cPrice) values (1, 1, 8, 0, 1, 100.5)"));
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { Assert.True(new CData { Token = _Token, Db = _mdb }.UpdateOrderTotal(1, 8, eOrderLineType_t.Reservation)); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Equal(100.5m, Convert.ToDecimal(_mdb.ExecuteScaler("select cPrice from Orders where iItemId = 1 and iOrderId = 8")));
+        }
     }
 }

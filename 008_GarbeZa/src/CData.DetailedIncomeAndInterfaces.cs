@@ -405,9 +405,9 @@ namespace GarbeZa
                 decimal cTotal = cTotalRes + cTotalAdds;
                 decimal cVatTotal = cTotal * cVat / Convert.ToDecimal(100.0);
 
-                // The decimals are formatted with the current culture inside the SQL text. Under a
-                // comma-decimal culture this statement would carry commas.
-                sSql = $"update orders set cPrice = {cTotal}, cVat={cVatTotal}, dtRepl = '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}' where iItemId = {ItemId} and iOrderId = {OrderId} and iLineType = {(int)eOrderLineType_t.Reservation}";
+                // The decimals are written with the invariant culture, so the SQL text carries a
+                // point under a comma-decimal culture too.
+                sSql = $"update orders set cPrice = {cTotal.ToString(System.Globalization.CultureInfo.InvariantCulture)}, cVat={cVatTotal.ToString(System.Globalization.CultureInfo.InvariantCulture)}, dtRepl = '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}' where iItemId = {ItemId} and iOrderId = {OrderId} and iLineType = {(int)eOrderLineType_t.Reservation}";
                 return Db.ExecuteSQL(sSql);
             }
             else

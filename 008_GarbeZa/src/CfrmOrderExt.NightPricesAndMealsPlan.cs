@@ -144,10 +144,9 @@ namespace GarbeZa
                         if (_Params.eTariffType == EldeTro.eTariffType_t.Daily)
                         {
                             int i = 0;
-                            // The nights are walked by date rather than by list index. This
-                            // assumes the stored list holds at least one entry per night between
-                            // start and end, because a shorter list would run past its end.
-                            for (DateTime d = dDateStart; d < dDateEnd; d = d.AddDays(1))
+                            // The nights are walked by date, up to the end of the stored list. A
+                            // stay lengthened since then gets its missing nights appended below.
+                            for (DateTime d = dDateStart; d < dDateEnd && i < Nights.lst.Count; d = d.AddDays(1))
                             {
                                 EldeTro.CResNightPrice p = Nights.lst[i];
                                 p.cPrice = cUnitPrice;
@@ -157,7 +156,7 @@ namespace GarbeZa
                         else if (_Params.eTariffType == EldeTro.eTariffType_t.PersonPerNight)
                         {
                             int i = 0;
-                            for (DateTime d = dDateStart; d < dDateEnd; d = d.AddDays(1))
+                            for (DateTime d = dDateStart; d < dDateEnd && i < Nights.lst.Count; d = d.AddDays(1))
                             {
                                 EldeTro.CResNightPrice p = Nights.lst[i];
                                 // Per-person tariff: each night costs the unit price times adults

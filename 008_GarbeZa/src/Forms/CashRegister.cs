@@ -1665,7 +1665,7 @@ namespace GarbeZa.Forms
                                                     if (_lstExtras.GetExtraBy_iExtraId(invLine.iItemInternalKey).bTuristNoVat)
                                                         invLine.cVat = 0;
                                                     else if (inv.bPriceWithNoVat)
-                                                        inv.cVat = invLine.cPrice * (invLine.cVat / 100);
+                                                        inv.cVat += invLine.cPrice * (invLine.cVat / 100);
                                                     else
                                                         inv.cVat += invLine.cPrice - invLine.cPrice / (1 + invLine.cVat / 100);
                                                 }

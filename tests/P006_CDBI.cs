@@ -2,6 +2,8 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
 using EldeTro;
 using EZdb;
 using EZMisc;
@@ -138,6 +140,33 @@ namespace Enterprise.Tests
 
             DataSet ds = new GalvaRix.Reports.CRptCoupons(_dbi, 1, eLang_t.Esh).dsGet(1, _dt0, _dt0);
             Assert.Equal(701, Convert.ToInt32(Assert.Single(ds.Tables[0].Rows.Cast<DataRow>())["iCouponInvoiceId"]));
+        }
+
+        /// <summary>The room board of an off-line station in a room block: it picks room 102 of type 1 and answers the rest with defaults.</summary>
+        class BlockRoomUser : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public BlockRoomUser() : base(typeof(GalvaRix.RoomsBoard.IBlockRoom)) { }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                IMethodCallMessage Call = (IMethodCallMessage)msg;
+                Type t = ((MethodInfo)Call.MethodBase).ReturnType;
+                object o = Call.MethodName == "SelectRoom" ? Tuple.Create(true, 1, (short)102) : Call.MethodName == "get_AppMode" ? (object)AppMode.OffLine
+                    : t.IsValueType && t != typeof(void) ? Activator.CreateInstance(t) : null;
+                return new ReturnMessage(o, null, 0, Call.LogicalCallContext, Call);
+            }
+        }
+
+        [Fact]
+        public void BlockRoom_OffLine_PutsAStayInProgressWithoutARoomInTheFreeRoom()
+        {
+            // Line 2 of order 10 began yesterday without a room; room 102 was free on its past day.
+            Ins("Reservations", "iItemId", (short)1, "iLineId", 2, "iOrderId", 10, "iLineType", (short)0, "iResLineId", (short)2, "iSubItemId", 1, "iRoomId", (short)0,
+                "dtStart", _dt0.AddDays(-1), "dtEnd", _dt0.AddDays(1), "iAdults", (short)2, "iStatus", (short)1, "iLineStatus", (short)1);
+            GalvaRix.RoomsBoard.BlockRoom Block = new GalvaRix.RoomsBoard.BlockRoom { Data = _dbi, ItemId = 1, OrderId = 10, ReservationsLineId = 2, ResLineId = 2,
+                Permission = eUserPermission_t.Admin, User = (GalvaRix.RoomsBoard.IBlockRoom)new BlockRoomUser().GetTransparentProxy() };
+            Assert.True(Block.Click());
+            Assert.Equal("102", _mdb.ExecuteScaler("select iRoomId from Reservations where iItemId = 1 and iLineId = 2"));
         }
 
         [Fact]

@@ -234,10 +234,10 @@ namespace GalvaRix.RoomsBoard
                                 if (bStartIsSysToday)
                                 {
                                     // The selected room is empty occupancy so replaces it instead of splitting
-                                    bxReservations LL = this.Data.ResLine(this.ItemId, iNewLineId);
+                                    bxReservations LL = this.Data.ResLine(this.ItemId, iNewLineId2);
 
                                     this.ResLineId = LL.iResLineId;
-                                    iNewLineId = this.Data.MoveRoom_OffLine(this.ItemId, iNewLineId, OrderId, PrevSubItemId, ResLineId, dtSystemTodayOnly, iNewSubItemId, Convert.ToInt16(iNewRoomId), dtSystemTodayOnly, iCurrentNumber, (this.User.License & Convert.ToInt32(eLicenseType_t.IS_ERP_LITE)) > 0);
+                                    iNewLineId = this.Data.MoveRoom_OffLine(this.ItemId, iNewLineId2, OrderId, PrevSubItemId, ResLineId, dtSystemTodayOnly, iNewSubItemId, Convert.ToInt16(iNewRoomId), dtSystemTodayOnly, iCurrentNumber, (this.User.License & Convert.ToInt32(eLicenseType_t.IS_ERP_LITE)) > 0);
                                     this.Data.SchedAutoRoomCleanings_OffLine(this.ItemId, iNewLineId);
                                 }
                                 else

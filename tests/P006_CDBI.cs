@@ -142,6 +142,21 @@ namespace Enterprise.Tests
             Assert.Equal(701, Convert.ToInt32(Assert.Single(ds.Tables[0].Rows.Cast<DataRow>())["iCouponInvoiceId"]));
         }
 
+        [Fact]
+        public void CouponsReport_OfAHotelWithTwoSons_ListsItsCashRegisterCouponOnce()
+        {
+            // Hotels 2 and 3 are sons of hotel 1, whose cash register sold coupon 1 on invoice 701.
+            Assert.True(_mdb.ExecuteSQL("update Items set iInvoiceItemId = 1 where iItemId = 1"));
+            foreach (short iSon in new short[] { 2, 3 })
+                Ins("Items", "iItemId", iSon, "iParentItemId", (short)1, "iChainStatus", 0, "sName", "Son", "iItemType", (short)0, "iInvoiceItemId", (short)1);
+            Ins("CouponTypes", "iItemId", (short)1, "iCouponId", 1, "sDesc", "Gift", "iCouponCompanyId", 5);
+            Ins("InvoiceHeader", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iInvoiceId", 701, "iInvoiceType", (int)eInvoiceType_t.Invoice, "dtCreated", _dt0, "iResItemId", (short)1);
+            Ins("InvoiceLines", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iLineId", 1, "iCouponItemId", 1, "iCouponId", 1, "iQty", 1, "cAmount", 50m);
+
+            DataSet ds = new GalvaRix.Reports.CRptCoupons(_dbi, 1, eLang_t.Esh).dsGet(1, _dt0, _dt0);
+            Assert.Equal(701, Convert.ToInt32(Assert.Single(ds.Tables[0].Rows.Cast<DataRow>())["iCouponInvoiceId"]));
+        }
+
         /// <summary>The room board of an off-line station in a room block: it picks room 102 of type 1 and answers the rest with defaults.</summary>
         class BlockRoomUser : System.Runtime.Remoting.Proxies.RealProxy
         {

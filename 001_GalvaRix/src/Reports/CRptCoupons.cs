@@ -29,6 +29,8 @@ namespace GalvaRix.Reports
         private bool _bWith_Decoding_InvoiceId;
         private Dictionary<Int32, Tuple<short, Int32>> __dicIH;
         private Dictionary<short, bxItemx> __Items;
+        // Set once a run's table holds the report item's cash-register rows.
+        private bool _bCashRegistrAdded;
 
         #endregion Variables
 
@@ -129,6 +131,7 @@ namespace GalvaRix.Reports
         public DataSet _dsGet(short iItemId, DateTime dtStart, DateTime dtEnd)
         {
             DataSet ds = null;
+            _bCashRegistrAdded = false;
             if (_Items[iItemId].Sons != null && _Items[iItemId].Sons.Count > 0)
             {
                 // A son with no rows still yields a table, and the first son's table becomes the
@@ -197,14 +200,14 @@ namespace GalvaRix.Reports
             Handle_InvoiceId_for_ChainCoupons(ref ds);
 
             // Cash-register rows use the report's own item (_iItemId), not the son passed in. With
-            // sons, these rows are added once per son.
+            // sons, only the first son's pass adds them.
             DataSet dsCR = _DBInterface.dsRptCoupons_CashRegistr(_iItemId, _Items[_iItemId].iInvoiceItemId, dtStart, dtEnd);
             // Coupon fields are filled in before the company name is looked up, because the name
             // step reads iCouponCompanyId and iCouponItemId from the row.
             Upd_Coupon_Fields(ref dsCR, dtStart);
             UpdsCouponCompanyName(ref dsCR);
             
-            for (int ri = 0; ri < dsCR.Tables[0].Rows.Count; ri++)
+            for (int ri = 0; ri < dsCR.Tables[0].Rows.Count && !_bCashRegistrAdded; ri++)
             {
                 dr = ds.Tables[0].NewRow();
                 ds.Tables[0].Rows.Add(dr);
@@ -213,6 +216,7 @@ namespace GalvaRix.Reports
                     dr[ci] = dsCR.Tables[0].Rows[ri][ci];
                 }
             }
+            _bCashRegistrAdded = true;
             // The header cache is loaded again for this pass's key range, which a later son may
             // have widened.
             __dicIH = null;

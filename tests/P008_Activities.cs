@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using EldeTro;
 using EZdb;
 using EZMisc;
@@ -167,6 +168,22 @@ namespace Enterprise.Tests
             var W = Board.Therapists(0, d.AddHours(10.5), d.AddHours(12), -1, -1);
             Assert.Equal("Noa", W[0].Name);
             Assert.False(W[0].Enabled);
+        }
+
+        [Fact]
+        public void WorkersBoard_BookingAsManyAsFitInARow_TakesTheTherapistsActivityType()
+        {
+            DateTime d = new DateTime(2026, 6, 1);
+            Ins("ActivitiesTypes", "iItemId", (short)1, "iActivityId", 3, "sDesc", "Massage", "iQty", 2, "iType", 7, "bActive", true, "iSort", 0, "iDeptId", 0);
+            Ins("ActivitiesJoinExtras", "iItemId", (short)1, "iActivityItemId", (short)1, "iActivityId", 3, "iExtraItemId", (short)1, "iExtraId", 7, "bStatus", true);
+            Ins("ServiceWorkers", "iItemId", (short)1, "iWorkerId", 1, "sName", "Noa", "iWorkerType", 1, "bActive", true, "iGender", 2);
+            Shared.SignIn(_Token, _mdb);
+            var Board = new GalvaRix.Timing.DailySpaBoardWorkers(new CDBInterface(_mdb, (CWebService)null, _Token.Cache), (short)_Token.eLang, 1, 0, d, 1, 0, 0, 7, 0, 0, "", 60, d, d.AddDays(1), 0, null, default(eActvBoardDisplay_t));
+            short Row = (short)Enumerable.Range(0, Board.Board.GetLength(0)).First(r => Board.Board[r, 0].Time == d.AddHours(10));
+
+            // Bulk 0 (as many as fit) at Noa's 10:00 cell books her a massage; her worker id 1 is no activity type.
+            Assert.True(Board.AddMulti(Row, 0, 0, 0, 60, 1, "Guest", "", 0, "", 0L));
+            Assert.Equal(3, Board.Board[Row, 0].Activity.ActivityId);
         }
     }
 }

@@ -626,8 +626,9 @@ namespace GalvaRix.Timing
             {
                 List<short> Qtys = Quantities(Row, Col, Cell.Time.AddMinutes(Duration));
                 Bulk = Qtys.Count > 0 ? Qtys[Qtys.Count - 1] : 0;
-                // Caps Bulk by the Qty found in ActivityTypes under the cell's BoardId.
-                var qtyAt = ActivityTypes.Types[Cell.BoardId].Qty;
+                // Caps Bulk by the Qty of the activity type the therapist's booking takes in this
+                // slot; the cell's BoardId is a worker id here, not a type.
+                var qtyAt = ActivityTypes.Types[WorkerActivity(Therapist, Cell.Time, Cell.Time.AddMinutes(Duration))].Qty;
 
                 if (qtyAt < Bulk)
                 {

@@ -559,9 +559,9 @@ namespace GarbeZa.Forms
             {
                 List<short> Qs = Quantities(Row, Col, Cell.Time.AddMinutes(Duration));
                 Bulk = Qs.Count == 0 ? 0 : Qs[Qs.Count - 1];
-                // Cell.BoardId, a worker id, is used as the ActivityTypes key here, so this lookup
-                // throws when no type has that id.
-                short ActivityTypeQty = ActivityTypes[(short)Cell.BoardId].Qty;
+                // Capped by the Qty of the activity type the therapist's booking takes in this slot;
+                // Cell.BoardId is a worker id, not a type.
+                short ActivityTypeQty = ActivityTypes[WorkerActivity(Therapist, Cell.Time, Cell.Time.AddMinutes(Duration))].Qty;
                 if (ActivityTypeQty < Bulk)
                 {
                     Bulk = ActivityTypeQty;

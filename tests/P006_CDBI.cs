@@ -204,6 +204,23 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void SwitchAttendant_ToAWorkerFreeOnlyOutsideHisHours_MovesTheActivityAndSaysOk()
+        {
+            // Noa (1) works 9-17 and gives a massage at 10; Avi (2), who can give it, works 13-17.
+            _dbi.SetParam(1, "bUseWorkersScheduler", "True");
+            foreach (short iWorker in new short[] { 1, 2 })
+            {
+                Ins("ServiceWorkers", "iItemId", (short)1, "iWorkerId", iWorker, "sName", iWorker == 1 ? "Noa" : "Avi", "iWorkerType", 1, "bActive", true, "iTreats", 1);
+                Ins("WorkersScheduler", "iItemId", (short)1, "iLineId", (int)iWorker, "iWorkerId", iWorker, "dtStart", _dt0.AddHours(iWorker == 1 ? 9 : 13), "dtEnd", _dt0.AddHours(17), "bActive", true);
+            }
+            Ins("Activities", "iItemId", (short)1, "iAddsLineId", 20, "iIndex", (short)0, "iActivityItemId", (short)1, "iActivityId", (short)3, "iWorkerId", (short)1,
+                "dtStart", _dt0.AddHours(10), "dtEnd", _dt0.AddHours(11), "iQty", (short)1, "iTreatId", 1, "iStatus", (short)1);
+
+            Assert.Equal(eVacancyEngine_RetVal_t.OK, new CSwitchAttendant(_dbi).Switch(1, 1, 2, _dt0));
+            Assert.Equal("2", _mdb.ExecuteScaler("select iWorkerId from Activities where iItemId = 1 and iAddsLineId = 20"));
+        }
+
+        [Fact]
         public void VacancyEngine_FindsTheFreeRoom()
         {
             CSubItemVacancy v = new CRoomsVacancyEngine(_dbi).Get(1, 1, _dt0.AddDays(1), _dt0.AddDays(2), 0);

@@ -62,9 +62,10 @@ namespace GalvaRix.VacancyEngine
                     // workers scheduler, so worker 2 may take activities outside scheduled hours.
                     if (!bIsIgnoreWorkers)
                     {
-                        // The earlier Worker_Is_Busy stays in iRes even if this second check
-                        // succeeds.
+                        // This check decides the result, so the first check's WORKER_NOT_FREE
+                        // is cleared.
                         bRes = true;
+                        iRes = eVacancyEngine_RetVal_t.OK;
                         foreach (bxActivities Obj in lstActvties)
                         {
                             if (bRes)

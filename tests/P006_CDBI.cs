@@ -220,6 +220,36 @@ namespace Enterprise.Tests
             Assert.Equal("2", _mdb.ExecuteScaler("select iWorkerId from Activities where iItemId = 1 and iAddsLineId = 20"));
         }
 
+        /// <summary>The on-line search of hotel 1: its room type 1 is free on any single night, never on two in a row.</summary>
+        class NoTwoNightsDbi : CDBInterface
+        {
+            public NoTwoNightsDbi(CMdb mdb) : base(mdb) { }
+
+            public override DataSet ResEngine(short iItemId, short iItemBranchId, string sAction, DateTime dtStart, short iNights, short iCurrency)
+            {
+                DataSet ds = new DataSet();
+                DataTable t = ds.Tables.Add();
+                foreach (string c in "iItemId iSubItemId iPriceSubItemId iQty iDisplayMaxPersons iMaxAdults iMaxChilds iMaxInfants iMaxPersons bDorm bMngByBed iAdultsIncInPrice iFacility_Flag iFacility_Flag_100 sName sName_1 sPic sPicList".Split(' '))
+                    t.Columns.Add(c);
+                t.Rows.Add(1, 1, 1, 2, 3, 2, 1, 0, 3, false, false, 2, 0, 0, "Double");
+                return ds;
+            }
+
+            public override RalteRia.Data.Response.wsSearchHorels_Response AgencyChannels_SearchHotels(RalteRia.Data.Request.wsSearchHorels_Request Request)
+            {
+                var Room = new RalteRia.Data.Response.wsSearchHotelRoom { iRoomTypeCode = 1, iAvailable = 1, eBoardBase = RalteRia.Data.Types.eBoardBase_t.BB };
+                return new RalteRia.Data.Response.wsSearchHorels_Response { aHotels = new[] { new RalteRia.Data.Response.wsSearchHotel { Rooms = Request.iNights > 1 ? new RalteRia.Data.Response.wsSearchHotelRoom[0] : new[] { Room } } } };
+            }
+        }
+
+        [Fact]
+        public void RoomsEngine_NoRoomForTheStayButForEachNight_SaysThereIsNoSequenceOfNights()
+        {
+            var Request = new GalvaRix.Engine.CEngine_RoomsSearch_Request { iItemId = 1, iLang = 1, dtStart = _dt0, dtCheckOut = _dt0.AddDays(2),
+                lstUsrRequestRooms = new System.Collections.Generic.List<GalvaRix.Engine.CEngine_RoomSearch> { new GalvaRix.Engine.CEngine_RoomSearch { iAdults = 2 } } };
+            Assert.Equal("There is no sequence of nights in same room", new GalvaRix.Engine.CEngine(new NoTwoNightsDbi(_mdb)).GetRooms(Request).sErr);
+        }
+
         [Fact]
         public void VacancyEngine_FindsTheFreeRoom()
         {

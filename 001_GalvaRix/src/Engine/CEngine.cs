@@ -94,21 +94,22 @@ namespace GalvaRix.Engine
 
                     // The order matters. Too few rooms is checked first; then, if the total guests
                     // fit the overall capacity, the guests only need a different split. The
-                    // night-sequence checks run only when no room is free at all.
+                    // night-sequence checks run only when no room is free at all, and may then
+                    // name a closer cause than too few rooms.
                     if (iRoomsAvailable < Request.lstUsrRequestRooms.Count)
                         eSearchHotelsResult = eSearchHotelsResult_t.NotEnoughRooms;
                     else if (eSearchHotelsResult != eSearchHotelsResult_t.OK && iAdultsTotal + iChildsTotal <= iPersonsAvailable)
                         eSearchHotelsResult = eSearchHotelsResult_t.TryDifferentCombination;
-                    else if (iRoomsAvailable == 0)
+                    if (iRoomsAvailable == 0)
                     {
                         int _Nights = (Request.dtCheckOut - Request.dtStart).Days;
                         // With a single night, the first and last night are the same, so there is
                         // nothing further to diagnose.
                         if (_Nights > 1)
                         {
-                            // Checks the first and last nights separately. If their board bases
-                            // never coincide, the stay mixes boards; if both nights have rooms,
-                            // the problem is that no single room covers the whole stay.
+                            // Checks the first and last nights separately. When both nights have
+                            // rooms: if their board bases never coincide, the stay mixes boards;
+                            // else no single room covers the whole stay.
                             myResponseOneRoom = SearchHotels(Request.iItemId, Request.iAgentId, Request.dtStart, 1, Request.iCurrency, 1, 0, 0);
                             ST_Check_how_many_Rooms_Available_Response myFirstDayVacancy = Check_how_many_Rooms_Available(myResponseOneRoom);
 
@@ -116,7 +117,7 @@ namespace GalvaRix.Engine
 
                             ST_Check_how_many_Rooms_Available_Response myLastNightVacancy = Check_how_many_Rooms_Available(myResponseLastNightOkOneRoom);
 
-                            if (!IsOverLap(myFirstDayVacancy.Available_Boards, myLastNightVacancy.Available_Boards))
+                            if ((myFirstDayVacancy.iRoomsAvailable > 0) && (myLastNightVacancy.iRoomsAvailable > 0) && !IsOverLap(myFirstDayVacancy.Available_Boards, myLastNightVacancy.Available_Boards))
                                 eSearchHotelsResult = eSearchHotelsResult_t.DifferentBoardBases;
                             else if ((myFirstDayVacancy.iRoomsAvailable > 0) && (myLastNightVacancy.iRoomsAvailable > 0))
                                 eSearchHotelsResult = eSearchHotelsResult_t.NoOneRoomSequence;

@@ -94,6 +94,42 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "Noa 11 Ruth Cohen", "Avi 14 Ruth Cohen" }, Cells.OrderBy(c => (int)c.Element("iHour")).Select(c => c.Element("sWorkerName").Value + " " + c.Element("iHour").Value + " " + c.Element("sClientName").Value));
         }
 
+        /// <summary>The room view's page as DragActivityCell reads it: cell "S" is Ruth Cohen's massage, dragged one cell along its row.</summary>
+        class Dragger : GalvaRix.ActivitiesBoard.IDragActivityCell
+        {
+            public DateTime dt;
+            public eUserPermission_t Permission => eUserPermission_t.Admin;
+            public void showInfo(string Info) { }
+            public string Translate(string Word) => Word;
+            public Tuple<int, int, int> DropPosition => Tuple.Create(100, 130, 960);
+            public int DayWorkingEndHour => 20;
+            public int DayWorkingStartHour => 8;
+            public int ActvIntervalMin => 15;
+            public bool Rtl => false;
+            public Tuple<string, DateTime> Date(string Params, int MultiplierMinusPlus, int CellsMoved) => Tuple.Create("T", dt.AddHours(12));
+            public string CellValue(string Id, string Name) => Name == "iIndex" ? "0" : "1";
+            public bool ViewByRoom => true;
+            public DateTime ActivityStart(string Id) => dt.AddHours(Id == "S" ? 11 : 12);
+            public bool CheckRoomIndex(string SourceId, string TargetId) => true;
+            public DateTime EndOfDay => dt.AddHours(20);
+            public bool ShowYesNo(int Msg) => true;
+            public void ReplicateByLast() { }
+            public void RefreshTheDisplay() { }
+            public eLang_t Lang => eLang_t.Esh;
+            public bool ShowYesNo(string Msg) => true;
+            public void ShowError(int Msg) { }
+            public void Replicate() { }
+            public void OnReplBroughtData() { }
+        }
+
+        [Fact]
+        public void DragActivityCell_OnTheRoomViewMovesABookingAlongItsRow()
+        {
+            var Drag = new GalvaRix.ActivitiesBoard.DragActivityCell { Dragger = new Dragger { dt = _dt }, SourceId = "S", TargetId = "S", Data = new CDBInterface(_mdb) };
+            Drag.Drop();
+            Assert.Equal(_dt.AddHours(12), Convert.ToDateTime(_mdb.ds("select dtStart from Activities where iAddsLineId = 1").Tables[0].Rows[0][0]));
+        }
+
         [Fact]
         public void ActvMatrix_ABookingWithNoFreePlaceTakesNoTakenSlot()
         {

@@ -161,7 +161,7 @@ namespace GalvaRix.ActivitiesBoard
                         bool activityExcClientDemands = false;
                         // prevent dragging between different activities
                         activityExcClientDemands = (iActivityId1 == iActivityId2);
-                        if (iLineId2 == 0)
+                        if (iLineId2 == 0 || bDidWeMoveMultipleCells)
                         {
                             if (!activityExcClientDemands)
                             {

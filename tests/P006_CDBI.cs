@@ -84,6 +84,22 @@ namespace Enterprise.Tests
             Assert.Equal(3, Res.iNights);
         }
 
+        /// <summary>The meal codes as a server keeps them: each meal type with the code joined to it, 0 for one without.</summary>
+        class MealsCodesDbi : CDBInterface
+        {
+            readonly CMdb _mdb;
+            public MealsCodesDbi(CMdb mdb) : base(mdb) { _mdb = mdb; }
+            public override DataSet dsMealsCode(short iItemId) => _mdb.ds("select E.iExtraId, ifnull(J.iRightId, 0) as iMealCode from ItemExtrasPriceList E left join tblJoins J on J.iItemId = E.iItemId and J.iLeftId = E.iExtraId and J.iJoinType = 22 where E.iItemId = 1 order by E.iExtraId");
+        }
+
+        [Fact]
+        public void MealsCodes_TwoMealTypesWithoutACodeGetOneEach()
+        {
+            Ins("ItemExtrasPriceList", "iItemId", (short)1, "iExtraId", 7, "sDesc", "Breakfast", "bActive", true);
+            Ins("ItemExtrasPriceList", "iItemId", (short)1, "iExtraId", 8, "sDesc", "Dinner", "bActive", true);
+            Assert.Equal(5, new CMealsCodes(new MealsCodesDbi(_mdb)).iMealCode(1, 8));
+        }
+
         [Fact]
         public void OccupancyReport_CountsTheBookedNightsOfTheRange()
         {

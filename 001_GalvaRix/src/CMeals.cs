@@ -175,7 +175,6 @@ namespace GalvaRix
                     oLine.iRightId = iFirstCode;
                     oLine.InsUpd();
                     bNewCodesAdded = true;
-                    this._iFillTryCount++;
                 }
                 else
                 {
@@ -187,7 +186,7 @@ namespace GalvaRix
             // Newly inserted codes are only in the database, so the lists are reloaded; the
             // counter caps this at two passes for the object's lifetime and is never reset, so
             // later calls add codes without reloading.
-            if (bNewCodesAdded && this._iFillTryCount < 2)
+            if (bNewCodesAdded && ++this._iFillTryCount < 2)
             {
                 this.Fill(iItemId);
             }

@@ -116,6 +116,31 @@ namespace Enterprise.Tests
             Assert.Equal(300m, Stat.lstDataAsIs.Where(l => l.iOrderId == 10).Sum(l => l.cLina));
         }
 
+        /// <summary>The order extras as a server gives them to the income report: dated on their day, which the local rows leave empty.</summary>
+        class DatedExtrasDbi : CDBInterface
+        {
+            public DatedExtrasDbi(CMdb mdb) : base(mdb) { }
+            public override DataSet dsRptIncome_ResExtras(short iItemId, bool bHeadOffice, cStat2_ReportType_e eReportType, DateTime dtStart, DateTime dtEnd, DateTime dtTimePoint, bool bByPackages, bool bIncludeCancelaed, bool bIgnoreProfitCenters, short iExtraId, int iOrderId)
+            {
+                DataSet ds = base.dsRptIncome_ResExtras(iItemId, bHeadOffice, eReportType, dtStart, dtEnd, dtTimePoint, bByPackages, bIncludeCancelaed, bIgnoreProfitCenters, iExtraId, iOrderId);
+                foreach (DataRow dr in ds.Tables[0].Rows) dr["R_dtStart"] = dr["R_dtEnd"] = dr["dtValue"];
+                return ds;
+            }
+        }
+
+        [Fact]
+        public void IncomeReport_AnExtraOnACouponThatMultipliesByQuantity_CountsQuantityTimesCouponValue()
+        {
+            // Two units of extra 9 on paying coupon 3 (value 50, multiplied by the quantity).
+            Ins("ItemExtrasPriceList", "iItemId", (short)1, "iExtraId", 9, "sDesc", "Spa day", "cPrice", 80m, "bActive", true);
+            Ins("CouponTypes", "iItemId", (short)1, "iCouponId", 3, "sDesc", "Spa", "bActive", true, "bMyCoupon", false, "cCouponValue", 50m, "iCouponCompanyId", 0, "iFlag", 1, "iCouponType", (short)0);
+            Ins("Adds", "iItemId", (short)1, "iLineId", 30, "iOrderId", 10, "iLineType", (short)0, "iExtraId", 9, "iQty", 2, "cAdds", 0m, "iLineStatus", (short)1, "iStatus", (short)1,
+                "dtValue", _dt0, "bCoupon", true, "iCouponId", 3, "iCouponItemId", (short)1);
+            CStat2 Stat = new CStat2(new DatedExtrasDbi(_mdb), eLang_t.Esh);
+            Assert.True(Stat.FillStatLines(eFillSource_t.UserRequest, 1, 0, _dt0, _dt0.AddDays(6), cStat2_ReportType_e.ByDatesRange, false, false, false, false, 0));
+            Assert.Equal(100m, Stat.lstDataAsIs.Where(l => l.iAddsLineId == 30).Sum(l => l.cExtras_CouponsOnly));
+        }
+
         [Fact]
         public void IncomeReport_WithoutVat_TakesTheVatOffTheBreakfastOfAPriceListWithVat()
         {

@@ -573,15 +573,15 @@ namespace GalvaRix
                             if (oTmp.bMultiplyQty == true && oTmp.bMyCoupons == false &&
                                 oTmp.eCouponType == eCouponType_t.Paying)
                             {
-                                cPriceIlsWithVat = Convert.ToDecimal(aLine.iQty) * oTmp.cCouponValue;
+                                cPriceIlsWithVat = Convert.ToDecimal(L.iQty) * oTmp.cCouponValue;
                             }
                         }
                     }
                     catch { }
                 }
-                // From this point the price is the add amount times the profit-center share. For
-                // example, 200 at 50% gives 100.
-                cPriceIlsWithVat = Convert.ToDecimal(L.cAdds) * Convert.ToDecimal(cProfitCenterPercent / Convert.ToDecimal(100));
+                // From this point the price is the add amount, or the coupon price above, times the
+                // profit-center share. For example, 200 at 50% gives 100.
+                cPriceIlsWithVat = cPriceIlsWithVat * Convert.ToDecimal(cProfitCenterPercent / Convert.ToDecimal(100));
                 aLine.iExtraId = L.iExtraId;
                 aLine.iAddsLineId = L.iAddsLineId;
                 aLine.sAddsRemark = L.sAddRemark;

@@ -116,6 +116,13 @@ namespace Enterprise.Tests
             Assert.Equal(300m, Stat.lstDataAsIs.Where(l => l.iOrderId == 10).Sum(l => l.cLina));
         }
 
+        [Fact]
+        public void IncomeDetailedXml_CarriesTheReportsHeader()
+        {
+            string sXml = new CStat2(_dbi, eLang_t.Esh).xmlIncome_Detailed(null, false, 1, "Income", _dt0, _dt0.AddDays(6), CStat2.cStat2_EntityType_e.ByItem);
+            Assert.Contains("<sRptName>Income</sRptName>", sXml);
+        }
+
         /// <summary>The order extras as a server gives them to the income report: dated on their day, which the local rows leave empty.</summary>
         class DatedExtrasDbi : CDBInterface
         {

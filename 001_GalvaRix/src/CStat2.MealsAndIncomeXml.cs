@@ -276,9 +276,10 @@ namespace GalvaRix
             eEntityType = eByWhat;
             DataSet Ds = new DataSet();
 
-            // The report body starts from the XML of an empty DataSet. The header fields below are
-            // spliced into it as text.
-            string sXml = Ds.GetXml();
+            // The report body starts from the XML of an empty DataSet, which is the self-closing
+            // <NewDataSet />, so it is first opened out. The header fields below are spliced into
+            // it as text.
+            string sXml = Ds.GetXml().Replace("<NewDataSet />", "<NewDataSet></NewDataSet>");
 
             // Each Replace inserts directly after the opening tag, so later calls end up in front
             // of earlier ones. The final order is _eLang, cExchangeRate_2, cExchangeRate_1,

@@ -117,6 +117,20 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void IncomeByMonth_SplitsTheDiscountOfAStayOverTwoMonths()
+        {
+            // The booking at 10% off, from 30 January to 2 February.
+            DateTime d1 = new DateTime(2024, 1, 30);
+            var p = new[] { new EzSqlParam(SqlDbType.DateTime, d1, "@a"), new EzSqlParam(SqlDbType.DateTime, d1.AddDays(3), "@b") };
+            Assert.True(_mdb.ExecuteSQL("update Reservations set dtStart = @a, dtEnd = @b", p) && _mdb.ExecuteSQL("update Orders set dtStart = @a, cDiscount = 10", p));
+            CStat2 Stat = new CStat2(_dbi, eLang_t.Esh);
+            DataSet ds = Stat.dsIncomeDetails(eFillSource_t.UserRequest, 1, 0, "Income", new DateTime(2024, 1, 1), new DateTime(2024, 3, 1), cStat2_ReportType_e.ByDatesRange);
+            DataSet dsMonths = Stat.dsIncome_GroupBy(new CItem { iItemId = 1 }, false, 1, ds.Tables[0].DefaultView, CStat2.cStat2_EntityType_e.ByMonth);
+            // 30 off 300, half in each month.
+            Assert.Equal(new[] { 15m, 15m }, dsMonths.Tables[0].AsEnumerable().Select(r => r.Field<decimal>("cDiscount")));
+        }
+
+        [Fact]
         public void IncomeDetailedXml_CarriesTheReportsHeader()
         {
             string sXml = new CStat2(_dbi, eLang_t.Esh).xmlIncome_Detailed(null, false, 1, "Income", _dt0, _dt0.AddDays(6), CStat2.cStat2_EntityType_e.ByItem);

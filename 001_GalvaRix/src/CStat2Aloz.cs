@@ -309,8 +309,8 @@ namespace GalvaRix
                         dr["cAgent"] = Convert.ToDecimal(dr["cAgent"]) + Convert.ToDecimal(Convert.ToDouble(drv["cAgent"]) * dPartOf);
                         dr["cLina_Turists"] = Convert.ToDecimal(dr["cLina_Turists"]) + Convert.ToDecimal(Convert.ToDouble(drv["cLina_Turists"]) * dPartOf);
                         dr["cExtras_Turists"] = Convert.ToDecimal(dr["cExtras_Turists"]) + Convert.ToDecimal(Convert.ToDouble(drv["cExtras_Turists"]) * dPartOf);
-                        // The discount is added whole, with no dPartOf factor.
-                        dr["cDiscount"] = Convert.ToDecimal(dr["cDiscount"]) + Convert.ToDecimal(drv["cDiscount"]);
+                        // The discount takes the same dPartOf share as the amounts.
+                        dr["cDiscount"] = Convert.ToDecimal(dr["cDiscount"]) + Convert.ToDecimal(Convert.ToDouble(drv["cDiscount"]) * dPartOf);
                         
                         //For Next Month
                         dtTestWork = dtMonthEnd.AddDays(1);

@@ -24,7 +24,7 @@ namespace GalvaRix.Cache
         public override void Clear(short iItemId)
         {
             Exception WhatErr = null;
-            base.LockerAdd(iItemId, _Locker);
+            base.LockerAdd(iItemId, ref _Locker);
             this._Locker[iItemId].Enter_Write();
             try
             {
@@ -55,7 +55,7 @@ namespace GalvaRix.Cache
 
             string sKey = sLineKey(iLineType, iLineId);
 
-            base.LockerAdd(iItemId, _Locker);
+            base.LockerAdd(iItemId, ref _Locker);
             this._Locker[iItemId].Enter_Read("ResLinesLines.1");
             try
             {
@@ -150,7 +150,7 @@ namespace GalvaRix.Cache
             bool bItemLinesExists = false;
             List<bxResLinesLines> lOut = null;
 
-            base.LockerAdd(iItemId, _Locker);
+            base.LockerAdd(iItemId, ref _Locker);
             this._Locker[iItemId].Enter_Read("ResLinesLines.3");
             try
             {
@@ -212,7 +212,7 @@ namespace GalvaRix.Cache
             if (!_bTrustCache)
                 return;
             bool bOK = false; Exception err = null;
-            base.LockerAdd(iItemId, _Locker);
+            base.LockerAdd(iItemId, ref _Locker);
             this._Locker[iItemId].Enter_Read("ResLinesLines.5");
             try
             { bOK = this._Data.ContainsKey(iItemId) && (this._Data[iItemId].ContainsKey(iReservationLineId)); }

@@ -22,7 +22,7 @@ namespace GalvaRix.Cache
         public override void Clear(short iItemId)
         {
             Exception eTmp = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             // Any exception is kept until the write lock is released and is then rethrown, so the
             // lock is never left held.
             _Locker[iItemId].Enter_Write(); try
@@ -40,7 +40,7 @@ namespace GalvaRix.Cache
             bool bIsOk = true;
             bool bGo2DB = false;
             bxActivities ret = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             if (_bTrustCache)
             {
@@ -108,7 +108,7 @@ namespace GalvaRix.Cache
             List<bxActivities> ret = null;
             // A line id of 0 is never cached, so an empty list is returned without taking a lock.
             if (iAddsLineId == 0) { return new List<bxActivities>(); }
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             if (_bTrustCache)
             {
@@ -178,7 +178,7 @@ namespace GalvaRix.Cache
             dtStart = dtStart.Date;
             dtEnd = dtEnd.Date;
             List<bxActivities> ret = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             // get from cache all good or lines to re-clean
             if (_bTrustCache)
@@ -382,7 +382,7 @@ namespace GalvaRix.Cache
             bool bIsOk = true;
             bool bItemExists = false;
             Exception eTmp = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Read("Activities.MarkDirty1"); // read
             // An item that was never loaded has nothing to invalidate, so no stale entries are
             // created for it.
@@ -416,7 +416,7 @@ namespace GalvaRix.Cache
             if (iAddsLineId == 0) { return true; }
             Exception eTmp = null;
             List<bxActivities> lst = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Read("Activities.MarkDirty3"); // read
             try
             {

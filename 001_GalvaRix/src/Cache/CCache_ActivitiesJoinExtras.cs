@@ -24,7 +24,7 @@ namespace GalvaRix.Cache
 
 			// Ensures a locker exists for this item before it is indexed; Clear never creates
 			// data, it only empties what is already cached.
-			LockerAdd(iItemId, _Locker);
+			LockerAdd(iItemId, ref _Locker);
          // Write lock excludes readers while the three structures are emptied, so no reader sees a
          // partial state.
          _Locker[iItemId].Enter_Write();
@@ -144,7 +144,7 @@ namespace GalvaRix.Cache
 		
 			Boolean bClean = true;
 			Boolean bIsClean = false;
-			LockerAdd(iItemId, _Locker);
+			LockerAdd(iItemId, ref _Locker);
 			// Without trusting the cache bIsClean stays false, so every lookup reloads from the
 			// database.
 			if (_bTrustCache)
@@ -289,7 +289,7 @@ namespace GalvaRix.Cache
 			Exception ex = null;
 			Boolean bContainsKey = false;
 			Boolean bIsClean = true;
-			LockerAdd(iItemId, _Locker);
+			LockerAdd(iItemId, ref _Locker);
 			_Locker[iItemId].Enter_Read("ActivitiesJoinExtras.MarkDirty.1");
 			try
 			{

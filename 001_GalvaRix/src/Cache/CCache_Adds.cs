@@ -35,7 +35,7 @@ namespace GalvaRix.Cache{
         public override void Clear(Int16 iItemId)
         {
             Exception myEx = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Write();
             try
             {
@@ -74,7 +74,7 @@ namespace GalvaRix.Cache{
             bool bNeedToCheckStatus = false;
             if (iOrderId == 0 || iItemId == 0) return new List<bxAdds>();
            
-            LockerAdd(iItemId, _Locker); 
+            LockerAdd(iItemId, ref _Locker); 
          
            
             if (_bTrustCache){
@@ -175,7 +175,7 @@ namespace GalvaRix.Cache{
             bxAdds res = null;
             Exception myEx = null;
             bool bNeedToCheckStatus = false;
-            LockerAdd(iItemId, _Locker); 
+            LockerAdd(iItemId, ref _Locker); 
      
             if (_bTrustCache){
                 _Locker[iItemId].Enter_Read("Adds3");
@@ -263,7 +263,7 @@ namespace GalvaRix.Cache{
             // formatting and parsing dates the same way.
             dtValue = Convert.ToDateTime(dtValue.ToShortDateString());
             bool bNeedToCheckStatus = false;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
           
             if (_bTrustCache){
                 _Locker[iItemId].Enter_Read("Adds5");
@@ -401,7 +401,7 @@ namespace GalvaRix.Cache{
             }
             bNewValue = dtValue == Convert.ToDateTime("2001-01-01") ? false : true;
      
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             // This trail records which branches were reached and is logged only when an exception
             // is rethrown.
             string sMsg = $"{iItemId},{iLineId},{iLineType},{dtValue}";

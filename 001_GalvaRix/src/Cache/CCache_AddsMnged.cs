@@ -58,7 +58,7 @@ namespace GalvaRix.Cache
             
             // Creates the per-property lock on first use, so every later _Locker[iItemId] lookup
             // can find it.
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             _Locker[iItemId].Enter_Read("AddsMnged.1");
             try
@@ -387,7 +387,7 @@ namespace GalvaRix.Cache
             Exception ex1 = null;
             bool bFind = false;
 
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             _Locker[iItemId].Enter_Read("AddsMnged.MarkDirty_Orders.1");
             try
@@ -472,7 +472,7 @@ namespace GalvaRix.Cache
             Exception ex1 = null;
             bool bFind = false;
 
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             _Locker[iItemId].Enter_Read("AddsMnged.MarkDirty_ResLines.1");
             try
@@ -560,7 +560,7 @@ namespace GalvaRix.Cache
             string s = string.Format("\n iLineId: {0}, iOrderId: {1}, iLineType: {2}, iLineStatus: {3}, iExtraId: {4}, dtValue: {5}",
                 iLineId, iOrderId, iLineType, iLineStatus, iExtraId, dtValue);
 
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             _Locker[iItemId].Enter_Read("AddsMnged.MarkDirty_Adds.1");
             try
@@ -907,7 +907,7 @@ namespace GalvaRix.Cache
         public override void Clear(Int16 iItemId)
         {
             Exception ex1 = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             _Locker[iItemId].Enter_Write();
             try

@@ -31,7 +31,7 @@ namespace GalvaRix.Cache
         public override void Clear(short iItemId)
         {
             Exception _Exc = null;
-            this.LockerAdd(iItemId, _Locker);
+            this.LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Write();
             try
             {
@@ -57,7 +57,7 @@ namespace GalvaRix.Cache
 
             bool bIsEmpty = false;
 
-            this.LockerAdd(iItemId, _Locker);
+            this.LockerAdd(iItemId, ref _Locker);
 
             if (_bTrustCache)
             {
@@ -157,7 +157,7 @@ namespace GalvaRix.Cache
             // ---------------------------------
             bool bContains = false;
             Exception _Exc = null;
-            this.LockerAdd(iItemId, _Locker);
+            this.LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Read("Dictionary.MarkDirty.1");
             try
             {

@@ -42,7 +42,7 @@ namespace GalvaRix.Cache
         public override void Clear(short iItemId)
         {
             Exception _Exc = null;
-            base.LockerAdd(iItemId, _Locker);
+            base.LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Write();
             try
             {
@@ -78,7 +78,7 @@ namespace GalvaRix.Cache
 
             List<short> lstItemToMark = new List<short>();
             
-            base.LockerAdd(iItemId, _Locker);
+            base.LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Read("Items.MarkDirty1");
             try
             {
@@ -104,7 +104,7 @@ namespace GalvaRix.Cache
                 && (iParentItemId != iItemId))
             {
                 iItemIdNow = iParentItemId;
-                base.LockerAdd(iItemIdNow, _Locker);
+                base.LockerAdd(iItemIdNow, ref _Locker);
                 _Locker[iItemIdNow].Enter_Read("Items.MarkDirty.1.2");
                 try
                 {
@@ -125,7 +125,7 @@ namespace GalvaRix.Cache
             if (iParentParentId > 0 && iParentParentId != iParentItemId && iParentItemId != iItemId)
             {
                 iItemIdNow = iParentParentId;
-                base.LockerAdd(iItemIdNow, _Locker);
+                base.LockerAdd(iItemIdNow, ref _Locker);
                 _Locker[iItemIdNow].Enter_Read("Items.MarkDirty.1.2");
                 try
                 {
@@ -174,7 +174,7 @@ namespace GalvaRix.Cache
             bool bFound = false;
             bxItemx L=null;
 
-            base.LockerAdd(iItemId, _Locker);
+            base.LockerAdd(iItemId, ref _Locker);
             if (_bTrustCache)
             {
                 _Locker[iItemId].Enter_Read("Items.1");

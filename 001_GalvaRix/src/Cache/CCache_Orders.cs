@@ -29,7 +29,7 @@ namespace GalvaRix.Cache
         public override void Clear(short iItemId)
         {
             Exception error = null;
-            base.LockerAdd(iItemId, this._Locker);
+            base.LockerAdd(iItemId, ref this._Locker);
             this._Locker[iItemId].Enter_Write();
             try
             {
@@ -64,7 +64,7 @@ namespace GalvaRix.Cache
             bool bClean = false;
             bxOrders result = null;
             bool bEmpty = false;
-            base.LockerAdd(iItemId, this._Locker);
+            base.LockerAdd(iItemId, ref this._Locker);
             if (this._bTrustCache)
             {
                 this._Locker[iItemId].Enter_Read("Orders.1");
@@ -174,7 +174,7 @@ namespace GalvaRix.Cache
             DateTime dtTo = dtEnd.Date;
             List<bxOrders> list = null;
             bool bEmpty = false;
-            base.LockerAdd(iItemId, this._Locker);
+            base.LockerAdd(iItemId, ref this._Locker);
             if (this._bTrustCache)
             {
                 this._Locker[iItemId].Enter_Read("Orders.3");
@@ -322,7 +322,7 @@ namespace GalvaRix.Cache
             dtValue = Convert.ToDateTime(dtValue.Date);
             List<bxOrders> list = null;
             bool bEmpty = false;
-            base.LockerAdd(iItemId, this._Locker);
+            base.LockerAdd(iItemId, ref this._Locker);
             if (this._bTrustCache)
             {
                 this._Locker[iItemId].Enter_Read("Orders.5");
@@ -437,7 +437,7 @@ namespace GalvaRix.Cache
                 bool bNoItem = false;
                 Exception error = null;
                 dtValue = dtPrev = dtValue.Date;
-                base.LockerAdd(iItemId, this._Locker);
+                base.LockerAdd(iItemId, ref this._Locker);
                 this._Locker[iItemId].Enter_Read("Orders.MarkDirty.1");
                 try
                 {

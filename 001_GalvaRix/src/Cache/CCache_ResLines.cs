@@ -24,7 +24,7 @@ namespace GalvaRix.Cache
         {
             Exception T_Err = null;
             // The item's lock is created on demand, so the calls below never find it missing.
-            base.LockerAdd(iItemId, this._Locker);
+            base.LockerAdd(iItemId, ref this._Locker);
             _Locker[iItemId].Enter_Write();
             try
             {
@@ -48,7 +48,7 @@ namespace GalvaRix.Cache
             bool DefaultLogic = true, doAllDBLogic = false;
             bxReservations RetVal = null;
             bool _bEmpty = false;
-            base.LockerAdd(iItemId, this._Locker);
+            base.LockerAdd(iItemId, ref this._Locker);
             if (this._bTrustCache)
             {
                 _Locker[iItemId].Enter_Read("Reservations.1");
@@ -118,7 +118,7 @@ namespace GalvaRix.Cache
             bool DefaultLogic = true, doAllDBLogic = false;
             List<bxReservations> RetVal = null;
             bool _bEmpty = false;
-            base.LockerAdd(iItemId, this._Locker);
+            base.LockerAdd(iItemId, ref this._Locker);
             if (this._bTrustCache)
             {
                 _Locker[iItemId].Enter_Read("Reservations.3");
@@ -197,7 +197,7 @@ namespace GalvaRix.Cache
             DateTime dtCacheClean_End = dtEnd;
             List<bxReservations> RetVal = null, LL = null;
             bool _CacheChunk_Partially = false, _bEmpty = false;
-            base.LockerAdd(iItemId, this._Locker);
+            base.LockerAdd(iItemId, ref this._Locker);
             if (this._bTrustCache)
             {
                 _Locker[iItemId].Enter_Read("Reservations.5");
@@ -358,7 +358,7 @@ namespace GalvaRix.Cache
             if (!this._bTrustCache) return;
             bool bAlreadyExist = false;
             Exception T_Err = null;
-            base.LockerAdd(iItemId, this._Locker);
+            base.LockerAdd(iItemId, ref this._Locker);
             _Locker[iItemId].Enter_Read("Reservations.MarkDirty.1");
             try
             {
@@ -391,7 +391,7 @@ namespace GalvaRix.Cache
             if (!this._bTrustCache) return;
             bool bAlreadyExist = false;
             Exception T_Err = null;
-            base.LockerAdd(iItemId, this._Locker);
+            base.LockerAdd(iItemId, ref this._Locker);
             _Locker[iItemId].Enter_Read("Reservations.MarkDirty.2");
             try
             {
@@ -426,7 +426,7 @@ namespace GalvaRix.Cache
             DateTime dtOld_Start = Convert.ToDateTime((dtStart = dtStart.Date)), dtOld_End = Convert.ToDateTime((dtEnd = dtEnd.Date));
             bool bNoCache = false;
             Exception T_Err = null;
-            base.LockerAdd(iItemId, this._Locker);
+            base.LockerAdd(iItemId, ref this._Locker);
             _Locker[iItemId].Enter_Read("Reservations.MarkDirty.2");
             try
             {

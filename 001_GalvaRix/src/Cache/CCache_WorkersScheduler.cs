@@ -40,7 +40,7 @@ namespace GalvaRix.Cache
             // The exception is held until the write lock is released, so a failure cannot leave
             // the lock held.
             Exception exp = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Write();
             try
             {
@@ -61,7 +61,7 @@ namespace GalvaRix.Cache
             // the caller passes.
             dtDate = Convert.ToDateTime(dtDate.Date);
             Dictionary<int, DataSet> dircompletWorkersScheduler = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             //Check if is comlited, i.a. is in the cache
             if (_bTrustCache)
                 {
@@ -173,7 +173,7 @@ namespace GalvaRix.Cache
             bool bDateIsCleaned = false;
             bool bNoData = false;
             Exception exp = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Read("WorkersScheduler.MarkDirty.1");
             try
             {

@@ -31,7 +31,7 @@ namespace GalvaRix.Cache
             bool bDoRead = false;
             bool bDoUpdate = false;
             Exception Ex = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             Tuple<eJoinType_t, int, int> key = new Tuple<eJoinType_t, int, int>(eJoinType, iLeftId, iRightId);
             _Locker[iItemId].Enter_Read("tblJoins.MarkDirty.1");
@@ -144,7 +144,7 @@ namespace GalvaRix.Cache
         public override void Clear(short iItemId)
         {
             Exception Ex = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             _Locker[iItemId].Enter_Write();
             try
@@ -164,7 +164,7 @@ namespace GalvaRix.Cache
             bool bValid = false;
             bxtblJoins RetVal = null;
             Tuple<eJoinType_t, int, int> key = new Tuple<eJoinType_t, int, int>(eJoinType, iLeftId, iRightId);
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             if (_bTrustCache)
             {
@@ -218,7 +218,7 @@ namespace GalvaRix.Cache
             bool bSuccess = true;
             bool bValid = false;
             List<bxtblJoins> RetVal = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             if (_bTrustCache)
             {
@@ -276,7 +276,7 @@ namespace GalvaRix.Cache
             bool bSuccess = true;
             bool bValid = false;
             List<bxtblJoins> RetVal = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             if (_bTrustCache)
             {
@@ -340,7 +340,7 @@ namespace GalvaRix.Cache
             bool bSuccess = true;
             bool bValid = false;
             List<bxtblJoins> RetVal = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             if (_bTrustCache)
             {

@@ -40,7 +40,7 @@ namespace GalvaRix.Cache
         {
             // The lock must exist before it is entered, so it is created on demand for a new item
             // id.
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Write();
             try
             {
@@ -103,7 +103,7 @@ namespace GalvaRix.Cache
             bool success = true;
             bxSession ret = null;
 
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Read("KeyValueTbl13");
             try
             {

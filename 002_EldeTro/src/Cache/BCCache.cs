@@ -19,7 +19,7 @@ namespace EldeTro.Cache
 
         public abstract void Clear( short iItemId );
 
-        protected void LockerAdd(short iItemId, Dictionary<short,CCache_Locker> tbl)
+        protected void LockerAdd(short iItemId, ref Dictionary<short,CCache_Locker> tbl)
         {
             Exception Save = null;
             {
@@ -37,7 +37,8 @@ namespace EldeTro.Cache
                 {
                     if (tbl.ContainsKey(iItemId) == false)   // double check since the Lock.
                     {
-                        tbl.Add(iItemId, new CCache_Locker());
+                        // published as an extended copy: the lockers are read without _TblLocker
+                        CCache_Locker.AddItemKey(_ItemKeySync, ref tbl, iItemId, new CCache_Locker());
                     }
                 }
                 catch (Exception e)

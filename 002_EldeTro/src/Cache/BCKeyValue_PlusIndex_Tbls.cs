@@ -31,7 +31,7 @@ namespace EldeTro.Cache
         {
             base.Clear(iItemId);
             Exception ex=null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Write();
             try
             {
@@ -63,7 +63,7 @@ namespace EldeTro.Cache
             // same entry.
             dtDate = dtDate.Date;
             List<T> ret = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             if (_bTrustCache)
             {
                 _Locker[iItemId].Enter_Read("");
@@ -325,7 +325,7 @@ namespace EldeTro.Cache
             bool bExistsIn_Data = false;
             bool bExistsIn_Ix_dtDate = false;
             Exception ex = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             // Checks for existence under the cheaper read lock and takes the write lock only when
             // there is something to mark.
             _Locker[iItemId].Enter_Read("KeyValueTbl.MarkDirty1");
@@ -378,7 +378,7 @@ namespace EldeTro.Cache
                 return;
             bool bExists = false;
             Exception ex = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Read("KeyValueTbl.MarkDirty2");
             try
             {

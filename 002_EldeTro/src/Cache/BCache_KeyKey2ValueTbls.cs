@@ -65,7 +65,7 @@ namespace EldeTro.Cache
             // The exception is held until the write lock has been released, so a failure never
             // leaves the group locked.
             Exception exApplicationException = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             _Locker[iItemId].Enter_Write();
             try
@@ -108,7 +108,7 @@ namespace EldeTro.Cache
             bool bSuccess = true;
             T V;
             V = default(T);
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             if (_bTrustCache)
             {
@@ -200,7 +200,7 @@ namespace EldeTro.Cache
             Dictionary<TKey2, DataSet> dicDs = new Dictionary<TKey2, DataSet>();
             bool bFirstTime = false;
 
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             if (_bTrustCache)
             {
@@ -419,7 +419,7 @@ namespace EldeTro.Cache
             List<T> lst = null;
             Dictionary<TKey, DataSet> dicDs = new Dictionary<TKey, DataSet>();
 
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             if (_bTrustCache)
             {
@@ -585,7 +585,7 @@ namespace EldeTro.Cache
             List<T> lst = null;
             Dictionary<TKey, DataSet> dicDs = new Dictionary<TKey, DataSet>();
 
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             if (_bTrustCache)
             {
@@ -931,7 +931,7 @@ namespace EldeTro.Cache
             bool Pk2Clean = false;
 
             Exception exApplicationException = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
 
             _Locker[iItemId].Enter_Read("KeyKey2ValueTbl6");
             try

@@ -42,7 +42,7 @@ namespace EldeTro.Cache
         public override void Clear(short iItemId)
         {
             Exception ex = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Write();
             try
             {
@@ -101,7 +101,7 @@ namespace EldeTro.Cache
                 return NewLine(iItemId, PK);
             }
 
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             
             if (_bTrustCache)
             {
@@ -221,7 +221,7 @@ namespace EldeTro.Cache
 
             Dictionary<TKey, DataSet> dictMissingKeys = new Dictionary<TKey, DataSet>();
 
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             if (_bTrustCache)
             {
                 _Locker[iItemId].Enter_Read("KeyValueTbl3");
@@ -452,7 +452,7 @@ namespace EldeTro.Cache
             bool bClean = false;
 
             Exception eMarkDirty = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Read("KeyValueTbl.MarkDirty1");
             try
             {
@@ -532,7 +532,7 @@ namespace EldeTro.Cache
             bool bFound = false;
 
             Exception eMarkDirty = null;
-            LockerAdd(iItemId, _Locker);
+            LockerAdd(iItemId, ref _Locker);
             _Locker[iItemId].Enter_Read("KeyValueTbl.MarkDirty2");
             try
             {

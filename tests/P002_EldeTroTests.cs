@@ -281,6 +281,13 @@ namespace Enterprise.Tests
             _Cache.CleaningsLines.MarkDirty(1, 3, dt);
             Assert.Empty(_dbi.CleaningsLines(1, dt));
         }
+
+        [Fact]
+        public void ClientLight_OfAClientWithNoVatUnset_PaysVat()
+        {
+            Shared.Ins(_mdb, "Clients", "iItemId", (short)1, "iClientId", 5, "sFullName", "Guest", "bNoVat", DBNull.Value);
+            Assert.False(_dbi.ClientLight(1, 5).bClientNoVat);
+        }
     }
 
     public class P002_EzBarcode

@@ -56,9 +56,8 @@ namespace EldeTro.Cache
                 {
                     this.iClientId = dr.IsNull("iClientId") ? 0 : Convert.ToInt32(dr["iClientId"]);
                     this.iItemId = dr.IsNull("iItemId") ? (short)0 : Convert.ToInt16(dr["iItemId"]);
-                    // A null bNoVat counts as true, the opposite of bVIP below, where null counts
-                    // as false.
-                    this.bClientNoVat = dr.IsNull("bNoVat") || Convert.ToBoolean(dr["bNoVat"]);
+                    // A null bNoVat counts as false, as bVIP below does.
+                    this.bClientNoVat = !dr.IsNull("bNoVat") && Convert.ToBoolean(dr["bNoVat"]);
                     this.bVIP = !dr.IsNull("bVIP") && Convert.ToBoolean(dr["bVIP"]);
                     // A null iLang maps to enum value 1.
                     this.eLang = (eLang_t)(dr.IsNull("iLang") ? Convert.ToInt16(1) : Convert.ToInt16(dr["iLang"]));

@@ -88,7 +88,7 @@ namespace MidaLia
 
                 // Per-day totals. a is occupied rooms and b is out-of-order rooms. c is adults and
                 // d is children. e is "any waiting list" and f is "any quotation". g counts as
-                // "still counting occupancy for this day". It starts true and is cleared by the
+                // "still counting dorm rows for this day". It starts true and is cleared by the
                 // first occupied dorm room.
                 Septuple<Int32, Int32, Int32, Int32, Boolean, Boolean, Boolean>[] aDay = new Septuple<Int32, Int32, Int32, Int32, Boolean, Boolean, Boolean>[_RoomCal.Days];
 
@@ -163,12 +163,12 @@ namespace MidaLia
                                 if (aDay[X] == null)
                                     aDay[X] = new Septuple<Int32, Int32, Int32, Int32, Boolean, Boolean, Boolean>(0, 0, 0, 0, false, false, true);
                                 // Once a dorm room with an order is met, g turns false. Later
-                                // occupied rooms on that day, including in other rooms, then stop
-                                // adding to the occupied count. A negative order id marks the day
+                                // occupied dorm rows on that day then stop adding to the occupied
+                                // count; other rooms still add. A negative order id marks the day
                                 // as out of order.
                                 if (Cell.RoomDay.iOrderId > 0)
                                 {
-                                    if (aDay[X].g)
+                                    if (aDay[X].g || !Room.bDorm)
                                     {
                                         if (!Room.bExcStat)
                                             aDay[X].a++;

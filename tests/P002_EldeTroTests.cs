@@ -134,6 +134,17 @@ namespace Enterprise.Tests
         }
     }
 
+    public class P002_CResNightPriceList
+    {
+        [Fact]
+        public void FromString_OfAnEmptyListsText_HasNoNights()
+        {
+            var l = new CResNightPriceList(null);
+            Assert.True(l.FromString(l.ToString()));
+            Assert.Empty(l.lst);
+        }
+    }
+
     public class P002_CItem
     {
         [Fact]

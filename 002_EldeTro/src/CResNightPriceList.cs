@@ -172,8 +172,8 @@ namespace EldeTro
         }
 
         /// <summary>
-        /// Rebuilds the list from ToString output. An empty string still splits into one element,
-        /// so it yields one default-parsed night rather than none. Always returns true.
+        /// Rebuilds the list from ToString output. An empty string, as an empty list's ToString
+        /// gives, yields no nights. Always returns true.
         /// </summary>
         public bool FromString(string s)
         {
@@ -185,7 +185,7 @@ namespace EldeTro
             else
                 lst.Clear();
 
-            for (int i = 0; i < sA.Length; i++)
+            for (int i = 0; s.Length > 0 && i < sA.Length; i++)
             {
                 CResNightPrice npNew = new CResNightPrice();
                 npNew.FromString(sA[i]);

@@ -294,7 +294,7 @@ namespace GarbeZa
 			{
 				lst.Clear();
 			}
-			for(int i = 0; i < ss.Length; i ++)
+			for(int i = 0; s.Length > 0 && i < ss.Length; i ++)
 			{
 				CResNightPrice oRNPL = new CResNightPrice();
 				oRNPL.FromString(ss[i]);

@@ -299,6 +299,13 @@ namespace Enterprise.Tests
             Shared.Ins(_mdb, "Clients", "iItemId", (short)1, "iClientId", 5, "sFullName", "Guest", "bNoVat", DBNull.Value);
             Assert.False(_dbi.ClientLight(1, 5).bClientNoVat);
         }
+
+        [Fact]
+        public void GetCurrencyShortDesc_OfAnItemsOwnCurrency_IsItsCode()
+        {
+            Shared.Ins(_mdb, "Currencies", "iItemId", (short)1, "iCurrencyId", 5, "sShortDesc", "CHF");
+            Assert.Equal("CHF", _dbi.GetCurrencyShortDesc(1, 5));
+        }
     }
 
     public class P002_EzBarcode

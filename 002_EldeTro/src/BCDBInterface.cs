@@ -784,7 +784,7 @@ namespace EldeTro
 
         public abstract String GetCurrencySymbol(Int16 iCurrency);
 
-        public String GetCurrencyShortDesc(Int16 iCurrency)
+        public String GetCurrencyShortDesc(Int16 iItemId, Int16 iCurrency)
         {
             String sCurrency = "";
             try
@@ -810,7 +810,7 @@ namespace EldeTro
                         break;
 
                     default:
-                        DataSet ds = dsCurrency(iCurrency);
+                        DataSet ds = dsCurrency(iItemId, iCurrency);
                         // If several rows carry the requested id, the last one wins. No match
                         // returns "".
                         for (int i = 0; ds != null && ds.Tables.Count > 0 && i < ds.Tables[0].Rows.Count; i++)

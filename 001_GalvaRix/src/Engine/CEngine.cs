@@ -117,10 +117,8 @@ namespace GalvaRix.Engine
 
                             ST_Check_how_many_Rooms_Available_Response myLastNightVacancy = Check_how_many_Rooms_Available(myResponseLastNightOkOneRoom);
 
-                            if ((myFirstDayVacancy.iRoomsAvailable > 0) && (myLastNightVacancy.iRoomsAvailable > 0) && !IsOverLap(myFirstDayVacancy.Available_Boards, myLastNightVacancy.Available_Boards))
-                                eSearchHotelsResult = eSearchHotelsResult_t.DifferentBoardBases;
-                            else if ((myFirstDayVacancy.iRoomsAvailable > 0) && (myLastNightVacancy.iRoomsAvailable > 0))
-                                eSearchHotelsResult = eSearchHotelsResult_t.NoOneRoomSequence;
+                            if ((myFirstDayVacancy.iRoomsAvailable > 0) && (myLastNightVacancy.iRoomsAvailable > 0))
+                                eSearchHotelsResult = IsOverLap(myFirstDayVacancy.Available_Boards, myLastNightVacancy.Available_Boards) ? eSearchHotelsResult_t.NoOneRoomSequence : eSearchHotelsResult_t.DifferentBoardBases;
                         }
                     }
                 }

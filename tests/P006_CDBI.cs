@@ -219,16 +219,17 @@ namespace Enterprise.Tests
             Assert.Equal(701, Convert.ToInt32(Assert.Single(ds.Tables[0].Rows.Cast<DataRow>())["iCouponInvoiceId"]));
         }
 
-        /// <summary>The room board of an off-line station in a room block: it picks room 102 of type 1 and answers the rest with defaults.</summary>
+        /// <summary>The room board of a station (off-line unless told) in a room block: it picks room 102 of type 1 and answers the rest with defaults.</summary>
         class BlockRoomUser : System.Runtime.Remoting.Proxies.RealProxy
         {
-            public BlockRoomUser() : base(typeof(GalvaRix.RoomsBoard.IBlockRoom)) { }
+            readonly AppMode _eMode;
+            public BlockRoomUser(AppMode eMode = AppMode.OffLine) : base(typeof(GalvaRix.RoomsBoard.IBlockRoom)) { _eMode = eMode; }
 
             public override IMessage Invoke(IMessage msg)
             {
                 IMethodCallMessage Call = (IMethodCallMessage)msg;
                 Type t = ((MethodInfo)Call.MethodBase).ReturnType;
-                object o = Call.MethodName == "SelectRoom" ? Tuple.Create(true, 1, (short)102) : Call.MethodName == "get_AppMode" ? (object)AppMode.OffLine
+                object o = Call.MethodName == "SelectRoom" ? Tuple.Create(true, 1, (short)102) : Call.MethodName == "get_AppMode" ? (object)_eMode
                     : t.IsValueType && t != typeof(void) ? Activator.CreateInstance(t) : null;
                 return new ReturnMessage(o, null, 0, Call.LogicalCallContext, Call);
             }
@@ -244,6 +245,27 @@ namespace Enterprise.Tests
                 Permission = eUserPermission_t.Admin, User = (GalvaRix.RoomsBoard.IBlockRoom)new BlockRoomUser().GetTransparentProxy() };
             Assert.True(Block.Click());
             Assert.Equal("102", _mdb.ExecuteScaler("select iRoomId from Reservations where iItemId = 1 and iLineId = 2"));
+        }
+
+        /// <summary>The central server's room move as an on-line station calls it; it keeps the night count it is given.</summary>
+        class OnLineMoveDbi : CDBInterface
+        {
+            public short iNights;
+            public OnLineMoveDbi(CMdb mdb) : base(mdb) { }
+            public override int MoveRoom_OnLine(short iResItemId, int iUserId, int iLineId, int iSubItemId_New, short iRoomId_New, DateTime dtStart_New, short iNights, bool bSaveHistory) { this.iNights = iNights; return iLineId; }
+        }
+
+        [Fact]
+        public void BlockRoom_OnLine_MovesAWholeStayInProgressWithAllItsNights()
+        {
+            // Line 2 of order 10, yesterday to tomorrow (three nights) without a room, moves whole to the free room 102.
+            Ins("Reservations", "iItemId", (short)1, "iLineId", 2, "iOrderId", 10, "iLineType", (short)0, "iResLineId", (short)2, "iSubItemId", 1, "iRoomId", (short)0,
+                "dtStart", _dt0.AddDays(-1), "dtEnd", _dt0.AddDays(1), "iAdults", (short)2, "iStatus", (short)1, "iLineStatus", (short)1);
+            OnLineMoveDbi Dbi = new OnLineMoveDbi(_mdb);
+            GalvaRix.RoomsBoard.BlockRoom Block = new GalvaRix.RoomsBoard.BlockRoom { Data = Dbi, ItemId = 1, OrderId = 10, ReservationsLineId = 2, ResLineId = 2,
+                Permission = eUserPermission_t.Admin, User = (GalvaRix.RoomsBoard.IBlockRoom)new BlockRoomUser(AppMode.OnLine).GetTransparentProxy() };
+            Assert.True(Block.Click());
+            Assert.Equal(3, Dbi.iNights);
         }
 
         [Fact]

@@ -80,7 +80,7 @@ namespace GalvaRix.RoomsBoard
             dtStart = dtStart2 = dtEnd = L[0].dtStart;
             dtEnd = L[0].dtEnd;
 
-            iPrevCurrentNumber = iCurrentNumber = (short)(dtEnd - dtStart).Days;
+            iPrevCurrentNumber = iCurrentNumber = (short)((dtEnd - dtStart).Days + 1);
 
             // A day-use stay is stored with its end before its start, so a negative span marks it;
             // this flag picks the day-use branches further down.

@@ -163,6 +163,18 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void IncomeExtrasOfABranch_KeepAReservationExtraOfAnOrderWhoseRoomIsInTheBranch()
+        {
+            // Room type 1 is in branch 2; order 10 has extra 9 (80) of its own, on no room line.
+            Assert.True(_mdb.ExecuteSQL("update SubItems set iItemBranchId = 2 where iItemId = 1"));
+            Ins("ItemExtrasPriceList", "iItemId", (short)1, "iExtraId", 9, "sDesc", "Spa day", "cPrice", 80m, "bActive", true);
+            Ins("Adds", "iItemId", (short)1, "iLineId", 30, "iOrderId", 10, "iLineType", (short)0, "iExtraId", 9, "iQty", 1, "cAdds", 80m, "iLineStatus", (short)1, "iStatus", (short)1, "dtValue", _dt0);
+            CStat2 Stat = new CStat2(new DatedExtrasDbi(_mdb), eLang_t.Esh);
+            Assert.True(Stat.FillStatLines(eFillSource_t.UserRequest, 1, 2, _dt0, _dt0.AddDays(6), cStat2_ReportType_e.ByDatesRange, false, false, false, false, 0, -99));
+            Assert.Contains(Stat.lstDataAsIs, l => l.iAddsLineId == 30);
+        }
+
+        [Fact]
         public void IncomeReport_WithoutVat_TakesTheVatOffTheBreakfastOfAPriceListWithVat()
         {
             // Bed and breakfast; the breakfast (extra 7) costs 11.70 on a price list with VAT 17.

@@ -108,6 +108,12 @@ namespace GalvaRix
                 }
                 else
                 {
+                    // The branch filter still reads the room rows for each reservation extra's
+                    // sub-item, so they are loaded (for every extra) without being counted.
+                    if (a_iItemBranchId > 0)
+                    {
+                        lds = _DBInterface.dsRptIncome_Lina(stItemTmp.iItemId, stItemTmp.bHeadOffice, eReportType, _dtStart, _dtEnd, dtTimePoint, bByPackages, bIncludeCancelaed, bIgnoreProfitCenters, 0, iOrderId);
+                    }
                     lstAddsLine_AsIs = new List<CStat2_AddsLine_AsIs>();
                 }
 

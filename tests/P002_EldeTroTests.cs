@@ -294,6 +294,13 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Orders_AnOrderIdNotInTheDatabase_IsNoOrderOfToday()
+        {
+            Assert.NotNull(_Cache.Orders.Get(1, 99, 0));
+            Assert.Empty(_Cache.Orders.Get(1, DateTime.Today));
+        }
+
+        [Fact]
         public void ClientLight_OfAClientWithNoVatUnset_PaysVat()
         {
             Shared.Ins(_mdb, "Clients", "iItemId", (short)1, "iClientId", 5, "sFullName", "Guest", "bNoVat", DBNull.Value);

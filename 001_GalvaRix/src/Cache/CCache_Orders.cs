@@ -609,8 +609,9 @@ namespace GalvaRix.Cache
 
         /// <summary>
         /// Creates or updates one order and places it under its start day. A new entry starts out
-        /// dated today. This only matters when Fill leaves dtStart unchanged, for example with a
-        /// null row.
+        /// dated with the no-date marker 2001-01-01, as Fill dates a row without a start. This only
+        /// matters when Fill leaves dtStart unchanged, for example with a null row, which then stays
+        /// out of the days that are looked up.
         /// </summary>
         private void _Clean(short iItemId, int iOrderId, short iLineType, DataRow dr)
         {
@@ -637,7 +638,7 @@ namespace GalvaRix.Cache
                     xOrders.iOrderId = iOrderId;
                     xOrders.iLineType = iLineType;
                     xOrders.iStatus = 0;
-                    xOrders.dtStart = DateTime.Today;
+                    xOrders.dtStart = Convert.ToDateTime("2001-01-01");
                     this._Data[iItemId].Add(this.OrderKey(iLineType, iOrderId), xOrders);
                 }
                 this.Clean(ref xOrders, dr);

@@ -163,6 +163,17 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void IncomeReport_WithVat_ARoomOnACouponAmount_KeepsItsForeignCurrencyTotalAndDiscount()
+        {
+            // The room line of order 10 (300) is on a coupon of 50.
+            Assert.True(_mdb.ExecuteSQL("update Reservations set bCoupon = 1, cDiscount = 50 where iLineId = 1"));
+            CStat2 Stat = new CStat2(_dbi, eLang_t.Esh);
+            Assert.True(Stat.FillStatLines(eFillSource_t.UserRequest, 1, 0, _dt0, _dt0.AddDays(6), cStat2_ReportType_e.ByDatesRange, false, false, false, false, 0));
+            CStatLine Line = Assert.Single(Stat.lstDataAsIs, l => l.iOrderId == 10);
+            Assert.Equal(new[] { 300m, 50m }, new[] { Line.cLina_NoCoupons_ForiegnCurrency, Line.cDiscount });
+        }
+
+        [Fact]
         public void IncomeExtrasOfABranch_KeepAReservationExtraOfAnOrderWhoseRoomIsInTheBranch()
         {
             // Room type 1 is in branch 2; order 10 has extra 9 (80) of its own, on no room line.

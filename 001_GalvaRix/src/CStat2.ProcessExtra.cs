@@ -362,10 +362,9 @@ namespace GalvaRix
                         aLine.cLina_CouponsOnly = 0;
                     else if (aLine.bCoupon == true && cCouponAmount > 0)
                     {
-                        // A coupon amount is counted once here and then set back to 0. As a
-                        // result, the foreign-currency total below treats every coupon line as
-                        // zero-amount and writes 0 for it, and the discount later adds nothing
-                        // extra for that coupon.
+                        // As in the no-VAT branch, the coupon amount (with the commission) stays
+                        // set: the foreign-currency total below is not zeroed, and the discount
+                        // adds the amount.
                         cCouponAmount += cMidaliaCommission;
                         if (L.bPriceWithNoVat == true) ///        ==== WITH VAT ========
                         {
@@ -373,8 +372,6 @@ namespace GalvaRix
                         }
                         else //        ==== WITHOUT VAT ========
                             aLine.cLina_CouponsOnly = cCouponAmount;
-
-                        cCouponAmount = 0;
                     }
                     else if (aLine.bCoupon == true && cCouponAmount == 0)
                     {

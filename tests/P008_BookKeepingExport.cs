@@ -72,6 +72,27 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void NextERP_ACreditCardPayment_GoesToTheCashDeskOfItsCardType()
+        {
+            Shared.Ins(_mdb, "Items", "iItemId", 1, "iInvoiceItemId", 1, "sName", "Hotel Sunrise");
+            // The cash desk of credit cards of type 2 (the first field of the card details).
+            foreach (string[] a in new[] { new[] { "HashAcc_0", "3001" }, new[] { "HashAcc_1", "3002" }, new[] { "KupaAcc_3_2_0", "1302" } })
+                _mdb.SetParam(1, a[0], a[1]);
+            CInvoiceOffLine Rec = new CInvoiceOffLine(_Token, _mdb) { iClientId = 7, iOrderId = 12, cAmount = 500, InvoiceType = eInvoiceType_t.Reciept };
+            Rec.lstTenderLines.Add(new CInvoiceTenderLine { iTenderId = (short)eTenderType_t.CreditCard, cAmount = 500, cExchangeRate = 1, sDetails = "2;1;1;500;0;123456" });
+            Assert.Equal(1, Rec.DBInsert(_Item, null));
+
+            var Params = new GalvaRix.HashExport.CBookKeepingExportParams(new CDBInterface(_mdb), 1);
+            Params.InitParams();
+            var Export = new GalvaRix.HashExport.CNextERP();
+            Export.StartParams(1, 0, int.MaxValue, 0, new CDBInterface(_mdb), Params);
+            string sErr = "";
+            Assert.True(Export.Fill(ref sErr), sErr);
+            object Line = Assert.Single(Export.ResultLines);
+            Assert.Equal("1302", Line.GetType().GetField("sAcc").GetValue(Line));
+        }
+
+        [Fact]
         public void MoveInCsv_UnderADecimalCommaCulture_KeepsTheAmountsFractions()
         {
             var ml = new GalvaRix.HashExport.CHash_MoveInLine(new GalvaRix.HashExport.CBookKeepingExportParams(null, 1))

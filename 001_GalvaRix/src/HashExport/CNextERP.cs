@@ -237,29 +237,6 @@ namespace GalvaRix.HashExport
                         short iSubType = 0;
                         short iInstallments = 1;
                         string[] paramList = null;
-                        // Payment type + currency = Account
-                        moveInLine.sAcc = _AccKupa.GetAccKupa(hdr.iItemId, hdr.iResItemId, iTenderId, tender.iCurrency, iSubType);
-                        // A payment with no cash-desk account adds a message naming the invoice,
-                        // payment type and currency. It then stops the loop for the remaining
-                        // payments, and the whole method returns false.
-                        if (moveInLine.sAcc.Length == 0)
-                        {
-                            bAccKlupaOK = false;
-                            string s1 = "";
-                            switch (iTenderId)
-                            {
-                                case 1: s1 += "מזומן"; break;
-                                case 2: s1 += "שיקים"; break;
-                                case 3: s1 += "כ. אשראי"; break;
-                                case 4: s1 += "העבר בנקאית"; break;
-                                default: s1 += "סוג תשלום לא ידוע"; break;
-                            }
-                            if (tender.iCurrency == 0)
-                                s1 += " שקלי";
-                            else
-                                s1 += " מטבע חוץ";
-                            sErrMsg += moveInLine.iInvoiceId.ToString() + ": חשבון קופה אינו מוגדר\n" + s1;
-                        }
                         if (iTenderId == 3)
                         {
                             string s = tender.sDetails;
@@ -307,6 +284,29 @@ namespace GalvaRix.HashExport
                             catch { }
                         }
 
+                        // Payment type + currency (+ card type) = Account
+                        moveInLine.sAcc = _AccKupa.GetAccKupa(hdr.iItemId, hdr.iResItemId, iTenderId, tender.iCurrency, iSubType);
+                        // A payment with no cash-desk account adds a message naming the invoice,
+                        // payment type and currency. It then stops the loop for the remaining
+                        // payments, and the whole method returns false.
+                        if (moveInLine.sAcc.Length == 0)
+                        {
+                            bAccKlupaOK = false;
+                            string s1 = "";
+                            switch (iTenderId)
+                            {
+                                case 1: s1 += "מזומן"; break;
+                                case 2: s1 += "שיקים"; break;
+                                case 3: s1 += "כ. אשראי"; break;
+                                case 4: s1 += "העבר בנקאית"; break;
+                                default: s1 += "סוג תשלום לא ידוע"; break;
+                            }
+                            if (tender.iCurrency == 0)
+                                s1 += " שקלי";
+                            else
+                                s1 += " מטבע חוץ";
+                            sErrMsg += moveInLine.iInvoiceId.ToString() + ": חשבון קופה אינו מוגדר\n" + s1;
+                        }
  
                         // Instalments are split into one line per month. The first line holds the
                         // first payment and the rest hold the monthly payment. For example, 3

@@ -296,5 +296,18 @@ namespace Enterprise.Tests
             Assert.Single(dt.Rows);
             Assert.Equal("HB", dt.Rows[0]["sDesc"]);
         }
+
+        [Fact]
+        public void PropertyOwner_ExpenseOfARoomWhoseOwnerHasAHighClientId_IsListed()
+        {
+            // room 101 belongs to the owner client 40000; an expense of 80 for it this month
+            Ins("tblJoins", "iItemId", (short)1, "iLineId", 1, "iJoinType", 3, "iLeftId", 40000, "iRightId", 101, "bActive", true);
+            Ins("tblExpenses", "iItemId", (short)1, "iLineId", 1, "iExpenseId", 1, "iSubItemId", (short)1, "iRoomId", 101, "dtValue", _dtMonth.AddDays(2), "cInputAmount", 80m);
+            object o = Activator.CreateInstance(typeof(CSettings).Assembly.GetType("MidaLia.MyClasses.CRptPropertyOwner", true), _Token, _mdb);
+            Assert.True((bool)o.GetType().GetMethod("Fill").Invoke(o, new object[] { _dtMonth, _dtMonth.AddMonths(1) }));
+            DataRow r = ((DataSet)o.GetType().GetMethod("ds").Invoke(o, null)).Tables[0].Select("iLineType = " + (int)GalvaRix.Reports.eRptPropOwnerLineType_t.Expense)[0];
+            Assert.Equal(40000, r["iPropertyOwnerId"]);
+            Assert.Equal(80m, r["cPropertyOwner_0"]);
+        }
     }
 }

@@ -342,14 +342,14 @@ namespace MidaLia.MyClasses
                         o.iExtraId = Convert.ToInt16(dr["iExpenseId"]);
                         o.iItemId = Convert.ToInt16(dr["iItemId"]);
                         o.iOrderId = 0;
-                        o.iPropOwnerId = Convert.ToInt16(dr["iPropertyOwner_ClientId"]);
+                        o.iPropOwnerId = Convert.ToInt32(dr["iPropertyOwner_ClientId"]);
                         o.iRoomId = Convert.ToInt16(dr["iRoomId"]);
                         o.iRoomsGroup = Convert.ToInt16(dr["iRoomsGroup"]);
                         o.iSubItemId = Convert.ToInt32(dr["iSubItemId"]);
                         o.sRoomName = dr["sSubItemName"].ToString();
                         o.sSIName = dr["sRoomName"].ToString();
                         o.sDesc = dr["sDesc"].ToString();
-                        o.iAddsLineId = Convert.ToInt16(dr["iLineId"]);
+                        o.iAddsLineId = Convert.ToInt32(dr["iLineId"]);
 
                         if (dr["sRemark"].ToString().Length > 0)
                         {
@@ -394,14 +394,14 @@ namespace MidaLia.MyClasses
                         o.iCurrency = _Token.iCountryCurrency;
                         o.iItemId = Convert.ToInt16(dr["iItemId"]);
                         o.iOrderId = 0;
-                        o.iPropOwnerId = Convert.ToInt16(dr["iPropertyOwner_ClientId"]);
+                        o.iPropOwnerId = Convert.ToInt32(dr["iPropertyOwner_ClientId"]);
                         o.iRoomId = Convert.ToInt16(dr["iRoomId"]);
                         o.iRoomsGroup = Convert.ToInt16(dr["iRoomsGroup"]);
                         o.iSubItemId = Convert.ToInt32(dr["iSubItemId"]);
                         o.sRoomName = dr["sSubItemName"].ToString();
                         o.sSIName = dr["sRoomName"].ToString();                        
                         o.sDesc = dr["sDesc"].ToString();
-                        o.iAddsLineId = Convert.ToInt16(dr["iLineId"]);
+                        o.iAddsLineId = Convert.ToInt32(dr["iLineId"]);
                         _lst.Add(o);
                     }
                 }

@@ -309,5 +309,18 @@ namespace Enterprise.Tests
             Assert.Equal(40000, r["iPropertyOwnerId"]);
             Assert.Equal(80m, r["cPropertyOwner_0"]);
         }
+
+        [Fact]
+        public void PropertyOwner_NightlyAverageOfABookingInAnotherCurrency_IsInEachCurrency()
+        {
+            // two nights for 100 in a currency at the rate 4: 50 a night in it, 200 in the country's currency
+            object o = Activator.CreateInstance(typeof(CSettings).Assembly.GetType("MidaLia.MyClasses.CRptPropertyOwner", true), _Token, _mdb);
+            object oLine = Activator.CreateInstance(o.GetType().Assembly.GetType("MidaLia.MyClasses.CRptPropertyOwner_Line", true));
+            foreach (var v in new[] { Tuple.Create<string, object>("iNights", (short)2), Tuple.Create<string, object>("cGrossPrice", 100m), Tuple.Create<string, object>("cExchangeRate", 4m) })
+                oLine.GetType().GetField(v.Item1).SetValue(oLine, v.Item2);
+            ((System.Collections.IList)o.GetType().GetField("_lst", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o)).Add(oLine);
+            DataRow r = ((DataSet)o.GetType().GetMethod("ds").Invoke(o, null)).Tables[0].Rows[0];
+            Assert.Equal("50|200", r["cAveragePricePerNight_1"] + "|" + r["cAveragePricePerNight_0"]);
+        }
     }
 }

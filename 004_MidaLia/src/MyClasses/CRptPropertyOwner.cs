@@ -565,8 +565,8 @@ namespace MidaLia.MyClasses
                         r["cPrice_1"] = o.cPrice_1.ToString("N0");
                         // The nightly average is zero when there are no nights, which is the case
                         // for all lines other than bookings.
-                        r["cAveragePricePerNight_0"] = (o.iNights == 0 ? 0 : (o.cGrossPrice) / o.iNights).ToString("N0");
-                        r["cAveragePricePerNight_1"] = (o.iNights == 0 ? 0 : (o.cGrossPrice * o.cExchangeRate) / o.iNights).ToString("N0");
+                        r["cAveragePricePerNight_0"] = (o.iNights == 0 ? 0 : (o.cGrossPrice * o.cExchangeRate) / o.iNights).ToString("N0");
+                        r["cAveragePricePerNight_1"] = (o.iNights == 0 ? 0 : (o.cGrossPrice) / o.iNights).ToString("N0");
                         r["cPrice_0"] = o.cPrice_0.ToString("N0");
                         r["cPropertyOwner_1"] = o.cPropOwner_1.ToString("N0");
                         r["cPropertyOwner_0"] = o.cPropOwner_0.ToString("N0");

@@ -322,5 +322,21 @@ namespace Enterprise.Tests
             DataRow r = ((DataSet)o.GetType().GetMethod("ds").Invoke(o, null)).Tables[0].Rows[0];
             Assert.Equal("50|200", r["cAveragePricePerNight_1"] + "|" + r["cAveragePricePerNight_0"]);
         }
+
+        [Fact]
+        public void PropertyOwner_StatementOfLinesInOneCurrency_ShowsTheOwnerTotalInIt()
+        {
+            // two lines in currency 1 giving the owner 25 and 15 in it
+            DataSet ds = new DataSet();
+            DataTable t = ds.Tables.Add("StatTable");
+            foreach (string s in new[] { "iLineType", "iCurrency" }) t.Columns.Add(s, typeof(short));
+            foreach (string s in new[] { "cLocalAmount", "cPrice_0", "cPrice_1", "cPropertyOwner_0", "cPropertyOwner_1" }) t.Columns.Add(s, typeof(decimal));
+            t.Rows.Add(1, 1, 100m, 100m, 25m, 100m, 25m);
+            t.Rows.Add(1, 1, 60m, 60m, 15m, 60m, 15m);
+            DataView dv = null;
+            string sFilter = "", sSort = "";
+            XmlDocument x = Xml(new CXmlRptPropOwner3 { mdb = _mdb }.sXml(_Token, "", "Owner", ds, null, ref dv, ref sFilter, ref sSort, new bool[0], new string[0], new string[0], new bool[0], false));
+            Assert.Equal(40m.ToString("N2") + "|1", x.SelectSingleNode("/NewDataSet/fcTotal_ProperyOwner_1").InnerText + "|" + x.SelectSingleNode("/NewDataSet/iCurrency").InnerText);
+        }
     }
 }

@@ -262,6 +262,13 @@ namespace MidaLia.MyClasses
 						}
 					}
 				}
+
+				// The currency of the lines, kept while every line has the same one. Lines in
+				// different currencies set it back to 999, which shows no second owner total.
+				if (rc == 0)
+					iCurrency = iLineCurrency;
+				else if (iCurrency != iLineCurrency)
+					iCurrency = 999;
 			}
 
 			objSubEl = objDoc.CreateElement("fcTotal_0");

@@ -142,6 +142,28 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void ChangePwd_TheAdminOfABranchChangesThePasswordHeSignsInWith()
+        {
+            // the hotel's settings are held by item 2; the admin changes bosspw -> newpw (the form shown again is cancelled)
+            _Settings.Token.Item.iParentItemId = 2;
+            _mdb.SetParam(2, "sAdminPassword", "bosspw");
+            _Settings.iCurrUserId = 0;
+            using (Form1 f = new Form1(_Settings, new frmPre(_Settings)))
+            {
+                f.CreateControl();
+                DriveDialogs(g =>
+                {
+                    g.VisibleChanged += (s, e) => { if (g.Visible) g.BeginInvoke((Action)(() => g.DialogResult = DialogResult.Cancel)); };
+                    foreach (string s in new[] { "tbPwd:bosspw", "tbPwdNew:newpw", "tbPwdNew2:newpw" })
+                        ((TextBox)typeof(LoginUser).GetField(s.Split(':')[0], BindingFlags.Instance | BindingFlags.NonPublic).GetValue(g)).Text = s.Split(':')[1];
+                    g.AcceptButton.PerformClick();
+                }, () => typeof(Form1).GetMethod("changePwdToolStripMenuItem_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { f, EventArgs.Empty }));
+
+                Assert.Equal("newpw", _mdb.GetParam(2, "sAdminPassword"));
+            }
+        }
+
+        [Fact]
         public void FindReservation_TheFoundOrderOpensInTheOrderForm()
         {
             List<string> Events = new List<string>();

@@ -586,7 +586,7 @@ namespace MidaLia {
 				sPwd = frm.sPwd;
 				sPwdNew = frm.sPwdNew;
 				if (_Settings.iCurrUserId == 0) {
-					if (_mdb.GetParam(_Settings.Token.iParentItemId, "sAdminPassword") != sPwd) {
+					if (_mdb.GetParam(_Settings.Token.iRealParentItemId, "sAdminPassword") != sPwd) {
 						continue;
 					}
 
@@ -596,11 +596,11 @@ namespace MidaLia {
 
 					if (_Settings.eAppMode == AppMode.OnLine) {
 						CWebService ws = new CWebService(_Settings.Token);
-						ws.InsUpdItemParam(_Settings.Token.iParentItemId, "sAdminPassword", sPwdNew);
+						ws.InsUpdItemParam(_Settings.Token.iRealParentItemId, "sAdminPassword", sPwdNew);
 						CDoRepl.ReplOnDiferentThread(this._Settings.Token);
 					}
 					else {
-						_mdb.SetParam(_Settings.Token.iParentItemId, "sAdminPassword", sPwdNew);
+						_mdb.SetParam(_Settings.Token.iRealParentItemId, "sAdminPassword", sPwdNew);
 					}
 
 					logOffToolStripMenuItem_Click(sender, e);

@@ -477,10 +477,15 @@ namespace GarbeZa.Forms
 
                         // Deletes line by line through btDelLine so fixed-menu, credit-dish and
                         // fire bookkeeping is undone for each line, then clears whatever remains.
-                        // This assumes btDelLine moves the focus index toward -1; if it does not,
-                        // this loop never ends.
+                        // A line btDelLine keeps (a fixed-menu son of extra type goes with its
+                        // menu) moves the focus on to the active line before it.
                         while (_CashReg_Items.iFocusItemIndex >= 0)
+                        {
+                            CCashRegItem cLine = _CashReg_Items.GetSelecterItem;
                             On_Click("btDelLine");
+                            if (cLine.bActive)
+                                do _CashReg_Items.iFocusItemIndex--; while (_CashReg_Items.iFocusItemIndex >= 0 && !_CashReg_Items.GetSelecterItem.bActive);
+                        }
                         _CashReg_Items.Clear();
 
                         _Timings = null;

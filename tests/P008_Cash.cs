@@ -148,6 +148,27 @@ namespace Enterprise.Tests
             Assert.Equal(0m, Inv.cAmount);
         }
 
+        [Fact]
+        public void CashRegister_PaidOut_OnReplica_LastInvoiceAlreadyLocal_IsNoLongerPending()
+        {
+            _Token.AddItem(new CItem { iItemId = 1, iInvoiceItemId = 1, iParentItemId = 1 });
+            _Token.Dictionary = new CDictionary(new EZdb.CDBInterface(_mdb), eLang_t.Esh);
+            Shared.Ins(_mdb, "InvoiceHeader", "iItemId", 1, "iInvoiceInternalKey", 6, "iInvoiceId", 6, "iInvoiceType", 1, "cAmount", 10m);
+            using (CashRegister Reg = new CashRegister(_Token, 1, _mdb, eCashRegisterForm_t.WalkInCustomer))
+            {
+                FieldInfo Key = typeof(CashRegister).GetField("_iLastCreated_InvoiceInternalKey", BindingFlags.NonPublic | BindingFlags.Instance);
+                Key.SetValue(Reg, 6);
+                _Token.eAppMode = AppMode.OnLine;
+                // The window paid-out opens (the amount, or the refusal) is closed as it comes.
+                System.Windows.Forms.Timer Close = new System.Windows.Forms.Timer { Interval = 50 };
+                Close.Tick += (s, e) => { foreach (System.Windows.Forms.Form f in System.Windows.Forms.Application.OpenForms) if (f.Modal) { f.Close(); return; } };
+                Close.Start();
+                Reg.On_Click("btPaidOut");
+                Close.Dispose();
+                Assert.Equal(0, Key.GetValue(Reg));
+            }
+        }
+
         /// <summary>
         /// The cash calculator keyed as a cashier keys it: keypad keys through filterKeys (1 = 97,
         /// 2 = 98, 3 = 99, 5 = 101, 7 = 103, + = 107, . = 110), its =, banknote and OK buttons

@@ -73,14 +73,14 @@ namespace GarbeZa.Forms
                 case "btPaidOut":
                     {
                         bool CanPrint = false;
-                        // Zero means no pending invoice. A positive key is only cleared once
-                        // replication reports success, so the EOD and paid-out cases below still
-                        // see it as pending when replication fails.
+                        // Zero means no pending invoice. A positive key is only cleared once the
+                        // invoice is in the local InvoiceHeader or replication reports success, so
+                        // the EOD and paid-out cases below still see it as pending when
+                        // replication fails.
                         if (_iLastCreated_InvoiceInternalKey > 0 && _Token.eAppMode == AppMode.OnLine)
                         {
                             sSQL = string.Format("select count(*) from InvoiceHeader where iItemId = {0} and iInvoiceInternalKey = {1}", _Item.iInvoiceItemId, _iLastCreated_InvoiceInternalKey);
-                            if (_mdb.ExecuteIntScalar(sSQL) == 0)
-                                CanPrint = CDoRepl.ReplOnDiferentThread(_Token);
+                            CanPrint = _mdb.ExecuteIntScalar(sSQL) > 0 || CDoRepl.ReplOnDiferentThread(_Token);
 
                             if (CanPrint)
                                 _iLastCreated_InvoiceInternalKey = 0;

@@ -256,9 +256,10 @@ namespace Enterprise.Tests
         static void Bezeq()
         {
             var Data = new GarbeZa.CData { Token = new CInfoToken() };
-            Assert.True(new GalvaRix.RoomsBoard.BezeqAlarmSystem { ItemId = 7, RoomName = "12", NewRoomStatus = (int)eRoomReceptionStatus_t.CheckIn, User = Data }.Update());
+            // A room named in Hebrew (12 and the letter alef) keeps its letters.
+            Assert.True(new GalvaRix.RoomsBoard.BezeqAlarmSystem { ItemId = 7, RoomName = "12\u05D0", NewRoomStatus = (int)eRoomReceptionStatus_t.CheckIn, User = Data }.Update());
             var Event = Get("BezeqEvents").Last();
-            Assert.Equal("7,12", (string)Event["HotelAndRoomId"]);
+            Assert.Equal("7,12\u05D0", (string)Event["HotelAndRoomId"]);
             Assert.Equal("checkin", (string)Event["status"]);
         }
 

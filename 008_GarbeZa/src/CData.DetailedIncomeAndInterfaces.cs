@@ -475,9 +475,9 @@ namespace GarbeZa
 
                 request.Headers.Add("Authorization", "<AUTHORIZATION_KEY>");
 
-                // ASCII encoding turns non-ASCII room names or statuses into '?', and
-                // ContentLength must equal this byte count.
-                byte[] bytes = new ASCIIEncoding().GetBytes(jstring);
+                // JSON goes as UTF-8, so non-ASCII room names keep their letters; ContentLength
+                // must equal this byte count.
+                byte[] bytes = new UTF8Encoding().GetBytes(jstring);
 
                 request.ContentLength = bytes.Length;
                 request.ContentType = "application/json";

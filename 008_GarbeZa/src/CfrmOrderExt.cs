@@ -52,7 +52,7 @@ namespace GarbeZa
                 
                 if (_Params.frmResMode == FormResMode_t.ByRoom)
                 {
-                    bRes = FillByForm_ResLines_ByRoom();
+                    bRes = bRes && FillByForm_ResLines_ByRoom();
                 }
                 else if (_Params.frmResMode == FormResMode_t.Quick)
                 {
@@ -60,11 +60,10 @@ namespace GarbeZa
                     // that was not edited on the rooming list; otherwise the current lines are
                     // left as they are.
                     if (_Params.NewRes.iOrderId == 0 || _Params.NewRes.iOrderId > 0 && !_Params.bEditedOnRoomingList)
-                    { bRes = FillByForm_ResLines_Quick(); }
+                    { bRes = bRes && FillByForm_ResLines_Quick(); }
                 }
 
-                // Only the result of the room-line step gates the extras; a header failure with a
-                // later room-line success still continues.
+                // A failed header skips the room lines, and either failure skips the extras.
                 if (bRes)
                 {
                     //~ Section - Filling Extras.

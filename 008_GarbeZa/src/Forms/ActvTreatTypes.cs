@@ -216,7 +216,9 @@ namespace GarbeZa.Forms
         /// <summary>
         /// Row 0 is part of the page template and only needs its department list filled. Any other
         /// row is built by the page's AddRow script. Each new control then copies width, alignment,
-        /// class, style and title from its row-0 counterpart, so row 0 must exist first.
+        /// class, style and title from its row-0 counterpart, so row 0 must exist first. A row
+        /// already on the page (a reload after update) is left as it is, and row 0's department
+        /// list is filled anew.
         /// </summary>
         private void AddRow(int i)
         {
@@ -225,6 +227,10 @@ namespace GarbeZa.Forms
             HtmlElement element3;
             if (i > 0)
             {
+                if (this.webBrowser1.Document.GetElementById("tbsDesc;" + i.ToString()) != null)
+                {
+                    return;
+                }
                 this.webBrowser1.Document.InvokeScript("AddRow", new string[] { i.ToString() });
                 sId = "bActive";
                 HtmlElement element2 = this.webBrowser1.Document.GetElementById("td" + sId + ";" + i.ToString());
@@ -335,6 +341,7 @@ namespace GarbeZa.Forms
             {
                 this.webBrowser1.Document.InvokeScript("AddRow", new string[] { i.ToString() });
                 element3 = this.webBrowser1.Document.GetElementById("ddliDeptId;0");
+                this.webBrowser1.Document.InvokeScript("DdlClear", new string[] { element3.Id });
                 this.webBrowser1.Document.InvokeScript("AddOption", new string[] { element3.Id, this._mdb.Translate("General", this._Token.eLang), "0" });
                 this.webBrowser1.Document.InvokeScript("AddOption", new string[] { element3.Id, this._mdb.Translate("spa", this._Token.eLang), "5" });
                 for (int k = 0; k < this._dsDepts.Tables[0].Rows.Count; k++)

@@ -111,9 +111,9 @@ namespace GarbeZa.Forms
                                 ArrayList _lstDetails = new ArrayList();
                                 string sProduct = "";
                                 // Each night is priced alone, one night at a time, on the night's
-                                // own board and occupancy. The date is counted from _dtStart by
-                                // position in the list, not from this bulk's dtStart.
-                                decimal Price_OneRoom = new CRoomRateFactory(_DBInterface).GetPrice_OneRoom(_Token.GetItem(_iItemId), _RoomingList.bPriceWithNoVat, _RoomingList.bClientNoVat, _RoomingList.eTariffType, eOthHu_t.None, iSubItemId, _RoomingList.iPriceLevel, _RoomingList.iCurrency, oNight.eBoardBase, _dtStart.AddDays(i), Convert.ToInt16(1), oNight.iAdults, oNight.iChilds, oNight.iInfants, 0, ref _lstDetails, oPriceList.lst.Count == 1, ref sProduct);
+                                // own board and occupancy. The date is counted from this bulk's
+                                // dtStart by position in the list.
+                                decimal Price_OneRoom = new CRoomRateFactory(_DBInterface).GetPrice_OneRoom(_Token.GetItem(_iItemId), _RoomingList.bPriceWithNoVat, _RoomingList.bClientNoVat, _RoomingList.eTariffType, eOthHu_t.None, iSubItemId, _RoomingList.iPriceLevel, _RoomingList.iCurrency, oNight.eBoardBase, dtStart.AddDays(i), Convert.ToInt16(1), oNight.iAdults, oNight.iChilds, oNight.iInfants, 0, ref _lstDetails, oPriceList.lst.Count == 1, ref sProduct);
                                 // If the rate tables give 0 for a night, the night keeps the price
                                 // already stored for it, so a gap in the tables never wipes out an
                                 // entered night price.

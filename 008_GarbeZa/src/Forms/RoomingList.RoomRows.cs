@@ -304,8 +304,9 @@ namespace GarbeZa.Forms
             decimal cTotalPrice = 0;
             if (eTotalPrice != null)
             {
-                // This throws if tbcPrice is empty or not a number, because there is no try here.
-                cTotalPrice = System.Convert.ToDecimal(eTotalPrice.GetAttribute("value"));
+                // An empty or non-numeric tbcPrice leaves the nights as they are.
+                try { cTotalPrice = System.Convert.ToDecimal(eTotalPrice.GetAttribute("value")); }
+                catch { return; }
                 HtmlElement eNightPrice;
                 eNightPrice = webBrowser1.Document.GetElementById("btNightPrice;" + iBulk.ToString() + ";" + iLineIndex.ToString());
                 string sNightPrice;

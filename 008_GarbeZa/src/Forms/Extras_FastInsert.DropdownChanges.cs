@@ -1459,7 +1459,7 @@ namespace GarbeZa.Forms
                         // Activities, under the CMSImpl licence bit, are scheduled with the editor
                         // button. Other lines get a date field defaulting to the room start, or to
                         // the order date, and never earlier than now.
-                        if (_Params.AddsPriceList.GetExtraBy_iExtraId(iAdds2).bIsActivity &&
+                        if (_Params.AddsPriceList.GetExtraBy_iExtraId(iAdds2)?.bIsActivity == true &&
                             ((_Token.iLicenseType & Convert.ToInt32(eLicenseType_t.CMSImpl)) > 0))
                         {
                             sId2 = "dtAdds_PackageLine;" + (isPckg ? iIdx + ";" : "") + iAdults + ";" +

@@ -364,7 +364,7 @@ namespace GarbeZa.Forms
 
         /// <summary>
         /// Row 0 exists in the template. Any other row is cloned from row 0's HTML with ";0" in its
-        /// ids changed to ";i", and its dropdown options are then added again.
+        /// ids changed to ";i", and its dropdown options are then cleared and added again.
         /// </summary>
         void AddRow(int i)
         {
@@ -386,6 +386,8 @@ namespace GarbeZa.Forms
            
 
             _el = webBrowser1.Document.GetElementById("ddliMinutesInPrice;" + i.ToString());
+            // Row markup copied from row 0 carries its options; they are cleared before the fill.
+            webBrowser1.Document.InvokeScript("DdlClear", new string[] { _el.Id });
 
             // This steps from 0:00 to 12:45 in 15-minute steps. Labels are "15 Minutes" below one
             // hour, "2 Hours" on whole hours and "1:15" up to 3:45. Other times are skipped. The
@@ -418,6 +420,8 @@ namespace GarbeZa.Forms
 
 
             _el = webBrowser1.Document.GetElementById("ddliMinutesExtraInterval;" + i.ToString());
+            // Row markup copied from row 0 carries its options; they are cleared before the fill.
+            webBrowser1.Document.InvokeScript("DdlClear", new string[] { _el.Id });
 
 
             // Extra-interval choices are 5, 10, 15, 30 and 60 minutes. The value is the minute

@@ -534,6 +534,8 @@ namespace GarbeZa.Forms
             String sMinutes = _mdb.Translate("Minutes", _Token.eLang);
 
             Elem0 = webBrowser1.Document.GetElementById("ddliMinutesInPrice;" + i.ToString());
+            // Row markup copied from row 0 carries its options; they are cleared before the fill.
+            webBrowser1.Document.InvokeScript("DdlClear", new object[] { Elem0.Id });
             // 15-minute steps from 0:00 up to 12:45. Hour 0 is labelled in minutes, e.g. "45
             // Minutes". Whole hours are labelled "N Hours". Quarter steps are listed only below 4
             // hours, e.g. "1:30". Each option value is total minutes, so 1:30 gives "90".
@@ -561,6 +563,8 @@ namespace GarbeZa.Forms
             Elem0.SetAttribute("value", "120");
 
             Elem0 = webBrowser1.Document.GetElementById("ddliMinutesExtraInterval;" + i.ToString());
+            // Row markup copied from row 0 carries its options; they are cleared before the fill.
+            webBrowser1.Document.InvokeScript("DdlClear", new object[] { Elem0.Id });
 
             int n;
 

@@ -153,6 +153,17 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void MultiPass_SoapFault_IsAFailedResult()
+        {
+            _Server.Answer = call => Tuple.Create(500, "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><s:Fault><faultcode>s:Client</faultcode><faultstring>Bad card</faultstring></s:Fault></s:Body></s:Envelope>");
+
+            var budget = new CardBudget { OrganizationID = 44, CardCode = "4580" };
+            Assert.NotEqual(0, budget.Get().ResultId);
+            Assert.False(budget.Ok);
+            Assert.NotEqual(0, new CardBenefit { OrganizationID = 44, CardCode = "4580", Items = new CatItems() }.Consume().ResultId);
+        }
+
+        [Fact]
         public void Icmega_Check_PostsJsonWithCheckCommand()
         {
             _Server.Answer = call =>

@@ -64,7 +64,8 @@ namespace TorteLin.External.Services.MultiPass
             String ResponseText = base.Post();
             var XmlResult = new EzSerializer<AddTransactionEnvelope>();
             AddTransactionEnvelope Result = XmlResult.Deserialize(ResponseText) as AddTransactionEnvelope;
-            return Result.Body.AddTransactionResponse.AddTransactionResult;
+            // A SOAP fault has no AddTransactionResult; it comes back as a failed result, not as null.
+            return Result?.Body?.AddTransactionResponse?.AddTransactionResult ?? new AddTransactionResult { ResultId = -1, ErrorMessage = "No AddTransaction result" };
         }
     }
 

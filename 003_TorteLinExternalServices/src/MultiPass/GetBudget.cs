@@ -41,7 +41,8 @@ namespace TorteLin.External.Services.MultiPass
             EzSerializer<GetBudgetEnvelope> serializer = new EzSerializer<GetBudgetEnvelope>();
             var obj = serializer.Deserialize(response) as GetBudgetEnvelope;
 
-            return obj.Body.GetBudgetResponse.GetBudgetResult;
+            // A SOAP fault has no GetBudgetResult; it comes back as a failed result, not as null.
+            return obj?.Body?.GetBudgetResponse?.GetBudgetResult ?? new GetBudgetResult { ResultId = -1, ErrorMessage = "No GetBudget result" };
         }
     }
 

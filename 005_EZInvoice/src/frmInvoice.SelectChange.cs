@@ -33,9 +33,10 @@ namespace EZInvoice
 				// example, "tbs;3;2" gives "tbs", "3", "2".
 				string[] sTypes = sId.Split(Convert.ToChar(";"));
 
-				// The type before this change is kept so the code further down can tell when the
-				// user leaves Receipt and the invoice line handlers must be attached again.
-				EldeTro.eInvoiceType_t invoiceType_last = _eInvoiceType;
+				// The type the last type change left on the page (the select already holds the new
+				// one), so the code further down can tell when the user leaves Receipt and the
+				// invoice line handlers must be attached again.
+				EldeTro.eInvoiceType_t invoiceType_last = _eInvoiceType_last;
 				
 				if(sId == "ddlInvoiceType")
 				{
@@ -48,6 +49,7 @@ namespace EZInvoice
 					{
 						ele.SetAttribute("value", ((int)EldeTro.eInvoiceType_t.Invoice_Plus_Reciept).ToString());
 					}
+					_eInvoiceType_last = _eInvoiceType;
 
 					if(_eInvoiceType == EldeTro.eInvoiceType_t.Reciept ||_eInvoiceType == EldeTro.eInvoiceType_t.Invoice
 						|| _eInvoiceType == EldeTro.eInvoiceType_t.InvoiceCredit || _eInvoiceType == EldeTro.eInvoiceType_t.Invoice_Plus_Reciept

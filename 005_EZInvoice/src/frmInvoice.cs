@@ -54,6 +54,7 @@ namespace EZInvoice
         private bool _bDemoInvoice;
         private int iLineCounter = -1;
         private bool bFirstTime_ddlChanged = true;
+        private eInvoiceType_t _eInvoiceType_last;
         private int _iReservationsLineId;
         private string _sTermId = "";
         private string _sTermPwd = "";

@@ -270,6 +270,19 @@ namespace Enterprise.Tests
             Assert.Equal("102", _mdb.ExecuteScaler("select iRoomId from Reservations where iItemId = 1 and iLineId = 2"));
         }
 
+        [Fact]
+        public void BlockRoom_OffLine_MovesAFutureStayWithAllItsNights()
+        {
+            // Line 2 of order 10, nights 5 and 6 from now without a room, moves whole to the free room 102.
+            Ins("Reservations", "iItemId", (short)1, "iLineId", 2, "iOrderId", 10, "iLineType", (short)0, "iResLineId", (short)2, "iSubItemId", 1, "iRoomId", (short)0,
+                "dtStart", _dt0.AddDays(5), "dtEnd", _dt0.AddDays(6), "iAdults", (short)2, "iStatus", (short)1, "iLineStatus", (short)1);
+            GalvaRix.RoomsBoard.BlockRoom Block = new GalvaRix.RoomsBoard.BlockRoom { Data = _dbi, ItemId = 1, OrderId = 10, ReservationsLineId = 2, ResLineId = 2,
+                Permission = eUserPermission_t.Admin, User = (GalvaRix.RoomsBoard.IBlockRoom)new BlockRoomUser().GetTransparentProxy() };
+            Assert.True(Block.Click());
+            Assert.Equal("102", _mdb.ExecuteScaler("select iRoomId from Reservations where iItemId = 1 and iLineId = 2"));
+            Assert.Equal(_dt0.AddDays(6), Convert.ToDateTime(_mdb.ExecuteScaler("select dtEnd from Reservations where iItemId = 1 and iLineId = 2")));
+        }
+
         /// <summary>The central server's room move as an on-line station calls it; it keeps the night count it is given.</summary>
         class OnLineMoveDbi : CDBInterface
         {

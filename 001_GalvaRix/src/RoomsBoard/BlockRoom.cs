@@ -355,7 +355,7 @@ namespace GalvaRix.RoomsBoard
                                 {
                                     // A stay that has not started moves as one line from its
                                     // check-in date, so it needs no split.
-                                    iNewLineId = this.Data.MoveRoom_OffLine(this.ItemId, iNewLineId, OrderId, PrevSubItemId, this.ResLineId, dtStart, iNewSubItemId, Convert.ToInt16(iNewRoomId), dtStart, iCurrentNumber, (this.User.LicenseType & Convert.ToInt32(eLicenseType_t.IS_ERP_LITE)) > 0);
+                                    iNewLineId = this.Data.MoveRoom_OffLine(this.ItemId, ReservationsLineId, OrderId, PrevSubItemId, this.ResLineId, dtStart, iNewSubItemId, Convert.ToInt16(iNewRoomId), dtStart, iCurrentNumber, (this.User.LicenseType & Convert.ToInt32(eLicenseType_t.IS_ERP_LITE)) > 0);
                                 }
 
                                 int iNewId = 0;

@@ -174,6 +174,18 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void IncomeReport_WithoutVat_ARoomWithVatOnACouponAmount_TakesTheVatOffTheCouponTotal()
+        {
+            // The room line of order 10, priced with VAT 17, is on a coupon of 117.
+            Assert.True(_mdb.ExecuteSQL("update Reservations set bCoupon = 1, cDiscount = 117 where iLineId = 1"));
+            _dbi.SetParam(1, "cVat", "17");
+            _dbi.SetParam(1, "bRptsWithNoVat", "True");
+            CStat2 Stat = new CStat2(_dbi, eLang_t.Esh);
+            Assert.True(Stat.FillStatLines(eFillSource_t.UserRequest, 1, 0, _dt0, _dt0.AddDays(6), cStat2_ReportType_e.ByDatesRange, false, false, false, false, 0));
+            Assert.Equal(100m, Assert.Single(Stat.lstDataAsIs, l => l.iOrderId == 10).cLina_CouponsOnly);
+        }
+
+        [Fact]
         public void IncomeExtrasOfABranch_KeepAReservationExtraOfAnOrderWhoseRoomIsInTheBranch()
         {
             // Room type 1 is in branch 2; order 10 has extra 9 (80) of its own, on no room line.

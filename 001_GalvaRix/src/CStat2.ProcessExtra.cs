@@ -413,7 +413,7 @@ namespace GalvaRix
                         cCouponAmount += cMidaliaCommission;
                         if (L.bPriceWithNoVat == false) ///        ==== WITH VAT ========
                         {
-                            aLine.cLina_CouponsOnly = ((cTempPriceIlsWithVat2) == 0) ? 0 :  cCouponAmount - cCouponAmount*dcDiscount/100 / (cTempPriceIlsWithVat2);
+                            aLine.cLina_CouponsOnly = (cCouponAmount - cCouponAmount * dcDiscount / 100) / (1 + (_Vat / 100));
                         }
                         else //        ==== WITHOUT VAT ========
                             aLine.cLina_CouponsOnly = cCouponAmount - cCouponAmount * dcDiscount / 100;

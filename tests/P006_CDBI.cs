@@ -254,6 +254,20 @@ namespace Enterprise.Tests
             Assert.Equal(701, Convert.ToInt32(Assert.Single(ds.Tables[0].Rows.Cast<DataRow>())["iCouponInvoiceId"]));
         }
 
+        [Fact]
+        public void CouponsReport_ARoomOnAChainsOwnCoupon_GetsTheInvoiceNumberOfItsCouponLine()
+        {
+            // Room line 1 is on own coupon C-1 of type 1 of the chain (item 2), sold on invoice 701 (key 1).
+            Assert.True(_mdb.ExecuteSQL("update Items set iInvoiceItemId = 1 where iItemId = 1") && _mdb.ExecuteSQL("alter table CouponLines add column iInvoiceInternalKey int"));
+            Ins("CouponTypes", "iItemId", (short)2, "iCouponId", 1, "sDesc", "Chain gift", "bMyCoupon", true);
+            Ins("ResLinesLines", "iItemId", (short)1, "iReservationLineId", 1, "iLineType", (short)1, "iLineId", 1, "iCouponItemId", 2, "iCouponId", 1, "sCouponNo", "C-1");
+            Ins("CouponLines", "iItemId", (short)2, "iCouponInternalKey", 1, "iCouponId", 1, "sCouponNo", "C-1", "iInvoiceInternalKey", 1);
+            Ins("InvoiceHeader", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iInvoiceId", 701, "iInvoiceType", (int)eInvoiceType_t.Invoice, "dtCreated", _dt0, "iResItemId", (short)1);
+
+            DataSet ds = new GalvaRix.Reports.CRptCoupons(_dbi, 1, eLang_t.Esh).dsGet(1, _dt0, _dt0);
+            Assert.Equal(701, Convert.ToInt32(Assert.Single(ds.Tables[0].Rows.Cast<DataRow>())["iCouponInvoiceId"]));
+        }
+
         /// <summary>The room board of a station (off-line unless told) in a room block: it picks room 102 of type 1 and answers the rest with defaults.</summary>
         class BlockRoomUser : System.Runtime.Remoting.Proxies.RealProxy
         {

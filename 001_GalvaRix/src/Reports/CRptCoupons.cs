@@ -432,7 +432,7 @@ namespace GalvaRix.Reports
                     dr = ds.Tables[0].Rows[ri];
                     if (Convert.ToBoolean(dr["bMyCoupon"]) == true)
                     {
-                        iCouponItemId = Convert.ToInt16(dr["iItemId"]);
+                        iCouponItemId = Convert.ToInt16(dr["iCouponItemId"]);
                         iCouponId = Convert.ToInt16(dr["iCouponId"]);
                         sCouponNo = dr["sCouponNo"].ToString().Trim();
                         DataSet ds1 = _DBInterface.dsCouponLines(iCouponItemId, iCouponId, sCouponNo);

@@ -226,6 +226,35 @@ namespace Enterprise.Tests
             Assert.Equal(17m, Line.cSumVat);
         }
 
+        /// <summary>The owner report's rent line of order 10 (300, country currency), and its invoice line paying 300 for it.</summary>
+        class PaidRentDbi : CDBInterface
+        {
+            public PaidRentDbi(CMdb mdb) : base(mdb) { }
+            static DataSet Ds(string sCols, params object[] a)
+            {
+                DataSet ds = new DataSet();
+                DataTable t = ds.Tables.Add();
+                foreach (string s in sCols.Split(',')) t.Columns.Add(s, typeof(object));
+                t.Rows.Add(a);
+                return ds;
+            }
+            public override DataSet dsRptPropOwner(short iItemId, DateTime dtStart, DateTime dtEnd, int iPropertyOwnerId, short iCountryCurrency, decimal cVat, decimal cExchangeRate_1, decimal cExchangeRate_2)
+            {
+                DataSet ds = Ds("iStatus,iOrderId,iItemId,iSubItemId,iReservationLineId,bMonthly,iCurrency,iAgentId,iClientId,dtStart,dtEnd,cExchangeRate,cLina_1", 1, 10, 1, 1, 1, false, 0, 0, 5, dtStart, dtStart.AddDays(2), 1m, 300m);
+                for (int i = 0; i < 3; i++) ds.Tables.Add();
+                return ds;
+            }
+            public override DataSet dsInvoiceHeaderLines_ByRefTypeId(short iItemId, short iResItemId, short iRefType, int iRefId)
+                => Ds("iRefType,iRefId2,iInvoiceType,IL_cAmount", (int)eRefType_t.Reservations_MonthlyPaiment, 0, (int)eInvoiceType_t.Invoice, 300m);
+        }
+
+        [Fact]
+        public void PropOwnerReport_ARentLineTheClientPaidInFull_IsPaidByTheClient()
+        {
+            var lst = new GalvaRix.Reports.CRptPropOwner(new PaidRentDbi(_mdb), 1).Get(_dt0, _dt0.AddDays(6), 0, 1m, 1m, 0);
+            Assert.True(Assert.Single(lst).bPaidByClient);
+        }
+
         [Fact]
         public void CouponsReport_Decoded_GivesACashRegisterCouponItsInvoiceNumber()
         {

@@ -299,7 +299,7 @@ namespace GalvaRix.Reports
                     {
                         current.cPaid = cPaid;
                     }
-                    decimal cPaidByClient = 0;
+                    decimal cPaidByClient = cPaid;
                     try
                     {
                         cExchangeRate = Convert.ToDecimal(dr["cExchangeRate"]);
@@ -673,8 +673,8 @@ namespace GalvaRix.Reports
                     current.cAgent_1 = cAgent;
                     current.cLocalAmount = cLocalAmount;
                     bool bPaid = false;
-                    // A tolerance of 1 plus 2 percent is allowed. cPaidByClient is never set above
-                    // zero here, so this is true only when cLocalAmount is at most 1.
+                    // A tolerance of 1 plus 2 percent is allowed: the line counts as paid by the
+                    // client when its paid sum reaches the local amount.
                     bPaid = (cPaidByClient + 1 + (cPaidByClient * (Convert.ToDecimal(0.02)))) >= cLocalAmount;
                     current.bPaidByClient = bPaid;
 

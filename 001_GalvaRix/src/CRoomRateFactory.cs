@@ -997,9 +997,8 @@ namespace GalvaRix
 
     /// <summary>
     /// Fills per-night price lists for an extra adult, child and infant, with one item per night
-    /// and nights not in the mask left at 0. The total uses only the non-dorm charges and the
-    /// multi-night dorm formula. It does not look at holidays, price mirroring or the price level
-    /// override.
+    /// and nights not in the mask left at 0. The total uses the non-dorm charges and the dorm
+    /// formulas. It does not look at holidays, price mirroring or the price level override.
     /// </summary>
     public decimal GetPrice_OneRoom_Delta(EldeTro.CItem a_ResItem,
                                      EldeTro.eTariffType_t  eTariffType,
@@ -1141,8 +1140,8 @@ namespace GalvaRix
             else
             {
               bool l_bWeekendPriceSet = false;
-              // For a one-night dorm weekend stay, only the lists are set. l_cTmpPrice stays 0, so
-              // that night adds nothing to the total.
+              // A one-night dorm weekend stay is priced at the one-night weekend rates, as in
+              // GetPrice_OneRoom.
               if (iNights == 1)
               {
                 if ((dtStart.DayOfWeek == DayOfWeek.Thursday && bWeekend_5)
@@ -1152,6 +1151,7 @@ namespace GalvaRix
                 {
                   lstDayAdultPrice[iTmpIdx] = l_SI.cOneNightWeekend;
                   lstDayChildPrice[iTmpIdx] = l_SI.cChild_Weekend;
+                  l_cTmpPrice = iAdults * l_SI.cOneNightWeekend + iChilds * l_SI.cSingle_WeekEnd_OneNight;
                   l_bWeekendPriceSet = true;
                 }
               }

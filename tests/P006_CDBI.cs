@@ -453,5 +453,14 @@ namespace Enterprise.Tests
             Assert.Equal(0, v.Rooms.Single(r => r.iPK == 101).iVacancy);
             Assert.Equal(1, v.Rooms.Single(r => r.iPK == 102).iVacancy);
         }
+
+        [Fact]
+        public void VacancyEngine_ABookingOfARoomTypeNotLoaded_FailsInsteadOfFreeingTheRoomsBookedAfterIt()
+        {
+            // An earlier line of room type 9, which the hotel has not, comes first; room 101 stays booked.
+            Ins("Reservations", "iItemId", (short)1, "iLineId", 2, "iOrderId", 10, "iLineType", (short)0, "iResLineId", (short)2, "iSubItemId", 9, "iRoomId", (short)0,
+                "dtStart", _dt0.AddDays(-1), "dtEnd", _dt0.AddDays(1), "iAdults", (short)2, "iStatus", (short)1, "iLineStatus", (short)1);
+            Assert.ThrowsAny<Exception>(() => new CRoomsVacancyEngine(_dbi).Get(1, _dt0.AddDays(1), _dt0.AddDays(2)));
+        }
     }
 }

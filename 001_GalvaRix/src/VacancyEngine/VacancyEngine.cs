@@ -705,7 +705,9 @@ namespace GalvaRix.VacancyEngine
             }
             catch (Exception)
             {
-                bRoomAdded = false;
+                // A failed fill is thrown on, so no vacancy is reported from a partly filled
+                // matrix.
+                throw;
             }
             return bRoomAdded;
         }

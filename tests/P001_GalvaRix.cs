@@ -258,5 +258,27 @@ namespace Enterprise.Tests
             }
             finally { mdb.Dispose(); try { System.IO.Directory.Delete(sDir, true); } catch { } }
         }
+
+        [Fact]
+        public void AddsMnged_OrderCancelledThenRestored_ShowsItsRideAgain()
+        {
+            string sDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "P001_Adds_" + Guid.NewGuid().ToString("N")) + System.IO.Path.DirectorySeparatorChar;
+            var mdb = Shared.LocalDb(new EZMisc.CInfoToken { sDataDir = sDir, iItemId = 1 });
+            try
+            {
+                DateTime d1 = new DateTime(2026, 5, 1);
+                Assert.True(mdb.ExecuteSQL("insert into ItemExtrasPriceList (iItemId, iExtraId, sDesc, bActive, bIsActivity, bTiming) values (1, 7, 'Horse riding', 1, 1, 1)"));
+                Assert.True(mdb.ExecuteSQL("insert into Orders (iItemId, iOrderId, iLineType, iStatus, iClientId) values (1, 8, 0, 1, 0)"));
+                Assert.True(mdb.ExecuteSQL("insert into Adds (iItemId, iLineId, iOrderId, iLineType, iExtraId, iQty, iLineStatus, iStatus, dtValue, sAdds) values (1, 21, 8, 0, 7, 1, 1, 1, @a, '10:00')", new[] { new EZdb.EzSqlParam(SqlDbType.DateTime, d1, "@a") }));
+                var Cache = new GalvaRix.Cache.CCache(new EZdb.CDBInterface(mdb));
+                Assert.Single(Cache.AddsMnged.Get(1, d1));
+
+                Cache.AddsMnged.MarkDirty_Orders(1, 8, 0, new DateTime(2000, 1, 1), 0, -1, false, -1, -1, -1);
+                Assert.Empty(Cache.AddsMnged.Get(1, d1));
+                Cache.AddsMnged.MarkDirty_Orders(1, 8, 0, new DateTime(2000, 1, 1), 1, -1, false, -1, -1, -1);
+                Assert.Equal(21, Assert.Single(Cache.AddsMnged.Get(1, d1)).iLineId);
+            }
+            finally { mdb.Dispose(); try { System.IO.Directory.Delete(sDir, true); } catch { } }
+        }
     }
 }

@@ -435,8 +435,9 @@ namespace GalvaRix.Cache
                                 _Ix_dtValue[iItemId][L.dtValue].LinePoiters.Add(L);
                             }
                         }
-                        // Only a zero status is pushed to the lines. Any other status leaves
-                        // iParentStatus unchanged.
+                        // Only a zero status is pushed to the lines. With any other status, a line
+                        // that a cancelled parent hid is marked dirty with its parent unknown, so
+                        // the next Get reloads it and reads its order and reservation line again.
                         if (iStatus == 0)
                         {
                             L.iParentStatus = 0;
@@ -445,6 +446,11 @@ namespace GalvaRix.Cache
                         L.bPaid = iFlag > -1 ? bPaid : L.bPaid;
                         L.O_iFlag = iFlag > -1 ? iFlag : L.O_iFlag;
                         L.iAgentId = iFlag > -1 ? iAgentId : L.iAgentId;
+                        if (iStatus > 0 && L.iParentStatus == 0)
+                        {
+                            L.bClean = false;
+                            L.iParentClientId = -1;
+                        }
                         if (L.iReservationLineId == 0 && iRoomStatus > -1)
                         {
                             L.iParentRoomStatus = iRoomStatus;
@@ -522,9 +528,16 @@ namespace GalvaRix.Cache
                                 _Ix_dtValue[iItemId][L.dtValue].LinePoiters.Add(L);
                             }
                         }
+                        // As in MarkDirty_Orders, a line hidden by a cancelled parent is reloaded
+                        // on the next Get when the status is not zero.
                         if (iLineStatus == 0)
                         {
                             L.iParentStatus = 0;
+                        }
+                        else if (L.iParentStatus == 0)
+                        {
+                            L.bClean = false;
+                            L.iParentClientId = -1;
                         }
                         L.iParentRoomStatus = iRoomStatus;
                     }

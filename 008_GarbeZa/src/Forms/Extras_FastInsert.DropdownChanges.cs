@@ -627,6 +627,10 @@ namespace GarbeZa.Forms
                                             elemTemp = webBrowser1.Document.GetElementById("ddlNights;" + iRoomIndx);
                                             iNights = Convert.ToInt16(elemTemp.GetAttribute("value"));
                                         }
+                                        else
+                                        {
+                                            iNights = _Params.iNights;
+                                        }
                                         elemTemp = webBrowser1.Document.GetElementById("dtAdds;" + iRoomIndx + ";" + iAddsIndx);
                                         DateTime dtP;
                                         try

@@ -455,8 +455,8 @@ namespace GarbeZa.Forms
                                     sSql.Replace("@dtDate", _dtDate.ToString("yyyy-MM-dd"));
                                 sSql =
                                     sSql.Replace("@iRoomId", _iRoomId.ToString());
-                                // No matching reservation leaves the previous order ids unchanged
-                                // and only blanks the guest name.
+                                // No matching reservation resets the order and line fields as for
+                                // no room, and blanks the guest name.
                                 DataSet dsTemp = _mdb.ds(sSql);
 
                                 if (dsTemp.Tables[0].Rows.Count > 0)
@@ -466,6 +466,12 @@ namespace GarbeZa.Forms
                                     _iReservationLineId =
                                         Convert.ToInt16(dsTemp.Tables[0].Rows[0]["iLineId"]);
                                     sGuestName = dsTemp.Tables[0].Rows[0]["sFullName"].ToString();
+                                }
+                                else
+                                {
+                                    _iOrderId = 0;
+                                    _iResLineId = -1;
+                                    _iReservationLineId = 0;
                                 }
                             }
                             else

@@ -3069,7 +3069,7 @@ namespace GarbeZa.Forms
 
                                 if (!c1.bCreditDishes && !c1.bPrePaidMeals && !c1.bFixMenuSon && !c1.bCoupon)
                                 {
-                                    decimal cDisPerCent = 0;
+                                    decimal cDisPerCent = -1;
                                     c1 = null;
                                     // The dialog is prefilled from this line's discount, or else
                                     // from the previous line's.
@@ -3092,8 +3092,8 @@ namespace GarbeZa.Forms
                                     }
                                     else
                                         cDisPerCent = Convert.ToDecimal(aArgs[1]);
-                                    // Zero clears the discount. A cancelled dialog leaves 0, so
-                                    // cancelling also clears it.
+                                    // Zero clears the discount. A cancelled dialog leaves -1, so
+                                    // cancelling keeps the line's discount.
                                     if (cDisPerCent >= 0)
                                         OkToGo1 = true;
                                     if (OkToGo1)

@@ -30,9 +30,8 @@ namespace GarbeZa
         }
 
         /// <summary>
-        /// Returns false only if the device lookup throws, or if an exception escapes
-        /// ConnectToPrinter. ConnectToPrinter's own failure codes are not checked, so a failed Open
-        /// or Claim still returns true.
+        /// Returns false if the device lookup throws, if an exception escapes ConnectToPrinter, or
+        /// if ConnectToPrinter reports a failed Open, Claim or enable.
         /// </summary>
         public override bool Claim(string sPosLogicalName, int iCharacterSet, int iLeftOffset)
         {
@@ -56,7 +55,7 @@ namespace GarbeZa
           {
             try
             {
-              ConnectToPrinter(_Printer);
+              bRes = ConnectToPrinter(_Printer) == 0;
 
               try
               {

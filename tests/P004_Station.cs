@@ -196,6 +196,15 @@ namespace Enterprise.Tests
             Assert.Equal("1:101A|2:102A|3:103|4:201|5:202", string.Join("|", _mdb.ds("select iRoomId || ':' || sRoomName from TblSIRoomsNames where iItemId = 1 order by iLineId").Tables[0].Rows.Cast<System.Data.DataRow>().Select(r => r[0])));
         }
 
+        /// <summary>The station's SMTP server and its user, pointed at the stand-in.</summary>
+        void UseSmtp(CSmtpStandIn Smtp)
+        {
+            _mdb.SetParam(1, "SMTPServer", "127.0.0.1");
+            _mdb.SetParam(1, "iSmtpPort", Smtp.Port.ToString());
+            _mdb.SetParam(1, "sMailUsrName", "hotel");
+            _mdb.SetParam(1, "sMailPwd", "x");
+        }
+
         [Fact]
         public void SendMail_OnANewStation_TheUnsetMailSettingsReadAsFalse_AndTheMailIsSent()
         {
@@ -204,10 +213,7 @@ namespace Enterprise.Tests
             {
                 Smtp.Start();
                 // the SMTP server and its user only: SendMailViaMidalia, bEnableSSL and SendMailViaSupplier are not set
-                _mdb.SetParam(1, "SMTPServer", "127.0.0.1");
-                _mdb.SetParam(1, "iSmtpPort", Smtp.Port.ToString());
-                _mdb.SetParam(1, "sMailUsrName", "hotel");
-                _mdb.SetParam(1, "sMailPwd", "x");
+                UseSmtp(Smtp);
                 GarbeZa.frmSimpleHtml F = new GarbeZa.frmSimpleHtml(_Settings.Token);
                 F.sTitle = "ReservationForm";
                 F.sXslPath = Shared.RepoDir("XmlXsl") + "Rpt.xsl";
@@ -219,6 +225,25 @@ namespace Enterprise.Tests
             }
             Assert.Equal("yossi@example.com", (string)Mails.Single()["To"][0]);
             Assert.Contains("ReservationForm", (string)Mails.Single()["Subject"]);
+        }
+
+        [Fact]
+        public void SendOneMail_AMailWithNoSubjectFirstInTheQueue_DoesNotHoldBackTheNextMail()
+        {
+            List<JObject> Mails = new List<JObject>();
+            using (CSmtpStandIn Smtp = new CSmtpStandIn(0, m => { lock (Mails) Mails.Add(m); }))
+            {
+                Smtp.Start();
+                UseSmtp(Smtp);
+                _mdb.SetParam(1, "bFreetxt_PicNoText", "True");
+                // first a free-text mail whose subject is not set, then a birthday greeting
+                Assert.True(_mdb.ExecuteSQL("insert into tmpMailingList (iItemId, iId, sEmailAdd, iLang, iEmailType) values (1, 1, 'avi@example.com', 1, "
+                    + (int)eMailType_t.FreeText + "), (1, 2, 'bella@example.com', 1, " + (int)eMailType_t.BirthDay + ")"));
+                Type tMailing = typeof(Form1).Assembly.GetType("MidaLia.CMailing");
+                object Mailing = Activator.CreateInstance(tMailing, _Settings);
+                for (int i = 0; i < 2; i++) tMailing.GetMethod("SendOneMail").Invoke(Mailing, new object[] { null });
+            }
+            Assert.Equal("bella@example.com", (string)Mails.Single()["To"][0]);
         }
 
         [Fact]

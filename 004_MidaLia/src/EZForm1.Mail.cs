@@ -186,8 +186,8 @@ namespace MidaLia
                         {
                             Boolean bValid = true;
 
-                            // A mail without a subject is never sent, and its rows stay marked as
-                            // unsent.
+                            // A mail without a subject is never sent, and its rows keep their mail
+                            // flags unset.
                             if (bValid && !String.IsNullOrEmpty(sMailSubject))
                             {
                                 sMailData += "\n Step 9 ";

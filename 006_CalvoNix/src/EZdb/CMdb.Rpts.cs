@@ -21,11 +21,17 @@ namespace EZdb
             sAttachFile = GetParamLong(iItemId, "FreeTextMail_AttachFile");
             sOther = GetParamLong(iItemId, "FreeTextMail_Other");
         }
-        /// <summary>The next batch of unsent mails of the mailing list: the rows of the first unsent row's mail type and language.</summary>
+        /// <summary>The next batch of unsent mails of the mailing list: the rows of the first unsent row's mail type and language.
+        /// The rows taken leave the queue (bSend = 1), so the next call takes the next batch.</summary>
         public DataSet GetNextEmailDetailsBulk(short iItemId)
         {
-            return Q("select * from tmpMailingList where iItemId = @iItemId and bSend = 0 and iEmailType = (select iEmailType from tmpMailingList where iItemId = @iItemId and bSend = 0 order by iId limit 1)"
+            DataSet ds = Q("select * from tmpMailingList where iItemId = @iItemId and bSend = 0 and iEmailType = (select iEmailType from tmpMailingList where iItemId = @iItemId and bSend = 0 order by iId limit 1)"
                 + " and iLang = (select iLang from tmpMailingList where iItemId = @iItemId and bSend = 0 order by iId limit 1) order by iId limit 50", I("@iItemId", iItemId));
+            for (int i = 0; ds != null && i < ds.Tables[0].Rows.Count; i++)
+                ExecuteSQL("update tmpMailingList set bSend = 1 where iItemId = @iItemId and iId = @iId and iEmailType = @iEmailType and iLang = @iLang",
+                    new[] { I("@iItemId", iItemId), I("@iId", Convert.ToInt32(ds.Tables[0].Rows[i]["iId"])),
+                        I("@iEmailType", Convert.ToInt32(ds.Tables[0].Rows[i]["iEmailType"])), I("@iLang", Convert.ToInt32(ds.Tables[0].Rows[i]["iLang"])) });
+            return ds;
         }
         /// <summary>True when the mailing list still has mails to send.</summary>
         public bool HasGreetings(bool bHeadOfficeStation, short iItemId, DateTime dtDate)

@@ -68,6 +68,16 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void InvoiceKeysOfItem222_AreShiftedOnce_NotAgainOnTheNextRun()
+        {
+            Assert.True(_mdb.ExecuteSQL("insert into Items (iItemId) values (222)"));
+            Assert.True(_mdb.ExecuteSQL("insert into InvoiceHeader (iItemId, iInvoiceInternalKey, iInvoiceId, iInvoiceType) values (8547, 11800, 5, 2)"));
+            CReplByLocal.ReplByLocal(_Token, _mdb, new DateTime(2001, 2, 2), DateTime.Now.AddYears(2));
+            CReplByLocal.ReplByLocal(_Token, _mdb, new DateTime(2001, 2, 2), DateTime.Now.AddYears(2));
+            Assert.Equal(11885, _mdb.ExecuteIntScalar("select iInvoiceInternalKey from InvoiceHeader where iItemId = 8547"));
+        }
+
+        [Fact]
         public void Extra_WrittenOffLine_IsUploadedWithItsCostAndItsOwnersPercent()
         {
             string sNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");

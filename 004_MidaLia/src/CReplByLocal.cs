@@ -61,8 +61,9 @@ namespace MidaLia
                                         // 222. The two updates on each key add 1085 and then
                                         // subtract 1000, a net shift of 85. For example, key 11800
                                         // becomes 12885 and then 11885. The second update still
-                                        // matches because the shifted key stays above 11784.
-                                        if (iItemId == 222)
+                                        // matches because the shifted key stays above 11784. A
+                                        // param marks the shift as done, so later runs skip it.
+                                        if (iItemId == 222 && _mdb.GetParam("bInvKeysShifted_8547") != true.ToString())
                                         {
                                             // iInvoiceId moves by 85 in a single step, and only
                                             // for invoice type 2.
@@ -99,6 +100,7 @@ namespace MidaLia
                                             bSucc = _mdb.ExecuteSQL(sSql);
                                             sSql = "update InvoiceJoin set iInvInternalKey = iInvInternalKey - 1000 where iItemId = 8547 and iInvInternalKey > 11784";
                                             bSucc = _mdb.ExecuteSQL(sSql);
+                                            _mdb.SetParam("bInvKeysShifted_8547", true.ToString());
                                         }
                                         // This runs for every item id, including the one whose
                                         // keys were just shifted. Invoice joins are sent only

@@ -425,13 +425,6 @@ namespace Enterprise.Tests
             Assert.Equal("There is no sequence of nights in same room", new GalvaRix.Engine.CEngine(new NoTwoNightsDbi(_mdb)).GetRooms(Request).sErr);
         }
 
-        class AllPricesDbi : CDBInterface
-        {
-            public AllPricesDbi(CMdb mdb) : base(mdb) { }
-            // ItemPrice(iItemId) asks for line -1, which the local query does not read as all lines.
-            public override DataSet dsItemPrice(short iItemId, int iLineId) => base.dsItemPrice(iItemId, Math.Max(iLineId, 0));
-        }
-
         [Fact]
         public void DeltaPrice_OneDormNightOnAFriday_IsInTheTotal()
         {
@@ -441,7 +434,7 @@ namespace Enterprise.Tests
             DateTime dtFriday = _dt0.AddDays(((int)DayOfWeek.Friday - (int)_dt0.DayOfWeek + 7) % 7);
             System.Collections.ArrayList a = null, c = null, i = null;
             // Two adults, one night: 2 x the one-night weekend rate, which falls back to the weekend rate.
-            Assert.Equal(200m, new GalvaRix.CRoomRateFactory(new AllPricesDbi(_mdb)).GetPrice_OneRoom_Delta(new CItem { iItemId = 1 }, eTariffType_t.Reg, eOthHu_t.None, 2, 0, 0, eBoardBase_t.NotSet_ByPriceLevel,
+            Assert.Equal(200m, new GalvaRix.CRoomRateFactory(_dbi).GetPrice_OneRoom_Delta(new CItem { iItemId = 1 }, eTariffType_t.Reg, eOthHu_t.None, 2, 0, 0, eBoardBase_t.NotSet_ByPriceLevel,
                 dtFriday, 1, 2, 0, 0, 0, ref a, ref c, ref i));
         }
 

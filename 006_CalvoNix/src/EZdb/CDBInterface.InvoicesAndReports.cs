@@ -13,7 +13,7 @@ namespace EZdb
     {
         public override DataSet dsItemPrice(Int16 iItemId, Int32 iLineId)
         {
-            return Keyed(Q("select * from ItemPrice where iItemId = @iItemId and (@iLineId = 0 or iLineId = @iLineId) order by iSubItemId, dtStart", "@iItemId", iItemId, "@iLineId", iLineId), "iLineId", typeof(Int32));
+            return Keyed(Q("select * from ItemPrice where iItemId = @iItemId and (@iLineId = -1 or iLineId = @iLineId) order by iSubItemId, dtStart", "@iItemId", iItemId, "@iLineId", iLineId), "iLineId", typeof(Int32));
         }
 
         /// <summary>The internet price of a room type and the agency channels search are answered by the central server.</summary>

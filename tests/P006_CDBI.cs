@@ -287,7 +287,7 @@ namespace Enterprise.Tests
         public void CouponsReport_ARoomOnAChainsOwnCoupon_GetsTheInvoiceNumberOfItsCouponLine()
         {
             // Room line 1 is on own coupon C-1 of type 1 of the chain (item 2), sold on invoice 701 (key 1).
-            Assert.True(_mdb.ExecuteSQL("update Items set iInvoiceItemId = 1 where iItemId = 1") && _mdb.ExecuteSQL("alter table CouponLines add column iInvoiceInternalKey int"));
+            Assert.True(_mdb.ExecuteSQL("update Items set iInvoiceItemId = 1 where iItemId = 1"));
             Ins("CouponTypes", "iItemId", (short)2, "iCouponId", 1, "sDesc", "Chain gift", "bMyCoupon", true);
             Ins("ResLinesLines", "iItemId", (short)1, "iReservationLineId", 1, "iLineType", (short)1, "iLineId", 1, "iCouponItemId", 2, "iCouponId", 1, "sCouponNo", "C-1");
             Ins("CouponLines", "iItemId", (short)2, "iCouponInternalKey", 1, "iCouponId", 1, "sCouponNo", "C-1", "iInvoiceInternalKey", 1);

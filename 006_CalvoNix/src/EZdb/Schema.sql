@@ -404,6 +404,7 @@ CREATE TABLE IF NOT EXISTS [CouponHeader] (
 
 CREATE TABLE IF NOT EXISTS [CouponLines] (
   [iItemId] smallint DEFAULT 0,
+  [bUsed] bit DEFAULT 0,
   [cValue] money DEFAULT 0,
   [dtCreated] datetime,
   [dtRepl] datetime,
@@ -414,6 +415,7 @@ CREATE TABLE IF NOT EXISTS [CouponLines] (
   [iCouponInternalKey] int DEFAULT 0,
   [iCreatedBy] int DEFAULT 0,
   [iGuestClientId] int DEFAULT 0,
+  [iInvoiceInternalKey] int DEFAULT 0,
   [iSeriesId] int DEFAULT 0,
   [iStatus] int DEFAULT 0,
   [sCouponNo] nvarchar(255),

@@ -796,6 +796,7 @@ namespace GarbeZa
                         {
                             lstDayAdultPrice[iIdx] = oSIPrice.cOneNightWeekend;
                             lstDayChildPrice[iIdx] = oSIPrice.cChild_Weekend;
+                            cDayPrice = iAdults * oSIPrice.cOneNightWeekend + iChilds * oSIPrice.cDailyRes;
                         }
                         else
                         {

@@ -255,46 +255,43 @@ namespace Enterprise.Tests
             Assert.True(Assert.Single(lst).bPaidByClient);
         }
 
+        /// <summary>Hotel 1 invoices through itself, and invoice 701 (key 1) is issued on _dt0: the invoice number on the one row of hotel 1's coupons report that day.</summary>
+        int CouponsReportInvoiceId()
+        {
+            Assert.True(_mdb.ExecuteSQL("update Items set iInvoiceItemId = 1 where iItemId = 1"));
+            Ins("InvoiceHeader", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iInvoiceId", 701, "iInvoiceType", (int)eInvoiceType_t.Invoice, "dtCreated", _dt0, "iResItemId", (short)1);
+            DataSet ds = new GalvaRix.Reports.CRptCoupons(_dbi, 1, eLang_t.Esh).dsGet(1, _dt0, _dt0);
+            return Convert.ToInt32(Assert.Single(ds.Tables[0].Rows.Cast<DataRow>())["iCouponInvoiceId"]);
+        }
+
         [Fact]
         public void CouponsReport_Decoded_GivesACashRegisterCouponItsInvoiceNumber()
         {
             // The cash register sold coupon 1 of hotel 1 on invoice 701 (key 1).
-            Assert.True(_mdb.ExecuteSQL("update Items set iInvoiceItemId = 1 where iItemId = 1"));
             Ins("CouponTypes", "iItemId", (short)1, "iCouponId", 1, "sDesc", "Gift", "iCouponCompanyId", 5);
-            Ins("InvoiceHeader", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iInvoiceId", 701, "iInvoiceType", (int)eInvoiceType_t.Invoice, "dtCreated", _dt0, "iResItemId", (short)1);
             Ins("InvoiceLines", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iLineId", 1, "iCouponItemId", 1, "iCouponId", 1, "iQty", 1, "cAmount", 50m);
-
-            DataSet ds = new GalvaRix.Reports.CRptCoupons(_dbi, 1, eLang_t.Esh).dsGet(1, _dt0, _dt0);
-            Assert.Equal(701, Convert.ToInt32(Assert.Single(ds.Tables[0].Rows.Cast<DataRow>())["iCouponInvoiceId"]));
+            Assert.Equal(701, CouponsReportInvoiceId());
         }
 
         [Fact]
         public void CouponsReport_OfAHotelWithTwoSons_ListsItsCashRegisterCouponOnce()
         {
             // Hotels 2 and 3 are sons of hotel 1, whose cash register sold coupon 1 on invoice 701.
-            Assert.True(_mdb.ExecuteSQL("update Items set iInvoiceItemId = 1 where iItemId = 1"));
             foreach (short iSon in new short[] { 2, 3 })
                 Ins("Items", "iItemId", iSon, "iParentItemId", (short)1, "iChainStatus", 0, "sName", "Son", "iItemType", (short)0, "iInvoiceItemId", (short)1);
             Ins("CouponTypes", "iItemId", (short)1, "iCouponId", 1, "sDesc", "Gift", "iCouponCompanyId", 5);
-            Ins("InvoiceHeader", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iInvoiceId", 701, "iInvoiceType", (int)eInvoiceType_t.Invoice, "dtCreated", _dt0, "iResItemId", (short)1);
             Ins("InvoiceLines", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iLineId", 1, "iCouponItemId", 1, "iCouponId", 1, "iQty", 1, "cAmount", 50m);
-
-            DataSet ds = new GalvaRix.Reports.CRptCoupons(_dbi, 1, eLang_t.Esh).dsGet(1, _dt0, _dt0);
-            Assert.Equal(701, Convert.ToInt32(Assert.Single(ds.Tables[0].Rows.Cast<DataRow>())["iCouponInvoiceId"]));
+            Assert.Equal(701, CouponsReportInvoiceId());
         }
 
         [Fact]
         public void CouponsReport_ARoomOnAChainsOwnCoupon_GetsTheInvoiceNumberOfItsCouponLine()
         {
             // Room line 1 is on own coupon C-1 of type 1 of the chain (item 2), sold on invoice 701 (key 1).
-            Assert.True(_mdb.ExecuteSQL("update Items set iInvoiceItemId = 1 where iItemId = 1"));
             Ins("CouponTypes", "iItemId", (short)2, "iCouponId", 1, "sDesc", "Chain gift", "bMyCoupon", true);
             Ins("ResLinesLines", "iItemId", (short)1, "iReservationLineId", 1, "iLineType", (short)1, "iLineId", 1, "iCouponItemId", 2, "iCouponId", 1, "sCouponNo", "C-1");
             Ins("CouponLines", "iItemId", (short)2, "iCouponInternalKey", 1, "iCouponId", 1, "sCouponNo", "C-1", "iInvoiceInternalKey", 1);
-            Ins("InvoiceHeader", "iItemId", (short)1, "iInvoiceInternalKey", 1, "iInvoiceId", 701, "iInvoiceType", (int)eInvoiceType_t.Invoice, "dtCreated", _dt0, "iResItemId", (short)1);
-
-            DataSet ds = new GalvaRix.Reports.CRptCoupons(_dbi, 1, eLang_t.Esh).dsGet(1, _dt0, _dt0);
-            Assert.Equal(701, Convert.ToInt32(Assert.Single(ds.Tables[0].Rows.Cast<DataRow>())["iCouponInvoiceId"]));
+            Assert.Equal(701, CouponsReportInvoiceId());
         }
 
         /// <summary>The room board of a station (off-line unless told) in a room block: it picks room 102 of type 1 and answers the rest with defaults.</summary>
